@@ -1,0 +1,340 @@
+#define TRACE
+
+using System;
+using System.Diagnostics;
+using System.Threading;
+
+using System.ServiceModel;
+using System.ServiceModel.Channels;
+
+using M = ManagedVariant;
+using SRC = _calnoTo.ReturnCodes;
+using SWC = _calnoTo.WcfConnection;
+
+using WCFCLIP = WcfServiceClip;
+using WCFCON = WcfConnectionLib.ConnectService;
+
+
+namespace WcfServiceClipArchiveLib
+{
+public class CreateServiceClip : IDisposable
+{
+	internal enum enumThreadHostServiceEvents
+	{
+		Exit = 0,
+		Start,
+		NumEvents
+	}
+
+	#region Private member data
+
+	// Settings from configuration file
+	private bool m_AllowNetTcp;
+	private bool m_AllowHttp;
+	private bool m_AllowNamedPipes;
+	private int m_NetTcpPort;
+	private int m_HttpPort;
+	private int m_MaxConnections;
+	private int m_ServiceConnections;
+	private int m_WcfTimeout;
+
+	// HostService and thread
+	private ServiceHost m_HostService;
+	private Thread m_HostServiceThread;
+	private AutoResetEvent[] m_HostServiceWO;
+	private System.Threading.ManualResetEvent m_HostOpenEvent;
+	private SRC.enumRetCodes m_OpenStatus;
+
+	#endregion
+
+	#region Public constructor
+
+	public CreateServiceClip(
+		string _XmlFilePath,
+		string _XmlFileName
+	)
+	{
+		string	sMsg;
+		int		iStatus;
+		string	sFilePathName;
+		System.Guid	guFile = Guid.Empty;
+
+		try
+		{
+			MicrosoftWorkAround.ThreadPoolTimeoutWorkaround.DoWorkaround();
+			System.Threading.ThreadPool.SetMinThreads(10, 10);
+
+			//--- Load configuration data
+			sFilePathName = _XmlFilePath + "\\" + _XmlFileName;
+			sMsg = string.Format("CreateServiceClip::CreateServiceClip() ConfigFile = {0}",
+					sFilePathName);
+			System.Diagnostics.Trace.WriteLine(sMsg);
+
+			WCFCON.ConnectServiceConfigFile	ufCfg = new WCFCON.ConnectServiceConfigFile();
+			if (ufCfg.Connect() == SWC.enumWcfConnectionStatus.Connected)
+			{
+				iStatus = ufCfg.Open(sFilePathName, ref guFile);
+				if (iStatus == 0)
+				{
+					m_NetTcpPort = (int)ufCfg.GetValue(guFile, "\\Network", "NetTcpPort", ref iStatus);
+					m_HttpPort = (int)ufCfg.GetValue(guFile, "\\Network", "HttpPort", ref iStatus);
+					m_AllowNetTcp = Convert.ToBoolean((int)ufCfg.GetValue(guFile, "\\Network", "AllowNetTcp", ref iStatus));
+					m_AllowHttp = Convert.ToBoolean((int)ufCfg.GetValue(guFile, "\\Network", "AllowHttp", ref iStatus));
+					m_AllowNamedPipes = Convert.ToBoolean((int)ufCfg.GetValue(guFile, "\\Network", "AllowNamedPipes", ref iStatus));
+					m_MaxConnections = (int)ufCfg.GetValueEx(guFile, "\\Network", "MaxConnections", new M.Variant(20), ref iStatus);
+					m_WcfTimeout = (int)ufCfg.GetValueEx(guFile, "\\Network", "WcfTimeout", new M.Variant(5), ref iStatus);
+					m_ServiceConnections = m_MaxConnections * 100;
+					ufCfg.Close(guFile);
+				}
+				ufCfg.Disconnect();
+				ufCfg.Dispose();
+			}
+			else
+				throw new InvalidOperationException("File does not exist");
+		}
+		catch (Exception ex)
+		{
+			sMsg = string.Format("CreateServiceClip::CreateServiceClip() Exception = {0}",
+						ex.Message);
+			System.Diagnostics.Trace.WriteLine(sMsg);
+		}
+	}
+
+	#endregion
+
+	#region Dispose Pattern
+
+	public void Dispose()
+	{
+		string	sMsg;
+
+		try
+		{
+			System.Diagnostics.Trace.WriteLine("CreateServiceClip::Dispose() enter");
+
+			Close();
+			
+			System.Diagnostics.Trace.WriteLine("CreateServiceClip::Dispose() leave");
+		}
+		catch (Exception ex)
+		{
+			sMsg = string.Format("CreateServiceClip::Dispose() Exception = {0}",
+						ex.Message);
+			System.Diagnostics.Trace.WriteLine(sMsg);
+		}
+	}	
+
+	#endregion
+
+	#region Public Properties
+
+	public bool AllowNetTcp
+	{
+		get { return (m_AllowNetTcp); }
+	}
+
+	public bool AllowHttp
+	{
+		get { return (m_AllowHttp); }
+	}
+
+	public bool AllowNamedPipes
+	{
+		get { return (m_AllowNamedPipes); }
+	}
+
+	public Int32 NetTcpPort
+	{
+		get { return (m_NetTcpPort); }
+	}
+
+	public Int32 HttpPort
+	{
+		get { return (m_HttpPort); }
+	}
+
+	#endregion
+
+	#region Public Methods
+
+	public SRC.enumRetCodes Open(bool _bSynchrounous)
+	{
+		SRC.enumRetCodes OpenStatus = SRC.enumRetCodes.Success;
+
+		//--- Create host service
+		m_HostServiceCreate();
+		if (_bSynchrounous)
+		{
+			// wait for event to be signaled
+			m_HostOpenEvent.WaitOne();
+			OpenStatus = m_OpenStatus;
+		}
+		return (OpenStatus);
+	}
+
+	public void Close()
+	{
+		System.Diagnostics.Trace.WriteLine("CreateServiceClip::Close() enter");
+
+		//--- Close  host service
+		m_HostServiceRelease();
+		
+		System.Diagnostics.Trace.WriteLine("CreateServiceClip::Close() leave");
+	}
+
+	#endregion
+	
+	#region HostService thread
+	
+	private void t_HostService()
+	{
+		bool	bExit = false;
+		int		iEvent = 0;
+
+		while (!bExit)
+		{
+			iEvent = WaitHandle.WaitAny(m_HostServiceWO);
+
+			if (iEvent == (int)enumThreadHostServiceEvents.Start)
+			{
+				try
+				{
+					m_HostServiceOpen();
+				}
+				catch (Exception)
+				{
+				}
+			}
+			else if (iEvent == (int)enumThreadHostServiceEvents.Exit)
+			{
+				m_HostServiceClose();
+				bExit = true;
+			}
+		}
+	}
+
+	protected void m_HostServiceCreate()
+	{
+		// ManualResetEvent to create event to monitor if host open
+		m_HostOpenEvent = new System.Threading.ManualResetEvent(false); 
+
+		m_HostServiceWO = new AutoResetEvent [(int)enumThreadHostServiceEvents.NumEvents];
+		m_HostServiceWO[(int)enumThreadHostServiceEvents.Exit] =
+					 new AutoResetEvent(false);
+		m_HostServiceWO[(int)enumThreadHostServiceEvents.Start] =
+					 new AutoResetEvent(true);
+
+		// Start HostService thread
+		m_HostServiceThread = new Thread(new ThreadStart(t_HostService));
+		m_HostServiceThread.Start();
+	}
+	
+	protected void m_HostServiceRelease()
+	{
+		string	sMsg;
+
+		try
+		{
+			if (m_HostServiceThread != null  &&  m_HostServiceThread.IsAlive)
+			{
+				//--- Exit thread and wait for it to terminate
+				m_HostServiceWO[(int)enumThreadHostServiceEvents.Exit].Set();
+				m_HostServiceThread.Join();
+			}
+		}
+		catch (Exception ex)
+		{
+			sMsg = string.Format("CreateServiceClip::m_HostServiceRelease() Exception = {0}",
+						ex.Message);
+			System.Diagnostics.Trace.WriteLine(sMsg);
+		}
+	}
+	
+	protected void m_HostServiceOpen()
+	{
+		m_OpenStatus = SRC.enumRetCodes.Failure;
+		string	sMsg;
+		string	sUri;
+
+		try
+		{
+			if((m_AllowNetTcp) || (m_AllowHttp) || (m_AllowNamedPipes))
+			{
+				m_HostService = new ServiceHost(typeof(WCFCLIP.ServiceClip));
+				if(m_AllowNetTcp)
+				{
+					NetTcpBinding TcpBind = new NetTcpBinding();
+					TcpBind.Security.Mode = SecurityMode.None;
+					TcpBind.ReliableSession.Enabled = true;
+					TcpBind.ReliableSession.Ordered = true;
+					TcpBind.PortSharingEnabled = true;
+					TcpBind.SendTimeout = TimeSpan.FromSeconds(m_WcfTimeout);
+					TcpBind.ReceiveTimeout = TimeSpan.FromSeconds(m_WcfTimeout);
+					TcpBind.MaxReceivedMessageSize = 700000;
+					TcpBind.ReaderQuotas.MaxArrayLength = 700000;
+					TcpBind.MaxConnections = m_ServiceConnections;
+
+					sUri = string.Format("net.tcp://localhost:{0}/ServiceClip", m_NetTcpPort.ToString() );
+					m_HostService.AddServiceEndpoint(typeof(WCFCLIP.IServiceClip), TcpBind, sUri);
+				}
+
+				if(m_AllowHttp)
+				{
+					WSHttpBinding WSHttp = new WSHttpBinding();
+					WSHttp.Security.Mode = SecurityMode.None;
+					WSHttp.ReliableSession.Enabled = true;
+					WSHttp.UseDefaultWebProxy = false;
+					WSHttp.SendTimeout = TimeSpan.FromSeconds(m_WcfTimeout);
+					WSHttp.ReceiveTimeout = TimeSpan.FromSeconds(m_WcfTimeout);
+					WSHttp.MessageEncoding = WSMessageEncoding.Mtom;
+					WSHttp.MaxReceivedMessageSize = 800000;
+					WSHttp.ReaderQuotas.MaxArrayLength = 800000;
+
+					sUri = string.Format("http://localhost:{0}/ServiceClip", m_HttpPort.ToString() );
+					m_HostService.AddServiceEndpoint(typeof(WCFCLIP.IServiceClip), WSHttp, sUri);
+				}
+
+				if(m_AllowNamedPipes)
+				{
+					NetNamedPipeBinding netPipeBind = new NetNamedPipeBinding();
+					netPipeBind.Security.Mode = NetNamedPipeSecurityMode.None;
+					netPipeBind.SendTimeout = TimeSpan.FromSeconds(5);
+					netPipeBind.ReceiveTimeout = TimeSpan.FromSeconds(5);
+					netPipeBind.MaxReceivedMessageSize = 700000;
+					netPipeBind.ReaderQuotas.MaxArrayLength = 700000;
+
+					sUri = "net.pipe://localhost/ServiceClip";
+					m_HostService.AddServiceEndpoint(typeof(WCFCLIP.IServiceClip), netPipeBind, sUri);
+				}
+
+				System.ServiceModel.Description.ServiceThrottlingBehavior throttle =
+					new System.ServiceModel.Description.ServiceThrottlingBehavior();
+				throttle.MaxConcurrentSessions = m_ServiceConnections;  // Maximum number of Sessions
+				throttle.MaxConcurrentCalls = m_ServiceConnections;		// Maximum number of calls
+				m_HostService.Description.Behaviors.Add(throttle);
+
+				//--- Open host service
+				m_HostService.Open();
+
+				m_OpenStatus = SRC.enumRetCodes.Success;
+			}
+		}
+		catch (Exception e)
+		{
+				sMsg = string.Format("CreateServiceClip::Open() catch (Exception e)\n{0}", 
+							e.ToString());
+				System.Diagnostics.Trace.WriteLine(sMsg);
+		}
+		m_HostOpenEvent.Set();
+	}
+	
+	protected void m_HostServiceClose()
+	{
+		// Close if open
+		if (m_HostService != null)
+			m_HostService.Close();
+	}
+	
+	#endregion
+}
+}

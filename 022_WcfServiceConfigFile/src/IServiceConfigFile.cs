@@ -1,0 +1,1 @@
+using System; using System.ServiceModel; namespace WcfServiceConfigFile { [ServiceContract] public interface IServiceConfigFile { [OperationContract] int I_ConnectionStatus();[OperationContract] byte[] I_Command(int _CommandId, byte[] _CommandRequest, ref int _RetCode); } } 
