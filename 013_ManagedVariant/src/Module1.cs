@@ -253,4 +253,82 @@ namespace ManagedVariant
         // Fields
         private int Data1;
     }
+
+    /// <summary>
+    /// The OLE VARIANT that Variant points at. The value itself lives on the managed heap and the
+    /// variant keeps a GCHandle to it, so Module1 below does the work of oleaut32 in managed code.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential)]
+    internal struct tagVARIANT
+    {
+        public ushort vt;
+        public ushort wReserved1;
+        public ushort wReserved2;
+        public ushort wReserved3;
+        public IntPtr payload;
+    }
+
+    /// <summary>
+    /// The global functions of the C++/CLI module: operator new and delete, and the VARIANT
+    /// functions of oleaut32 over tagVARIANT.
+    /// </summary>
+    internal static unsafe class Module1
+    {
+        public static void* @new(int size)
+        {
+            return (void*)Marshal.AllocHGlobal(size);
+        }
+
+        public static void delete(void* p)
+        {
+            Marshal.FreeHGlobal((IntPtr)p);
+        }
+
+        public static void VariantInit(tagVARIANT* pV)
+        {
+            pV->vt = 0;
+            pV->payload = IntPtr.Zero;
+        }
+
+        public static int VariantClear(tagVARIANT* pV)
+        {
+            if (pV->payload != IntPtr.Zero)
+            {
+                GCHandle.FromIntPtr(pV->payload).Free();
+            }
+            VariantInit(pV);
+            return 0;
+        }
+
+        public static object GetValue(tagVARIANT* pV)
+        {
+            return pV->payload == IntPtr.Zero ? null : GCHandle.FromIntPtr(pV->payload).Target;
+        }
+
+        public static void SetValue(tagVARIANT* pV, ushort vt, object value)
+        {
+            VariantClear(pV);
+            pV->vt = vt;
+            if (value != null)
+            {
+                pV->payload = GCHandle.ToIntPtr(GCHandle.Alloc(value));
+            }
+        }
+
+        /// <summary>
+        /// Copies the value; a field list is copied with every nested variant, so the two
+        /// variants share nothing that either can change.
+        /// </summary>
+        public static int VariantCopy(tagVARIANT* pDest, tagVARIANT* pSrc)
+        {
+            object value = GetValue(pSrc);
+            System.Collections.Generic.List<object> fields = value as System.Collections.Generic.List<object>;
+            if (fields != null)
+            {
+                value = fields.ConvertAll(f => f is Variant ? new Variant((Variant)f) : f);
+            }
+            SetValue(pDest, pSrc->vt, value);
+            return 0;
+        }
+    }
 }
