@@ -258,7 +258,7 @@ namespace _calnoTo
                         if (v.GetNumFields() == 4) {
                             // The nested variant is taken as a whole, so each of its rows keeps
                             // the six-column layout written by AddWirelessProfileInfo.
-                            m_vWirelessProfiles = v.GetField(3);
+                            m_vWirelessProfiles = (Variant)v.GetField(3);
                         }
 
                     } else {

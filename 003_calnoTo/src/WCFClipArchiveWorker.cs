@@ -37,7 +37,7 @@ namespace _calnoTo
 
             public CMND_CLIP_ARCHIVE_REQ_MakeClip(Clip.enumClipImageSource _SrcImageType, Guid _SrcId, string _SrcComputer, IPAddress _SrcIPAddress, WcfConnection.enumWcfConnectionType _SrcConnectionType, int _SrcHttpPort, int _SrcNetTcpPort, int _SrcSendTimeout, Clip.enumClipType _Type, long _BeginTime, long _EndTime, long _MarkerTime, enumMakeClipFlags _Flags, string _OriginalLocation, string _Comment, Guid _GroupId, string _GroupComment, Guid _FolderId)
             {
-                m_ByteArrayId = (int)enumClipArchiveCmndId.MakeClip;
+                m_ByteArrayId = (int)enumClipArchiveCommands.MakeClip;
                 m_SrcImageType = _SrcImageType;
                 m_SrcId = _SrcId;
                 m_SrcComputer = _SrcComputer;
@@ -63,7 +63,7 @@ namespace _calnoTo
             /// </summary>
             public CMND_CLIP_ARCHIVE_REQ_MakeClip(Byte[] _Data)
             {
-                m_ByteArrayId = (int)enumClipArchiveCmndId.MakeClip;
+                m_ByteArrayId = (int)enumClipArchiveCommands.MakeClip;
                 m_FromByteArray(_Data);
             }
             public int CommandId
@@ -261,13 +261,13 @@ namespace _calnoTo
             /// </summary>
             public CMND_CLIP_ARCHIVE_REQ_ClipCommentChange(Guid _ClipId, string _ClipComment)
             {
-                m_ByteArrayId = (int)enumClipArchiveCmndId.ClipCommentChange;
+                m_ByteArrayId = (int)enumClipArchiveCommands.ClipCommentChange;
                 m_ClipId = _ClipId;
                 m_ClipComment = _ClipComment;
             }
             public CMND_CLIP_ARCHIVE_REQ_ClipCommentChange(Byte[] _Data)
             {
-                m_ByteArrayId = (int)enumClipArchiveCmndId.ClipCommentChange;
+                m_ByteArrayId = (int)enumClipArchiveCommands.ClipCommentChange;
                 m_FromByteArray(_Data);
             }
             public int CommandId
@@ -334,13 +334,13 @@ namespace _calnoTo
             string m_ClipGroupComment = "";
             public CMND_CLIP_ARCHIVE_REQ_ClipGroupCommentChange(Guid _ClipId, string _ClipGroupComment)
             {
-                m_ByteArrayId = (int)enumClipArchiveCmndId.ClipGroupCommentChange;
+                m_ByteArrayId = (int)enumClipArchiveCommands.ClipGroupCommentChange;
                 m_ClipId = _ClipId;
                 m_ClipGroupComment = _ClipGroupComment;
             }
             public CMND_CLIP_ARCHIVE_REQ_ClipGroupCommentChange(Byte[] _Data)
             {
-                m_ByteArrayId = (int)enumClipArchiveCmndId.ClipGroupCommentChange;
+                m_ByteArrayId = (int)enumClipArchiveCommands.ClipGroupCommentChange;
                 m_FromByteArray(_Data);
             }
             public int CommandId
@@ -404,7 +404,7 @@ namespace _calnoTo
             Guid m_ClipFolderId = Guid.Empty;
             public CMND_CLIP_ARCHIVE_REQ_ClipMove(Guid[] _ClipIDs, Guid _ClipFolderId)
             {
-                m_ByteArrayId = (int)enumClipArchiveCmndId.ClipMove;
+                m_ByteArrayId = (int)enumClipArchiveCommands.ClipMove;
                 // The ids are copied into a new array, so later changes to the caller's array do
                 // not alter this message. A null argument throws on Length.
                 m_ClipIDs = new Guid[_ClipIDs.Length];
@@ -413,7 +413,7 @@ namespace _calnoTo
             }
             public CMND_CLIP_ARCHIVE_REQ_ClipMove(Byte[] _Data)
             {
-                m_ByteArrayId = (int)enumClipArchiveCmndId.ClipMove;
+                m_ByteArrayId = (int)enumClipArchiveCommands.ClipMove;
                 m_FromByteArray(_Data);
             }
             public int CommandId
@@ -487,14 +487,14 @@ namespace _calnoTo
             Guid m_ClipGroupId = Guid.Empty;
             public CMND_CLIP_ARCHIVE_REQ_ClipCopy(string _ClipSource, Guid _ClipFolderId, Guid _ClipGroupId)
             {
-                m_ByteArrayId = (int)enumClipArchiveCmndId.ClipCopy;
+                m_ByteArrayId = (int)enumClipArchiveCommands.ClipCopy;
                 m_ClipSource = _ClipSource;
                 m_ClipFolderId = _ClipFolderId;
                 m_ClipGroupId = _ClipGroupId;
             }
             public CMND_CLIP_ARCHIVE_REQ_ClipCopy(Byte[] _Data)
             {
-                m_ByteArrayId = (int)enumClipArchiveCmndId.ClipCopy;
+                m_ByteArrayId = (int)enumClipArchiveCommands.ClipCopy;
                 m_FromByteArray(_Data);
             }
             public int CommandId
@@ -563,7 +563,7 @@ namespace _calnoTo
             Guid[] m_ClipIDs;
             public CMND_CLIP_ARCHIVE_REQ_ClipDelete(Guid[] _ClipIDs)
             {
-                m_ByteArrayId = (int)enumClipArchiveCmndId.ClipDelete;
+                m_ByteArrayId = (int)enumClipArchiveCommands.ClipDelete;
                 // The ids are copied so the caller's array can change without affecting this
                 // message. A null argument throws on Length.
                 m_ClipIDs = new Guid[_ClipIDs.Length];
@@ -571,7 +571,7 @@ namespace _calnoTo
             }
             public CMND_CLIP_ARCHIVE_REQ_ClipDelete(Byte[] _Data)
             {
-                m_ByteArrayId = (int)enumClipArchiveCmndId.ClipDelete;
+                m_ByteArrayId = (int)enumClipArchiveCommands.ClipDelete;
                 m_FromByteArray(_Data);
             }
             public int CommandId
@@ -628,13 +628,9 @@ namespace _calnoTo
         public class CMND_CLIP_ARCHIVE_REQ_ClipFolderIdUpdate : ByteArrayBase
         {
             Guid[] m_ClipIDs;
-            /// <summary>
-            /// Uses the same tag and wire layout as CMND_CLIP_ARCHIVE_REQ_ClipDelete, so bytes from
-            /// either class parse into the other.
-            /// </summary>
             public CMND_CLIP_ARCHIVE_REQ_ClipFolderIdUpdate(Guid[] _ClipIDs)
             {
-                m_ByteArrayId = (int)enumClipArchiveCmndId.ClipDelete;
+                m_ByteArrayId = (int)enumClipArchiveCommands.ClipFolderIdUpdate;
                 // The ids are copied so the caller's array can change without affecting this
                 // message.
                 m_ClipIDs = new Guid[_ClipIDs.Length];
@@ -642,7 +638,7 @@ namespace _calnoTo
             }
             public CMND_CLIP_ARCHIVE_REQ_ClipFolderIdUpdate(Byte[] _Data)
             {
-                m_ByteArrayId = (int)enumClipArchiveCmndId.ClipDelete;
+                m_ByteArrayId = (int)enumClipArchiveCommands.ClipFolderIdUpdate;
                 m_FromByteArray(_Data);
             }
             public int CommandId
@@ -658,7 +654,7 @@ namespace _calnoTo
             }
             public override string ToString()
             {
-                return ("Clip Archive Cmnd Reply: Clip Delete");
+                return ("Clip Archive Cmnd Req: Clip Folder Id Update");
             }
             public override byte[] ToByteArray()
             {

@@ -14,12 +14,12 @@ namespace _calnoTo
             Guid m_Id = Guid.Empty;
             public CMND_CLIP_ARCHIVE_REPLY_IdGet(Guid _Id)
             {
-                m_ByteArrayId = (int)enumClipArchiveCmndId.IdGet;
+                m_ByteArrayId = (int)enumClipArchiveCommands.IdGet;
                 m_Id = _Id;
             }
             public CMND_CLIP_ARCHIVE_REPLY_IdGet(Byte[] _Data)
             {
-                m_ByteArrayId = (int)enumClipArchiveCmndId.IdGet;
+                m_ByteArrayId = (int)enumClipArchiveCommands.IdGet;
                 m_FromByteArray(_Data);
             }
             public int CommandId
@@ -76,12 +76,12 @@ namespace _calnoTo
             string m_DisplayName;
             public CMND_CLIP_ARCHIVE_REPLY_DisplayNameGet(string _DisplayName)
             {
-                m_ByteArrayId = (int)enumClipArchiveCmndId.DisplayNameGet;
+                m_ByteArrayId = (int)enumClipArchiveCommands.DisplayNameGet;
                 m_DisplayName = _DisplayName;
             }
             public CMND_CLIP_ARCHIVE_REPLY_DisplayNameGet(Byte[] _Data)
             {
-                m_ByteArrayId = (int)enumClipArchiveCmndId.DisplayNameGet;
+                m_ByteArrayId = (int)enumClipArchiveCommands.DisplayNameGet;
                 m_FromByteArray(_Data);
             }
             public int CommandId
@@ -134,12 +134,12 @@ namespace _calnoTo
             string m_ComputerName;
             public CMND_CLIP_ARCHIVE_REPLY_ComputerNameGet(string _ComputerName)
             {
-                m_ByteArrayId = (int)enumClipArchiveCmndId.ComputerNameGet;
+                m_ByteArrayId = (int)enumClipArchiveCommands.ComputerNameGet;
                 m_ComputerName = _ComputerName;
             }
             public CMND_CLIP_ARCHIVE_REPLY_ComputerNameGet(Byte[] _Data)
             {
-                m_ByteArrayId = (int)enumClipArchiveCmndId.ComputerNameGet;
+                m_ByteArrayId = (int)enumClipArchiveCommands.ComputerNameGet;
                 m_FromByteArray(_Data);
             }
             public int CommandId
@@ -192,12 +192,12 @@ namespace _calnoTo
             int m_NetTcpPort;
             public CMND_CLIP_ARCHIVE_REPLY_NetTcpPortGet(int _NetTcpPort)
             {
-                m_ByteArrayId = (int)enumClipArchiveCmndId.NetTcpPortGet;
+                m_ByteArrayId = (int)enumClipArchiveCommands.NetTcpPortGet;
                 m_NetTcpPort = _NetTcpPort;
             }
             public CMND_CLIP_ARCHIVE_REPLY_NetTcpPortGet(Byte[] _Data)
             {
-                m_ByteArrayId = (int)enumClipArchiveCmndId.NetTcpPortGet;
+                m_ByteArrayId = (int)enumClipArchiveCommands.NetTcpPortGet;
                 m_FromByteArray(_Data);
             }
             public int CommandId
@@ -251,12 +251,12 @@ namespace _calnoTo
             int m_HttpPort;
             public CMND_CLIP_ARCHIVE_REPLY_HttpPortGet(int _HttpPort)
             {
-                m_ByteArrayId = (int)enumClipArchiveCmndId.HttpPortGet;
+                m_ByteArrayId = (int)enumClipArchiveCommands.HttpPortGet;
                 m_HttpPort = _HttpPort;
             }
             public CMND_CLIP_ARCHIVE_REPLY_HttpPortGet(Byte[] _Data)
             {
-                m_ByteArrayId = (int)enumClipArchiveCmndId.HttpPortGet;
+                m_ByteArrayId = (int)enumClipArchiveCommands.HttpPortGet;
                 m_FromByteArray(_Data);
             }
             public int CommandId
@@ -310,12 +310,12 @@ namespace _calnoTo
             bool m_ClipsInitComplete;
             public CMND_CLIP_ARCHIVE_REPLY_ClipsInitComplete(bool _ClipsInitComplete)
             {
-                m_ByteArrayId = (int)enumClipArchiveCmndId.ClipsInitComplete;
+                m_ByteArrayId = (int)enumClipArchiveCommands.ClipsInitComplete;
                 m_ClipsInitComplete = _ClipsInitComplete;
             }
             public CMND_CLIP_ARCHIVE_REPLY_ClipsInitComplete(Byte[] _Data)
             {
-                m_ByteArrayId = (int)enumClipArchiveCmndId.ClipsInitComplete;
+                m_ByteArrayId = (int)enumClipArchiveCommands.ClipsInitComplete;
                 m_FromByteArray(_Data);
             }
             public int CommandId

@@ -96,7 +96,7 @@ namespace XmlTreeLib
         protected XmlElement m_MakeNewFolder(XmlElement nodeParent, string sTag)
         {
             XmlElement nodeFolder = m_XmlDocument.CreateElement(sTag);
-            nodeFolder.SetAttribute(XML_ATTRIBUTE_NODETYPE, Convert.ToString((int)enumXmlNodeType.NODE_FOLDER));
+            nodeFolder.SetAttribute(XML_ATTRIBUTE_NODETYPE, Convert.ToString((int)enumXmlNodeType.Folder));
             nodeParent.InsertAfter(nodeFolder, nodeParent.LastChild);
             return nodeFolder;
         }
@@ -138,7 +138,7 @@ namespace XmlTreeLib
         protected XmlElement m_MakeNewValue(XmlElement nodeParent, string sTag, ushort DataType, string sValue)
         {
             XmlElement nodeFolder = m_XmlDocument.CreateElement(sTag);
-            nodeFolder.SetAttribute(XML_ATTRIBUTE_NODETYPE, Convert.ToString((int)enumXmlNodeType.NODE_VALUE));
+            nodeFolder.SetAttribute(XML_ATTRIBUTE_NODETYPE, Convert.ToString((int)enumXmlNodeType.Value));
             nodeFolder.SetAttribute(XML_ATTRIBUTE_DATATYPE, Convert.ToString((int)DataType));
             nodeFolder.InnerText = sValue;
             nodeParent.InsertAfter(nodeFolder, nodeParent.LastChild);
@@ -153,7 +153,7 @@ namespace XmlTreeLib
             // the empty string.
             if (sNodeType == "" && node.Name == "ROOT")
             {
-                sNodeType = Convert.ToString((int)enumXmlNodeType.NODE_FOLDER);
+                sNodeType = Convert.ToString((int)enumXmlNodeType.Folder);
             }
             return (enumXmlNodeType)Convert.ToInt32(sNodeType);
         }
@@ -180,7 +180,7 @@ namespace XmlTreeLib
                 {
                     // nodeRoot may have zero count
                     // path may have no params
-                    if (m_GetNodeType(parent) == enumXmlNodeType.NODE_FOLDER)
+                    if (m_GetNodeType(parent) == enumXmlNodeType.Folder)
                     {
                         XmlElement node = parent[m_GetParameter(i, sPath, DELIM_XML_PATH)];
                         if (node == null)
@@ -232,12 +232,12 @@ namespace XmlTreeLib
 
         public Int32 CreateFolder(string sFolder)
         {
-            enumRetCodes retCode = enumRetCodes.ECERR;
+            enumRetCodes retCode = enumRetCodes.Failure;
             if (m_Root != null)
             {
                 if (m_MakeNewPath(m_Root, sFolder) != null)
                 {
-                    retCode = enumRetCodes.ECOK;
+                    retCode = enumRetCodes.Success;
                 }
             }
             return (Int32)retCode;
@@ -245,7 +245,7 @@ namespace XmlTreeLib
 
         public Int32 SetValue(string sPath, string sTag, ushort DataType, string sValue)
         {
-            enumRetCodes retCode = enumRetCodes.ECERR;
+            enumRetCodes retCode = enumRetCodes.Failure;
             if (m_Root != null)
             {
                 XmlElement node;
@@ -256,18 +256,18 @@ namespace XmlTreeLib
                     if (node != null)
                     {
                         // A folder with the same tag is left untouched and the call returns ECERR.
-                        if (m_GetNodeType(node) == enumXmlNodeType.NODE_VALUE)
+                        if (m_GetNodeType(node) == enumXmlNodeType.Value)
                         {
                             node.InnerText = sValue;
                             node.SetAttribute(XML_ATTRIBUTE_DATATYPE, Convert.ToString((int)DataType));
-                            retCode = enumRetCodes.ECOK;
+                            retCode = enumRetCodes.Success;
                         }
                     }
                     else
                     {
                         if (m_MakeNewValue(nodePath, sTag, DataType, sValue) != null)
                         {
-                            retCode = enumRetCodes.ECOK;
+                            retCode = enumRetCodes.Success;
                         }
                     }
                 }
@@ -280,7 +280,7 @@ namespace XmlTreeLib
                     {
                         if (m_MakeNewValue(node, sTag, DataType, sValue) != null)
                         {
-                            retCode = enumRetCodes.ECOK;
+                            retCode = enumRetCodes.Success;
                         }
                     }
                 }
@@ -290,7 +290,7 @@ namespace XmlTreeLib
 
         public Int32 GetValue(string sPath, string sTag, out ushort DataType, out string sValue)
         {
-            enumRetCodes retCode = enumRetCodes.ECERR;
+            enumRetCodes retCode = enumRetCodes.Failure;
             DataType = 0;
             sValue = "";
             if (m_Root != null)
@@ -302,11 +302,11 @@ namespace XmlTreeLib
                     node = nodePath[sTag];
                     if (node != null)
                     {
-                        if (m_GetNodeType(node) == enumXmlNodeType.NODE_VALUE)
+                        if (m_GetNodeType(node) == enumXmlNodeType.Value)
                         {
                             sValue = node.InnerText;
                             DataType = m_GetDataType(node);
-                            retCode = enumRetCodes.ECOK;
+                            retCode = enumRetCodes.Success;
                         }
                     }
                 }
@@ -316,33 +316,33 @@ namespace XmlTreeLib
 
         public Int32 Clear()
         {
-            enumRetCodes retCode = enumRetCodes.ECERR;
+            enumRetCodes retCode = enumRetCodes.Failure;
             if (m_Root != null)
             {
                 m_DeleteSubTree(m_Root);
-                retCode = enumRetCodes.ECOK;
+                retCode = enumRetCodes.Success;
             }
             return (Int32)retCode;
         }
 
         public Int32 DeleteSubTree(string sPath)
         {
-            enumRetCodes retCode = enumRetCodes.ECERR;
+            enumRetCodes retCode = enumRetCodes.Failure;
             if (m_Root != null)
             {
                 XmlElement node = m_ResolvePath(m_Root, sPath);
                 if (node != null)
                 {
                     m_DeleteSubTree(node);
-                    retCode = enumRetCodes.ECOK;
+                    retCode = enumRetCodes.Success;
                 }
             }
             return (Int32)retCode;
         }
 
-        public Int32 NodeChildCount(string sPath, out Int32 _Count)
+        public Int32 NodeChildCount(string sPath, ref Int32 _Count)
         {
-            enumRetCodes retCode = enumRetCodes.ECERR;
+            enumRetCodes retCode = enumRetCodes.Failure;
             _Count = 0;
             try
             {
@@ -352,7 +352,7 @@ namespace XmlTreeLib
                     if (node != null)
                     {
                         _Count = node.ChildNodes.Count;
-                        retCode = enumRetCodes.ECOK;
+                        retCode = enumRetCodes.Success;
                     }
                 }
             }
@@ -363,9 +363,9 @@ namespace XmlTreeLib
             return (Int32)retCode;
         }
 
-        public Int32 EnumNodes(string sPath, uint Index, out string sTag, out Int16 NodeType, out Int16 DataType, out string sValue)
+        public Int32 EnumNodes(string sPath, uint Index, ref string sTag, ref Int16 NodeType, ref Int16 DataType, ref string sValue)
         {
-            enumRetCodes retCode = enumRetCodes.ECERR;
+            enumRetCodes retCode = enumRetCodes.Failure;
             NodeType = 0;
             DataType = 0;
             sTag = "";
@@ -387,28 +387,28 @@ namespace XmlTreeLib
                         NodeType = (Int16)m_GetNodeType(node);
                         // DataType and sValue are filled only for value nodes and stay 0 and ""
                         // for folders.
-                        if (NodeType == (Int16)enumXmlNodeType.NODE_VALUE)
+                        if (NodeType == (Int16)enumXmlNodeType.Value)
                         {
                             sValue = node.InnerText;
                             DataType = (Int16)m_GetDataType(node);
                         }
-                        retCode = enumRetCodes.ECOK;
+                        retCode = enumRetCodes.Success;
                     }
                 }
             }
             return (Int32)retCode;
         }
 
-        public Int32 GetVariant(string sPath, string sTag, out Variant vValue)
+        public Int32 GetVariant(string sPath, string sTag, ref Variant vValue)
         {
-            enumRetCodes retCode = enumRetCodes.ECERR;
+            enumRetCodes retCode = enumRetCodes.Failure;
             vValue = new Variant();
 
             ushort uDataType;
             string sValue;
             // Conversion uses the current culture, matching how SetVariant wrote the text. A file
             // written under another culture may not parse. Parse exceptions are not caught here.
-            if (GetValue(sPath, sTag, out uDataType, out sValue) == (Int32)enumRetCodes.ECOK)
+            if (GetValue(sPath, sTag, out uDataType, out sValue) == (Int32)enumRetCodes.Success)
             {
                 // Types outside this list return ECERR with an empty Variant, even though the
                 // value exists.
@@ -416,39 +416,39 @@ namespace XmlTreeLib
                 {
                     case enum_VARENUM.VT_I2:
                         vValue = new Variant(Convert.ToInt16(sValue));
-                        retCode = enumRetCodes.ECOK;
+                        retCode = enumRetCodes.Success;
                         break;
                     case enum_VARENUM.VT_UI2:
                         vValue = new Variant(Convert.ToUInt16(sValue));
-                        retCode = enumRetCodes.ECOK;
+                        retCode = enumRetCodes.Success;
                         break;
                     case enum_VARENUM.VT_I4:
                         vValue = new Variant(Convert.ToInt32(sValue));
-                        retCode = enumRetCodes.ECOK;
+                        retCode = enumRetCodes.Success;
                         break;
                     case enum_VARENUM.VT_UI4:
                         vValue = new Variant(Convert.ToUInt32(sValue));
-                        retCode = enumRetCodes.ECOK;
+                        retCode = enumRetCodes.Success;
                         break;
                     case enum_VARENUM.VT_R4:
                         vValue = new Variant(Convert.ToSingle(sValue));
-                        retCode = enumRetCodes.ECOK;
+                        retCode = enumRetCodes.Success;
                         break;
                     case enum_VARENUM.VT_R8:
                         vValue = new Variant(Convert.ToDouble(sValue));
-                        retCode = enumRetCodes.ECOK;
+                        retCode = enumRetCodes.Success;
                         break;
                     case enum_VARENUM.VT_I8:
                         vValue = new Variant(Convert.ToInt64(sValue));
-                        retCode = enumRetCodes.ECOK;
+                        retCode = enumRetCodes.Success;
                         break;
                     case enum_VARENUM.VT_UI8:
                         vValue = new Variant(Convert.ToUInt64(sValue));
-                        retCode = enumRetCodes.ECOK;
+                        retCode = enumRetCodes.Success;
                         break;
                     case enum_VARENUM.VT_BSTR:
                         vValue = new Variant(sValue);
-                        retCode = enumRetCodes.ECOK;
+                        retCode = enumRetCodes.Success;
                         break;
                 }
             }
@@ -458,10 +458,10 @@ namespace XmlTreeLib
         //! Convenience function, returns an empty Variant on any failure
         public Variant GetVariant(string sPath, string sTag)
         {
-            // Unassigned outputs are not possible because the out overload sets an empty Variant
+            // Unassigned outputs are not possible because the ref overload sets an empty Variant
             // before any check.
-            Variant v;
-            GetVariant(sPath, sTag, out v);
+            Variant v = null;
+            GetVariant(sPath, sTag, ref v);
             return v;
         }
 
@@ -470,7 +470,7 @@ namespace XmlTreeLib
         /// </summary>
         public Int32 SetVariant(string sPath, string sTag, Variant vValue)
         {
-            enumRetCodes retCode = enumRetCodes.ECOK;
+            enumRetCodes retCode = enumRetCodes.Success;
             string str = "";
             switch ((enum_VARENUM)vValue.GetTypeVT())
             {
@@ -502,10 +502,10 @@ namespace XmlTreeLib
                     str = (string)vValue;
                     break;
                 default:
-                    retCode = enumRetCodes.ECERR;
+                    retCode = enumRetCodes.Failure;
                     break;
             }
-            if (retCode == enumRetCodes.ECOK)
+            if (retCode == enumRetCodes.Success)
             {
                 // The VT number is stored as DataType so that GetVariant can pick the matching
                 // conversion.
@@ -516,7 +516,7 @@ namespace XmlTreeLib
 
         public Int32 OpenFile(string sFilePath)
         {
-            enumRetCodes retCode = enumRetCodes.ECERR;
+            enumRetCodes retCode = enumRetCodes.Failure;
             StreamReader sr = null;
             try
             {
@@ -528,7 +528,7 @@ namespace XmlTreeLib
                 // The root is taken as the document's last node. This expects the root element to
                 // come last, after the declaration and any comments.
                 m_Root = (XmlElement)m_XmlDocument.LastChild;
-                retCode = enumRetCodes.ECOK;
+                retCode = enumRetCodes.Success;
             }
             catch (Exception ex)
             {
@@ -544,7 +544,7 @@ namespace XmlTreeLib
        
         public Int32 SaveFile(string sFilePath, bool bOverwite, bool bFlushToDisk)
         {
-            enumRetCodes retCode = enumRetCodes.ECERR;
+            enumRetCodes retCode = enumRetCodes.Failure;
             try
             {
                 // With CreateNew, an existing file makes the FileStream throw, and the call
@@ -562,16 +562,16 @@ namespace XmlTreeLib
                 fs.Flush(); // filestream buffer
                 if (bFlushToDisk)
                 {
-                    // FlushFileBuffers is called after both managed flushes, so the kernel buffers
-                    // hold all the data when they are committed to disk.
-                    FlushFileBuffers(fs.Handle);               
+                    // Flushed after both managed flushes, so the kernel buffers hold all the data
+                    // when they are committed to disk.
+                    fs.Flush(true);
                 }
                 sw.Close();
                 fs.Close();
                 sw.Dispose();
                 fs.Dispose();
 
-                retCode = enumRetCodes.ECOK;
+                retCode = enumRetCodes.Success;
             }
             catch (Exception ex)
             {
@@ -579,8 +579,6 @@ namespace XmlTreeLib
             }
             return (Int32)retCode;
         }
-    [DllImport("kernel32", SetLastError=true)]
-    static extern bool FlushFileBuffers(IntPtr handle);
 
         public byte[] GetXmlData()
         {
@@ -611,7 +609,7 @@ namespace XmlTreeLib
         /*! NOTE: Will accept data fron configParser, with or without BOM */
         public Int32 SetXmlData(Byte[] ByteArray)
         {
-            enumRetCodes retCode = enumRetCodes.ECERR;
+            enumRetCodes retCode = enumRetCodes.Failure;
             try
             {
                 MemoryStream ms = new MemoryStream(ByteArray,true); // always writable, 
@@ -623,7 +621,7 @@ namespace XmlTreeLib
                 m_Root = (XmlElement)m_XmlDocument.LastChild;
                 ms.Close();
                 ms.Dispose();
-                retCode = enumRetCodes.ECOK;
+                retCode = enumRetCodes.Success;
             }
             catch (Exception ex)
             {

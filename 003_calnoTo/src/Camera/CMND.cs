@@ -1430,9 +1430,7 @@ namespace _calnoTo.Camera
 
             variant.ArrayAddField(m_ByteArrayId);
 
-            // The unsigned duration is written through an int cast; values above int.MaxValue
-            // become negative ints on the wire.
-            variant.ArrayAddField((int) m_ApproxBufferDuration);
+            variant.ArrayAddField(m_ApproxBufferDuration);
 
             return variant.ToByteArray();
         }

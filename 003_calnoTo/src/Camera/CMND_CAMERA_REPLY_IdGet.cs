@@ -1,5 +1,4 @@
 using System;
-using Utilities;
 using _calnoTo.ByteArrayBaseClass;
 using ManagedVariant;
 

@@ -316,7 +316,8 @@ namespace _calnoTo.ClipArchive
 		ClipNewAcknowledge = 28,
 		ClipsGetShare = 29,
 		ClipNewAcknowledgeShare = 30,
-		DataLinkTest = 31
+		DataLinkTest = 31,
+		ClipFolderIdUpdate = 32
 	}
 
 	public enum enumExportClipStatus
@@ -1082,6 +1083,18 @@ namespace _calnoTo.NetworkAdapters
 	using ManagedVariant;
 
 	#region Enumerations
+
+	/// <summary>
+	/// Reason codes of the Native Wi-Fi API (WLAN_REASON_CODE).
+	/// </summary>
+	public enum WlanReasonCode : uint
+	{
+		Success = 0,
+		WLAN_REASON_CODE_SUCCESS = Success,
+		UNKNOWN = 0x10001,
+		UnKnown = UNKNOWN,
+		AP_Not_Available = 0x28001,
+	}
 
 	public enum NetworkAdapterDiscoverStatus
 	{

@@ -1,7 +1,6 @@
 using _calnoTo.Images;
 using _calnoTo.CommonImageSource;
 using _calnoTo.ByteArrayBaseClass;
-using _calnoTo.TestingData;
 using ManagedVariant;
 
 namespace _calnoTo.Clip

@@ -1,7 +1,6 @@
 using System;
 using _calnoTo.Images;
 using _calnoTo.ByteArrayBaseClass;
-using _calnoTo.TestingData;
 using ManagedVariant;
 
 namespace _calnoTo.Clip
@@ -19,13 +18,13 @@ namespace _calnoTo.Clip
         {
             // Request and reply share the command id, so the id alone tells the receiver the
             // command and not the direction.
-            m_ByteArrayId = (int) ClipCommands.CMN_CLIP_CMND_SizeGet;
+            m_ByteArrayId = (int) enumClipCommands.SizeGet;
 
             m_Size = _Size;
         }
         public CMND_CLIP_REPLY_SizeGet (byte[] _Data)
         {
-            m_ByteArrayId = (int)ClipCommands.CMN_CLIP_CMND_SizeGet;
+            m_ByteArrayId = (int)enumClipCommands.SizeGet;
 
             m_FromByteArray (_Data);
         }

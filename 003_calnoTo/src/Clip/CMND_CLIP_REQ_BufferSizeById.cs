@@ -2,7 +2,6 @@ using System;
 using _calnoTo.Images;
 using _calnoTo.CommonImageSource;
 using _calnoTo.ByteArrayBaseClass;
-using _calnoTo.TestingData;
 using ManagedVariant;
 
 namespace _calnoTo.Clip

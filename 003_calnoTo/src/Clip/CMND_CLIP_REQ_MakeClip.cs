@@ -1,7 +1,6 @@
 using System;
 using _calnoTo.Images;
 using _calnoTo.ByteArrayBaseClass;
-using _calnoTo.TestingData;
 using ManagedVariant;
 
 namespace _calnoTo.Clip
@@ -30,7 +29,7 @@ namespace _calnoTo.Clip
         {
             // The id is fixed here and written as field 0, so the receiver can check the message
             // type before reading the rest.
-            m_ByteArrayId = (int) ClipCommands.CMN_CLIP_CMND_MakeClip;
+            m_ByteArrayId = (int) enumClipCommands.MakeClip;
 
             m_BeginTime = _BeginTime;
             m_EndTime = _EndTime;
@@ -41,7 +40,7 @@ namespace _calnoTo.Clip
         /// <param name="_Data"></param>
         public CMND_CLIP_REQ_MakeClip(byte[] _Data)
         {
-            m_ByteArrayId = (int)ClipCommands.CMN_CLIP_CMND_MakeClip;
+            m_ByteArrayId = (int)enumClipCommands.MakeClip;
 
             // Sets the id before parsing, because m_FromByteArray compares the incoming field 0
             // against it.

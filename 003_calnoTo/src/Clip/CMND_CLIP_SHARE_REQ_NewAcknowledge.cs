@@ -1,7 +1,6 @@
 using System;
 using _calnoTo.Images;
 using _calnoTo.ByteArrayBaseClass;
-using _calnoTo.TestingData;
 using ManagedVariant;
 
 namespace _calnoTo.Clip
@@ -24,7 +23,7 @@ namespace _calnoTo.Clip
 
         public CMND_CLIP_SHARE_REQ_NewAcknowledge (Guid _ShareId, String _UserName, Guid _ClipId)
         {
-            m_ByteArrayId = (int) ClipCommands.CMN_CLIP_CMND_ShareAcknowledgeNotification;
+            m_ByteArrayId = (int) enumClipCommands.NewAcknowledgeShare;
 
             m_ShareId = _ShareId;
             // The constructor does not check for null here; a null user name is stored as given.
@@ -33,7 +32,7 @@ namespace _calnoTo.Clip
         }
         public CMND_CLIP_SHARE_REQ_NewAcknowledge (byte[] _Data)
         {
-            m_ByteArrayId = (int)ClipCommands.CMN_CLIP_CMND_ShareAcknowledgeNotification;
+            m_ByteArrayId = (int)enumClipCommands.NewAcknowledgeShare;
 
             m_FromByteArray (_Data);
         }

@@ -100,7 +100,7 @@ namespace _calnoTo.ClipArchive
 									_ClipInfo.MaxWidth,
 									_ClipInfo.MaxHeight,
 									_ClipInfo.MaxImageSize,
-									(uint)_ClipInfo.Size,
+									_ClipInfo.Size,
 									_ClipInfo.GroupId.ToString(),
 									_ClipInfo.GroupComment,
 									_ClipInfo.FolderId.ToString(),
@@ -128,7 +128,7 @@ namespace _calnoTo.ClipArchive
 			ci.MaxWidth = (int)m_vClipInfo.GetField(9, _Index);
 			ci.MaxHeight = (int)m_vClipInfo.GetField(10, _Index);
 			ci.MaxImageSize = (uint)m_vClipInfo.GetField(11, _Index);
-			ci.Size = (uint)m_vClipInfo.GetField(12, _Index);
+			ci.Size = (long)m_vClipInfo.GetField(12, _Index);
 			ci.GroupId = new Guid((string)m_vClipInfo.GetField(13, _Index));
 			ci.GroupComment = (string)m_vClipInfo.GetField(14, _Index);
 			ci.FolderId = new Guid((string)m_vClipInfo.GetField(15, _Index));
@@ -177,7 +177,7 @@ namespace _calnoTo.ClipArchive
 			if (iObjectId == m_ByteArrayId)
 			{
 				m_MoreClips = (int)v.GetField(1);
-				m_vClipInfo = v.GetField(2);
+				m_vClipInfo = (Variant)v.GetField(2);
 				return;
 			}
 			else

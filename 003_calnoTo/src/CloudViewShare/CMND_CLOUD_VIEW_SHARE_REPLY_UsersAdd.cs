@@ -1,7 +1,6 @@
 using System;
 using _calnoTo.ByteArrayBaseClass;
 using ManagedVariant;
-using Utilities;
 
 namespace _calnoTo.CloudViewShare
 {

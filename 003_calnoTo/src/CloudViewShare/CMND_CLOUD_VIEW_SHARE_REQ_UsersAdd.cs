@@ -1,7 +1,6 @@
 using System;
 using _calnoTo.ByteArrayBaseClass;
 using ManagedVariant;
-using Utilities;
 using System.Net.NetworkInformation;
 
 namespace _calnoTo.CloudViewShare

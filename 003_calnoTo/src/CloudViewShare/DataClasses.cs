@@ -60,12 +60,12 @@ namespace _calnoTo.CloudViewShare
 
 		public CMND_CLOUD_VIEW_SHARE_REPLY_Name(string _Name)
 		{
-			m_ByteArrayId = (int)enumCmndCloudViewShareReply.Name;
+			m_ByteArrayId = (int)enumCloudViewShareCommands.Name;
 			m_Name = _Name;
 		}
 		public CMND_CLOUD_VIEW_SHARE_REPLY_Name(byte[] _Data)
 		{
-			m_ByteArrayId = (int)enumCmndCloudViewShareReply.Name;
+			m_ByteArrayId = (int)enumCloudViewShareCommands.Name;
 			m_FromByteArray(_Data);
 		}
 
@@ -114,12 +114,12 @@ namespace _calnoTo.CloudViewShare
 
 		public CMND_CLOUD_VIEW_SHARE_REPLY_ClipArchiveId(System.Guid _Id)
 		{
-			m_ByteArrayId = (int)enumCmndCloudViewShareReply.Id;
+			m_ByteArrayId = (int)enumCloudViewShareCommands.ClipArchiveId;
 			m_Id = _Id;
 		}
 		public CMND_CLOUD_VIEW_SHARE_REPLY_ClipArchiveId(byte[] _Data)
 		{
-			m_ByteArrayId = (int)enumCmndCloudViewShareReply.Id;
+			m_ByteArrayId = (int)enumCloudViewShareCommands.ClipArchiveId;
 			m_FromByteArray(_Data);
 		}
 
@@ -169,12 +169,12 @@ namespace _calnoTo.CloudViewShare
 
 		public CMND_CLOUD_VIEW_SHARE_REPLY_UsersGet()
 		{
-			m_ByteArrayId = (int)enumCmndCloudViewShareReply.UsersGet;
+			m_ByteArrayId = (int)enumCloudViewShareCommands.ShareUsers;
 			m_vUsers = new Variant();
 		}
 		public CMND_CLOUD_VIEW_SHARE_REPLY_UsersGet(byte[] _Data)
 		{
-			m_ByteArrayId = (int)enumCmndCloudViewShareReply.UsersGet;
+			m_ByteArrayId = (int)enumCloudViewShareCommands.ShareUsers;
 			m_vUsers = new Variant();
 			m_FromByteArray(_Data);
 		}
@@ -247,12 +247,12 @@ namespace _calnoTo.CloudViewShare
 
 		public CMND_CLOUD_VIEW_SHARE_REQ_UserAccept(string _UserName)
 		{
-			m_ByteArrayId = (int)enumCmndCloudViewShareReq.UserAccept;
+			m_ByteArrayId = (int)enumCloudViewShareCommands.UserAccept;
 			m_UserName = _UserName;
 		}
 		public CMND_CLOUD_VIEW_SHARE_REQ_UserAccept(byte[] _Data)
 		{
-			m_ByteArrayId = (int)enumCmndCloudViewShareReq.UserAccept;
+			m_ByteArrayId = (int)enumCloudViewShareCommands.UserAccept;
 			m_FromByteArray(_Data);
 		}
 
@@ -297,12 +297,12 @@ namespace _calnoTo.CloudViewShare
 
 		public CMND_CLOUD_VIEW_SHARE_REQ_UserDecline(string _UserName)
 		{
-			m_ByteArrayId = (int)enumCmndCloudViewShareReq.UserDecline;
+			m_ByteArrayId = (int)enumCloudViewShareCommands.UserDecline;
 			m_UserName = _UserName;
 		}
 		public CMND_CLOUD_VIEW_SHARE_REQ_UserDecline(byte[] _Data)
 		{
-			m_ByteArrayId = (int)enumCmndCloudViewShareReq.UserDecline;
+			m_ByteArrayId = (int)enumCloudViewShareCommands.UserDecline;
 			m_FromByteArray(_Data);
 		}
 
@@ -347,12 +347,12 @@ namespace _calnoTo.CloudViewShare
 
 		public CMND_CLOUD_VIEW_SHARE_REQ_UserUnsubscribe(string _UserName)
 		{
-			m_ByteArrayId = (int)enumCmndCloudViewShareReq.UserUnsubscribed;
+			m_ByteArrayId = (int)enumCloudViewShareCommands.UserUnsubscribe;
 			m_UserName = _UserName;
 		}
 		public CMND_CLOUD_VIEW_SHARE_REQ_UserUnsubscribe(byte[] _Data)
 		{
-			m_ByteArrayId = (int)enumCmndCloudViewShareReq.UserUnsubscribed;
+			m_ByteArrayId = (int)enumCloudViewShareCommands.UserUnsubscribe;
 			m_FromByteArray(_Data);
 		}
 

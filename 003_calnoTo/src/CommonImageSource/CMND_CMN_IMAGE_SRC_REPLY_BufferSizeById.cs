@@ -1,7 +1,6 @@
 using System;
 using _calnoTo.Images;
 using _calnoTo.ByteArrayBaseClass;
-using _calnoTo.TestingData;
 using ManagedVariant;
 
 namespace _calnoTo.CommonImageSource
@@ -21,14 +20,14 @@ namespace _calnoTo.CommonImageSource
         {
             // Same command id as the request; a request parsed with this class would fail its
             // unsigned casts, because the request sends Int64 values.
-            m_ByteArrayId = (int)CommonImageSourceCommands.CMN_IMAGE_SRC_CMND_GetBufferSizeById;
+            m_ByteArrayId = (int)enumCommonImageSourceCommands.BufferSizeByIdGet;
 
             m_TotalDataSize = _TotalDataSize;
             m_TotalImageCnt = _TotalImageCnt;
         }
         public CMND_CMN_IMAGE_SRC_REPLY_BufferSizeById (byte[] _Data)
 		{
-			m_ByteArrayId = (int) CommonImageSourceCommands.CMN_IMAGE_SRC_CMND_GetBufferSizeById;
+			m_ByteArrayId = (int) enumCommonImageSourceCommands.BufferSizeByIdGet;
 
             m_FromByteArray (_Data);
 		}

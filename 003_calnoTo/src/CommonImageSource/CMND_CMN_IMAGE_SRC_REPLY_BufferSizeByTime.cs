@@ -1,7 +1,6 @@
 using System;
 using _calnoTo.Images;
 using _calnoTo.ByteArrayBaseClass;
-using _calnoTo.TestingData;
 using ManagedVariant;
 
 namespace _calnoTo.CommonImageSource
@@ -19,14 +18,14 @@ namespace _calnoTo.CommonImageSource
         public CMND_CMN_IMAGE_SRC_REPLY_BufferSizeByTime (UInt64 _TotalDataSize, UInt32 _TotalImageCnt)
         {
             // Same command id as the by-time request.
-            m_ByteArrayId = (int)CommonImageSourceCommands.CMN_IMAGE_SRC_CMND_GetBufferSizeByTime;
+            m_ByteArrayId = (int)enumCommonImageSourceCommands.BufferSizeByTimeGet;
 
             m_TotalDataSize = _TotalDataSize;
             m_TotalImageCnt = _TotalImageCnt;
         }
         public CMND_CMN_IMAGE_SRC_REPLY_BufferSizeByTime (byte[] _Data)
 		{
-			m_ByteArrayId = (int) CommonImageSourceCommands.CMN_IMAGE_SRC_CMND_GetBufferSizeByTime;
+			m_ByteArrayId = (int) enumCommonImageSourceCommands.BufferSizeByTimeGet;
 
             m_FromByteArray (_Data);
 		}

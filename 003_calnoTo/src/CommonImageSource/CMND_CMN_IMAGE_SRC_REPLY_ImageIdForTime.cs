@@ -1,7 +1,6 @@
 using System;
 using _calnoTo.Images;
 using _calnoTo.ByteArrayBaseClass;
-using _calnoTo.TestingData;
 using ManagedVariant;
 
 namespace _calnoTo.CommonImageSource
@@ -17,13 +16,13 @@ namespace _calnoTo.CommonImageSource
 
         public CMND_CMN_IMAGE_SRC_REPLY_ImageIdForTime(Int64 _ImageId)
         {
-            m_ByteArrayId = (int)CommonImageSourceCommands.CMN_IMAGE_SRC_CMND_GetImageIdByTime;
+            m_ByteArrayId = (int)enumCommonImageSourceCommands.ImageIdForTimeGet;
 
             m_ImageId = _ImageId;
         }
         public CMND_CMN_IMAGE_SRC_REPLY_ImageIdForTime(byte[] _Data)
         {
-            m_ByteArrayId = (int)CommonImageSourceCommands.CMN_IMAGE_SRC_CMND_GetImageIdByTime;
+            m_ByteArrayId = (int)enumCommonImageSourceCommands.ImageIdForTimeGet;
 
             m_FromByteArray(_Data);
         }

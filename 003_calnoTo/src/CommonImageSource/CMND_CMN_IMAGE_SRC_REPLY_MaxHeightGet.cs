@@ -1,7 +1,6 @@
 using System;
 using _calnoTo.Images;
 using _calnoTo.ByteArrayBaseClass;
-using _calnoTo.TestingData;
 using ManagedVariant;
 
 namespace _calnoTo.CommonImageSource
@@ -17,13 +16,13 @@ namespace _calnoTo.CommonImageSource
 
         public CMND_CMN_IMAGE_SRC_REPLY_MaxHeightGet (Int32 _MaxImageHeight)
         {
-            m_ByteArrayId = (int)CommonImageSourceCommands.CMN_IMAGE_SRC_CMND_MaxHeightGet;
+            m_ByteArrayId = (int)enumCommonImageSourceCommands.MaxHeightGet;
 
             m_MaxImageHeight = _MaxImageHeight;
         }
         public CMND_CMN_IMAGE_SRC_REPLY_MaxHeightGet (byte[] _Data)
 		{
-			m_ByteArrayId = (int) CommonImageSourceCommands.CMN_IMAGE_SRC_CMND_MaxHeightGet;
+			m_ByteArrayId = (int) enumCommonImageSourceCommands.MaxHeightGet;
 
             m_FromByteArray (_Data);
 		}

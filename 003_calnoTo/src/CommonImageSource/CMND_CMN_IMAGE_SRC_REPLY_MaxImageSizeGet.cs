@@ -1,7 +1,6 @@
 using System;
 using _calnoTo.Images;
 using _calnoTo.ByteArrayBaseClass;
-using _calnoTo.TestingData;
 using ManagedVariant;
 
 namespace _calnoTo.CommonImageSource
@@ -21,13 +20,13 @@ namespace _calnoTo.CommonImageSource
 
         public CMND_CMN_IMAGE_SRC_REPLY_MaxImageSizeGet (uint _MaxImageSize)
         {
-            m_ByteArrayId = (int)CommonImageSourceCommands.CMN_IMAGE_SRC_CMND_MaxImageSizeGet;
+            m_ByteArrayId = (int)enumCommonImageSourceCommands.MaxImageSizeGet;
 
             m_MaxImageSize = _MaxImageSize;
         }
         public CMND_CMN_IMAGE_SRC_REPLY_MaxImageSizeGet (byte[] _Data)
 		{
-			m_ByteArrayId = (int) CommonImageSourceCommands.CMN_IMAGE_SRC_CMND_MaxImageSizeGet;
+			m_ByteArrayId = (int) enumCommonImageSourceCommands.MaxImageSizeGet;
 
             m_FromByteArray (_Data);
 		}

@@ -1,7 +1,6 @@
 using System;
 using _calnoTo.Images;
 using _calnoTo.ByteArrayBaseClass;
-using _calnoTo.TestingData;
 using ManagedVariant;
 
 namespace _calnoTo.CommonImageSource
@@ -17,13 +16,13 @@ namespace _calnoTo.CommonImageSource
 
         public CMND_CMN_IMAGE_SRC_REPLY_MaxWidthGet (Int32 _MaxImageWidth)
         {
-            m_ByteArrayId = (int)CommonImageSourceCommands.CMN_IMAGE_SRC_CMND_MaxWidthGet;
+            m_ByteArrayId = (int)enumCommonImageSourceCommands.MaxWidthGet;
 
             m_MaxImageWidth = _MaxImageWidth;
         }
         public CMND_CMN_IMAGE_SRC_REPLY_MaxWidthGet (byte[] _Data)
 		{
-			m_ByteArrayId = (int) CommonImageSourceCommands.CMN_IMAGE_SRC_CMND_MaxWidthGet;
+			m_ByteArrayId = (int) enumCommonImageSourceCommands.MaxWidthGet;
 
             m_FromByteArray (_Data);
 		}

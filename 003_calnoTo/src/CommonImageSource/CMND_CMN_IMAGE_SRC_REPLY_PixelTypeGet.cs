@@ -1,7 +1,6 @@
 using System;
 using _calnoTo.Images;
 using _calnoTo.ByteArrayBaseClass;
-using _calnoTo.TestingData;
 using ManagedVariant;
 
 namespace _calnoTo.CommonImageSource
@@ -17,13 +16,13 @@ namespace _calnoTo.CommonImageSource
 
         public CMND_CMN_IMAGE_SRC_REPLY_PixelTypeGet(enumPixelFormat _PixelFormat)
         {
-            m_ByteArrayId = (int)CommonImageSourceCommands.CMN_IMAGE_SRC_CMND_PixelFormatGet;
+            m_ByteArrayId = (int)enumCommonImageSourceCommands.PixelTypeGet;
 
             m_PixelFormat = _PixelFormat;
         }
         public CMND_CMN_IMAGE_SRC_REPLY_PixelTypeGet (byte[] _Data)
 		{
-			m_ByteArrayId = (int) CommonImageSourceCommands.CMN_IMAGE_SRC_CMND_PixelFormatGet;
+			m_ByteArrayId = (int) enumCommonImageSourceCommands.PixelTypeGet;
 
             m_FromByteArray (_Data);
 		}

@@ -1,7 +1,6 @@
 using System;
 using _calnoTo.Images;
 using _calnoTo.ByteArrayBaseClass;
-using _calnoTo.TestingData;
 using ManagedVariant;
 
 namespace _calnoTo.CommonImageSource
@@ -21,14 +20,14 @@ namespace _calnoTo.CommonImageSource
         {
             // The reply class uses the same GetBufferSizeById id, so only the field layout tells
             // request and reply apart.
-            m_ByteArrayId = (int)CommonImageSourceCommands.CMN_IMAGE_SRC_CMND_GetBufferSizeById;
+            m_ByteArrayId = (int)enumCommonImageSourceCommands.BufferSizeByIdGet;
 
             m_BeginImageId = _BeginImageId;
             m_EndImageId = _EndImageId;
         }
         public CMND_CMN_IMAGE_SRC_REQ_BufferSizeById (byte[] _Data)
 		{
-			m_ByteArrayId = (int) CommonImageSourceCommands.CMN_IMAGE_SRC_CMND_GetBufferSizeById;
+			m_ByteArrayId = (int) enumCommonImageSourceCommands.BufferSizeByIdGet;
 
             m_FromByteArray (_Data);
 		}

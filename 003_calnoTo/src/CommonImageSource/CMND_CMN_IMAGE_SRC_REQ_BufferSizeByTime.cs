@@ -1,7 +1,6 @@
 using System;
 using _calnoTo.Images;
 using _calnoTo.ByteArrayBaseClass;
-using _calnoTo.TestingData;
 using ManagedVariant;
 
 namespace _calnoTo.CommonImageSource
@@ -19,14 +18,14 @@ namespace _calnoTo.CommonImageSource
         public CMND_CMN_IMAGE_SRC_REQ_BufferSizeByTime (Int64 _BeginImageTime, Int64 _EndImageTime)
         {
             // The id is shared with the by-time reply class.
-            m_ByteArrayId = (int)CommonImageSourceCommands.CMN_IMAGE_SRC_CMND_GetBufferSizeByTime;
+            m_ByteArrayId = (int)enumCommonImageSourceCommands.BufferSizeByTimeGet;
 
             m_BeginImageTime = _BeginImageTime;
             m_EndImageTime = _EndImageTime;
         }
         public CMND_CMN_IMAGE_SRC_REQ_BufferSizeByTime (byte[] _Data)
 		{
-			m_ByteArrayId = (int) CommonImageSourceCommands.CMN_IMAGE_SRC_CMND_GetBufferSizeByTime;
+			m_ByteArrayId = (int) enumCommonImageSourceCommands.BufferSizeByTimeGet;
 
             m_FromByteArray (_Data);
 		}

@@ -1,7 +1,6 @@
 using System;
 using _calnoTo.Images;
 using _calnoTo.ByteArrayBaseClass;
-using _calnoTo.TestingData;
 using ManagedVariant;
 
 namespace _calnoTo.CommonImageSource
@@ -20,14 +19,14 @@ namespace _calnoTo.CommonImageSource
         public CMND_CMN_IMAGE_SRC_REQ_ImageIdForTime (Int64 _Time, Int64 _PrevImageId)
         {
             // Shares the GetImageIdByTime id with the reply class.
-            m_ByteArrayId = (int)CommonImageSourceCommands.CMN_IMAGE_SRC_CMND_GetImageIdByTime;
+            m_ByteArrayId = (int)enumCommonImageSourceCommands.ImageIdForTimeGet;
 
             m_Time = _Time;
             m_PrevImageId = _PrevImageId;
         }
         public CMND_CMN_IMAGE_SRC_REQ_ImageIdForTime (byte[] _Data)
 		{
-			m_ByteArrayId = (int) CommonImageSourceCommands.CMN_IMAGE_SRC_CMND_GetImageIdByTime;
+			m_ByteArrayId = (int) enumCommonImageSourceCommands.ImageIdForTimeGet;
 
             m_FromByteArray (_Data);
 		}

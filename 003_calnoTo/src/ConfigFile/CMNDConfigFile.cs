@@ -22,7 +22,7 @@ namespace _calnoTo.ConfigFile
 		{
 			// m_ByteArrayId is sent as field 0 and marks the message type. The byte-array
 			// constructor checks it before reading any other field.
-			m_ByteArrayId	= (int)enumConfigFileCmnd.OPEN;
+			m_ByteArrayId	= (int)enumConfigFileCommands.Open;
 			m_FullFileName	= _FullFileName;
 		}
 
@@ -30,7 +30,7 @@ namespace _calnoTo.ConfigFile
 		// Set Command data from byte array
 		public CMND_CONFIG_FILE_REQ_Open( byte[] _Data )
 		{
-			m_ByteArrayId	= (int)enumConfigFileCmnd.OPEN;
+			m_ByteArrayId	= (int)enumConfigFileCommands.Open;
 			// The id must be set before m_FromByteArray runs, because that method compares the
 			// received field 0 against it.
 			m_FromByteArray( _Data );
@@ -94,7 +94,7 @@ namespace _calnoTo.ConfigFile
 		{
 			// The reply uses the same OPEN id as the request. The id alone cannot tell a request
 			// from a reply, so the receiver must already know which one to expect.
-			m_ByteArrayId	= (int)enumConfigFileCmnd.OPEN;
+			m_ByteArrayId	= (int)enumConfigFileCommands.Open;
 			m_Key			= _Key;
 		}
 
@@ -102,7 +102,7 @@ namespace _calnoTo.ConfigFile
 		// Set Command data from byte array
 		public CMND_CONFIG_FILE_REPLY_Open( byte[] _Data )
 		{
-			m_ByteArrayId	= (int)enumConfigFileCmnd.OPEN;
+			m_ByteArrayId	= (int)enumConfigFileCommands.Open;
 			m_FromByteArray( _Data );
 		}
 
@@ -166,7 +166,7 @@ namespace _calnoTo.ConfigFile
 		public CMND_CONFIG_FILE_REQ_Close( System.Guid _Key )
 		{
 			// CLOSE carries only the key that came back in the Open reply.
-			m_ByteArrayId	= (int)enumConfigFileCmnd.CLOSE;
+			m_ByteArrayId	= (int)enumConfigFileCommands.Close;
 			m_Key			= _Key;
 		}
 
@@ -174,7 +174,7 @@ namespace _calnoTo.ConfigFile
 		// Set Command data from byte array
 		public CMND_CONFIG_FILE_REQ_Close( byte[] _Data )
 		{
-			m_ByteArrayId	= (int)enumConfigFileCmnd.CLOSE;
+			m_ByteArrayId	= (int)enumConfigFileCommands.Close;
 			m_FromByteArray( _Data );
 		}
 
@@ -233,13 +233,13 @@ namespace _calnoTo.ConfigFile
 		/// FLUSH is the default only until a constructor sets it. Both constructors always assign
 		/// it.
 		/// </summary>
-		private enumConfigFileSaveFlush		m_Flush		= enumConfigFileSaveFlush.FLUSH;
+		private enumConfigFileSaveFlush		m_Flush		= enumConfigFileSaveFlush.Yes;
 
 		// Constructor ===========================
 		// Set Command data
 		public CMND_CONFIG_FILE_REQ_Save( System.Guid _Key , enumConfigFileSaveFlush _Flush )
 		{
-			m_ByteArrayId	= (int)enumConfigFileCmnd.SAVE;
+			m_ByteArrayId	= (int)enumConfigFileCommands.Save;
 			m_Key			= _Key;
 			m_Flush			= _Flush;
 		}
@@ -248,7 +248,7 @@ namespace _calnoTo.ConfigFile
 		// Set Command data from byte array
 		public CMND_CONFIG_FILE_REQ_Save( byte[] _Data )
 		{
-			m_ByteArrayId	= (int)enumConfigFileCmnd.SAVE;
+			m_ByteArrayId	= (int)enumConfigFileCommands.Save;
 			m_FromByteArray( _Data );
 		}
 
@@ -321,7 +321,7 @@ namespace _calnoTo.ConfigFile
 		// Set Command data
 		public CMND_CONFIG_FILE_REQ_ValueSet( System.Guid _Key , string _XmlPath , string _XmlTag , Variant _vValue )
 		{
-			m_ByteArrayId	= (int)enumConfigFileCmnd.VALUE_SET;
+			m_ByteArrayId	= (int)enumConfigFileCommands.ValueSet;
 			m_Key			= _Key;
 			m_XmlPath		= _XmlPath;
 			m_XmlTag		= _XmlTag;
@@ -332,7 +332,7 @@ namespace _calnoTo.ConfigFile
 		// Set Command data from byte array
 		public CMND_CONFIG_FILE_REQ_ValueSet( byte[] _Data )
 		{
-			m_ByteArrayId	= (int)enumConfigFileCmnd.VALUE_SET;
+			m_ByteArrayId	= (int)enumConfigFileCommands.ValueSet;
 			m_FromByteArray( _Data );
 		}
 
@@ -407,7 +407,7 @@ namespace _calnoTo.ConfigFile
 		// Set Command data
 		public CMND_CONFIG_FILE_REQ_ValueGet( System.Guid _Key , string _XmlPath , string _XmlTag )
 		{
-			m_ByteArrayId	= (int)enumConfigFileCmnd.VALUE_GET;
+			m_ByteArrayId	= (int)enumConfigFileCommands.ValueGet;
 			m_Key			= _Key;
 			m_XmlPath		= _XmlPath;
 			m_XmlTag		= _XmlTag;
@@ -417,7 +417,7 @@ namespace _calnoTo.ConfigFile
 		// Set Command data from byte array
 		public CMND_CONFIG_FILE_REQ_ValueGet( byte[] _Data )
 		{
-			m_ByteArrayId	= (int)enumConfigFileCmnd.VALUE_GET;
+			m_ByteArrayId	= (int)enumConfigFileCommands.ValueGet;
 			m_FromByteArray( _Data );
 		}
 
@@ -485,7 +485,7 @@ namespace _calnoTo.ConfigFile
 		{
 			// The reply holds only the value, with no key or path. The caller must match it to the
 			// request it just sent.
-			m_ByteArrayId	= (int)enumConfigFileCmnd.VALUE_GET;
+			m_ByteArrayId	= (int)enumConfigFileCommands.ValueGet;
 			m_vValue		= _vValue;
 		}
 
@@ -493,7 +493,7 @@ namespace _calnoTo.ConfigFile
 		// Set Command data from byte array
 		public CMND_CONFIG_FILE_REPLY_ValueGet( byte[] _Data )
 		{
-			m_ByteArrayId	= (int)enumConfigFileCmnd.VALUE_GET;
+			m_ByteArrayId	= (int)enumConfigFileCommands.ValueGet;
 			m_FromByteArray( _Data );
 		}
 
@@ -564,7 +564,7 @@ namespace _calnoTo.ConfigFile
 			// ValueGetEx reuses the VALUE_GET id. Its bytes pass the id check of
 			// CMND_CONFIG_FILE_REQ_ValueGet too, and the two differ only in having five fields
 			// instead of four.
-			m_ByteArrayId	= (int)enumConfigFileCmnd.VALUE_GET;
+			m_ByteArrayId	= (int)enumConfigFileCommands.ValueGet;
 			m_Key			= _Key;
 			m_XmlPath		= _XmlPath;
 			m_XmlTag		= _XmlTag;
@@ -575,7 +575,7 @@ namespace _calnoTo.ConfigFile
 		// Set Command data from byte array
 		public CMND_CONFIG_FILE_REQ_ValueGetEx( byte[] _Data )
 		{
-			m_ByteArrayId	= (int)enumConfigFileCmnd.VALUE_GET;
+			m_ByteArrayId	= (int)enumConfigFileCommands.ValueGet;
 			m_FromByteArray( _Data );
 		}
 
@@ -646,7 +646,7 @@ namespace _calnoTo.ConfigFile
 		{
 			// Uses the same VALUE_GET id and the same two-field layout as
 			// CMND_CONFIG_FILE_REPLY_ValueGet, so the two replies produce identical bytes.
-			m_ByteArrayId	= (int)enumConfigFileCmnd.VALUE_GET;
+			m_ByteArrayId	= (int)enumConfigFileCommands.ValueGet;
 			m_vValue		= _vValue;
 		}
 
@@ -654,7 +654,7 @@ namespace _calnoTo.ConfigFile
 		// Set Command data from byte array
 		public CMND_CONFIG_FILE_REPLY_ValueGetEx( byte[] _Data )
 		{
-			m_ByteArrayId	= (int)enumConfigFileCmnd.VALUE_GET;
+			m_ByteArrayId	= (int)enumConfigFileCommands.ValueGet;
 			m_FromByteArray( _Data );
 		}
 
@@ -712,7 +712,7 @@ namespace _calnoTo.ConfigFile
 		// Set Command data
 		public CMND_CONFIG_FILE_REQ_NodeChildCount( System.Guid _Key , string _XmlPath )
 		{
-			m_ByteArrayId	= (int)enumConfigFileCmnd.NODE_CHILD_COUNT;
+			m_ByteArrayId	= (int)enumConfigFileCommands.NodeChildCount;
 			// The path names the node whose direct children are counted. Its form is passed
 			// through as given.
 			m_Key			= _Key;
@@ -723,7 +723,7 @@ namespace _calnoTo.ConfigFile
 		// Set Command data from byte array
 		public CMND_CONFIG_FILE_REQ_NodeChildCount( byte[] _Data )
 		{
-			m_ByteArrayId	= (int)enumConfigFileCmnd.NODE_CHILD_COUNT;
+			m_ByteArrayId	= (int)enumConfigFileCommands.NodeChildCount;
 			m_FromByteArray( _Data );
 		}
 
@@ -784,7 +784,7 @@ namespace _calnoTo.ConfigFile
 		// Set Command data
 		public CMND_CONFIG_FILE_REPLY_NodeChildCount( int _Count )
 		{
-			m_ByteArrayId	= (int)enumConfigFileCmnd.NODE_CHILD_COUNT;
+			m_ByteArrayId	= (int)enumConfigFileCommands.NodeChildCount;
 			// The count goes over as a signed int with no range check, so a negative value is
 			// carried as sent.
 			m_Count			= _Count;
@@ -794,7 +794,7 @@ namespace _calnoTo.ConfigFile
 		// Set Command data from byte array
 		public CMND_CONFIG_FILE_REPLY_NodeChildCount( byte[] _Data )
 		{
-			m_ByteArrayId	= (int)enumConfigFileCmnd.NODE_CHILD_COUNT;
+			m_ByteArrayId	= (int)enumConfigFileCommands.NodeChildCount;
 			m_FromByteArray( _Data );
 		}
 
@@ -862,7 +862,7 @@ namespace _calnoTo.ConfigFile
 		// Set Command data
 		public CMND_CONFIG_FILE_REQ_EnumNodes( System.Guid _Key , string _XmlPath , int _Index )
 		{
-			m_ByteArrayId	= (int)enumConfigFileCmnd.ENUM_NODES;
+			m_ByteArrayId	= (int)enumConfigFileCommands.EnumNodes;
 			m_Key			= _Key;
 			m_XmlPath		= _XmlPath;
 			m_Index			= _Index;
@@ -872,7 +872,7 @@ namespace _calnoTo.ConfigFile
 		// Set Command data from byte array
 		public CMND_CONFIG_FILE_REQ_EnumNodes( byte[] _Data )
 		{
-			m_ByteArrayId	= (int)enumConfigFileCmnd.ENUM_NODES;
+			m_ByteArrayId	= (int)enumConfigFileCommands.EnumNodes;
 			m_FromByteArray( _Data );
 		}
 
@@ -946,7 +946,7 @@ namespace _calnoTo.ConfigFile
 		// Set Command data
 		public CMND_CONFIG_FILE_REPLY_EnumNodes( string _XmlTag , int _NodeType , int _DataType , string _Value )
 		{
-			m_ByteArrayId	= (int)enumConfigFileCmnd.ENUM_NODES;
+			m_ByteArrayId	= (int)enumConfigFileCommands.EnumNodes;
 			m_XmlTag		= _XmlTag;
 			m_NodeType		= _NodeType;
 			m_DataType		= _DataType;
@@ -957,7 +957,7 @@ namespace _calnoTo.ConfigFile
 		// Set Command data from byte array
 		public CMND_CONFIG_FILE_REPLY_EnumNodes( byte[] _Data )
 		{
-			m_ByteArrayId	= (int)enumConfigFileCmnd.ENUM_NODES;
+			m_ByteArrayId	= (int)enumConfigFileCommands.EnumNodes;
 			m_FromByteArray( _Data );
 		}
 

@@ -13,13 +13,13 @@ namespace _calnoTo.ConfigFile
 		private string m_XmlPath;
 		public CMND_CONFIG_FILE_REQ_DeleteSubTree(System.Guid _Key, string _XmlPath)
 		{
-			m_ByteArrayId = (int)enumCmndConfigFileReq.DeleteSubTree;
+			m_ByteArrayId = (int)enumConfigFileCommands.DeleteSubTree;
 			m_Key = _Key;
 			m_XmlPath = _XmlPath;
 		}
 		public CMND_CONFIG_FILE_REQ_DeleteSubTree(byte[] _Data)
 		{
-			m_ByteArrayId = (int)enumCmndConfigFileReq.DeleteSubTree;
+			m_ByteArrayId = (int)enumConfigFileCommands.DeleteSubTree;
 			m_FromByteArray(_Data);
 		}
 

@@ -17,12 +17,12 @@ namespace _calnoTo.Engine
 
         public CMND_ENGINE_REPLY_LicenseExpirationGet(DateTime _Datetime)
         {
-            m_ByteArrayId = (int)enumEngineCommandId.LICENSE_EXPIRATION_GET;
+            m_ByteArrayId = (int)enumEngineCommands.LicenseExpirationGet;
             m_Datetime = _Datetime;
         }
         public CMND_ENGINE_REPLY_LicenseExpirationGet(byte[] _Data)
         {
-            m_ByteArrayId = (int)enumEngineCommandId.LICENSE_EXPIRATION_GET;
+            m_ByteArrayId = (int)enumEngineCommands.LicenseExpirationGet;
             m_FromByteArray(_Data);
         }
         public int CommandId

@@ -14,13 +14,13 @@ namespace _calnoTo.Engine
 
         public CMND_ENGINE_REPLY_LicenseHardwareKeyGet(string _HardwareKey)
         {
-            m_ByteArrayId = (int)enumEngineCommandId.LICENSE_HARDWARE_KEY_GET;
+            m_ByteArrayId = (int)enumEngineCommands.LicenseHardwareKeyGet;
             // No default here; a null key is passed to the field list as it is.
             m_HardwareKey = _HardwareKey;
         }
         public CMND_ENGINE_REPLY_LicenseHardwareKeyGet(byte[] _Data)
         {
-            m_ByteArrayId = (int)enumEngineCommandId.LICENSE_HARDWARE_KEY_GET;
+            m_ByteArrayId = (int)enumEngineCommands.LicenseHardwareKeyGet;
             m_FromByteArray(_Data);
         }
         public int CommandId

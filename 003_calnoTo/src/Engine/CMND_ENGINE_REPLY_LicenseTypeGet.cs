@@ -14,12 +14,12 @@ namespace _calnoTo.Engine
 
         public CMND_ENGINE_REPLY_LicenseTypeGet(enumLicenseType _Type)
         {
-            m_ByteArrayId = (int)enumEngineCommandId.LICENSE_TYPE_GET;
+            m_ByteArrayId = (int)enumEngineCommands.LicenseTypeGet;
             m_Type = _Type;
         }
         public CMND_ENGINE_REPLY_LicenseTypeGet(byte[] _Data)
         {
-            m_ByteArrayId = (int)enumEngineCommandId.LICENSE_TYPE_GET;
+            m_ByteArrayId = (int)enumEngineCommands.LicenseTypeGet;
             m_FromByteArray(_Data);
         }
         public int CommandId

@@ -15,12 +15,12 @@ namespace _calnoTo.Engine
 
         public CMND_ENGINE_REPLY_LicenseValidateActivationKey(enumActivationCodes _ActivationCode)
         {
-            m_ByteArrayId = (int)enumEngineCommandId.LICENSE_ACTIVATION_KEY_VALIDATE_REQ;
+            m_ByteArrayId = (int)enumEngineCommands.LicenseValidateActivationKey;
             m_ActivationCode = _ActivationCode;
         }
         public CMND_ENGINE_REPLY_LicenseValidateActivationKey(byte[] _Data)
         {
-            m_ByteArrayId = (int)enumEngineCommandId.LICENSE_ACTIVATION_KEY_VALIDATE_REQ;
+            m_ByteArrayId = (int)enumEngineCommands.LicenseValidateActivationKey;
             m_FromByteArray(_Data);
         }
         public int CommandId

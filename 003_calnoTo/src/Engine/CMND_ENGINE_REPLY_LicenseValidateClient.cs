@@ -15,12 +15,12 @@ namespace _calnoTo.Engine
 
         public CMND_ENGINE_REPLY_LicenseValidateClient(enumClientValidationCodes _ClientValidationCode)
         {
-            m_ByteArrayId = (int)enumEngineCommandId.LICENSE_CLIENT_VALIDATE_REQ;
+            m_ByteArrayId = (int)enumEngineCommands.LicenseValidateClient;
             m_ClientValidationCode = _ClientValidationCode;
         }
         public CMND_ENGINE_REPLY_LicenseValidateClient(byte[] _Data)
         {
-            m_ByteArrayId = (int)enumEngineCommandId.LICENSE_CLIENT_VALIDATE_REQ;
+            m_ByteArrayId = (int)enumEngineCommands.LicenseValidateClient;
             m_FromByteArray(_Data);
         }
         public int CommandId

@@ -16,7 +16,7 @@ namespace _calnoTo.Engine
 
         public CMND_ENGINE_REPLY_WirelessAccessPointsGet(Guid _NetworkAdapterId)
         {
-            m_ByteArrayId = (int)enumEngineCommandId.WIRELESS_ACCESS_POINTS_GET;
+            m_ByteArrayId = (int)enumEngineCommands.WirelessAccessPointsGet;
             m_NetworkAdapterId = _NetworkAdapterId;
 
             // Only this constructor creates the table; the decoding one leaves it null when no
@@ -25,7 +25,7 @@ namespace _calnoTo.Engine
         }
         public CMND_ENGINE_REPLY_WirelessAccessPointsGet(byte[] _Data)
         {
-            m_ByteArrayId = (int)enumEngineCommandId.WIRELESS_ACCESS_POINTS_GET;
+            m_ByteArrayId = (int)enumEngineCommands.WirelessAccessPointsGet;
             m_FromByteArray(_Data);
         }
         /// <summary>
@@ -130,7 +130,7 @@ namespace _calnoTo.Engine
                 // Only three fields means a table is present; otherwise the table stays null.
                 if (v.GetNumFields() == 3)
                 {
-                    m_vWirelessAccessPointsInfo = v.GetField(2);
+                    m_vWirelessAccessPointsInfo = (Variant)v.GetField(2);
                 }
             }
             else

@@ -15,13 +15,13 @@ namespace _calnoTo.Engine
 
         public CMND_ENGINE_REPLY_WirelessProfilesGet()
         {
-            m_ByteArrayId = (int)enumEngineCommandId.WIRELESS_PROFILES_GET;
+            m_ByteArrayId = (int)enumEngineCommands.WirelessProfilesGet;
 
             m_vWirelessProfiles = new Variant();
         }
         public CMND_ENGINE_REPLY_WirelessProfilesGet(byte[] _Data)
         {
-            m_ByteArrayId = (int)enumEngineCommandId.WIRELESS_PROFILES_GET;
+            m_ByteArrayId = (int)enumEngineCommands.WirelessProfilesGet;
 
             // Unlike the other constructor this leaves the profile table null when the data has no
             // second field, so Count reports zero and Add or Get would fail.
@@ -106,7 +106,7 @@ namespace _calnoTo.Engine
                 // the table null.
                 if (v.GetNumFields() == 2)
                 {
-                    m_vWirelessProfiles = v.GetField(1);
+                    m_vWirelessProfiles = (Variant)v.GetField(1);
                 }
             }
             else

@@ -15,13 +15,13 @@ namespace _calnoTo.Engine
 
         public CMND_ENGINE_REQ_LicenseValidateActivationKey(string _ProductKey, string _ActivationKey)
         {
-            m_ByteArrayId = (int)enumEngineCommandId.LICENSE_ACTIVATION_KEY_VALIDATE_REQ;
+            m_ByteArrayId = (int)enumEngineCommands.LicenseValidateActivationKey;
             m_ProductKey = _ProductKey;
             m_ActivationKey = _ActivationKey;
         }
         public CMND_ENGINE_REQ_LicenseValidateActivationKey(byte[] _Data)
         {
-            m_ByteArrayId = (int)enumEngineCommandId.LICENSE_ACTIVATION_KEY_VALIDATE_REQ;
+            m_ByteArrayId = (int)enumEngineCommands.LicenseValidateActivationKey;
             m_FromByteArray(_Data);
         }
         public int CommandId

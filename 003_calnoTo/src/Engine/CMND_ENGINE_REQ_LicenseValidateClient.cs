@@ -14,12 +14,12 @@ namespace _calnoTo.Engine
 
         public CMND_ENGINE_REQ_LicenseValidateClient(string _ProductKey)
         {
-            m_ByteArrayId = (int)enumEngineCommandId.LICENSE_CLIENT_VALIDATE_REQ;
+            m_ByteArrayId = (int)enumEngineCommands.LicenseValidateClient;
             m_ProductKey = _ProductKey;
         }
         public CMND_ENGINE_REQ_LicenseValidateClient(byte[] _Data)
         {
-            m_ByteArrayId = (int)enumEngineCommandId.LICENSE_CLIENT_VALIDATE_REQ;
+            m_ByteArrayId = (int)enumEngineCommands.LicenseValidateClient;
             m_FromByteArray(_Data);
         }
         public int CommandId

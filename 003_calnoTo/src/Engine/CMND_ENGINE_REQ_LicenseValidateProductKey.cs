@@ -15,12 +15,12 @@ namespace _calnoTo.Engine
 
         public CMND_ENGINE_REQ_LicenseValidateProductKey(string _ProductKey)
         {
-            m_ByteArrayId = (int)enumEngineCommandId.LICENSE_PRODUCT_KEY_VALIDATE_REQ;
+            m_ByteArrayId = (int)enumEngineCommands.LicenseValidateProductKey;
             m_ProductKey = _ProductKey;
         }
         public CMND_ENGINE_REQ_LicenseValidateProductKey(byte[] _Data)
         {
-            m_ByteArrayId = (int)enumEngineCommandId.LICENSE_PRODUCT_KEY_VALIDATE_REQ;
+            m_ByteArrayId = (int)enumEngineCommands.LicenseValidateProductKey;
             m_FromByteArray(_Data);
         }
         public int CommandId

@@ -16,13 +16,13 @@ namespace _calnoTo.Engine
 
         public CMND_ENGINE_REQ_NetworkAdapterIPCmndAdd(Guid _Id, IPCommand _IPCommand)
         {
-            m_ByteArrayId = (int)enumEngineCommandId.NETWORK_ADAPTER_IP_CMND_ADD;
+            m_ByteArrayId = (int)enumEngineCommands.NetworkAdapterIPCmndAdd;
             m_Id = _Id;
             m_IPCommand = _IPCommand;
         }
         public CMND_ENGINE_REQ_NetworkAdapterIPCmndAdd(byte[] _Data)
         {
-            m_ByteArrayId = (int)enumEngineCommandId.NETWORK_ADAPTER_IP_CMND_ADD;
+            m_ByteArrayId = (int)enumEngineCommands.NetworkAdapterIPCmndAdd;
             m_FromByteArray(_Data);
         }
         public int CommandId

@@ -14,12 +14,12 @@ namespace _calnoTo.Engine
 
         public CMND_ENGINE_REQ_NetworkAdapterIPCmndIssue(Guid _Id)
         {
-            m_ByteArrayId = (int)enumEngineCommandId.NETWORK_ADAPTER_IP_CMND_ISSUE;
+            m_ByteArrayId = (int)enumEngineCommands.NetworkAdapterIPCmndIssue;
             m_Id = _Id;
         }
         public CMND_ENGINE_REQ_NetworkAdapterIPCmndIssue(byte[] _Data)
         {
-            m_ByteArrayId = (int)enumEngineCommandId.NETWORK_ADAPTER_IP_CMND_ISSUE;
+            m_ByteArrayId = (int)enumEngineCommands.NetworkAdapterIPCmndIssue;
             m_FromByteArray(_Data);
         }
         public int CommandId

@@ -15,13 +15,13 @@ namespace _calnoTo.Engine
 
         public CMND_ENGINE_REQ_WirelessProfileAdd(Guid _Id, TemporaryWirelessProfileInfo _TemporaryWirelessProfileInfo)
         {
-            m_ByteArrayId = (int)enumEngineCommandId.WIRELESS_PROFILE_ADD;
+            m_ByteArrayId = (int)enumEngineCommands.WirelessProfileAdd;
             m_Id = _Id;
             m_TemporaryWirelessProfileInfo = _TemporaryWirelessProfileInfo;
         }
         public CMND_ENGINE_REQ_WirelessProfileAdd(byte[] _Data)
         {
-            m_ByteArrayId = (int)enumEngineCommandId.WIRELESS_PROFILE_ADD;
+            m_ByteArrayId = (int)enumEngineCommands.WirelessProfileAdd;
             m_FromByteArray(_Data);
         }
         public int CommandId

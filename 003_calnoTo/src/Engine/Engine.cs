@@ -407,7 +407,7 @@ namespace _calnoTo.Engine
         /// This reply carries only the adapter rows, with no message id in front, so a receiver
         /// cannot tell it apart from other messages by a leading id field.
         /// </summary>
-        public byte[] ToByteArray()
+        public override byte[] ToByteArray()
         {
             return m_vNetworkAdapterInfo.ToByteArray();
         }
@@ -416,7 +416,7 @@ namespace _calnoTo.Engine
         /// Replaces the row table with the decoded content; no id check is done, so any byte array
         /// the Variant accepts is taken as adapter rows.
         /// </summary>
-        protected void m_FromByteArray(byte[] _Data)
+        protected override void m_FromByteArray(byte[] _Data)
         {
             m_vNetworkAdapterInfo.FromByteArray(_Data);
         }

@@ -20,7 +20,7 @@ namespace _calnoTo.Engine
         /// </summary>
         public CMND_ENGINE_REPLY_IdGet(Guid _Id)
         {
-            m_ByteArrayId = (int)enumEngineCommnandId.IdGet;
+            m_ByteArrayId = (int)enumEngineCommands.IdGet;
             m_Id = _Id;
         }
 
@@ -30,7 +30,7 @@ namespace _calnoTo.Engine
         /// <param name="_Data"></param>
         public CMND_ENGINE_REPLY_IdGet(byte[] _Data)
         {
-            m_ByteArrayId = (int)enumEngineCommnandId.IdGet;
+            m_ByteArrayId = (int)enumEngineCommands.IdGet;
             m_FromByteArray(_Data);
         }
 
@@ -96,7 +96,7 @@ namespace _calnoTo.Engine
         /// </summary>
         public CMND_ENGINE_REPLY_DisplayNameGet(string _DisplayName)
         {
-            m_ByteArrayId = (int)enumEngineCommnandId.DisplayNameGet;
+            m_ByteArrayId = (int)enumEngineCommands.DisplayNameGet;
             m_DisplayName = _DisplayName;
         }
 
@@ -106,7 +106,7 @@ namespace _calnoTo.Engine
         /// <param name="_Data"></param>
         public CMND_ENGINE_REPLY_DisplayNameGet(byte[] _Data)
         {
-            m_ByteArrayId = (int)enumEngineCommnandId.DisplayNameGet;
+            m_ByteArrayId = (int)enumEngineCommands.DisplayNameGet;
             m_FromByteArray(_Data);
         }
 
@@ -166,7 +166,7 @@ namespace _calnoTo.Engine
         /// </summary>
         public CMND_ENGINE_REPLY_ComputerNameGet(string _ComputerName)
         {
-            m_ByteArrayId = (int)enumEngineCommnandId.ComputerNameGet;
+            m_ByteArrayId = (int)enumEngineCommands.ComputerNameGet;
             m_ComputerName = _ComputerName;
         }
 
@@ -176,7 +176,7 @@ namespace _calnoTo.Engine
         /// <param name="_Data"></param>
         public CMND_ENGINE_REPLY_ComputerNameGet(byte[] _Data)
         {
-            m_ByteArrayId = (int)enumEngineCommnandId.ComputerNameGet;
+            m_ByteArrayId = (int)enumEngineCommands.ComputerNameGet;
             m_FromByteArray(_Data);
         }
 
@@ -234,7 +234,7 @@ namespace _calnoTo.Engine
         /// </summary>
         public CMND_ENGINE_REPLY_NetTcpPortGet(int _NetTcpPort)
         {
-            m_ByteArrayId = (int)enumEngineCommnandId.NetTcpPortGet;
+            m_ByteArrayId = (int)enumEngineCommands.NetTcpPortGet;
             m_NetTcpPort = _NetTcpPort;
         }
 
@@ -244,7 +244,7 @@ namespace _calnoTo.Engine
         /// <param name="_Data"></param>
         public CMND_ENGINE_REPLY_NetTcpPortGet(byte[] _Data)
         {
-            m_ByteArrayId = (int)enumEngineCommnandId.NetTcpPortGet;
+            m_ByteArrayId = (int)enumEngineCommands.NetTcpPortGet;
             m_FromByteArray(_Data);
         }
 
@@ -303,7 +303,7 @@ namespace _calnoTo.Engine
         /// </summary>
         public CMND_ENGINE_REPLY_HttpPortGet(int _HttpPort)
         {
-            m_ByteArrayId = (int)enumEngineCommnandId.HttpPortGet;
+            m_ByteArrayId = (int)enumEngineCommands.HttpPortGet;
             m_HttpPort = _HttpPort;
         }
 
@@ -313,7 +313,7 @@ namespace _calnoTo.Engine
         /// <param name="_Data"></param>
         public CMND_ENGINE_REPLY_HttpPortGet(byte[] _Data)
         {
-            m_ByteArrayId = (int)enumEngineCommnandId.HttpPortGet;
+            m_ByteArrayId = (int)enumEngineCommands.HttpPortGet;
             m_FromByteArray(_Data);
         }
 
@@ -372,7 +372,7 @@ namespace _calnoTo.Engine
         /// </summary>
         public CMND_ENGINE_REPLY_MaxConnectionsGet(int _MaxConnections)
         {
-            m_ByteArrayId = (int)enumEngineCommnandId.MaxConnectionsGet;
+            m_ByteArrayId = (int)enumEngineCommands.MaxConnectionsGet;
             m_MaxConnections = _MaxConnections;
         }
 
@@ -382,7 +382,7 @@ namespace _calnoTo.Engine
         /// <param name="_Data"></param>
         public CMND_ENGINE_REPLY_MaxConnectionsGet(byte[] _Data)
         {
-            m_ByteArrayId = (int)enumEngineCommnandId.MaxConnectionsGet;
+            m_ByteArrayId = (int)enumEngineCommands.MaxConnectionsGet;
             m_FromByteArray(_Data);
         }
 
@@ -440,7 +440,7 @@ namespace _calnoTo.Engine
         /// </summary>
         public CMND_ENGINE_REPLY_CurrentConnectionsGet(int _CurrentConnections)
         {
-            m_ByteArrayId = (int)enumEngineCommnandId.CurrentConnectionsGet;
+            m_ByteArrayId = (int)enumEngineCommands.CurrentConnectionsGet;
             m_CurrentConnections = _CurrentConnections;
         }
 
@@ -450,7 +450,7 @@ namespace _calnoTo.Engine
         /// <param name="_Data"></param>
         public CMND_ENGINE_REPLY_CurrentConnectionsGet(byte[] _Data)
         {
-            m_ByteArrayId = (int)enumEngineCommnandId.CurrentConnectionsGet;
+            m_ByteArrayId = (int)enumEngineCommands.CurrentConnectionsGet;
             m_FromByteArray(_Data);
         }
 
@@ -509,7 +509,7 @@ namespace _calnoTo.Engine
         /// </summary>
         public CMND_ENGINE_REPLY_AvailableTimeZonesGet()
         {
-            m_ByteArrayId = (int)enumEngineCommnandId.AvailableTimeZonesGet;
+            m_ByteArrayId = (int)enumEngineCommands.AvailableTimeZonesGet;
             // Created empty here, so Count and ToByteArray work before any zone is added.
             m_vTimeZones = new Variant();
         }
@@ -520,7 +520,7 @@ namespace _calnoTo.Engine
         /// <param name="_Data"></param>
         public CMND_ENGINE_REPLY_AvailableTimeZonesGet(byte[] _Data)
         {
-            m_ByteArrayId = (int)enumEngineCommnandId.AvailableTimeZonesGet;
+            m_ByteArrayId = (int)enumEngineCommands.AvailableTimeZonesGet;
             m_vTimeZones = new Variant();
             m_FromByteArray(_Data);
         }
@@ -579,7 +579,7 @@ namespace _calnoTo.Engine
 
             // Replaces the table created in the constructor with the received one.
             if (nMsgId == m_ByteArrayId)
-                m_vTimeZones = vMessage.GetField(1);
+                m_vTimeZones = (Variant)vMessage.GetField(1);
             else
                 throw new System.ArgumentException("Byte array is not compatible with this class");
         }
@@ -602,7 +602,7 @@ namespace _calnoTo.Engine
         /// </summary>
         public CMND_ENGINE_REPLY_TimeZoneGet(string _StandardName, string _DisplayName, enumDayLightSavings _DayLightSavings)
         {
-            m_ByteArrayId = (int)enumEngineCommnandId.TimeZoneGet;
+            m_ByteArrayId = (int)enumEngineCommands.TimeZoneGet;
             m_StandardName = _StandardName;
             m_DisplayName = _DisplayName;
             m_DayLightSavings = _DayLightSavings;
@@ -614,7 +614,7 @@ namespace _calnoTo.Engine
         /// <param name="_Data"></param>
         public CMND_ENGINE_REPLY_TimeZoneGet(byte[] _Data)
         {
-            m_ByteArrayId = (int)enumEngineCommnandId.TimeZoneGet;
+            m_ByteArrayId = (int)enumEngineCommands.TimeZoneGet;
             m_FromByteArray(_Data);
         }
 
@@ -693,7 +693,7 @@ namespace _calnoTo.Engine
         /// </summary>
         public CMND_ENGINE_REQ_TimeZoneChange(string _StandardName, enumDayLightSavings _DayLightSavings)
         {
-            m_ByteArrayId = (int)enumEngineCommnandId.TimeZoneChange;
+            m_ByteArrayId = (int)enumEngineCommands.TimeZoneChange;
             m_StandardName = _StandardName;
             m_DayLightSavings = _DayLightSavings;
         }
@@ -704,7 +704,7 @@ namespace _calnoTo.Engine
         /// <param name="_Data"></param>
         public CMND_ENGINE_REQ_TimeZoneChange(byte[] _Data)
         {
-            m_ByteArrayId = (int)enumEngineCommnandId.TimeZoneChange;
+            m_ByteArrayId = (int)enumEngineCommands.TimeZoneChange;
             m_FromByteArray(_Data);
         }
 

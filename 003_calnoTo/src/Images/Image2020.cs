@@ -30,12 +30,12 @@ namespace _calnoTo.Images
 		public Image2020()
 		{
 			m_vImage2020 = new Variant();
-			m_ByteArrayId = (int)enumByteArrayIds.Image2020;
+			m_ByteArrayId = (int)enumImageIDs.ID_Image2020;
 		}
 		public Image2020(byte[] _Data)
 		{
 			m_vImage2020 = new Variant();
-			m_ByteArrayId = (int)enumByteArrayIds.Image2020;
+			m_ByteArrayId = (int)enumImageIDs.ID_Image2020;
 			// A null array is ignored here, so the object stays empty and every getter returns its
 			// default.
 			this.FromByteArray(_Data);
@@ -43,7 +43,7 @@ namespace _calnoTo.Images
 		public Image2020(Variant _vImage2020)
 		{
 			m_vImage2020 = _vImage2020;
-			m_ByteArrayId = (int)enumByteArrayIds.Image2020;
+			m_ByteArrayId = (int)enumImageIDs.ID_Image2020;
 			// This constructor does not check field 0, so the caller must pass a Variant that
 			// already holds a frame.
 			m_ExtractValues();
@@ -179,18 +179,18 @@ namespace _calnoTo.Images
 		public BufferImage2020()
 		{
 			m_vBufferImage2020 = new Variant();
-			m_ByteArrayId = (int)enumByteArrayIds.BufferImage2020;
+			m_ByteArrayId = (int)enumImageIDs.ID_BufferImage2020;
 		}
 		public BufferImage2020(byte[] _Data)
 		{
 			m_vBufferImage2020 = new Variant();
-			m_ByteArrayId = (int)enumByteArrayIds.BufferImage2020;
+			m_ByteArrayId = (int)enumImageIDs.ID_BufferImage2020;
 			this.FromByteArray(_Data);
 		}
 		public BufferImage2020(Variant _vBufferImage2020)
 		{
 			m_vBufferImage2020 = _vBufferImage2020;
-			m_ByteArrayId = (int)enumByteArrayIds.BufferImage2020;
+			m_ByteArrayId = (int)enumImageIDs.ID_BufferImage2020;
 
 			int theId = (int)m_vBufferImage2020.GetField(0);
 			if (theId == m_ByteArrayId)
@@ -221,7 +221,7 @@ namespace _calnoTo.Images
 			get
 			{
 				Int64 theImageId = -1;
-				if (m_RetCode == enumRetCodes.OK)
+				if (m_RetCode == enumRetCodes.Success)
 				{
 					theImageId = (Int64)m_vBufferImage2020.GetField(2);
 				}
@@ -233,7 +233,7 @@ namespace _calnoTo.Images
 			get
 			{
 				Image2020 theImage = null;
-				if (m_RetCode == enumRetCodes.OK)
+				if (m_RetCode == enumRetCodes.Success)
 				{
 					// Each call builds a new Image2020 from the stored Variant, so callers should
 					// keep the result and not read the property again.
@@ -287,14 +287,14 @@ namespace _calnoTo.Images
 		public MultiBufferImage2020()
 		{
 			m_vMultiBufferImage2020 = new Variant();
-			m_ByteArrayId = (int)enumByteArrayIds.MultiBufferImage2020;
+			m_ByteArrayId = (int)enumImageIDs.ID_MultiBufferImage2020;
 		}
 		public MultiBufferImage2020(byte[] _Data)
 		{
 			// Count() on a null array throws here, before FromByteArray can skip null input.
 			m_DataSize = _Data.Count();
 			m_vMultiBufferImage2020 = new Variant();
-			m_ByteArrayId = (int)enumByteArrayIds.MultiBufferImage2020;
+			m_ByteArrayId = (int)enumImageIDs.ID_MultiBufferImage2020;
 			this.FromByteArray(_Data);
 		}
 		public void Dispose()

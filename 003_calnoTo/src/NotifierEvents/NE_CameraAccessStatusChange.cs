@@ -13,7 +13,7 @@ namespace _calnoTo.NotifierEvents
 
         public NE_CameraAccessStatusChange(Guid _EngineId,Guid _CameraId,Camera.enumCameraAccessStatus _AccessStatus):base(_EngineId,_CameraId)
         {
-            m_ByteArrayId = (int)enumNotifierEvents.CameraAccessStatusChanged;
+            m_ByteArrayId = (int)enumNotifierEventIDs.ID_CameraAccessStatusChange;
             m_AccessStatus=_AccessStatus;
         }
 
@@ -22,7 +22,7 @@ namespace _calnoTo.NotifierEvents
         /// </summary>
         public NE_CameraAccessStatusChange(byte[] _Data)
         {
-            m_ByteArrayId = (int)enumNotifierEvents.CameraAccessStatusChanged;
+            m_ByteArrayId = (int)enumNotifierEventIDs.ID_CameraAccessStatusChange;
             m_FromByteArray(_Data);
         }
         public Camera.enumCameraAccessStatus AccessStatus

@@ -12,7 +12,7 @@ namespace _calnoTo.NotifierEvents
         public NE_CameraCaptureStateChange(Guid _EngineId, Guid _CameraId, Engine.enumCaptureState _CaptureState )
             : base(_EngineId,_CameraId)
         {
-            m_ByteArrayId = (int)enumNotifierEvents.CameraCaptureStateChanged;
+            m_ByteArrayId = (int)enumNotifierEventIDs.ID_CameraCaptureStateChange;
             m_CaptureState = _CaptureState;
         }
 
@@ -21,7 +21,7 @@ namespace _calnoTo.NotifierEvents
         /// </summary>
         public NE_CameraCaptureStateChange(byte[] _Data)
         {
-            m_ByteArrayId = (int)enumNotifierEvents.CameraCaptureStateChanged;
+            m_ByteArrayId = (int)enumNotifierEventIDs.ID_CameraCaptureStateChange;
             m_FromByteArray(_Data);
         }
 

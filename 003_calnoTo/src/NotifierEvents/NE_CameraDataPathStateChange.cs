@@ -12,7 +12,7 @@ namespace _calnoTo.NotifierEvents
         public NE_CameraDataPathStateChange(Guid _EngineId, Guid _CameraId, Camera.enumCameraDataPathState _DataPathState)
             : base(_EngineId, _CameraId)
         {
-            m_ByteArrayId = (int)enumNotifierEvents.CameraDataPathStateChanged;
+            m_ByteArrayId = (int)enumNotifierEventIDs.ID_CameraDataPathStateChange;
             m_DataPathState=_DataPathState;
         }
 
@@ -21,7 +21,7 @@ namespace _calnoTo.NotifierEvents
         /// </summary>
         public NE_CameraDataPathStateChange(byte[] _Data)
         {
-            m_ByteArrayId = (int)enumNotifierEvents.CameraDataPathStateChanged;
+            m_ByteArrayId = (int)enumNotifierEventIDs.ID_CameraDataPathStateChange;
             m_FromByteArray(_Data);
         }
         public Camera.enumCameraDataPathState DataPathState

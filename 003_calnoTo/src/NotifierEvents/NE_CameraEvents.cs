@@ -1,5 +1,4 @@
 using System;
-using CommsProtocol;
 using ManagedVariant;
 using _calnoTo;
 using _calnoTo.Camera;

@@ -11,12 +11,12 @@ namespace _calnoTo.NotifierEvents
         public NE_CameraNew(Guid _EngineId, Guid _CameraId)
             : base(_EngineId, _CameraId)
         {
-            m_ByteArrayId = (int)enumNotifierEvents.CameraNew;
+            m_ByteArrayId = (int)enumNotifierEventIDs.ID_CameraNew;
         }
 
         public NE_CameraNew(byte[] _Data)
         {
-            m_ByteArrayId = (int)enumNotifierEvents.CameraNew;
+            m_ByteArrayId = (int)enumNotifierEventIDs.ID_CameraNew;
             m_FromByteArray(_Data);
         }
          public override string ToString()

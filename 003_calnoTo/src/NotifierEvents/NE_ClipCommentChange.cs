@@ -16,7 +16,7 @@ namespace _calnoTo.NotifierEvents
         /// </summary>
         public NE_ClipCommentChange(Guid ClipArchiveId, Guid _ClipId, string _Comment)                    
         {
-            m_ByteArrayId = (int)enumNotifierEvents.ClipCommentChange;
+            m_ByteArrayId = (int)enumNotifierEventIDs.ID_ClipCommentChange;
 
             m_ClipArchiveId = ClipArchiveId;
             m_ClipId = _ClipId;
@@ -25,7 +25,7 @@ namespace _calnoTo.NotifierEvents
 
         public NE_ClipCommentChange(byte[] _Data)
         {
-            m_ByteArrayId = (int)enumNotifierEvents.ClipCommentChange;
+            m_ByteArrayId = (int)enumNotifierEventIDs.ID_ClipCommentChange;
             m_FromByteArray(_Data);
         }
 

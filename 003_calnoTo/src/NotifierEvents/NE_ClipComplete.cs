@@ -29,7 +29,7 @@ namespace _calnoTo.NotifierEvents
             uint _ClipImageSizeMax, byte[] _ClipDefaultImage)
                                         
         {
-            m_ByteArrayId = (int)enumNotifierEvents.ClipComplete;
+            m_ByteArrayId = (int)enumNotifierEventIDs.ID_ClipComplete;
 
             m_ClipArchiveId = ClipArchiveId;
             m_ClipId = _ClipId;
@@ -45,7 +45,7 @@ namespace _calnoTo.NotifierEvents
 
         public NE_ClipComplete(byte[] _Data)
         {
-            m_ByteArrayId = (int)enumNotifierEvents.ClipComplete;
+            m_ByteArrayId = (int)enumNotifierEventIDs.ID_ClipComplete;
             m_FromByteArray(_Data);
         }
 

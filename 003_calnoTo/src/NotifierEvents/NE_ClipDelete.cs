@@ -16,7 +16,7 @@ namespace _calnoTo.NotifierEvents
         /// </summary>
         public NE_ClipDelete(Guid ClipArchiveId, Guid[] _ClipIDs)
         {
-            m_ByteArrayId = (int)enumNotifierEvents.ClipDelete;
+            m_ByteArrayId = (int)enumNotifierEventIDs.ID_ClipDelete;
 
             m_ClipArchiveId = ClipArchiveId;
             m_ClipIDs = new Guid[_ClipIDs.Length];
@@ -25,7 +25,7 @@ namespace _calnoTo.NotifierEvents
 
         public NE_ClipDelete(byte[] _Data)
         {
-            m_ByteArrayId = (int)enumNotifierEvents.ClipDelete;
+            m_ByteArrayId = (int)enumNotifierEventIDs.ID_ClipDelete;
             m_FromByteArray(_Data);
         }
 

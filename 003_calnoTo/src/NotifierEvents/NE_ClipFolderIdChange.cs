@@ -19,7 +19,7 @@ namespace _calnoTo.NotifierEvents
         /// </summary>
         public NE_ClipFolderIdChange(Guid ClipArchiveId, Guid[] _ClipIDs, Guid _ClipFolderId)
         {
-            m_ByteArrayId = (int)enumNotifierEvents.ClipFolderIdChange;
+            m_ByteArrayId = (int)enumNotifierEventIDs.ID_ClipFolderIdChange;
 
             m_ClipArchiveId = ClipArchiveId;
             m_ClipIDs = new Guid[_ClipIDs.Length];
@@ -29,7 +29,7 @@ namespace _calnoTo.NotifierEvents
 
         public NE_ClipFolderIdChange(byte[] _Data)
         {
-            m_ByteArrayId = (int)enumNotifierEvents.ClipFolderIdChange;
+            m_ByteArrayId = (int)enumNotifierEventIDs.ID_ClipFolderIdChange;
             m_FromByteArray(_Data);
         }
 

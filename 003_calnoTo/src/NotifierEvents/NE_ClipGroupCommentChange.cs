@@ -17,7 +17,7 @@ namespace _calnoTo.NotifierEvents
         /// </summary>
         public NE_ClipGroupCommentChange(Guid ClipArchiveId, Guid _ClipId, string _ClipGroupComment)                    
         {
-            m_ByteArrayId = (int)enumNotifierEvents.ClipGroupCommentChange;
+            m_ByteArrayId = (int)enumNotifierEventIDs.ID_ClipGroupCommentChange;
 
             m_ClipArchiveId = ClipArchiveId;
             m_ClipId = _ClipId;
@@ -26,7 +26,7 @@ namespace _calnoTo.NotifierEvents
 
         public NE_ClipGroupCommentChange(byte[] _Data)
         {
-            m_ByteArrayId = (int)enumNotifierEvents.ClipGroupCommentChange;
+            m_ByteArrayId = (int)enumNotifierEventIDs.ID_ClipGroupCommentChange;
             m_FromByteArray(_Data);
         }
 

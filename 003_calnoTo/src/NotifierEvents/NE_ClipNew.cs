@@ -34,7 +34,7 @@ namespace _calnoTo.NotifierEvents
                     string _ClipOriginalLocation, long _ClipMarkerTime, string _ClipComment, int _ClipPercentComplete, string _ClipFullName,
                     Guid _ClipGroupId, string _ClipGroupComment, Guid _ClipFolderId , bool _ClipNew)
         {
-            m_ByteArrayId = (int)enumNotifierEvents.ClipNew;
+            m_ByteArrayId = (int)enumNotifierEventIDs.ID_ClipNew;
 
             m_ClipArchiveId = ClipArchiveId;
             m_ClipId = _ClipId;
@@ -53,7 +53,7 @@ namespace _calnoTo.NotifierEvents
 
         public NE_ClipNew(byte[] _Data)
         {
-            m_ByteArrayId = (int)enumNotifierEvents.ClipNew;
+            m_ByteArrayId = (int)enumNotifierEventIDs.ID_ClipNew;
             m_FromByteArray(_Data);
         }
 

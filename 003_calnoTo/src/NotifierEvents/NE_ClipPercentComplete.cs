@@ -15,7 +15,7 @@ namespace _calnoTo.NotifierEvents
         /// </summary>
         public NE_ClipPercentComplete(Guid ClipArchiveId ,Guid _ClipId, int _ClipPercentComplete)        
         {
-           m_ByteArrayId = (int)enumNotifierEvents.ClipPercentComplete;
+           m_ByteArrayId = (int)enumNotifierEventIDs.ID_ClipPercentComplete;
 
            m_ClipArchiveId = ClipArchiveId;
            m_ClipId = _ClipId;
@@ -24,7 +24,7 @@ namespace _calnoTo.NotifierEvents
 
         public NE_ClipPercentComplete(byte[] _Data)
         {
-            m_ByteArrayId = (int)enumNotifierEvents.ClipPercentComplete;
+            m_ByteArrayId = (int)enumNotifierEventIDs.ID_ClipPercentComplete;
             m_FromByteArray(_Data);
         }
 

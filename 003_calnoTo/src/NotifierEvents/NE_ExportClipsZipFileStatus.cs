@@ -14,7 +14,7 @@ namespace _calnoTo.NotifierEvents
 
         public NE_ExportClipsZipFileStatus(Guid ClipArchiveId, Guid _Key, ClipArchive.enumExportClipStatus _Status)        
         {
-            m_ByteArrayId = (int)enumNotifierEvents.ExportClipsZipFileStatus;
+            m_ByteArrayId = (int)enumNotifierEventIDs.ID_ExportClipsZipFileStatus;
 
             m_ClipArchiveId = ClipArchiveId;
             m_Key = _Key;
@@ -23,7 +23,7 @@ namespace _calnoTo.NotifierEvents
 
         public NE_ExportClipsZipFileStatus(byte[] _Data)
         {
-            m_ByteArrayId = (int)enumNotifierEvents.ExportClipsZipFileStatus;
+            m_ByteArrayId = (int)enumNotifierEventIDs.ID_ExportClipsZipFileStatus;
             m_FromByteArray(_Data);
         }
 

@@ -24,7 +24,7 @@ namespace _calnoTo.NotifierEvents
         {
             // The id is set before any field is read or written, so the base header written by
             // m_ToVariant and the check in m_FromVariant both see this class's command id.
-            m_ByteArrayId = (int)enumNotifierEventCommnandId.EngineGPIOEventChange;
+            m_ByteArrayId = (int)enumNotifierEventIDs.ID_EngineGPIOEventChange;
 
             m_EngineId = _EngineId;
             m_PreEvent = _PreEvent;
@@ -38,7 +38,7 @@ namespace _calnoTo.NotifierEvents
         /// </summary>
         public NE_EngineGPIOEventChange(byte[] _Data)
         {
-            m_ByteArrayId = (int)enumNotifierEventCommnandId.EngineGPIOEventChange;
+            m_ByteArrayId = (int)enumNotifierEventIDs.ID_EngineGPIOEventChange;
             m_FromByteArray(_Data);
         }
 
@@ -100,7 +100,7 @@ namespace _calnoTo.NotifierEvents
 
         public NE_CloudViewShareNew(Guid _CloudViewId, Guid _CloudViewShareId)
         {
-            m_ByteArrayId = (int)enumNotifierEventCommnandId.CloudViewShareNew;
+            m_ByteArrayId = (int)enumNotifierEventIDs.ID_CloudViewShareNew;
 
             m_CloudViewId = _CloudViewId;
             m_CloudViewShareId = _CloudViewShareId;
@@ -108,7 +108,7 @@ namespace _calnoTo.NotifierEvents
 
         public NE_CloudViewShareNew(byte[] _Data)
         {
-            m_ByteArrayId = (int)enumNotifierEventCommnandId.CloudViewShareNew;
+            m_ByteArrayId = (int)enumNotifierEventIDs.ID_CloudViewShareNew;
             m_FromByteArray(_Data);
         }
 
@@ -159,7 +159,7 @@ namespace _calnoTo.NotifierEvents
 
         public NE_CloudViewShareUserPermissionChange(Guid _CloudViewShareId, string _UserName, UserPermissions _Permission)
         {
-            m_ByteArrayId = (int)enumNotifierEventCommnandId.CloudViewShareUserPermissionChange;
+            m_ByteArrayId = (int)enumNotifierEventIDs.ID_CloudViewShareUserPermissionChange;
             m_CloudViewShareId = _CloudViewShareId;
             m_UserName = _UserName;
             m_Permission = _Permission;
@@ -167,7 +167,7 @@ namespace _calnoTo.NotifierEvents
 
         public NE_CloudViewShareUserPermissionChange(byte[] _Data)
         {
-            m_ByteArrayId = (int)enumNotifierEventCommnandId.CloudViewShareUserPermissionChange;
+            m_ByteArrayId = (int)enumNotifierEventIDs.ID_CloudViewShareUserPermissionChange;
             m_FromByteArray(_Data);
         }
 
@@ -221,13 +221,13 @@ namespace _calnoTo.NotifierEvents
 
         public NE_CloudViewShareRemoved(Guid _CloudViewShareId)
         {
-            m_ByteArrayId = (int)enumNotifierEventCommnandId.CloudViewShareRemoved;
+            m_ByteArrayId = (int)enumNotifierEventIDs.ID_CloudViewShareRemoved;
             m_CloudViewShareId = _CloudViewShareId;
         }
 
         public NE_CloudViewShareRemoved(byte[] _Data)
         {
-            m_ByteArrayId = (int)enumNotifierEventCommnandId.CloudViewShareRemoved;
+            m_ByteArrayId = (int)enumNotifierEventIDs.ID_CloudViewShareRemoved;
             m_FromByteArray(_Data);
         }
 
@@ -272,7 +272,7 @@ namespace _calnoTo.NotifierEvents
 
         public NE_ClipNewAcknowledge(Guid _ClipArchiveId, Guid[] _ClipIDs)
         {
-            m_ByteArrayId = (int)enumNotifierEventCommnandId.ClipNewAcknowledge;
+            m_ByteArrayId = (int)enumNotifierEventIDs.ID_ClipNewAcknowledge;
             m_ClipArchiveId = _ClipArchiveId;
 
             // The caller's array is copied, so later changes to it do not reach this message. A
@@ -283,7 +283,7 @@ namespace _calnoTo.NotifierEvents
 
         public NE_ClipNewAcknowledge(byte[] _Data)
         {
-            m_ByteArrayId = (int)enumNotifierEventCommnandId.ClipNewAcknowledge;
+            m_ByteArrayId = (int)enumNotifierEventIDs.ID_ClipNewAcknowledge;
             m_FromByteArray(_Data);
         }
 
@@ -351,7 +351,7 @@ namespace _calnoTo.NotifierEvents
 
         public NE_ClipNewAcknowledgeShare(Guid _ClipArchiveId, Guid _ShareId, string _UserName, Guid[] _ClipIDs)
         {
-            m_ByteArrayId = (int)enumNotifierEventCommnandId.ClipNewAcknowledgeShare;
+            m_ByteArrayId = (int)enumNotifierEventIDs.ID_ClipNewAcknowledgeShare;
 
             m_ClipArchiveId = _ClipArchiveId;
             m_ShareId = _ShareId;
@@ -364,7 +364,7 @@ namespace _calnoTo.NotifierEvents
 
         public NE_ClipNewAcknowledgeShare(byte[] _Data)
         {
-            m_ByteArrayId = (int)enumNotifierEventCommnandId.ClipNewAcknowledgeShare;
+            m_ByteArrayId = (int)enumNotifierEventIDs.ID_ClipNewAcknowledgeShare;
             m_FromByteArray(_Data);
         }
 
@@ -433,7 +433,7 @@ namespace _calnoTo.NotifierEvents
         /// </summary>
         public NE_CloudViewShareUsersAdded(Guid _ShareId)
         {
-            m_ByteArrayId = (int)enumNotifierEventCommnandId.CloudViewShareUsersAdded;
+            m_ByteArrayId = (int)enumNotifierEventIDs.ID_CloudViewShareUsersAdded;
 
             m_vUsers = new Variant();
             m_CloudViewShareId = _ShareId;
@@ -445,7 +445,7 @@ namespace _calnoTo.NotifierEvents
         /// <param name="_Data"></param>
         public NE_CloudViewShareUsersAdded(byte[] _Data)
         {
-            m_ByteArrayId = (int)enumNotifierEventCommnandId.CloudViewShareUsersAdded;
+            m_ByteArrayId = (int)enumNotifierEventIDs.ID_CloudViewShareUsersAdded;
             m_vUsers = new Variant();
 
             m_FromByteArray(_Data);
@@ -511,7 +511,7 @@ namespace _calnoTo.NotifierEvents
                 m_CloudViewShareId = new Guid((string)vMessage.GetField(1));
                 // The whole user table is replaced by the nested variant from field 2, so users
                 // added before this call are discarded.
-                m_vUsers = vMessage.GetField(2);
+                m_vUsers = (Variant)vMessage.GetField(2);
             }
             else
                 throw new System.ArgumentException("Byte array is not compatible with this class");

@@ -1429,7 +1429,7 @@ namespace _calnoTo.NotifierEvents
                     // Variant set in the constructor stays, and Count returns 0.
                     if (vByteArray.GetNumFields() == 4)
                     {
-                        m_vWirelessAccessPointsInfo = vByteArray.GetField(3);                    
+                        m_vWirelessAccessPointsInfo = (Variant)vByteArray.GetField(3);                    
                     }
                 }
                 else
