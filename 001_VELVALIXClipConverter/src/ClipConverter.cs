@@ -8,7 +8,6 @@ using System.IO;
 using ClipLocalApi;
 using _calnoTo;
 using _calnoTo.Clip;
-using _calnoTo.Configuration;
 using _calnoTo.Images;
 using _calnoTo.ReturnCodes;
 
@@ -63,6 +62,7 @@ namespace _VELVALIXClipConverter
     private Guid m_VideoInputFormat = MFMediaType.RGB32;
 
     private int m_StreamIndex;
+    private long m_FramesWritten;
     private byte[] m_2020ClipBuffer;
     private byte[] m_BufferRGB32;
 
@@ -255,10 +255,10 @@ namespace _VELVALIXClipConverter
         // raised on the worker thread.
         m_BackgroundWorkerConverter.RunWorkerAsync();
         
-        return (int)enumRetCodes.SUCCESS;
+        return (int)enumRetCodes.Success;
       }
 
-      return (int)enumRetCodes.FAILED;
+      return (int)enumRetCodes.Failure;
     }
 
     ///-----------------------------------------------------------------------------------
@@ -283,10 +283,10 @@ namespace _VELVALIXClipConverter
 
         m_CreateMP4Video(false);
 
-        return (int)enumRetCodes.SUCCESS;
+        return (int)enumRetCodes.Success;
       }
 
-      return (int)enumRetCodes.FAILED;
+      return (int)enumRetCodes.Failure;
     }
 
     ///-----------------------------------------------------------------------------------
@@ -378,9 +378,9 @@ namespace _VELVALIXClipConverter
       // The conversion runs below normal priority so it does not starve the caller's threads.
       Thread.CurrentThread.Priority = ThreadPriority.BelowNormal;
 
-      if (m_CreateMP4Video(true) == (int)enumRetCodes.FAILED)
+      if (m_CreateMP4Video(true) == (int)enumRetCodes.Failure)
       {
-        e.Result = (int)enumRetCodes.FAILED;
+        e.Result = (int)enumRetCodes.Failure;
       }
 
     }
@@ -469,12 +469,12 @@ namespace _VELVALIXClipConverter
     ///-----------------------------------------------------------------------------------
     private int m_CreateMP4Video(bool IsAsync)
     {
-      int iRetCode = (int)enumRetCodes.SUCCESS;
+      int iRetCode = (int)enumRetCodes.Success;
       bool bFileExists = false;
 
       try
       {
-        int iReadResult = (int)enumRetCodes.SUCCESS;
+        int iReadResult = (int)enumRetCodes.Success;
 
         m_FrameWidth = 0;
         m_FrameHeight = 0;
@@ -482,6 +482,7 @@ namespace _VELVALIXClipConverter
         m_FrameBufferSize = 0;
 
         ppWriter = null;
+        m_FramesWritten = 0;
         m_2020ClipBuffer = null;
         m_BufferRGB32 = null;
 
@@ -493,7 +494,7 @@ namespace _VELVALIXClipConverter
         int ClipIndex = 0;
         int FramesToSkip = 0;
 
-        while (iReadResult == (int)enumRetCodes.SUCCESS)
+        while (iReadResult == (int)enumRetCodes.Success)
         {
           // A frame is written only when the skip counter is 0 or has reached m_FramesToSkip.
           // After each write the counter is reset to 0 and then incremented along with ClipIndex.
@@ -513,13 +514,16 @@ namespace _VELVALIXClipConverter
             MultiBufferImage2020 Image2020MultiBuffer;
             BufferImage2020 Image2020Buffer;
 
-            Image2020MultiBuffer = new MultiBufferImage2020(
-                m_ClipLocal.ReadImageByOffset(ClipIndex, 1, 0, ref iReadResult));
+            byte[] ImageBytes = m_ClipLocal.ReadImageByOffset(ClipIndex, 1, 0, ref iReadResult);
+            // Past the last image the read gives no bytes: that is the end of the clip.
+            if (ImageBytes == null)
+              break;
+            Image2020MultiBuffer = new MultiBufferImage2020(ImageBytes);
             Image2020Buffer = Image2020MultiBuffer.BufferImage2020s[0];
 
             Image2020 Image2020Frame = Image2020Buffer.Image;
 
-            if ((Image2020Frame != null) && (iReadResult == (int)enumRetCodes.SUCCESS))
+            if ((Image2020Frame != null) && (iReadResult == (int)enumRetCodes.Success))
             {
               uint iUncompressedSize;
 
@@ -537,7 +541,7 @@ namespace _VELVALIXClipConverter
 
               m_Converter.g_Decompress(ref Image2020Frame, out iUncompressedSize, m_2020ClipBuffer);
 
-              if (Image2020Frame.PixelType == (uint)enumPixelFormat.f_eBGR888_Packed)
+              if (Image2020Frame.PixelType == (uint)enumPixelFormat.RGB8_PACKED)
               {
                 // Packed BGR frames are flipped as 24bpp and widened to 32bpp inside
                 // m_ReverseFrameInPlace, which writes the result into m_BufferRGB32. The result
@@ -549,10 +553,10 @@ namespace _VELVALIXClipConverter
                 int TempMask = 0;
                 int TempIndex = 0;
 
-                // Expands 3-byte pixels to 4-byte pixels by inserting a 0 after every third source
-                // byte. For example, source bytes a b c d e f become a b c 0 d e f 0. The loop
-                // runs over width * height * 4 output bytes, so the source must hold at least
-                // width * height * 3 bytes.
+                // Expands 1-byte (grey) pixels to 4-byte pixels: each source byte is written three
+                // times and followed by a 0. For example, source bytes a b become a a a 0 b b b 0.
+                // The loop runs over width * height * 4 output bytes, so the source must hold at
+                // least width * height bytes.
                 for (int i = 0; i < m_BufferRGB32.Length; i++)
                 {
                   if (TempMask == 3)
@@ -567,7 +571,7 @@ namespace _VELVALIXClipConverter
                     TempMask++;
                   }
                 }
-                // Every other pixel type reaches this point only after the manual 3-to-4 byte
+                // Every other pixel type reaches this point only after the manual 1-to-4 byte
                 // expansion above, so it is flipped as 32bpp.
                 m_ReverseFrameInPlace(m_FrameWidth, m_FrameHeight, System.Drawing.Imaging.PixelFormat.Format32bppRgb, m_BufferRGB32);
               }
@@ -638,7 +642,7 @@ namespace _VELVALIXClipConverter
       }
       catch (Exception e)
       {
-        iRetCode = (int)enumRetCodes.FAILED;
+        iRetCode = (int)enumRetCodes.Failure;
         Trace.WriteLine("ClipConverter::m_CreateMP4Video() EXCEPTION: " + e.Message);
       }
 
@@ -675,8 +679,7 @@ namespace _VELVALIXClipConverter
       {
         if (m_CancelPending)
           m_SendCompletedEvent(enumConversionStatus.Canceled);
-
-        if (iRetCode == (int)enumRetCodes.SUCCESS)
+        else if (iRetCode == (int)enumRetCodes.Success)
           m_SendCompletedEvent(enumConversionStatus.Complete);
         else
           m_SendCompletedEvent(enumConversionStatus.Failed);
@@ -709,7 +712,8 @@ namespace _VELVALIXClipConverter
       Bitmap.RotateFlip(System.Drawing.RotateFlipType.Rotate180FlipX);
 
       // A 24bpp bitmap is cloned to 32bpp so the copy below always yields 4 bytes per pixel. This
-      // matches the RGB32 input type given to the sink writer.
+      // matches the RGB32 input type given to the sink writer. The lock below asks for 32bpp as
+      // well: libgdiplus (Mono) keeps the source format in a clone.
       if (_PixelFormat == System.Drawing.Imaging.PixelFormat.Format24bppRgb)
       {
         Bitmap = Bitmap.Clone(new System.Drawing.Rectangle(0, 0, Bitmap.Width,
@@ -718,7 +722,7 @@ namespace _VELVALIXClipConverter
 
       BitmapData = Bitmap.LockBits(Rect,
           System.Drawing.Imaging.ImageLockMode.ReadWrite,
-          Bitmap.PixelFormat);
+          System.Drawing.Imaging.PixelFormat.Format32bppRgb);
       Iptr = BitmapData.Scan0;
 
       // Copy the rotated image into the FrameBuffer
@@ -941,9 +945,10 @@ namespace _VELVALIXClipConverter
       if (!COMBase.Succeeded(iHResult))
         MFError.ThrowExceptionForHR(iHResult);
 
-      // Set the time stamp and the duration
+      // Set the time stamp and the duration: each frame starts where the one before it ends.
       Int64 Duration = 0;
-      iHResult = TempPMFSample.SetSampleTime(Duration);
+      MFExtern.MFFrameRateToAverageTimePerFrame(m_VideoFPS, 1, out Duration);
+      iHResult = TempPMFSample.SetSampleTime(m_FramesWritten++ * Duration);
       if (!COMBase.Succeeded(iHResult))
         MFError.ThrowExceptionForHR(iHResult);
 
@@ -984,7 +989,7 @@ namespace _VELVALIXClipConverter
       {
         Trace.WriteLine("ClipConverter::OpenLocalClip: File name and/or path is incorrect or" +
             " not valid, file does not exist at given name and path");
-        return (int)enumRetCodes.FAILED;
+        return (int)enumRetCodes.Failure;
       }
 
       m_ClipFileName = ClipFileName;
@@ -1000,30 +1005,30 @@ namespace _VELVALIXClipConverter
       }
 
       CLIP_Open TempCLIP_Open_Struct = new CLIP_Open(m_ClipFileName, m_ClipPath,
-          enumClipFlags.CLIP_OPEN_FOR_READ);
+          enumClipFlags.OpenExisting);
 
       try
       {
         enumRetCodes RetCode = m_ClipLocal.Open(TempCLIP_Open_Struct);
 
-        if (RetCode == enumRetCodes.SUCCESS)
+        if (RetCode == enumRetCodes.Success)
         {
           // Every Begin method requires m_ClipOpen. Without an open clip they return FAILED and do
           // nothing.
           m_ClipOpen = true;
           Trace.WriteLine("ClipConverter::OpenLocalClip: Clip opened successfully");
-          return (int)enumRetCodes.SUCCESS;
+          return (int)enumRetCodes.Success;
         }
 
         Trace.WriteLine("ClipConverter::OpenLocalClip: Clip failed to open - RetCode=" +
             RetCode);
 
-        return (int)enumRetCodes.FAILED;
+        return (int)enumRetCodes.Failure;
       }
       catch (Exception e)
       {
         Trace.WriteLine("ClipConverter::OpenLocalClip Exception: " + e.Message);
-        return (int)enumRetCodes.FAILED;
+        return (int)enumRetCodes.Failure;
       }
     }
 
@@ -1039,16 +1044,16 @@ namespace _VELVALIXClipConverter
           // m_ClipOpen is not cleared here, so a later call will call Close again.
           m_ClipLocal.Close();
           Trace.WriteLine("ClipConverter::CloseLocalClip: Clip Closed Successfully");
-          return (int)enumRetCodes.SUCCESS;
+          return (int)enumRetCodes.Success;
         }
 
         Trace.WriteLine("ClipConverter::CloseLocalClip: Clip Not Open");
-        return (int)enumRetCodes.SUCCESS;
+        return (int)enumRetCodes.Success;
       }
       catch (Exception e)
       {
         Trace.WriteLine("ClipConverter::CloseLocalClip Exception: " + e.Message);
-        return (int)enumRetCodes.FAILED;
+        return (int)enumRetCodes.Failure;
       }
     }
 

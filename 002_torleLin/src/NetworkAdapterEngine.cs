@@ -7,7 +7,6 @@ using System.Net.NetworkInformation;
 using System.Diagnostics;
 using System.Runtime.CompilerServices;
 using WcfConnectionLib.ConnectService;
-using WcfConnectionLib.FileTransferService;
 using UpgradeSharedLib;
 using _calnoTo;
 using _calnoTo.NetworkAdapters;

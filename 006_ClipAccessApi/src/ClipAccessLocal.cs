@@ -191,7 +191,7 @@ namespace ClipAccessApi {
 				m_ReformatThread = new System.Threading.Thread(threadStart);
 				m_ReformatThread.Priority = System.Threading.ThreadPriority.BelowNormal;
 				m_ReformatThread.Start();
-				m_RefStatus = _calnoTo.Clip.enumClipStatus.Idle;
+				m_RefStatus = _calnoTo.Clip.enumClipStatus.Unknown;
 				m_ReformatImageIndex = 0u;
 				m_ReformatPercentageComplete = 0u;
 				// Working buffer of 500000 bytes used during reformat.
@@ -215,7 +215,7 @@ namespace ClipAccessApi {
 				m_DebugPrint("m_RC_Release() ENTER", enterArgs);
 				if (m_ReformatThread != null) {
 					// A clip that finished reformatting is not aborted. Any other status,
-					// including Idle, goes through IReformat_Abort before shutdown.
+					// including Unknown, goes through IReformat_Abort before shutdown.
 					if (m_RefStatus != _calnoTo.Clip.enumClipStatus.Complete) {
 						IReformat_Abort();
 					}
@@ -257,31 +257,33 @@ namespace ClipAccessApi {
 									// Event 2 moves the worker on to the transfer stage only when
 									// both property creation and destination creation succeed.
 									m_ReformatWO[2].Set();
+								} else {
+									m_RC_CompleteError(_calnoTo.Clip.enumClipStatus.ErrorGeneral, "m_RC_DestInit()");
 								}
 							} else {
-								m_RC_CompleteError(_calnoTo.Clip.enumClipStatus.Error, "m_RC_DestInit()");
+								m_RC_CompleteError(_calnoTo.Clip.enumClipStatus.ErrorGeneral, "m_RC_DestInit()");
 							}
 						} else {
-							m_RC_CompleteError(_calnoTo.Clip.enumClipStatus.Error, "m_RC_DestInit()");
+							m_RC_CompleteError(_calnoTo.Clip.enumClipStatus.ErrorGeneral, "m_RC_DestInit()");
 						}
 						// The header view is unmapped on both the success and the error path once
 						// it was mapped.
 						Module1.UnmapViewOfFile(pMHdr);
 					} else {
-						m_RC_CompleteError(_calnoTo.Clip.enumClipStatus.Error, "m_RC_DestInit()");
+						m_RC_CompleteError(_calnoTo.Clip.enumClipStatus.ErrorGeneral, "m_RC_DestInit()");
 					}
 				}
 			} catch (System.Exception ex) {
 				error = ex is System.Runtime.CompilerServices.RuntimeWrappedException ? ((System.Runtime.CompilerServices.RuntimeWrappedException)ex).WrappedException : ex;
 				Module1.Beep(500u, 500u);
-				m_RC_CompleteError(_calnoTo.Clip.enumClipStatus.Error, string.Format("m_RC_DestInit() *** EXCEPTION ***\nException = {0}", error));
+				m_RC_CompleteError(_calnoTo.Clip.enumClipStatus.ErrorGeneral, string.Format("m_RC_DestInit() *** EXCEPTION ***\nException = {0}", error));
 			}
 		}
 		private void m_RC_Abort() {
 			object[] args;
 			object error = null;
 			try {
-				m_RefStatus = _calnoTo.Clip.enumClipStatus.Aborted;
+				m_RefStatus = _calnoTo.Clip.enumClipStatus.Abort;
 				// Abort reports 100 percent and signals event 4, so completion runs the same path
 				// as a normal finish.
 				m_ReformatPercentageComplete = 100u;
@@ -293,7 +295,7 @@ namespace ClipAccessApi {
 			} catch (System.Exception ex) {
 				error = ex is System.Runtime.CompilerServices.RuntimeWrappedException ? ((System.Runtime.CompilerServices.RuntimeWrappedException)ex).WrappedException : ex;
 				Module1.Beep(500u, 500u);
-				m_RC_CompleteError(_calnoTo.Clip.enumClipStatus.Error, string.Format("m_RC_Abort() *** EXCEPTION ***\nException = {0}", error));
+				m_RC_CompleteError(_calnoTo.Clip.enumClipStatus.ErrorGeneral, string.Format("m_RC_Abort() *** EXCEPTION ***\nException = {0}", error));
 			}
 		}
 		private void m_RC_CompleteError(_calnoTo.Clip.enumClipStatus _RefStatus, string _ErrorString) {

@@ -34,9 +34,9 @@ namespace ClipLocalApi
 		protected Guid m_GroupId = Guid.Empty;
 		protected string m_GroupComment = "";
 		protected Guid m_FolderId = Guid.Empty;
-		protected enumClipStatus m_Status = enumClipStatus.OFFLINE;
+		protected enumClipStatus m_Status = enumClipStatus.Unknown;
 		protected bool m_New;
-		protected enumPixelFormat m_PixelType = enumPixelFormat.PIXELFORMAT_INVALID;
+		protected enumPixelFormat m_PixelType = enumPixelFormat.UNKNOWN;
 		protected int m_MaxWidth;
 		protected int m_MaxHeight;
 		protected uint m_MaxImageSize;
@@ -282,7 +282,7 @@ namespace ClipLocalApi
 		public enumRetCodes Create(CLIP_Create _ClipCreate)
 		{
 			string sDiag;
-			enumRetCodes enumRet = enumRetCodes.FAIL;
+			enumRetCodes enumRet = enumRetCodes.Failure;
 
 			try
 			{
@@ -290,7 +290,7 @@ namespace ClipLocalApi
 				m_FilePath = _ClipCreate.FilePath;
 
 				// The file name must be a GUID string, because it becomes the clip id. Any other
-				// name throws here, is traced, and Create returns FAIL before the access object is
+				// name throws here, is traced, and Create returns Failure before the access object is
 				// made.
 				m_Id = new Guid(m_FileName);
 
@@ -316,14 +316,14 @@ namespace ClipLocalApi
 		{
 			string sDiag;
 			Variant vValue = new Variant();
-			enumRetCodes enumRet = enumRetCodes.FAIL;
+			enumRetCodes enumRet = enumRetCodes.Failure;
 
 			try
 			{
 				m_FileName = _ClipOpen.FileName;
 				m_FilePath = _ClipOpen.FilePath;
 
-				// The file name must parse as a GUID. If it does not, Open returns FAIL and the
+				// The file name must parse as a GUID. If it does not, Open returns Failure and the
 				// access object is not created or opened.
 				m_Id = new Guid(m_FileName);
 
@@ -334,37 +334,38 @@ namespace ClipLocalApi
 
 				enumRet = m_ClipAccessCtrl.IAI_SourceOpen(_ClipOpen);
 				// Properties are read only after a successful open. Each missing tag keeps its
-				// field default: an empty string, Guid.Empty, or OFFLINE status.
-				if (enumRet == enumRetCodes.OK)
+				// field default: an empty string or Guid.Empty. A clip that opens is complete.
+				if (enumRet == enumRetCodes.Success)
 				{
+					m_Status = enumClipStatus.Complete;
 					// The variant is cleared before each lookup so that a value from the previous
 					// tag cannot be read under the next one.
 					vValue.Clear();
-					if (m_ClipAccessCtrl.IXML_GetValue(@"\Properties", "Type", out vValue) == enumRetCodes.OK)
+					if (m_ClipAccessCtrl.IXML_GetValue(@"\Properties", "Type", out vValue) == enumRetCodes.Success)
 					{
 						m_Type = (enumClipType)(int)vValue;
 					}
 
 					vValue.Clear();
-					if (m_ClipAccessCtrl.IXML_GetValue(@"\Properties", "Location", out vValue) == enumRetCodes.OK)
+					if (m_ClipAccessCtrl.IXML_GetValue(@"\Properties", "Location", out vValue) == enumRetCodes.Success)
 					{
 						m_OriginalLocation = (string)vValue;
 					}
 
 					vValue.Clear();
-					if (m_ClipAccessCtrl.IXML_GetValue(@"\Properties", "TimeStamp", out vValue) == enumRetCodes.OK)
+					if (m_ClipAccessCtrl.IXML_GetValue(@"\Properties", "TimeStamp", out vValue) == enumRetCodes.Success)
 					{
 						m_MarkerTime = (long)vValue;
 					}
 
 					vValue.Clear();
-					if (m_ClipAccessCtrl.IXML_GetValue(@"\Properties", "Comment", out vValue) == enumRetCodes.OK)
+					if (m_ClipAccessCtrl.IXML_GetValue(@"\Properties", "Comment", out vValue) == enumRetCodes.Success)
 					{
 						m_Comment = (string)vValue;
 					}
 
 					vValue.Clear();
-					if (m_ClipAccessCtrl.IXML_GetValue(@"\Properties", "GroupId", out vValue) == enumRetCodes.OK)
+					if (m_ClipAccessCtrl.IXML_GetValue(@"\Properties", "GroupId", out vValue) == enumRetCodes.Success)
 					{
 						m_GroupId = new Guid((string)vValue);
 					}
@@ -377,19 +378,19 @@ namespace ClipLocalApi
 					}
 
 					vValue.Clear();
-					if (m_ClipAccessCtrl.IXML_GetValue(@"\Properties", "GroupComment", out vValue) == enumRetCodes.OK)
+					if (m_ClipAccessCtrl.IXML_GetValue(@"\Properties", "GroupComment", out vValue) == enumRetCodes.Success)
 					{
 						m_GroupComment = (string)vValue;
 					}
 
 					vValue.Clear();
-					if (m_ClipAccessCtrl.IXML_GetValue(@"\Properties", "FolderId", out vValue) == enumRetCodes.OK)
+					if (m_ClipAccessCtrl.IXML_GetValue(@"\Properties", "FolderId", out vValue) == enumRetCodes.Success)
 					{
 						m_FolderId = new Guid((string)vValue);
 					}
 
 					vValue.Clear();
-					if (m_ClipAccessCtrl.IXML_GetValue(@"\Properties", "New", out vValue) == enumRetCodes.OK)
+					if (m_ClipAccessCtrl.IXML_GetValue(@"\Properties", "New", out vValue) == enumRetCodes.Success)
 					{
 						// New is stored as text, so it must read "True" or "False". Any other
 						// value throws, and the rest of the properties are then skipped.
@@ -452,7 +453,7 @@ namespace ClipLocalApi
 		public enumRetCodes ReformatInit(CLIP_Reformat _ClipReformat)
 		{
 			string sDiag;
-			enumRetCodes enumRet = enumRetCodes.FAIL;
+			enumRetCodes enumRet = enumRetCodes.Failure;
 
 			try
 			{
@@ -492,7 +493,7 @@ namespace ClipLocalApi
 		public enumRetCodes ReformatStart()
 		{
 			string sDiag;
-			enumRetCodes enumRet = enumRetCodes.FAIL;
+			enumRetCodes enumRet = enumRetCodes.Failure;
 
 			try
 			{
@@ -515,7 +516,7 @@ namespace ClipLocalApi
 		/// </summary>
 		public enumRetCodes ReformatAbort()
 		{
-			enumRetCodes enumRet = enumRetCodes.FAIL;
+			enumRetCodes enumRet = enumRetCodes.Failure;
 
 			if (m_ClipAccessCtrl != null)
 			{
@@ -531,7 +532,7 @@ namespace ClipLocalApi
 		public enumRetCodes ReformatTimestamp(double _Timestamp, out UInt64 _TimestampConverted)
 		{
 			string sDiag;
-			enumRetCodes enumRet = enumRetCodes.FAIL;
+			enumRetCodes enumRet = enumRetCodes.Failure;
 			_TimestampConverted = 0;
 
 			try

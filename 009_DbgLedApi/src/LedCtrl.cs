@@ -47,7 +47,7 @@ namespace DbgLedApi
         {
             // The result stays FAIL unless the write succeeds. A failed read skips the write, so
             // the register is left untouched.
-            ReturnCodes.enumRetCodes nRetVal = ReturnCodes.enumRetCodes.FAIL;
+            ReturnCodes.enumRetCodes nRetVal = ReturnCodes.enumRetCodes.Failure;
 
             //thread-safe access to DLL
             m_LedMutex.WaitOne();
@@ -109,7 +109,7 @@ namespace DbgLedApi
                     I2CResultCode = m_I2C.WriteByte(LED_SMBUS_ADDRESS, PL_UC_LED_SEL, I2CData);
                     if ( I2CResultCode == I2CResultCodes.OK)
                     {
-                        nRetVal = ReturnCodes.enumRetCodes.SUCCESS;
+                        nRetVal = ReturnCodes.enumRetCodes.Success;
                     }               
                 
             }
@@ -132,7 +132,7 @@ namespace DbgLedApi
         /// <returns>ReturnCodes.SUCCESS if OK.  FAIL otherwise.</returns>
         public ReturnCodes.enumRetCodes GetDbgLED(UInt16 nLed, out enumLedState RedState, out enumLedState GreenState)
         {
-            ReturnCodes.enumRetCodes nRetVal = ReturnCodes.enumRetCodes.FAIL;
+            ReturnCodes.enumRetCodes nRetVal = ReturnCodes.enumRetCodes.Failure;
             // The out values are assigned before any I2C access, so a failed read still returns
             // Off/Off.
             RedState = enumLedState.Off;
@@ -168,7 +168,7 @@ namespace DbgLedApi
                     // (BlinkFast) and red 1 (Off).
                     GreenState = (enumLedState)((I2CData & 0x0C) >> 2);       // green state bits
 
-                   nRetVal = ReturnCodes.enumRetCodes.SUCCESS;
+                   nRetVal = ReturnCodes.enumRetCodes.Success;
                 }
             //thread-safe access to DLL done
             m_LedMutex.ReleaseMutex();

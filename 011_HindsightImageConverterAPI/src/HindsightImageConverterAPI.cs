@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using ImageConvert;
+using _calnoTo.Images;
 
 
 [assembly: AssemblyTrademark("")]
@@ -101,6 +102,35 @@ namespace HindsightImageConverterAPI {
             }
             object[] args1=new object[0];
             this.m_DebugPrint("g_Shutdown LEAVE", args1);
+        }
+
+        /// <summary>
+        /// Turns the pixels of one legacy (Hindsight) image into those of a current clip image in
+        /// _DataOut and returns their size. A field (FieldInterpolate with OddLine or EvenLine: every
+        /// other line of a _Height-line frame) is interpolated to the whole frame, each missing line
+        /// the mean of the lines above and below it (the one neighbour at the top or bottom edge).
+        /// Compressed images and whole frames are copied as they are.
+        /// </summary>
+        public uint g_ConvertImage(byte[] _DataIn, uint _SizeIn, uint _Width, uint _Height, uint _Flags, byte[] _DataOut) {
+            enumHSImageFlags flags = (enumHSImageFlags)_Flags;
+            if ((flags & (enumHSImageFlags.FieldInterpolate | enumHSImageFlags.Compressed)) != enumHSImageFlags.FieldInterpolate) {
+                System.Buffer.BlockCopy(_DataIn, 0, _DataOut, 0, (int)_SizeIn);
+                return _SizeIn;
+            }
+            uint fieldLines = _Height / 2u;
+            uint lineBytes = _SizeIn / fieldLines;
+            uint fieldFirstLine = (flags & enumHSImageFlags.OddLine) != 0 ? 1u : 0u;
+            for (uint line = 0u; line < fieldLines; line++) {
+                System.Buffer.BlockCopy(_DataIn, (int)(line * lineBytes), _DataOut, (int)((2u * line + fieldFirstLine) * lineBytes), (int)lineBytes);
+            }
+            for (uint line = 1u - fieldFirstLine; line < _Height; line += 2u) {
+                for (uint b = 0u; b < lineBytes; b++) {
+                    int above = line > 0u ? _DataOut[(line - 1u) * lineBytes + b] : -1;
+                    int below = line + 1u < _Height ? _DataOut[(line + 1u) * lineBytes + b] : -1;
+                    _DataOut[line * lineBytes + b] = (byte)(above < 0 ? below : below < 0 ? above : (above + below + 1) / 2);
+                }
+            }
+            return lineBytes * _Height;
         }
         
         /// <summary>

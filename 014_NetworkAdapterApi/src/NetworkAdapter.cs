@@ -264,7 +264,7 @@ namespace NetworkAdapterApi
             catch (Exception E)
             {
                 DiagMsg = string.Format("NetworkAdapter::Shutdown() catch (Exception e)\n{0}", E.ToString());
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERROR_FILE_ALWAYS, DiagMsg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, DiagMsg, true);
             }
         }
         /// <summary>
@@ -283,7 +283,7 @@ namespace NetworkAdapterApi
             catch (Exception E)
             {
                 DiagMsg = string.Format("NetworkAdapter::Dispose() catch (Exception e)\n{0}", E.ToString());
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERROR_FILE_ALWAYS, DiagMsg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, DiagMsg, true);
             }
         }
 
@@ -316,7 +316,7 @@ namespace NetworkAdapterApi
             catch (Exception E)
             {
                 DiagMsg = string.Format("e_OperationalStatusChange catch Exception = {0}", E.ToString());
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERROR_FILE_ALWAYS, DiagMsg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, DiagMsg, true);
             }
         }
         private void e_IPAddressChange(object _Param)
@@ -332,7 +332,7 @@ namespace NetworkAdapterApi
             catch (Exception E)
             {
                 DiagMsg = string.Format("e_IPAddressChange catch Exception = {0}", E.ToString());
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERROR_FILE_ALWAYS, DiagMsg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, DiagMsg, true);
             }
         }
 
@@ -349,7 +349,7 @@ namespace NetworkAdapterApi
             catch (Exception E)
             {
                 DiagMsg = string.Format("e_SubnetMaskChange catch Exception = {0}", E.ToString());
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERROR_FILE_ALWAYS, DiagMsg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, DiagMsg, true);
             }
         }
         private void e_DhcpEnableChange(object _Param)
@@ -365,7 +365,7 @@ namespace NetworkAdapterApi
             catch (Exception E)
             {
                 DiagMsg = string.Format("e_DhcpEnableChange catch Exception = {0}", E.ToString());
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERROR_FILE_ALWAYS, DiagMsg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, DiagMsg, true);
             }
         }
 
@@ -382,7 +382,7 @@ namespace NetworkAdapterApi
             catch (Exception E)
             {
                 DiagMsg = string.Format("e_DefaultGatewayChange catch Exception = {0}", E.ToString());
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERROR_FILE_ALWAYS, DiagMsg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, DiagMsg, true);
             }
         }
 
@@ -399,7 +399,7 @@ namespace NetworkAdapterApi
             catch (Exception E)
             {
                 DiagMsg = string.Format("e_GatewaysChange catch Exception = {0}", E.ToString());
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERROR_FILE_ALWAYS, DiagMsg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, DiagMsg, true);
             }
         }
 
@@ -413,11 +413,11 @@ namespace NetworkAdapterApi
             try
             { 
                 EventArgsIPSettingsChangeStatus args = (EventArgsIPSettingsChangeStatus)_Param;
-                // Only NA_BUSY counts as changing. Every other status clears the flag.
-                m_IPSettingsChanging = (args.IPSettingsChangeStatus == NetworkAdapterIPSettingsChangeStatus.NA_BUSY) ? true : false;
+                // Only Started counts as changing. Every other status clears the flag.
+                m_IPSettingsChanging = (args.IPSettingsChangeStatus == NetworkAdapterIPSettingsChangeStatus.Started) ? true : false;
                 m_DiagSetProperty((int)enumDiagProps.DP_IP_SETTINGS_CHANGING, m_IPSettingsChanging.ToString());
                 DiagMsg = string.Format("e_IPSettingsChangeStatus() Status = {0}, m_IPSettingsChanging = {1}", args.IPSettingsChangeStatus.ToString(), m_IPSettingsChanging.ToString());
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_DETAIL_FILE, DiagMsg, false);
+                m_DiagSendMsg(enumDiagMsgType.Info, DiagMsg, false);
 
                 if ((null != m_IPSettingsChangeStatusHandler) && (!m_Shutdown))
                 {
@@ -427,7 +427,7 @@ namespace NetworkAdapterApi
             catch (Exception E)
             {
                 DiagMsg = string.Format("e_IPSettingsChangeStatus catch Exception = {0}", E.ToString());
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERROR_FILE_ALWAYS, DiagMsg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, DiagMsg, true);
             }
         }
 
@@ -444,7 +444,7 @@ namespace NetworkAdapterApi
             catch (Exception E)
             {
                 DiagMsg = string.Format("e_IPSettingsChanged catch Exception = {0}", E.ToString());
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERROR_FILE_ALWAYS, DiagMsg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, DiagMsg, true);
             }
         }
 
@@ -461,7 +461,7 @@ namespace NetworkAdapterApi
             catch (Exception E)
             {
                 DiagMsg = string.Format("e_IPSettingsEnableChanged catch Exception = {0}", E.ToString());
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERROR_FILE_ALWAYS, DiagMsg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, DiagMsg, true);
             }
         }
 
@@ -478,7 +478,7 @@ namespace NetworkAdapterApi
             catch (Exception E)
             {
                 DiagMsg = string.Format("e_GatewaysChange catch Exception = {0}", E.ToString());
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERROR_FILE_ALWAYS, DiagMsg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, DiagMsg, true);
             }
         }
 
@@ -495,7 +495,7 @@ namespace NetworkAdapterApi
             catch (Exception E)
             {
                 DiagMsg = string.Format("e_DhcpEnableChange catch Exception = {0}", E.ToString());
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERROR_FILE_ALWAYS, DiagMsg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, DiagMsg, true);
             }
         }
 
@@ -512,7 +512,7 @@ namespace NetworkAdapterApi
             catch (Exception E)
             {
                 DiagMsg = string.Format("e_WinServersChange catch Exception = {0}", E.ToString());
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERROR_FILE_ALWAYS, DiagMsg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, DiagMsg, true);
             }
         }
         private void e_WinDhcpEnableChange(object _Param)
@@ -528,7 +528,7 @@ namespace NetworkAdapterApi
             catch (Exception E)
             {
                 DiagMsg = string.Format("e_WinDhcpEnableChange catch Exception = {0}", E.ToString());
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERROR_FILE_ALWAYS, DiagMsg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, DiagMsg, true);
             }
         }
         /// <summary>
@@ -548,7 +548,7 @@ namespace NetworkAdapterApi
             catch (Exception E)
             {
                 DiagMsg = string.Format("e_DiscoverResponseMsg() EXCEPTION = {0}", E.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERROR_FILE_ALWAYS, DiagMsg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, DiagMsg, true);
             }
         }
 
@@ -666,7 +666,7 @@ namespace NetworkAdapterApi
             catch (Exception E)
             {
                 DiagMsg = string.Format("Cmnd_SetIPConfig() catch (Exception) = {0}", E.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERROR_FILE_ALWAYS, DiagMsg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, DiagMsg, true);
             }
         }
 
@@ -680,7 +680,7 @@ namespace NetworkAdapterApi
             catch (Exception E)
             {
                 DiagMsg = string.Format("Cmnd_ChangeGateways() catch (Exception) = {0}", E.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERROR_FILE_ALWAYS, DiagMsg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, DiagMsg, true);
             };
         }
 
@@ -698,7 +698,7 @@ namespace NetworkAdapterApi
             catch (Exception E)
             {
                 DiagMsg = string.Format("GetGateways() catch (Exception) = {0}", E.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERROR_FILE_ALWAYS, DiagMsg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, DiagMsg, true);
             }
             return result;
         }
@@ -713,7 +713,7 @@ namespace NetworkAdapterApi
             catch (Exception E)
             {
                 DiagMsg = string.Format("Cmnd_SetDnsServerConfig() catch (Exception) = {0}", E.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERROR_FILE_ALWAYS, DiagMsg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, DiagMsg, true);
             }
         }
 
@@ -727,7 +727,7 @@ namespace NetworkAdapterApi
             catch (Exception E)
             {
                 DiagMsg = string.Format("Cmnd_ChangeDnsServers() catch (Exception) = {0}", E.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERROR_FILE_ALWAYS, DiagMsg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, DiagMsg, true);
             }
         }
 
@@ -742,7 +742,7 @@ namespace NetworkAdapterApi
             catch (Exception E)
             {
                 DiagMsg = string.Format("GetDnsServers() catch (Exception) = {0}", E.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERROR_FILE_ALWAYS, DiagMsg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, DiagMsg, true);
             }
             return result;
         }
@@ -757,7 +757,7 @@ namespace NetworkAdapterApi
             catch (Exception E)
             {
                 DiagMsg = string.Format("Cmnd_SetWinServerConfig() catch (Exception) = {0}", E.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERROR_FILE_ALWAYS, DiagMsg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, DiagMsg, true);
             }
         }
 
@@ -771,7 +771,7 @@ namespace NetworkAdapterApi
             catch (Exception E)
             {
                 DiagMsg = string.Format("Cmnd_ChangeWinServers() catch (Exception) = {0}", E.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERROR_FILE_ALWAYS, DiagMsg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, DiagMsg, true);
             }
         }
 
@@ -786,7 +786,7 @@ namespace NetworkAdapterApi
             catch (Exception E)
             {
                 DiagMsg = string.Format("GetWinServers() catch (Exception) = {0}", E.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERROR_FILE_ALWAYS, DiagMsg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, DiagMsg, true);
             }
             return result;
         }
@@ -804,7 +804,7 @@ namespace NetworkAdapterApi
             catch (Exception E)
             {
                 DiagMsg = string.Format("IssueCommands() catch (Exception) = {0}", E.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERROR_FILE_ALWAYS, DiagMsg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, DiagMsg, true);
             }
         }
 
@@ -833,7 +833,7 @@ namespace NetworkAdapterApi
             catch (Exception E)
             {
                 DiagMsg = string.Format("IPAddress_ListToString() catch (Exception) = {0}", E.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERROR_FILE_ALWAYS, DiagMsg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, DiagMsg, true);
             }
             return result;
         }
@@ -858,7 +858,7 @@ namespace NetworkAdapterApi
             catch (Exception E)
             {
                 DiagMsg = string.Format("IPAddress_StringToList() catch (Exception) = {0}", E.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERROR_FILE_ALWAYS, DiagMsg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, DiagMsg, true);
             }
             return result;
         }
@@ -894,14 +894,14 @@ namespace NetworkAdapterApi
                     new Thread(new ParameterizedThreadStart(e_OperationalStatusChange)).Start(new EventArgsOperationalStatusChange(m_Id, m_Name, m_OperationalStatus));
                     m_DiagSetProperty((int)enumDiagProps.DP_OPERATIONAL_STATUS, m_OperationalStatus.ToString());
                     DiagMsg = string.Format("v_UpdateOperationalStatus() change to {0}", m_OperationalStatus.ToString());
-                    m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_DETAIL_FILE, DiagMsg, false);
+                    m_DiagSendMsg(enumDiagMsgType.Info, DiagMsg, false);
                     bStatusUpdate = true;
                 }
             }
             catch (Exception E)
             {
                 DiagMsg = string.Format("v_UpdateOperationalStatus() catch (Exception) = {0}", E.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERROR_FILE_ALWAYS, DiagMsg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, DiagMsg, true);
             }
             return bStatusUpdate;
         }
@@ -918,14 +918,14 @@ namespace NetworkAdapterApi
                     new Thread(new ParameterizedThreadStart(e_IPAddressChange)).Start(new EventArgsIPAddressChange(m_Id, m_Name, m_IPAddress));
                     m_DiagSetProperty((int)enumDiagProps.DP_IP_ADDRESS, m_IPAddress.ToString());
                     DiagMsg = string.Format("v_UpdateIPAddress() change to {0}", m_IPAddress.ToString());
-                    m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_DETAIL_FILE, DiagMsg, false);
+                    m_DiagSendMsg(enumDiagMsgType.Info, DiagMsg, false);
                     bStatusUpdate = true;
                 }
             }
             catch (Exception E)
             {
                 DiagMsg = string.Format("v_UpdateIPAddress() catch (Exception) = {0}", E.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERROR_FILE_ALWAYS, DiagMsg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, DiagMsg, true);
             }
             return bStatusUpdate;
         }
@@ -942,14 +942,14 @@ namespace NetworkAdapterApi
                     new Thread(new ParameterizedThreadStart(e_SubnetMaskChange)).Start(new EventArgsSubnetMaskChange(m_Id, m_Name, m_SubnetMask));
                     m_DiagSetProperty((int)enumDiagProps.DP_SUBNET_MASK, m_SubnetMask.ToString());
                     DiagMsg = string.Format("v_UpdateSubnetMask() change to {0}", m_SubnetMask.ToString());
-                    m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_DETAIL_FILE, DiagMsg, false);
+                    m_DiagSendMsg(enumDiagMsgType.Info, DiagMsg, false);
                     bStatusUpdate = true;
                 }
             }
             catch (Exception E)
             {
                 DiagMsg = string.Format("v_UpdateSubnetMask() catch (Exception) = {0}", E.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERROR_FILE_ALWAYS, DiagMsg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, DiagMsg, true);
             }
             return bStatusUpdate;
         }
@@ -975,7 +975,7 @@ namespace NetworkAdapterApi
                         // Entries are separated by a carriage return in the log text.
                         DiagMsg += (string.Format("\rGateway = {0}", Each.ToString()));
                     }
-                    m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_DETAIL_FILE, DiagMsg, false);
+                    m_DiagSendMsg(enumDiagMsgType.Info, DiagMsg, false);
 
                     // The Gateways event is started before the default gateway is updated.
                     // Listeners may therefore see either event first.
@@ -994,7 +994,7 @@ namespace NetworkAdapterApi
             catch (Exception E)
             {
                 DiagMsg = string.Format("v_UpdateGateways() catch (Exception) = {0}", E.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERROR_FILE_ALWAYS, DiagMsg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, DiagMsg, true);
             }
             return bStatusUpdate;
         }
@@ -1010,14 +1010,14 @@ namespace NetworkAdapterApi
                     new Thread(new ParameterizedThreadStart(e_DefaultGatewayChange)).Start(new EventArgsDefaultGatewayChange(m_Id, m_Name, m_DefaultGateway));
                     m_DiagSetProperty((int)enumDiagProps.DP_DEFAULT_GATEWAY, m_DefaultGateway.ToString());
                     DiagMsg = string.Format("v_UpdateDefaultGateway() change to {0}", m_DefaultGateway.ToString());
-                    m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_DETAIL_FILE, DiagMsg, false);
+                    m_DiagSendMsg(enumDiagMsgType.Info, DiagMsg, false);
                     bStatusUpdate = true;
                 }
             }
             catch (Exception E)
             {
                 DiagMsg = string.Format("v_UpdateDefaultGateway() catch (Exception) = {0}", E.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERROR_FILE_ALWAYS, DiagMsg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, DiagMsg, true);
             }
             return bStatusUpdate;
         }
@@ -1033,14 +1033,14 @@ namespace NetworkAdapterApi
                     new Thread(new ParameterizedThreadStart(e_DhcpEnableChange)).Start(new EventArgsDhcpEnableChange(m_Id, m_Name, m_DhcpEnable));
                     m_DiagSetProperty((int)enumDiagProps.DP_DHCP_ENABLE, m_DhcpEnable.ToString());
                     DiagMsg = string.Format("v_UpdateDhcpEnable() change to {0}", m_DhcpEnable.ToString());
-                    m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_DETAIL_FILE, DiagMsg, false);
+                    m_DiagSendMsg(enumDiagMsgType.Info, DiagMsg, false);
                     bStatusUpdate = true;
                 }
             }
             catch (Exception E)
             {
                 DiagMsg = string.Format("v_UpdateDhcpEnable() catch (Exception) = {0}", E.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERROR_FILE_ALWAYS, DiagMsg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, DiagMsg, true);
             }
             return bStatusUpdate;
         }
@@ -1057,14 +1057,14 @@ namespace NetworkAdapterApi
                     new Thread(new ParameterizedThreadStart(e_IPSettingsEnableChanged)).Start(new EventArgsIPSettingsEnableChange(m_Id, m_Name, _IPSettingsEnable));
                     m_DiagSetProperty((int)enumDiagProps.DP_IP_SETTINGS_ENABLE, m_IPSettingsEnable.ToString());
                     DiagMsg = string.Format("v_UpdateIPSettingsEnable() change to {0}", m_IPSettingsEnable.ToString());
-                    m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_DETAIL_FILE, DiagMsg, false);
+                    m_DiagSendMsg(enumDiagMsgType.Info, DiagMsg, false);
                     bStatusUpdate = true;
                 }
             }
             catch (Exception E)
             {
                 DiagMsg = string.Format("v_UpdateIPSettingsEnable() catch (Exception) = {0}", E.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERROR_FILE_ALWAYS, DiagMsg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, DiagMsg, true);
             }
             return bStatusUpdate;
         }
@@ -1087,7 +1087,7 @@ namespace NetworkAdapterApi
                     {
                         DiagMsg += (string.Format("\rDNS server = {0}", Each.ToString()));
                     }
-                    m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_DETAIL_FILE, DiagMsg, false);
+                    m_DiagSendMsg(enumDiagMsgType.Info, DiagMsg, false);
                     new Thread(new ParameterizedThreadStart(e_DnsServersChange)).Start(new EventArgsDnsServersChange(m_Id, m_Name, m_DnsServers));
                     bStatusUpdate = true;
                 }
@@ -1095,7 +1095,7 @@ namespace NetworkAdapterApi
             catch (Exception E)
             {
                 DiagMsg = string.Format("v_UpdateDnsServers() catch (Exception) = {0}", E.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERROR_FILE_ALWAYS, DiagMsg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, DiagMsg, true);
             }
             return bStatusUpdate;
         }
@@ -1111,14 +1111,14 @@ namespace NetworkAdapterApi
                     new Thread(new ParameterizedThreadStart(e_DnsDhcpEnableChange)).Start(new EventArgsDnsDhcpEnableChange(m_Id, m_Name, m_DnsDhcpEnable));
                     m_DiagSetProperty((int)enumDiagProps.DP_DNS_DHCP_ENABLE, m_DnsDhcpEnable.ToString());
                     DiagMsg = string.Format("v_UpdateDnsDhcpEnable() change to {0}", m_DnsDhcpEnable.ToString());
-                    m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_DETAIL_FILE, DiagMsg, false);
+                    m_DiagSendMsg(enumDiagMsgType.Info, DiagMsg, false);
                     bStatusUpdate = true;
                 }
             }
             catch (Exception E)
             {
                 DiagMsg = string.Format("v_UpdateDnsDhcpEnable() catch (Exception) = {0}", E.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERROR_FILE_ALWAYS, DiagMsg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, DiagMsg, true);
             }
             return bStatusUpdate;
         }
@@ -1141,14 +1141,14 @@ namespace NetworkAdapterApi
                     {
                         DiagMsg += (string.Format("\rWIN server = {0}", Each.ToString()));
                     }
-                    m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_DETAIL_FILE, DiagMsg, false);
+                    m_DiagSendMsg(enumDiagMsgType.Info, DiagMsg, false);
                     bStatusUpdate = true;
                 }
             }
             catch (Exception E)
             {
                 DiagMsg = string.Format("v_UpdateWinServers() catch (Exception) = {0}", E.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERROR_FILE_ALWAYS, DiagMsg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, DiagMsg, true);
             }
             return bStatusUpdate;
         }
@@ -1165,14 +1165,14 @@ namespace NetworkAdapterApi
                     new Thread(new ParameterizedThreadStart(e_WinDhcpEnableChange)).Start(new EventArgsWinDhcpEnableChange(m_Id, m_Name, m_WinDhcpEnable));
                     m_DiagSetProperty((int)enumDiagProps.DP_WIN_DHCP_ENABLE, m_WinDhcpEnable.ToString());
                     DiagMsg = string.Format("v_UpdateWinDhcpEnable() change to {0}", m_WinDhcpEnable.ToString());
-                    m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_DETAIL_FILE, DiagMsg, false);
+                    m_DiagSendMsg(enumDiagMsgType.Info, DiagMsg, false);
                     bStatusUpdate = true;
                 }
             }
             catch (Exception E)
             {
                 DiagMsg = string.Format("v_UpdateWinDhcpEnable() catch (Exception) = {0}", E.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERROR_FILE_ALWAYS, DiagMsg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, DiagMsg, true);
             }
             return bStatusUpdate;
         }
@@ -1181,13 +1181,13 @@ namespace NetworkAdapterApi
         #region NetworkAdapter Diagnostics
         /// <summary>
         /// Connects to the diagnostics COM service, publishes the property set and starts a
-        /// one-second timer. It returns RC_OK only when a diagnostics object was obtained.
-        /// Otherwise it returns RC_FAILURE_GENERAL and leaves diagnostics inert.
+        /// one-second timer. It returns Success only when a diagnostics object was obtained.
+        /// Otherwise it returns Failure and leaves diagnostics inert.
         /// </summary>
         protected enumRetCodes m_DiagCreateSvcs(string DiagName, double _DiagParentId)
         {
             string DiagMsg;
-            enumRetCodes RetCode = enumRetCodes.RC_FAILURE_GENERAL;
+            enumRetCodes RetCode = enumRetCodes.Failure;
             try
             {
                 if (m_DiagnosticsEnabled)
@@ -1216,7 +1216,7 @@ namespace NetworkAdapterApi
                                 m_DiagTimer = new System.Timers.Timer(1000);
                                 m_DiagTimer.Elapsed += new ElapsedEventHandler(m_OnDiagTimerElapsed);
                                 m_DiagTimer.Enabled = true;
-                                RetCode = enumRetCodes.RC_OK;
+                                RetCode = enumRetCodes.Success;
                             }
                         }
                     }
@@ -1225,7 +1225,7 @@ namespace NetworkAdapterApi
             catch (Exception E)
             {
                 DiagMsg = string.Format("NetworkManager::m_DiagCreateSvcs() catch (Exception) = {0}", E.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERROR_FILE_ALWAYS, DiagMsg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, DiagMsg, true);
             }
             return RetCode;
         }
@@ -1256,7 +1256,7 @@ namespace NetworkAdapterApi
             {
                 DiagMsg = string.Format("NetworkManager::m_DiagRelease() catch (Exception) = {0}", E.Message);
                 // Not traced, unlike other error paths.
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERROR_FILE_ALWAYS, DiagMsg, false);
+                m_DiagSendMsg(enumDiagMsgType.Error, DiagMsg, false);
             }
         }
 
@@ -1301,7 +1301,7 @@ namespace NetworkAdapterApi
         /// Goes to the service only when it is connected. Trace output is written whenever _bTrace
         /// is set, so error messages still appear with diagnostics off.
         /// </summary>
-        protected virtual void m_DiagSendMsg(enumDiagMsgType _MsgType, string _Msg, bool _bTrace)
+        protected virtual void m_DiagSendMsg(enumDiagMsgType _MsgType, string _Msg, bool _bTrace = false)
         {
             if(null != m_DiagObject)
             {

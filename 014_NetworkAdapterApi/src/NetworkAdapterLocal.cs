@@ -46,7 +46,7 @@ namespace NetworkAdapterApi
             catch (Exception e)
             {
                 lMsg = string.Format("Shutdown::Dispose() catch (Exception e)\n{0}", e.ToString());
-                m_DiagSendMsg(enumDiagMsgType.Exception, lMsg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, lMsg, true);
             }
         }
 
@@ -71,7 +71,7 @@ namespace NetworkAdapterApi
             catch (Exception e)
             {
                 lMsg = string.Format("NetworkAdapterLocal::Dispose() catch (Exception e)\n{0}", e.ToString());
-                m_DiagSendMsg(enumDiagMsgType.Exception, lMsg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, lMsg, true);
             }
         }
 
@@ -96,7 +96,7 @@ namespace NetworkAdapterApi
             catch (Exception ex)
             {
                 lMsg = string.Format("m_OnScanCompleteHandler() Exception = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.Exception, lMsg, false);
+                m_DiagSendMsg(enumDiagMsgType.Error, lMsg, false);
             }
         }
 
@@ -122,7 +122,7 @@ namespace NetworkAdapterApi
                         // wireless layer's notification thread and cannot block it. The order in
                         // which separate events reach subscribers is therefore not guaranteed.
                         Thread t = new Thread(new ParameterizedThreadStart(e_ConnectStatus));
-                        t.Start(new EventArgsConnectStatusChange(m_Id, m_Name, WirelessConnectStatus.Connected));
+                        t.Start(new EventArgsConnectStatusChange(m_Id, m_Name, WirelessConnectStatus.Complete));
                     }
                 }
                 else
@@ -141,7 +141,7 @@ namespace NetworkAdapterApi
             catch (Exception e)
             {
                 lMsg = string.Format("m_OnConnectedHandler() catch (Exception) = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.Exception, lMsg, false);
+                m_DiagSendMsg(enumDiagMsgType.Error, lMsg, false);
             }
         }
 
@@ -159,14 +159,14 @@ namespace NetworkAdapterApi
                 if (m_DisconnectCalled)
                 {
                     Thread t = new Thread(new ParameterizedThreadStart(e_DisconnectStatus));
-                    t.Start(new EventArgsDisconnectStatusChange(m_Id, m_Name, WirelessDisconnectStatus.Disconnected));
+                    t.Start(new EventArgsDisconnectStatusChange(m_Id, m_Name, WirelessDisconnectStatus.Complete));
                 }
                 m_DisconnectCalled = false;
             }
             catch (Exception ex)
             {
                 lMsg = string.Format("m_OnDisconnectedHandler() catch (Exception) = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.Exception, lMsg, false);
+                m_DiagSendMsg(enumDiagMsgType.Error, lMsg, false);
             }
         }
 
@@ -179,7 +179,7 @@ namespace NetworkAdapterApi
             catch (Exception e)
             {
                 string lMsg = string.Format("m_OnSignalQualityChangedHandler() catch (Exception) = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.Exception, lMsg, false);
+                m_DiagSendMsg(enumDiagMsgType.Error, lMsg, false);
             }
         }
 
@@ -208,7 +208,7 @@ namespace NetworkAdapterApi
             catch (Exception ex)
             {
                 lMsg = string.Format("m_OnProfileChangeHandler() catch (Exception) = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.Exception, lMsg, false);
+                m_DiagSendMsg(enumDiagMsgType.Error, lMsg, false);
             }
         }
 
@@ -234,7 +234,7 @@ namespace NetworkAdapterApi
             catch (Exception e)
             {
                 lMsg = string.Format("m_OnChangeChannelCompleteHandler() catch (Exception) = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.Exception, lMsg, false);
+                m_DiagSendMsg(enumDiagMsgType.Error, lMsg, false);
             }
 
         }
@@ -291,7 +291,7 @@ namespace NetworkAdapterApi
             catch (Exception e)
             {
                 lMsg = string.Format("ChangeChannel() Exception = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.Exception, lMsg, false);
+                m_DiagSendMsg(enumDiagMsgType.Error, lMsg, false);
             }
 
             return lRetVal;
@@ -306,9 +306,9 @@ namespace NetworkAdapterApi
 
             try
             {
-                // NetworkInterface.Id is a GUID string in braces; the Guid constructor throws on
-                // any other form, and the adapter then stays unset and false is returned.
-                m_Id = new Guid(_NetworkInterface.Id);
+                // NetworkInterface.Id is a GUID string in braces on Windows and a name on Mono;
+                // IdToGuid gives the same Guid for it every time.
+                m_Id = IdToGuid(_NetworkInterface.Id);
                 m_Name = _NetworkInterface.Name;
                 m_Description = _NetworkInterface.Description;
                 m_MacAddress = _NetworkInterface.GetPhysicalAddress();
@@ -327,10 +327,23 @@ namespace NetworkAdapterApi
             catch (Exception e)
             {
                 lMsg = string.Format("SetNetworkAdapter() Exception = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.Exception, lMsg, false);
+                m_DiagSendMsg(enumDiagMsgType.Error, lMsg, false);
             }
 
             return lRetVal;
+        }
+
+        /// <summary>
+        /// The adapter Id for a NetworkInterface.Id. On Windows that is a Guid string; on Mono it is a
+        /// name such as "eth0", and the Guid is then made from the MD5 hash of the name, so it stays
+        /// the same from run to run.
+        /// </summary>
+        public static Guid IdToGuid(string _NetworkInterfaceId)
+        {
+            Guid lId;
+            if (Guid.TryParse(_NetworkInterfaceId, out lId))
+                return lId;
+            return new Guid(System.Security.Cryptography.MD5.Create().ComputeHash(System.Text.Encoding.UTF8.GetBytes(_NetworkInterfaceId)));
         }
 
         public bool SetWlanAdapter(ManagedWifi.WlanInterface _WlanInterface)
@@ -357,7 +370,7 @@ namespace NetworkAdapterApi
                     // attached only when it succeeds, so a failed Init leaves m_IWirelessAccess
                     // set but silent, and because it is no longer null a later call will not
                     // retry.
-                    m_IWirelessAccess.Init(_WlanInterface, ref e);
+                    m_IWirelessAccess.Init(_WlanInterface, out e);
                     if (e == null)
                     {
                         m_IWirelessAccess.OnScanCompleteHandler += new EventHandler(m_OnScanCompleteHandler);
@@ -377,7 +390,7 @@ namespace NetworkAdapterApi
             catch (Exception ex)
             {
                 lMsg = string.Format("SetWlanAdapter() Exception = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.Exception, lMsg, false);
+                m_DiagSendMsg(enumDiagMsgType.Error, lMsg, false);
             }
 
             return lRetVal;
@@ -401,7 +414,7 @@ namespace NetworkAdapterApi
                         lRetVal = true;
                    if (m_NI_UpdateGateways(_NetworkInterface))
                         lRetVal = true;
-                   if (m_NI_UpdateDnsServers())
+                   if (m_NI_UpdateDnsServers(_NetworkInterface))
                         lRetVal = true;
                    if (m_NI_UpdateWinServers())
                         lRetVal = true;
@@ -430,7 +443,7 @@ namespace NetworkAdapterApi
             catch (Exception e)
             {
                 lMsg = string.Format("v_UpdateSettings() catch (Exception) = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.Exception, lMsg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, lMsg, true);
             }
 
             return lRetVal;
@@ -463,7 +476,7 @@ namespace NetworkAdapterApi
             catch (Exception e)
             {
                 lMsg = string.Format("GetNetworkAdapterInfo() catch (Exception) = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.Exception, lMsg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, lMsg, true);
             }
 
             return lNetworkAdapterInfo;
@@ -480,11 +493,11 @@ namespace NetworkAdapterApi
                 if (lRetVal)
                 {
                     // The flag is set only when the connect request is accepted, so the later
-                    // Connected or Failed event belongs to this request. A rejected request
+                    // Complete or Failed event belongs to this request. A rejected request
                     // reports Failed at once.
                     m_ConnectCalled = true;
                     Thread t = new Thread(new ParameterizedThreadStart(e_ConnectStatus));
-                    t.Start(new EventArgsConnectStatusChange(m_Id, m_Name, WirelessConnectStatus.Initiated));
+                    t.Start(new EventArgsConnectStatusChange(m_Id, m_Name, WirelessConnectStatus.Started));
                 }
                 else
                 {
@@ -509,7 +522,7 @@ namespace NetworkAdapterApi
                 {
                     m_ConnectCalled = true;
                     Thread t = new Thread(new ParameterizedThreadStart(e_ConnectStatus));
-                    t.Start(new EventArgsConnectStatusChange(m_Id, m_Name, WirelessConnectStatus.Initiated));
+                    t.Start(new EventArgsConnectStatusChange(m_Id, m_Name, WirelessConnectStatus.Started));
                 }
                 else
                 {
@@ -531,11 +544,11 @@ namespace NetworkAdapterApi
                 lRetVal = m_IWirelessAccess.Disconnect();
                 if (lRetVal)
                 {
-                    // Only Initiated is raised here; Disconnected follows from
+                    // Only Started is raised here; Complete follows from
                     // m_OnDisconnectedHandler once the wireless layer confirms.
                     m_DisconnectCalled = true;
                     Thread t = new Thread(new ParameterizedThreadStart(e_DisconnectStatus));
-                    t.Start(new EventArgsDisconnectStatusChange(m_Id, m_Name, WirelessDisconnectStatus.Initiated));
+                    t.Start(new EventArgsDisconnectStatusChange(m_Id, m_Name, WirelessDisconnectStatus.Started));
                 }
            }
 
@@ -560,19 +573,19 @@ namespace NetworkAdapterApi
                     {
                         m_IsProfileListChanging = true;
                         Thread t = new Thread(new ParameterizedThreadStart(e_ProfileChangeStatus));
-                        t.Start(new EventArgsProfileChangeStatus(this.m_Id, this.m_Name, NetworkAdapterProfileChangeStatus.Added));
+                        t.Start(new EventArgsProfileChangeStatus(this.m_Id, this.m_Name, NetworkAdapterProfileChangeStatus.Started));
                     }
                     else
                     {
                         string lMsg = string.Format("v_AddProfile() FAILED WlanReasonCode = {0}", _WlanReasonCode.ToString());
-                        m_DiagSendMsg(enumDiagMsgType.Exception, lMsg, false);
+                        m_DiagSendMsg(enumDiagMsgType.Error, lMsg, false);
                     }
                 }
             }
             catch (Exception e)
             {
                 string lMsg = string.Format("v_AddProfile() Exception = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.Exception, lMsg, false);
+                m_DiagSendMsg(enumDiagMsgType.Error, lMsg, false);
             }
 
             return lRetVal;
@@ -592,14 +605,14 @@ namespace NetworkAdapterApi
                     {
                         m_IsProfileListChanging = true;
                         Thread t = new Thread(new ParameterizedThreadStart(e_ProfileChangeStatus));
-                        t.Start(new EventArgsProfileChangeStatus(this.m_Id, this.m_Name, NetworkAdapterProfileChangeStatus.Added));
+                        t.Start(new EventArgsProfileChangeStatus(this.m_Id, this.m_Name, NetworkAdapterProfileChangeStatus.Started));
                     }
                 }
             }
             catch (Exception e)
             {
                 string lMsg = string.Format("v_DeleteProfile() Exception = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.Exception, lMsg, false);
+                m_DiagSendMsg(enumDiagMsgType.Error, lMsg, false);
             }
 
             return lRetVal;
@@ -619,14 +632,14 @@ namespace NetworkAdapterApi
                     {
                         m_IsProfileListChanging = true;
                         Thread t = new Thread(new ParameterizedThreadStart(e_ProfileChangeStatus));
-                        t.Start(new EventArgsProfileChangeStatus(this.m_Id, this.m_Name, NetworkAdapterProfileChangeStatus.Added));
+                        t.Start(new EventArgsProfileChangeStatus(this.m_Id, this.m_Name, NetworkAdapterProfileChangeStatus.Started));
                     }
                 }
             }
             catch (Exception e)
             {
                 string lMsg = string.Format("v_PositionProfile() Exception = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.Exception, lMsg, false);
+                m_DiagSendMsg(enumDiagMsgType.Error, lMsg, false);
             }
 
             return lRetVal;
@@ -649,7 +662,7 @@ namespace NetworkAdapterApi
             catch (Exception e)
             {
                 string lMsg = string.Format("v_DeleteProfile() Exception = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.Exception, lMsg, false);
+                m_DiagSendMsg(enumDiagMsgType.Error, lMsg, false);
             }
 
             return lRetVal;
@@ -676,7 +689,7 @@ namespace NetworkAdapterApi
             catch (Exception e)
             {
                 lMsg = string.Format("v_ScanAccessPoint() Exception = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.Exception, lMsg, false);
+                m_DiagSendMsg(enumDiagMsgType.Error, lMsg, false);
             }
 
             return lRetVal;
@@ -699,7 +712,7 @@ namespace NetworkAdapterApi
             catch (Exception e)
             {
                 string lMsg = string.Format("m_IsXP() Exception = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.Exception, lMsg, false);
+                m_DiagSendMsg(enumDiagMsgType.Error, lMsg, false);
             }
 
             return lRetVal;
@@ -721,7 +734,7 @@ namespace NetworkAdapterApi
             catch (Exception e)
             {
                 lMsg = string.Format("m_NI_UpdateOperationalStatus() catch (Exception) = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.Exception, lMsg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, lMsg, true);
             }
 
             return lRetVal;
@@ -752,10 +765,17 @@ namespace NetworkAdapterApi
                 lRegKeyString = String.Format(@"SYSTEM\CurrentControlSet\services\Tcpip\Parameters\Interfaces\{{{0}}}", m_Id.ToString());
                 RegistryKey
                     lRegKey = Registry.LocalMachine.OpenSubKey(lRegKeyString);
+                // Without the Windows registry (Mono) the settings are the interface's own.
+                if (lRegKey == null)
+                {
+                    lIsDhcpEnable = _NetworkInterface.GetIPProperties().GetIPv4Properties().IsDhcpEnabled;
+                    lIp = m_NI_UpdateIPAddress(_NetworkInterface);
+                    lIpSubnet = m_NI_UpdateSubnetMask(_NetworkInterface);
+                }
+                else
+                {
                 // A static address is read from the multi-string IPAddress value. An all-zero
-                // first entry, or a missing value, means the address comes from DHCP. A missing
-                // key makes lRegKey null, and the NullReferenceException is caught below with
-                // nothing updated.
+                // first entry, or a missing value, means the address comes from DHCP.
                 lIpAddress = (String[])lRegKey.GetValue("IPAddress", new string[] { "0.0.0.0" });
 
                 if (lIpAddress.Count() >= 1)
@@ -805,6 +825,7 @@ namespace NetworkAdapterApi
                         }
                     }
                 }
+                }
 
                 // All three setters are always called, so any one change marks the settings as
                 // changed.
@@ -817,12 +838,12 @@ namespace NetworkAdapterApi
                 if (v_UpdateIPAddress(lIp))
                     lRetVal = true;
 
-                lRegKey.Close();
+                lRegKey?.Close();
             }
             catch (Exception e)
             {
                 lMsg = string.Format("m_NI_UpdateIPSettings() Exception = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.Exception, lMsg, false);
+                m_DiagSendMsg(enumDiagMsgType.Error, lMsg, false);
             }
 
             return lRetVal;
@@ -851,11 +872,12 @@ namespace NetworkAdapterApi
 
                 // A missing DefaultGateway value gives an empty list, which clears the stored
                 // gateways. An entry that is not an address makes Parse throw, and the whole
-                // update is skipped.
+                // update is skipped. Without the Windows registry (Mono) they are the interface's own.
                 string[]
-                    lGateways = (string[])lRegKey.GetValue("DefaultGateway", new string[0]);
+                    lGateways = (lRegKey == null) ? _NetworkInterface.GetIPProperties().GatewayAddresses.Select(g => g.Address.ToString()).ToArray()
+                                                  : (string[])lRegKey.GetValue("DefaultGateway", new string[0]);
 
-                lRegKey.Close();
+                lRegKey?.Close();
 
                 lMsg = string.Format("m_NI_UpdateGateways() Gateway(s) count = {0}",
                                             lGateways.Count());
@@ -872,13 +894,13 @@ namespace NetworkAdapterApi
             catch (Exception e)
             {
                 lMsg = string.Format("m_NI_UpdateGateways() catch (Exception) = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.Exception, lMsg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, lMsg, true);
             }
 
             return lRetVal;
         }
 
-        private bool m_NI_UpdateDnsServers()
+        private bool m_NI_UpdateDnsServers(NetworkInterface _NetworkInterface)
         {
 
             string
@@ -898,7 +920,10 @@ namespace NetworkAdapterApi
 
                 RegistryKey lRegKey = Registry.LocalMachine.OpenSubKey(lRegKeyString);
 
-                string lNameServer = (string)lRegKey.GetValue("NameServer", "");
+                // Without the Windows registry (Mono) the interface's DNS servers count as given by
+                // DHCP when its address is, and as static ones otherwise.
+                string lIfDns = (lRegKey == null) ? string.Join(",", _NetworkInterface.GetIPProperties().DnsAddresses) : "";
+                string lNameServer = (lRegKey == null) ? (this.DhcpEnable ? "" : lIfDns) : (string)lRegKey.GetValue("NameServer", "");
                 // NameServer holds static DNS servers separated by commas; an empty value falls
                 // through to the DHCP list.
                 string[] lNameServers = lNameServer.Split(new string[] { "," }, StringSplitOptions.RemoveEmptyEntries);
@@ -918,7 +943,7 @@ namespace NetworkAdapterApi
                 }
                 else
                 {
-                    String lDhcpNameServer = (string)lRegKey.GetValue("DhcpNameServer", "");
+                    String lDhcpNameServer = (lRegKey == null) ? lIfDns.Replace(",", " ") : (string)lRegKey.GetValue("DhcpNameServer", "");
                     string[]
                         lDhcpNameServers = lDhcpNameServer.Split(new string[] { " " }, StringSplitOptions.RemoveEmptyEntries);
 
@@ -945,7 +970,7 @@ namespace NetworkAdapterApi
                     }
                 }
 
-                lRegKey.Close();
+                lRegKey?.Close();
 
                 if (v_UpdateDnsServers(lDns))
                     lRetVal = true;
@@ -953,7 +978,7 @@ namespace NetworkAdapterApi
             catch (Exception e)
             {
                 lMsg = string.Format("m_NI_UpdateDnsServers() Exception = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.Exception, lMsg, false);
+                m_DiagSendMsg(enumDiagMsgType.Error, lMsg, false);
             }
 
             return lRetVal;
@@ -984,8 +1009,8 @@ namespace NetworkAdapterApi
                     lRegKey = Registry.LocalMachine.OpenSubKey(lRegKeyString);
 
                 // The WINS settings live under the NetBT key, not under Tcpip. A missing value
-                // returns null, which is checked before use.
-                lNameServers = (string[])lRegKey.GetValue("NameServerList");
+                // returns null, which is checked before use; so does a missing key (Mono).
+                lNameServers = (string[])lRegKey?.GetValue("NameServerList");
 
                 if ((null != lNameServers) && (lNameServers.Count() >= 1))
                 {
@@ -1002,7 +1027,7 @@ namespace NetworkAdapterApi
                 }
                 else
                 {
-                    lDhcpNameServers = (string[])lRegKey.GetValue("DhcpNameServerList");
+                    lDhcpNameServers = (string[])lRegKey?.GetValue("DhcpNameServerList");
 
                     // A DHCP WINS list, even an empty one, marks WINS as DHCP. As with DNS, only
                     // static servers end up in lWins.
@@ -1027,7 +1052,7 @@ namespace NetworkAdapterApi
                     }
                 }
 
-                lRegKey.Close();
+                lRegKey?.Close();
 
                 if (v_UpdateWinServers(lWins))
                     lRetVal = true;
@@ -1035,7 +1060,7 @@ namespace NetworkAdapterApi
             catch (Exception e)
             {
                 lMsg = string.Format("m_NI_UpdateWinServers() Exception = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.Exception, lMsg, false);
+                m_DiagSendMsg(enumDiagMsgType.Error, lMsg, false);
             }
 
             return lRetVal;
@@ -1061,14 +1086,14 @@ namespace NetworkAdapterApi
                             lIp = lUnicast.Address;
                             break;
                         }
-                        m_DiagSendMsg(enumDiagMsgType.Exception, "m_NI_UpdateIPAddress() NO IPv4 address", false);
+                        m_DiagSendMsg(enumDiagMsgType.Error, "m_NI_UpdateIPAddress() NO IPv4 address", false);
                     }
                 }
             }
             catch (Exception e)
             {
                 lMsg = string.Format("m_NI_UpdateIPAddress() Exception = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.Exception, lMsg, false);
+                m_DiagSendMsg(enumDiagMsgType.Error, lMsg, false);
             }
 
             return lIp;
@@ -1102,7 +1127,7 @@ namespace NetworkAdapterApi
             catch (Exception e)
             {
                 lMsg = string.Format("m_NI_UpdateSubnetMask() Exception = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.Exception, lMsg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, lMsg, true);
             }
 
             return lSubnet;
@@ -1168,7 +1193,7 @@ namespace NetworkAdapterApi
             catch (Exception e)
             {
                 lMsg = string.Format("m_ProcessAccessPoints() Exception = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.Exception, lMsg, false);
+                m_DiagSendMsg(enumDiagMsgType.Error, lMsg, false);
             }
         }
 
@@ -1207,7 +1232,7 @@ namespace NetworkAdapterApi
             catch (Exception e)
             {
                 string lMsg = string.Format("m_UpdateConnectedAccessPoint() catch (Exception) = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.Exception, lMsg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, lMsg, true);
             }
         }
 
@@ -1230,7 +1255,7 @@ namespace NetworkAdapterApi
             catch (Exception e)
             {
                 lMsg = string.Format("m_RegistryFlush() catch (Exception) = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.Exception, lMsg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, lMsg, true);
             }
         }
 

@@ -379,10 +379,10 @@ namespace NetworkAdapterApi
             EventArgsConnectStatusChange args = (EventArgsConnectStatusChange)_Param;
             // Any status other than Start clears the flag. Completion and failure therefore both
             // end the connecting state, which IsChanging reports.
-            m_IsConnecting = (args.WirelessConnectStatus == WirelessConnectStatus.Start) ? true : false;
+            m_IsConnecting = (args.WirelessConnectStatus == WirelessConnectStatus.Started) ? true : false;
             m_DiagSetProperty((int)enumWirelessDiagProps.DP_IS_CONNECTING, m_IsConnecting.ToString());
             sMessage = String.Format("e_ConnectStatus() Status = {0}, IsConnecting = {1}", args.WirelessConnectStatus.ToString(), m_IsConnecting.ToString());
-            m_DiagSendMsg(enumDiagMsgType.DebugVerbose, sMessage);
+            m_DiagSendMsg(enumDiagMsgType.Info, sMessage);
             if (m_ConnectStatusHandler != null && !m_Shutdown)
             {
                m_ConnectStatusHandler(this, args);
@@ -402,10 +402,10 @@ namespace NetworkAdapterApi
          {
             EventArgsDisconnectStatusChange args = (EventArgsDisconnectStatusChange)_Param;
             // Any status other than Start clears the flag, the same way connect status does.
-            m_IsDisconnecting = (args.WirelessDisconnectStatus == WirelessDisconnectStatus.Start) ? true : false;
+            m_IsDisconnecting = (args.WirelessDisconnectStatus == WirelessDisconnectStatus.Started) ? true : false;
             m_DiagSetProperty((int)enumWirelessDiagProps.DP_IS_DISCONNECTING, m_IsDisconnecting.ToString());
             sMessage = String.Format("e_DisconnectStatus() Status = {0}, IsDisconnecting = {1}", args.WirelessDisconnectStatus.ToString(), m_IsDisconnecting.ToString());
-            m_DiagSendMsg(enumDiagMsgType.DebugVerbose, sMessage);
+            m_DiagSendMsg(enumDiagMsgType.Info, sMessage);
             if (m_DisconnectStatusHandler != null && !m_Shutdown)
             {
                m_DisconnectStatusHandler(this, (EventArgsDisconnectStatusChange)_Param);
@@ -532,7 +532,7 @@ namespace NetworkAdapterApi
                   TemporaryProfile.SSID = sSSID;
                   // The flag is stored in the profile's connection mode and also passed on to
                   // v_ConnectTemporaryProfile.
-                  TemporaryProfile.ConnectionMode = (_ConnectAutomatically == true) ? WirelessConnectionMode.Auto : WirelessConnectionMode.Manual;
+                  TemporaryProfile.ConnectionMode = (_ConnectAutomatically == true) ? WirelessConnectionMode.auto : WirelessConnectionMode.manual;
                   TemporaryProfile.ConnectionType = AccessPoint.ConnectionType;
                   TemporaryProfile.Authentication = AccessPoint.Authentication;
                   TemporaryProfile.Encryption = AccessPoint.Encryption;
@@ -543,14 +543,14 @@ namespace NetworkAdapterApi
                      TemporaryProfile.ProfileName, TemporaryProfile.SSID, TemporaryProfile.ConnectionType.ToString(),
                      TemporaryProfile.ConnectionMode.ToString(), TemporaryProfile.Authentication.ToString(), TemporaryProfile.Encryption.ToString(),
                      string.IsNullOrEmpty(TemporaryProfile.SecurityKey) ? "" : "********", TemporaryProfile.NonBroadcast);
-                  m_DiagSendMsg(enumDiagMsgType.DebugVerbose, sMessage);
+                  m_DiagSendMsg(enumDiagMsgType.Info, sMessage);
                   // Connect to the specified wireless network.
                   Success = v_ConnectTemporaryProfile(TemporaryProfile, _ConnectAutomatically);
                }
                else
                {
                   sMessage = string.Format("m_Connect() (Profile) ProfileName = {0}, ConnectionType = {1}", AccessPoint.ProfileName, AccessPoint.ConnectionType.ToString());
-                  m_DiagSendMsg(enumDiagMsgType.DebugVerbose, sMessage);
+                  m_DiagSendMsg(enumDiagMsgType.Info, sMessage);
                   // Connect to the specified wireless network.
                   Success = v_ConnectProfile(AccessPoint.ProfileName, AccessPoint.ConnectionType);
                }
@@ -739,7 +739,7 @@ namespace NetworkAdapterApi
                   sMessage = string.Format("v_UpdateConnectedAccessPoint() Connected = {0}\rSSID = {1}\rChannel = {2}\rSignal Quality = {3}\rAuthenication = {4}\rEncryption = {5}",
                      m_ConnectedAccessPoint.IsConnected.ToString(), m_ConnectedAccessPoint.SSID, m_ConnectedAccessPoint.Channel,
                      m_ConnectedAccessPoint.SignalQuality, m_ConnectedAccessPoint.Authentication, m_ConnectedAccessPoint.Encryption);
-                  m_DiagSendMsg(enumDiagMsgType.DebugVerbose, sMessage);
+                  m_DiagSendMsg(enumDiagMsgType.Info, sMessage);
                   Success = true;
                }
                // The event runs on its own thread and is passed the same instance that is now
@@ -781,7 +781,7 @@ namespace NetworkAdapterApi
                   new Thread(new ParameterizedThreadStart(e_AccessPointChannelChange)).Start(new EventArgsAccessPointChannelChange(m_Id, m_Name, m_ConnectedAccessPoint.Channel));
                   m_DiagSetProperty((int)enumWirelessDiagProps.DP_CHANNEL, m_ConnectedAccessPoint.Channel);
                   sMessage = string.Format("v_UpdateChannel() Channel = {0}", m_ConnectedAccessPoint.Channel);
-                  m_DiagSendMsg(enumDiagMsgType.DebugVerbose, sMessage);
+                  m_DiagSendMsg(enumDiagMsgType.Info, sMessage);
                   Success = true;
                }
             }
@@ -810,7 +810,7 @@ namespace NetworkAdapterApi
                   new Thread(new ParameterizedThreadStart(e_AccessPointSignalQualityChange)).Start(new EventArgsAccessPointSignalQualityChange(m_Id, m_Name, (int)m_ConnectedAccessPoint.SignalQuality));
                   m_DiagSetProperty((int)enumWirelessDiagProps.DP_SIGNAL_QUALITY, m_ConnectedAccessPoint.SignalQuality);
                   sMessage = string.Format("v_UpdateSignalQuality() SignalQuality = {0}", m_ConnectedAccessPoint.SignalQuality);
-                  m_DiagSendMsg(enumDiagMsgType.DebugVerbose, sMessage);
+                  m_DiagSendMsg(enumDiagMsgType.Info, sMessage);
                   Success = true;
                }
             }
@@ -841,7 +841,7 @@ namespace NetworkAdapterApi
                   // the dictionary only partly filled and no scan event raised.
                   m_WirelessAccessPoints.Add(AccessPoint.MacAddress, AccessPoint);
                }
-               m_DiagSendMsg(enumDiagMsgType.DebugVerbose, sMessage);
+               m_DiagSendMsg(enumDiagMsgType.Info, sMessage);
             }
             // m_WirelessAccessPoints.Values is a live view of the dictionary, not a copy. A scan
             // that finishes before the handler is done enumerating clears and refills it under the
@@ -878,7 +878,7 @@ namespace NetworkAdapterApi
                         Profile.ProfileName, Profile.SSID, Profile.ConnectionType.ToString(), Profile.ConnectionMode.ToString(), Profile.Authentication.ToString(), Profile.Encryption.ToString(), Profile.Security);
                      m_Profiles.Add(Profile);
                   }
-                  m_DiagSendMsg(enumDiagMsgType.DebugVerbose, sMessage);
+                  m_DiagSendMsg(enumDiagMsgType.Info, sMessage);
 
                   // The event gets m_Profiles itself, so the handler shares the live list that the
                   // next update clears and refills.

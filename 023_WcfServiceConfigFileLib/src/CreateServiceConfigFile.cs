@@ -2,6 +2,7 @@ using System;
 using System.Threading;
 using System.ServiceModel;
 using WcfServiceConfigFile;
+using MicrosoftWorkAround;
 using _calnoTo;
 
 namespace WcfServiceConfigFileLib
@@ -62,7 +63,7 @@ namespace WcfServiceConfigFileLib
 
         public ReturnCodes.enumRetCodes Open(bool _bSynchrounous)
         {
-            ReturnCodes.enumRetCodes retCode = ReturnCodes.enumRetCodes.M_RC_OK;
+            ReturnCodes.enumRetCodes retCode = ReturnCodes.enumRetCodes.Success;
 
             m_HostServiceCreate();
 
@@ -139,7 +140,7 @@ namespace WcfServiceConfigFileLib
  
         protected void m_HostServiceOpen()
         {
-            this.m_OpenStatus = ReturnCodes.enumRetCodes.M_RC_Error;
+            this.m_OpenStatus = ReturnCodes.enumRetCodes.Failure;
 
             try
             {
@@ -151,7 +152,7 @@ namespace WcfServiceConfigFileLib
                     netNamedPipeBinding.SendTimeout = TimeSpan.FromSeconds(5);
                     netNamedPipeBinding.ReceiveTimeout = TimeSpan.FromSeconds(5);
                     string servicePipe = "net.pipe://localhost/ServiceConfigFile";
-                    m_HostService.AddServiceEndpoint(typeof(IServiceConfigFile), netNamedPipeBinding, servicePipe);
+                    m_HostService.AddServiceEndpoint(typeof(IServiceConfigFile), MonoWcfWorkaround.Binding(netNamedPipeBinding), MonoWcfWorkaround.Address(servicePipe));
                 }
 
                 m_HostService.Open();
@@ -159,7 +160,7 @@ namespace WcfServiceConfigFileLib
                 m_ConfigFile = ConfigFile.Instance;
                 m_ConfigFile.g_Initialize();
 
-                m_OpenStatus = ReturnCodes.enumRetCodes.M_RC_OK;
+                m_OpenStatus = ReturnCodes.enumRetCodes.Success;
             }
             catch (Exception e)
             {

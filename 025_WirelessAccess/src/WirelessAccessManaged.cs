@@ -83,6 +83,9 @@ namespace WirelessAccess
         private double m_DiagId = 0;
         private System.Timers.Timer m_DiagTimer = null;
 
+        // Statistics query timer
+        private System.Timers.Timer m_StatisticsTimer = null;
+
         // Diagnostics variables
         private BraviVik.DiagCollectionFactory m_DiagFactory = null;
         private BraviVik.VelviVoDiagObject m_DiagObject = null;
@@ -108,7 +111,7 @@ namespace WirelessAccess
             catch (Exception e)
             {
                 string strDiagMsg = string.Format("Shutdown() catch (Exception e)\n{0}", e.ToString());
-                this.m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_TYPE_ERROR, strDiagMsg, true);
+                this.m_DiagSendMsg(enumDiagMsgType.Error, strDiagMsg, true);
             }
         }
 
@@ -123,6 +126,7 @@ namespace WirelessAccess
 
                 // Get rid of notification handlers
                 m_Interface.WlanNotification -= m_OnWlanNotification;
+                m_StatisticsTimer.Enabled = false;
 
                 // Release diagnostics
                 // Get rid of diagnostics
@@ -133,7 +137,7 @@ namespace WirelessAccess
             catch (Exception e)
             {
                 string strDiagMsg = string.Format("Dispose() catch (Exception e)\n{0}", e.ToString());
-                this.m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_TYPE_ERROR, strDiagMsg, true);
+                this.m_DiagSendMsg(enumDiagMsgType.Error, strDiagMsg, true);
             }
         }
 
@@ -171,7 +175,7 @@ namespace WirelessAccess
             lock (this)
             {
                 strWlanNotify = string.Format("m_OnWlanNotification() Source = {0}, Code = {1}", _NotifyData.notificationSource.ToString(), _NotifyData.NotificationCode.ToString());
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_TYPE_TRACE, strWlanNotify, false);
+                m_DiagSendMsg(enumDiagMsgType.Info, strWlanNotify, false);
                 if (_NotifyData.notificationSource == WlanNotificationSource.ACM)
                 {
                     switch ((WlanNotificationCodeAcm)_NotifyData.NotificationCode)
@@ -316,7 +320,7 @@ namespace WirelessAccess
             {
                 // If the result is sent here, the command has failed.
                 string strRouterEventMsg = string.Format("m_OnRouterChannelChanged() RetCode = {0}\rDescription = {1}", _Event.RetCode, _Event.Exception);
-                m_DiagSendMsg((_Event.RetCode == 0) ? enumDiagMsgType.DIAG_MSG_TYPE_TRACE : enumDiagMsgType.DIAG_MSG_TYPE_ERROR, strRouterEventMsg, false);
+                m_DiagSendMsg((_Event.RetCode == 0) ? enumDiagMsgType.Info : enumDiagMsgType.Error, strRouterEventMsg, false);
                 // A non-zero RetCode from the router library reports the change as failed at once,
                 // without waiting for a disconnect. The flag is cleared, so the failure event is
                 // raised only once.
@@ -496,8 +500,8 @@ namespace WirelessAccess
             if (m_DiagnosticsEnabled != _Enable)
             {
                 m_DiagnosticsEnabled = _Enable;
-                if (m_DiagCreateSvcs("WirelessAccessManaged", _ParentId) == ReturnCodes.enumRetCodes.RET_CODE_SUCCESS)
-                    m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_TYPE_TRACE, "Diagnostics() called", false);
+                if (m_DiagCreateSvcs("WirelessAccessManaged", _ParentId) == ReturnCodes.enumRetCodes.Success)
+                    m_DiagSendMsg(enumDiagMsgType.Info, "Diagnostics() called", false);
             }
         }
 
@@ -526,6 +530,11 @@ namespace WirelessAccess
 
                 // Force a refresh of the profile dictionary
                 this.m_GetProfiles();
+
+                // Query the interface statistics once a second.
+                m_StatisticsTimer = new System.Timers.Timer(1000);
+                m_StatisticsTimer.Elapsed += m_OnStatisticsTimerElapsed;
+                m_StatisticsTimer.Enabled = true;
             }
             else
             {
@@ -543,14 +552,14 @@ namespace WirelessAccess
             {
                 if (m_Interface != null)
                 {
-                    m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_TYPE_TRACE, "ScanNetworks() called", false);
+                    m_DiagSendMsg(enumDiagMsgType.Info, "ScanNetworks() called", false);
                     m_Interface.Scan();
                 }
             }
             catch (Exception x)
             {
                 strScanNetwork = string.Format("ScanNetworks() Exception = {0}", x.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_TYPE_ERROR, strScanNetwork, false);
+                m_DiagSendMsg(enumDiagMsgType.Error, strScanNetwork, false);
             }
         }
 
@@ -585,7 +594,7 @@ namespace WirelessAccess
                 // The security key appears both as a field and inside the generated XML, so it is
                 // masked in both before the text goes to diagnostics.
                 strConnectTemporaryProfile = string.Format("ConnectTemporaryProfile() XmlProfileName = {0}\rXmlSSID = {1}\rXmlConnectionType = {2}\rXmlConnectionMode = {3}\rXmlAuthentication = {4}\rXmlEncryption = {5}\rXmlSecurityKey = {6}\rTemp Xml Profile = {7}", tempProf.ProfileName, tempProf.SSID, tempProf.ConnectionType.ToString(), tempProf.ConnectionMode.ToString(), tempProf.Authentication.ToString(), tempProf.Encryption.ToString(), m_MaskSecurityKey(tempProf.SecurityKey, tempProf.SecurityKey), m_MaskSecurityKey(xmlProf, tempProf.SecurityKey));
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_TYPE_TRACE, strConnectTemporaryProfile, false);
+                m_DiagSendMsg(enumDiagMsgType.Info, strConnectTemporaryProfile, false);
 
                 // Returns true once the request is issued. The real outcome comes later as
                 // ConnectionComplete or ConnectionAttemptFail through OnConnectedHandler.
@@ -595,7 +604,7 @@ namespace WirelessAccess
             catch (Exception x)
             {
                 strConnectTemporaryProfile = string.Format("ConnectTemporaryProfile() Exception = {0}", x.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_TYPE_ERROR, strConnectTemporaryProfile, false);
+                m_DiagSendMsg(enumDiagMsgType.Error, strConnectTemporaryProfile, false);
             }
 
             return bResult;
@@ -617,7 +626,7 @@ namespace WirelessAccess
             catch (Exception x)
             {
                 strConnectProfile = string.Format("ConnectProfile() Exception = {0}", x.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_TYPE_ERROR, strConnectProfile, false);
+                m_DiagSendMsg(enumDiagMsgType.Error, strConnectProfile, false);
             }
 
             return bResult;
@@ -638,7 +647,7 @@ namespace WirelessAccess
                 // connected.
                 lock (m_AccessPoints)
                 {
-                    m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_TYPE_TRACE, "Disconnect() called", false);
+                    m_DiagSendMsg(enumDiagMsgType.Info, "Disconnect() called", false);
                     if (m_ConnectedAccessPoint != null)
                         m_Interface.Disconnect();
                 }
@@ -647,7 +656,7 @@ namespace WirelessAccess
             catch (Exception x)
             {
                 strDisconnect = string.Format("Disconnect() Exception = {0}", x.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_TYPE_ERROR, strDisconnect, false);
+                m_DiagSendMsg(enumDiagMsgType.Error, strDisconnect, false);
             }
 
             return bResult;
@@ -666,7 +675,7 @@ namespace WirelessAccess
                 if (m_Interface != null)
                 {
                     strDeleteProfile = string.Format("DeleteProfile() called Profile Name = {0}", _ProfileName);
-                    m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_TYPE_TRACE, strDeleteProfile, false);
+                    m_DiagSendMsg(enumDiagMsgType.Info, strDeleteProfile, false);
                     m_Interface.DeleteProfile(_ProfileName);
                     bResult = true;
                 }
@@ -674,7 +683,7 @@ namespace WirelessAccess
             catch (Exception x)
             {
                 strDeleteProfile = string.Format("DeleteProfile() Exception = {0}", x.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_TYPE_ERROR, strDeleteProfile, false);
+                m_DiagSendMsg(enumDiagMsgType.Error, strDeleteProfile, false);
             }
 
             return bResult;
@@ -698,7 +707,7 @@ namespace WirelessAccess
             catch (Exception x)
             {
                 strAddProfile = string.Format("AddProfile() Exception = {0}", x.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_TYPE_ERROR, strAddProfile, false);
+                m_DiagSendMsg(enumDiagMsgType.Error, strAddProfile, false);
             }
 
             return bResult;
@@ -717,7 +726,7 @@ namespace WirelessAccess
                 if (m_Interface != null)
                 {
                     strProfilePosition = string.Format("PositionProfile() called Profile Name = {0}, Position = {1}", _ProfileName, _Position.ToString());
-                    m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_TYPE_TRACE, strProfilePosition, false);
+                    m_DiagSendMsg(enumDiagMsgType.Info, strProfilePosition, false);
                     m_Interface.PositionProfile(_ProfileName, _Position);
                     bResult = true;
                 }
@@ -725,7 +734,7 @@ namespace WirelessAccess
             catch (Exception x)
             {
                 strProfilePosition = string.Format("PositionProfile() Exception = {0}", x.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_TYPE_ERROR, strProfilePosition, false);
+                m_DiagSendMsg(enumDiagMsgType.Error, strProfilePosition, false);
             }
 
             return bResult;
@@ -738,6 +747,7 @@ namespace WirelessAccess
         {
             string strChangeChannel;
             bool bResult = false;
+            bool bChannelChanged = m_ChannelChanged;
 
             try
             {
@@ -746,18 +756,21 @@ namespace WirelessAccess
                     // Set the flag the channel change is in process.
                     m_ChannelChanged = true;
                     // The flag is set before the request is sent, because the router can drop the
-                    // link or finish roaming before ChangeWifiChannel returns. The flag stays set
-                    // even when this call returns false.
+                    // link or finish roaming before ChangeWifiChannel returns. A call that starts
+                    // nothing puts the flag back as it was.
                     bResult = m_RouterLib.ChangeWifiChannel("NetgearWNDR4500", _RouterIPAddress.ToString(), (int)_Channel, _SSID);
                     strChangeChannel = string.Format("ChangeChannel() Channel = {0}, SSID = {1}\rRouter IP Address = {2}\rRouter Model = {3}", _Channel.ToString(), _SSID, _RouterIPAddress.ToString(), "NetgearWNDR4500");
-                    m_DiagSendMsg((bResult == true) ? enumDiagMsgType.DIAG_MSG_TYPE_TRACE : enumDiagMsgType.DIAG_MSG_TYPE_ERROR, strChangeChannel, false);
+                    m_DiagSendMsg((bResult == true) ? enumDiagMsgType.Info : enumDiagMsgType.Error, strChangeChannel, false);
                 }
             }
             catch (Exception x)
             {
                 strChangeChannel = string.Format("ChangeChannel() Exception = {0}", x.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_TYPE_ERROR, strChangeChannel, false);
+                m_DiagSendMsg(enumDiagMsgType.Error, strChangeChannel, false);
             }
+
+            if (!bResult)
+                m_ChannelChanged = bChannelChanged;
 
             return bResult;
         }
@@ -847,7 +860,7 @@ namespace WirelessAccess
                                     bNetworkListEmpty = false;
 
                                 strGetAP = string.Format("m_GetAccessPointsEx() Try = {0}, m_WlanBssList({1}) and m_WlanAvailableNetworkList({2})", iRetry, m_WlanBssList.Count(), m_WlanAvailableNetworkList.Count());
-                                m_DiagSendMsg((bNetworkListEmpty == true) ? enumDiagMsgType.DIAG_MSG_TYPE_ERROR : enumDiagMsgType.DIAG_MSG_TYPE_TRACE, strGetAP, false);
+                                m_DiagSendMsg((bNetworkListEmpty == true) ? enumDiagMsgType.Error : enumDiagMsgType.Info, strGetAP, false);
 
                                 // If the scan page list is not empty or we have reached retry count limit.
                                 if ((bNetworkListEmpty == false) || (iRetry == _RetryCount))
@@ -924,7 +937,7 @@ namespace WirelessAccess
                                                     accessPoint.RSSI.ToString(),
                                                     accessPoint.RawRSSI.ToString()
                                                     );
-                                                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_TYPE_TRACE, strApInfo, false);
+                                                m_DiagSendMsg(enumDiagMsgType.Info, strApInfo, false);
                                                 // Only the first matching available network is used
                                                 // for each BSS entry.
                                                 break;
@@ -949,7 +962,7 @@ namespace WirelessAccess
             catch (Exception x)
             {
                 strGetAP = string.Format("m_GetAccessPointsEx() Exception = {0}", x.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_TYPE_ERROR, strGetAP, false);
+                m_DiagSendMsg(enumDiagMsgType.Error, strGetAP, false);
             }
 
             return bSuccess;
@@ -999,7 +1012,7 @@ namespace WirelessAccess
             catch (Exception x)
             {
                 strGetProf = string.Format("m_GetProfiles() Exception = {0}", x.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_TYPE_ERROR, strGetProf, false);
+                m_DiagSendMsg(enumDiagMsgType.Error, strGetProf, false);
             }
         }
 
@@ -1027,7 +1040,7 @@ namespace WirelessAccess
             catch (Exception x)
             {
                 strCheck = string.Format("m_CheckConnectAutomatically() Exception = {0}", x.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_TYPE_ERROR, strCheck, false);
+                m_DiagSendMsg(enumDiagMsgType.Error, strCheck, false);
             }
         }
 
@@ -1040,7 +1053,7 @@ namespace WirelessAccess
             {
                 // Clear the flag that the channel change is in process.
                 m_ChannelChanged = false;
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_TYPE_ERROR, "m_CheckChannelChangeFailure() found failure condition", false);
+                m_DiagSendMsg(enumDiagMsgType.Error, "m_CheckChannelChangeFailure() found failure condition", false);
                 new System.Threading.Thread(e_OnChangeChannelComplete).Start(new EventArgsChangeChannelComplete(false, 0));
             }
         }
@@ -1079,14 +1092,14 @@ namespace WirelessAccess
                 _sWlanReasonCode = sbReasonCode.ToString();
 
                 strDiagMsg = string.Format("m_SetProfile() XmlProfileName = {0}, WlanReasonCode = {1}\rXmlSSID = {2}\rXmlConnectionType = {3}\rXmlConnectionMode = {4}\rXmlAuthentication = {5}\rXmlEncryption = {6}\rXmlSecurityKey = {7}\rTemp Xml Profile = {8}", tempProf.ProfileName, _sWlanReasonCode, tempProf.SSID, tempProf.ConnectionType.ToString(), tempProf.ConnectionMode.ToString(), tempProf.Authentication.ToString(), tempProf.Encryption.ToString(), m_MaskSecurityKey(tempProf.SecurityKey, tempProf.SecurityKey), m_MaskSecurityKey(xmlProf, tempProf.SecurityKey));
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_TYPE_TRACE, strDiagMsg, false);
+                m_DiagSendMsg(enumDiagMsgType.Info, strDiagMsg, false);
                 if (_WlanReasonCode == WlanReasonCode.Success)
                     bResult = true;
             }
             catch (Exception x)
             {
                 strDiagMsg = string.Format("m_SetProfile() Exception = {0}", x.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_TYPE_ERROR, strDiagMsg, false);
+                m_DiagSendMsg(enumDiagMsgType.Error, strDiagMsg, false);
             }
 
             return bResult;
@@ -1152,7 +1165,7 @@ namespace WirelessAccess
                             i64Offset += Marshal.SizeOf(stPhyFrameStat);
                         }
 
-                        m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_TYPE_TRACE, strStatistics, false);
+                        m_DiagSendMsg(enumDiagMsgType.Info, strStatistics, false);
 
                         // Free the structure allocated by call, must be done or memory will be lost
                         m_Interface.FreeMemory(pData);
@@ -1162,7 +1175,7 @@ namespace WirelessAccess
             catch (Exception x)
             {
                 strStatistics = string.Format("m_QueryStatistics() Exception = {0}", x.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_TYPE_ERROR, strStatistics, false);
+                m_DiagSendMsg(enumDiagMsgType.Error, strStatistics, false);
             }
         }
 
@@ -1175,7 +1188,7 @@ namespace WirelessAccess
         private ReturnCodes.enumRetCodes m_DiagCreateSvcs(String DiagName, double _DiagParentId)
         {
             string strStatistics;
-            ReturnCodes.enumRetCodes eRetCode = ReturnCodes.enumRetCodes.RET_CODE_FAILURE;
+            ReturnCodes.enumRetCodes eRetCode = ReturnCodes.enumRetCodes.Failure;
             try
             {
                 if (m_DiagnosticsEnabled)
@@ -1220,7 +1233,7 @@ namespace WirelessAccess
                                 m_DiagTimer = new System.Timers.Timer(1000);
                                 m_DiagTimer.Elapsed += m_OnDiagTimerElapsed;
                                 this.m_DiagTimer.Enabled = true;
-                                eRetCode = ReturnCodes.enumRetCodes.RET_CODE_SUCCESS;
+                                eRetCode = ReturnCodes.enumRetCodes.Success;
                             }
                         }
                     }
@@ -1229,7 +1242,7 @@ namespace WirelessAccess
             catch (Exception x)
             {
                 strStatistics = string.Format("NetworkManager::m_DiagCreateSvcs() catch (Exception) = {0}", x.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_TYPE_ERROR, strStatistics, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, strStatistics, true);
             }
 
 
@@ -1262,7 +1275,7 @@ namespace WirelessAccess
             catch (Exception x)
             {
                 strStatistics = string.Format("NetworkManager::m_DiagRelease() catch (Exception) = {0}", x.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_TYPE_ERROR, strStatistics, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, strStatistics, true);
             }
         }
 

@@ -31,8 +31,8 @@ namespace WirelessAccess
             m_XmlProfileName = "";
             m_XmlSSID = "";
             m_XmlNonBroadcast = false;
-            m_XmlConnectionType = WirelessConnectionType.ess;
-            m_XmlConnectionMode = WirelessConnectionMode.Manual;
+            m_XmlConnectionType = WirelessConnectionType.ESS;
+            m_XmlConnectionMode = WirelessConnectionMode.manual;
             m_XmlAutoSwitch = false;
             m_XmlAuthentication = WirelessAuthentication.WPA2PSK;
             m_XmlEncryption = WirelessEncryption.AES;

@@ -79,7 +79,9 @@ namespace WirelessRouterLib
                 // nothing is started and false is returned.
                 if ((m_RouterXmlTree != null) && (m_RouterList != null))
                 {
-                    m_RouterAddress = "http://" + RouterAddress;
+                    // An Address given for the model in Routers.xml stands for the one the caller worked out.
+                    string SetAddress = (string)m_RouterXmlTree.GetVariant((@"\RouterTypes\" + RouterModel), "Address");
+                    m_RouterAddress = "http://" + ((SetAddress != "") ? SetAddress : RouterAddress);
                     m_NewChannel = NewChannel;
                     m_NewSSID = NewSSID;
                     m_RouterModel = RouterModel;

@@ -1321,7 +1321,8 @@ namespace _calnoTo.ReturnCodes
 		LoginAccountInactive = 11,
 		LoginTimeout = 12,
 		DoesNotExistInBuffer = 13,
-		ServiceNotConnected = 14
+		ServiceNotConnected = 14,
+		NotInitialized = 15
 	}
 
 	#endregion

@@ -5,6 +5,7 @@ namespace _calnoTo.Xml
     /// </summary>
     public enum enumXmlNodeType
     {
+        None   = -1,
         Folder = 0,
         Value  = 1
     }

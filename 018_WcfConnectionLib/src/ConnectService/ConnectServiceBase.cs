@@ -49,8 +49,8 @@ namespace WcfConnectionLib.ConnectService
         protected string m_ServiceNameNetTcp = "";
         protected string m_ServiceNameWsHttp = "";
         protected string m_ServiceNameNamedPipes = "";
-        protected WcfConnection.enumWcfConnectionType m_WcfConnectionType = WcfConnection.enumWcfConnectionType.Undefined;
-        protected WcfConnection.enumWcfConnectionStatus m_WcfConnectionStatus = WcfConnection.enumWcfConnectionStatus.Disconnected;
+        protected WcfConnection.enumWcfConnectionType m_WcfConnectionType = WcfConnection.enumWcfConnectionType.Auto;
+        protected WcfConnection.enumWcfConnectionStatus m_WcfConnectionStatus = WcfConnection.enumWcfConnectionStatus.NotConnected;
         #endregion
 
         #region Constructors
@@ -106,7 +106,7 @@ namespace WcfConnectionLib.ConnectService
 
             try
             {
-                if (m_WcfConnectionStatus != WcfConnection.enumWcfConnectionStatus.Disconnected)
+                if (m_WcfConnectionStatus != WcfConnection.enumWcfConnectionStatus.NotConnected)
                 {
                     Disconnect();
                 }
@@ -248,7 +248,7 @@ namespace WcfConnectionLib.ConnectService
                         if (m_TestConnectionThread != null && m_TestConnectionThread.IsAlive == true)
                         {
                             string msg = string.Format("m_OnNetworkAvailabilityChanged() called", m_DiagName);
-                            m_DiagSendMsg(Diagnostics.enumDiagMsgType.Debug, msg, true);
+                            m_DiagSendMsg(Diagnostics.enumDiagMsgType.Info, msg, true);
                             m_TestConnectionWO[(int)enumThreadTestConnectionEvents.Immediate].Set();
                         }
                     }
@@ -289,7 +289,7 @@ namespace WcfConnectionLib.ConnectService
         public WcfConnection.enumWcfConnectionStatus Connect()
         {
             string msg;
-            WcfConnection.enumWcfConnectionStatus retStatus = WcfConnection.enumWcfConnectionStatus.Disconnected;
+            WcfConnection.enumWcfConnectionStatus retStatus = WcfConnection.enumWcfConnectionStatus.NotConnected;
             TimeSpan connectionTO = TimeSpan.FromMilliseconds(15000);
 
             try
@@ -311,7 +311,7 @@ namespace WcfConnectionLib.ConnectService
                         // block until connection made or timeout
                         if (!m_ConnectEvent.WaitOne(connectionTO))
                         {
-                            m_ConnectionUpdate(WcfConnection.enumWcfConnectionStatus.ConnectionFailed);
+                            m_ConnectionUpdate(WcfConnection.enumWcfConnectionStatus.UnableToConnect);
                         }
                     }
                 }
@@ -328,7 +328,7 @@ namespace WcfConnectionLib.ConnectService
             finally
             {
                 msg = string.Format("Connect() WcfConnectionStatus = {0}", m_WcfConnectionStatus.ToString());
-                m_DiagSendMsg(Diagnostics.enumDiagMsgType.Debug, msg, false);
+                m_DiagSendMsg(Diagnostics.enumDiagMsgType.Info, msg, false);
             }
 
             return m_WcfConnectionStatus;
@@ -369,7 +369,7 @@ namespace WcfConnectionLib.ConnectService
                 msg = string.Format("Disonnect() bRet = {0}, WcfConnectionStatus = {1}",
                     bRet.ToString(), 
                     m_WcfConnectionStatus.ToString());
-                m_DiagSendMsg(Diagnostics.enumDiagMsgType.Debug, msg, false);
+                m_DiagSendMsg(Diagnostics.enumDiagMsgType.Info, msg, false);
             }
             return bRet;
         }
@@ -432,7 +432,7 @@ namespace WcfConnectionLib.ConnectService
                     // Closed goes through m_ConnectionUpdate, so the proxy is closed and the
                     // status event fires before Disconnect is released.
                     m_TestConnectionWO[(int)enumThreadTestConnectionEvents.Disconnect].Reset();
-                    m_ConnectionUpdate(WcfConnection.enumWcfConnectionStatus.Closed);
+                    m_ConnectionUpdate(WcfConnection.enumWcfConnectionStatus.NotConnected);
                     waitTO = Timeout.InfiniteTimeSpan;
                     m_DisconnectEvent.Set();
                 }
@@ -473,7 +473,7 @@ namespace WcfConnectionLib.ConnectService
                     }
                     else
                     {
-                        m_ConnectionUpdate(WcfConnection.enumWcfConnectionStatus.ConnectionFailed);
+                        m_ConnectionUpdate(WcfConnection.enumWcfConnectionStatus.UnableToConnect);
                     }
                 }
                 else if (eventIndex == (int)enumThreadTestConnectionEvents.Exit)
@@ -491,7 +491,7 @@ namespace WcfConnectionLib.ConnectService
         /// </summary>
         virtual protected WcfConnection.enumWcfConnectionStatus v_ConnectNamedPipes(TimeSpan _ConnectionTO)
         {
-            return WcfConnection.enumWcfConnectionStatus.ConnectionFailed;
+            return WcfConnection.enumWcfConnectionStatus.UnableToConnect;
         }
         abstract protected WcfConnection.enumWcfConnectionStatus v_ConnectHttp(TimeSpan _ConnectionTO);
         /// <summary>
@@ -545,7 +545,7 @@ namespace WcfConnectionLib.ConnectService
         /// </summary>
         protected WcfConnection.enumWcfConnectionStatus m_AutoConnection(TimeSpan _ConnectionTO)
         {
-            WcfConnection.enumWcfConnectionStatus wcfStatus = WcfConnection.enumWcfConnectionStatus.ConnectionFailed;
+            WcfConnection.enumWcfConnectionStatus wcfStatus = WcfConnection.enumWcfConnectionStatus.UnableToConnect;
 
             try
             {
@@ -563,12 +563,12 @@ namespace WcfConnectionLib.ConnectService
                 }
 
                 // WCF http
-                if (m_WcfConnectionType == WcfConnection.enumWcfConnectionType.Undefined)
+                if (m_WcfConnectionType == WcfConnection.enumWcfConnectionType.Auto)
                 {
                     wcfStatus = v_ConnectHttp(_ConnectionTO);
                     if (wcfStatus == WcfConnection.enumWcfConnectionStatus.Connected)
                     {
-                        m_WcfConnectionType = WcfConnection.enumWcfConnectionType.HTTP;
+                        m_WcfConnectionType = WcfConnection.enumWcfConnectionType.Http;
                     }
                 }
             }
@@ -580,7 +580,7 @@ namespace WcfConnectionLib.ConnectService
         }
         protected WcfConnection.enumWcfConnectionStatus m_Connect()
         {
-            WcfConnection.enumWcfConnectionStatus wcfStatus = WcfConnection.enumWcfConnectionStatus.ConnectionFailed;
+            WcfConnection.enumWcfConnectionStatus wcfStatus = WcfConnection.enumWcfConnectionStatus.UnableToConnect;
             // Each attempt from the test thread uses 3 seconds for the ping and the connect.
             // Connect's 15 second wait covers several of these.
             TimeSpan ConnectionTO = TimeSpan.FromMilliseconds(3000);
@@ -601,7 +601,7 @@ namespace WcfConnectionLib.ConnectService
                         }
                     }
                     // WCF http
-                    else if (m_WcfConnectionType == WcfConnection.enumWcfConnectionType.HTTP)
+                    else if (m_WcfConnectionType == WcfConnection.enumWcfConnectionType.Http)
                     {
                         wcfStatus = v_ConnectHttp(ConnectionTO);
                     }
@@ -650,7 +650,7 @@ namespace WcfConnectionLib.ConnectService
                     m_WcfConnectionStatus = _WcfConnectionStatus;
                     m_DiagSetProperty((int)DP_Base.DP_CONNECTION_STATUS, m_WcfConnectionStatus.ToString());
                     string msg = string.Format("m_ConnectionUpdate() WcfConnectionStatus = {0}", m_WcfConnectionStatus.ToString());
-                    m_DiagSendMsg(Diagnostics.enumDiagMsgType.Debug, msg, true);
+                    m_DiagSendMsg(Diagnostics.enumDiagMsgType.Info, msg, true);
 
                     if (m_WcfConnectionStatus == WcfConnection.enumWcfConnectionStatus.Connected)
                     {
@@ -666,7 +666,7 @@ namespace WcfConnectionLib.ConnectService
                             // m_Connect builds a fresh channel.
                             if (m_ProxyBase.State == CommunicationState.Opened)
                             {
-                                m_ProxyBase.Close();
+                                MicrosoftWorkAround.MonoWcfWorkaround.Close(m_ProxyBase);
                             }
                         }
                         catch (Exception)
@@ -726,7 +726,7 @@ namespace WcfConnectionLib.ConnectService
         protected ReturnCodes.enumRetCodes m_DiagCreateSvcs(string DiagName, double _DiagParentId)
         {
             string sMsg;
-            ReturnCodes.enumRetCodes eRetCode = ReturnCodes.enumRetCodes.Error_Device;
+            ReturnCodes.enumRetCodes eRetCode = ReturnCodes.enumRetCodes.Failure;
 
             try
             {
@@ -832,7 +832,7 @@ namespace WcfConnectionLib.ConnectService
                 m_DiagSendMsg(Diagnostics.enumDiagMsgType.Error, sMsg, false);
             }
         }
-        protected void m_DiagSendMsg(Diagnostics.enumDiagMsgType _MsgType, string _Msg, bool _bTrace)
+        protected void m_DiagSendMsg(Diagnostics.enumDiagMsgType _MsgType, string _Msg, bool _bTrace = true)
         {
             string sMsg;
 

@@ -6,6 +6,7 @@ using _calnoTo;
 using _calnoTo.WcfConnection;
 using _calnoTo.Diagnostics;
 using _calnoTo.CommonImageSource;
+using MicrosoftWorkAround;
 
 namespace WcfConnectionLib.ConnectService
 {
@@ -51,14 +52,14 @@ namespace WcfConnectionLib.ConnectService
         System.Threading.Monitor.Enter(m_ProxyLock);
 
         // set the WCF connection status
-        if( m_WcfConnectionStatus == enumWcfConnectionStatus.CONNECTED )
+        if( m_WcfConnectionStatus == enumWcfConnectionStatus.Connected )
           rtnVal = m_ProxyClip.I_ConnectionStatus();
       }
       catch (Exception e)
       {
         msgTxt = string.Format( "ConnectionStatus() Exception = {0}", e.Message );
-        m_DiagSendMsg( enumDiagMsgType.ERROR, msgTxt, true );
-        m_ConnectionUpdate( enumWcfConnectionStatus.EXCEPTION );
+        m_DiagSendMsg( enumDiagMsgType.Error, msgTxt, true );
+        m_ConnectionUpdate( enumWcfConnectionStatus.UnableToConnect );
       }
       finally
       {
@@ -84,14 +85,14 @@ namespace WcfConnectionLib.ConnectService
         //
         System.Threading.Monitor.Enter(m_ProxyLock);
 
-        if( m_WcfConnectionStatus == enumWcfConnectionStatus.CONNECTED )
+        if( m_WcfConnectionStatus == enumWcfConnectionStatus.Connected )
           CommandReply =  m_ProxyClip.I_Command( _CommandId, _CommandRequest, ref _RetCode );
       }
       catch( Exception e )
       {
         msgTxt = string.Format( "Command() catch(Exception) = {0}", e.Message );
-        m_DiagSendMsg( enumDiagMsgType.ERROR, msgTxt, true );
-        m_ConnectionUpdate( enumWcfConnectionStatus.EXCEPTION );
+        m_DiagSendMsg( enumDiagMsgType.Error, msgTxt, true );
+        m_ConnectionUpdate( enumWcfConnectionStatus.UnableToConnect );
       }
       finally
       {
@@ -115,14 +116,14 @@ namespace WcfConnectionLib.ConnectService
         //
         System.Threading.Monitor.Enter(m_ProxyLock);
 
-        if( m_WcfConnectionStatus == enumWcfConnectionStatus.CONNECTED )
+        if( m_WcfConnectionStatus == enumWcfConnectionStatus.Connected )
           m_ProxyClip.I_BoundariesRequest( ref _BoundaryUpper, ref _BoundaryLower, ref _BoundaryWrapped, ref _RetCode );
       }
       catch( Exception e )
       {
         msgTxt = string.Format( "BoundariesRequest() catch(Exception) = {0}", e.Message );
-        m_DiagSendMsg( enumDiagMsgType.ERROR, msgTxt, true );
-        m_ConnectionUpdate( enumWcfConnectionStatus.EXCEPTION );
+        m_DiagSendMsg( enumDiagMsgType.Error, msgTxt, true );
+        m_ConnectionUpdate( enumWcfConnectionStatus.UnableToConnect );
       }
       finally
       {
@@ -146,14 +147,14 @@ namespace WcfConnectionLib.ConnectService
         //
         System.Threading.Monitor.Enter(m_ProxyLock);
 
-        if( m_WcfConnectionStatus == enumWcfConnectionStatus.CONNECTED )
+        if( m_WcfConnectionStatus == enumWcfConnectionStatus.Connected )
           rtnVal = m_ProxyClip.I_ImageByOffset( _Offset, _NumImages, _PrevImageId,  ref _RetCode );
       }
       catch( Exception e )
       {
         msgTxt = string.Format( "ImageByOffset() catch(Exception) = {0}", e.Message );
-        m_DiagSendMsg( enumDiagMsgType.ERROR, msgTxt, true );
-        m_ConnectionUpdate( enumWcfConnectionStatus.EXCEPTION );
+        m_DiagSendMsg( enumDiagMsgType.Error, msgTxt, true );
+        m_ConnectionUpdate( enumWcfConnectionStatus.UnableToConnect );
       }
       finally
       {
@@ -179,14 +180,14 @@ namespace WcfConnectionLib.ConnectService
         //
         System.Threading.Monitor.Enter(m_ProxyLock);
 
-        if( m_WcfConnectionStatus == enumWcfConnectionStatus.CONNECTED )
+        if( m_WcfConnectionStatus == enumWcfConnectionStatus.Connected )
           rtnVal = m_ProxyClip.I_ImageById( _ImageId, ref _RetCode );
       }
       catch( Exception e )
       {
         msgTxt = string.Format( "ImageById() catch(Exception) = {0}", e.Message );
-        m_DiagSendMsg( enumDiagMsgType.ERROR, msgTxt, true );
-        m_ConnectionUpdate( enumWcfConnectionStatus.EXCEPTION );
+        m_DiagSendMsg( enumDiagMsgType.Error, msgTxt, true );
+        m_ConnectionUpdate( enumWcfConnectionStatus.UnableToConnect );
       }
       finally
       {
@@ -212,14 +213,14 @@ namespace WcfConnectionLib.ConnectService
         //
         System.Threading.Monitor.Enter(m_ProxyLock);
 
-        if( m_WcfConnectionStatus == enumWcfConnectionStatus.CONNECTED )
+        if( m_WcfConnectionStatus == enumWcfConnectionStatus.Connected )
           rtnVal = m_ProxyClip.I_ImageByTime( _TimeStamp, _PrevImageId, ref _RetCode );
       }
       catch( Exception e )
       {
         msgTxt = string.Format( "ImageByTime() catch(Exception) = {0}", e.Message );
-        m_DiagSendMsg( enumDiagMsgType.ERROR, msgTxt, true );
-        m_ConnectionUpdate( enumWcfConnectionStatus.EXCEPTION );
+        m_DiagSendMsg( enumDiagMsgType.Error, msgTxt, true );
+        m_ConnectionUpdate( enumWcfConnectionStatus.UnableToConnect );
       }
       finally
       {
@@ -245,14 +246,14 @@ namespace WcfConnectionLib.ConnectService
         //
         System.Threading.Monitor.Enter(m_ProxyLock);
 
-        if( m_WcfConnectionStatus == enumWcfConnectionStatus.CONNECTED )
+        if( m_WcfConnectionStatus == enumWcfConnectionStatus.Connected )
           rtnVal = m_ProxyClip.I_ImageUpper( ref _RetCode );
       }
       catch( Exception e )
       {
         msgTxt = string.Format( "ImageUpper() catch(Exception) = {0}", e.Message );
-        m_DiagSendMsg( enumDiagMsgType.ERROR, msgTxt, true );
-        m_ConnectionUpdate( enumWcfConnectionStatus.EXCEPTION );
+        m_DiagSendMsg( enumDiagMsgType.Error, msgTxt, true );
+        m_ConnectionUpdate( enumWcfConnectionStatus.UnableToConnect );
       }
       finally
       {
@@ -278,14 +279,14 @@ namespace WcfConnectionLib.ConnectService
         //
         System.Threading.Monitor.Enter(m_ProxyLock);
 
-        if( m_WcfConnectionStatus == enumWcfConnectionStatus.CONNECTED )
+        if( m_WcfConnectionStatus == enumWcfConnectionStatus.Connected )
           rtnVal = m_ProxyClip.I_ImageLower( _Offset, _NumImages, ref _RetCode );
       }
       catch( Exception e )
       {
         msgTxt = string.Format( "ImageLower() catch(Exception) = {0}", e.Message );
-        m_DiagSendMsg( enumDiagMsgType.ERROR, msgTxt, true );
-        m_ConnectionUpdate( enumWcfConnectionStatus.EXCEPTION );
+        m_DiagSendMsg( enumDiagMsgType.Error, msgTxt, true );
+        m_ConnectionUpdate( enumWcfConnectionStatus.UnableToConnect );
       }
       finally
       {
@@ -300,7 +301,7 @@ namespace WcfConnectionLib.ConnectService
 
     protected override enumWcfConnectionStatus v_ConnectNetTcp( TimeSpan _ConnectionTO)
     {
-      enumWcfConnectionStatus rtnVal = enumWcfConnectionStatus.NOT_CONNECTED;
+      enumWcfConnectionStatus rtnVal = enumWcfConnectionStatus.NotConnected;
       EndpointAddress endpAddr;
       NetTcpBinding   tcbinding;
       string uriTxt;
@@ -322,8 +323,8 @@ namespace WcfConnectionLib.ConnectService
 
         tcbinding = new NetTcpBinding();
         tcbinding.Security.Mode                   = SecurityMode.None;
-        tcbinding.ReliableSession.Enabled         = true;
-        tcbinding.ReliableSession.Ordered         = true;
+        if (tcbinding.ReliableSession != null) tcbinding.ReliableSession.Enabled         = true;
+        if (tcbinding.ReliableSession != null) tcbinding.ReliableSession.Ordered         = true;
         tcbinding.OpenTimeout                     = _ConnectionTO;
         tcbinding.SendTimeout                     = TimeSpan.FromSeconds( m_WcfSendTimeout );
         tcbinding.CloseTimeout                    = TimeSpan.FromSeconds( 2 );                 // 2 second close timeout
@@ -335,7 +336,7 @@ namespace WcfConnectionLib.ConnectService
         //
         System.Threading.Monitor.Enter(m_ProxyLock);
 
-        m_ProxyClip = new ServiceClipClient( tcbinding, endpAddr);
+        m_ProxyClip = new ServiceClipClient( MonoWcfWorkaround.Binding(tcbinding), MonoWcfWorkaround.Address(endpAddr));
 
         if( m_ProxyClip != null )
         {
@@ -347,7 +348,7 @@ namespace WcfConnectionLib.ConnectService
 
           ret = m_ProxyClip.I_Initialize( m_Id );
           if( ret == 0 )
-            rtnVal =  enumWcfConnectionStatus.CONNECTED;
+            rtnVal =  enumWcfConnectionStatus.Connected;
           else
           {
             // after error in Initialize, close connection.
@@ -362,7 +363,7 @@ namespace WcfConnectionLib.ConnectService
           m_ProxyClip.Close();
 
         msgTxt = string.Format("v_ConnectionNetTcpCreate() catch (Exception) = {0}", e.Message);
-        m_DiagSendMsg(enumDiagMsgType.ERROR, msgTxt, true);
+        m_DiagSendMsg(enumDiagMsgType.Error, msgTxt, true);
       }
       finally
       {
@@ -378,7 +379,7 @@ namespace WcfConnectionLib.ConnectService
 
     protected override enumWcfConnectionStatus v_ConnectHttp( TimeSpan _ConnectionTO )
     {
-      enumWcfConnectionStatus rtnVal = enumWcfConnectionStatus.NOT_CONNECTED;
+      enumWcfConnectionStatus rtnVal = enumWcfConnectionStatus.NotConnected;
       EndpointAddress endpAddr;
       WSHttpBinding   wsbinding;
       string          httpUri;
@@ -401,7 +402,7 @@ namespace WcfConnectionLib.ConnectService
 
         wsbinding = new WSHttpBinding();
         wsbinding.Security.Mode             = SecurityMode.None;
-        wsbinding.ReliableSession.Enabled   = true;
+        if (wsbinding.ReliableSession != null) wsbinding.ReliableSession.Enabled   = true;
         wsbinding.UseDefaultWebProxy        = false;
         wsbinding.OpenTimeout               = _ConnectionTO;
         wsbinding.SendTimeout               = TimeSpan.FromSeconds( m_WcfSendTimeout ); ;
@@ -415,7 +416,7 @@ namespace WcfConnectionLib.ConnectService
         //
         System.Threading.Monitor.Enter(m_ProxyLock);
 
-        m_ProxyClip = new ServiceClipClient( wsbinding, endpAddr);
+        m_ProxyClip = new ServiceClipClient( MonoWcfWorkaround.Binding(wsbinding), MonoWcfWorkaround.Address(endpAddr));
 
         if( m_ProxyClip != null )
         {
@@ -427,7 +428,7 @@ namespace WcfConnectionLib.ConnectService
 
           ret = m_ProxyClip.I_Initialize(m_Id);
           if( ret == 0 )
-            rtnVal =  enumWcfConnectionStatus.CONNECTED;
+            rtnVal =  enumWcfConnectionStatus.Connected;
           else
           {
             // after error in Initialize, close connection.
@@ -442,7 +443,7 @@ namespace WcfConnectionLib.ConnectService
           m_ProxyClip.Close();
 
         msgTxt = string.Format("v_ConnectHttp() catch (Exception) = {0}", e.Message);
-        m_DiagSendMsg(enumDiagMsgType.ERROR, msgTxt, true);
+        m_DiagSendMsg(enumDiagMsgType.Error, msgTxt, true);
       }
       finally
       {
@@ -458,7 +459,7 @@ namespace WcfConnectionLib.ConnectService
 
     protected override enumWcfConnectionStatus v_ConnectNamedPipes( TimeSpan _ConnectionTO )
     {
-      enumWcfConnectionStatus rtnVal = enumWcfConnectionStatus.NOT_CONNECTED;
+      enumWcfConnectionStatus rtnVal = enumWcfConnectionStatus.NotConnected;
       EndpointAddress endpAddr;
       NetNamedPipeBinding npBinding;
       string pipeUri;
@@ -484,7 +485,7 @@ namespace WcfConnectionLib.ConnectService
         //
         System.Threading.Monitor.Enter(m_ProxyLock);
 
-        m_ProxyClip = new ServiceClipClient( npBinding, endpAddr);
+        m_ProxyClip = new ServiceClipClient( MonoWcfWorkaround.Binding(npBinding), MonoWcfWorkaround.Address(endpAddr));
 
         if( m_ProxyClip != null )
         {
@@ -496,7 +497,7 @@ namespace WcfConnectionLib.ConnectService
 
           ret = m_ProxyClip.I_Initialize( m_Id );
           if( ret == 0 )
-            rtnVal =  enumWcfConnectionStatus.CONNECTED;
+            rtnVal =  enumWcfConnectionStatus.Connected;
           else
           {
             // after error in Initialize, close connection.
@@ -511,7 +512,7 @@ namespace WcfConnectionLib.ConnectService
           m_ProxyClip.Close();
 
         msgTxt = string.Format("v_ConnectNamedPipes() catch (Exception) = {0}", e.Message);
-        m_DiagSendMsg(enumDiagMsgType.ERROR, msgTxt, true);
+        m_DiagSendMsg(enumDiagMsgType.Error, msgTxt, true);
       }
       finally
       {

@@ -5,6 +5,7 @@ using WcfConnectionLib.ServiceClipArchive;
 using _calnoTo;
 using _calnoTo.Diagnostics;
 using _calnoTo.WcfConnection;
+using MicrosoftWorkAround;
 
 namespace WcfConnectionLib.ConnectService
 {
@@ -17,7 +18,7 @@ namespace WcfConnectionLib.ConnectService
     {
       // initialize vars
       m_DiagName = string.Format("WCF::ClipArchive ({0})", m_DiagName);
-      m_DiagSendMsg(enumDiagMsgType.MESSAGE, "ConnectServiceConfigFile() called", true);
+      m_DiagSendMsg(enumDiagMsgType.Info, "ConnectServiceConfigFile() called", true);
 
       m_ServiceNameNamedPipes = "ServiceClipArchive";
     }
@@ -28,7 +29,7 @@ namespace WcfConnectionLib.ConnectService
     {
       // initialize vars
       m_DiagName = string.Format("WCF::ClipArchive ({0})", m_DiagName);
-      m_DiagSendMsg(enumDiagMsgType.MESSAGE, "ConnectServiceConfigFile() called", true);
+      m_DiagSendMsg(enumDiagMsgType.Info, "ConnectServiceConfigFile() called", true);
       
       m_ServiceNameNetTcp = "ServiceClipArchive";
       m_ServiceNameWsHttp = "ServiceClipArchive";
@@ -41,7 +42,7 @@ namespace WcfConnectionLib.ConnectService
     {
       // initialize vars
       m_DiagName = string.Format("WCF::ClipArchive ({0})", m_DiagName);
-      m_DiagSendMsg(enumDiagMsgType.MESSAGE, "ConnectServiceConfigFile() called", true);
+      m_DiagSendMsg(enumDiagMsgType.Info, "ConnectServiceConfigFile() called", true);
       m_Id = _Id;
 
       m_ServiceNameNetTcp = "ServiceClipArchive";
@@ -63,14 +64,14 @@ namespace WcfConnectionLib.ConnectService
         System.Threading.Monitor.Enter(m_ProxyLock);
 
         // set the WCF connection status
-        if( m_WcfConnectionStatus == enumWcfConnectionStatus.CONNECTED )
+        if( m_WcfConnectionStatus == enumWcfConnectionStatus.Connected )
           rtnVal = m_ProxyClipArchive.I_ConnectionStatus();
       }
       catch( Exception e )
       {
         msgTxt = string.Format("ConnectionStatus() Exception = {0}", e.Message);
-        m_DiagSendMsg(enumDiagMsgType.ERROR, msgTxt, true);
-        m_ConnectionUpdate( enumWcfConnectionStatus.EXCEPTION );
+        m_DiagSendMsg(enumDiagMsgType.Error, msgTxt, true);
+        m_ConnectionUpdate( enumWcfConnectionStatus.UnableToConnect );
       }
       finally
       {
@@ -96,14 +97,14 @@ namespace WcfConnectionLib.ConnectService
         //
         System.Threading.Monitor.Enter(m_ProxyLock);
 
-        if( m_WcfConnectionStatus == enumWcfConnectionStatus.CONNECTED )
+        if( m_WcfConnectionStatus == enumWcfConnectionStatus.Connected )
           CommandReply =  m_ProxyClipArchive.I_Command(_CommandId, _CommandRequest, ref _RetCode);
       }
       catch( Exception e )
       {
         msgTxt = string.Format("Command() catch(Exception) = {0}", e.Message);
-        m_DiagSendMsg(enumDiagMsgType.ERROR, msgTxt, true);
-        m_ConnectionUpdate( enumWcfConnectionStatus.EXCEPTION );
+        m_DiagSendMsg(enumDiagMsgType.Error, msgTxt, true);
+        m_ConnectionUpdate( enumWcfConnectionStatus.UnableToConnect );
       }
       finally
       {
@@ -129,13 +130,13 @@ namespace WcfConnectionLib.ConnectService
       catch( Exception e )
       {
         msgTxt = string.Format("IPAddressUpdate() catch (Exception e)\n{0}", e.ToString());
-        m_DiagSendMsg(enumDiagMsgType.ERROR, msgTxt, true);
+        m_DiagSendMsg(enumDiagMsgType.Error, msgTxt, true);
       }
     }
 
     protected override enumWcfConnectionStatus v_ConnectNetTcp( TimeSpan _ConnectionTO)
     {
-      enumWcfConnectionStatus rtnVal = enumWcfConnectionStatus.NOT_CONNECTED;
+      enumWcfConnectionStatus rtnVal = enumWcfConnectionStatus.NotConnected;
       EndpointAddress endpAddr;
       NetTcpBinding   tcbinding;
       string uriTxt;
@@ -157,8 +158,8 @@ namespace WcfConnectionLib.ConnectService
 
         tcbinding = new NetTcpBinding();
         tcbinding.Security.Mode                   = SecurityMode.None;
-        tcbinding.ReliableSession.Enabled         = true;
-        tcbinding.ReliableSession.Ordered         = true;
+        if (tcbinding.ReliableSession != null) tcbinding.ReliableSession.Enabled         = true;
+        if (tcbinding.ReliableSession != null) tcbinding.ReliableSession.Ordered         = true;
         tcbinding.OpenTimeout                     = _ConnectionTO;
         tcbinding.SendTimeout                     = TimeSpan.FromSeconds( m_WcfSendTimeout );
         tcbinding.CloseTimeout                    = TimeSpan.FromSeconds( 2 );                 // 2 second close timeout
@@ -170,7 +171,7 @@ namespace WcfConnectionLib.ConnectService
         //
         System.Threading.Monitor.Enter(m_ProxyLock);
 
-        m_ProxyClipArchive = new ServiceClipArchiveClient( tcbinding, endpAddr);
+        m_ProxyClipArchive = new ServiceClipArchiveClient( MonoWcfWorkaround.Binding(tcbinding), MonoWcfWorkaround.Address(endpAddr));
 
         if( m_ProxyClipArchive != null )
         {
@@ -182,7 +183,7 @@ namespace WcfConnectionLib.ConnectService
 
           ret = m_ProxyClipArchive.I_Initialize( m_Id );
           if( ret == 0 )
-            rtnVal =  enumWcfConnectionStatus.CONNECTED;
+            rtnVal =  enumWcfConnectionStatus.Connected;
           else
           {
             // after error in Initialize, close connection.
@@ -197,7 +198,7 @@ namespace WcfConnectionLib.ConnectService
           m_ProxyClipArchive.Close();
 
         msgTxt = string.Format("v_ConnectionNetTcpCreate() catch (Exception) = {0}", e.Message);
-        m_DiagSendMsg(enumDiagMsgType.ERROR, msgTxt, true);
+        m_DiagSendMsg(enumDiagMsgType.Error, msgTxt, true);
       }
       finally
       {
@@ -213,7 +214,7 @@ namespace WcfConnectionLib.ConnectService
 
     protected override enumWcfConnectionStatus v_ConnectHttp( TimeSpan _ConnectionTO )
     {
-      enumWcfConnectionStatus rtnVal = enumWcfConnectionStatus.NOT_CONNECTED;
+      enumWcfConnectionStatus rtnVal = enumWcfConnectionStatus.NotConnected;
       EndpointAddress endpAddr;
       WSHttpBinding   wsbinding;
       string          httpUri;
@@ -236,7 +237,7 @@ namespace WcfConnectionLib.ConnectService
 
         wsbinding = new WSHttpBinding();
         wsbinding.Security.Mode             = SecurityMode.None;
-        wsbinding.ReliableSession.Enabled   = true;
+        if (wsbinding.ReliableSession != null) wsbinding.ReliableSession.Enabled   = true;
         wsbinding.UseDefaultWebProxy        = false;
         wsbinding.OpenTimeout               = _ConnectionTO;
         wsbinding.SendTimeout               = TimeSpan.FromSeconds( m_WcfSendTimeout );   
@@ -250,7 +251,7 @@ namespace WcfConnectionLib.ConnectService
         //
         System.Threading.Monitor.Enter(m_ProxyLock);
 
-        m_ProxyClipArchive = new ServiceClipArchiveClient( wsbinding, endpAddr);
+        m_ProxyClipArchive = new ServiceClipArchiveClient( MonoWcfWorkaround.Binding(wsbinding), MonoWcfWorkaround.Address(endpAddr));
 
         if( m_ProxyClipArchive != null )
         {
@@ -262,7 +263,7 @@ namespace WcfConnectionLib.ConnectService
 
           ret = m_ProxyClipArchive.I_Initialize(m_Id);
           if( ret == 0 )
-            rtnVal =  enumWcfConnectionStatus.CONNECTED;
+            rtnVal =  enumWcfConnectionStatus.Connected;
           else
           {
             // after error in Initialize, close connection.
@@ -277,7 +278,7 @@ namespace WcfConnectionLib.ConnectService
           m_ProxyClipArchive.Close();
 
         msgTxt = string.Format("v_ConnectHttp() catch (Exception) = {0}", e.Message);
-        m_DiagSendMsg(enumDiagMsgType.ERROR, msgTxt, true);
+        m_DiagSendMsg(enumDiagMsgType.Error, msgTxt, true);
       }
       finally
       {
@@ -293,7 +294,7 @@ namespace WcfConnectionLib.ConnectService
 
     protected override enumWcfConnectionStatus v_ConnectNamedPipes( TimeSpan _ConnectionTO )
     {
-      enumWcfConnectionStatus rtnVal = enumWcfConnectionStatus.NOT_CONNECTED;
+      enumWcfConnectionStatus rtnVal = enumWcfConnectionStatus.NotConnected;
       EndpointAddress endpAddr;
       NetNamedPipeBinding npBinding;
       string pipeUri;
@@ -319,7 +320,7 @@ namespace WcfConnectionLib.ConnectService
         //
         System.Threading.Monitor.Enter(m_ProxyLock);
 
-        m_ProxyClipArchive = new ServiceClipArchiveClient( npBinding, endpAddr);
+        m_ProxyClipArchive = new ServiceClipArchiveClient( MonoWcfWorkaround.Binding(npBinding), MonoWcfWorkaround.Address(endpAddr));
 
         if( m_ProxyClipArchive != null )
         {
@@ -331,7 +332,7 @@ namespace WcfConnectionLib.ConnectService
 
           ret = m_ProxyClipArchive.I_Initialize( m_Id );
           if( ret == 0 )
-            rtnVal =  enumWcfConnectionStatus.CONNECTED;
+            rtnVal =  enumWcfConnectionStatus.Connected;
           else
           {
             // after error in Initialize, close connection.
@@ -346,7 +347,7 @@ namespace WcfConnectionLib.ConnectService
           m_ProxyClipArchive.Close();
 
         msgTxt = string.Format("v_ConnectNamedPipes() catch (Exception) = {0}", e.Message);
-        m_DiagSendMsg(enumDiagMsgType.ERROR, msgTxt, true);
+        m_DiagSendMsg(enumDiagMsgType.Error, msgTxt, true);
       }
       finally
       {

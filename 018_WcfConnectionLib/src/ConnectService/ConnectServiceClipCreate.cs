@@ -12,6 +12,7 @@ using ManagedVariant;
 
 using WcfConnectionLib;
 using WcfConnectionLib.ServiceClipCreate;
+using MicrosoftWorkAround;
 
 namespace WcfConnectionLib.ConnectService
 {
@@ -50,10 +51,10 @@ namespace WcfConnectionLib.ConnectService
 		#region External Functions
 		public int ConnectionStatus()
 		{
-			int RetCode = (int)enumRetCode.NOT_SUCCESSFUL;
+			int RetCode = (int)ReturnCodes.enumRetCodes.Failure;
 			string ExMessage=null;
 
-			if (m_WcfConnectionStatus != WcfConnection.enumWcfConnectionStatus.CONNECTED)
+			if (m_WcfConnectionStatus != WcfConnection.enumWcfConnectionStatus.Connected)
 			{
 				throw (new InvalidOperationException("Not connected to service"));
 			}
@@ -67,8 +68,8 @@ namespace WcfConnectionLib.ConnectService
 			{
 				ExMessage = string.Format("ConnectionStatus() Exception = {0}", Ex.Message);
 
-				m_DiagSendMsg(enumDiagMsgType.ERROR,ExMessage,true);
-				m_ConnectionUpdate(WcfConnection.enumWcfConnectionStatus.EXCEPTION);
+				m_DiagSendMsg(enumDiagMsgType.Error,ExMessage,true);
+				m_ConnectionUpdate(WcfConnection.enumWcfConnectionStatus.UnableToConnect);
 			}
 			finally
 			{
@@ -79,10 +80,10 @@ namespace WcfConnectionLib.ConnectService
 		}
 		public int Create(Guid _ClipArchiveId, byte[] _ClipCreateByteArray)
 		{
-			int RetCode = (int)enumRetCode.NOT_SUCCESSFUL;
+			int RetCode = (int)ReturnCodes.enumRetCodes.Failure;
 			string ExMessage = null;
 
-			if (m_WcfConnectionStatus != WcfConnection.enumWcfConnectionStatus.CONNECTED)
+			if (m_WcfConnectionStatus != WcfConnection.enumWcfConnectionStatus.Connected)
 			{
 				throw (new InvalidOperationException("Not connected to service"));
 			}
@@ -96,8 +97,8 @@ namespace WcfConnectionLib.ConnectService
 			{
 				ExMessage = string.Format("Command() catch(Exception) = {0}", Ex.Message);
 
-				m_DiagSendMsg(enumDiagMsgType.ERROR,ExMessage,true);
-				m_ConnectionUpdate(WcfConnection.enumWcfConnectionStatus.EXCEPTION);
+				m_DiagSendMsg(enumDiagMsgType.Error,ExMessage,true);
+				m_ConnectionUpdate(WcfConnection.enumWcfConnectionStatus.UnableToConnect);
 			}
 			finally
 			{
@@ -108,10 +109,10 @@ namespace WcfConnectionLib.ConnectService
 		}
 		public int WriteImages(byte[] _ByteArray)
 		{
-			int RetCode = (int)enumRetCode.NOT_SUCCESSFUL;
+			int RetCode = (int)ReturnCodes.enumRetCodes.Failure;
 			string ExMessage = null;
 
-			if (m_WcfConnectionStatus != WcfConnection.enumWcfConnectionStatus.CONNECTED)
+			if (m_WcfConnectionStatus != WcfConnection.enumWcfConnectionStatus.Connected)
 			{
 				throw (new InvalidOperationException("Not connected to service"));
 			}
@@ -125,8 +126,8 @@ namespace WcfConnectionLib.ConnectService
 			{
 				ExMessage = string.Format("WriteImage() catch(Exception) = {0}", Ex.Message);
 
-				m_DiagSendMsg(enumDiagMsgType.ERROR,ExMessage,true);
-				m_ConnectionUpdate(WcfConnection.enumWcfConnectionStatus.EXCEPTION);
+				m_DiagSendMsg(enumDiagMsgType.Error,ExMessage,true);
+				m_ConnectionUpdate(WcfConnection.enumWcfConnectionStatus.UnableToConnect);
 			}
 			finally
 			{
@@ -137,10 +138,10 @@ namespace WcfConnectionLib.ConnectService
 		}
 		public int WriteXmlValue(string _Path, string _Tag, byte[] _ByteArray)
 		{
-			int RetCode = (int)enumRetCode.NOT_SUCCESSFUL;
+			int RetCode = (int)ReturnCodes.enumRetCodes.Failure;
 			string ExMessage = null;
 
-			if (m_WcfConnectionStatus != WcfConnection.enumWcfConnectionStatus.CONNECTED)
+			if (m_WcfConnectionStatus != WcfConnection.enumWcfConnectionStatus.Connected)
 			{
 				throw (new InvalidOperationException("Not connected to service"));
 			}
@@ -154,8 +155,8 @@ namespace WcfConnectionLib.ConnectService
 			{
 				ExMessage = string.Format("WriteXmlValue() catch(Exception) = {0}", Ex.Message);
 
-				m_DiagSendMsg(enumDiagMsgType.ERROR,ExMessage,true);
-				m_ConnectionUpdate(WcfConnection.enumWcfConnectionStatus.EXCEPTION);
+				m_DiagSendMsg(enumDiagMsgType.Error,ExMessage,true);
+				m_ConnectionUpdate(WcfConnection.enumWcfConnectionStatus.UnableToConnect);
 			}
 			finally
 			{
@@ -169,9 +170,9 @@ namespace WcfConnectionLib.ConnectService
 			byte[] RetVal = null;
 			string ExMessage = null;
 
-			_RetCode = (int)enumRetCode.NOT_SUCCESSFUL;
+			_RetCode = (int)ReturnCodes.enumRetCodes.Failure;
 
-			if (m_WcfConnectionStatus != WcfConnection.enumWcfConnectionStatus.CONNECTED)
+			if (m_WcfConnectionStatus != WcfConnection.enumWcfConnectionStatus.Connected)
 			{
 				throw (new InvalidOperationException("Not connected to service"));
 			}
@@ -185,8 +186,8 @@ namespace WcfConnectionLib.ConnectService
 			{
 				ExMessage = string.Format("Command() catch(Exception) = {0}", Ex.Message);
 
-				m_DiagSendMsg(enumDiagMsgType.ERROR,ExMessage,true);
-				m_ConnectionUpdate(WcfConnection.enumWcfConnectionStatus.EXCEPTION);
+				m_DiagSendMsg(enumDiagMsgType.Error,ExMessage,true);
+				m_ConnectionUpdate(WcfConnection.enumWcfConnectionStatus.UnableToConnect);
 			}
 			finally
 			{
@@ -197,10 +198,10 @@ namespace WcfConnectionLib.ConnectService
 		}
 		public int Complete(int _Status)
 		{
-			int RetCode = (int)enumRetCode.NOT_SUCCESSFUL;
+			int RetCode = (int)ReturnCodes.enumRetCodes.Failure;
 			string ExMessage = null;
 
-			if (m_WcfConnectionStatus != WcfConnection.enumWcfConnectionStatus.CONNECTED)
+			if (m_WcfConnectionStatus != WcfConnection.enumWcfConnectionStatus.Connected)
 			{
 				throw (new InvalidOperationException("Not connected to service"));
 			}
@@ -214,8 +215,8 @@ namespace WcfConnectionLib.ConnectService
 			{
 				ExMessage = string.Format("Complete() catch(Exception) = {0}", Ex.Message);
 
-				m_DiagSendMsg(enumDiagMsgType.ERROR,ExMessage,true);
-				m_ConnectionUpdate(WcfConnection.enumWcfConnectionStatus.EXCEPTION);
+				m_DiagSendMsg(enumDiagMsgType.Error,ExMessage,true);
+				m_ConnectionUpdate(WcfConnection.enumWcfConnectionStatus.UnableToConnect);
 			}
 			finally
 			{
@@ -236,7 +237,7 @@ namespace WcfConnectionLib.ConnectService
 			bool LockTaken = false;
 			System.Text.StringBuilder Diagnostics = new System.Text.StringBuilder();
 
-			WcfConnection.enumWcfConnectionStatus RetVal = WcfConnection.enumWcfConnectionStatus.DISCONNECTED;
+			WcfConnection.enumWcfConnectionStatus RetVal = WcfConnection.enumWcfConnectionStatus.NotConnected;
 
 			try
 			{
@@ -256,8 +257,8 @@ namespace WcfConnectionLib.ConnectService
 
 				var binding = new NetTcpBinding();
 				binding.Security.Mode = SecurityMode.None;
-				binding.ReliableSession.Enabled = true;
-				binding.ReliableSession.Ordered = true;
+				if (binding.ReliableSession != null) binding.ReliableSession.Enabled = true;
+				if (binding.ReliableSession != null) binding.ReliableSession.Ordered = true;
 				binding.OpenTimeout = _ConnectionTO;
 				binding.SendTimeout = TimeSpan.FromSeconds(m_WcfSendTimeout);
 				binding.CloseTimeout = TimeSpan.FromSeconds(2);
@@ -265,14 +266,14 @@ namespace WcfConnectionLib.ConnectService
 				binding.ReaderQuotas.MaxArrayLength = 700000;
 				
 				System.Threading.Monitor.Enter(m_ProxyLock, ref LockTaken);
-				m_ProxyClipCreate = new ServiceClipCreateClient(binding, endpointAddress);
+				m_ProxyClipCreate = new ServiceClipCreateClient(MonoWcfWorkaround.Binding(binding), MonoWcfWorkaround.Address(endpointAddress));
 				
 				if (m_ProxyClipCreate != null)
 				{
 					m_ProxyBase = m_ProxyClipCreate;
 					m_ProxyClipCreate.Open();
 					m_ProxyClipCreate.I_ConnectionStatus();
-					RetVal = WcfConnection.enumWcfConnectionStatus.CONNECTED;
+					RetVal = WcfConnection.enumWcfConnectionStatus.Connected;
 				}
 			}
 			catch (System.Exception Ex)
@@ -302,7 +303,7 @@ namespace WcfConnectionLib.ConnectService
 			bool LockTaken = false;
 			System.Text.StringBuilder Diagnostics = new System.Text.StringBuilder();
 
-			WcfConnection.enumWcfConnectionStatus RetVal = WcfConnection.enumWcfConnectionStatus.DISCONNECTED;
+			WcfConnection.enumWcfConnectionStatus RetVal = WcfConnection.enumWcfConnectionStatus.NotConnected;
 
 			try
 			{
@@ -322,7 +323,7 @@ namespace WcfConnectionLib.ConnectService
 
 				WSHttpBinding binding = new WSHttpBinding();
 				binding.Security.Mode = SecurityMode.None;
-				binding.ReliableSession.Enabled = true;
+				if (binding.ReliableSession != null) binding.ReliableSession.Enabled = true;
 				binding.UseDefaultWebProxy = false;
 				binding.OpenTimeout = _ConnectionTO;
 				binding.SendTimeout = TimeSpan.FromSeconds(m_WcfSendTimeout);
@@ -332,14 +333,14 @@ namespace WcfConnectionLib.ConnectService
 				binding.ReaderQuotas.MaxArrayLength = 800000;
 
 				System.Threading.Monitor.Enter(m_ProxyLock, ref LockTaken);
-				m_ProxyClipCreate = new ServiceClipCreateClient(binding, endpointAddress);
+				m_ProxyClipCreate = new ServiceClipCreateClient(MonoWcfWorkaround.Binding(binding), MonoWcfWorkaround.Address(endpointAddress));
 				
 				if (m_ProxyClipCreate != null)
 				{
 					m_ProxyBase = m_ProxyClipCreate;
 					m_ProxyClipCreate.Open();
 					m_ProxyClipCreate.I_ConnectionStatus();
-					RetVal = WcfConnection.enumWcfConnectionStatus.CONNECTED;
+					RetVal = WcfConnection.enumWcfConnectionStatus.Connected;
 				}
 			}
 			catch (System.Exception Ex)
@@ -365,7 +366,7 @@ namespace WcfConnectionLib.ConnectService
 		}
 		protected override WcfConnection.enumWcfConnectionStatus v_ConnectNamedPipes(TimeSpan _ConnectionTO)
 		{
-			return WcfConnection.enumWcfConnectionStatus.DISCONNECTED;
+			return WcfConnection.enumWcfConnectionStatus.NotConnected;
 		}
 		protected override int v_TestConnection()
 		{

@@ -6,6 +6,7 @@ using _calnoTo;
 using _calnoTo.Diagnostics;
 using _calnoTo.WcfConnection;
 using WcfConnectionLib.ServiceCloudView;
+using MicrosoftWorkAround;
 
 namespace WcfConnectionLib.ConnectService {
     public class ConnectServiceCloudView : ConnectServiceBase {
@@ -38,8 +39,8 @@ namespace WcfConnectionLib.ConnectService {
                 }
             } catch (Exception ex) {
                 string logString = string.Format("ConnectionStatus() Exception = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.EventLog2, logString, true);
-                m_ConnectionUpdate(enumWcfConnectionStatus.Faulted);
+                m_DiagSendMsg(enumDiagMsgType.Info, logString, true);
+                m_ConnectionUpdate(enumWcfConnectionStatus.UnableToConnect);
             } finally {
                 Monitor.Exit(m_ProxyLock);
             }
@@ -57,8 +58,8 @@ namespace WcfConnectionLib.ConnectService {
             } catch (Exception ex) {
                 retCode = 12;
                 string logString = string.Format("Login() catch(Exception) = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.EventLog2, logString, true);
-                m_ConnectionUpdate(enumWcfConnectionStatus.Faulted);
+                m_DiagSendMsg(enumDiagMsgType.Info, logString, true);
+                m_ConnectionUpdate(enumWcfConnectionStatus.UnableToConnect);
             } finally {
                 Monitor.Exit(m_ProxyLock);
             }
@@ -74,8 +75,8 @@ namespace WcfConnectionLib.ConnectService {
                 }
             } catch (Exception ex) {
                 string logString = string.Format("Attach() catch(Exception) = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.EventLog2, logString, true);
-                m_ConnectionUpdate(enumWcfConnectionStatus.Faulted);
+                m_DiagSendMsg(enumDiagMsgType.Info, logString, true);
+                m_ConnectionUpdate(enumWcfConnectionStatus.UnableToConnect);
             } finally {
                 Monitor.Exit(m_ProxyLock);
             }
@@ -91,8 +92,8 @@ namespace WcfConnectionLib.ConnectService {
                 }
             } catch (Exception ex) {
                 string logString = string.Format("Logout() catch(Exception) = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.EventLog2, logString, true);
-                m_ConnectionUpdate(enumWcfConnectionStatus.Faulted);
+                m_DiagSendMsg(enumDiagMsgType.Info, logString, true);
+                m_ConnectionUpdate(enumWcfConnectionStatus.UnableToConnect);
             } finally {
                 Monitor.Exit(m_ProxyLock);
             }
@@ -109,8 +110,8 @@ namespace WcfConnectionLib.ConnectService {
                 }
             } catch (Exception ex) {
                 string logString = string.Format("Command() catch(Exception) = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.EventLog2, logString, true);
-                m_ConnectionUpdate(enumWcfConnectionStatus.Faulted);
+                m_DiagSendMsg(enumDiagMsgType.Info, logString, true);
+                m_ConnectionUpdate(enumWcfConnectionStatus.UnableToConnect);
             } finally {
                 Monitor.Exit(m_ProxyLock);
             }
@@ -119,7 +120,7 @@ namespace WcfConnectionLib.ConnectService {
 
         protected override enumWcfConnectionStatus v_ConnectNetTcp(TimeSpan _ConnectionTO) {
             string logString, strNetTcpServiceAddress;
-            enumWcfConnectionStatus retStatus = enumWcfConnectionStatus.Closed;
+            enumWcfConnectionStatus retStatus = enumWcfConnectionStatus.NotConnected;
             try {
                 // Create proxy
                 if (m_IPAddress != null) {
@@ -132,8 +133,6 @@ namespace WcfConnectionLib.ConnectService {
                 var wcfEndpoint = new EndpointAddress(strNetTcpServiceAddress);
                 var wcfBinding = new NetTcpBinding {
                     Security = {Mode = SecurityMode.None},
-                    // Explicitly allow reliableSession (eleiminate warning for MS5015)
-                    ReliableSession = {Enabled = true, Ordered = true},
                     // Set timeouts & buffer sizes
                     OpenTimeout = _ConnectionTO,
                     SendTimeout = TimeSpan.FromSeconds(m_WcfSendTimeout),
@@ -141,8 +140,10 @@ namespace WcfConnectionLib.ConnectService {
                     MaxReceivedMessageSize = 700000,
                     ReaderQuotas = {MaxArrayLength = 700000},
                 };
+                // Explicitly allow reliableSession (eleiminate warning for MS5015); Mono has none on NetTcp
+                if (wcfBinding.ReliableSession != null) { wcfBinding.ReliableSession.Enabled = true; wcfBinding.ReliableSession.Ordered = true; }
                 Monitor.Enter(m_ProxyLock);
-                m_ProxyCloudView = new ServiceCloudViewClient(wcfBinding, wcfEndpoint);
+                m_ProxyCloudView = new ServiceCloudViewClient(MonoWcfWorkaround.Binding(wcfBinding), MonoWcfWorkaround.Address(wcfEndpoint));
                 if (m_ProxyCloudView != null) {
                     m_ProxyBase = m_ProxyCloudView;
                     // Create a connection
@@ -156,7 +157,7 @@ namespace WcfConnectionLib.ConnectService {
                     m_ProxyCloudView.Close();
                 }
                 logString = string.Format("v_ConnectionNetTcpCreate() catch (Exception) = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.EventLog2, logString, true);
+                m_DiagSendMsg(enumDiagMsgType.Info, logString, true);
             } finally {
                 Monitor.Exit(m_ProxyLock);
             }
@@ -165,7 +166,7 @@ namespace WcfConnectionLib.ConnectService {
 
         protected override enumWcfConnectionStatus v_ConnectHttp(TimeSpan _ConnectionTO) {
             string logString, strWsHttpServiceAddress;
-            enumWcfConnectionStatus retStatus = enumWcfConnectionStatus.Closed;
+            enumWcfConnectionStatus retStatus = enumWcfConnectionStatus.NotConnected;
             try {
                 // Create proxy
                 if (m_IPAddress != null) {
@@ -178,8 +179,6 @@ namespace WcfConnectionLib.ConnectService {
                 var wcfEndpoint = new EndpointAddress(strWsHttpServiceAddress);
                 var wcfBinding = new WSHttpBinding {
                     Security = {Mode = SecurityMode.None},
-                    // Explicitly allow reliableSession (eleiminate warning for MS5015)
-                    ReliableSession = {Enabled = true},
                     // Disable web proxy
                     UseDefaultWebProxy = false,
                     // Set timeouts & buffer sizes
@@ -193,8 +192,10 @@ namespace WcfConnectionLib.ConnectService {
                     MaxReceivedMessageSize = 800000,
                     ReaderQuotas = {MaxArrayLength = 800000},
                 };
+                // Explicitly allow reliableSession (eleiminate warning for MS5015)
+                if (wcfBinding.ReliableSession != null) wcfBinding.ReliableSession.Enabled = true;
                 Monitor.Enter(m_ProxyLock);
-                m_ProxyCloudView = new ServiceCloudViewClient(wcfBinding, wcfEndpoint);
+                m_ProxyCloudView = new ServiceCloudViewClient(MonoWcfWorkaround.Binding(wcfBinding), MonoWcfWorkaround.Address(wcfEndpoint));
                 if (m_ProxyCloudView != null) {
                     m_ProxyBase = m_ProxyCloudView;
                     // Create a connection
@@ -208,7 +209,7 @@ namespace WcfConnectionLib.ConnectService {
                     m_ProxyCloudView.Close();
                 }
                 logString = string.Format("v_ConnectHttp() catch (Exception) = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.EventLog2, logString, true);
+                m_DiagSendMsg(enumDiagMsgType.Info, logString, true);
             } finally {
                 Monitor.Exit(m_ProxyLock);
             }
@@ -217,7 +218,7 @@ namespace WcfConnectionLib.ConnectService {
 
         protected override enumWcfConnectionStatus v_ConnectNamedPipes(TimeSpan _ConnectionTO) {
             string logString;
-            enumWcfConnectionStatus retStatus = enumWcfConnectionStatus.Closed;
+            enumWcfConnectionStatus retStatus = enumWcfConnectionStatus.NotConnected;
             try {
                 // Create proxy
                 string strNamedPipesServiceAddress = string.Format("net.pipe://localhost/{0}", m_ServiceNameNamedPipes);
@@ -231,7 +232,7 @@ namespace WcfConnectionLib.ConnectService {
                     ReaderQuotas = {MaxArrayLength = 700000},
                 };
                 Monitor.Enter(m_ProxyLock);
-                m_ProxyCloudView = new ServiceCloudViewClient(wcfBinding, wcfEndpoint);
+                m_ProxyCloudView = new ServiceCloudViewClient(MonoWcfWorkaround.Binding(wcfBinding), MonoWcfWorkaround.Address(wcfEndpoint));
                 if (m_ProxyCloudView != null) {
                     m_ProxyBase = m_ProxyCloudView;
                     // Create a connection
@@ -245,7 +246,7 @@ namespace WcfConnectionLib.ConnectService {
                     m_ProxyCloudView.Close();
                 }
                 logString = string.Format("v_ConnectNamedPipes() catch (Exception) = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.EventLog2, logString, true);
+                m_DiagSendMsg(enumDiagMsgType.Info, logString, true);
             } finally {
                 Monitor.Exit(m_ProxyLock);
             }

@@ -4,6 +4,7 @@ using System.Net;
 using System.Threading;
 using WcfConnectionLib.ServiceCloudViewShare;
 using _calnoTo.WcfConnection;
+using MicrosoftWorkAround;
 
 namespace WcfConnectionLib.ConnectService
 {
@@ -43,7 +44,7 @@ namespace WcfConnectionLib.ConnectService
             {
                 string Msg = string.Format("ConnectionStatus() Exception = {0}", Ex.Message);
                 this.m_DiagSendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, Msg, true);
-                this.m_ConnectionUpdate(enumWcfConnectionStatus.ExceptionError);
+                this.m_ConnectionUpdate(enumWcfConnectionStatus.UnableToConnect);
             }
             finally
             {
@@ -68,7 +69,7 @@ namespace WcfConnectionLib.ConnectService
             {
                 string Msg = string.Format("Command() catch(Exception) = {0}", Ex.Message);
                 this.m_DiagSendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, Msg, true);
-                this.m_ConnectionUpdate(enumWcfConnectionStatus.ExceptionError);
+                this.m_ConnectionUpdate(enumWcfConnectionStatus.UnableToConnect);
             }
             finally
             {
@@ -80,7 +81,7 @@ namespace WcfConnectionLib.ConnectService
         protected override enumWcfConnectionStatus v_ConnectNetTcp(TimeSpan _ConnectionTO)
         {
             string Msg;
-            enumWcfConnectionStatus RetVal = enumWcfConnectionStatus.Error;
+            enumWcfConnectionStatus RetVal = enumWcfConnectionStatus.UnableToConnect;
             try
             {
                 string Uri;
@@ -98,15 +99,15 @@ namespace WcfConnectionLib.ConnectService
                 EndpointAddress epa = new EndpointAddress(Uri);
                 NetTcpBinding netBin = new NetTcpBinding();
                 netBin.Security.Mode = SecurityMode.None;
-                netBin.ReliableSession.Enabled = true;
-                netBin.ReliableSession.Ordered = true;
+                if (netBin.ReliableSession != null) netBin.ReliableSession.Enabled = true;
+                if (netBin.ReliableSession != null) netBin.ReliableSession.Ordered = true;
                 netBin.OpenTimeout = _ConnectionTO;
                 netBin.SendTimeout = TimeSpan.FromSeconds(this.m_WcfSendTimeout);
                 netBin.CloseTimeout = TimeSpan.FromSeconds(2.0);
                 netBin.MaxReceivedMessageSize = 700000;
                 netBin.ReaderQuotas.MaxArrayLength = 700000;
                 Monitor.Enter(this.m_ProxyLock);
-                this.m_ProxyCloudViewShare = new ServiceCloudViewShareClient(netBin, epa);
+                this.m_ProxyCloudViewShare = new ServiceCloudViewShareClient(MonoWcfWorkaround.Binding(netBin), MonoWcfWorkaround.Address(epa));
                 if (this.m_ProxyCloudViewShare != null)
                 {
                     this.m_ProxyBase = this.m_ProxyCloudViewShare;
@@ -142,7 +143,7 @@ namespace WcfConnectionLib.ConnectService
         protected override enumWcfConnectionStatus v_ConnectHttp(TimeSpan _ConnectionTO)
         {
             string Msg;
-            enumWcfConnectionStatus RetVal = enumWcfConnectionStatus.Error;
+            enumWcfConnectionStatus RetVal = enumWcfConnectionStatus.UnableToConnect;
             try
             {
                 string Uri;
@@ -160,7 +161,7 @@ namespace WcfConnectionLib.ConnectService
                 EndpointAddress epa = new EndpointAddress(Uri);
                 WSHttpBinding httpBin = new WSHttpBinding();
                 httpBin.Security.Mode = SecurityMode.None;
-                httpBin.ReliableSession.Enabled = true;
+                if (httpBin.ReliableSession != null) httpBin.ReliableSession.Enabled = true;
                 httpBin.UseDefaultWebProxy = false;
                 httpBin.OpenTimeout = _ConnectionTO;
                 httpBin.SendTimeout = TimeSpan.FromSeconds(this.m_WcfSendTimeout);
@@ -169,7 +170,7 @@ namespace WcfConnectionLib.ConnectService
                 httpBin.MaxReceivedMessageSize = 800000;
                 httpBin.ReaderQuotas.MaxArrayLength = 800000;
                 Monitor.Enter(this.m_ProxyLock);
-                this.m_ProxyCloudViewShare = new ServiceCloudViewShareClient(httpBin, epa);
+                this.m_ProxyCloudViewShare = new ServiceCloudViewShareClient(MonoWcfWorkaround.Binding(httpBin), MonoWcfWorkaround.Address(epa));
                 if (this.m_ProxyCloudViewShare != null)
                 {
                     this.m_ProxyBase = this.m_ProxyCloudViewShare;
@@ -205,7 +206,7 @@ namespace WcfConnectionLib.ConnectService
         protected override enumWcfConnectionStatus v_ConnectNamedPipes(TimeSpan _ConnectionTO)
         {
             string Msg;
-            enumWcfConnectionStatus RetVal = enumWcfConnectionStatus.Error;
+            enumWcfConnectionStatus RetVal = enumWcfConnectionStatus.UnableToConnect;
             try
             {
                 string Uri = string.Format("net.pipe://localhost/{0}", this.m_ServiceNameNamedPipes);
@@ -218,7 +219,7 @@ namespace WcfConnectionLib.ConnectService
                 netBin.MaxReceivedMessageSize = 700000;
                 netBin.ReaderQuotas.MaxArrayLength = 700000;
                 Monitor.Enter(this.m_ProxyLock);
-                this.m_ProxyCloudViewShare = new ServiceCloudViewShareClient(netBin, epa);
+                this.m_ProxyCloudViewShare = new ServiceCloudViewShareClient(MonoWcfWorkaround.Binding(netBin), MonoWcfWorkaround.Address(epa));
                 if (this.m_ProxyCloudViewShare != null)
                 {
                     this.m_ProxyBase = this.m_ProxyCloudViewShare;

@@ -6,6 +6,7 @@ using _calnoTo.ConfigFile;
 using _calnoTo.Diagnostics;
 using _calnoTo.WcfConnection;
 using ManagedVariant;
+using MicrosoftWorkAround;
 
 namespace WcfConnectionLib.ConnectService
 {
@@ -30,7 +31,7 @@ namespace WcfConnectionLib.ConnectService
             m_DiagName = String.Format("WCF::ConfigFile ({0})", m_DiagName);
             // The named-pipe connect builds its address from this name.
             m_ServiceNameNamedPipes = "ServiceConfigFile";
-            m_DiagSendMsg(enumDiagMsgType.Process, "ConnectServiceConfigFile() called", true);
+            m_DiagSendMsg(enumDiagMsgType.Info, "ConnectServiceConfigFile() called", true);
         }
 
         //---------------------------------------------------------------------
@@ -40,7 +41,7 @@ namespace WcfConnectionLib.ConnectService
         {
             // This stays Error_Fail when the connection is not Opened, so a caller cannot tell
             // "not connected" apart from a failed request.
-            int retCode = (int)enumCommandReturn.Error_Fail;
+            int retCode = (int)ReturnCodes.enumRetCodes.Failure;
             string diagMsg;
 
             try
@@ -53,7 +54,7 @@ namespace WcfConnectionLib.ConnectService
                 //--------------------------------
                 // Don't allow request until Open
                 //--------------------------------
-                if (m_WcfConnectionStatus == enumWcfConnectionStatus.Opened)
+                if (m_WcfConnectionStatus == enumWcfConnectionStatus.Connected)
                     retCode = m_ProxyConfigFile.I_ConnectionStatus();
             }
             catch (Exception exc)
@@ -62,7 +63,7 @@ namespace WcfConnectionLib.ConnectService
                 m_DiagSendMsg(enumDiagMsgType.Error, diagMsg, true);
                 // A thrown call marks the connection as ServerError. This also applies when
                 // ConnectionStatus is used as the connection test.
-                m_ConnectionUpdate(enumWcfConnectionStatus.ServerError);
+                m_ConnectionUpdate(enumWcfConnectionStatus.UnableToConnect);
             }
             finally
             {
@@ -83,7 +84,7 @@ namespace WcfConnectionLib.ConnectService
             string diagMsg;
             // This stays Error_Fail unless the service replies, and is also returned when the
             // connection is not Opened.
-            int retCode = (int)enumCommandReturn.Error_Fail;
+            int retCode = (int)ReturnCodes.enumRetCodes.Failure;
             byte[] returnBytes = null;
 
             try
@@ -96,15 +97,15 @@ namespace WcfConnectionLib.ConnectService
                 //--------------------------------
                 // Don't allow request until Open
                 //--------------------------------
-                if (m_WcfConnectionStatus == enumWcfConnectionStatus.Opened)
+                if (m_WcfConnectionStatus == enumWcfConnectionStatus.Connected)
                 {
                     CMND_CONFIG_FILE_REQ_Open cmndReq = new CMND_CONFIG_FILE_REQ_Open(_FullFileName);
 
                     // The service writes the result code into retCode by ref. The reply bytes are
                     // decoded only when that code is OK, because a failed reply need not hold a
                     // valid Open reply.
-                    returnBytes = m_ProxyConfigFile.I_Command((int)enumConfigFileCmnd.Open, cmndReq.ToByteArray(), ref retCode);
-                    if (retCode == (int)enumCommandReturn.OK)
+                    returnBytes = m_ProxyConfigFile.I_Command((int)enumConfigFileCommands.Open, cmndReq.ToByteArray(), ref retCode);
+                    if (retCode == (int)ReturnCodes.enumRetCodes.Success)
                     {
                         CMND_CONFIG_FILE_REPLY_Open cmndReply = new CMND_CONFIG_FILE_REPLY_Open(returnBytes);
                         // On any result other than OK, _Key keeps the value the caller passed in.
@@ -116,8 +117,8 @@ namespace WcfConnectionLib.ConnectService
             catch (Exception exc)
             {
                 diagMsg = String.Format("OpenConfigFile() Exception = {0}", exc.Message);
-                m_DiagSendMsg(enumDiagMsgType.Process, diagMsg, true);
-                m_ConnectionUpdate(enumWcfConnectionStatus.ServerError);
+                m_DiagSendMsg(enumDiagMsgType.Info, diagMsg, true);
+                m_ConnectionUpdate(enumWcfConnectionStatus.UnableToConnect);
             }
             finally
             {
@@ -137,7 +138,7 @@ namespace WcfConnectionLib.ConnectService
         {
             string diagMsg;
             // This stays Error_Fail unless the service replies.
-            int retCode = (int)enumCommandReturn.Error_Fail;
+            int retCode = (int)ReturnCodes.enumRetCodes.Failure;
 
             try
             {
@@ -149,20 +150,20 @@ namespace WcfConnectionLib.ConnectService
                 //--------------------------------
                 // Don't allow request until Open
                 //--------------------------------
-                if (m_WcfConnectionStatus == enumWcfConnectionStatus.Opened)
+                if (m_WcfConnectionStatus == enumWcfConnectionStatus.Connected)
                 {
                     // The result comes only from the service. No local state tied to the key is
                     // cleared here.
                     CMND_CONFIG_FILE_REQ_Close cmndReq = new CMND_CONFIG_FILE_REQ_Close(_Key);
 
-                    m_ProxyConfigFile.I_Command((int)enumConfigFileCmnd.Close, cmndReq.ToByteArray(), ref retCode);
+                    m_ProxyConfigFile.I_Command((int)enumConfigFileCommands.Close, cmndReq.ToByteArray(), ref retCode);
                 }
             }
             catch (Exception exc)
             {
                 diagMsg = String.Format("CloseConfigFile() Exception = {0}", exc.Message);
                 m_DiagSendMsg(enumDiagMsgType.Error, diagMsg, true);
-                m_ConnectionUpdate(enumWcfConnectionStatus.ServerError);
+                m_ConnectionUpdate(enumWcfConnectionStatus.UnableToConnect);
             }
             finally
             {
@@ -182,7 +183,7 @@ namespace WcfConnectionLib.ConnectService
         {
             string diagMsg;
             // This stays Error_Fail unless the service replies.
-            int retCode = (int)enumCommandReturn.Error_Fail;
+            int retCode = (int)ReturnCodes.enumRetCodes.Failure;
 
             try
             {
@@ -194,20 +195,20 @@ namespace WcfConnectionLib.ConnectService
                 //--------------------------------
                 // Don't allow request until Open
                 //--------------------------------
-                if (m_WcfConnectionStatus == enumWcfConnectionStatus.Opened)
+                if (m_WcfConnectionStatus == enumWcfConnectionStatus.Connected)
                 {
                     // Whether data is flushed is decided by _Flush on the service side. This call
                     // only forwards it.
                     CMND_CONFIG_FILE_REQ_Save cmndReq = new CMND_CONFIG_FILE_REQ_Save(_Key, _Flush);
 
-                    m_ProxyConfigFile.I_Command((int)enumConfigFileCmnd.Save, cmndReq.ToByteArray(), ref retCode);
+                    m_ProxyConfigFile.I_Command((int)enumConfigFileCommands.Save, cmndReq.ToByteArray(), ref retCode);
                 }
             }
             catch (Exception exc)
             {
                 diagMsg = String.Format("SaveConfigFile() Exception = {0}", exc.Message);
                 m_DiagSendMsg(enumDiagMsgType.Error, diagMsg, true);
-                m_ConnectionUpdate(enumWcfConnectionStatus.ServerError);
+                m_ConnectionUpdate(enumWcfConnectionStatus.UnableToConnect);
             }
             finally
             {
@@ -227,7 +228,7 @@ namespace WcfConnectionLib.ConnectService
         {
             string diagMsg;
             // This stays Error_Fail unless the service replies.
-            int retCode = (int)enumCommandReturn.Error_Fail;
+            int retCode = (int)ReturnCodes.enumRetCodes.Failure;
 
             try
             {
@@ -239,20 +240,20 @@ namespace WcfConnectionLib.ConnectService
                 //--------------------------------
                 // Don't allow request until Open
                 //--------------------------------
-                if (m_WcfConnectionStatus == enumWcfConnectionStatus.Opened)
+                if (m_WcfConnectionStatus == enumWcfConnectionStatus.Connected)
                 {
                     // The whole write is one request. Path, tag and value are serialized together
                     // by the request object.
                     CMND_CONFIG_FILE_REQ_ValueSet cmndReq = new CMND_CONFIG_FILE_REQ_ValueSet(_Key, _XmlPath, _XmlTag, _vValue);
 
-                    m_ProxyConfigFile.I_Command((int)enumConfigFileCmnd.ValueSet, cmndReq.ToByteArray(), ref retCode);
+                    m_ProxyConfigFile.I_Command((int)enumConfigFileCommands.ValueSet, cmndReq.ToByteArray(), ref retCode);
                 }
             }
             catch (Exception exc)
             {
                 diagMsg = String.Format("SetValue() Exception = {0}", exc.Message);
                 m_DiagSendMsg(enumDiagMsgType.Error, diagMsg, true);
-                m_ConnectionUpdate(enumWcfConnectionStatus.ServerError);
+                m_ConnectionUpdate(enumWcfConnectionStatus.UnableToConnect);
             }
             finally
             {
@@ -271,7 +272,7 @@ namespace WcfConnectionLib.ConnectService
         public Variant GetValue(Guid _Key, string _XmlPath, string _XmlTag, ref int _RetCode)
         {
             string diagMsg;
-            int retCode = (int)enumCommandReturn.Error_Fail;
+            int retCode = (int)ReturnCodes.enumRetCodes.Failure;
             // This starts empty so a failed or skipped request still returns a non-null Variant.
             Variant vVariant = new Variant();
 
@@ -285,13 +286,13 @@ namespace WcfConnectionLib.ConnectService
                 //--------------------------------
                 // Don't allow request until Open
                 //--------------------------------
-                if (m_WcfConnectionStatus == enumWcfConnectionStatus.Opened)
+                if (m_WcfConnectionStatus == enumWcfConnectionStatus.Connected)
                 {
                     byte[] returnBytes = null;
                     CMND_CONFIG_FILE_REQ_ValueGet cmndReq = new CMND_CONFIG_FILE_REQ_ValueGet(_Key, _XmlPath, _XmlTag);
 
-                    returnBytes = m_ProxyConfigFile.I_Command((int)enumConfigFileCmnd.ValueGet, cmndReq.ToByteArray(), ref retCode);
-                    if (retCode == (int)enumCommandReturn.OK)
+                    returnBytes = m_ProxyConfigFile.I_Command((int)enumConfigFileCommands.ValueGet, cmndReq.ToByteArray(), ref retCode);
+                    if (retCode == (int)ReturnCodes.enumRetCodes.Success)
                     {
                         CMND_CONFIG_FILE_REPLY_ValueGet cmndReply = new CMND_CONFIG_FILE_REPLY_ValueGet(returnBytes);
                         vVariant = cmndReply.Value;
@@ -302,7 +303,7 @@ namespace WcfConnectionLib.ConnectService
             {
                 diagMsg = String.Format("GetValue() Exception = {0}", exc.Message);
                 m_DiagSendMsg(enumDiagMsgType.Error, diagMsg, true);
-                m_ConnectionUpdate(enumWcfConnectionStatus.ServerError);
+                m_ConnectionUpdate(enumWcfConnectionStatus.UnableToConnect);
             }
             finally
             {
@@ -324,7 +325,7 @@ namespace WcfConnectionLib.ConnectService
         public Variant GetValueEx(Guid _Key, string _XmlPath, string _XmlTag, Variant _vDefaultValue, ref int _RetCode)
         {
             string diagMsg;
-            int retCode = (int)enumCommandReturn.Error_Fail;
+            int retCode = (int)ReturnCodes.enumRetCodes.Failure;
             Variant vVariant = new Variant();
 
             try
@@ -337,7 +338,7 @@ namespace WcfConnectionLib.ConnectService
                 //--------------------------------
                 // Don't allow request until Open
                 //--------------------------------
-                if (m_WcfConnectionStatus == enumWcfConnectionStatus.Opened)
+                if (m_WcfConnectionStatus == enumWcfConnectionStatus.Connected)
                 {
                     byte[] returnBytes = null;
                     // The default is sent to the service and applied there. If the call fails or
@@ -345,8 +346,8 @@ namespace WcfConnectionLib.ConnectService
                     // _vDefaultValue.
                     CMND_CONFIG_FILE_REQ_ValueGetEx cmndReq = new CMND_CONFIG_FILE_REQ_ValueGetEx(_Key, _XmlPath, _XmlTag, _vDefaultValue);
 
-                    returnBytes = m_ProxyConfigFile.I_Command((int)enumConfigFileCmnd.ValueGetEx, cmndReq.ToByteArray(), ref retCode);
-                    if (retCode == (int)enumCommandReturn.OK)
+                    returnBytes = m_ProxyConfigFile.I_Command((int)enumConfigFileCommands.ValueGetEx, cmndReq.ToByteArray(), ref retCode);
+                    if (retCode == (int)ReturnCodes.enumRetCodes.Success)
                     {
                         CMND_CONFIG_FILE_REPLY_ValueGetEx cmndReply = new CMND_CONFIG_FILE_REPLY_ValueGetEx(returnBytes);
                         vVariant = cmndReply.Value;
@@ -357,7 +358,7 @@ namespace WcfConnectionLib.ConnectService
             {
                 diagMsg = String.Format("GetValueEx() Exception = {0}", exc.Message);
                 m_DiagSendMsg(enumDiagMsgType.Error, diagMsg, true);
-                m_ConnectionUpdate(enumWcfConnectionStatus.ServerError);
+                m_ConnectionUpdate(enumWcfConnectionStatus.UnableToConnect);
             }
             finally
             {
@@ -379,7 +380,7 @@ namespace WcfConnectionLib.ConnectService
         public int NodeChildCount(Guid _Key, string _XmlPath, out int _Count)
         {
             string diagMsg;
-            int retCode = (int)enumCommandReturn.Error_Fail;
+            int retCode = (int)ReturnCodes.enumRetCodes.Failure;
             byte[] returnBytes = null;
 
             // The count is set to 0 before the lock so the out parameter holds 0 on every failure
@@ -396,12 +397,12 @@ namespace WcfConnectionLib.ConnectService
                 //--------------------------------
                 // Don't allow request until Open
                 //--------------------------------
-                if (m_WcfConnectionStatus == enumWcfConnectionStatus.Opened)
+                if (m_WcfConnectionStatus == enumWcfConnectionStatus.Connected)
                 {
                     CMND_CONFIG_FILE_REQ_NodeChildCount cmndReq = new CMND_CONFIG_FILE_REQ_NodeChildCount(_Key, _XmlPath);
 
-                    returnBytes = m_ProxyConfigFile.I_Command((int)enumConfigFileCmnd.NodeChildCount, cmndReq.ToByteArray(), ref retCode);
-                    if (retCode == (int)enumCommandReturn.OK)
+                    returnBytes = m_ProxyConfigFile.I_Command((int)enumConfigFileCommands.NodeChildCount, cmndReq.ToByteArray(), ref retCode);
+                    if (retCode == (int)ReturnCodes.enumRetCodes.Success)
                     {
                         CMND_CONFIG_FILE_REPLY_NodeChildCount cmndReply = new CMND_CONFIG_FILE_REPLY_NodeChildCount(returnBytes);
                         // The count is only overwritten after an OK reply has been decoded.
@@ -413,7 +414,7 @@ namespace WcfConnectionLib.ConnectService
             {
                 diagMsg = String.Format("GetNodeChildCount() Exception = {0}", exc.Message);
                 m_DiagSendMsg(enumDiagMsgType.Error, diagMsg, true);
-                m_ConnectionUpdate(enumWcfConnectionStatus.ServerError);
+                m_ConnectionUpdate(enumWcfConnectionStatus.UnableToConnect);
             }
             finally
             {
@@ -432,14 +433,14 @@ namespace WcfConnectionLib.ConnectService
         public int EnumNodes(Guid _Key, string _XmlPath, int _Index, out string _XmlTag, out int _NodeType, out int _DataType, out string _Value)
         {
             string diagMsg;
-            int retCode = (int)enumCommandReturn.Error_Fail;
+            int retCode = (int)ReturnCodes.enumRetCodes.Failure;
             byte[] returnBytes = null;
 
             // All out values get defaults first, so a failed or skipped request returns an empty
             // tag and value with None types.
             _XmlTag = "";
-            _NodeType = (int)enumConfigFileNodeType.None;
-            _DataType = (int)enumConfigFileDataType.None;
+            _NodeType = (int)_calnoTo.Xml.enumXmlNodeType.None;
+            _DataType = (int)enum_VARENUM.VT_EMPTY;
             _Value = "";
 
             try
@@ -452,14 +453,14 @@ namespace WcfConnectionLib.ConnectService
                 //--------------------------------
                 // Don't allow request until Open
                 //--------------------------------
-                if (m_WcfConnectionStatus == enumWcfConnectionStatus.Opened)
+                if (m_WcfConnectionStatus == enumWcfConnectionStatus.Connected)
                 {
                     // Each request fetches the single child at _Index under _XmlPath. Listing all
                     // children takes one round trip per index.
                     CMND_CONFIG_FILE_REQ_EnumNodes cmndReq = new CMND_CONFIG_FILE_REQ_EnumNodes(_Key, _XmlPath, _Index);
 
-                    returnBytes = m_ProxyConfigFile.I_Command((int)enumConfigFileCmnd.EnumNodes, cmndReq.ToByteArray(), ref retCode);
-                    if (retCode == (int)enumCommandReturn.OK)
+                    returnBytes = m_ProxyConfigFile.I_Command((int)enumConfigFileCommands.EnumNodes, cmndReq.ToByteArray(), ref retCode);
+                    if (retCode == (int)ReturnCodes.enumRetCodes.Success)
                     {
                         // The reply is decoded only on OK. Otherwise the defaults set above are
                         // returned.
@@ -475,7 +476,7 @@ namespace WcfConnectionLib.ConnectService
             {
                 diagMsg = String.Format("GetNodeChildCount() Exception = {0}", exc.Message);
                 m_DiagSendMsg(enumDiagMsgType.Error, diagMsg, true);
-                m_ConnectionUpdate(enumWcfConnectionStatus.ServerError);
+                m_ConnectionUpdate(enumWcfConnectionStatus.UnableToConnect);
             }
             finally
             {
@@ -495,7 +496,7 @@ namespace WcfConnectionLib.ConnectService
         {
             string diagMsg;
             // This stays Error_Fail unless the service replies.
-            int retCode = (int)enumCommandReturn.Error_Fail;
+            int retCode = (int)ReturnCodes.enumRetCodes.Failure;
 
             try
             {
@@ -507,20 +508,20 @@ namespace WcfConnectionLib.ConnectService
                 //--------------------------------
                 // Don't allow request until Open
                 //--------------------------------
-                if (m_WcfConnectionStatus == enumWcfConnectionStatus.Opened)
+                if (m_WcfConnectionStatus == enumWcfConnectionStatus.Connected)
                 {
                     // This deletes the subtree at _XmlPath on the service. It can only be seen
                     // through the returned code.
                     CMND_CONFIG_FILE_REQ_DeleteSubTree cmndReq = new CMND_CONFIG_FILE_REQ_DeleteSubTree(_Key, _XmlPath);
 
-                    m_ProxyConfigFile.I_Command((int)enumConfigFileCmnd.DeleteSubTree, cmndReq.ToByteArray(), ref retCode);
+                    m_ProxyConfigFile.I_Command((int)enumConfigFileCommands.DeleteSubTree, cmndReq.ToByteArray(), ref retCode);
                 }
             }
             catch (Exception exc)
             {
                 diagMsg = String.Format("GetNodeChildCount() Exception = {0}", exc.Message);
                 m_DiagSendMsg(enumDiagMsgType.Error, diagMsg, true);
-                m_ConnectionUpdate(enumWcfConnectionStatus.ServerError);
+                m_ConnectionUpdate(enumWcfConnectionStatus.UnableToConnect);
             }
             finally
             {
@@ -539,7 +540,7 @@ namespace WcfConnectionLib.ConnectService
         protected override enumWcfConnectionStatus v_ConnectNetTcp(TimeSpan _ConnectionTO)
         {
             // Only named pipes are supported here. This transport always reports Closed.
-            return enumWcfConnectionStatus.Closed;
+            return enumWcfConnectionStatus.NotConnected;
         }
 
         //---------------------------------------------------------------------
@@ -548,7 +549,7 @@ namespace WcfConnectionLib.ConnectService
         protected override enumWcfConnectionStatus v_ConnectHttp(TimeSpan _ConnectionTO)
         {
             // Only named pipes are supported here. This transport always reports Closed.
-            return enumWcfConnectionStatus.Closed;
+            return enumWcfConnectionStatus.NotConnected;
         }
 
         //---------------------------------------------------------------------
@@ -558,7 +559,7 @@ namespace WcfConnectionLib.ConnectService
         {
             string diagMsg;
             // This stays Closed unless every step, including the status round trip, succeeds.
-            enumWcfConnectionStatus retStatus = enumWcfConnectionStatus.Closed;
+            enumWcfConnectionStatus retStatus = enumWcfConnectionStatus.NotConnected;
 
             try
             {
@@ -583,7 +584,7 @@ namespace WcfConnectionLib.ConnectService
 
                 // The proxy is replaced while m_ProxyLock is held, so no command method can use it
                 // while it is half-built.
-                m_ProxyConfigFile = new ServiceConfigFile.ServiceConfigFileClient(binding, endpoint);
+                m_ProxyConfigFile = new ServiceConfigFile.ServiceConfigFileClient(MonoWcfWorkaround.Binding(binding), MonoWcfWorkaround.Address(endpoint));
                 if (m_ProxyConfigFile != null)
                 {
                     // The base class gets the same proxy instance through m_ProxyBase, so both
@@ -597,7 +598,7 @@ namespace WcfConnectionLib.ConnectService
                     // Opened is set only after the status round trip returns. Open() alone can
                     // succeed without the service answering, so a silent service ends in the catch
                     // with the status left at Closed.
-                    retStatus = enumWcfConnectionStatus.Opened;
+                    retStatus = enumWcfConnectionStatus.Connected;
                 }
             }
             catch (Exception exc)
@@ -608,12 +609,12 @@ namespace WcfConnectionLib.ConnectService
                     m_ProxyConfigFile.Close();
 
                 diagMsg = String.Format("v_ConnectNamedPipes() catch (Exception) = {0}", exc.Message);
-                m_DiagSendMsg(enumDiagMsgType.Process, diagMsg, true);
+                m_DiagSendMsg(enumDiagMsgType.Info, diagMsg, true);
             }
             finally
             {
                 diagMsg = String.Format("v_ConnectNamedPipes() WcfConnectionStatus = {0}", retStatus.ToString());
-                m_DiagSendMsg(enumDiagMsgType.Process, diagMsg, false);
+                m_DiagSendMsg(enumDiagMsgType.Info, diagMsg, false);
                 System.Threading.Monitor.Exit(m_ProxyLock);
             }
 

@@ -8,6 +8,7 @@ using WcfConnectionLib.ServiceEngine;
 
 using _calnoTo.Diagnostics;
 using _calnoTo.WcfConnection;
+using MicrosoftWorkAround;
 
 namespace WcfConnectionLib.ConnectService
   {
@@ -51,7 +52,7 @@ namespace WcfConnectionLib.ConnectService
         iRetStatus = (int)m_ProxyEngine.I_ConnectionStatus();
 
         if(iRetStatus != 0)
-          m_ConnectionUpdate(enumWcfConnectionStatus.Error);
+          m_ConnectionUpdate(enumWcfConnectionStatus.UnableToConnect);
         }
 
 
@@ -59,7 +60,7 @@ namespace WcfConnectionLib.ConnectService
         {
         Msg = string.Format("ConnectionStatus() Exception = {0}", e.Message);
         m_DiagSendMsg(enumDiagMsgType.Error, Msg);
-        m_ConnectionUpdate(enumWcfConnectionStatus.Error);
+        m_ConnectionUpdate(enumWcfConnectionStatus.UnableToConnect);
         }
 
       finally
@@ -92,7 +93,7 @@ namespace WcfConnectionLib.ConnectService
         {
         Msg = string.Format("ConnectionAdd() Exception = {0}", e.Message);
         m_DiagSendMsg(enumDiagMsgType.Error, Msg);
-        m_ConnectionUpdate(enumWcfConnectionStatus.Error);
+        m_ConnectionUpdate(enumWcfConnectionStatus.UnableToConnect);
         }
 
       finally
@@ -128,7 +129,7 @@ namespace WcfConnectionLib.ConnectService
         {
         Msg = string.Format("Command() catch(Exception) = {0}", e.Message);
         m_DiagSendMsg(enumDiagMsgType.Error, Msg);
-        m_ConnectionUpdate(enumWcfConnectionStatus.Error);
+        m_ConnectionUpdate(enumWcfConnectionStatus.UnableToConnect);
         }
 
       finally
@@ -160,7 +161,7 @@ namespace WcfConnectionLib.ConnectService
 
     protected override enumWcfConnectionStatus v_ConnectNetTcp(TimeSpan _ConnectionTO)
       {
-      enumWcfConnectionStatus esRetState = enumWcfConnectionStatus.Connecting;
+      enumWcfConnectionStatus esRetState = enumWcfConnectionStatus.Unknown;
       string sUri;
       string Msg;
 
@@ -179,8 +180,8 @@ namespace WcfConnectionLib.ConnectService
 
         ntBinding.Security.Mode = SecurityMode.None;
 
-        ntBinding.ReliableSession.Enabled = true;
-        ntBinding.ReliableSession.Ordered = true;
+        if (ntBinding.ReliableSession != null) ntBinding.ReliableSession.Enabled = true;
+        if (ntBinding.ReliableSession != null) ntBinding.ReliableSession.Ordered = true;
 
         ntBinding.OpenTimeout = _ConnectionTO;
         ntBinding.SendTimeout = TimeSpan.FromSeconds(m_WcfSendTimeout);
@@ -191,7 +192,7 @@ namespace WcfConnectionLib.ConnectService
 
         Monitor.Enter(m_ProxyLock);
 
-        m_ProxyEngine = new ServiceEngineClient(ntBinding, eaAddress);
+        m_ProxyEngine = new ServiceEngineClient(MonoWcfWorkaround.Binding(ntBinding), MonoWcfWorkaround.Address(eaAddress));
 
         if(m_ProxyEngine != null)
           {
@@ -224,7 +225,7 @@ namespace WcfConnectionLib.ConnectService
 
     protected override enumWcfConnectionStatus v_ConnectHttp(TimeSpan _ConnectionTO)
       {
-      enumWcfConnectionStatus esRetState = enumWcfConnectionStatus.Connecting;
+      enumWcfConnectionStatus esRetState = enumWcfConnectionStatus.Unknown;
       string sUri;
       string Msg;
 
@@ -243,7 +244,7 @@ namespace WcfConnectionLib.ConnectService
 
         whBinding.Security.Mode = SecurityMode.None;
 
-        whBinding.ReliableSession.Enabled = true;
+        if (whBinding.ReliableSession != null) whBinding.ReliableSession.Enabled = true;
         whBinding.UseDefaultWebProxy = false;
 
         whBinding.OpenTimeout = _ConnectionTO;
@@ -256,7 +257,7 @@ namespace WcfConnectionLib.ConnectService
 
         Monitor.Enter(m_ProxyLock);
 
-        m_ProxyEngine = new ServiceEngineClient(whBinding, eaAddress);
+        m_ProxyEngine = new ServiceEngineClient(MonoWcfWorkaround.Binding(whBinding), MonoWcfWorkaround.Address(eaAddress));
 
         if(m_ProxyEngine != null)
           {
@@ -289,7 +290,7 @@ namespace WcfConnectionLib.ConnectService
 
     protected override enumWcfConnectionStatus v_ConnectNamedPipes(TimeSpan _ConnectionTO)
       {
-      enumWcfConnectionStatus esRetState = enumWcfConnectionStatus.Connecting;
+      enumWcfConnectionStatus esRetState = enumWcfConnectionStatus.Unknown;
       string sUri;
       string Msg;
 
@@ -313,7 +314,7 @@ namespace WcfConnectionLib.ConnectService
 
         Monitor.Enter(m_ProxyLock);
 
-        m_ProxyEngine = new ServiceEngineClient(ee, eaAddress);
+        m_ProxyEngine = new ServiceEngineClient(MonoWcfWorkaround.Binding(ee), MonoWcfWorkaround.Address(eaAddress));
 
         if(m_ProxyEngine != null)
           {

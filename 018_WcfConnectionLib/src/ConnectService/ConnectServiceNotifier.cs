@@ -6,6 +6,7 @@ using System.Net;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
 using System.Threading;
+using MicrosoftWorkAround;
 
 namespace WcfConnectionLib.ConnectService
 {
@@ -181,11 +182,11 @@ namespace WcfConnectionLib.ConnectService
             {
                 Monitor.Enter(m_ProxyLock);
 
-                if (m_WcfConnectionType == _calnoTo.WcfConnection.enumWcfConnectionType.NetTCP)
+                if (m_WcfConnectionType == _calnoTo.WcfConnection.enumWcfConnectionType.NetTcp)
                 {
                     iRetCode = m_ProxyNotifierNetTcp.I_ConnectionStatus();
                 }
-                else if (m_WcfConnectionType == _calnoTo.WcfConnection.enumWcfConnectionType.HTTP)
+                else if (m_WcfConnectionType == _calnoTo.WcfConnection.enumWcfConnectionType.Http)
                 {
                     iRetCode = m_ProxyNotifierWsHttp.I_ConnectionStatus();
                 }
@@ -197,9 +198,9 @@ namespace WcfConnectionLib.ConnectService
             catch (Exception e)
             {
                 sIfErrMsg = string.Format("ConnectionStatus() Exception = {0}", e.Message);
-                m_DiagSendMsg(_calnoTo.Diagnostics.enumDiagMsgType.DiagForced, sIfErrMsg, true);
+                m_DiagSendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Info, sIfErrMsg, true);
 
-                m_ConnectionUpdate(_calnoTo.WcfConnection.enumWcfConnectionStatus.Disconnected);
+                m_ConnectionUpdate(_calnoTo.WcfConnection.enumWcfConnectionStatus.NotConnected);
             }
             finally
             {
@@ -222,11 +223,11 @@ namespace WcfConnectionLib.ConnectService
             {
                 Monitor.Enter(m_ProxyLock);
 
-                if (m_WcfConnectionType == _calnoTo.WcfConnection.enumWcfConnectionType.NetTCP)
+                if (m_WcfConnectionType == _calnoTo.WcfConnection.enumWcfConnectionType.NetTcp)
                 {
                     m_ProxyNotifierNetTcp.I_Unsubscribe();
                 }
-                else if (m_WcfConnectionType == _calnoTo.WcfConnection.enumWcfConnectionType.HTTP)
+                else if (m_WcfConnectionType == _calnoTo.WcfConnection.enumWcfConnectionType.Http)
                 {
                     m_ProxyNotifierWsHttp.I_Unsubscribe();
                 }
@@ -238,9 +239,9 @@ namespace WcfConnectionLib.ConnectService
             catch (Exception e)
             {
                 sIfErrMsg = string.Format("Unsubscribe() Exception = {0}", e.Message);
-                m_DiagSendMsg(_calnoTo.Diagnostics.enumDiagMsgType.DiagForced, sIfErrMsg, true);
+                m_DiagSendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Info, sIfErrMsg, true);
 
-                m_ConnectionUpdate(_calnoTo.WcfConnection.enumWcfConnectionStatus.Disconnected);
+                m_ConnectionUpdate(_calnoTo.WcfConnection.enumWcfConnectionStatus.NotConnected);
             }
             finally
             {
@@ -261,11 +262,11 @@ namespace WcfConnectionLib.ConnectService
             {
                 Monitor.Enter(m_ProxyLock);
 
-                if (m_WcfConnectionType == _calnoTo.WcfConnection.enumWcfConnectionType.NetTCP)
+                if (m_WcfConnectionType == _calnoTo.WcfConnection.enumWcfConnectionType.NetTcp)
                 {
                     m_ProxyNotifierNetTcp.I_EventAdd(EventId);
                 }
-                else if (m_WcfConnectionType == _calnoTo.WcfConnection.enumWcfConnectionType.HTTP)
+                else if (m_WcfConnectionType == _calnoTo.WcfConnection.enumWcfConnectionType.Http)
                 {
                     m_ProxyNotifierWsHttp.I_EventAdd(EventId);
                 }
@@ -277,9 +278,9 @@ namespace WcfConnectionLib.ConnectService
             catch (Exception e)
             {
                 sIfErrMsg = string.Format("EventAdd() Exception = {0}", e.Message);
-                m_DiagSendMsg(_calnoTo.Diagnostics.enumDiagMsgType.DiagForced, sIfErrMsg, true);
+                m_DiagSendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Info, sIfErrMsg, true);
 
-                m_ConnectionUpdate(_calnoTo.WcfConnection.enumWcfConnectionStatus.Disconnected);
+                m_ConnectionUpdate(_calnoTo.WcfConnection.enumWcfConnectionStatus.NotConnected);
             }
             finally
             {
@@ -300,11 +301,11 @@ namespace WcfConnectionLib.ConnectService
             {
                 Monitor.Enter(m_ProxyLock);
 
-                if (m_WcfConnectionType == _calnoTo.WcfConnection.enumWcfConnectionType.NetTCP)
+                if (m_WcfConnectionType == _calnoTo.WcfConnection.enumWcfConnectionType.NetTcp)
                 {
                     m_ProxyNotifierNetTcp.I_EventRemove(EventId);
                 }
-                else if (m_WcfConnectionType == _calnoTo.WcfConnection.enumWcfConnectionType.HTTP)
+                else if (m_WcfConnectionType == _calnoTo.WcfConnection.enumWcfConnectionType.Http)
                 {
                     m_ProxyNotifierWsHttp.I_EventRemove(EventId);
                 }
@@ -316,9 +317,9 @@ namespace WcfConnectionLib.ConnectService
             catch (Exception e)
             {
                 sIfErrMsg = string.Format("EventRemove() Exception = {0}", e.Message);
-                m_DiagSendMsg(_calnoTo.Diagnostics.enumDiagMsgType.DiagForced, sIfErrMsg, true);
+                m_DiagSendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Info, sIfErrMsg, true);
 
-                m_ConnectionUpdate(_calnoTo.WcfConnection.enumWcfConnectionStatus.Disconnected);
+                m_ConnectionUpdate(_calnoTo.WcfConnection.enumWcfConnectionStatus.NotConnected);
             }
             finally
             {
@@ -336,7 +337,7 @@ namespace WcfConnectionLib.ConnectService
                 Monitor.Enter(m_ProxyLock);
 
                 if ((WcfConnectionStatus == _calnoTo.WcfConnection.enumWcfConnectionStatus.Connected) &&
-                    (m_WcfConnectionType == _calnoTo.WcfConnection.enumWcfConnectionType.HTTP))
+                    (m_WcfConnectionType == _calnoTo.WcfConnection.enumWcfConnectionType.Http))
                 {
                     iRetVal = m_ProxyNotifierWsHttp.I_GetEvents();
                 }
@@ -344,9 +345,9 @@ namespace WcfConnectionLib.ConnectService
             catch (Exception e)
             {
                 sIfErrMsg = string.Format("GetEvents() Exception = {0}", e.Message);
-                m_DiagSendMsg(_calnoTo.Diagnostics.enumDiagMsgType.DiagForced, sIfErrMsg, true);
+                m_DiagSendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Info, sIfErrMsg, true);
 
-                m_ConnectionUpdate(_calnoTo.WcfConnection.enumWcfConnectionStatus.Disconnected);
+                m_ConnectionUpdate(_calnoTo.WcfConnection.enumWcfConnectionStatus.NotConnected);
             }
             finally
             {
@@ -379,7 +380,7 @@ namespace WcfConnectionLib.ConnectService
                     catch (InvalidOperationException e)
                     {
                         sIfErrMsg = string.Format("ClientEventAdd() Exception = {0}", e.Message);
-                        m_DiagSendMsg(_calnoTo.Diagnostics.enumDiagMsgType.DiagForced, sIfErrMsg, true);
+                        m_DiagSendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Info, sIfErrMsg, true);
                     }
                 }
                 else
@@ -432,7 +433,7 @@ namespace WcfConnectionLib.ConnectService
             catch (Exception e)
             {
                 sIfErrMsg = string.Format("I_OnEventPosted() catch (Exception) = {0}", e.Message);
-                m_DiagSendMsg(_calnoTo.Diagnostics.enumDiagMsgType.DiagForced, sIfErrMsg, true);
+                m_DiagSendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Info, sIfErrMsg, true);
             }
         }
 
@@ -455,7 +456,7 @@ namespace WcfConnectionLib.ConnectService
             catch (Exception oEx)
             {
                 sIfErrMsg = string.Format("IPAddressUpdate() catch (Exception e)\n{0}", oEx.ToString());
-                m_DiagSendMsg(_calnoTo.Diagnostics.enumDiagMsgType.DiagForced, sIfErrMsg, true);
+                m_DiagSendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Info, sIfErrMsg, true);
             }
         }
         #endregion
@@ -466,7 +467,7 @@ namespace WcfConnectionLib.ConnectService
         {
             string sIfErrMsg;
             int iRetCode;
-            _calnoTo.WcfConnection.enumWcfConnectionStatus eRetVal = _calnoTo.WcfConnection.enumWcfConnectionStatus.Disconnecting;
+            _calnoTo.WcfConnection.enumWcfConnectionStatus eRetVal = _calnoTo.WcfConnection.enumWcfConnectionStatus.Unknown;
 
             try
             {
@@ -499,7 +500,7 @@ namespace WcfConnectionLib.ConnectService
 
                 Monitor.Enter(m_ProxyLock);
 
-                m_ProxyNotifierNetTcp = new WcfConnectionLib.ServiceNotifierNetTcp.ServiceNotifierNetTcpClient(instanceContext, myBinding, myEndpoint);
+                m_ProxyNotifierNetTcp = new WcfConnectionLib.ServiceNotifierNetTcp.ServiceNotifierNetTcpClient(instanceContext, MonoWcfWorkaround.Binding(myBinding), MonoWcfWorkaround.Address(myEndpoint));
 
                 if (m_ProxyNotifierNetTcp != null)
                 {
@@ -523,7 +524,7 @@ namespace WcfConnectionLib.ConnectService
                     {
                         m_ProxyBase.Close();
 
-                        eRetVal = _calnoTo.WcfConnection.enumWcfConnectionStatus.InitializeFailed;
+                        eRetVal = _calnoTo.WcfConnection.enumWcfConnectionStatus.UnableToConnect;
                     }
                 }
             }
@@ -536,7 +537,7 @@ namespace WcfConnectionLib.ConnectService
                 }
 
                 sIfErrMsg = string.Format("v_ConnectNetTcp() catch (Exception) = {0}", e.Message);
-                m_DiagSendMsg(_calnoTo.Diagnostics.enumDiagMsgType.DiagForced, sIfErrMsg, true);
+                m_DiagSendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Info, sIfErrMsg, true);
             }
             finally
             {
@@ -549,7 +550,7 @@ namespace WcfConnectionLib.ConnectService
         {
             string sIfErrMsg;
             int iRetCode;
-            _calnoTo.WcfConnection.enumWcfConnectionStatus eRetVal = _calnoTo.WcfConnection.enumWcfConnectionStatus.Disconnecting;
+            _calnoTo.WcfConnection.enumWcfConnectionStatus eRetVal = _calnoTo.WcfConnection.enumWcfConnectionStatus.Unknown;
 
             try
             {
@@ -571,7 +572,7 @@ namespace WcfConnectionLib.ConnectService
 
                 WSHttpBinding myBinding = new WSHttpBinding();
                 myBinding.Security.Mode = SecurityMode.None;
-                myBinding.ReliableSession.Enabled = true;
+                if (myBinding.ReliableSession != null) myBinding.ReliableSession.Enabled = true;
                 myBinding.UseDefaultWebProxy = false;
                 myBinding.OpenTimeout = _ConnectionTO;
                 myBinding.SendTimeout = TimeSpan.FromSeconds(m_WcfSendTimeout);
@@ -582,7 +583,7 @@ namespace WcfConnectionLib.ConnectService
 
                 Monitor.Enter(m_ProxyLock);
 
-                m_ProxyNotifierWsHttp = new WcfConnectionLib.ServiceNotifierWsHttp.ServiceNotifierWsHttpClient(myBinding, myEndpoint);
+                m_ProxyNotifierWsHttp = new WcfConnectionLib.ServiceNotifierWsHttp.ServiceNotifierWsHttpClient(MonoWcfWorkaround.Binding(myBinding), MonoWcfWorkaround.Address(myEndpoint));
 
                 if (m_ProxyNotifierWsHttp != null)
                 {
@@ -622,7 +623,7 @@ namespace WcfConnectionLib.ConnectService
                     {
                         m_ProxyBase.Close();
 
-                        eRetVal = _calnoTo.WcfConnection.enumWcfConnectionStatus.InitializeFailed;
+                        eRetVal = _calnoTo.WcfConnection.enumWcfConnectionStatus.UnableToConnect;
                     }
                 }
             }
@@ -635,7 +636,7 @@ namespace WcfConnectionLib.ConnectService
                 }
 
                 sIfErrMsg = string.Format("v_ConnectHttp() catch (Exception) = {0}", e.Message);
-                m_DiagSendMsg(_calnoTo.Diagnostics.enumDiagMsgType.DiagForced, sIfErrMsg, true);
+                m_DiagSendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Info, sIfErrMsg, true);
             }
             finally
             {
@@ -648,7 +649,7 @@ namespace WcfConnectionLib.ConnectService
         {
             string sIfErrMsg;
             int iRetCode;
-            _calnoTo.WcfConnection.enumWcfConnectionStatus eRetVal = _calnoTo.WcfConnection.enumWcfConnectionStatus.Disconnecting;
+            _calnoTo.WcfConnection.enumWcfConnectionStatus eRetVal = _calnoTo.WcfConnection.enumWcfConnectionStatus.Unknown;
 
             try
             {
@@ -669,7 +670,7 @@ namespace WcfConnectionLib.ConnectService
 
                 Monitor.Enter(m_ProxyLock);
 
-                m_ProxyNotifierNamedPipes = new WcfConnectionLib.ServiceNotifierNamedPipes.ServiceNotifierNamedPipesClient(instanceContext, myBinding, myEndpoint);
+                m_ProxyNotifierNamedPipes = new WcfConnectionLib.ServiceNotifierNamedPipes.ServiceNotifierNamedPipesClient(instanceContext, MonoWcfWorkaround.Binding(myBinding), MonoWcfWorkaround.Address(myEndpoint));
 
                 if (m_ProxyNotifierNamedPipes != null)
                 {
@@ -693,7 +694,7 @@ namespace WcfConnectionLib.ConnectService
                     {
                         m_ProxyBase.Close();
 
-                        eRetVal = _calnoTo.WcfConnection.enumWcfConnectionStatus.InitializeFailed;
+                        eRetVal = _calnoTo.WcfConnection.enumWcfConnectionStatus.UnableToConnect;
                     }
                 }
             }
@@ -706,7 +707,7 @@ namespace WcfConnectionLib.ConnectService
                 }
 
                 sIfErrMsg = string.Format("v_ConnectNamedPipes() catch (Exception) = {0}", e.Message);
-                m_DiagSendMsg(_calnoTo.Diagnostics.enumDiagMsgType.DiagForced, sIfErrMsg, true);
+                m_DiagSendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Info, sIfErrMsg, true);
             }
             finally
             {
@@ -763,7 +764,7 @@ namespace WcfConnectionLib.ConnectService
                                     ManagedVariant.Variant oEvent = null;
                                     byte[] EventData = null;
 
-                                    oEvent = oEvents.GetField(iEvent);
+                                    oEvent = (ManagedVariant.Variant)oEvents.GetField(iEvent);
 
                                     int EventId = (int)oEvent.GetField(0);
                                     EventData = (byte[])oEvent.GetField(1);
@@ -784,7 +785,7 @@ namespace WcfConnectionLib.ConnectService
                     catch (Exception e)
                     {
                         sIfErrMsg = string.Format("t_WsHttpEventsThread() catch (Exception) = {0}", e.Message);
-                        m_DiagSendMsg(_calnoTo.Diagnostics.enumDiagMsgType.DiagForced, sIfErrMsg, true);
+                        m_DiagSendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Info, sIfErrMsg, true);
                     }
                 }
                 else if (iRetCode == (int)enumThreadWsHttpEvents.Stop)
@@ -807,7 +808,8 @@ namespace WcfConnectionLib.ConnectService
             string sIfErrMsg;
             List<WcfConnectionLib.ConnectService.Notifier.INotifierClientEvents> lst = null;
 
-            if (Monitor.TryEnter(m_EventIds))
+            // Waits for a resubscribe or ClientEventAdd holding the list, so no event is dropped
+            if (Monitor.TryEnter(m_EventIds, Timeout.Infinite))
             {
                 try
                 {
@@ -824,7 +826,7 @@ namespace WcfConnectionLib.ConnectService
                 catch (Exception e)
                 {
                     sIfErrMsg = string.Format("m_EventPosted() catch (Exception) = {0}", e.Message);
-                    m_DiagSendMsg(_calnoTo.Diagnostics.enumDiagMsgType.DiagForced, sIfErrMsg, true);
+                    m_DiagSendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Info, sIfErrMsg, true);
                 }
                 finally
                 {

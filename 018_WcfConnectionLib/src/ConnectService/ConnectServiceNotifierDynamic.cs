@@ -7,6 +7,7 @@ using WcfConnectionLib.ServiceNotifierDynamic;
 using _calnoTo;
 using _calnoTo.Diagnostics;
 using _calnoTo.WcfConnection;
+using MicrosoftWorkAround;
 
 
 namespace WcfConnectionLib.ConnectService
@@ -46,7 +47,7 @@ namespace WcfConnectionLib.ConnectService
         {
         Msg = string.Format("ConnectionStatus() Exception = {0}", e.Message);
         m_DiagSendMsg(enumDiagMsgType.Error, Msg);
-        m_ConnectionUpdate(enumWcfConnectionStatus.Error);
+        m_ConnectionUpdate(enumWcfConnectionStatus.UnableToConnect);
         }
 
       finally
@@ -79,7 +80,7 @@ namespace WcfConnectionLib.ConnectService
         {
         Msg = string.Format("Create() Exception = {0}", e.Message);
         m_DiagSendMsg(enumDiagMsgType.Error, Msg);
-        m_ConnectionUpdate(enumWcfConnectionStatus.Error);
+        m_ConnectionUpdate(enumWcfConnectionStatus.UnableToConnect);
         }
 
       finally
@@ -112,7 +113,7 @@ namespace WcfConnectionLib.ConnectService
         {
         Msg = string.Format("Release() Exception = {0}", e.Message);
         m_DiagSendMsg(enumDiagMsgType.Error, Msg);
-        m_ConnectionUpdate(enumWcfConnectionStatus.Error);
+        m_ConnectionUpdate(enumWcfConnectionStatus.UnableToConnect);
         }
 
       finally
@@ -128,20 +129,20 @@ namespace WcfConnectionLib.ConnectService
 
     protected override enumWcfConnectionStatus v_ConnectNetTcp(TimeSpan _ConnectionTO)
       {
-      return enumWcfConnectionStatus.Connecting;
+      return enumWcfConnectionStatus.Unknown;
       }
 
 
     protected override enumWcfConnectionStatus v_ConnectHttp(TimeSpan _ConnectionTO)
       {
-      return enumWcfConnectionStatus.Connecting;
+      return enumWcfConnectionStatus.Unknown;
       }
 
 
     protected override enumWcfConnectionStatus v_ConnectNamedPipes(TimeSpan _ConnectionTO)
       {
       string Msg;
-      enumWcfConnectionStatus esRetState = enumWcfConnectionStatus.Connecting;
+      enumWcfConnectionStatus esRetState = enumWcfConnectionStatus.Unknown;
 
       try
         {
@@ -156,7 +157,7 @@ namespace WcfConnectionLib.ConnectService
 
         Monitor.Enter(m_ProxyLock);
 
-        m_ProxyNotifierDynamic = new ServiceNotifierDynamicClient(ee, eaAddress);
+        m_ProxyNotifierDynamic = new ServiceNotifierDynamicClient(MonoWcfWorkaround.Binding(ee), MonoWcfWorkaround.Address(eaAddress));
 
         if(m_ProxyNotifierDynamic != null)
           {

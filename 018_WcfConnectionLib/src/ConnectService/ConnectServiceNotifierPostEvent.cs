@@ -5,6 +5,7 @@ using _calnoTo;
 using _calnoTo.Diagnostics;
 using _calnoTo.WcfConnection;
 using WcfConnectionLib.ServiceNotifierPostEvent;
+using MicrosoftWorkAround;
 
 namespace WcfConnectionLib.ConnectService {
     public class ConnectServiceNotifierPostEvent : ConnectServiceBase {
@@ -34,8 +35,8 @@ namespace WcfConnectionLib.ConnectService {
                 retCode = m_ProxyNotifierPostEvent.I_ConnectionStatus();
             } catch (Exception ex) {
                 string logString = string.Format("ConnectionStatus() Exception = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.EventLog2, logString, true);
-                m_ConnectionUpdate(enumWcfConnectionStatus.Faulted);
+                m_DiagSendMsg(enumDiagMsgType.Info, logString, true);
+                m_ConnectionUpdate(enumWcfConnectionStatus.UnableToConnect);
             } finally {
                 Monitor.Exit(m_ProxyLock);
             }
@@ -52,25 +53,25 @@ namespace WcfConnectionLib.ConnectService {
                 m_ProxyNotifierPostEvent.I_PostEvent(EventId, EventData);
             } catch (Exception ex) {
                 string logString = string.Format("PostEvent() Exception = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.EventLog2, logString, true);
-                m_ConnectionUpdate(enumWcfConnectionStatus.Faulted);
+                m_DiagSendMsg(enumDiagMsgType.Info, logString, true);
+                m_ConnectionUpdate(enumWcfConnectionStatus.UnableToConnect);
             } finally {
                 Monitor.Exit(m_ProxyLock);
             }
         }
 
         protected override enumWcfConnectionStatus v_ConnectNetTcp(TimeSpan _ConnectionTO) {
-            return enumWcfConnectionStatus.Closed;
+            return enumWcfConnectionStatus.NotConnected;
         }
 
         protected override enumWcfConnectionStatus v_ConnectHttp(TimeSpan _ConnectionTO) {
-            return enumWcfConnectionStatus.Closed;
+            return enumWcfConnectionStatus.NotConnected;
         }
 
         protected override enumWcfConnectionStatus v_ConnectNamedPipes(TimeSpan _ConnectionTO) {
             string logString;
             int retCode;
-            enumWcfConnectionStatus retStatus = enumWcfConnectionStatus.Closed;
+            enumWcfConnectionStatus retStatus = enumWcfConnectionStatus.NotConnected;
             try {
                 // Create proxy
                 string strNamedPipesServiceAddress = "net.pipe://localhost/ServiceNotifierPostEvent";
@@ -83,7 +84,7 @@ namespace WcfConnectionLib.ConnectService {
                     ReaderQuotas = {MaxArrayLength = 700000},
                 };
                 Monitor.Enter(m_ProxyLock);
-                m_ProxyNotifierPostEvent = new ServiceNotifierPostEventClient(wcfBinding, wcfEndpoint);
+                m_ProxyNotifierPostEvent = new ServiceNotifierPostEventClient(MonoWcfWorkaround.Binding(wcfBinding), MonoWcfWorkaround.Address(wcfEndpoint));
                 if (m_ProxyNotifierPostEvent != null) {
                     m_ProxyBase = m_ProxyNotifierPostEvent;
                     // Create a connection
@@ -102,7 +103,7 @@ namespace WcfConnectionLib.ConnectService {
                     m_ProxyNotifierPostEvent.Close();
                 }
                 logString = string.Format("v_ConnectNamedPipes() catch (Exception) = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.EventLog2, logString, true);
+                m_DiagSendMsg(enumDiagMsgType.Info, logString, true);
             } finally {
                 Monitor.Exit(m_ProxyLock);
             }

@@ -4,6 +4,7 @@ using System.ServiceModel;
 using System.Threading;
 
 using _calnoTo.WcfConnection;
+using MicrosoftWorkAround;
 
 
 
@@ -105,7 +106,7 @@ namespace WcfConnectionLib.ConnectService {
 		int				Ret			= 1;
 
 
-		if (m_WcfConnectionStatus != enumWcfConnectionStatus.Online) {
+		if (m_WcfConnectionStatus != enumWcfConnectionStatus.Connected) {
 			throw new InvalidOperationException("Not connected to service");
 		} else {
 			
@@ -118,14 +119,14 @@ namespace WcfConnectionLib.ConnectService {
 
 				if (m_WcfConnectionType == enumWcfConnectionType.NetTcp) {
 					Ret	= m_ProxyUpgradeNetTcp.I_ConnectionStatus();
-				} else if (m_WcfConnectionType == enumWcfConnectionType.WsHttp) {
+				} else if (m_WcfConnectionType == enumWcfConnectionType.Http) {
 					Ret	= m_ProxyUpgradeWsHttp.I_ConnectionStatus();
 				}
 
 			} catch (Exception e) {
 				s		= string.Format("ConnectServiceUpgrade::ConnectionStatus() Exception = {0}", e .Message);
 				System .Diagnostics .Trace .WriteLine(s);
-				m_ConnectionUpdate(enumWcfConnectionStatus.TestLost);
+				m_ConnectionUpdate(enumWcfConnectionStatus.ConnectionLost);
 			} finally {
 				Monitor .Exit(m_ProxyLock);
 			}
@@ -146,7 +147,7 @@ namespace WcfConnectionLib.ConnectService {
 
 		_RetCode			= 1;
 
-		if (m_WcfConnectionStatus != enumWcfConnectionStatus.Online) {
+		if (m_WcfConnectionStatus != enumWcfConnectionStatus.Connected) {
 			throw new InvalidOperationException("Not connected to service");
 		} else {
 
@@ -157,14 +158,14 @@ namespace WcfConnectionLib.ConnectService {
 
 				if (m_WcfConnectionType == enumWcfConnectionType.NetTcp) {
 					Response	= m_ProxyUpgradeNetTcp.I_CreateFile( _FilePath, _FileName, ref _RetCode );
-				} else if (m_WcfConnectionType == enumWcfConnectionType.WsHttp) {
+				} else if (m_WcfConnectionType == enumWcfConnectionType.Http) {
 					Response	= m_ProxyUpgradeWsHttp.I_CreateFile( _FilePath, _FileName, ref _RetCode );
 				}
 
 			} catch (Exception e) {
 				s		= string.Format("ConnectServiceUpgrade::CreateFile() Exception = {0}", e .Message);
 				System .Diagnostics .Trace .WriteLine(s);
-				m_ConnectionUpdate(enumWcfConnectionStatus.TestLost);
+				m_ConnectionUpdate(enumWcfConnectionStatus.ConnectionLost);
 			} finally {
 				Monitor .Exit(m_ProxyLock);
 			}
@@ -187,7 +188,7 @@ namespace WcfConnectionLib.ConnectService {
 
 		_RetCode			= 1;
 
-		if (m_WcfConnectionStatus != enumWcfConnectionStatus.Online) {
+		if (m_WcfConnectionStatus != enumWcfConnectionStatus.Connected) {
 			throw new InvalidOperationException("Not connected to service");
 		} else {
 
@@ -198,14 +199,14 @@ namespace WcfConnectionLib.ConnectService {
 
 				if (m_WcfConnectionType == enumWcfConnectionType.NetTcp) {
 					    m_ProxyUpgradeNetTcp.I_TransferFile( _Key, _FileData, ref _RetCode );
-				} else if (m_WcfConnectionType == enumWcfConnectionType.WsHttp) {
+				} else if (m_WcfConnectionType == enumWcfConnectionType.Http) {
 					    m_ProxyUpgradeWsHttp.I_TransferFile( _Key, _FileData, ref _RetCode );
 				}
 
 			} catch (Exception e) {
 				s		= string.Format("ConnectServiceUpgrade::TransferFile() Exception = {0}", e .Message);
 				System .Diagnostics .Trace .WriteLine(s);
-				m_ConnectionUpdate(enumWcfConnectionStatus.TestLost);
+				m_ConnectionUpdate(enumWcfConnectionStatus.ConnectionLost);
 			} finally {
 				Monitor .Exit(m_ProxyLock);
 			}
@@ -225,7 +226,7 @@ namespace WcfConnectionLib.ConnectService {
 
 		_RetCode			= 1;
 
-		if (m_WcfConnectionStatus != enumWcfConnectionStatus.Online) {
+		if (m_WcfConnectionStatus != enumWcfConnectionStatus.Connected) {
 			throw new InvalidOperationException("Not connected to service");
 		} else {
 
@@ -236,14 +237,14 @@ namespace WcfConnectionLib.ConnectService {
 
 				if (m_WcfConnectionType == enumWcfConnectionType.NetTcp) {
 					    m_ProxyUpgradeNetTcp.I_CloseFile( _Key, ref _RetCode );
-				} else if (m_WcfConnectionType == enumWcfConnectionType.WsHttp) {
+				} else if (m_WcfConnectionType == enumWcfConnectionType.Http) {
 					    m_ProxyUpgradeWsHttp.I_CloseFile( _Key, ref _RetCode );
 				}
 
 			} catch (Exception e) {
 				s		= string.Format("ConnectServiceUpgrade::CloseFile() Exception = {0}", e .Message);
 				System .Diagnostics .Trace .WriteLine(s);
-				m_ConnectionUpdate(enumWcfConnectionStatus.TestLost);
+				m_ConnectionUpdate(enumWcfConnectionStatus.ConnectionLost);
 			} finally {
 				Monitor .Exit(m_ProxyLock);
 			}
@@ -266,7 +267,7 @@ namespace WcfConnectionLib.ConnectService {
 
 		_RetCode			= 1;
 
-		if (m_WcfConnectionStatus != enumWcfConnectionStatus.Online) {
+		if (m_WcfConnectionStatus != enumWcfConnectionStatus.Connected) {
 			throw new InvalidOperationException("Not connected to service");
 		} else {
 
@@ -277,14 +278,14 @@ namespace WcfConnectionLib.ConnectService {
 
 				if (m_WcfConnectionType == enumWcfConnectionType.NetTcp) {
 					ProcessId	= m_ProxyUpgradeNetTcp.I_ExecuteFile( _FilePath, _FileName, _CmndLineParam, _bMonitorProcess, _MonitorTimeout, ref _RetCode );
-				} else if (m_WcfConnectionType == enumWcfConnectionType.WsHttp) {
+				} else if (m_WcfConnectionType == enumWcfConnectionType.Http) {
 					ProcessId	= m_ProxyUpgradeWsHttp.I_ExecuteFile( _FilePath, _FileName, _CmndLineParam, _bMonitorProcess, _MonitorTimeout, ref _RetCode );
 				}
 
 			} catch (Exception e) {
 				s		= string.Format("ConnectServiceUpgrade::ExecuteFile() Exception = {0}", e .Message);
 				System .Diagnostics .Trace .WriteLine(s);
-				m_ConnectionUpdate(enumWcfConnectionStatus.TestLost);
+				m_ConnectionUpdate(enumWcfConnectionStatus.ConnectionLost);
 			} finally {
 				Monitor .Exit(m_ProxyLock);
 			}
@@ -305,7 +306,7 @@ namespace WcfConnectionLib.ConnectService {
 
 		_RetCode			= 1;
 
-		if (m_WcfConnectionStatus != enumWcfConnectionStatus.Online) {
+		if (m_WcfConnectionStatus != enumWcfConnectionStatus.Connected) {
 			throw new InvalidOperationException("Not connected to service");
 		} else {
 
@@ -316,7 +317,7 @@ namespace WcfConnectionLib.ConnectService {
 
 				if (m_WcfConnectionType == enumWcfConnectionType.NetTcp) {
 					    m_ProxyUpgradeNetTcp.I_RebootEngine();
-				} else if (m_WcfConnectionType == enumWcfConnectionType.WsHttp) {
+				} else if (m_WcfConnectionType == enumWcfConnectionType.Http) {
 					    m_ProxyUpgradeWsHttp.I_RebootEngine();
 				}
 
@@ -325,7 +326,7 @@ namespace WcfConnectionLib.ConnectService {
 			} catch (Exception e) {
 				s		= string.Format("ConnectServiceUpgrade::RebootEngine() Exception = {0}", e .Message);
 				System .Diagnostics .Trace .WriteLine(s);
-				m_ConnectionUpdate(enumWcfConnectionStatus.TestLost);
+				m_ConnectionUpdate(enumWcfConnectionStatus.ConnectionLost);
 			} finally {
 				Monitor .Exit(m_ProxyLock);
 			}
@@ -387,7 +388,7 @@ namespace WcfConnectionLib.ConnectService {
 			string		s;
 			bool		bLockTaken	= false;
 
-			enumWcfConnectionStatus Ret = enumWcfConnectionStatus.ConnectFailed;
+			enumWcfConnectionStatus Ret = enumWcfConnectionStatus.UnableToConnect;
 
 			try {
 
@@ -411,7 +412,7 @@ namespace WcfConnectionLib.ConnectService {
 
 				// Open proxy
 				Monitor .Enter(m_ProxyLock, ref bLockTaken);
-					m_ProxyUpgradeNetTcp	= new ServiceUpgradeNetTcp.ServiceUpgradeNetTcpClient(InstConext, Binding, EndPoint);
+					m_ProxyUpgradeNetTcp	= new ServiceUpgradeNetTcp.ServiceUpgradeNetTcpClient(InstConext, MonoWcfWorkaround.Binding(Binding), MonoWcfWorkaround.Address(EndPoint));
 
 					if (m_ProxyUpgradeNetTcp != null) {
 						m_ProxyBase			= m_ProxyUpgradeNetTcp;
@@ -421,7 +422,7 @@ namespace WcfConnectionLib.ConnectService {
 						m_ProxyUpgradeNetTcp.I_ConnectionStatus();
 						// Subscribe for events
 						m_ProxyUpgradeNetTcp.I_Subscribe();
-						Ret					= enumWcfConnectionStatus.Online;
+						Ret					= enumWcfConnectionStatus.Connected;
 					}
 
 			} catch (Exception e) {
@@ -451,7 +452,7 @@ namespace WcfConnectionLib.ConnectService {
 			string		s;
 			bool		bLockTaken	= false;
 
-			enumWcfConnectionStatus Ret = enumWcfConnectionStatus.ConnectFailed;
+			enumWcfConnectionStatus Ret = enumWcfConnectionStatus.UnableToConnect;
 
 			try {
 
@@ -473,7 +474,7 @@ namespace WcfConnectionLib.ConnectService {
 
 				// Open
 				Monitor .Enter(m_ProxyLock, ref bLockTaken);
-					m_ProxyUpgradeWsHttp		= new ServiceUpgradeWsHttp.ServiceUpgradeWsHttpClient(Binding, EndPoint);
+					m_ProxyUpgradeWsHttp		= new ServiceUpgradeWsHttp.ServiceUpgradeWsHttpClient(MonoWcfWorkaround.Binding(Binding), MonoWcfWorkaround.Address(EndPoint));
 					if (m_ProxyUpgradeWsHttp != null) {
 						m_ProxyBase				= m_ProxyUpgradeWsHttp;
 						// Open Proxy
@@ -482,7 +483,7 @@ namespace WcfConnectionLib.ConnectService {
 						m_ProxyUpgradeWsHttp.I_ConnectionStatus();
 						// Subscribe for events
 						m_ProxyUpgradeWsHttp.I_Subscribe();
-						Ret					= enumWcfConnectionStatus.Online;
+						Ret					= enumWcfConnectionStatus.Connected;
 					}
 
 			} catch (Exception e) {
@@ -506,6 +507,23 @@ namespace WcfConnectionLib.ConnectService {
 		 ****/
 
 		protected override int v_TestConnection( ) {
+			// WsHttp has no callback: fetch the events posted since the last test and queue them
+			// as I_OnEventPosted does for NetTcp
+			if (m_WcfConnectionType == enumWcfConnectionType.Http) {
+				try {
+					byte[] Events = m_ProxyUpgradeWsHttp.I_GetEvents();
+					if (Events != null) {
+						ManagedVariant.Variant vEvents = new ManagedVariant.Variant();
+						vEvents.FromByteArray(Events);
+						for (int i = 0; i < vEvents.GetNumFields(); i++) {
+							ManagedVariant.Variant vEvent = (ManagedVariant.Variant)vEvents.GetField(i);
+							I_OnEventPosted((int)vEvent.GetField(0), (byte[])vEvent.GetField(1));
+						}
+					}
+				} catch (Exception e) {
+					System .Diagnostics .Trace .WriteLine(string.Format("ConnectServiceUpgrade::v_TestConnection() Exception = {0}", e .Message));
+				}
+			}
 			// Call this class ConnectionStatus
 			return ConnectionStatus();
 		}

@@ -6,6 +6,7 @@ using System.Threading;
 using WcfConnectionLib.ServiceUpgradePostEvent;
 
 using _calnoTo.WcfConnection;
+using MicrosoftWorkAround;
 
 namespace WcfConnectionLib.ConnectService
   {
@@ -41,7 +42,7 @@ namespace WcfConnectionLib.ConnectService
         {
         Msg = string.Format(@"ConnectServiceUpgradePostEvent::ConnectionStatus() Exception = {0}", e.Message);
         Trace.WriteLine(Msg);
-        m_ConnectionUpdate(enumWcfConnectionStatus.Error);
+        m_ConnectionUpdate(enumWcfConnectionStatus.UnableToConnect);
         }
 
       finally
@@ -70,7 +71,7 @@ namespace WcfConnectionLib.ConnectService
         {
         string Msg = string.Format(@"ConnectServiceUpgradePostEvent::ProcessMonitor() Exception = {0}", e.Message);
         Trace.WriteLine(Msg);
-        m_ConnectionUpdate(enumWcfConnectionStatus.Error);
+        m_ConnectionUpdate(enumWcfConnectionStatus.UnableToConnect);
         }
 
       finally
@@ -97,7 +98,7 @@ namespace WcfConnectionLib.ConnectService
         {
         string Msg = string.Format(@"ConnectServiceUpgradePostEvent::ProcessStatus() Exception = {0}", e.Message);
         Trace.WriteLine(Msg);
-        m_ConnectionUpdate(enumWcfConnectionStatus.Error);
+        m_ConnectionUpdate(enumWcfConnectionStatus.UnableToConnect);
         }
 
       finally
@@ -111,20 +112,20 @@ namespace WcfConnectionLib.ConnectService
 
     protected override enumWcfConnectionStatus v_ConnectNetTcp(TimeSpan _ConnectionTO)
       {
-      return enumWcfConnectionStatus.Connecting;
+      return enumWcfConnectionStatus.Unknown;
       }
 
 
     protected override enumWcfConnectionStatus v_ConnectHttp(TimeSpan _ConnectionTO)
       {
-      return enumWcfConnectionStatus.Connecting;
+      return enumWcfConnectionStatus.Unknown;
       }
 
 
     protected override enumWcfConnectionStatus v_ConnectNamedPipes(TimeSpan _ConnectionTO)
       {
       string Msg;
-      enumWcfConnectionStatus esRetState = enumWcfConnectionStatus.Connecting;
+      enumWcfConnectionStatus esRetState = enumWcfConnectionStatus.Unknown;
 
 
       try
@@ -140,7 +141,7 @@ namespace WcfConnectionLib.ConnectService
 
         Monitor.Enter(m_ProxyLock);
 
-        m_ProxyUpgradePostEvent = new ServiceUpgradePostEventClient(nnBinding, eaAddress);
+        m_ProxyUpgradePostEvent = new ServiceUpgradePostEventClient(MonoWcfWorkaround.Binding(nnBinding), MonoWcfWorkaround.Address(eaAddress));
 
         if(m_ProxyUpgradePostEvent != null)
           {

@@ -5,11 +5,11 @@ using System.ServiceModel;
 using System.Threading;
 using _calnoTo;
 using _calnoTo.Diagnostics;
-using _calnoTo.ImageAcq;
 using _calnoTo.WcfConnection;
 using WcfConnectionLib.ServiceCameraNamedPipes;
 using WcfConnectionLib.ServiceCameraNetTcp;
 using WcfConnectionLib.ServiceCameraWsHttp;
+using MicrosoftWorkAround;
 
 namespace WcfConnectionLib.ConnectService
 {
@@ -53,21 +53,21 @@ namespace WcfConnectionLib.ConnectService
 		{
 			int retCode = 1;
 
-			if (m_WcfConnectionStatus != enumWcfConnectionStatus.OPEN)
+			if (m_WcfConnectionStatus != enumWcfConnectionStatus.Connected)
 			{ throw new InvalidOperationException("Not connected to service"); }
 
 			try
 			{
 				Monitor.Enter(m_ProxyLock);
-				if (m_WcfConnectionType == enumWcfConnectionType.NETTCP) { m_ProxyvelvaLixeraNetTcp.I_ConnectionStatus(); }
-				else if (m_WcfConnectionType == enumWcfConnectionType.WSHTTP) { m_ProxyvelvaLixeraWsHttp.I_ConnectionStatus(); }
-				else if (m_WcfConnectionType == enumWcfConnectionType.NAMEDPIPES) { m_ProxyvelvaLixeraNamedPipes.I_ConnectionStatus(); }
+				if (m_WcfConnectionType == enumWcfConnectionType.NetTcp) { m_ProxyvelvaLixeraNetTcp.I_ConnectionStatus(); }
+				else if (m_WcfConnectionType == enumWcfConnectionType.Http) { m_ProxyvelvaLixeraWsHttp.I_ConnectionStatus(); }
+				else if (m_WcfConnectionType == enumWcfConnectionType.NamedPipes) { m_ProxyvelvaLixeraNamedPipes.I_ConnectionStatus(); }
 			}
 			catch (Exception ex)
 			{
 				string s = string.Format("ConnectionStatus() Exception = {0}", ex.Message);
-				m_DiagSendMsg(enumDiagMsgType.ERROR, s, true);
-				m_ConnectionUpdate(enumWcfConnectionStatus.WCFERROR);
+				m_DiagSendMsg(enumDiagMsgType.Error, s, true);
+				m_ConnectionUpdate(enumWcfConnectionStatus.UnableToConnect);
 			}
 			finally
 			{
@@ -82,21 +82,21 @@ namespace WcfConnectionLib.ConnectService
 
 			_RetCode = 1;
 
-			if (m_WcfConnectionStatus != enumWcfConnectionStatus.OPEN)
+			if (m_WcfConnectionStatus != enumWcfConnectionStatus.Connected)
 			{ throw new InvalidOperationException("Not connected to service"); }
 
 			try
 			{
 				Monitor.Enter(m_ProxyLock);
-				if (m_WcfConnectionType == enumWcfConnectionType.NETTCP) { commandResp = m_ProxyvelvaLixeraNetTcp.I_Command(_CommandId, _CommandRequest, ref _RetCode); }
-				else if (m_WcfConnectionType == enumWcfConnectionType.WSHTTP) { commandResp = m_ProxyvelvaLixeraWsHttp.I_Command(_CommandId, _CommandRequest, ref _RetCode); }
-				else if (m_WcfConnectionType == enumWcfConnectionType.NAMEDPIPES) { commandResp = m_ProxyvelvaLixeraNamedPipes.I_Command(_CommandId, _CommandRequest, ref _RetCode); }
+				if (m_WcfConnectionType == enumWcfConnectionType.NetTcp) { commandResp = m_ProxyvelvaLixeraNetTcp.I_Command(_CommandId, _CommandRequest, ref _RetCode); }
+				else if (m_WcfConnectionType == enumWcfConnectionType.Http) { commandResp = m_ProxyvelvaLixeraWsHttp.I_Command(_CommandId, _CommandRequest, ref _RetCode); }
+				else if (m_WcfConnectionType == enumWcfConnectionType.NamedPipes) { commandResp = m_ProxyvelvaLixeraNamedPipes.I_Command(_CommandId, _CommandRequest, ref _RetCode); }
 			}
 			catch (Exception ex)
 			{
 				string s = string.Format("Command() Exception = {0}", ex.Message);
-				m_DiagSendMsg(enumDiagMsgType.ERROR, s, true);
-				m_ConnectionUpdate(enumWcfConnectionStatus.WCFERROR);
+				m_DiagSendMsg(enumDiagMsgType.Error, s, true);
+				m_ConnectionUpdate(enumWcfConnectionStatus.UnableToConnect);
 			}
 			finally
 			{
@@ -111,22 +111,22 @@ namespace WcfConnectionLib.ConnectService
 
 			_RetCode = 1;
 
-			if (m_WcfConnectionStatus != enumWcfConnectionStatus.OPEN)
+			if (m_WcfConnectionStatus != enumWcfConnectionStatus.Connected)
 			{ throw new InvalidOperationException("Not connected to service"); }
 
 			try
 			{
 				Monitor.Enter(m_ProxyLock);
-				if (m_WcfConnectionType == enumWcfConnectionType.NETTCP) { liveImage = m_ProxyvelvaLixeraNetTcp.I_LiveImageRequest(ref _RetCode); }
-				else if (m_WcfConnectionType == enumWcfConnectionType.WSHTTP) { liveImage = m_ProxyvelvaLixeraWsHttp.I_LiveImageRequest(ref _RetCode); }
-				else if (m_WcfConnectionType == enumWcfConnectionType.NAMEDPIPES) { liveImage = m_ProxyvelvaLixeraNamedPipes.I_LiveImageRequest(ref _RetCode); }
+				if (m_WcfConnectionType == enumWcfConnectionType.NetTcp) { liveImage = m_ProxyvelvaLixeraNetTcp.I_LiveImageRequest(ref _RetCode); }
+				else if (m_WcfConnectionType == enumWcfConnectionType.Http) { liveImage = m_ProxyvelvaLixeraWsHttp.I_LiveImageRequest(ref _RetCode); }
+				else if (m_WcfConnectionType == enumWcfConnectionType.NamedPipes) { liveImage = m_ProxyvelvaLixeraNamedPipes.I_LiveImageRequest(ref _RetCode); }
 			}
 			catch (ArgumentException) { ; }
 			catch (Exception ex)
 			{
 				string s = string.Format("LiveImageRequest() catch(Exception) = {0}", ex.Message);
-				m_DiagSendMsg(enumDiagMsgType.ERROR, s, true);
-				m_ConnectionUpdate(enumWcfConnectionStatus.WCFERROR);
+				m_DiagSendMsg(enumDiagMsgType.Error, s, true);
+				m_ConnectionUpdate(enumWcfConnectionStatus.UnableToConnect);
 			}
 			finally
 			{
@@ -139,21 +139,21 @@ namespace WcfConnectionLib.ConnectService
 		{
 			_RetCode = 1;
 
-			if (m_WcfConnectionStatus != enumWcfConnectionStatus.OPEN)
+			if (m_WcfConnectionStatus != enumWcfConnectionStatus.Connected)
 			{ throw new InvalidOperationException("Not connected to service"); }
 
 			try
 			{
 				Monitor.Enter(m_ProxyLock);
-				if (m_WcfConnectionType == enumWcfConnectionType.NETTCP) { m_ProxyvelvaLixeraNetTcp.I_LiveImageStart(_LiveImageRate, ref _RetCode); }
-				else if (m_WcfConnectionType == enumWcfConnectionType.WSHTTP) { m_ProxyvelvaLixeraWsHttp.I_LiveImageStart(_LiveImageRate, ref _RetCode); }
-				else if (m_WcfConnectionType == enumWcfConnectionType.NAMEDPIPES) { m_ProxyvelvaLixeraNamedPipes.I_LiveImageStart(_LiveImageRate, ref _RetCode); }
+				if (m_WcfConnectionType == enumWcfConnectionType.NetTcp) { m_ProxyvelvaLixeraNetTcp.I_LiveImageStart(_LiveImageRate, ref _RetCode); }
+				else if (m_WcfConnectionType == enumWcfConnectionType.Http) { m_ProxyvelvaLixeraWsHttp.I_LiveImageStart(_LiveImageRate, ref _RetCode); }
+				else if (m_WcfConnectionType == enumWcfConnectionType.NamedPipes) { m_ProxyvelvaLixeraNamedPipes.I_LiveImageStart(_LiveImageRate, ref _RetCode); }
 			}
 			catch (Exception ex)
 			{
 				string s = string.Format("LiveImageStart() catch(Exception) = {0}", ex.Message);
-				m_DiagSendMsg(enumDiagMsgType.ERROR, s, true);
-				m_ConnectionUpdate(enumWcfConnectionStatus.WCFERROR);
+				m_DiagSendMsg(enumDiagMsgType.Error, s, true);
+				m_ConnectionUpdate(enumWcfConnectionStatus.UnableToConnect);
 			}
 			finally
 			{
@@ -163,21 +163,21 @@ namespace WcfConnectionLib.ConnectService
 
 		public void LiveImageStop()
 		{
-			if (m_WcfConnectionStatus != enumWcfConnectionStatus.OPEN)
+			if (m_WcfConnectionStatus != enumWcfConnectionStatus.Connected)
 			{ throw new InvalidOperationException("Not connected to service"); }
 
 			try
 			{
 				Monitor.Enter(m_ProxyLock);
-				if (m_WcfConnectionType == enumWcfConnectionType.NETTCP) { m_ProxyvelvaLixeraNetTcp.I_LiveImageStop(); }
-				else if (m_WcfConnectionType == enumWcfConnectionType.WSHTTP) { m_ProxyvelvaLixeraWsHttp.I_LiveImageStop(); }
-				else if (m_WcfConnectionType == enumWcfConnectionType.NAMEDPIPES) { m_ProxyvelvaLixeraNamedPipes.I_LiveImageStop(); }
+				if (m_WcfConnectionType == enumWcfConnectionType.NetTcp) { m_ProxyvelvaLixeraNetTcp.I_LiveImageStop(); }
+				else if (m_WcfConnectionType == enumWcfConnectionType.Http) { m_ProxyvelvaLixeraWsHttp.I_LiveImageStop(); }
+				else if (m_WcfConnectionType == enumWcfConnectionType.NamedPipes) { m_ProxyvelvaLixeraNamedPipes.I_LiveImageStop(); }
 			}
 			catch (Exception ex)
 			{
 				string s = string.Format("LiveImageStop() catch(Exception) = {0}", ex.Message);
-				m_DiagSendMsg(enumDiagMsgType.ERROR, s, true);
-				m_ConnectionUpdate(enumWcfConnectionStatus.WCFERROR);
+				m_DiagSendMsg(enumDiagMsgType.Error, s, true);
+				m_ConnectionUpdate(enumWcfConnectionStatus.UnableToConnect);
 			}
 			finally
 			{
@@ -189,22 +189,22 @@ namespace WcfConnectionLib.ConnectService
 		{
 			_RetCode = 1;
 
-			if (m_WcfConnectionStatus != enumWcfConnectionStatus.OPEN)
+			if (m_WcfConnectionStatus != enumWcfConnectionStatus.Connected)
 			{ throw new InvalidOperationException("Not connected to service"); }
 
 			try
 			{
 				Monitor.Enter(m_ProxyLock);
-				if (m_WcfConnectionType == enumWcfConnectionType.NETTCP) { m_ProxyvelvaLixeraNetTcp.I_BoundariesRequest(ref _BoundaryUpper, ref _BoundaryLower, ref _BoundaryWrapped, ref _RetCode); }
-				else if (m_WcfConnectionType == enumWcfConnectionType.WSHTTP) { m_ProxyvelvaLixeraWsHttp.I_BoundariesRequest(ref _BoundaryUpper, ref _BoundaryLower, ref _BoundaryWrapped, ref _RetCode); }
-				else if (m_WcfConnectionType == enumWcfConnectionType.NAMEDPIPES) { m_ProxyvelvaLixeraNamedPipes.I_BoundariesRequest(ref _BoundaryUpper, ref _BoundaryLower, ref _BoundaryWrapped, ref _RetCode); }
+				if (m_WcfConnectionType == enumWcfConnectionType.NetTcp) { m_ProxyvelvaLixeraNetTcp.I_BoundariesRequest(ref _BoundaryUpper, ref _BoundaryLower, ref _BoundaryWrapped, ref _RetCode); }
+				else if (m_WcfConnectionType == enumWcfConnectionType.Http) { m_ProxyvelvaLixeraWsHttp.I_BoundariesRequest(ref _BoundaryUpper, ref _BoundaryLower, ref _BoundaryWrapped, ref _RetCode); }
+				else if (m_WcfConnectionType == enumWcfConnectionType.NamedPipes) { m_ProxyvelvaLixeraNamedPipes.I_BoundariesRequest(ref _BoundaryUpper, ref _BoundaryLower, ref _BoundaryWrapped, ref _RetCode); }
 			}
 			catch (ArgumentException) { ; }
 			catch (Exception ex)
 			{
 				string s = string.Format("BoundariesRequest() catch(Exception) = {0}", ex.Message);
-				m_DiagSendMsg(enumDiagMsgType.ERROR, s, true);
-				m_ConnectionUpdate(enumWcfConnectionStatus.WCFERROR);
+				m_DiagSendMsg(enumDiagMsgType.Error, s, true);
+				m_ConnectionUpdate(enumWcfConnectionStatus.UnableToConnect);
 			}
 			finally
 			{
@@ -216,21 +216,21 @@ namespace WcfConnectionLib.ConnectService
 		{
 			_RetCode = 1;
 
-			if (m_WcfConnectionStatus != enumWcfConnectionStatus.OPEN)
+			if (m_WcfConnectionStatus != enumWcfConnectionStatus.Connected)
 			{ throw new InvalidOperationException("Not connected to service"); }
 
 			try
 			{
 				Monitor.Enter(m_ProxyLock);
-				if (m_WcfConnectionType == enumWcfConnectionType.NETTCP) { m_ProxyvelvaLixeraNetTcp.I_BoundariesStart(ref _RetCode); }
-				else if (m_WcfConnectionType == enumWcfConnectionType.WSHTTP) { m_ProxyvelvaLixeraWsHttp.I_BoundariesStart(ref _RetCode); }
-				else if (m_WcfConnectionType == enumWcfConnectionType.NAMEDPIPES) { m_ProxyvelvaLixeraNamedPipes.I_BoundariesStart(ref _RetCode); }
+				if (m_WcfConnectionType == enumWcfConnectionType.NetTcp) { m_ProxyvelvaLixeraNetTcp.I_BoundariesStart(ref _RetCode); }
+				else if (m_WcfConnectionType == enumWcfConnectionType.Http) { m_ProxyvelvaLixeraWsHttp.I_BoundariesStart(ref _RetCode); }
+				else if (m_WcfConnectionType == enumWcfConnectionType.NamedPipes) { m_ProxyvelvaLixeraNamedPipes.I_BoundariesStart(ref _RetCode); }
 			}
 			catch (Exception ex)
 			{
 				string s = string.Format("BoundariesStart() catch(Exception) = {0}", ex.Message);
-				m_DiagSendMsg(enumDiagMsgType.ERROR, s, true);
-				m_ConnectionUpdate(enumWcfConnectionStatus.WCFERROR);
+				m_DiagSendMsg(enumDiagMsgType.Error, s, true);
+				m_ConnectionUpdate(enumWcfConnectionStatus.UnableToConnect);
 			}
 			finally
 			{
@@ -240,21 +240,21 @@ namespace WcfConnectionLib.ConnectService
 
 		public void BoundariesStop(ref int _RetCode)
 		{
-			if (m_WcfConnectionStatus != enumWcfConnectionStatus.OPEN)
+			if (m_WcfConnectionStatus != enumWcfConnectionStatus.Connected)
 			{ throw new InvalidOperationException("Not connected to service"); }
 
 			try
 			{
 				Monitor.Enter(m_ProxyLock);
-				if (m_WcfConnectionType == enumWcfConnectionType.NETTCP) { m_ProxyvelvaLixeraNetTcp.I_BoundariesStop(ref _RetCode); }
-				else if (m_WcfConnectionType == enumWcfConnectionType.WSHTTP) { m_ProxyvelvaLixeraWsHttp.I_BoundariesStop(ref _RetCode); }
-				else if (m_WcfConnectionType == enumWcfConnectionType.NAMEDPIPES) { m_ProxyvelvaLixeraNamedPipes.I_BoundariesStop(ref _RetCode); }
+				if (m_WcfConnectionType == enumWcfConnectionType.NetTcp) { m_ProxyvelvaLixeraNetTcp.I_BoundariesStop(ref _RetCode); }
+				else if (m_WcfConnectionType == enumWcfConnectionType.Http) { m_ProxyvelvaLixeraWsHttp.I_BoundariesStop(ref _RetCode); }
+				else if (m_WcfConnectionType == enumWcfConnectionType.NamedPipes) { m_ProxyvelvaLixeraNamedPipes.I_BoundariesStop(ref _RetCode); }
 			}
 			catch (Exception ex)
 			{
 				string s = string.Format("BoundariesStop() catch(Exception) = {0}", ex.Message);
-				m_DiagSendMsg(enumDiagMsgType.ERROR, s, true);
-				m_ConnectionUpdate(enumWcfConnectionStatus.WCFERROR);
+				m_DiagSendMsg(enumDiagMsgType.Error, s, true);
+				m_ConnectionUpdate(enumWcfConnectionStatus.UnableToConnect);
 			}
 			finally
 			{
@@ -268,22 +268,22 @@ namespace WcfConnectionLib.ConnectService
 
 			_RetCode = 1;
 
-			if (m_WcfConnectionStatus != enumWcfConnectionStatus.OPEN)
+			if (m_WcfConnectionStatus != enumWcfConnectionStatus.Connected)
 			{ throw new InvalidOperationException("Not connected to service"); }
 
 			try
 			{
 				Monitor.Enter(m_ProxyLock);
-				if (m_WcfConnectionType == enumWcfConnectionType.NETTCP) { imgArray = m_ProxyvelvaLixeraNetTcp.I_ImageByOffset(_Offset, _NumImages, _PrevImageId, ref _RetCode); }
-				else if (m_WcfConnectionType == enumWcfConnectionType.WSHTTP) { imgArray = m_ProxyvelvaLixeraWsHttp.I_ImageByOffset(_Offset, _NumImages, _PrevImageId, ref _RetCode); }
-				else if (m_WcfConnectionType == enumWcfConnectionType.NAMEDPIPES) { imgArray = m_ProxyvelvaLixeraNamedPipes.I_ImageByOffset(_Offset, _NumImages, _PrevImageId, ref _RetCode); }
+				if (m_WcfConnectionType == enumWcfConnectionType.NetTcp) { imgArray = m_ProxyvelvaLixeraNetTcp.I_ImageByOffset(_Offset, _NumImages, _PrevImageId, ref _RetCode); }
+				else if (m_WcfConnectionType == enumWcfConnectionType.Http) { imgArray = m_ProxyvelvaLixeraWsHttp.I_ImageByOffset(_Offset, _NumImages, _PrevImageId, ref _RetCode); }
+				else if (m_WcfConnectionType == enumWcfConnectionType.NamedPipes) { imgArray = m_ProxyvelvaLixeraNamedPipes.I_ImageByOffset(_Offset, _NumImages, _PrevImageId, ref _RetCode); }
 			}
 			catch (ArgumentException) { ; }
 			catch (Exception ex)
 			{
 				string s = string.Format("ImageByOffset() catch(Exception) = {0}", ex.Message);
-				m_DiagSendMsg(enumDiagMsgType.ERROR, s, true);
-				m_ConnectionUpdate(enumWcfConnectionStatus.WCFERROR);
+				m_DiagSendMsg(enumDiagMsgType.Error, s, true);
+				m_ConnectionUpdate(enumWcfConnectionStatus.UnableToConnect);
 			}
 			finally
 			{
@@ -298,7 +298,7 @@ namespace WcfConnectionLib.ConnectService
 
 			_RetCode = 1;
 
-			if (m_WcfConnectionStatus != enumWcfConnectionStatus.OPEN)
+			if (m_WcfConnectionStatus != enumWcfConnectionStatus.Connected)
 			{ throw new InvalidOperationException("Not connected to service"); }
 
 			try
@@ -309,8 +309,8 @@ namespace WcfConnectionLib.ConnectService
 			catch (Exception ex)
 			{
 				string s = string.Format("ImageById() catch(Exception) = {0}", ex.Message);
-				m_DiagSendMsg(enumDiagMsgType.ERROR, s, true);
-				m_ConnectionUpdate(enumWcfConnectionStatus.WCFERROR);
+				m_DiagSendMsg(enumDiagMsgType.Error, s, true);
+				m_ConnectionUpdate(enumWcfConnectionStatus.UnableToConnect);
 			}
 			finally
 			{
@@ -326,23 +326,23 @@ namespace WcfConnectionLib.ConnectService
 
 			_RetCode = 1;
 
-			if (m_WcfConnectionStatus != enumWcfConnectionStatus.OPEN)
+			if (m_WcfConnectionStatus != enumWcfConnectionStatus.Connected)
 			{ throw new InvalidOperationException("Not connected to service"); }
 
 			try
 			{
 				Monitor.Enter(m_ProxyLock);
 				
-				if (m_WcfConnectionType == enumWcfConnectionType.NETTCP) { imgArray = m_ProxyvelvaLixeraNetTcp.I_ImageByTime(_TimeStamp, _PrevImageId, ref _RetCode); }
-				else if (m_WcfConnectionType == enumWcfConnectionType.WSHTTP) { imgArray = m_ProxyvelvaLixeraWsHttp.I_ImageByTime(_TimeStamp, _PrevImageId, ref _RetCode); }
-				else if (m_WcfConnectionType == enumWcfConnectionType.NAMEDPIPES) { imgArray = m_ProxyvelvaLixeraNamedPipes.I_ImageByTime(_TimeStamp, _PrevImageId, ref _RetCode); }
+				if (m_WcfConnectionType == enumWcfConnectionType.NetTcp) { imgArray = m_ProxyvelvaLixeraNetTcp.I_ImageByTime(_TimeStamp, _PrevImageId, ref _RetCode); }
+				else if (m_WcfConnectionType == enumWcfConnectionType.Http) { imgArray = m_ProxyvelvaLixeraWsHttp.I_ImageByTime(_TimeStamp, _PrevImageId, ref _RetCode); }
+				else if (m_WcfConnectionType == enumWcfConnectionType.NamedPipes) { imgArray = m_ProxyvelvaLixeraNamedPipes.I_ImageByTime(_TimeStamp, _PrevImageId, ref _RetCode); }
 			}
 			catch (ArgumentException) { ; }
 			catch (Exception ex)
 			{
 				string s = string.Format("ImageByTime() catch(Exception) = {0}", ex.Message);
-				m_DiagSendMsg(enumDiagMsgType.ERROR, s, true);
-				m_ConnectionUpdate(enumWcfConnectionStatus.WCFERROR);
+				m_DiagSendMsg(enumDiagMsgType.Error, s, true);
+				m_ConnectionUpdate(enumWcfConnectionStatus.UnableToConnect);
 			}
 			finally
 			{
@@ -357,23 +357,23 @@ namespace WcfConnectionLib.ConnectService
 
 			_RetCode = 1;
 
-			if (m_WcfConnectionStatus != enumWcfConnectionStatus.OPEN)
+			if (m_WcfConnectionStatus != enumWcfConnectionStatus.Connected)
 			{ throw new InvalidOperationException("Not connected to service"); }
 
 			try
 			{
 				Monitor.Enter(m_ProxyLock);
 				
-				if (m_WcfConnectionType == enumWcfConnectionType.NETTCP) { imgArray = m_ProxyvelvaLixeraNetTcp.I_ImageUpper(ref _RetCode); }
-				else if (m_WcfConnectionType == enumWcfConnectionType.WSHTTP) { imgArray = m_ProxyvelvaLixeraWsHttp.I_ImageUpper(ref _RetCode); }
-				else if (m_WcfConnectionType == enumWcfConnectionType.NAMEDPIPES) { imgArray = m_ProxyvelvaLixeraNamedPipes.I_ImageUpper(ref _RetCode); }
+				if (m_WcfConnectionType == enumWcfConnectionType.NetTcp) { imgArray = m_ProxyvelvaLixeraNetTcp.I_ImageUpper(ref _RetCode); }
+				else if (m_WcfConnectionType == enumWcfConnectionType.Http) { imgArray = m_ProxyvelvaLixeraWsHttp.I_ImageUpper(ref _RetCode); }
+				else if (m_WcfConnectionType == enumWcfConnectionType.NamedPipes) { imgArray = m_ProxyvelvaLixeraNamedPipes.I_ImageUpper(ref _RetCode); }
 			}
 			catch (ArgumentException) { ; }
 			catch (Exception ex)
 			{
 				string s = string.Format("ImageUpper() catch(Exception) = {0}", ex.Message);
-				m_DiagSendMsg(enumDiagMsgType.ERROR, s, true);
-				m_ConnectionUpdate(enumWcfConnectionStatus.WCFERROR);
+				m_DiagSendMsg(enumDiagMsgType.Error, s, true);
+				m_ConnectionUpdate(enumWcfConnectionStatus.UnableToConnect);
 			}
 			finally
 			{
@@ -388,23 +388,23 @@ namespace WcfConnectionLib.ConnectService
 
 			_RetCode = 1;
 
-			if (m_WcfConnectionStatus != enumWcfConnectionStatus.OPEN)
+			if (m_WcfConnectionStatus != enumWcfConnectionStatus.Connected)
 			{ throw new InvalidOperationException("Not connected to service"); }
 
 			try
 			{
 				Monitor.Enter(m_ProxyLock);
 
-				if (m_WcfConnectionType == enumWcfConnectionType.NETTCP) { imgArray = m_ProxyvelvaLixeraNetTcp.I_ImageLower(_Offset, _NumImages, ref _RetCode); }
-				else if (m_WcfConnectionType == enumWcfConnectionType.WSHTTP) { imgArray = m_ProxyvelvaLixeraWsHttp.I_ImageLower(_Offset, _NumImages, ref _RetCode); }
-				else if (m_WcfConnectionType == enumWcfConnectionType.NAMEDPIPES) { imgArray = m_ProxyvelvaLixeraNamedPipes.I_ImageLower(_Offset, _NumImages, ref _RetCode); }
+				if (m_WcfConnectionType == enumWcfConnectionType.NetTcp) { imgArray = m_ProxyvelvaLixeraNetTcp.I_ImageLower(_Offset, _NumImages, ref _RetCode); }
+				else if (m_WcfConnectionType == enumWcfConnectionType.Http) { imgArray = m_ProxyvelvaLixeraWsHttp.I_ImageLower(_Offset, _NumImages, ref _RetCode); }
+				else if (m_WcfConnectionType == enumWcfConnectionType.NamedPipes) { imgArray = m_ProxyvelvaLixeraNamedPipes.I_ImageLower(_Offset, _NumImages, ref _RetCode); }
 			}
 			catch (ArgumentException) { ; }
 			catch (Exception ex)
 			{
 				string s = string.Format("ImageLower() catch(Exception) = {0}", ex.Message);
-				m_DiagSendMsg(enumDiagMsgType.ERROR, s, true);
-				m_ConnectionUpdate(enumWcfConnectionStatus.WCFERROR);
+				m_DiagSendMsg(enumDiagMsgType.Error, s, true);
+				m_ConnectionUpdate(enumWcfConnectionStatus.UnableToConnect);
 			}
 			finally
 			{
@@ -467,7 +467,7 @@ namespace WcfConnectionLib.ConnectService
 			catch (Exception ex)
 			{
 				s = string.Format("IPAddressUpdate() catch (Exception e)\n{0}", ex.ToString());
-				m_DiagSendMsg(enumDiagMsgType.ERROR, s, true);
+				m_DiagSendMsg(enumDiagMsgType.Error, s, true);
 			}
 		}
 
@@ -480,7 +480,7 @@ namespace WcfConnectionLib.ConnectService
             string s;
 			int retCode;
 			bool proxyLockTaken = false;
-			enumWcfConnectionStatus status = enumWcfConnectionStatus.WCF_ERROR;
+			enumWcfConnectionStatus status = enumWcfConnectionStatus.UnableToConnect;
 
 			try
 			{
@@ -499,8 +499,8 @@ namespace WcfConnectionLib.ConnectService
 
 				NetTcpBinding netTcpBinding = new NetTcpBinding();
 				netTcpBinding.Security.Mode = SecurityMode.None;
-				netTcpBinding.ReliableSession.Enabled = true;
-				netTcpBinding.ReliableSession.Ordered = true;
+				if (netTcpBinding.ReliableSession != null) netTcpBinding.ReliableSession.Enabled = true;
+				if (netTcpBinding.ReliableSession != null) netTcpBinding.ReliableSession.Ordered = true;
 				netTcpBinding.OpenTimeout = _ConnectionTO;
 				netTcpBinding.SendTimeout = TimeSpan.FromSeconds(5);
 				netTcpBinding.CloseTimeout = TimeSpan.FromSeconds(2);
@@ -510,7 +510,7 @@ namespace WcfConnectionLib.ConnectService
 				InstanceContext cxt = new InstanceContext(this);
 
 				Monitor.Enter(m_ProxyLock, ref proxyLockTaken);
-				m_ProxyvelvaLixeraNetTcp = new ServicevelvaLixeraNetTcpClient(cxt, netTcpBinding, endPointAddr);
+				m_ProxyvelvaLixeraNetTcp = new ServicevelvaLixeraNetTcpClient(cxt, MonoWcfWorkaround.Binding(netTcpBinding), MonoWcfWorkaround.Address(endPointAddr));
 				if (m_ProxyvelvaLixeraNetTcp != null)
 				{
 					m_ProxyBase = m_ProxyvelvaLixeraNetTcp;
@@ -519,7 +519,7 @@ namespace WcfConnectionLib.ConnectService
 					retCode = m_ProxyvelvaLixeraNetTcp.I_Initialize(m_Id);
 					if (retCode == 0)
 					{
-						status = enumWcfConnectionStatus.OPEN;
+						status = enumWcfConnectionStatus.Connected;
 					}
 					else { m_ProxyBase.Close(); }
 				}
@@ -529,7 +529,7 @@ namespace WcfConnectionLib.ConnectService
 				if (m_ProxyvelvaLixeraNetTcp != null && m_ProxyvelvaLixeraNetTcp.State == CommunicationState.Opened) { m_ProxyvelvaLixeraNetTcp.Close(); }
 
 				s = string.Format("v_ConnectionNetTcpCreate() catch (Exception) = {0}", ex.Message);
-				m_DiagSendMsg(enumDiagMsgType.ERROR, s, true);
+				m_DiagSendMsg(enumDiagMsgType.Error, s, true);
 			}
 			finally
 			{
@@ -543,7 +543,7 @@ namespace WcfConnectionLib.ConnectService
             string s;
 			int retCode;
 			bool proxyLockTaken = false;
-			enumWcfConnectionStatus status = enumWcfConnectionStatus.WCF_ERROR;
+			enumWcfConnectionStatus status = enumWcfConnectionStatus.UnableToConnect;
 
 			try
 			{
@@ -562,7 +562,7 @@ namespace WcfConnectionLib.ConnectService
 
 				WSHttpBinding httpBinding = new WSHttpBinding();
 				httpBinding.Security.Mode = SecurityMode.None;
-				httpBinding.ReliableSession.Enabled = true;
+				if (httpBinding.ReliableSession != null) httpBinding.ReliableSession.Enabled = true;
 				httpBinding.UseDefaultWebProxy = false;
 				httpBinding.OpenTimeout = _ConnectionTO;
 				httpBinding.SendTimeout = TimeSpan.FromSeconds(5);
@@ -572,7 +572,7 @@ namespace WcfConnectionLib.ConnectService
 				httpBinding.ReaderQuotas.MaxArrayLength = 800000;
 
 				Monitor.Enter(m_ProxyLock, ref proxyLockTaken);
-				m_ProxyvelvaLixeraWsHttp = new ServicevelvaLixeraWsHttpClient(httpBinding, endPointAddr);
+				m_ProxyvelvaLixeraWsHttp = new ServicevelvaLixeraWsHttpClient(MonoWcfWorkaround.Binding(httpBinding), MonoWcfWorkaround.Address(endPointAddr));
 				if (m_ProxyvelvaLixeraWsHttp != null)
 				{
 					m_ProxyBase = m_ProxyvelvaLixeraWsHttp;
@@ -581,7 +581,7 @@ namespace WcfConnectionLib.ConnectService
 					retCode = m_ProxyvelvaLixeraWsHttp.I_Initialize(m_Id);
 					if (retCode == 0)
 					{
-						status = enumWcfConnectionStatus.OPEN;
+						status = enumWcfConnectionStatus.Connected;
 					}
 					else { m_ProxyBase.Close(); }
 				}
@@ -591,7 +591,7 @@ namespace WcfConnectionLib.ConnectService
 				if (m_ProxyvelvaLixeraWsHttp != null && m_ProxyvelvaLixeraWsHttp.State == CommunicationState.Opened) { m_ProxyvelvaLixeraWsHttp.Close(); }
 
 				s = string.Format("v_ConnectHttp() catch (Exception) = {0}", ex.Message);
-				m_DiagSendMsg(enumDiagMsgType.ERROR, s, true);
+				m_DiagSendMsg(enumDiagMsgType.Error, s, true);
 			}
 			finally
 			{
@@ -605,7 +605,7 @@ namespace WcfConnectionLib.ConnectService
 			string s;
 			int retCode;
 			bool proxyLockTaken = false;
-			enumWcfConnectionStatus status = enumWcfConnectionStatus.WCF_ERROR;
+			enumWcfConnectionStatus status = enumWcfConnectionStatus.UnableToConnect;
 
 			try
 			{
@@ -623,7 +623,7 @@ namespace WcfConnectionLib.ConnectService
 				InstanceContext cxt = new InstanceContext(this);
 
 				Monitor.Enter(m_ProxyLock, ref proxyLockTaken);
-				m_ProxyvelvaLixeraNamedPipes = new ServicevelvaLixeraNamedPipesClient(cxt, namedPipesBinding, endPointAddr);
+				m_ProxyvelvaLixeraNamedPipes = new ServicevelvaLixeraNamedPipesClient(cxt, MonoWcfWorkaround.Binding(namedPipesBinding), MonoWcfWorkaround.Address(endPointAddr));
 				if (m_ProxyvelvaLixeraNamedPipes != null)
 				{
 					m_ProxyBase = m_ProxyvelvaLixeraNamedPipes;
@@ -632,7 +632,7 @@ namespace WcfConnectionLib.ConnectService
 					retCode = m_ProxyvelvaLixeraNamedPipes.I_Initialize(m_Id);
 					if (retCode == 0)
 					{
-						status = enumWcfConnectionStatus.OPEN;
+						status = enumWcfConnectionStatus.Connected;
 					}
 					else { m_ProxyBase.Close(); }
 				}
@@ -642,7 +642,7 @@ namespace WcfConnectionLib.ConnectService
 				if (m_ProxyvelvaLixeraNamedPipes != null && m_ProxyvelvaLixeraNamedPipes.State == CommunicationState.Opened) { m_ProxyvelvaLixeraNamedPipes.Close(); }
 
 				s = string.Format("v_ConnectNamedPipes() catch (Exception) = {0}", ex.Message);
-				m_DiagSendMsg(enumDiagMsgType.ERROR, s, true);
+				m_DiagSendMsg(enumDiagMsgType.Error, s, true);
 			}
 			finally
 			{

@@ -8,7 +8,7 @@ namespace WcfConnectionLib.ConnectService
   {
   public class EventArgsConnectionStatus: EventArgs
     {
-    private enumWcfConnectionStatus m_WcfConnectionStatus = enumWcfConnectionStatus.Idle;
+    private enumWcfConnectionStatus m_WcfConnectionStatus = enumWcfConnectionStatus.NotConnected;
     private enumWcfConnectionType m_WcfConnectionType;
     private string m_DiagName;
 

@@ -25,7 +25,7 @@ namespace WcfConnectionLib.ConnectService
 			{
 				HostAddress = string.Format("net.tcp://{0}:{1}/{2}", _HostName, _Port, _ServiceName);
 			}
-			m_Endpoint = new EndpointAddress(HostAddress);
+			m_Endpoint = MicrosoftWorkAround.MonoWcfWorkaround.Address(new EndpointAddress(HostAddress));
 		
 			m_ConnectionTO = _ConnectionTO;
 		}

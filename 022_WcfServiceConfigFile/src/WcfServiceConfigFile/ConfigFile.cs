@@ -4,7 +4,6 @@ using System.Linq;
 using System.Diagnostics;
 using System.Runtime.InteropServices;
 using _calnoTo.ConfigFile;
-using _calnoTo.CommandProcessor;
 using _calnoTo.ReturnCodes;
 using XmlTreeLib;
 using System.Timers;
@@ -75,7 +74,7 @@ namespace WcfServiceConfigFile
             catch (System.Exception ex)
             {
                 String DiagMsg = String.Format("ConfigFile(Singleton)::Dispose() catch (Exception) = {0}", ex.Message);
-                this.m_DiagSendMsg(enumDiagMsgType.ERROR, DiagMsg);
+                this.m_DiagSendMsg(enumDiagMsgType.Error, DiagMsg);
             }
         }
 
@@ -112,13 +111,13 @@ namespace WcfServiceConfigFile
         public enumRetCodes g_Initialize()
         {
             String DiagMsg;
-            enumRetCodes nRetVal = enumRetCodes.FAIL;
+            enumRetCodes nRetVal = enumRetCodes.Failure;
             try
             {
                 Trace.WriteLine("ConfigFile(Singleton)::Initialize() called");
                 this.m_DiagCreateSvcs("WCF Config File");
 
-                nRetVal = enumRetCodes.SUCCESS;
+                nRetVal = enumRetCodes.Success;
             }
             catch (System.Exception ex)
             {
@@ -134,27 +133,27 @@ namespace WcfServiceConfigFile
         {
             String DiagMsg;
             byte[] _CmndRplByteArray = null;
-            _RetCode = (int)enumRetCodes.FAIL;
+            _RetCode = (int)enumRetCodes.Failure;
             try
             {
                 switch (_CommandId)
                 {
-                    case (int)enumCmndConfigFile.Open: _CmndRplByteArray = this.m_CMND_Open(_CmndReqByteArray, ref _RetCode); break;
-                    case (int)enumCmndConfigFile.Close: _CmndRplByteArray = this.m_CMND_Close(_CmndReqByteArray, ref _RetCode); break;
-                    case (int)enumCmndConfigFile.Save: _CmndRplByteArray = this.m_CMND_Save(_CmndReqByteArray, ref _RetCode); break;
-                    case (int)enumCmndConfigFile.ValueSet: _CmndRplByteArray = this.m_CMND_ValueSet(_CmndReqByteArray, ref _RetCode); break;
-                    case (int)enumCmndConfigFile.ValueGet: _CmndRplByteArray = this.m_CMND_ValueGet(_CmndReqByteArray, ref _RetCode); break;
-                    case (int)enumCmndConfigFile.ValueGetEx: _CmndRplByteArray = this.m_CMND_ValueGetEx(_CmndReqByteArray, ref _RetCode); break;
-                    case (int)enumCmndConfigFile.NodeChildCount: _CmndRplByteArray = this.m_CMND_NodeChildCount(_CmndReqByteArray, ref _RetCode); break;
-                    case (int)enumCmndConfigFile.EnumNodes: _CmndRplByteArray = this.m_CMND_EnumNodes(_CmndReqByteArray, ref _RetCode); break;
-                    case (int)enumCmndConfigFile.DeleteSubTree: _CmndRplByteArray = this.m_CMND_DeleteSubTree(_CmndReqByteArray, ref _RetCode); break;
-                    default: _RetCode = (int)enumRetCodes.OBJECTPROCESSOR_INVLD_CMND; break;
+                    case (int)enumConfigFileCommands.Open: _CmndRplByteArray = this.m_CMND_Open(_CmndReqByteArray, ref _RetCode); break;
+                    case (int)enumConfigFileCommands.Close: _CmndRplByteArray = this.m_CMND_Close(_CmndReqByteArray, ref _RetCode); break;
+                    case (int)enumConfigFileCommands.Save: _CmndRplByteArray = this.m_CMND_Save(_CmndReqByteArray, ref _RetCode); break;
+                    case (int)enumConfigFileCommands.ValueSet: _CmndRplByteArray = this.m_CMND_ValueSet(_CmndReqByteArray, ref _RetCode); break;
+                    case (int)enumConfigFileCommands.ValueGet: _CmndRplByteArray = this.m_CMND_ValueGet(_CmndReqByteArray, ref _RetCode); break;
+                    case (int)enumConfigFileCommands.ValueGetEx: _CmndRplByteArray = this.m_CMND_ValueGetEx(_CmndReqByteArray, ref _RetCode); break;
+                    case (int)enumConfigFileCommands.NodeChildCount: _CmndRplByteArray = this.m_CMND_NodeChildCount(_CmndReqByteArray, ref _RetCode); break;
+                    case (int)enumConfigFileCommands.EnumNodes: _CmndRplByteArray = this.m_CMND_EnumNodes(_CmndReqByteArray, ref _RetCode); break;
+                    case (int)enumConfigFileCommands.DeleteSubTree: _CmndRplByteArray = this.m_CMND_DeleteSubTree(_CmndReqByteArray, ref _RetCode); break;
+                    default: _RetCode = (int)enumRetCodes.InvalidCommandId; break;
                 }
             }
             catch (System.Exception ex)
             {
                 DiagMsg = String.Format("g_Command() Exception = {0}", ex.Message);
-                this.m_DiagSendMsg(enumDiagMsgType.ERROR, DiagMsg);
+                this.m_DiagSendMsg(enumDiagMsgType.Error, DiagMsg);
             }
 
             return _CmndRplByteArray;
@@ -164,7 +163,7 @@ namespace WcfServiceConfigFile
         //---------
         private enumRetCodes m_CreateXmlFile(String _FullFileName, out XmlFileEntry _XmlFile)
         {
-            enumRetCodes nRetVal = enumRetCodes.FAIL;
+            enumRetCodes nRetVal = enumRetCodes.Failure;
 
             _XmlFile = null;
             _XmlFile = new XmlFileEntry();
@@ -173,7 +172,7 @@ namespace WcfServiceConfigFile
             _XmlFile.xmlTree = new XmlTree();
 
             nRetVal = (enumRetCodes)_XmlFile.xmlTree.OpenFile(_FullFileName);
-            if (nRetVal == enumRetCodes.SUCCESS)
+            if (nRetVal == enumRetCodes.Success)
                 _XmlFile.ReferenceCount = 1;
 
             else
@@ -189,13 +188,13 @@ namespace WcfServiceConfigFile
         //---------------------------------------------------------
         private enumRetCodes m_GetFileByKey(Guid _Key, out XmlFileEntry _XmlFile)
         {
-            enumRetCodes nRetVal = enumRetCodes.FAIL;
+            enumRetCodes nRetVal = enumRetCodes.Failure;
 
             _XmlFile = null;
             if (this.m_XmlFileKeys.ContainsKey(_Key))
             {
                 _XmlFile = this.m_XmlFileKeys[_Key];
-                nRetVal = enumRetCodes.SUCCESS;
+                nRetVal = enumRetCodes.Success;
             }
 
             return nRetVal;
@@ -205,7 +204,7 @@ namespace WcfServiceConfigFile
         //---------------------------------------------------------
         private enumRetCodes m_GetFileByPath(String _FullFileName, out XmlFileEntry _XmlFile)
         {
-            enumRetCodes nRetVal = enumRetCodes.FAIL;
+            enumRetCodes nRetVal = enumRetCodes.Failure;
 
             _XmlFile = null;
             if (this.m_XmlFileKeys.Count > 0)
@@ -218,7 +217,7 @@ namespace WcfServiceConfigFile
                     {
                         // Found existing XML File
                         _XmlFile = kvIter.Current.Value;
-                        nRetVal = enumRetCodes.SUCCESS;
+                        nRetVal = enumRetCodes.Success;
                         break;
                     }
                 }
@@ -257,7 +256,7 @@ namespace WcfServiceConfigFile
             byte[] _CmndRplByteArray = null;
             Guid configFileKey = Guid.Empty;
 
-            _RetCode = (int)(enumRetCodes.FAIL);
+            _RetCode = (int)(enumRetCodes.Failure);
 
             try
             {
@@ -266,11 +265,11 @@ namespace WcfServiceConfigFile
                 XmlFileEntry xmlFile;
 
                 // Search for existing XML File
-                String FileName = cmndReq.FullFileName.ToUpper();
+                String FileName = cmndReq.FullFileName;
                 lock (this.m_XmlFilesLock)
                 {
                     _RetCode = (int)this.m_GetFileByPath(FileName, out xmlFile);
-                    if (_RetCode == (int)enumRetCodes.SUCCESS)
+                    if (_RetCode == (int)enumRetCodes.Success)
                     {
                         // Found existing XML File
                         lock (xmlFile.XmlLock)
@@ -284,7 +283,7 @@ namespace WcfServiceConfigFile
                     {
                         // Create XML File
                         _RetCode = (int)this.m_CreateXmlFile(FileName, out xmlFile);
-                        if (_RetCode == (int)enumRetCodes.SUCCESS)
+                        if (_RetCode == (int)enumRetCodes.Success)
                         {
                             // Add to XML file dictionary
                             this.m_XmlFileKeys.Add(xmlFile.xmlTree.ObjectId, xmlFile);
@@ -294,7 +293,7 @@ namespace WcfServiceConfigFile
                 }
 
 
-                if (_RetCode == (int)enumRetCodes.SUCCESS)
+                if (_RetCode == (int)enumRetCodes.Success)
                 {
                     // Reply with Key object id
                     cmndRpl = new CMND_CONFIG_FILE_REPLY_Open(configFileKey);
@@ -302,12 +301,12 @@ namespace WcfServiceConfigFile
                 }
 
                 DiagMsg = String.Format("m_CMND_Open() File = {0}, Key = {1}\rXml File Ref Count = {2}", FileName, configFileKey, xmlFile != null ? xmlFile.ReferenceCount : 0);
-                this.m_DiagSendMsg(_RetCode == (int)enumRetCodes.SUCCESS ? enumDiagMsgType.VALUE : enumDiagMsgType.ERROR, DiagMsg);
+                this.m_DiagSendMsg(_RetCode == (int)enumRetCodes.Success ? enumDiagMsgType.Info : enumDiagMsgType.Error, DiagMsg);
             }
             catch (System.Exception ex)
             {
                 DiagMsg = String.Format("m_CMND_Open() Exception = {0}", ex.Message);
-                this.m_DiagSendMsg(enumDiagMsgType.ERROR, DiagMsg);
+                this.m_DiagSendMsg(enumDiagMsgType.Error, DiagMsg);
             }
             
             return _CmndRplByteArray;
@@ -319,7 +318,7 @@ namespace WcfServiceConfigFile
             String DiagMsg;
             CMND_CONFIG_FILE_REQ_Close cmndReq = null;
 
-            _RetCode = (int)(enumRetCodes.FAIL);
+            _RetCode = (int)(enumRetCodes.Failure);
             try
             {
                 cmndReq = new CMND_CONFIG_FILE_REQ_Close(_CmndReqByteArray);
@@ -329,7 +328,7 @@ namespace WcfServiceConfigFile
                 lock (this.m_XmlFilesLock)
                 {
                     _RetCode = (int)this.m_GetFileByKey(cmndReq.Key, out xmlFile);
-                    if (_RetCode == (int)enumRetCodes.SUCCESS)
+                    if (_RetCode == (int)enumRetCodes.Success)
                     {
                         // Xml File Key exists
                         lock (xmlFile.XmlLock)
@@ -341,20 +340,20 @@ namespace WcfServiceConfigFile
                                 xmlFile.xmlTree.Dispose();
                             }
                             DiagMsg = String.Format("m_CMND_Close() File = {0}, Key = {1}\rXml File Ref Count = {2}", xmlFile.FullFileName, cmndReq.Key, xmlFile.ReferenceCount);
-                            this.m_DiagSendMsg(enumDiagMsgType.VALUE, DiagMsg);
+                            this.m_DiagSendMsg(enumDiagMsgType.Info, DiagMsg);
                         }
                     }
                     else
                     {
                         DiagMsg = String.Format("m_CMND_Close() Key = {0} does not exist", cmndReq.Key);
-                        this.m_DiagSendMsg(enumDiagMsgType.ERROR, DiagMsg);
+                        this.m_DiagSendMsg(enumDiagMsgType.Error, DiagMsg);
                     }
                 }
             }
             catch (System.Exception ex)
             {
                 DiagMsg = String.Format("m_CMND_Close() Exception = {0}", ex.Message);
-                this.m_DiagSendMsg(enumDiagMsgType.ERROR, DiagMsg);
+                this.m_DiagSendMsg(enumDiagMsgType.Error, DiagMsg);
             }
 
 
@@ -367,7 +366,7 @@ namespace WcfServiceConfigFile
             String DiagMsg;
             CMND_CONFIG_FILE_REQ_Save cmndReq = null;
 
-            _RetCode = (int)(enumRetCodes.FAIL);
+            _RetCode = (int)(enumRetCodes.Failure);
             try
             {
                 cmndReq = new CMND_CONFIG_FILE_REQ_Save(_CmndReqByteArray);
@@ -378,21 +377,21 @@ namespace WcfServiceConfigFile
                 {
                     _RetCode = (int)this.m_GetFileByKey(cmndReq.Key, out xmlFile);
                 }
-                if (_RetCode == (int)enumRetCodes.SUCCESS)
+                if (_RetCode == (int)enumRetCodes.Success)
                 {
                     lock (xmlFile.XmlLock)
                     {
-                        Boolean bBackupFile = (cmndReq.Flush == enumConfigFileSaveFlush.FLUSH_YES) ? true : false;
+                        Boolean bBackupFile = (cmndReq.Flush == enumConfigFileSaveFlush.Yes) ? true : false;
                         _RetCode = xmlFile.xmlTree.SaveFile(xmlFile.FullFileName, true, bBackupFile);
                     }
                     DiagMsg = String.Format("m_CMND_Save() File = {0}, Key = {1}, Flush = {2}", xmlFile.FullFileName, cmndReq.Key.ToString(), cmndReq.Flush.ToString());
-                    this.m_DiagSendMsg(_RetCode == (int)enumRetCodes.SUCCESS ? enumDiagMsgType.VALUE : enumDiagMsgType.ERROR, DiagMsg);
+                    this.m_DiagSendMsg(_RetCode == (int)enumRetCodes.Success ? enumDiagMsgType.Info : enumDiagMsgType.Error, DiagMsg);
                 }
             }
             catch (System.Exception ex)
             {
                 DiagMsg = String.Format("m_CMND_Save() Exception = {0}", ex.Message);
-                this.m_DiagSendMsg(enumDiagMsgType.ERROR, DiagMsg);
+                this.m_DiagSendMsg(enumDiagMsgType.Error, DiagMsg);
             }
 
 
@@ -405,7 +404,7 @@ namespace WcfServiceConfigFile
             String DiagMsg;
             CMND_CONFIG_FILE_REQ_ValueSet cmndReq = null;
 
-            _RetCode = (int)(enumRetCodes.FAIL);
+            _RetCode = (int)(enumRetCodes.Failure);
             try
             {
                 cmndReq = new CMND_CONFIG_FILE_REQ_ValueSet(_CmndReqByteArray);
@@ -416,20 +415,20 @@ namespace WcfServiceConfigFile
                 {
                     _RetCode = (int)this.m_GetFileByKey(cmndReq.Key, out xmlFile);
                 }
-                if (_RetCode == (int)enumRetCodes.SUCCESS)
+                if (_RetCode == (int)enumRetCodes.Success)
                 {
                     lock (xmlFile.XmlLock)
                     {
                         _RetCode = xmlFile.xmlTree.SetVariant(cmndReq.XmlPath, cmndReq.XmlTag, cmndReq.Value);
                     }
                     DiagMsg = String.Format("m_CMND_ValueSet() File = {0}, Key = {1}, XmlPath = {2}, XmlTag = {3}", xmlFile.FullFileName, cmndReq.Key.ToString(), cmndReq.XmlPath, cmndReq.XmlTag);
-                    this.m_DiagSendMsg(_RetCode == (int)enumRetCodes.SUCCESS ? enumDiagMsgType.VALUE : enumDiagMsgType.ERROR, DiagMsg);
+                    this.m_DiagSendMsg(_RetCode == (int)enumRetCodes.Success ? enumDiagMsgType.Info : enumDiagMsgType.Error, DiagMsg);
                 }
             }
             catch (System.Exception ex)
             {
                 DiagMsg = String.Format("m_CMND_SetValue() Exception = {0}", ex.Message);
-                this.m_DiagSendMsg(enumDiagMsgType.ERROR, DiagMsg);
+                this.m_DiagSendMsg(enumDiagMsgType.Error, DiagMsg);
             }
 
 
@@ -445,7 +444,7 @@ namespace WcfServiceConfigFile
             byte[] _CmndRplByteArray = null;
             ManagedVariant.Variant _Value = null;
 
-            _RetCode = (int)(enumRetCodes.FAIL);
+            _RetCode = (int)(enumRetCodes.Failure);
             try
             {
                 cmndReq = new CMND_CONFIG_FILE_REQ_ValueGet(_CmndReqByteArray);
@@ -456,12 +455,12 @@ namespace WcfServiceConfigFile
                 {
                     _RetCode = (int)this.m_GetFileByKey(cmndReq.Key, out xmlFile);
                 }
-                if (_RetCode == (int)enumRetCodes.SUCCESS)
+                if (_RetCode == (int)enumRetCodes.Success)
                 {
                     lock (xmlFile.XmlLock)
                     {
                         _RetCode = xmlFile.xmlTree.GetVariant(cmndReq.XmlPath, cmndReq.XmlTag, ref _Value);
-                        if (_RetCode == (int)enumRetCodes.SUCCESS)
+                        if (_RetCode == (int)enumRetCodes.Success)
                         {
                             cmndRpl = new CMND_CONFIG_FILE_REPLY_ValueGet(_Value);
                             _CmndRplByteArray = cmndRpl.ToByteArray();
@@ -472,7 +471,7 @@ namespace WcfServiceConfigFile
             catch (System.Exception ex)
             {
                 DiagMsg = String.Format("m_CMND_ValueGet() Exception = {0}", ex.Message);
-                this.m_DiagSendMsg(enumDiagMsgType.ERROR, DiagMsg); 
+                this.m_DiagSendMsg(enumDiagMsgType.Error, DiagMsg); 
             }
 
 
@@ -488,7 +487,7 @@ namespace WcfServiceConfigFile
             byte[] _CmndRplByteArray = null;
             ManagedVariant.Variant _Value = null;
 
-            _RetCode = (int)(enumRetCodes.FAIL);
+            _RetCode = (int)(enumRetCodes.Failure);
             try
             {
                 cmndReq = new CMND_CONFIG_FILE_REQ_ValueGetEx(_CmndReqByteArray);
@@ -499,12 +498,12 @@ namespace WcfServiceConfigFile
                 {
                     _RetCode = (int)this.m_GetFileByKey(cmndReq.Key, out xmlFile);
                 }
-                if (_RetCode == (int)enumRetCodes.SUCCESS)
+                if (_RetCode == (int)enumRetCodes.Success)
                 {
                     lock (xmlFile.XmlLock)
                     {
                         _RetCode = xmlFile.xmlTree.GetVariant(cmndReq.XmlPath, cmndReq.XmlTag, ref _Value);
-                        if (_RetCode == (int)enumRetCodes.SUCCESS)
+                        if (_RetCode == (int)enumRetCodes.Success)
                         {
                             cmndRpl = new CMND_CONFIG_FILE_REPLY_ValueGetEx(_Value);
                             _CmndRplByteArray = cmndRpl.ToByteArray();
@@ -513,10 +512,10 @@ namespace WcfServiceConfigFile
                         else
                         {
                             _RetCode = xmlFile.xmlTree.SetVariant(cmndReq.XmlPath, cmndReq.XmlTag, cmndReq.DefaultValue);
-                            if (_RetCode == (int)enumRetCodes.SUCCESS)
+                            if (_RetCode == (int)enumRetCodes.Success)
                             {
                                 _RetCode = xmlFile.xmlTree.SaveFile(xmlFile.FullFileName, true, true);
-                                if (_RetCode == (int)enumRetCodes.SUCCESS)
+                                if (_RetCode == (int)enumRetCodes.Success)
                                 {
                                     cmndRpl = new CMND_CONFIG_FILE_REPLY_ValueGetEx(cmndReq.DefaultValue);
                                     _CmndRplByteArray = cmndRpl.ToByteArray();
@@ -524,7 +523,7 @@ namespace WcfServiceConfigFile
                             }
 
                             DiagMsg = String.Format("m_CMND_ValueGetEx() value set File = {0}, Key = {1}, XmlPath = {2}, XmlTag = {3}", xmlFile.FullFileName, cmndReq.Key.ToString(), cmndReq.XmlPath, cmndReq.XmlTag);
-                            this.m_DiagSendMsg(_RetCode == (int)enumRetCodes.SUCCESS ? enumDiagMsgType.VALUE : enumDiagMsgType.ERROR, DiagMsg);
+                            this.m_DiagSendMsg(_RetCode == (int)enumRetCodes.Success ? enumDiagMsgType.Info : enumDiagMsgType.Error, DiagMsg);
                         }
                     }
                 }
@@ -532,7 +531,7 @@ namespace WcfServiceConfigFile
             catch (System.Exception ex)
             {
                 DiagMsg = String.Format("m_CMND_ValueGetEx() Exception = {0}", ex.Message);
-                this.m_DiagSendMsg(enumDiagMsgType.ERROR, DiagMsg); 
+                this.m_DiagSendMsg(enumDiagMsgType.Error, DiagMsg); 
             }
 
 
@@ -548,7 +547,7 @@ namespace WcfServiceConfigFile
             byte[] _CmndRplByteArray = null;
             int nCount = 0;
 
-            _RetCode = (int)(enumRetCodes.FAIL);
+            _RetCode = (int)(enumRetCodes.Failure);
             try
             {
                 cmndReq = new CMND_CONFIG_FILE_REQ_NodeChildCount(_CmndReqByteArray);
@@ -559,12 +558,12 @@ namespace WcfServiceConfigFile
                 {
                     _RetCode = (int)this.m_GetFileByKey(cmndReq.Key, out xmlFile);
                 }
-                if (_RetCode == (int)enumRetCodes.SUCCESS)
+                if (_RetCode == (int)enumRetCodes.Success)
                 {
                     lock (xmlFile.XmlLock)
                     {
                         _RetCode = xmlFile.xmlTree.NodeChildCount(cmndReq.XmlPath, ref nCount);
-                        if (_RetCode == (int)enumRetCodes.SUCCESS)
+                        if (_RetCode == (int)enumRetCodes.Success)
                         {
                             cmndRpl = new CMND_CONFIG_FILE_REPLY_NodeChildCount(nCount);
                             _CmndRplByteArray = cmndRpl.ToByteArray();
@@ -575,7 +574,7 @@ namespace WcfServiceConfigFile
             catch (System.Exception ex)
             {
                 DiagMsg = String.Format("m_CMND_NodeChildCount() Exception = {0}", ex.Message);
-                this.m_DiagSendMsg(enumDiagMsgType.ERROR, DiagMsg); 
+                this.m_DiagSendMsg(enumDiagMsgType.Error, DiagMsg); 
             }
 
 
@@ -594,7 +593,7 @@ namespace WcfServiceConfigFile
             Int16 nodeValueLength = 0;
             String nodeValue = "";
 
-            _RetCode = (int)(enumRetCodes.FAIL);
+            _RetCode = (int)(enumRetCodes.Failure);
             try
             {
                 cmndReq = new CMND_CONFIG_FILE_REQ_EnumNodes(_CmndReqByteArray);
@@ -605,12 +604,12 @@ namespace WcfServiceConfigFile
                 {
                     _RetCode = (int)this.m_GetFileByKey(cmndReq.Key, out xmlFile);
                 }
-                if (_RetCode == (int)enumRetCodes.SUCCESS)
+                if (_RetCode == (int)enumRetCodes.Success)
                 {
                     lock (xmlFile.XmlLock)
                     {
                         _RetCode = xmlFile.xmlTree.EnumNodes(cmndReq.XmlPath, (UInt32)cmndReq.Index, ref nodeName, ref nodeValueType, ref nodeValueLength, ref nodeValue);
-                        if (_RetCode == (int)enumRetCodes.SUCCESS)
+                        if (_RetCode == (int)enumRetCodes.Success)
                         {
                             cmndRpl = new CMND_CONFIG_FILE_REPLY_EnumNodes(nodeName, nodeValueType, nodeValueLength, nodeValue);
                             _CmndRplByteArray = cmndRpl.ToByteArray();
@@ -621,7 +620,7 @@ namespace WcfServiceConfigFile
             catch (System.Exception ex)
             {
                 DiagMsg = String.Format("m_CMND_EnumNodes() Exception = {0}", ex.Message);
-                this.m_DiagSendMsg(enumDiagMsgType.ERROR, DiagMsg); 
+                this.m_DiagSendMsg(enumDiagMsgType.Error, DiagMsg); 
             }
 
 
@@ -634,7 +633,7 @@ namespace WcfServiceConfigFile
             String DiagMsg;
             CMND_CONFIG_FILE_REQ_DeleteSubTree cmndReq = null;
 
-            _RetCode = (int)(enumRetCodes.FAIL);
+            _RetCode = (int)(enumRetCodes.Failure);
             try
             {
                 cmndReq = new CMND_CONFIG_FILE_REQ_DeleteSubTree(_CmndReqByteArray);
@@ -645,20 +644,20 @@ namespace WcfServiceConfigFile
                 {
                     _RetCode = (int)this.m_GetFileByKey(cmndReq.Key, out xmlFile);
                 }
-                if (_RetCode == (int)enumRetCodes.SUCCESS)
+                if (_RetCode == (int)enumRetCodes.Success)
                 {
                     lock (xmlFile.XmlLock)
                     {
                         _RetCode = xmlFile.xmlTree.DeleteSubTree(cmndReq.XmlPath);
                         DiagMsg = String.Format("m_CMND_DeleteSubTree() File = {0}, Key = {1}, XmlPath = {2}", xmlFile.FullFileName, cmndReq.Key.ToString(), cmndReq.XmlPath);
-                        this.m_DiagSendMsg(_RetCode == (int)enumRetCodes.SUCCESS ? enumDiagMsgType.VALUE : enumDiagMsgType.ERROR, DiagMsg);
+                        this.m_DiagSendMsg(_RetCode == (int)enumRetCodes.Success ? enumDiagMsgType.Info : enumDiagMsgType.Error, DiagMsg);
                     }
                 }
             }
             catch (System.Exception ex)
             {
                 DiagMsg = String.Format("m_CMND_DeleteSubTree() Exception = {0}", ex.Message);
-                this.m_DiagSendMsg(enumDiagMsgType.ERROR, DiagMsg); 
+                this.m_DiagSendMsg(enumDiagMsgType.Error, DiagMsg); 
             }
 
 
@@ -670,7 +669,7 @@ namespace WcfServiceConfigFile
         private enumRetCodes m_DiagCreateSvcs(String DiagName)
         {
             String DiagMsg;
-            enumRetCodes nRetVal = enumRetCodes.FAIL;
+            enumRetCodes nRetVal = enumRetCodes.Failure;
             double DiagId = 0.0d;
 
             try
@@ -694,7 +693,7 @@ namespace WcfServiceConfigFile
                                 this.m_DiagTimer = new System.Timers.Timer(1000);
                                 this.m_DiagTimer.Elapsed += new ElapsedEventHandler(this.m_OnDiagTimerElapsed);
                                 this.m_DiagTimer.Enabled = true;
-                                nRetVal = enumRetCodes.SUCCESS;
+                                nRetVal = enumRetCodes.Success;
                             }
                         }
                     }
@@ -703,7 +702,7 @@ namespace WcfServiceConfigFile
             catch (System.Exception ex)
             {
                 DiagMsg = String.Format("EngineService::m_DiagCreateSvcs() catch (Exception) = {0}", ex.Message);
-                this.m_DiagSendMsg(enumDiagMsgType.ERROR, DiagMsg);
+                this.m_DiagSendMsg(enumDiagMsgType.Error, DiagMsg);
             }
 
             return nRetVal;
@@ -730,7 +729,7 @@ namespace WcfServiceConfigFile
             catch (System.Exception ex)
             {
                 DiagMsg = String.Format("ClipArchive::m_DiagRelease() catch (Exception) = {0}", ex.Message);
-                this.m_DiagSendMsg(enumDiagMsgType.ERROR, DiagMsg);
+                this.m_DiagSendMsg(enumDiagMsgType.Error, DiagMsg);
             }
         }
         // Create diagnostic properties

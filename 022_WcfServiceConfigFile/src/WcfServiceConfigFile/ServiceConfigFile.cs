@@ -2,11 +2,11 @@ using System;
 using System.Diagnostics;
 using System.Runtime.InteropServices;
 using _calnoTo.ConfigFile;
-using _calnoTo.CommandProcessor;
 using _calnoTo.ReturnCodes;
 using XmlTreeLib;
 using System.Timers;
 using _calnoTo.Diagnostics;
+using _calnoTo.WcfConnection;
 using System.ServiceModel;
 
 namespace WcfServiceConfigFile
@@ -59,10 +59,10 @@ namespace WcfServiceConfigFile
         public int I_ConnectionStatus()
         {
             String DiagMsg;
-            int nRetVal = (int)enumConnectionStatus.NOT_CONNECTED;
+            int nRetVal = (int)enumWcfConnectionStatus.NotConnected;
             try
             {
-                nRetVal = (int)enumConnectionStatus.CONNECTED;
+                nRetVal = (int)enumWcfConnectionStatus.Connected;
             }
             catch(Exception e)
             {
@@ -73,7 +73,7 @@ namespace WcfServiceConfigFile
         }
         public byte[] I_Command(int _CommandId, byte[] _CommandRequest, ref int _RetCode)
         {
-            _RetCode = (int)(enumRetCodes.FAIL);
+            _RetCode = (int)(enumRetCodes.Failure);
             String DiagMsg;
             try
             {

@@ -1,0 +1,254 @@
+using System;
+using System.Collections.Concurrent;
+using System.IO;
+using System.Linq;
+using System.Net.NetworkInformation;
+using System.Threading;
+using _calnoTo.NetworkAdapters;
+using ManagedVariant;
+using ManagedWifi;
+using NetworkAdapterApi;
+using RouterWeb;
+using XmlTreeLib;
+using Xunit;
+
+namespace Tests
+{
+    public class WirelessTests
+    {
+        // The local adapter as a program joins it: the user's answers (key, profile to add) and the
+        // channel change setting come from the subclass.
+        class WifiAdapter : NetworkAdapterLocal
+        {
+            public string Key = "";
+            public TemporaryWirelessProfileInfo ProfileToAdd;
+            public BlockingCollection<object> Events = new BlockingCollection<object>();
+
+            public WifiAdapter() : base(NetworkAdapterType.Wireless)
+            {
+                ChannelChangeAllow = true;
+                OnConnectStatusHandler += (s, e) => Events.Add(e.WirelessConnectStatus);
+                OnDisconnectStatusHandler += (s, e) => Events.Add(e.WirelessDisconnectStatus);
+                OnProfileChangeStatusHandler += (s, e) => Events.Add(e.ProfileChangeStatus);
+                OnAccessPointChannelChangeStatusHandler += (s, e) => Events.Add(e.Status);
+            }
+
+            protected override bool v_GetSecurityKey(out string _SecurityKey)
+            {
+                _SecurityKey = Key;
+                return true;
+            }
+
+            protected override bool v_GetProfile(ref TemporaryWirelessProfileInfo _TemporaryProfile)
+            {
+                _TemporaryProfile = ProfileToAdd;
+                return true;
+            }
+
+            public object Next()
+            {
+                object e;
+                Assert.True(Events.TryTake(out e, 15000), "no event");
+                return e;
+            }
+
+            // A caller waits for the adapter to finish one change before the next.
+            public void WaitIdle()
+            {
+                for (int i = 0; i < 100 && IsChanging; i++)
+                    Thread.Sleep(100);
+                Assert.False(IsChanging);
+            }
+
+            public PhysicalAddress Mac(string ssid)
+            {
+                return AccessPoints.Single(ap => ap.SSID == ssid).MacAddress;
+            }
+        }
+
+        static readonly byte[] CamBssid = { 0x02, 0x00, 0x56, 0x4C, 0x58, 0x01 };
+        AccessPoint m_Cam = new AccessPoint("VELVALIX-CAM", CamBssid, 6, WirelessAuthentication.WPA2PSK, WirelessEncryption.AES, "velvalix2020", 90);
+        AccessPoint m_Office = new AccessPoint("Office", new byte[] { 0x02, 0, 0, 0, 0, 2 }, 11, WirelessAuthentication.WPA2PSK, WirelessEncryption.AES, "office-wifi", 60);
+        AccessPoint m_Guest = new AccessPoint("Guest", new byte[] { 0x02, 0, 0, 0, 0, 3 }, 1, WirelessAuthentication.open, WirelessEncryption.none, "", 35);
+
+        // Joins the Wi-Fi device to a local adapter, with Routers.xml (the shipped one, changed as
+        // given) in the current directory while the router library reads it.
+        WifiAdapter Join(Action<XmlTree> routers = null)
+        {
+            string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            Directory.CreateDirectory(dir);
+            XmlTree tree = new XmlTree();
+            Assert.Equal(0, tree.OpenFile(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Routers.xml")));
+            routers?.Invoke(tree);
+            Assert.Equal(0, tree.SaveFile(Path.Combine(dir, "Routers.xml"), true, false));
+            string cwd = Directory.GetCurrentDirectory();
+            WifiAdapter adapter = new WifiAdapter();
+            try
+            {
+                Directory.SetCurrentDirectory(dir);
+                Assert.True(adapter.SetWlanAdapter(new WlanInterface("wlan0", m_Cam, m_Office, m_Guest)));
+            }
+            finally
+            {
+                Directory.SetCurrentDirectory(cwd);
+                Directory.Delete(dir, true);
+            }
+            return adapter;
+        }
+
+        static Action<XmlTree> Router(int port, string password = "password", int rebootSeconds = -1)
+        {
+            return tree =>
+            {
+                tree.SetVariant(@"\RouterTypes\NetgearWNDR4500", "Address", new Variant("127.0.0.1:" + port));
+                tree.SetVariant(@"\RouterTypes\NetgearWNDR4500\Authentication", "Password", new Variant(password));
+                if (rebootSeconds >= 0)
+                {
+                    tree.SetVariant(@"\RouterTypes\NetgearWNDR4500\RebootPost", "Required", new Variant(1));
+                    tree.SetVariant(@"\RouterTypes\NetgearWNDR4500\RebootPost", "Timer", new Variant(rebootSeconds));
+                }
+            };
+        }
+
+        void Connect(WifiAdapter adapter, string ssid, string key)
+        {
+            adapter.Key = key;
+            Assert.True(adapter.Connect(adapter.Mac(ssid), false));
+            Assert.Equal(WirelessConnectStatus.Started, adapter.Next());
+        }
+
+        [Fact]
+        public void ScanListsTheAccessPointsInRange()
+        {
+            WifiAdapter adapter = Join();
+            BlockingCollection<WirelessAccessPointInfo[]> scans = new BlockingCollection<WirelessAccessPointInfo[]>();
+            adapter.OnScanAccessPointsHandler += (s, e) => scans.Add(e.AccessPoints.ToArray());
+
+            Assert.True(adapter.ScanAccessPoint());
+
+            WirelessAccessPointInfo[] seen;
+            Assert.True(scans.TryTake(out seen, 15000));
+            Assert.Equal(new[] { "Guest:1", "Office:11", "VELVALIX-CAM:6" }, seen.Select(ap => ap.SSID + ":" + ap.Channel).OrderBy(x => x));
+            WirelessAccessPointInfo cam = seen.Single(ap => ap.SSID == "VELVALIX-CAM");
+            Assert.Equal(new PhysicalAddress(CamBssid), cam.MacAddress);
+            Assert.True(cam.SecurityEnabled);
+            Assert.False(seen.Single(ap => ap.SSID == "Guest").SecurityEnabled);
+            Assert.False(cam.IsConnected);
+        }
+
+        [Fact]
+        public void ProfileIsAddedPositionedAndDeleted()
+        {
+            WifiAdapter adapter = Join();
+            string reason = "";
+            foreach (string ssid in new[] { "Office", "Guest" })
+            {
+                adapter.ProfileToAdd = new TemporaryWirelessProfileInfo { ProfileName = ssid, SSID = ssid, ConnectionType = WirelessConnectionType.ESS, ConnectionMode = WirelessConnectionMode.auto, Authentication = WirelessAuthentication.WPA2PSK, Encryption = WirelessEncryption.AES, SecurityKey = "k" };
+                Assert.True(adapter.AddProfile(ref reason));
+                Assert.Equal(NetworkAdapterProfileChangeStatus.Started, adapter.Next());
+                Assert.Equal(NetworkAdapterProfileChangeStatus.Complete, adapter.Next());
+                adapter.WaitIdle();
+            }
+            Assert.Equal(new[] { "Office", "Guest" }, adapter.Profiles.Select(p => p.ProfileName));
+            Assert.Equal(WirelessConnectionMode.auto, adapter.Profiles.First().ConnectionMode);
+            Assert.True(adapter.AccessPoints.Single(ap => ap.SSID == "Office").HasProfile);
+
+            Assert.True(adapter.PositionProfile("Guest", 0));
+            Assert.Equal(NetworkAdapterProfileChangeStatus.Started, adapter.Next());
+            Assert.Equal(NetworkAdapterProfileChangeStatus.Complete, adapter.Next());
+            adapter.WaitIdle();
+            Assert.Equal(new[] { "Guest", "Office" }, adapter.Profiles.Select(p => p.ProfileName));
+
+            Assert.True(adapter.DeleteProfile("Office"));
+            Assert.Equal(NetworkAdapterProfileChangeStatus.Started, adapter.Next());
+            Assert.Equal(NetworkAdapterProfileChangeStatus.Complete, adapter.Next());
+            adapter.WaitIdle();
+            Assert.Equal(new[] { "Guest" }, adapter.Profiles.Select(p => p.ProfileName));
+            Assert.False(adapter.AccessPoints.Single(ap => ap.SSID == "Office").HasProfile);
+
+            // A profile that is not there, or a position past the end, is refused without a status.
+            Assert.False(adapter.DeleteProfile("Office"));
+            Assert.False(adapter.PositionProfile("Guest", 1));
+            Assert.Equal(0, adapter.Events.Count);
+        }
+
+        [Fact]
+        public void ConnectAndDisconnectReportTheirStatus()
+        {
+            WifiAdapter adapter = Join();
+            Connect(adapter, "VELVALIX-CAM", "velvalix2020");
+            Assert.Equal(WirelessConnectStatus.Complete, adapter.Next());
+            Assert.True(adapter.IsConnected);
+            Assert.False(adapter.IsConnecting);
+            Assert.Equal("VELVALIX-CAM", adapter.ConnectedAccessPoint.SSID);
+
+            Assert.True(adapter.Disconnect());
+            Assert.Equal(WirelessDisconnectStatus.Started, adapter.Next());
+            Assert.Equal(WirelessDisconnectStatus.Complete, adapter.Next());
+            Assert.False(adapter.AccessPoints.Single(ap => ap.SSID == "VELVALIX-CAM").IsConnected);
+
+            // A wrong key: the device refuses the network.
+            Connect(adapter, "Office", "not-the-key");
+            Assert.Equal(WirelessConnectStatus.Failed, adapter.Next());
+            Assert.False(adapter.AccessPoints.Single(ap => ap.SSID == "Office").IsConnected);
+        }
+
+        [Fact]
+        public void ChannelChangeGoesThroughTheRouterPages()
+        {
+            using (new Router("127.0.0.1:26080", m_Cam))
+            {
+                WifiAdapter adapter = Join(Router(26080));
+                Connect(adapter, "VELVALIX-CAM", "velvalix2020");
+                Assert.Equal(WirelessConnectStatus.Complete, adapter.Next());
+
+                Assert.True(adapter.ChangeChannel(adapter.Mac("VELVALIX-CAM"), 11));
+
+                Assert.Equal(WirelessChannelChangeStatus.Started, adapter.Next());
+                Assert.Equal(WirelessChannelChangeStatus.Complete, adapter.Next());
+                Assert.Equal(11u, m_Cam.Channel);
+                Assert.Equal(11u, adapter.ConnectedAccessPoint.Channel);
+            }
+        }
+
+        [Fact]
+        public void RouterThatRefusesTheLoginFailsTheChannelChange()
+        {
+            using (new Router("127.0.0.1:26081", m_Cam))
+            {
+                WifiAdapter adapter = Join(Router(26081, password: "wrong"));
+                Connect(adapter, "VELVALIX-CAM", "velvalix2020");
+                Assert.Equal(WirelessConnectStatus.Complete, adapter.Next());
+
+                Assert.True(adapter.ChangeChannel(adapter.Mac("VELVALIX-CAM"), 11));
+
+                Assert.Equal(WirelessChannelChangeStatus.Started, adapter.Next());
+                Assert.Equal(WirelessChannelChangeStatus.Failed, adapter.Next());
+                Assert.Equal(6u, m_Cam.Channel);
+            }
+        }
+
+        [Fact]
+        public void ChangeRefusedWhileTheRouterRebootsLeavesNoChangePending()
+        {
+            using (new Router("127.0.0.1:26082", m_Cam))
+            {
+                WifiAdapter adapter = Join(Router(26082, rebootSeconds: 4));
+                Connect(adapter, "VELVALIX-CAM", "velvalix2020");
+                Assert.Equal(WirelessConnectStatus.Complete, adapter.Next());
+                Assert.True(adapter.ChangeChannel(adapter.Mac("VELVALIX-CAM"), 11));
+                Assert.Equal(WirelessChannelChangeStatus.Started, adapter.Next());
+                Assert.Equal(WirelessChannelChangeStatus.Complete, adapter.Next());
+
+                // The router library is still waiting out the reboot: the second change is refused,
+                // and the disconnect that follows is not taken for its failure.
+                Assert.False(adapter.ChangeChannel(adapter.Mac("VELVALIX-CAM"), 1));
+                Assert.True(adapter.Disconnect());
+                Assert.Equal(WirelessDisconnectStatus.Started, adapter.Next());
+                Assert.Equal(WirelessDisconnectStatus.Complete, adapter.Next());
+                Thread.Sleep(500);
+                Assert.Equal(0, adapter.Events.Count);
+            }
+        }
+    }
+}
