@@ -54,7 +54,7 @@ namespace WcfServiceNotifier
             catch (Exception e)
             {
                 s = string.Format("m_CMND_Id() Exception = {0}", e.Message);
-                m_DiagSendMsg(Diagnostics.enumDiagMsgType.DMT_DEBUG, s);
+                m_DiagSendMsg(Diagnostics.enumDiagMsgType.Info, s);
             }
         }
 
@@ -239,7 +239,7 @@ namespace WcfServiceNotifier
         ReturnCodes.enumRetCodes m_LedModeSet(enumDebugLeds _LedPosition, enumLedState _RedState, enumLedState _GreenState)
         {
             string s;
-            ReturnCodes.enumRetCodes retCode = ReturnCodes.enumRetCodes.Fail;
+            ReturnCodes.enumRetCodes retCode = ReturnCodes.enumRetCodes.Failure;
             LedCtrl pLedCtrl = null;
             try
             {
@@ -258,12 +258,12 @@ namespace WcfServiceNotifier
         ReturnCodes.enumRetCodes m_LedModeGet(enumDebugLeds _LedPosition, ref enumLedState _RedState, ref enumLedState _GreenState)
         {
             string s;
-            ReturnCodes.enumRetCodes retCode = ReturnCodes.enumRetCodes.Fail;
+            ReturnCodes.enumRetCodes retCode = ReturnCodes.enumRetCodes.Failure;
             LedCtrl pLedCtrl = null;
             try
             {
                 pLedCtrl = new LedCtrl();
-                retCode = pLedCtrl.GetDbgLED((UInt16)_LedPosition, ref _RedState, ref _GreenState);
+                retCode = pLedCtrl.GetDbgLED((UInt16)_LedPosition, out _RedState, out _GreenState);
             }
             catch (Exception _e)
             {
@@ -278,7 +278,7 @@ namespace WcfServiceNotifier
         private ReturnCodes.enumRetCodes m_DiagCreateSvcs(string DiagName, double _DiagParentId)
         {
             string s;
-            ReturnCodes.enumRetCodes ret = ReturnCodes.enumRetCodes.Fail;
+            ReturnCodes.enumRetCodes ret = ReturnCodes.enumRetCodes.Failure;
             try
             {
                 // consume variDiag collection service
@@ -315,7 +315,7 @@ namespace WcfServiceNotifier
             catch (Exception _e)
             {
                 s = string.Format("ClipArchive::m_DiagCreateSvcs() catch (Exception) = {0}", _e.Message);
-                this.m_DiagSendMsg(Diagnostics.enumDiagMsgType.DMT_DEBUG, s);
+                this.m_DiagSendMsg(Diagnostics.enumDiagMsgType.Info, s);
             }
             return ret;
         }
@@ -341,7 +341,7 @@ namespace WcfServiceNotifier
             catch (Exception _e)
             {
                 s = string.Format("ClipArchive::m_DiagRelease() catch (Exception) = {0}", _e.Message);
-                this.m_DiagSendMsg(Diagnostics.enumDiagMsgType.DMT_DEBUG, s);
+                this.m_DiagSendMsg(Diagnostics.enumDiagMsgType.Info, s);
             }
         }
 

@@ -152,7 +152,7 @@ namespace WcfServiceNotifier
                     {
                         m_NotifierDictionary[_Notifier.Id] = _Notifier;
                         Msg = string.Format("i_NotifierAdd() NotifierId = {0}", _Notifier.Id.ToString());
-                        m_DiagSendMsg(Diagnostics.enumDiagMsgType.DMT_INFO, Msg);
+                        m_DiagSendMsg(Diagnostics.enumDiagMsgType.Info, Msg);
                     }
                 }
             }
@@ -175,7 +175,7 @@ namespace WcfServiceNotifier
                     {
                         _Notifier = m_NotifierDictionary[_Id];
                         Msg = string.Format("i_NotifierGet() NotifierId = {0}", _Notifier.Id.ToString());
-                        m_DiagSendMsg(Diagnostics.enumDiagMsgType.DMT_INFO, Msg);
+                        m_DiagSendMsg(Diagnostics.enumDiagMsgType.Info, Msg);
                     }
                 }
             }
@@ -203,7 +203,7 @@ namespace WcfServiceNotifier
                         m_NotifierDictionary.Remove(_Id);
                         _Notifier.Dispose();
                         Msg1 = string.Format("i_NotifierRelease() NotifierId = {0}", _Id.ToString());
-                        m_DiagSendMsg(Diagnostics.enumDiagMsgType.DMT_INFO, Msg1);
+                        m_DiagSendMsg(Diagnostics.enumDiagMsgType.Info, Msg1);
                     }
                 }
             }
@@ -217,7 +217,7 @@ namespace WcfServiceNotifier
         private ReturnCodes.enumRetCodes m_DiagCreateSvcs(string DiagName)
         {
             string Msg;
-            ReturnCodes.enumRetCodes RetCode = ReturnCodes.enumRetCodes.SYSTEM_ERROR;
+            ReturnCodes.enumRetCodes RetCode = ReturnCodes.enumRetCodes.Failure;
             try
             {
                 if (m_DiagnosticsEnabled)
@@ -231,7 +231,7 @@ namespace WcfServiceNotifier
                     // The class object is requested by the interface id of
                     // DiagCollectionFactoryClass, and a zero pointer leaves diagnostics off with
                     // SYSTEM_ERROR. The HRESULT is not checked, only the pointer.
-                    CoGetClassObject(ref clsid, (uint)CLSCTX.CLSCTX_ALL, new IntPtr(), ref iid, out ptrFactory);
+                    CoGetClassObject(ref clsid, (uint)ManagedVariant.enumCLSCTX.CLSCTX_ALL, new IntPtr(), ref iid, out ptrFactory);
                     if (ptrFactory != IntPtr.Zero)
                     {
                         m_DiagFactory = (DiagCollectionFactory)Marshal.GetObjectForIUnknown(ptrFactory);
@@ -249,7 +249,7 @@ namespace WcfServiceNotifier
                                 m_DiagTimer.Interval = 1000;
                                 m_DiagTimer.Elapsed += new System.Timers.ElapsedEventHandler(m_OnDiagTimerElapsed);
                                 m_DiagTimer.Enabled = true;
-                                RetCode = ReturnCodes.enumRetCodes.NO_ERROR;
+                                RetCode = ReturnCodes.enumRetCodes.Success;
                             }
                         }
                     }
@@ -258,7 +258,7 @@ namespace WcfServiceNotifier
             catch (Exception e)
             {
                 Msg = string.Format("ClipArchive::m_DiagCreateSvcs() catch (Exception) = {0}", e.Message);
-                m_DiagSendMsg(Diagnostics.enumDiagMsgType.DMT_ERRORS, Msg);
+                m_DiagSendMsg(Diagnostics.enumDiagMsgType.Error, Msg);
             }
             return RetCode;
         }
@@ -287,7 +287,7 @@ namespace WcfServiceNotifier
             catch (Exception e)
             {
                 Msg = string.Format("ClipArchive::m_DiagRelease() catch (Exception) = {0}", e.Message);
-                m_DiagSendMsg(Diagnostics.enumDiagMsgType.DMT_ERRORS, Msg);
+                m_DiagSendMsg(Diagnostics.enumDiagMsgType.Error, Msg);
             }
         }
 

@@ -1,7 +1,6 @@
 using System;
 using System.ServiceModel;
 using _calnoTo;
-using DebugInterfaces;
 using System.Threading;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -80,7 +79,7 @@ namespace WcfServiceNotifier
         public int I_Initialize(Guid _Id)
         {
             string s;
-            ReturnCodes.enumRetCodes rc = ReturnCodes.enumRetCodes.Fail;
+            ReturnCodes.enumRetCodes rc = ReturnCodes.enumRetCodes.Failure;
             try
             {
                 if (_Id == Guid.Empty)

@@ -13,7 +13,7 @@ using System.Collections;
 namespace WcfServiceNotifier
 {
     [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession)]
-    public class ServiceNotifierNetTcp : IServiceNotifierNetTcp
+    public class ServiceNotifierNetTcp : IServiceNotifierNetTcp, IServiceNotifierCommon, IDisposable
     {
         #region internal types
         /// <summary>
@@ -60,8 +60,9 @@ namespace WcfServiceNotifier
 
             string Msg;
             MessageProperties prop = OperationContext.Current.IncomingMessageProperties;
-            RemoteEndpointMessageProperty endpoint = prop[RemoteEndpointMessageProperty.Name] as RemoteEndpointMessageProperty;
-            m_RemoteIPAddress = endpoint.Address;
+            // Mono's net.tcp supplies no remote endpoint property; the address is then left null.
+            RemoteEndpointMessageProperty endpoint = prop.ContainsKey(RemoteEndpointMessageProperty.Name) ? prop[RemoteEndpointMessageProperty.Name] as RemoteEndpointMessageProperty : null;
+            m_RemoteIPAddress = endpoint != null ? endpoint.Address : null;
             Msg = string.Format("ServiceNotifierNetTcp[{0}]::ServiceNotifierNetTcp() remote client {1}", m_Id.ToString(), m_RemoteIPAddress);
             Trace.WriteLine(Msg);
         }
@@ -86,7 +87,7 @@ namespace WcfServiceNotifier
         public Int32 I_Initialize(Guid _Id)
         {
             string Msg;
-            ReturnCodes.enumRetCodes RetCode = ReturnCodes.enumRetCodes.SYSTEM_ERROR;
+            ReturnCodes.enumRetCodes RetCode = ReturnCodes.enumRetCodes.Failure;
             try
             {
                 if (_Id == Guid.Empty)
@@ -100,7 +101,7 @@ namespace WcfServiceNotifier
 
                 if (m_Notifier != null)
                 {
-                    RetCode = ReturnCodes.enumRetCodes.NO_ERROR;
+                    RetCode = ReturnCodes.enumRetCodes.Success;
                 }
             }
             catch (Exception e)
@@ -175,11 +176,11 @@ namespace WcfServiceNotifier
         public Int32 I_ConnectionStatus()
         {
             string Msg;
-            Int32 RetCode = (Int32)ReturnCodes.enumRetCodes.SYSTEM_ERROR;
+            Int32 RetCode = (Int32)ReturnCodes.enumRetCodes.Failure;
             try
             {
                 if (!m_bClosed)
-                    RetCode = (Int32)ReturnCodes.enumRetCodes.NO_ERROR;
+                    RetCode = (Int32)ReturnCodes.enumRetCodes.Success;
             }
             catch (Exception e)
             {

@@ -14,7 +14,7 @@ namespace WcfServiceNotifier
     /// OperationContext.Current is set in the constructor.
     /// </summary>
     [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession)]
-    public class ServiceNotifierWsHttp : IServiceNotifierWsHttp
+    public class ServiceNotifierWsHttp : IServiceNotifierWsHttp, IServiceNotifierCommon, IDisposable
     {
         #region Data Members
         protected Guid m_Id;
@@ -78,7 +78,7 @@ namespace WcfServiceNotifier
         public Int32 I_Initialize(Guid _Id)
         {
             string Msg;
-            ReturnCodes.enumRetCodes RetCode = ReturnCodes.enumRetCodes.SYSTEM_ERROR;
+            ReturnCodes.enumRetCodes RetCode = ReturnCodes.enumRetCodes.Failure;
             try
             {
                 if (_Id == Guid.Empty)
@@ -94,7 +94,7 @@ namespace WcfServiceNotifier
                 {
                     Msg = string.Format("IServiceNotifierWsHttp[{0}]::I_Initialize() SUCCESS ID = {1}", m_Id.ToString(), m_Notifier.Id.ToString());
                     Trace.WriteLine(Msg);
-                    RetCode = ReturnCodes.enumRetCodes.NO_ERROR;
+                    RetCode = ReturnCodes.enumRetCodes.Success;
                 }
             }
             catch (Exception e)
@@ -174,11 +174,11 @@ namespace WcfServiceNotifier
         public Int32 I_ConnectionStatus()
         {
             string Msg;
-            Int32 RetCode = (Int32)ReturnCodes.enumRetCodes.SYSTEM_ERROR;
+            Int32 RetCode = (Int32)ReturnCodes.enumRetCodes.Failure;
             try
             {
                 if (!m_bClosed)
-                    RetCode = (Int32)ReturnCodes.enumRetCodes.NO_ERROR;
+                    RetCode = (Int32)ReturnCodes.enumRetCodes.Success;
             }
             catch (Exception e)
             {

@@ -8,6 +8,7 @@ using _calnoTo;
 using ManagedVariant;
 using WcfConnectionLib.ConnectService;
 using WcfServiceNotifier;
+using MicrosoftWorkAround;
 
 
 namespace WcfServiceNotifierLib
@@ -50,11 +51,11 @@ namespace WcfServiceNotifierLib
 				// Init Class Members
 				m_XmlFilePath = _XmlFilePath;
                 m_XmlFileName = _XmlFileName;
-				sXmlFileName = m_XmlFilePath + "\\" + m_XmlFileName;
+				sXmlFileName = System.IO.Path.Combine(m_XmlFilePath, m_XmlFileName);
 
 				// Get Notifier Host URIs and AddressResolver
 				ConnectServiceConfigFile cfg = new ConnectServiceConfigFile();
-				if (cfg.Connect() == WcfConnection.enumWcfConnectionStatus.WCF_CONN_SUCCESS)
+				if (cfg.Connect() == WcfConnection.enumWcfConnectionStatus.Connected)
 				{
 					iStatus = cfg.Open(sXmlFileName, ref guidFileId);
 					if (iStatus == 0)
@@ -127,7 +128,7 @@ namespace WcfServiceNotifierLib
 		/// <returns></returns>
 		public ReturnCodes.enumRetCodes Open(bool _bSynchrounous)
         {
-			ReturnCodes.enumRetCodes iStatus = ReturnCodes.enumRetCodes.RET_CODE_SUCCESS;
+			ReturnCodes.enumRetCodes iStatus = ReturnCodes.enumRetCodes.Success;
 			
 			m_HostServiceCreate();
             if (_bSynchrounous)
@@ -217,7 +218,7 @@ namespace WcfServiceNotifierLib
 		/// </summary>
 		protected void m_HostServiceOpen()
 		{
-			m_OpenStatus = ReturnCodes.enumRetCodes.RET_CODE_FAIL;
+			m_OpenStatus = ReturnCodes.enumRetCodes.Failure;
 
 			string sMsg;
 			try
@@ -231,8 +232,8 @@ namespace WcfServiceNotifierLib
 						NetTcpBinding tcpNotifier = new NetTcpBinding();
 						// No Security
 						tcpNotifier.Security.Mode = SecurityMode.None;
-						tcpNotifier.ReliableSession.Enabled = true;
-						tcpNotifier.ReliableSession.Ordered = true;
+						if (tcpNotifier.ReliableSession != null) tcpNotifier.ReliableSession.Enabled = true;
+						if (tcpNotifier.ReliableSession != null) tcpNotifier.ReliableSession.Ordered = true;
 						tcpNotifier.PortSharingEnabled = true;
 
 						tcpNotifier.SendTimeout = TimeSpan.FromSeconds(m_WcfTimeout);
@@ -245,7 +246,7 @@ namespace WcfServiceNotifierLib
 						m_HostNotifierNetTcp.Closed += new EventHandler(m_OnClosed);
 						// Add a service endpoint
 						string uriNotifierNetTcp = string.Format(@"net.tcp://localhost:{0}/ServiceNotifierNetTcp", m_NetTcpPort.ToString());
-						m_HostNotifierNetTcp.AddServiceEndpoint(typeof(IServiceNotifierNetTcp), tcpNotifier, uriNotifierNetTcp);
+						m_HostNotifierNetTcp.AddServiceEndpoint(typeof(IServiceNotifierNetTcp), MonoWcfWorkaround.Binding(tcpNotifier), MonoWcfWorkaround.Address(uriNotifierNetTcp));
 
 						// Adjust Concurrency
 						ServiceThrottlingBehavior throttleNotifierNetTcp = new ServiceThrottlingBehavior();
@@ -262,7 +263,7 @@ namespace WcfServiceNotifierLib
 					{
 						WSHttpBinding httpNotifier = new WSHttpBinding();
 						httpNotifier.Security.Mode = SecurityMode.None;
-						httpNotifier.ReliableSession.Enabled = true;
+						if (httpNotifier.ReliableSession != null) httpNotifier.ReliableSession.Enabled = true;
 						httpNotifier.UseDefaultWebProxy = false;
 
 						httpNotifier.SendTimeout = TimeSpan.FromSeconds(m_WcfTimeout);
@@ -273,7 +274,7 @@ namespace WcfServiceNotifierLib
 						m_HostNotifierWsHttp = new ServiceHost(typeof(ServiceNotifierWsHttp));
 						// Add a service endpoint
 						string uriNotifierWsHttp = string.Format(@"http://localhost:{0}/ServiceNotifierWsHttp", m_HttpPort.ToString());
-						m_HostNotifierWsHttp.AddServiceEndpoint(typeof(IServiceNotifierWsHttp), httpNotifier, uriNotifierWsHttp);
+						m_HostNotifierWsHttp.AddServiceEndpoint(typeof(IServiceNotifierWsHttp), MonoWcfWorkaround.Binding(httpNotifier), MonoWcfWorkaround.Address(uriNotifierWsHttp));
 
 						// Adjust Concurrency
 						ServiceThrottlingBehavior throttleNotifierWsHttp = new ServiceThrottlingBehavior();
@@ -298,7 +299,7 @@ namespace WcfServiceNotifierLib
 
 						m_HostNotifierNamedPipes = new ServiceHost(typeof(ServiceNotifierNamedPipes));
 						string uriNotifierNamedPipes = @"net.pipe://localhost/ServiceNotifierNamedPipes";
-						m_HostNotifierNamedPipes.AddServiceEndpoint(typeof(IServiceNotifierNamedPipes), netNamedPipeNotifier, uriNotifierNamedPipes);
+						m_HostNotifierNamedPipes.AddServiceEndpoint(typeof(IServiceNotifierNamedPipes), MonoWcfWorkaround.Binding(netNamedPipeNotifier), MonoWcfWorkaround.Address(uriNotifierNamedPipes));
 						
 						// Adjust Concurrency
 						ServiceThrottlingBehavior throttleNotifierNamedPipes = new ServiceThrottlingBehavior();
@@ -313,7 +314,7 @@ namespace WcfServiceNotifierLib
 					m_NotifierManager = NotifierManager.Instance;
 					m_CheckNotifierStartup();
 
-					m_OpenStatus = ReturnCodes.enumRetCodes.RET_CODE_SUCCESS;
+					m_OpenStatus = ReturnCodes.enumRetCodes.Success;
 				}
 			}
 			catch (Exception exception)
@@ -374,9 +375,9 @@ namespace WcfServiceNotifierLib
 			{
 				Trace.WriteLine("CreateServiceNotifier::m_CheckNotifierStartup() called");
 
-                sXmlFileName = m_XmlFilePath + "\\" + m_XmlFileName;
+                sXmlFileName = System.IO.Path.Combine(m_XmlFilePath, m_XmlFileName);
 				cfgNotifier = new ConnectServiceConfigFile();
-				if (cfgNotifier.Connect() == WcfConnection.enumWcfConnectionStatus.WCF_CONN_SUCCESS)
+				if (cfgNotifier.Connect() == WcfConnection.enumWcfConnectionStatus.Connected)
 				{
 					iStatus = cfgNotifier.Open(sXmlFileName, ref guidFileId);
 					if (iStatus == 0)

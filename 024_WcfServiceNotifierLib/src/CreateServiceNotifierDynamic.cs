@@ -7,6 +7,7 @@ using _calnoTo;
 using ManagedVariant;
 using WcfConnectionLib.ConnectService;
 using WcfServiceNotifier;
+using MicrosoftWorkAround;
 
 
 namespace WcfServiceNotifierLib
@@ -79,7 +80,7 @@ namespace WcfServiceNotifierLib
 		/// <returns></returns>
 		public ReturnCodes.enumRetCodes Open(bool _bSynchrounous)
         {
-			ReturnCodes.enumRetCodes iStatus = ReturnCodes.enumRetCodes.RET_CODE_SUCCESS;
+			ReturnCodes.enumRetCodes iStatus = ReturnCodes.enumRetCodes.Success;
 			
 			m_HostServiceCreate();
 			if (_bSynchrounous)
@@ -170,7 +171,7 @@ namespace WcfServiceNotifierLib
 		/// </summary>
 		protected void m_HostServiceOpen()
 		{
-			m_OpenStatus = ReturnCodes.enumRetCodes.RET_CODE_FAIL;
+			m_OpenStatus = ReturnCodes.enumRetCodes.Failure;
 
 			string sMsg;
 			try
@@ -185,7 +186,7 @@ namespace WcfServiceNotifierLib
 
                     m_HostService = new ServiceHost(typeof(ServiceNotifierDynamic));
                     string uriNotifierNamedPipes = @"net.pipe://localhost/ServiceNotifierDynamic";
-                    m_HostService.AddServiceEndpoint(typeof(IServiceNotifierDynamic), netNamedPipeNotifier, uriNotifierNamedPipes);
+                    m_HostService.AddServiceEndpoint(typeof(IServiceNotifierDynamic), MonoWcfWorkaround.Binding(netNamedPipeNotifier), MonoWcfWorkaround.Address(uriNotifierNamedPipes));
 
                     // Adjust Concurrency
                     ServiceThrottlingBehavior throttleNotifierNamedPipes = new ServiceThrottlingBehavior();
@@ -194,7 +195,7 @@ namespace WcfServiceNotifierLib
                     m_HostService.Description.Behaviors.Add(throttleNotifierNamedPipes);
 
                     m_HostService.Open();
-                    m_OpenStatus = ReturnCodes.enumRetCodes.RET_CODE_SUCCESS;
+                    m_OpenStatus = ReturnCodes.enumRetCodes.Success;
                 }
             }
 			catch (Exception exception)
