@@ -17,7 +17,6 @@ using _calnoTo.CommonImageSource;
 using _calnoTo.Camera;
 using _calnoTo.Engine;
 using _calnoTo.ReturnCodes;
-using _calnoTo.EventLogs;
 using _calnoTo.WcfConnection;
 using _calnoTo.Images;
 using enumDiagMsgType = _calnoTo.Diagnostics.enumDiagMsgType;
@@ -440,7 +439,7 @@ namespace _torleLin
             catch (Exception e)
             {
                 narrative = string.Format("Camera::Shutdown() catch (Exception e)\n{0}", e.ToString());
-                m_Diag.SendMsg(enumDiagMsgType.MSG_ERROR, narrative);
+                m_Diag.SendMsg(enumDiagMsgType.Error, narrative);
             }
         }
 
@@ -469,7 +468,7 @@ namespace _torleLin
             catch (Exception e)
             {
                 narrative = string.Format("Camera::Dispose() catch (Exception e)\n{0}", e.ToString());
-                m_Diag.SendMsg(enumDiagMsgType.MSG_ERROR, narrative);
+                m_Diag.SendMsg(enumDiagMsgType.Error, narrative);
             }
 
         }
@@ -567,13 +566,13 @@ namespace _torleLin
             {
                 bool isOnline = false;
 
-                if (m_CaptureState == enumCaptureState.Started)
+                if (m_CaptureState == enumCaptureState.Online)
                 {
                     isOnline = true;
                 }
 
                 string narrative = string.Format("Camera::IsOnline = {0}", isOnline.ToString());
-                m_Diag.SendMsg(enumDiagMsgType.MSG_EVENT, narrative);
+                m_Diag.SendMsg(enumDiagMsgType.Info, narrative);
 
                 return isOnline;
             }
@@ -612,7 +611,7 @@ namespace _torleLin
             catch (Exception e)
             {
                 narrative = string.Format("Camera::m_OnConnectionStatusHandler() Exception = {0}", e.Message);
-                m_Diag.SendMsg(enumDiagMsgType.MSG_ERROR, narrative);
+                m_Diag.SendMsg(enumDiagMsgType.Error, narrative);
             }
         }
 
@@ -644,7 +643,7 @@ namespace _torleLin
             string narrative;
             bool isConnected = false;
 
-            _RetCode = enumRetCodes.RetCode_EXCEPTION;
+            _RetCode = enumRetCodes.Failure;
 
             // RetCode stays at the exception value unless the service actually reports Connected.
             lock (LockPublicFunction)
@@ -656,26 +655,26 @@ namespace _torleLin
                     // made.
                     if (ConnectionStatus == enumWcfConnectionStatus.NotAllowed)
                     {
-                        m_Diag.SendMsg(enumDiagMsgType.MSG_ERROR, "Camera::Connect() failed ConnectionStatus == NotAllowed");
+                        m_Diag.SendMsg(enumDiagMsgType.Error, "Camera::Connect() failed ConnectionStatus == NotAllowed");
                         return(false);
                     }
                     if (AccessStatus != enumWcfAccessStatus.Accessible)
                     {
-                        m_Diag.SendMsg(enumDiagMsgType.MSG_ERROR, "Camera::Connect() failed AccessStatus != Accessible");
+                        m_Diag.SendMsg(enumDiagMsgType.Error, "Camera::Connect() failed AccessStatus != Accessible");
                         return(false);
                     }
                     narrative = string.Format("Camera:: Connect() called");
-                    m_Diag.SendMsg(enumDiagMsgType.MSG_EVENT, narrative);
+                    m_Diag.SendMsg(enumDiagMsgType.Info, narrative);
 
                     if (m_ServicevelvaLixera.Connect() == enumWcfConnectionStatus.Connected)
                     {
-                        // The connection type is taken from the proxy after connecting. The NetTcp
+                        // The connection type is taken from the proxy after connecting. The polling
                         // checks in the live image and boundary calls depend on it.
                         m_UpdateWcfConnectionType();
 
                         i_ConnectionStatusUpdate(enumWcfConnectionStatus.Connected, true);
 
-                        _RetCode = enumRetCodes.RetCode_OK;
+                        _RetCode = enumRetCodes.Success;
 
                         isConnected = true;
                     }
@@ -683,7 +682,7 @@ namespace _torleLin
                 catch (Exception e)
                 {
                     narrative = string.Format("Camera::Connect() Exception = {0}", e.Message);
-                    m_Diag.SendMsg(enumDiagMsgType.MSG_ERROR, narrative);
+                    m_Diag.SendMsg(enumDiagMsgType.Error, narrative);
                 }
             }
             return (isConnected);
@@ -696,7 +695,7 @@ namespace _torleLin
             {
                 try
                 {
-                    m_Diag.SendMsg(enumDiagMsgType.MSG_EVENT, "Camera::Disconnect() called");
+                    m_Diag.SendMsg(enumDiagMsgType.Info, "Camera::Disconnect() called");
 
                     // The service disconnect and the status event happen only for an accessible
                     // source whose connection is allowed. Otherwise the call only logs.
@@ -705,14 +704,14 @@ namespace _torleLin
                     {
                         i_ServiceDisconnect();
 
-                        i_ConnectionStatusUpdate(enumWcfConnectionStatus.Disconnected, true);
+                        i_ConnectionStatusUpdate(enumWcfConnectionStatus.NotConnected, true);
                     }
 
                 }
                 catch (Exception e)
                 {
                     narrative = string.Format("Camera::Disconnect() Exception = {0}", e.Message);
-                    m_Diag.SendMsg(enumDiagMsgType.MSG_ERROR, narrative);
+                    m_Diag.SendMsg(enumDiagMsgType.Error, narrative);
                 }
             }
         }
@@ -727,9 +726,9 @@ namespace _torleLin
             Image2020 rtnImage = null;
 
             byte[] reply = null;
-            int rc = (int)enumRetCodes.RetCode_EXCEPTION;
+            int rc = (int)enumRetCodes.Failure;
 
-            m_Diag.SendMsg(enumDiagMsgType.MSG_EVENT, "Camera::LiveImageRequest() called");
+            m_Diag.SendMsg(enumDiagMsgType.Info, "Camera::LiveImageRequest() called");
             lock (LockPublicFunction)
             {
                 if (AccessStatus != enumWcfAccessStatus.Accessible)
@@ -743,7 +742,7 @@ namespace _torleLin
                 try
                 {
                     reply = m_ServicevelvaLixera.LiveImageRequest(ref rc);
-                    if (rc == (int)enumRetCodes.RetCode_OK)
+                    if (rc == (int)enumRetCodes.Success)
                     {
                         rtnImage = new Image2020(reply);
                     }
@@ -751,7 +750,7 @@ namespace _torleLin
                 catch (Exception e)
                 {
                     narrative = string.Format("Camera::LiveImageRequest() Exception = {0}", e.Message);
-                    m_Diag.SendMsg(enumDiagMsgType.MSG_ERROR, narrative);
+                    m_Diag.SendMsg(enumDiagMsgType.Error, narrative);
                 }
             }
             return (rtnImage);
@@ -761,10 +760,10 @@ namespace _torleLin
         public int LiveImageStart(int _LiveImageRateRequest)
         {
             string narrative;
-            int rc = (int)enumRetCodes.RetCode_EXCEPTION;
+            int rc = (int)enumRetCodes.Failure;
 
 
-            m_Diag.SendMsg(enumDiagMsgType.MSG_EVENT, "Camera::LiveImageStart() called");
+            m_Diag.SendMsg(enumDiagMsgType.Info, "Camera::LiveImageStart() called");
             lock (LockPublicFunction)
             {
                 if (AccessStatus != enumWcfAccessStatus.Accessible)
@@ -784,9 +783,9 @@ namespace _torleLin
                 try
                 {
                     m_ServicevelvaLixera.LiveImageStart(_LiveImageRateRequest, ref rc);
-                    // The local polling thread is driven only for NetTcp connections. For other
-                    // connection types, only the service call is made.
-                    if (CurrentWcfConnectionType == enumWcfConnectionType.NetTcp)
+                    // The local polling thread is driven for NetTcp and HTTP connections. Over named
+                    // pipes the service pushes the images, so only the service call is made.
+                    if (CurrentWcfConnectionType != enumWcfConnectionType.NamedPipes)
                     {
                         // update variables
                         m_LiveImageRateRequest = _LiveImageRateRequest;
@@ -802,7 +801,7 @@ namespace _torleLin
                 catch (Exception e)
                 {
                     narrative = string.Format("Camera::LiveImageStart() Exception = {0}", e.Message);
-                    m_Diag.SendMsg(enumDiagMsgType.MSG_ERROR, narrative);
+                    m_Diag.SendMsg(enumDiagMsgType.Error, narrative);
                 }
             }
             return rc;
@@ -812,9 +811,9 @@ namespace _torleLin
         public int LiveImageStop()
         {
             string narrative;
-            int rc = (int)enumRetCodes.RetCode_EXCEPTION;
+            int rc = (int)enumRetCodes.Failure;
 
-            m_Diag.SendMsg(enumDiagMsgType.MSG_EVENT, "Camera::LiveImageStop() called");
+            m_Diag.SendMsg(enumDiagMsgType.Info, "Camera::LiveImageStop() called");
             lock (LockPublicFunction)
             {
                 if (AccessStatus != enumWcfAccessStatus.Accessible)
@@ -828,19 +827,20 @@ namespace _torleLin
                 try
                 {
                     m_ServicevelvaLixera.LiveImageStop();
-                    // On NetTcp, the rate is set to -1 and the polling thread is parked.
-                    if (CurrentWcfConnectionType == enumWcfConnectionType.NetTcp)
+                    // When polling, the rate is set to -1 and the polling thread is parked.
+                    if (CurrentWcfConnectionType != enumWcfConnectionType.NamedPipes)
                     {
                         // adjust rate variable
                         m_LiveImageRateChange(-1);
                         // stop the thread
                         m_LiveImagesWO[(int)enumThreadLiveImagesEvents.Stop].Set();
                     }
+                    rc = 0;
                 }
                 catch (Exception e)
                 {
                     narrative = string.Format("Camera::LiveImageStop() Exception = {0}", e.Message);
-                    m_Diag.SendMsg(enumDiagMsgType.MSG_ERROR, narrative);
+                    m_Diag.SendMsg(enumDiagMsgType.Error, narrative);
                 }
             }
             return(rc);
@@ -851,7 +851,7 @@ namespace _torleLin
                                     ref bool _BoundaryWrapped)
         {
             string narrative;
-            int rc = (int)enumRetCodes.RetCode_EXCEPTION;
+            int rc = (int)enumRetCodes.Failure;
 
             lock (LockPublicFunction)
             {
@@ -871,7 +871,7 @@ namespace _torleLin
                 catch (Exception e)
                 {
                     narrative = string.Format("Camera::BoundariesRequest() Exception = {0}", e.Message);
-                    m_Diag.SendMsg(enumDiagMsgType.MSG_ERROR, narrative);
+                    m_Diag.SendMsg(enumDiagMsgType.Error, narrative);
                 }
             }
             return (rc);
@@ -881,7 +881,7 @@ namespace _torleLin
         public int BoundariesStart()
         {
             string narrative;
-            int rc = (int)enumRetCodes.RetCode_EXCEPTION;
+            int rc = (int)enumRetCodes.Failure;
 
             lock (LockPublicFunction)
             {
@@ -896,8 +896,8 @@ namespace _torleLin
                 try
                 {
                     m_ServicevelvaLixera.BoundariesStart(ref rc);
-                    // Only NetTcp connections start the local one-second boundary polling.
-                    if (CurrentWcfConnectionType == enumWcfConnectionType.NetTcp)
+                    // NetTcp and HTTP connections start the local one-second boundary polling.
+                    if (CurrentWcfConnectionType != enumWcfConnectionType.NamedPipes)
                     {
                         m_BoundariesWO[(int)enumThreadBoundariesEvents.Start].Set();
                     }
@@ -905,7 +905,7 @@ namespace _torleLin
                 catch (Exception e)
                 {
                     narrative = string.Format("Camera::BoundariesStart() Exception = {0}", e.Message);
-                    m_Diag.SendMsg(enumDiagMsgType.MSG_ERROR, narrative);
+                    m_Diag.SendMsg(enumDiagMsgType.Error, narrative);
                 }
             }
             return(rc);
@@ -915,7 +915,7 @@ namespace _torleLin
         public int BoundariesStop()
         {
             string narrative;
-            int rc = (int)enumRetCodes.RetCode_EXCEPTION;
+            int rc = (int)enumRetCodes.Failure;
 
             lock (LockPublicFunction)
             {
@@ -930,7 +930,7 @@ namespace _torleLin
                 try
                 {
                     m_ServicevelvaLixera.BoundariesStop(ref rc);
-                    if (CurrentWcfConnectionType == enumWcfConnectionType.NetTcp)
+                    if (CurrentWcfConnectionType != enumWcfConnectionType.NamedPipes)
                     {
                         m_BoundariesWO[(int)enumThreadBoundariesEvents.Stop].Set();
                     }
@@ -938,7 +938,7 @@ namespace _torleLin
                 catch (Exception e)
                 {
                     narrative = string.Format("Camera::BoundariesStop() Exception = {0}", e.Message);
-                    m_Diag.SendMsg(enumDiagMsgType.MSG_ERROR, narrative);
+                    m_Diag.SendMsg(enumDiagMsgType.Error, narrative);
                 }
             }
             return(rc);
@@ -954,7 +954,7 @@ namespace _torleLin
             byte[] reply = null;
             MultiBufferImage2020 mImage = null;
             BufferImage2020 rtnImage = null;
-            _RetCode = (int)enumRetCodes.RetCode_EXCEPTION;
+            _RetCode = (int)enumRetCodes.Failure;
 
             lock (LockPublicFunction)
             {
@@ -969,7 +969,7 @@ namespace _torleLin
                 try
                 {
                     reply = m_ServicevelvaLixera.ImageByTime(_TimeStamp, _PrevImageId, ref _RetCode);
-                    if (_RetCode == (int)enumRetCodes.RetCode_OK)
+                    if (_RetCode == (int)enumRetCodes.Success)
                     {
                         mImage = new MultiBufferImage2020(reply);
                         if (mImage.BufferImage2020s.Length != 0)
@@ -981,7 +981,7 @@ namespace _torleLin
                 catch (Exception e)
                 {
                     narrative = string.Format("Camera::ImageByTime() Exception = {0}", e.Message);
-                    m_Diag.SendMsg(enumDiagMsgType.MSG_ERROR, narrative);
+                    m_Diag.SendMsg(enumDiagMsgType.Error, narrative);
                 }
             }
             return (rtnImage);
@@ -993,7 +993,7 @@ namespace _torleLin
             string narrative;
             byte[] reply = null;
             MultiBufferImage2020 mImage = null;
-            _RetCode = (int)enumRetCodes.RetCode_EXCEPTION;
+            _RetCode = (int)enumRetCodes.Failure;
 
             lock (LockPublicFunction)
             {
@@ -1008,7 +1008,7 @@ namespace _torleLin
                 try
                 {
                     reply = m_ServicevelvaLixera.ImageByOffset(_Offset, _NumImages, _PrevImageId, ref _RetCode);
-                    if (_RetCode == (int)enumRetCodes.RetCode_OK)
+                    if (_RetCode == (int)enumRetCodes.Success)
                     {
                         if (reply != null)
                         {
@@ -1018,21 +1018,21 @@ namespace _torleLin
                         {
                             narrative = string.Format("Camera::ImageByOffset() returned NULL\rOffset = {0}\rNumImages = {1}\rPrev Image Id = {2}",
                                                     _Offset, _NumImages, _PrevImageId);
-                            m_Diag.SendMsg(enumDiagMsgType.MSG_ERROR, narrative);
+                            m_Diag.SendMsg(enumDiagMsgType.Error, narrative);
                         }
                     }
                     else
                     {
                         narrative = string.Format("Camera::ImageByOffset() RetCode = {0}\rOffset = {1}\rNumImages = {2}\rPrev Image Id = {3}",
                             ((enumRetCodes)_RetCode).ToString(), _Offset, _NumImages, _PrevImageId);
-                        m_Diag.SendMsg(enumDiagMsgType.MSG_ERROR, narrative);
+                        m_Diag.SendMsg(enumDiagMsgType.Error, narrative);
 
                     }
                 }
                 catch (Exception e)
                 {
                     narrative = string.Format("Camera::ImageByOffset() Exception = {0}", e.Message);
-                    m_Diag.SendMsg(enumDiagMsgType.MSG_ERROR, narrative);
+                    m_Diag.SendMsg(enumDiagMsgType.Error, narrative);
                 }
             }
             return (mImage);
@@ -1045,7 +1045,7 @@ namespace _torleLin
             MultiBufferImage2020 mImage = null;
             BufferImage2020 rtnImage = null;
 
-            _RetCode = (int)enumRetCodes.RetCode_EXCEPTION;
+            _RetCode = (int)enumRetCodes.Failure;
 
             lock (LockPublicFunction)
             {
@@ -1059,7 +1059,8 @@ namespace _torleLin
                 }
                 try
                 {
-                    if (_RetCode == (int)enumRetCodes.RetCode_OK)
+                    reply = m_ServicevelvaLixera.ImageById(_ImageId, ref _RetCode);
+                    if (_RetCode == (int)enumRetCodes.Success)
                     {
                         mImage = new MultiBufferImage2020(reply);
                         if (mImage.BufferImage2020s.Length != 0)
@@ -1084,7 +1085,7 @@ namespace _torleLin
             MultiBufferImage2020 mImage = null;
             BufferImage2020 rtnImage = null;
 
-            _RetCode = (int)enumRetCodes.RetCode_EXCEPTION;
+            _RetCode = (int)enumRetCodes.Failure;
 
             lock (LockPublicFunction)
             {
@@ -1099,7 +1100,7 @@ namespace _torleLin
                 try
                 {
                     reply = m_ServicevelvaLixera.ImageUpper(ref _RetCode);
-                    if (_RetCode == (int)enumRetCodes.RetCode_OK)
+                    if (_RetCode == (int)enumRetCodes.Success)
                     {
                         mImage = new MultiBufferImage2020(reply);
                         if (mImage.BufferImage2020s.Length != 0)
@@ -1112,7 +1113,7 @@ namespace _torleLin
                 catch (Exception e)
                 {
                     narrative = string.Format("Camera::ImageByOffset() Exception = {0}", e.Message);
-                    m_Diag.SendMsg(enumDiagMsgType.MSG_ERROR, narrative);
+                    m_Diag.SendMsg(enumDiagMsgType.Error, narrative);
                 }
             }
             return (rtnImage);
@@ -1125,7 +1126,7 @@ namespace _torleLin
             MultiBufferImage2020 mImage = null;
             BufferImage2020 rtnImage = null;
 
-            _RetCode = (int)enumRetCodes.RetCode_EXCEPTION;
+            _RetCode = (int)enumRetCodes.Failure;
 
             lock (LockPublicFunction)
             {
@@ -1140,7 +1141,7 @@ namespace _torleLin
                 try
                 {
                     reply = m_ServicevelvaLixera.ImageLower(_Offset, _NumImages, ref _RetCode);
-                    if (_RetCode == (int)enumRetCodes.RetCode_OK)
+                    if (_RetCode == (int)enumRetCodes.Success)
                     {
                         mImage = new MultiBufferImage2020(reply);
                         if (mImage.BufferImage2020s.Length != 0)
@@ -1152,7 +1153,7 @@ namespace _torleLin
                 catch (Exception e)
                 {
                     narrative = string.Format("Camera::ImageLower() Exception = {0}", e.Message);
-                    m_Diag.SendMsg(enumDiagMsgType.MSG_ERROR, narrative);
+                    m_Diag.SendMsg(enumDiagMsgType.Error, narrative);
                 }
             }
             return (rtnImage);
@@ -1161,7 +1162,7 @@ namespace _torleLin
         public int MakeClip(Int64 _BeginTime, Int64 _EndTime, Int64 _MarkerTime, Guid _GroupId, Guid _FolderId)
         {
             string narrative;
-            int rc = (int)enumRetCodes.RetCode_EXCEPTION;
+            int rc = (int)enumRetCodes.Failure;
 
             lock (LockPublicFunction)
             {
@@ -1182,7 +1183,7 @@ namespace _torleLin
                 catch (Exception e)
                 {
                     narrative = string.Format("Camera::MakeClip() Exception = {0}", e.Message);
-                    m_Diag.SendMsg(enumDiagMsgType.MSG_ERROR, narrative);
+                    m_Diag.SendMsg(enumDiagMsgType.Error, narrative);
                 }
             }
             return(rc);
@@ -1193,7 +1194,7 @@ namespace _torleLin
         public int GetDataSizeById(Int64 _BeginId, Int64 _EndId, out UInt64 _DataSize, out UInt32 _ImageCnt)
         {
             string narrative;
-            int rc = (int)enumRetCodes.RetCode_EXCEPTION;
+            int rc = (int)enumRetCodes.Failure;
             byte[] reply = null;
             // The outputs stay 0 unless the reply code is OK.
             _DataSize = 0;
@@ -1214,7 +1215,7 @@ namespace _torleLin
                     CMND_CAMERA_REQ_BufferSizeById request = new CMND_CAMERA_REQ_BufferSizeById(_BeginId, _EndId);
 
                     reply = m_ServicevelvaLixera.Command(104, request.ToByteArray(), ref rc);
-                    if (rc == (int)enumRetCodes.RetCode_OK)
+                    if (rc == (int)enumRetCodes.Success)
                     {
                         CMND_CAMERA_REPLY_BufferSizeById response = new CMND_CAMERA_REPLY_BufferSizeById(reply);
 
@@ -1225,7 +1226,7 @@ namespace _torleLin
                 catch (Exception e)
                 {
                     narrative = string.Format("Camera::GetDataSizeById() Exception = {0}", e.Message);
-                    m_Diag.SendMsg(enumDiagMsgType.MSG_ERROR, narrative);
+                    m_Diag.SendMsg(enumDiagMsgType.Error, narrative);
                 }
             }
 
@@ -1236,7 +1237,7 @@ namespace _torleLin
         public int GetDataSizeByTime(Int64 _BeginTime, Int64 _EndTime, out UInt64 _DataSize, out UInt32 _ImageCnt)
         {
             string narrative;
-            int rc = (int)enumRetCodes.RetCode_EXCEPTION;
+            int rc = (int)enumRetCodes.Failure;
             byte[] reply = null;
 
             _DataSize = 0;
@@ -1257,7 +1258,7 @@ namespace _torleLin
                     CMND_CAMERA_REQ_BufferSizeByTime request = new CMND_CAMERA_REQ_BufferSizeByTime(_BeginTime, _EndTime);
 
                     reply = m_ServicevelvaLixera.Command(105, request.ToByteArray(), ref rc);
-                    if (rc == (int)enumRetCodes.RetCode_OK)
+                    if (rc == (int)enumRetCodes.Success)
                     {
                         CMND_CAMERA_REPLY_BufferSizeByTime response = new CMND_CAMERA_REPLY_BufferSizeByTime(reply);
 
@@ -1268,7 +1269,7 @@ namespace _torleLin
                 catch (Exception e)
                 {
                     narrative = string.Format("Camera::GetDataSizeByTime() Exception = {0}", e.Message);
-                    m_Diag.SendMsg(enumDiagMsgType.MSG_ERROR, narrative);
+                    m_Diag.SendMsg(enumDiagMsgType.Error, narrative);
                 }
             }
             return rc;
@@ -1277,7 +1278,7 @@ namespace _torleLin
         public int GetImageIdForTime(long _Time, long _PrevImageId, out Int64 _ImageId)
         {
             string narrative;
-            int rc = (int)enumRetCodes.RetCode_EXCEPTION;
+            int rc = (int)enumRetCodes.Failure;
             byte[] reply = null;
             _ImageId = 0;
 
@@ -1296,7 +1297,7 @@ namespace _torleLin
                     CMND_CAMERA_REQ_ImageIdForTime request = new CMND_CAMERA_REQ_ImageIdForTime(_Time, _PrevImageId);
 
                     reply = m_ServicevelvaLixera.Command(request.EventId, request.ToByteArray(), ref rc);
-                    if (rc == (int)enumRetCodes.RetCode_OK)
+                    if (rc == (int)enumRetCodes.Success)
                     {
                         CMND_CAMERA_REPLY_ImageIdForTime response = new CMND_CAMERA_REPLY_ImageIdForTime(reply);
 
@@ -1319,7 +1320,7 @@ namespace _torleLin
         {
             string narrative;
 
-            int rc = (int)enumRetCodes.RetCode_EXCEPTION;
+            int rc = (int)enumRetCodes.Failure;
             lock (LockPublicFunction)
             {
                 if (AccessStatus != enumWcfAccessStatus.Accessible)
@@ -1346,19 +1347,19 @@ namespace _torleLin
                 catch (Exception e)
                 {
                     narrative = string.Format("Camera::RemoteLensAdjustment() Exception = {0}", e.Message);
-                    m_Diag.SendMsg(enumDiagMsgType.MSG_ERROR, narrative);
+                    m_Diag.SendMsg(enumDiagMsgType.Error, narrative);
                 }
             }
             return rc;
         }
 
         /// <summary>
-        /// Reads the cached positions without contacting the camera. rc stays at its initial value.
+        /// Reads the cached positions without contacting the camera.
         /// </summary>
         public int RemoteLensMotorPosition(enumRemoteLensMotor _Motor, ref int _MotorMin, ref int _MotorMax, ref int _MotorCurrent)
         {
             string narrative;
-            int rc = (int)enumRetCodes.RetCode_EXCEPTION;
+            int rc = (int)enumRetCodes.Failure;
 
             lock (LockPublicFunction)
             {
@@ -1367,12 +1368,12 @@ namespace _torleLin
                     _MotorMin = m_RL_MotorPositionMin[(int)_Motor];
                     _MotorMax = m_RL_MotorPositionMax[(int)_Motor];
                     _MotorCurrent = m_RL_MotorPositionCurrent[(int)_Motor];
-
+                    rc = (int)enumRetCodes.Success;
                 }
                 catch (Exception e)
                 {
                     narrative = string.Format("Camera::RemoteLensMotorPosition() Exception = {0}", e.Message);
-                    m_Diag.SendMsg(enumDiagMsgType.MSG_ERROR, narrative);
+                    m_Diag.SendMsg(enumDiagMsgType.Error, narrative);
                 }
             }
             return rc;
@@ -1381,18 +1382,19 @@ namespace _torleLin
         public int RemoteLensMotorStatus(enumRemoteLensMotor _Motor, ref enumRemoteLensMotorStatus _MotorStatus)
         {
             string narrative;
-            int rc = (int)enumRetCodes.RetCode_EXCEPTION;
+            int rc = (int)enumRetCodes.Failure;
 
             lock (LockPublicFunction)
             {
                 try
                 {
                     _MotorStatus = m_RL_MotorStatus[(int)_Motor];
+                    rc = (int)enumRetCodes.Success;
                 }
                 catch (Exception e)
                 {
                     narrative = string.Format("Camera::RemoteLensMotorStatus() Exception = {0}", e.Message);
-                    m_Diag.SendMsg(enumDiagMsgType.MSG_ERROR, narrative);
+                    m_Diag.SendMsg(enumDiagMsgType.Error, narrative);
                 }
             }
             return rc;
@@ -1404,7 +1406,7 @@ namespace _torleLin
         {
             string narrative;
 
-            int rc = (int)enumRetCodes.RetCode_EXCEPTION;
+            int rc = (int)enumRetCodes.Failure;
             lock (LockPublicFunction)
             {
                 if (AccessStatus != enumWcfAccessStatus.Accessible)
@@ -1430,7 +1432,7 @@ namespace _torleLin
                 catch (Exception e)
                 {
                     narrative = string.Format("Camera::ShutterRateChange() Exception = {0}", e.Message);
-                    m_Diag.SendMsg(enumDiagMsgType.MSG_ERROR, narrative);
+                    m_Diag.SendMsg(enumDiagMsgType.Error, narrative);
                 }
             }
             return rc;
@@ -1442,7 +1444,7 @@ namespace _torleLin
         public int FixedFrameRateChange(bool _FixedFrameRateMax, int _FixedFrameRate)
         {
             string narrative;
-            int rc = (int)enumRetCodes.RetCode_EXCEPTION;
+            int rc = (int)enumRetCodes.Failure;
 
             lock (LockPublicFunction)
             {
@@ -1468,7 +1470,7 @@ namespace _torleLin
                 catch (Exception e)
                 {
                     narrative = string.Format("Camera::FixedFrameRateChange() Exception = {0}", e.Message);
-                    m_Diag.SendMsg(enumDiagMsgType.MSG_ERROR, narrative);
+                    m_Diag.SendMsg(enumDiagMsgType.Error, narrative);
                 }
             }
             return rc;
@@ -1477,7 +1479,7 @@ namespace _torleLin
         public int GainChange(double _Gain)
         {
             string narrative;
-            int rc = (int)enumRetCodes.RetCode_EXCEPTION;
+            int rc = (int)enumRetCodes.Failure;
 
             lock (LockPublicFunction)
             {
@@ -1503,7 +1505,7 @@ namespace _torleLin
                 catch (Exception e)
                 {
                     narrative = string.Format("Camera::GainChange() Exception = {0}", e.Message);
-                    m_Diag.SendMsg(enumDiagMsgType.MSG_ERROR, narrative);
+                    m_Diag.SendMsg(enumDiagMsgType.Error, narrative);
                 }
             }
             return rc;
@@ -1512,7 +1514,7 @@ namespace _torleLin
         public int ImageQualityChange(int _ImageQuality)
         {
             string narrative;
-            int rc = (int)enumRetCodes.RetCode_EXCEPTION;
+            int rc = (int)enumRetCodes.Failure;
 
             lock (LockPublicFunction)
             {
@@ -1538,7 +1540,7 @@ namespace _torleLin
                 catch (Exception e)
                 {
                     narrative = string.Format("Camera::ImageQualityChange() Exception = {0}", e.Message);
-                    m_Diag.SendMsg(enumDiagMsgType.MSG_ERROR, narrative);
+                    m_Diag.SendMsg(enumDiagMsgType.Error, narrative);
                 }
             }
             return rc;
@@ -1547,7 +1549,7 @@ namespace _torleLin
         public int RegionOfInterestChange(int _Width, int _Height, int _OffsetX, int _OffsetY)
         {
             string narrative;
-            int rc = (int)enumRetCodes.RetCode_EXCEPTION;
+            int rc = (int)enumRetCodes.Failure;
 
             lock (LockPublicFunction)
             {
@@ -1568,7 +1570,7 @@ namespace _torleLin
                 catch (Exception e)
                 {
                     narrative = string.Format("Camera::RegionOfInterestChange() Exception = {0}", e.Message);
-                    m_Diag.SendMsg(enumDiagMsgType.MSG_ERROR, narrative);
+                    m_Diag.SendMsg(enumDiagMsgType.Error, narrative);
                 }
             }
             return rc;
@@ -1577,7 +1579,7 @@ namespace _torleLin
         public int RegionOfInterestEstimate(int _Width, int _Height, int _OffsetX, int _OffsetY, out int _FrameRate)
         {
             string narrative;
-            int rc = (int)enumRetCodes.RetCode_EXCEPTION;
+            int rc = (int)enumRetCodes.Failure;
 
             // The frame rate stays 0 unless the estimate succeeds.
             _FrameRate = 0;
@@ -1599,7 +1601,7 @@ namespace _torleLin
 
                     CMND_CAMERA_REQ_RegionOfInterestEstimate query = new CMND_CAMERA_REQ_RegionOfInterestEstimate(_Width, _Height, _OffsetX, _OffsetY);
                     reply = m_ServicevelvaLixera.Command(query.Id, query.ToByteArray(), ref rc);
-                    if (rc == (int)enumRetCodes.RetCode_OK)
+                    if (rc == (int)enumRetCodes.Success)
                     {
                         response = new CMND_CAMERA_REPLY_RegionOfInterestEstimate(reply);
                         _FrameRate = response.FrameRate;
@@ -1608,7 +1610,7 @@ namespace _torleLin
                 catch (Exception e)
                 {
                     narrative = string.Format("Camera::RegionOfInterestEstimate() Exception = {0}", e.Message);
-                    m_Diag.SendMsg(enumDiagMsgType.MSG_ERROR, narrative);
+                    m_Diag.SendMsg(enumDiagMsgType.Error, narrative);
                 }
             }
             return rc;
@@ -1640,7 +1642,7 @@ namespace _torleLin
                 {
                     narrative = string.Format("Camera::i_Initialize() Id = {0}, Engine Id = {1}",
                                 Id.ToString(), m_EngineId.ToString());
-                    m_Diag.SendMsg(enumDiagMsgType.MSG_EVENT, narrative);
+                    m_Diag.SendMsg(enumDiagMsgType.Info, narrative);
                 }
 
                 // One slot per lens motor, indexed by (int)motor. The enum values must therefore
@@ -1684,7 +1686,7 @@ namespace _torleLin
             catch (Exception e)
             {
                 narrative = string.Format("Camera::Initialize() Exception = {0}", e.Message);
-                m_Diag.SendMsg(enumDiagMsgType.MSG_ERROR, narrative);
+                m_Diag.SendMsg(enumDiagMsgType.Error, narrative);
             }
             return rtnFlag;
         }
@@ -1698,7 +1700,7 @@ namespace _torleLin
             {
                 narrative = string.Format("Camera:: i_ConnectionStatusUpdate() ConnectionStatus = {0}, SendEvent = {1}",
                     _ConnectionStatus.ToString(), _SendEvent.ToString());
-                m_Diag.SendMsg(enumDiagMsgType.MSG_EVENT, narrative);
+                m_Diag.SendMsg(enumDiagMsgType.Info, narrative);
 
                 // The event is raised, on its own thread, only when the base class accepts the new
                 // status.
@@ -1717,7 +1719,7 @@ namespace _torleLin
             catch (Exception e)
             {
                 narrative = string.Format("Camera::i_ConnectionStatusUpdate() Exception = {0}", e.Message);
-                m_Diag.SendMsg(enumDiagMsgType.MSG_ERROR, narrative);
+                m_Diag.SendMsg(enumDiagMsgType.Error, narrative);
             }
             return rtnFlag;
         }
@@ -1728,7 +1730,7 @@ namespace _torleLin
             {
                 narrative = string.Format("Camera:: i_AccessStatusUpdate() AccessStatus = {0}, InitProps = {1}",
                             _AccessStatus.ToString(), _InitProps.ToString());
-                m_Diag.SendMsg(enumDiagMsgType.MSG_EVENT, narrative);
+                m_Diag.SendMsg(enumDiagMsgType.Info, narrative);
 
                 if (SrcConn_AccessStatusUpdate(_AccessStatus) == true)
                 {
@@ -1737,9 +1739,9 @@ namespace _torleLin
                     // _InitProps is true.
                     if (_AccessStatus != enumWcfAccessStatus.Accessible)
                     {
-                        RemoteAccessStatus = enumCameraAccessStatus.NoAccess;
-                        DataPathState = enumCameraDataPathState.NotOperational;
-                        CaptureState = enumCaptureState.NotOperational;
+                        RemoteAccessStatus = enumCameraAccessStatus.NotAccessible;
+                        DataPathState = enumCameraDataPathState.Stopped;
+                        CaptureState = enumCaptureState.Offline;
                         m_LiveImageRateChange(-1);
                     }
                     else if (_InitProps == true)
@@ -1751,7 +1753,7 @@ namespace _torleLin
             catch (Exception e)
             {
                 narrative = string.Format("Camera::i_AccessStatusUpdate() Exception = {0}", e.Message);
-                m_Diag.SendMsg(enumDiagMsgType.MSG_ERROR, narrative);
+                m_Diag.SendMsg(enumDiagMsgType.Error, narrative);
             }
         }
         internal void i_IPAddressUpdate(System.Net.IPAddress _IPAddress)
@@ -1761,7 +1763,7 @@ namespace _torleLin
             {
                 IPAddress = _IPAddress;
                 string narrative = string.Format("Camera::IPAddressUpdate() {0}", IPAddress.ToString());
-                m_Diag.SendMsg(enumDiagMsgType.MSG_EVENT, narrative);
+                m_Diag.SendMsg(enumDiagMsgType.Info, narrative);
                 if (m_ServicevelvaLixera != null)
                 {
                     m_ServicevelvaLixera.IPAddressUpdate(IPAddress, false);
@@ -1783,7 +1785,7 @@ namespace _torleLin
                 catch (Exception e)
                 {
                     narrative = string.Format("Camera::i_ServiceDisconnect() Exception = {0}", e.Message);
-                    m_Diag.SendMsg(enumDiagMsgType.MSG_EVENT, narrative);
+                    m_Diag.SendMsg(enumDiagMsgType.Info, narrative);
                 }
             }
         }
@@ -1920,7 +1922,7 @@ namespace _torleLin
             catch (Exception e)
             {
                 narrative = string.Format("Camera::v_SrcBase_Diagnostics() Exception = {0}", e.Message);
-                m_Diag.SendMsg(enumDiagMsgType.MSG_ERROR, narrative);
+                m_Diag.SendMsg(enumDiagMsgType.Error, narrative);
             }
         }
         // =======================================================
@@ -2185,7 +2187,7 @@ namespace _torleLin
             if (notifierEvent.CameraId == Id)
             {
                 narrative = string.Format("Camera::m_NE_RemoteAccessStatusChangeHandler() RemoteAccessStatus = {0}", notifierEvent.AccessStatus.ToString());
-                m_Diag.SendMsg(enumDiagMsgType.MSG_EVENT, narrative);
+                m_Diag.SendMsg(enumDiagMsgType.Info, narrative);
 
                 if (notifierEvent.AccessStatus != enumCameraAccessStatus.Accessible)
                 {
@@ -2214,7 +2216,7 @@ namespace _torleLin
                     CaptureState = notifierEvent.CaptureState;
 
                     narrative = string.Format("Camera::m_NE_CaptureStateChangeHandler() Capture State = {0}", m_CaptureState.ToString());
-                    m_Diag.SendMsg(enumDiagMsgType.MSG_EVENT, narrative);
+                    m_Diag.SendMsg(enumDiagMsgType.Info, narrative);
 
                     EventArgsCaptureStateChange eCam = new EventArgsCaptureStateChange(m_EngineId, this.Id, CaptureState);
                     Thread notify = new Thread(e_CaptureStateChange);
@@ -2225,7 +2227,7 @@ namespace _torleLin
             catch (Exception e)
             {
                 narrative = string.Format("Camera::m_NE_CaptureStateChangeHandler() Exception = {0}", e.Message);
-                m_Diag.SendMsg(enumDiagMsgType.MSG_ERROR, narrative);
+                m_Diag.SendMsg(enumDiagMsgType.Error, narrative);
             }
         }
 
@@ -2240,7 +2242,7 @@ namespace _torleLin
                     DataPathState = notifierEvent.DataPathState;
 
                     narrative = string.Format("Camera::m_NE_DataPathStateChangeHandler() Data Path State = {0}", DataPathState.ToString());
-                    m_Diag.SendMsg(enumDiagMsgType.MSG_EVENT, narrative);
+                    m_Diag.SendMsg(enumDiagMsgType.Info, narrative);
 
                     EventArgsDataPathStateChange eCam = new EventArgsDataPathStateChange(m_EngineId, this.Id, DataPathState);
                     Thread notify = new Thread(e_DataPathStateChange);
@@ -2251,7 +2253,7 @@ namespace _torleLin
             catch (Exception e)
             {
                 narrative = string.Format("Camera::m_NE_CaptureStateChangeHandler() Exception = {0}", e.Message);
-                m_Diag.SendMsg(enumDiagMsgType.MSG_ERROR, narrative);
+                m_Diag.SendMsg(enumDiagMsgType.Error, narrative);
             }
         }
 
@@ -2264,13 +2266,13 @@ namespace _torleLin
         {
             string narrative;
             bool rtnFlag = false;
-            enumWcfConnectionStatus currWcfConnectionStatus = enumWcfConnectionStatus.Disconnected;
+            enumWcfConnectionStatus currWcfConnectionStatus = enumWcfConnectionStatus.NotConnected;
 
             try
             {
                 currWcfConnectionStatus = m_ServicevelvaLixera.WcfConnectionStatus;
                 narrative = string.Format("Camera::m_InitializeProperties() Curr Conn Status = {0}", currWcfConnectionStatus.ToString());
-                m_Diag.SendMsg(enumDiagMsgType.MSG_EVENT, narrative);
+                m_Diag.SendMsg(enumDiagMsgType.Info, narrative);
 
                 if (m_ServicevelvaLixera.Connect() == enumWcfConnectionStatus.Connected)
                 {
@@ -2306,26 +2308,26 @@ namespace _torleLin
                 }
                 else
                 {
-                    m_Diag.SendMsg(enumDiagMsgType.MSG_ERROR, "Camera::m_InitializeProperties() m_ServicevelvaLixera.Connect() FAILED");
+                    m_Diag.SendMsg(enumDiagMsgType.Error, "Camera::m_InitializeProperties() m_ServicevelvaLixera.Connect() FAILED");
                 }
             }
             catch (Exception e)
             {
                 narrative = string.Format("Camera::m_InitializeProperties() Exception = {0}", e.Message);
-                m_Diag.SendMsg(enumDiagMsgType.MSG_ERROR, narrative);
+                m_Diag.SendMsg(enumDiagMsgType.Error, narrative);
             }
-            m_Diag.SendMsg(enumDiagMsgType.MSG_EVENT, "Camera::m_InitializeProperties() leave");
+            m_Diag.SendMsg(enumDiagMsgType.Info, "Camera::m_InitializeProperties() leave");
             return (rtnFlag);
         }
 
         private void m_InitDisplayName()
         {
             string narrative;
-            int rc = (int)enumRetCodes.RetCode_EXCEPTION;
+            int rc = (int)enumRetCodes.Failure;
             try
             {
                 byte[] reply = m_ServicevelvaLixera.Command(1, null, ref rc);
-                if (rc == (int)enumRetCodes.RetCode_OK)
+                if (rc == (int)enumRetCodes.Success)
                 {
                     CMND_CAMERA_REPLY_DisplayNameGet response = new CMND_CAMERA_REPLY_DisplayNameGet(reply);
                     m_DisplayName = response.DisplayName;
@@ -2335,18 +2337,18 @@ namespace _torleLin
             catch (Exception e)
             {
                 narrative = string.Format("Camera::m_InitDisplayName() Exception = {0}", e.Message);
-                m_Diag.SendMsg(enumDiagMsgType.MSG_ERROR, narrative);
+                m_Diag.SendMsg(enumDiagMsgType.Error, narrative);
             }
         }
 
         private void m_InitRemoteLens()
         {
             string narrative;
-            int rc = (int)enumRetCodes.RetCode_EXCEPTION;
+            int rc = (int)enumRetCodes.Failure;
             try
             {
                 byte[] reply = m_ServicevelvaLixera.Command(2, null, ref rc);
-                if (rc == (int)enumRetCodes.RetCode_OK)
+                if (rc == (int)enumRetCodes.Success)
                 {
                     CMND_CAMERA_REPLY_RemoteLensStatusGet response = new CMND_CAMERA_REPLY_RemoteLensStatusGet(reply);
                     m_RL_Enable = response.Enable;
@@ -2376,7 +2378,7 @@ namespace _torleLin
             catch (Exception e)
             {
                 narrative = string.Format("Camera::m_InitRemoteLens() Exception = {0}", e.Message);
-                m_Diag.SendMsg(enumDiagMsgType.MSG_ERROR, narrative);
+                m_Diag.SendMsg(enumDiagMsgType.Error, narrative);
             }
         }
 
@@ -2385,7 +2387,7 @@ namespace _torleLin
             string narrative;
             string model = "Undefined";
 
-            int rc = (int)enumRetCodes.RetCode_EXCEPTION;
+            int rc = (int)enumRetCodes.Failure;
 
             try
             {
@@ -2394,7 +2396,7 @@ namespace _torleLin
                 if (m_RL_Enable == enumRemoteLensEnable.Enabled)
                 {
                     byte[] reply = m_ServicevelvaLixera.Command(3, null, ref rc);
-                    if (rc == (int)enumRetCodes.RetCode_OK)
+                    if (rc == (int)enumRetCodes.Success)
                     {
                         CMND_CAMERA_REPLY_RemoteLensInfoGet response = new CMND_CAMERA_REPLY_RemoteLensInfoGet(reply);
                         m_RL_Manufacturer = response.Manufacturer;
@@ -2431,7 +2433,7 @@ namespace _torleLin
             catch (Exception e)
             {
                 narrative = string.Format("Camera::m_InitRemoteLens() Exception = {0}", e.Message);
-                m_Diag.SendMsg(enumDiagMsgType.MSG_ERROR, narrative);
+                m_Diag.SendMsg(enumDiagMsgType.Error, narrative);
             }
 
         }
@@ -2439,7 +2441,7 @@ namespace _torleLin
         private void m_RL_MotorPositionGet()
         {
             string narrative;
-            int rc = (int)enumRetCodes.RetCode_EXCEPTION;
+            int rc = (int)enumRetCodes.Failure;
 
             CMND_CAMERA_REQ_RemoteLensMotorPositionGet query = null;
             CMND_CAMERA_REPLY_RemoteLensMotorPositionGet response = null;
@@ -2458,7 +2460,7 @@ namespace _torleLin
                             byte[] reply = m_ServicevelvaLixera.Command(query.Id, query.ToByteArray(), ref rc);
                             // A failed reply for one motor does not stop the loop. That motor
                             // keeps its previous values.
-                            if (rc == (int)enumRetCodes.RetCode_OK)
+                            if (rc == (int)enumRetCodes.Success)
                             {
                                 response = new CMND_CAMERA_REPLY_RemoteLensMotorPositionGet(reply);
                                 m_RL_MotorPositionUpdate(response.Motor, response.MotorMin, response.MotorMax, response.MotorCurrent);
@@ -2470,7 +2472,7 @@ namespace _torleLin
             catch (Exception e)
             {
                 narrative = string.Format("Camera::m_RL_MotorPositionGet() Exception = {0}", e.Message);
-                m_Diag.SendMsg(enumDiagMsgType.MSG_ERROR, narrative);
+                m_Diag.SendMsg(enumDiagMsgType.Error, narrative);
             }
         }
 
@@ -2509,19 +2511,19 @@ namespace _torleLin
             catch (Exception e)
             {
                 narrative = string.Format("Camera::m_RL_MotorPositionUpdate() Exception = {0}", e.Message);
-                m_Diag.SendMsg(enumDiagMsgType.MSG_ERROR, narrative);
+                m_Diag.SendMsg(enumDiagMsgType.Error, narrative);
             }
         }
 
         private void m_InitDimensions()
         {
             string narrative;
-            int rc = (int)enumRetCodes.RetCode_EXCEPTION;
+            int rc = (int)enumRetCodes.Failure;
 
             try
             {
                 byte[] reply = m_ServicevelvaLixera.Command(21, null, ref rc);
-                if (rc == (int)enumRetCodes.RetCode_OK)
+                if (rc == (int)enumRetCodes.Success)
                 {
                     CMND_CAMERA_REPLY_DimensionsGet response = new CMND_CAMERA_REPLY_DimensionsGet(reply);
                     m_Width = response.Width;
@@ -2540,26 +2542,26 @@ namespace _torleLin
             catch (Exception e)
             {
                 narrative = string.Format("Camera::m_InitDimensions() Exception = {0}", e.Message);
-                m_Diag.SendMsg(enumDiagMsgType.MSG_ERROR, narrative);
+                m_Diag.SendMsg(enumDiagMsgType.Error, narrative);
             }
         }
 
         private void m_InitShutterRate()
         {
             string narrative;
-            int rc = (int)enumRetCodes.RetCode_EXCEPTION;
+            int rc = (int)enumRetCodes.Failure;
             byte[] reply = null;
             try
             {
                 reply = m_ServicevelvaLixera.Command(7, null, ref rc);
-                if (rc == (int)enumRetCodes.RetCode_OK)
+                if (rc == (int)enumRetCodes.Success)
                 {
                     CMND_CAMERA_REPLY_ShutterRateGet response = new CMND_CAMERA_REPLY_ShutterRateGet(reply);
                     m_ShutterRateMin = response.ShutterRateMin;
                     m_ShutterRate = response.ShutterRate;
                 }
                 reply = m_ServicevelvaLixera.Command(6, null, ref rc);
-                if (rc == (int)enumRetCodes.RetCode_OK)
+                if (rc == (int)enumRetCodes.Success)
                 {
                     CMND_CAMERA_REPLY_ShutterRatesGet response = new CMND_CAMERA_REPLY_ShutterRatesGet(reply);
                     m_ShutterRates = response.ShutterRates;
@@ -2568,25 +2570,25 @@ namespace _torleLin
             catch (Exception e)
             {
                 narrative = string.Format("Camera::m_InitShutterRate() Exception = {0}", e.Message);
-                m_Diag.SendMsg(enumDiagMsgType.MSG_ERROR, narrative);
+                m_Diag.SendMsg(enumDiagMsgType.Error, narrative);
             }
         }
 
         private void m_InitFrameRate()
         {
             string narrative;
-            int rc = (int)enumRetCodes.RetCode_EXCEPTION;
+            int rc = (int)enumRetCodes.Failure;
             byte[] reply = null;
             try
             {
                 reply = m_ServicevelvaLixera.Command(10, null, ref rc);
-                if (rc == (int)enumRetCodes.RetCode_OK)
+                if (rc == (int)enumRetCodes.Success)
                 {
                     CMND_CAMERA_REPLY_FixedFrameRateGet response = new CMND_CAMERA_REPLY_FixedFrameRateGet(reply);
                     m_FixedFrameRate = response.FixedFrameRate;
                 }
                 reply = m_ServicevelvaLixera.Command(9, null, ref rc);
-                if (rc == (int)enumRetCodes.RetCode_OK)
+                if (rc == (int)enumRetCodes.Success)
                 {
                     CMND_CAMERA_REPLY_FixedFrameRatesGet response = new CMND_CAMERA_REPLY_FixedFrameRatesGet(reply);
                     m_FixedFrameRates = response.FixedFrameRates;
@@ -2595,7 +2597,7 @@ namespace _torleLin
             catch (Exception e)
             {
                 narrative = string.Format("Camera::m_InitFrameRate() Exception = {0}", e.Message);
-                m_Diag.SendMsg(enumDiagMsgType.MSG_ERROR, narrative);
+                m_Diag.SendMsg(enumDiagMsgType.Error, narrative);
             }
         }
 
@@ -2603,13 +2605,13 @@ namespace _torleLin
         {
             CMND_CAMERA_REPLY_GainGet response = null;
             string narrative;
-            int rc = (int)enumRetCodes.RetCode_EXCEPTION;
+            int rc = (int)enumRetCodes.Failure;
             byte[] reply = null;
 
             try
             {
                 reply = m_ServicevelvaLixera.Command(12, null, ref rc);
-                if (rc == (int)enumRetCodes.RetCode_OK)
+                if (rc == (int)enumRetCodes.Success)
                 {
                     response = new CMND_CAMERA_REPLY_GainGet(reply);
                     m_GainMin = response.GainMin;
@@ -2621,7 +2623,7 @@ namespace _torleLin
             catch (Exception e)
             {
                 narrative = string.Format("Camera::m_InitGain() Exception = {0}", e.Message);
-                m_Diag.SendMsg(enumDiagMsgType.MSG_ERROR, narrative);
+                m_Diag.SendMsg(enumDiagMsgType.Error, narrative);
             }
         }
 
@@ -2629,13 +2631,13 @@ namespace _torleLin
         {
             CMND_CAMERA_REPLY_ImageQualityGet response = null;
             string narrative;
-            int rc = (int)enumRetCodes.RetCode_EXCEPTION;
+            int rc = (int)enumRetCodes.Failure;
             byte[] reply = null;
 
             try
             {
                 reply = m_ServicevelvaLixera.Command(14, null, ref rc);
-                if (rc == (int)enumRetCodes.RetCode_OK)
+                if (rc == (int)enumRetCodes.Success)
                 {
                     response = new CMND_CAMERA_REPLY_ImageQualityGet(reply);
                     m_ImageQualityMin = response.ImageQualityMin;
@@ -2647,7 +2649,7 @@ namespace _torleLin
             catch (Exception e)
             {
                 narrative = string.Format("Camera::m_InitImageQuality() Exception = {0}", e.Message);
-                m_Diag.SendMsg(enumDiagMsgType.MSG_ERROR, narrative);
+                m_Diag.SendMsg(enumDiagMsgType.Error, narrative);
             }
         }
 
@@ -2655,13 +2657,13 @@ namespace _torleLin
         {
             CMND_CAMERA_REPLY_ApproxBufferDurationGet response = null;
             string narrative;
-            int rc = (int)enumRetCodes.RetCode_EXCEPTION;
+            int rc = (int)enumRetCodes.Failure;
             byte[] reply = null;
 
             try
             {
                 reply = m_ServicevelvaLixera.Command(16, null, ref rc);
-                if (rc == (int)enumRetCodes.RetCode_OK)
+                if (rc == (int)enumRetCodes.Success)
                 {
                     response = new CMND_CAMERA_REPLY_ApproxBufferDurationGet(reply);
                     m_ApproxBufferDuration = response.ApproxBufferDuration;
@@ -2670,7 +2672,7 @@ namespace _torleLin
             catch (Exception e)
             {
                 narrative = string.Format("Camera::m_InitApproxBufferDuration() Exception = {0}", e.Message);
-                m_Diag.SendMsg(enumDiagMsgType.MSG_ERROR, narrative);
+                m_Diag.SendMsg(enumDiagMsgType.Error, narrative);
             }
         }
 
@@ -2680,15 +2682,15 @@ namespace _torleLin
         {
             CMND_CAMERA_REPLY_AccessStatusGet response = null;
             string narrative;
-            int rc = (int)enumRetCodes.RetCode_EXCEPTION;
+            int rc = (int)enumRetCodes.Failure;
             byte[] reply = null;
 
-            enumCameraAccessStatus remoteAccessStatus = enumCameraAccessStatus.NoAccess;
+            enumCameraAccessStatus remoteAccessStatus = enumCameraAccessStatus.NotAccessible;
 
             try
             {
                 reply = m_ServicevelvaLixera.Command(24, null, ref rc);
-                if (rc == (int)enumRetCodes.RetCode_OK)
+                if (rc == (int)enumRetCodes.Success)
                 {
                     response = new CMND_CAMERA_REPLY_AccessStatusGet(reply);
                     RemoteAccessStatus = response.AccessStatus;
@@ -2697,7 +2699,7 @@ namespace _torleLin
             catch (Exception e)
             {
                 narrative = string.Format("Camera::m_InitRemoteAccessStatus() Exception = {0}", e.Message);
-                m_Diag.SendMsg(enumDiagMsgType.MSG_ERROR, narrative);
+                m_Diag.SendMsg(enumDiagMsgType.Error, narrative);
             }
             return (remoteAccessStatus);
         }
@@ -2705,12 +2707,12 @@ namespace _torleLin
         private void m_InitFpgaProperties()
         {
             string narrative;
-            int rc = (int)enumRetCodes.RetCode_EXCEPTION;
+            int rc = (int)enumRetCodes.Failure;
             byte[] reply = null;
             try
             {
                 reply = m_ServicevelvaLixera.Command(25, null, ref rc);
-                if (rc == (int)enumRetCodes.RetCode_OK)
+                if (rc == (int)enumRetCodes.Success)
                 {
                     CMND_CAMERA_REPLY_FpgaPropertiesGet response = new CMND_CAMERA_REPLY_FpgaPropertiesGet(reply);
                     m_Type = response.CameraType;
@@ -2722,19 +2724,19 @@ namespace _torleLin
             catch (Exception e)
             {
                 narrative = string.Format("Camera::m_InitFpgaProperties() Exception = {0}", e.Message);
-                m_Diag.SendMsg(enumDiagMsgType.MSG_ERROR, narrative);
+                m_Diag.SendMsg(enumDiagMsgType.Error, narrative);
             }
         }
 
         private void m_InitImageSensorType()
         {
             string narrative;
-            int rc = (int)enumRetCodes.RetCode_EXCEPTION;
+            int rc = (int)enumRetCodes.Failure;
             byte[] reply = null;
             try
             {
                 reply = m_ServicevelvaLixera.Command(26, null, ref rc);
-                if (rc == (int)enumRetCodes.RetCode_OK)
+                if (rc == (int)enumRetCodes.Success)
                 {
                     CMND_CAMERA_REPLY_ImageSensorTypeGet response = new CMND_CAMERA_REPLY_ImageSensorTypeGet(reply);
                     m_ImageSensorType = response.ImageSensorType;
@@ -2744,19 +2746,19 @@ namespace _torleLin
             catch (Exception e)
             {
                 narrative = string.Format("Camera::m_InitFpgaProperties() Exception = {0}", e.Message);
-                m_Diag.SendMsg(enumDiagMsgType.MSG_ERROR, narrative);
+                m_Diag.SendMsg(enumDiagMsgType.Error, narrative);
             }
         }
 
         private void m_InitCaptureState()
         {
             string narrative;
-            int rc = (int)enumRetCodes.RetCode_EXCEPTION;
+            int rc = (int)enumRetCodes.Failure;
             byte[] reply = null;
             try
             {
                 reply = m_ServicevelvaLixera.Command(27, null, ref rc);
-                if (rc == (int)enumRetCodes.RetCode_OK)
+                if (rc == (int)enumRetCodes.Success)
                 {
                     CMND_CAMERA_REPLY_CaptureStateGet response = new CMND_CAMERA_REPLY_CaptureStateGet(reply);
                     CaptureState = response.CaptureState;
@@ -2765,18 +2767,18 @@ namespace _torleLin
             catch (Exception e)
             {
                 narrative = string.Format("Camera::m_InitCaptureState() Exception = {0}", e.Message);
-                m_Diag.SendMsg(enumDiagMsgType.MSG_ERROR, narrative);
+                m_Diag.SendMsg(enumDiagMsgType.Error, narrative);
             }
         }
         private void m_InitDataPathState()
         {
             string narrative;
-            int rc = (int)enumRetCodes.RetCode_EXCEPTION;
+            int rc = (int)enumRetCodes.Failure;
             byte[] reply = null;
             try
             {
                 reply = m_ServicevelvaLixera.Command(28, null, ref rc);
-                if (rc == (int)enumRetCodes.RetCode_OK)
+                if (rc == (int)enumRetCodes.Success)
                 {
                     CMND_CAMERA_REPLY_DataPathStateGet response = new CMND_CAMERA_REPLY_DataPathStateGet(reply);
                     DataPathState = response.DataPathState;
@@ -2785,7 +2787,7 @@ namespace _torleLin
             catch (Exception e)
             {
                 narrative = string.Format("Camera::m_InitDataPathState() Exception = {0}", e.Message);
-                m_Diag.SendMsg(enumDiagMsgType.MSG_ERROR, narrative);
+                m_Diag.SendMsg(enumDiagMsgType.Error, narrative);
             }
         }
 
@@ -2802,12 +2804,12 @@ namespace _torleLin
             catch (Exception e)
             {
                 narrative = string.Format("Camera::m_UpdateWcfConnectionType() Exception = {0}", e.Message);
-                m_Diag.SendMsg(enumDiagMsgType.MSG_ERROR, narrative);
+                m_Diag.SendMsg(enumDiagMsgType.Error, narrative);
             }
         }
 
         /// <summary>
-        /// Polling loop for live images, used only for NetTcp connections. A wait timeout of -1
+        /// Polling loop for live images, used for NetTcp and HTTP connections. A wait timeout of -1
         /// blocks until an event arrives, which is the stopped state. A timeout of 0 makes WaitAny
         /// return WaitTimeout at once, so each pass fetches one image and then paces itself. Exit
         /// ends the loop; Start and Stop only switch the timeout.
@@ -2853,7 +2855,7 @@ namespace _torleLin
                 {
                     try
                     {
-                        ret = (int)enumRetCodes.RetCode_EXCEPTION;
+                        ret = (int)enumRetCodes.Failure;
 
                         // The request goes through the same lock as the public calls, so it never
                         // overlaps a command on the shared proxy.
@@ -2888,7 +2890,7 @@ namespace _torleLin
                                 m_LiveImageAdjustmentCounter++;
                             }
                         }
-                        if (ret == (int)enumRetCodes.RetCode_OK)
+                        if (ret == (int)enumRetCodes.Success)
                         {
                             if (reply != null)
                             {
@@ -2904,7 +2906,7 @@ namespace _torleLin
                         else
                         {
                             narrative = string.Format("Camera::t_LiveImages() LiveImageRequest() retuned _RetCode = {0}", ret.ToString());
-                            m_Diag.SendMsg(enumDiagMsgType.MSG_ERROR, narrative);
+                            m_Diag.SendMsg(enumDiagMsgType.Error, narrative);
                         }
 
                         // The timestamp is taken after delivery, so the next interval is measured
@@ -2952,7 +2954,7 @@ namespace _torleLin
                 {
                     try
                     {
-                        ret = (int)enumRetCodes.RetCode_EXCEPTION;
+                        ret = (int)enumRetCodes.Failure;
                         lock (LockPublicFunction)
                         {
                             if (ConnectionStatus == enumWcfConnectionStatus.Connected)
@@ -2968,7 +2970,7 @@ namespace _torleLin
                         }
                         // ret is reset to the exception code before each pass, so no event is
                         // raised when no request was made.
-                        if (ret == (int)enumRetCodes.RetCode_OK)
+                        if (ret == (int)enumRetCodes.Success)
                         {
                             EventArgsBoundaries eCam = new EventArgsBoundaries(this.Id, boundaryUpper, boundaryLower, boundaryWrapped);
 

@@ -4,25 +4,12 @@ using System.Net.Sockets;
 
 using _calnoTo;
 using _calnoTo.DiscoveryMessages;
-using _calnoTo.CamData;
-using _calnoTo.Modules;
-using _calnoTo.Videos;
-using _calnoTo.Clips;
-using _calnoTo.Connections;
-using _calnoTo.Channels;
-using _calnoTo.ServiceError;
-using _calnoTo.Analytics;
-using _calnoTo.Lists;
 using _calnoTo.CloudView;
 using _calnoTo.CloudViewShare;
 using _calnoTo.Engine;
 using NetworkAdapterApi;
-using _calnoTo.RegistrationData;
 using _calnoTo.NetworkAdapters;
 using _calnoTo.WcfConnection;
-using Utils;
-using _calnoTo.CloudViewShareNotifier;
-using _calnoTo.CpuMonitoring;
 namespace _torleLin
 {
     #region Event Arugments
@@ -38,7 +25,7 @@ namespace _torleLin
         /// constructor. The constructor overwrites both fields.
         /// </summary>
         private Guid m_Id = Guid.Empty;
-        private enumCloudViewLoginStatus m_LoginStatus = enumCloudViewLoginStatus.LoggedOut;
+        private enumCloudViewLoginStatus m_LoginStatus = enumCloudViewLoginStatus.NotLoggedIn;
         internal EventArgsCloudViewLoginStatus(Guid _Id, enumCloudViewLoginStatus _LoginStatus)
         {
             m_Id = _Id;
@@ -250,7 +237,7 @@ namespace _torleLin
         /// <summary>
         /// NotInited is the value only until the constructor runs.
         /// </summary>
-        private enumWcfAccessStatus m_AccessStatus = enumWcfAccessStatus.NotInited;
+        private enumWcfAccessStatus m_AccessStatus = enumWcfAccessStatus.Unknown;
 
         internal EventArgsNetworkAdapterAccessStatus( Guid _Id, String _Name, enumWcfAccessStatus _AccessStatus  )
             : base( _Id, _Name)
@@ -272,7 +259,7 @@ namespace _torleLin
     /// </summary>
     public class EventArgsNetworkAdapterDiscoverStatus
     {
-        private NetworkAdapterDiscoverStatus m_DiscoverStatus = NetworkAdapterDiscoverStatus.Starting;
+        private NetworkAdapterDiscoverStatus m_DiscoverStatus = NetworkAdapterDiscoverStatus.Started;
 
 
         internal EventArgsNetworkAdapterDiscoverStatus( NetworkAdapterDiscoverStatus _DiscoverStatus )
@@ -469,7 +456,7 @@ namespace _torleLin
     {
         private Guid m_ShareId = Guid.Empty;
         private string m_UserName = String.Empty;
-        private _calnoTo.CloudViewShare.UserPermissions m_Permission = _calnoTo.CloudViewShare.UserPermissions.UNKNOWN;
+        private _calnoTo.CloudViewShare.UserPermissions m_Permission = _calnoTo.CloudViewShare.UserPermissions.Unknown;
         internal EventArgsCloudViewShareUserPermissionChange(Guid _ShareId, string _UserName, _calnoTo.CloudViewShare.UserPermissions _Permission)
         {
             m_ShareId = _ShareId;
@@ -519,7 +506,7 @@ namespace _torleLin
         private NetworkAdapterType m_NetworkAdapterType;
         private string m_ComputerName = "";
         private System.Net.IPAddress m_IPAddress = System.Net.IPAddress.Parse("0.0.0.0");
-        private enumWcfConnectionType m_WcfConnectionType = enumWcfConnectionType.UNKNOWN;
+        private enumWcfConnectionType m_WcfConnectionType = enumWcfConnectionType.Auto;
         private int m_HttpPort = -1;
         private int m_NetTcpPort = -1;
         private int m_SendTimeout = -1;

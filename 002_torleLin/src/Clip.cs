@@ -237,23 +237,23 @@ namespace _torleLin
         // known value.
         switch (m_Status)
         {
-          case enumClipStatus.ClipAbort:
+          case enumClipStatus.Abort:
             StatusText = "Abort";
             break;
 
-          case enumClipStatus.ClipErrorExceededSizeLimit:
+          case enumClipStatus.ErrorExceededSizeLimit:
             StatusText = "Error: Exceeded size limit";
             break;
 
-          case enumClipStatus.ClipErrorGeneralFailure:
+          case enumClipStatus.ErrorGeneral:
             StatusText = "Error: General failure";
             break;
 
-          case enumClipStatus.ClipPending:
+          case enumClipStatus.Pending:
             StatusText = "Pending";
             break;
 
-          case enumClipStatus.ClipComplete:
+          case enumClipStatus.Complete:
             StatusText = "Complete";
             break;
 
@@ -460,7 +460,7 @@ namespace _torleLin
     {
       	string s;
         bool connect = false;
-        _RetCode = enumRetCodes.RetInternalError;
+        _RetCode = enumRetCodes.Failure;
 
         lock (LockPublicFunction)
         {
@@ -469,19 +469,19 @@ namespace _torleLin
                 // A shut-down connection is never reopened, and access must have been accepted
                 // first. In both cases the method returns false and _RetCode stays
                 // RetInternalError.
-                if (ConnectionStatus == enumWcfConnectionStatus.WcfConnectionShutdown)
+                if (ConnectionStatus == enumWcfConnectionStatus.NotAllowed)
                     return false;
 
-                if (AccessStatus != enumWcfAccessStatus.WcfAccessAccepted)
+                if (AccessStatus != enumWcfAccessStatus.Accessible)
                     return false;
 
-                if (m_ServiceClip.Connect() == enumWcfConnectionStatus.WcfConnectionConnected)
+                if (m_ServiceClip.Connect() == enumWcfConnectionStatus.Connected)
                 {
                     // The connection type is read back from the service before the status event
                     // fires, so listeners see the type that was actually negotiated.
                     m_UpdateWcfConnectionType();
-                    i_ConnectionStatusUpdate(enumWcfConnectionStatus.WcfConnectionConnected);
-                    _RetCode = enumRetCodes.RetNoError;
+                    i_ConnectionStatusUpdate(enumWcfConnectionStatus.Connected);
+                    _RetCode = enumRetCodes.Success;
                     connect = true;
                 }
                 return connect;
@@ -499,21 +499,21 @@ namespace _torleLin
     public override void Disconnect()
     {
       string s;
-      int cmndRetCode = (int)enumRetCodes.RetNoError;
+      int cmndRetCode = (int)enumRetCodes.Success;
 
       lock (LockPublicFunction)
       {
         try
         {
-          if (ConnectionStatus != enumWcfConnectionStatus.WcfConnectionDisconnected)
+          if (ConnectionStatus != enumWcfConnectionStatus.NotConnected)
           {
               // A disconnect request goes to the device only while connected; the local channel is
               // closed and the status set to disconnected in every state except already
               // disconnected.
-              if (ConnectionStatus == enumWcfConnectionStatus.WcfConnectionConnected)
-                  m_ServiceClip.Command((int)enumCmnd.CMND_COMMON_REQ_Disconnect, null, ref cmndRetCode);
+              if (ConnectionStatus == enumWcfConnectionStatus.Connected)
+                  m_ServiceClip.Command((int)enumClipCommands.Close, null, ref cmndRetCode);
             m_ServiceClip.Disconnect();
-            i_ConnectionStatusUpdate(enumWcfConnectionStatus.WcfConnectionDisconnected);
+            i_ConnectionStatusUpdate(enumWcfConnectionStatus.NotConnected);
           }
         }
         catch (Exception e)
@@ -527,7 +527,7 @@ namespace _torleLin
     public int BoundariesRequest(ref long _BoundaryUpper, ref long _BoundaryLower, ref bool _BoundaryWrapped)
     {
         string s;
-        int RetCode = (int)enumRetCodes.RetInternalError;
+        int RetCode = (int)enumRetCodes.Failure;
 
         lock (LockPublicFunction)
         {
@@ -535,10 +535,10 @@ namespace _torleLin
             // try block, so these exceptions reach the caller rather than being logged. Transport
             // failures inside the try are only traced, and RetCode keeps its default of
             // RetInternalError.
-            if (AccessStatus != enumWcfAccessStatus.WcfAccessAccepted)
+            if (AccessStatus != enumWcfAccessStatus.Accessible)
                 throw new InvalidOperationException("Clip is NOT accessible");
 
-            if (ConnectionStatus != enumWcfConnectionStatus.WcfConnectionConnected)
+            if (ConnectionStatus != enumWcfConnectionStatus.Connected)
                 throw new InvalidOperationException("Clip is NOT connected");
 
             try
@@ -573,14 +573,14 @@ namespace _torleLin
         byte[] buffer = null;
         MultiBufferImage2020 mb = null;
         BufferImage2020 bf = null;
-        _RetCode = (int)enumRetCodes.RetInternalError;
+        _RetCode = (int)enumRetCodes.Failure;
 
         lock (LockPublicFunction)
         {
-            if (AccessStatus != enumWcfAccessStatus.WcfAccessAccepted)
+            if (AccessStatus != enumWcfAccessStatus.Accessible)
                 throw new InvalidOperationException("Clip is NOT accessible");
 
-            if (ConnectionStatus != enumWcfConnectionStatus.WcfConnectionConnected)
+            if (ConnectionStatus != enumWcfConnectionStatus.Connected)
                 throw new InvalidOperationException("Clip is NOT connected");
 
             try
@@ -588,7 +588,7 @@ namespace _torleLin
                 // A null result means either an error code or an empty image set; on success only
                 // the first image of the returned multi-image buffer is used.
                 buffer = m_ServiceClip.ImageByTime(_TimeStamp, _PrevImageId, ref _RetCode);
-                if (_RetCode == (int)enumRetCodes.RetNoError)
+                if (_RetCode == (int)enumRetCodes.Success)
                 {
                     mb = new MultiBufferImage2020(buffer);
                     if (mb.BufferImage2020s.Length > 0)
@@ -630,10 +630,10 @@ namespace _torleLin
 
         lock (LockPublicFunction)
         {
-            if (AccessStatus != enumWcfAccessStatus.WcfAccessAccepted)
+            if (AccessStatus != enumWcfAccessStatus.Accessible)
                 throw new InvalidOperationException("Clip is NOT accessible");
 
-            if (ConnectionStatus != enumWcfConnectionStatus.WcfConnectionConnected)
+            if (ConnectionStatus != enumWcfConnectionStatus.Connected)
                 throw new InvalidOperationException("Clip is NOT connected");
 
             try
@@ -641,7 +641,7 @@ namespace _torleLin
                 // Unlike the single-image methods, the whole multi-image buffer is returned,
                 // holding up to _NumImages images counted back from the upper boundary.
                 buffer = m_ServiceClip.ImageByOffset(_Offset, _NumImages, _PrevImageId, ref _RetCode);
-                if (_RetCode == (int)enumRetCodes.RetNoError)
+                if (_RetCode == (int)enumRetCodes.Success)
                 {
                     mb = new MultiBufferImage2020(buffer);
                 }
@@ -672,16 +672,16 @@ namespace _torleLin
 
         lock (LockPublicFunction)
         {
-            if (AccessStatus != enumWcfAccessStatus.WcfAccessAccepted)
+            if (AccessStatus != enumWcfAccessStatus.Accessible)
                 throw new InvalidOperationException("Clip is NOT accessible");
 
-            if (ConnectionStatus != enumWcfConnectionStatus.WcfConnectionConnected)
+            if (ConnectionStatus != enumWcfConnectionStatus.Connected)
                 throw new InvalidOperationException("Clip is NOT connected");
 
             try
             {
                 buffer = m_ServiceClip.ImageById(_ImageId, ref _RetCode);
-                if (_RetCode == (int)enumRetCodes.RetNoError)
+                if (_RetCode == (int)enumRetCodes.Success)
                 {
                     mb = new MultiBufferImage2020(buffer);
                     if (mb.BufferImage2020s.Length > 0)
@@ -695,7 +695,7 @@ namespace _torleLin
                 s = String.Format("Clip::ImageById() Exception = {0}", e.Message);
                 // This path reports through m_Diag instead of Trace, so it throws again if
                 // diagnostics were never attached.
-                m_Diag.SendMsg((int)enumDiagMsgType.Error, s);
+                m_Diag.SendMsg(enumDiagMsgType.Error, s);
             }
 
             return bf;
@@ -717,16 +717,16 @@ namespace _torleLin
 
         lock (LockPublicFunction)
         {
-            if (AccessStatus != enumWcfAccessStatus.WcfAccessAccepted)
+            if (AccessStatus != enumWcfAccessStatus.Accessible)
                 throw new InvalidOperationException("Clip is NOT accessible");
 
-            if (ConnectionStatus != enumWcfConnectionStatus.WcfConnectionConnected)
+            if (ConnectionStatus != enumWcfConnectionStatus.Connected)
                 throw new InvalidOperationException("Clip is NOT connected");
 
             try
             {
                 buffer = m_ServiceClip.ImageUpper(ref _RetCode);
-                if (_RetCode == (int)enumRetCodes.RetNoError)
+                if (_RetCode == (int)enumRetCodes.Success)
                 {
                     mb = new MultiBufferImage2020(buffer);
                     if (mb.BufferImage2020s.Length > 0)
@@ -765,16 +765,16 @@ namespace _torleLin
 
         lock (LockPublicFunction)
         {
-            if (AccessStatus != enumWcfAccessStatus.WcfAccessAccepted)
+            if (AccessStatus != enumWcfAccessStatus.Accessible)
                 throw new InvalidOperationException("Clip is NOT accessible");
 
-            if (ConnectionStatus != enumWcfConnectionStatus.WcfConnectionConnected)
+            if (ConnectionStatus != enumWcfConnectionStatus.Connected)
                 throw new InvalidOperationException("Clip is NOT connected");
 
             try
             {
                 buffer = m_ServiceClip.ImageLower(_Offset, _NumImages, ref _RetCode);
-                if (_RetCode == (int)enumRetCodes.RetNoError)
+                if (_RetCode == (int)enumRetCodes.Success)
                 {
                     mb = new MultiBufferImage2020(buffer);
                     if (mb.BufferImage2020s.Length > 0)
@@ -808,14 +808,14 @@ namespace _torleLin
     public int MakeClip(long _BeginTime, long _EndTime, long _MarkerTime, Guid _GroupId, Guid _FolderId)
     {
       string s;
-      int RetCode = (int)enumRetCodes.RetInternalError;
+      int RetCode = (int)enumRetCodes.Failure;
 
       lock (LockPublicFunction)
       {
-          if (AccessStatus != enumWcfAccessStatus.WcfAccessAccepted)
+          if (AccessStatus != enumWcfAccessStatus.Accessible)
               throw new InvalidOperationException("Clip is NOT accessible");
 
-          if (ConnectionStatus != enumWcfConnectionStatus.WcfConnectionConnected)
+          if (ConnectionStatus != enumWcfConnectionStatus.Connected)
               throw new InvalidOperationException("Clip is NOT connected");
 
           try
@@ -844,14 +844,14 @@ namespace _torleLin
     public int CommentUpdate(string _Comment)
     {
       string s;
-      int RetCode = (int)enumRetCodes.RetInternalError;
+      int RetCode = (int)enumRetCodes.Failure;
 
       lock (LockPublicFunction)
       {
-          if (AccessStatus != enumWcfAccessStatus.WcfAccessAccepted)
+          if (AccessStatus != enumWcfAccessStatus.Accessible)
               throw new InvalidOperationException("Clip is NOT accessible");
 
-          if (ConnectionStatus != enumWcfConnectionStatus.WcfConnectionConnected)
+          if (ConnectionStatus != enumWcfConnectionStatus.Connected)
               throw new InvalidOperationException("Clip is NOT connected");
 
           try
@@ -877,14 +877,14 @@ namespace _torleLin
     public int GroupCommentUpdate(string _GroupComment)
     {
         string s;
-        int RetCode = (int)enumRetCodes.RetInternalError;
+        int RetCode = (int)enumRetCodes.Failure;
 
         lock (LockPublicFunction)
         {
-            if (AccessStatus != enumWcfAccessStatus.WcfAccessAccepted)
+            if (AccessStatus != enumWcfAccessStatus.Accessible)
                 throw new InvalidOperationException("Clip is NOT accessible");
 
-            if (ConnectionStatus != enumWcfConnectionStatus.WcfConnectionConnected)
+            if (ConnectionStatus != enumWcfConnectionStatus.Connected)
                 throw new InvalidOperationException("Clip is NOT connected");
 
             try
@@ -905,17 +905,17 @@ namespace _torleLin
     public int GetDataSizeById(Int64 _BeginId, Int64 _EndId, out UInt64 _DataSize, out UInt32 _ImageCnt)
     {
         string s;
-        int RetCode = (int)enumRetCodes.RetInternalError;
+        int RetCode = (int)enumRetCodes.Failure;
         byte[] buffer = null;
         _DataSize = 0;
         _ImageCnt = 0;
 
         lock (LockPublicFunction)
         {
-            if (AccessStatus != enumWcfAccessStatus.WcfAccessAccepted)
+            if (AccessStatus != enumWcfAccessStatus.Accessible)
                 throw new InvalidOperationException("Clip is NOT accessible");
 
-            if (ConnectionStatus != enumWcfConnectionStatus.WcfConnectionConnected)
+            if (ConnectionStatus != enumWcfConnectionStatus.Connected)
                 throw new InvalidOperationException("Clip is NOT connected");
 
             try
@@ -925,8 +925,8 @@ namespace _torleLin
 
                 CMND_CLIP_REQ_BufferSizeById ReqBufferSizeById = new CMND_CLIP_REQ_BufferSizeById(_BeginId, _EndId);
                 // The reply is parsed only on RetNoError; otherwise both out values stay 0.
-                buffer = m_ServiceClip.Command((int)enumClipCmnd.LASTSP_CLIP_REQ_BufferSizeById, ReqBufferSizeById.ToByteArray(), ref RetCode);
-                if (RetCode == (int)enumRetCodes.RetNoError)
+                buffer = m_ServiceClip.Command((int)enumClipCommands.BufferSizeByIdGet, ReqBufferSizeById.ToByteArray(), ref RetCode);
+                if (RetCode == (int)enumRetCodes.Success)
                 {
                     CMND_CLIP_REPLY_BufferSizeById ReplyBufferSizeById = new CMND_CLIP_REPLY_BufferSizeById(buffer);
                     _DataSize = ReplyBufferSizeById.TotalDataSize;
@@ -946,17 +946,17 @@ namespace _torleLin
     public int GetDataSizeByTime(Int64 _BeginTime, Int64 _EndTime, out UInt64 _DataSize, out UInt32 _ImageCnt)
     {
         string s;
-        int RetCode = (int)enumRetCodes.RetInternalError;
+        int RetCode = (int)enumRetCodes.Failure;
         byte[] buffer = null;
         _DataSize = 0;
         _ImageCnt = 0;
 
         lock (LockPublicFunction)
         {
-            if (AccessStatus != enumWcfAccessStatus.WcfAccessAccepted)
+            if (AccessStatus != enumWcfAccessStatus.Accessible)
                 throw new InvalidOperationException("Clip is NOT accessible");
 
-            if (ConnectionStatus != enumWcfConnectionStatus.WcfConnectionConnected)
+            if (ConnectionStatus != enumWcfConnectionStatus.Connected)
                 throw new InvalidOperationException("Clip is NOT connected");
 
             try
@@ -965,8 +965,8 @@ namespace _torleLin
                 Trace.WriteLine(s);
 
                 CMND_CLIP_REQ_BufferSizeByTime ReqBufferSizeByTime = new CMND_CLIP_REQ_BufferSizeByTime(_BeginTime, _EndTime);
-                buffer = m_ServiceClip.Command((int)enumClipCmnd.LASTSP_CLIP_REQ_BufferSizeByTime, ReqBufferSizeByTime.ToByteArray(), ref RetCode);
-                if (RetCode == (int)enumRetCodes.RetNoError)
+                buffer = m_ServiceClip.Command((int)enumClipCommands.BufferSizeByTimeGet, ReqBufferSizeByTime.ToByteArray(), ref RetCode);
+                if (RetCode == (int)enumRetCodes.Success)
                 {
                     CMND_CLIP_REPLY_BufferSizeByTime ReplyBufferSizeByTime = new CMND_CLIP_REPLY_BufferSizeByTime(buffer);
                     _DataSize = ReplyBufferSizeByTime.TotalDataSize;
@@ -986,16 +986,16 @@ namespace _torleLin
     public int GetImageIdForTime(Int64 _Time, Int64 _PrevImageId, out Int64 _ImageId)
     {
         string s;
-        int RetCode = (int)enumRetCodes.RetInternalError;
+        int RetCode = (int)enumRetCodes.Failure;
         byte[] buffer = null;
         _ImageId = 0;
 
         lock (LockPublicFunction)
         {
-            if (AccessStatus != enumWcfAccessStatus.WcfAccessAccepted)
+            if (AccessStatus != enumWcfAccessStatus.Accessible)
                 throw new InvalidOperationException("Clip is NOT accessible");
 
-            if (ConnectionStatus != enumWcfConnectionStatus.WcfConnectionConnected)
+            if (ConnectionStatus != enumWcfConnectionStatus.Connected)
                 throw new InvalidOperationException("Clip is NOT connected");
 
             try
@@ -1004,7 +1004,7 @@ namespace _torleLin
                 // The command id comes from the request object's EventId, not from a fixed enum
                 // value as in the two size requests.
                 buffer = m_ServiceClip.Command(ReqImageIdForTime.EventId, ReqImageIdForTime.ToByteArray(), ref RetCode);
-                if (RetCode == (int)enumRetCodes.RetNoError)
+                if (RetCode == (int)enumRetCodes.Success)
                 {
                     CMND_CLIP_REPLY_ImageIdForTime ReplyImageIdForTime = new CMND_CLIP_REPLY_ImageIdForTime(buffer);
                     _ImageId = ReplyImageIdForTime.ImageId;
@@ -1023,14 +1023,14 @@ namespace _torleLin
     public int NewAcknowledge()
     {
       string s;
-      int RetCode = (int)enumRetCodes.RetInternalError;
+      int RetCode = (int)enumRetCodes.Failure;
 
       lock (LockPublicFunction)
       {
-          if (AccessStatus != enumWcfAccessStatus.WcfAccessAccepted)
+          if (AccessStatus != enumWcfAccessStatus.Accessible)
               throw new InvalidOperationException("Clip is NOT accessible");
 
-          if (ConnectionStatus != enumWcfConnectionStatus.WcfConnectionConnected)
+          if (ConnectionStatus != enumWcfConnectionStatus.Connected)
               throw new InvalidOperationException("Clip is NOT connected");
 
           try
@@ -1190,7 +1190,7 @@ namespace _torleLin
       // reads this clip's properties sees the new values. Unknown event ids are ignored.
       switch (_NotifierEvent.EventId)
       {
-        case (int)enumClipNE.LASTSP_CLIP_NE_ClipPercentComplete:
+        case (int)enumNotifierEventIDs.ID_ClipPercentComplete:
           {
             NE_ClipPercentComplete ne = new NE_ClipPercentComplete(_NotifierEvent.EventData);
             m_PercentComplete = ne.ClipPercentComplete;
@@ -1201,7 +1201,7 @@ namespace _torleLin
             break;
           }
 
-        case (int)enumClipNE.LASTSP_CLIP_NE_ClipComplete:
+        case (int)enumNotifierEventIDs.ID_ClipComplete:
           {
             NE_ClipComplete ne = new NE_ClipComplete(_NotifierEvent.EventData);
             m_Status = ne.ClipStatus;
@@ -1215,7 +1215,7 @@ namespace _torleLin
             break;
           }
 
-        case (int)enumClipNE.LASTSP_CLIP_NE_ClipCommentChange:
+        case (int)enumNotifierEventIDs.ID_ClipCommentChange:
           {
             NE_ClipCommentChange ne = new NE_ClipCommentChange(_NotifierEvent.EventData);
             m_Comment = ne.Comment;
@@ -1226,7 +1226,7 @@ namespace _torleLin
             break;
           }
 
-        case (int)enumClipNE.LASTSP_CLIP_NE_ClipGroupCommentChange:
+        case (int)enumNotifierEventIDs.ID_ClipGroupCommentChange:
           {
             NE_ClipGroupCommentChange ne = new NE_ClipGroupCommentChange(_NotifierEvent.EventData);
             m_GroupComment = ne.ClipGroupComment;
@@ -1236,14 +1236,14 @@ namespace _torleLin
           }
 
         // A folder change updates FolderId but raises no event, so subscribers are not told of it.
-        case (int)enumClipNE.LASTSP_CLIP_NE_ClipFolderIdChange:
+        case (int)enumNotifierEventIDs.ID_ClipFolderIdChange:
           {
             NE_ClipFolderIdChange ne = new NE_ClipFolderIdChange(_NotifierEvent.EventData);
             m_FolderId = ne.ClipFolderId;
             break;
           }
 
-        case (int)enumClipNE.LASTSP_CLIP_NE_ClipNewAcknowledge:
+        case (int)enumNotifierEventIDs.ID_ClipNewAcknowledge:
         	{
         		NE_ClipNewAcknowledge ne = new NE_ClipNewAcknowledge(_NotifierEvent.EventData);
             // The payload is parsed but not used; the event arguments carry Id instead of a clip
@@ -1274,25 +1274,25 @@ namespace _torleLin
         s = String.Format("Clip::v_SrcBase_Diagnostics() Exception = {0}", e.Message);
         // If the failure happened before m_Diag was assigned, this call throws out of the catch
         // block.
-        m_Diag.SendMsg((int)enumDiagMsgType.Error, s);
+        m_Diag.SendMsg(enumDiagMsgType.Error, s);
       }
     }
 
     protected virtual int v_CMND_CLIP_REQ_NewAcknowledge()
     {
       string s;
-      int RetCode = (int)enumRetCodes.RetInternalError;
+      int RetCode = (int)enumRetCodes.Failure;
 
       try
       {
-          m_ServiceClip.Command((int)enumCmnd.CMND_COMMON_REQ_NewAcknowledge, null, ref RetCode);
+          m_ServiceClip.Command((int)enumClipCommands.NewAcknowledge, null, ref RetCode);
       }
       catch (Exception e)
       {
         s = String.Format("SrcClip::v_CMND_CLIP_REQ_NewAcknowledge() Exception = {0}", e.Message);
         // A failure is reported through diagnostics and RetInternalError is returned; the caller's
         // catch block only sees exceptions thrown by the diagnostics call itself.
-        m_Diag.SendMsg((int)enumDiagMsgType.Error, s);
+        m_Diag.SendMsg(enumDiagMsgType.Error, s);
       }
 
       return RetCode;

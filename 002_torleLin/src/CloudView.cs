@@ -8,7 +8,6 @@ using _calnoTo;
 using WcfConnectionLib;
 using WcfConnectionLib.ConnectService;
 using WcfConnectionLib.ConnectService.Notifier;
-using WcfConnection = _calnoTo.WcfConnection;
 using SharedCloudView = _calnoTo.CloudView;
 
 namespace _torleLin
@@ -95,7 +94,7 @@ namespace _torleLin
             {
                 string szDiagMsg = string.Format("CloudView::CloudView() catch (Exception) = {0}",
                                                                                             e.Message);
-                m_Diag.SendMsg(Diagnostics.enumDiagMsgType.ERROR, szDiagMsg);
+                m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, szDiagMsg);
             }
         }
         public CloudView(bool _DiagEnabled)
@@ -113,7 +112,7 @@ namespace _torleLin
             {
                 string szDiagMsg = string.Format("CloudView::CloudView() catch (Exception) = {0}",
                                                                                             e.Message);
-                m_Diag.SendMsg(Diagnostics.enumDiagMsgType.ERROR, szDiagMsg);
+                m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, szDiagMsg);
             }
         }
         /// <summary>
@@ -154,7 +153,7 @@ namespace _torleLin
             {
                 string szDiagMsg = string.Format("CloudView::CloudView::Dispose() catch (Exception e)\n{0}",
                                                                                                 e.ToString());
-                m_Diag.SendMsg(Diagnostics.enumDiagMsgType.ERROR, szDiagMsg);
+                m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, szDiagMsg);
             }
         }
         /// <summary>
@@ -166,7 +165,7 @@ namespace _torleLin
         public void Shutdown()
         {
             string szDiagMsg;
-            ReturnCodes.enumRetCodes RetCode = ReturnCodes.enumRetCodes.FAILED;
+            ReturnCodes.enumRetCodes RetCode = ReturnCodes.enumRetCodes.Failure;
 
             try
             {
@@ -179,25 +178,25 @@ namespace _torleLin
                     if (IsConnected || Connect(ref RetCode))
                     {
                         RetCode = Logout();
-                        if (RetCode != ReturnCodes.enumRetCodes.ALL_SUCCEEDED)
+                        if (RetCode != ReturnCodes.enumRetCodes.Success)
                         {
                             szDiagMsg = string.Format("CloudView::Shutdown() Logout() FAILED RetCode = {0}",
                                                                                             RetCode.ToString());
-                            m_Diag.SendMsg(Diagnostics.enumDiagMsgType.ERROR, szDiagMsg);
+                            m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, szDiagMsg);
                         }
                         Disconnect();
                     }
                     else
                     {
                         szDiagMsg = string.Format("CloudView::Shutdown() FAILED to connect");
-                        m_Diag.SendMsg(Diagnostics.enumDiagMsgType.ERROR, szDiagMsg);
+                        m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, szDiagMsg);
                     }
                 }
             }
             catch (Exception e)
             {
                 szDiagMsg = string.Format("CloudView::Shutdown() catch (Exception e)\n{0}", e.ToString());
-                m_Diag.SendMsg(Diagnostics.enumDiagMsgType.ERROR, szDiagMsg);
+                m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, szDiagMsg);
             }
         }
 
@@ -226,33 +225,33 @@ namespace _torleLin
                                                                                                 _Event.DiagName, 
                                                                                                 _Event.WcfConnectionType,
                                                                                                 _Event.WcfConnectionStatus.ToString());
-                m_Diag.SendMsg(Diagnostics.enumDiagMsgType.STATUS, szDiagMsg);
+                m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Info, szDiagMsg);
 
-                if (_Event.WcfConnectionStatus == WcfConnection.enumWcfConnectionStatus.CONNECTED)
+                if (_Event.WcfConnectionStatus == WcfConnection.enumWcfConnectionStatus.Connected)
                 {
                     // Only the notifier's CONNECTED restores access. When the main service or a
                     // share reconnects, access status is left unchanged.
                     if (Sender == m_ServiceNotifier)
                     {
-                        m_AccessStatusUpdate(WcfConnection.enumWcfAccessStatus.ACCESSIBLE, true);
+                        m_AccessStatusUpdate(WcfConnection.enumWcfAccessStatus.Accessible, true);
                     }
                 }
-                else if (_Event.WcfConnectionStatus == WcfConnection.enumWcfConnectionStatus.LOST
-                    || _Event.WcfConnectionStatus == WcfConnection.enumWcfConnectionStatus.DISCONNECTED)
+                else if (_Event.WcfConnectionStatus == WcfConnection.enumWcfConnectionStatus.ConnectionLost
+                    || _Event.WcfConnectionStatus == WcfConnection.enumWcfConnectionStatus.UnableToConnect)
                 {
-                    m_AccessStatusUpdate(            WcfConnection.enumWcfAccessStatus.UNAVAILABLE, false);
+                    m_AccessStatusUpdate(            WcfConnection.enumWcfAccessStatus.NotAccessible, false);
                     
                 }
-                else if (_Event.WcfConnectionStatus == WcfConnection.enumWcfConnectionStatus.TIMEOUT)
+                else if (_Event.WcfConnectionStatus == WcfConnection.enumWcfConnectionStatus.UnableToConnect)
                 {
-                    m_AccessStatusUpdate(            WcfConnection.enumWcfAccessStatus.TIMEOUT, false);
+                    m_AccessStatusUpdate(            WcfConnection.enumWcfAccessStatus.NotAccessible, false);
                 }
             }
             catch (Exception e)
             {
                 szDiagMsg = string.Format("CloudView::m_OnConnectionStatusHandler() Exception = {0}",
                                                                                                 e.Message);
-                m_Diag.SendMsg(Diagnostics.enumDiagMsgType.ERROR, szDiagMsg);
+                m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, szDiagMsg);
             }
         }
 
@@ -268,7 +267,7 @@ namespace _torleLin
             {
                 szDiagMsg = string.Format("CloudView::m_OnCloudViewShare_ClipsInitPendingHandler() Exception = {0}",
                                                                                                 e.Message);
-                m_Diag.SendMsg(Diagnostics.enumDiagMsgType.ERROR, szDiagMsg);
+                m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, szDiagMsg);
             }
         }
 
@@ -284,7 +283,7 @@ namespace _torleLin
             {
                 szDiagMsg = string.Format("CloudView::m_OnCloudViewShare_ClipsInitCompleteHandler() Exception = {0}",
                                                                                                 e.Message);
-                m_Diag.SendMsg(Diagnostics.enumDiagMsgType.ERROR, szDiagMsg);
+                m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, szDiagMsg);
             }
         }
 
@@ -296,61 +295,63 @@ namespace _torleLin
         {
             switch (_NotifierEvent.EventId)
             {
-                case (int)NotifierEvents.enumNotifierEventIDs.NE_CLOUD_VIEW_SHARE_NEW:
+                case (int)NotifierEvents.enumNotifierEventIDs.ID_CloudViewShareNew:
                     m_NE_CloudViewShareNewHandler(ref _NotifierEvent);
                     break;
-                case (int)NotifierEvents.enumNotifierEventIDs.NE_CLOUD_VIEW_SHARE_REMOVED:
+                case (int)NotifierEvents.enumNotifierEventIDs.ID_CloudViewShareRemoved:
                     m_NE_CloudViewShareRemovedHandler(ref _NotifierEvent);
                     break;
-                case (int)NotifierEvents.enumNotifierEventIDs.NE_SHARE_UNAVAILABLE:
-                case (int)NotifierEvents.enumNotifierEventIDs.NE_SHARE_AVAILABLE:
+                case (int)NotifierEvents.enumNotifierEventIDs.ID_ClipNewAcknowledgeShare:
+                case (int)NotifierEvents.enumNotifierEventIDs.ID_CloudViewShareUserPermissionChange:
                     m_NotifierSharesEvent(ref _NotifierEvent);
                     break;
-                case (int)NotifierEvents.enumNotifierEventIDs.NE_SHARE_CLIPS_INIT_COMPLETE:
+                case (int)NotifierEvents.enumNotifierEventIDs.ID_ClipArchiveClipsInitComplete:
+                    v_SrcClip_NotifierEvent(ref _NotifierEvent);
+                    m_NotifierSharesEvent(ref _NotifierEvent);
+                    // Shares still initializing during login wait for their own clips-init event.
+                    m_NotifierLoginSharesEvent(ref _NotifierEvent);
+                    break;
+                case (int)NotifierEvents.enumNotifierEventIDs.ID_ClipNew:
                     v_SrcClip_NotifierEvent(ref _NotifierEvent);
                     m_NotifierSharesEvent(ref _NotifierEvent);
                     break;
-                case (int)NotifierEvents.enumNotifierEventIDs.NE_CLIP_CLOUD_CLIP_ADD:
+                case (int)NotifierEvents.enumNotifierEventIDs.ID_ClipComplete:
                     v_SrcClip_NotifierEvent(ref _NotifierEvent);
                     m_NotifierSharesEvent(ref _NotifierEvent);
                     break;
-                case (int)NotifierEvents.enumNotifierEventIDs.NE_CLIP_CLOUD_CLIP_UPDATE:
+                case (int)NotifierEvents.enumNotifierEventIDs.ID_CloudViewShareUsersAdded:
+                    m_NotifierSharesEvent(ref _NotifierEvent);
+                    break;
+                case (int)NotifierEvents.enumNotifierEventIDs.ID_ClipCommentChange:
                     v_SrcClip_NotifierEvent(ref _NotifierEvent);
                     m_NotifierSharesEvent(ref _NotifierEvent);
                     break;
-                case (int)NotifierEvents.enumNotifierEventIDs.NE_SHARE_USERS_UPDATE:
-                    m_NotifierSharesEvent(ref _NotifierEvent);
-                    break;
-                case (int)NotifierEvents.enumNotifierEventIDs.NE_CLIP_CLOUD_CLIP_TAG_ADD:
+                case (int)NotifierEvents.enumNotifierEventIDs.ID_ClipGroupCommentChange:
                     v_SrcClip_NotifierEvent(ref _NotifierEvent);
                     m_NotifierSharesEvent(ref _NotifierEvent);
                     break;
-                case (int)NotifierEvents.enumNotifierEventIDs.NE_CLIP_CLOUD_CLIP_TAG_UPDATE:
+                case (int)NotifierEvents.enumNotifierEventIDs.ID_ClipFolderIdChange:
                     v_SrcClip_NotifierEvent(ref _NotifierEvent);
                     m_NotifierSharesEvent(ref _NotifierEvent);
                     break;
-                case (int)NotifierEvents.enumNotifierEventIDs.NE_CLIP_CLOUD_CLIP_TAG_REMOVE:
+                case (int)NotifierEvents.enumNotifierEventIDs.ID_ClipDelete:
                     v_SrcClip_NotifierEvent(ref _NotifierEvent);
                     m_NotifierSharesEvent(ref _NotifierEvent);
                     break;
-                case (int)NotifierEvents.enumNotifierEventIDs.NE_CLIP_CLOUD_CLIP_REMOVE:
-                    v_SrcClip_NotifierEvent(ref _NotifierEvent);
-                    m_NotifierSharesEvent(ref _NotifierEvent);
-                    break;
-                case (int)NotifierEvents.enumNotifierEventIDs.NE_CLIP_CLOUD_CLIP_LOCK:
+                case (int)NotifierEvents.enumNotifierEventIDs.ID_ClipPercentComplete:
                     v_SrcClip_NotifierEvent(ref _NotifierEvent);
                     // The clip lock event is passed to shares still in m_LoginShares, not to
                     // shares already moved into m_Shares.
                     m_NotifierLoginSharesEvent(ref _NotifierEvent);
                     break;
-                case (int)NotifierEvents.enumNotifierEventIDs.NE_CLIP_CLOUD_CLIP_UNLOCK:
+                case (int)NotifierEvents.enumNotifierEventIDs.ID_ClipNewAcknowledge:
                     v_SrcClip_NotifierEvent(ref _NotifierEvent);
                     m_NotifierSharesEvent(ref _NotifierEvent);
                     break;
-                case (int)NotifierEvents.enumNotifierEventIDs.NE_CLIP_CLOUD_CLIP_POSTER_FILE_UPDATE:
+                case (int)NotifierEvents.enumNotifierEventIDs.ID_ClipArchiveDiskSpaceChange:
                     v_SrcClip_NotifierEvent(ref _NotifierEvent);
                     break;
-                case (int)NotifierEvents.enumNotifierEventIDs.NE_CLIP_CLOUD_CLIP_EVIDENCE_PREVIEW_PROGRESS:
+                case (int)NotifierEvents.enumNotifierEventIDs.ID_ClipArchiveFoldersChanged:
                     v_SrcClip_NotifierEvent(ref _NotifierEvent);
                     break;
             }
@@ -375,7 +376,7 @@ namespace _torleLin
             {
                 szDiagMsg = string.Format("CloudView::e_LoginStatus() EXCEPTION = {0}",
                                                                                                 e.Message);
-                m_Diag.SendMsg(Diagnostics.enumDiagMsgType.ERROR, szDiagMsg);
+                m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, szDiagMsg);
             }
         }
 
@@ -394,7 +395,7 @@ namespace _torleLin
             {
                 szDiagMsg = string.Format("CloudView::e_ShareNew() EXCEPTION = {0}",
                                                                                                 e.Message);
-                m_Diag.SendMsg(Diagnostics.enumDiagMsgType.ERROR, szDiagMsg);
+                m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, szDiagMsg);
             }
         }
 
@@ -413,7 +414,7 @@ namespace _torleLin
             {
                 szDiagMsg = string.Format("CloudView::e_ShareRemoved() EXCEPTION = {0}",
                                                                                                 e.Message);
-                m_Diag.SendMsg(Diagnostics.enumDiagMsgType.ERROR, szDiagMsg);
+                m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, szDiagMsg);
             }
         }
 
@@ -446,39 +447,39 @@ namespace _torleLin
             string szDiagMsg;
             bool bRetVal = false;
 
-            _RetCode = ReturnCodes.enumRetCodes.FAILED;
+            _RetCode = ReturnCodes.enumRetCodes.Failure;
 
             lock (LockPublicFunction)
             {
                 try
                 {
-                    if (base.AccessStatus != WcfConnection.enumWcfAccessStatus.ACCESSIBLE)
+                    if (base.AccessStatus != WcfConnection.enumWcfAccessStatus.Accessible)
                     {
-                        m_Diag.SendMsg(Diagnostics.enumDiagMsgType.ERROR, "Connect() failed AccessStatus != Accessible");
+                        m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, "Connect() failed AccessStatus != Accessible");
                         return false;
                     }
 
-                    m_Diag.SendMsg(Diagnostics.enumDiagMsgType.STATUS, "CloudView::Connect() called");
-                    if (m_ServiceCloudView.Connect() == WcfConnection.enumWcfConnectionStatus.CONNECTED)
+                    m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Info, "CloudView::Connect() called");
+                    if (m_ServiceCloudView.Connect() == WcfConnection.enumWcfConnectionStatus.Connected)
                     {
                         if (m_bHasLoginCredentials && m_UserId != 0)   // Logged into server.
                         {
-                            if (m_ServiceCloudView.Attach(m_UserId) == (int)ReturnCodes.enumRetCodes.ALL_SUCCEEDED)
+                            if (m_ServiceCloudView.Attach(m_UserId) == (int)ReturnCodes.enumRetCodes.Success)
                             {
                                 // The assignment inside the condition is intended. bRetVal and
                                 // _RetCode come from SrcClip_Connect, and the status becomes
                                 // CONNECTED only if it succeeded.
                                 if (bRetVal = base.SrcClip_Connect(ref _RetCode))
                                 {
-                                    m_ConnectionStatusUpdate(WcfConnection.enumWcfConnectionStatus.CONNECTED);
+                                    m_ConnectionStatusUpdate(WcfConnection.enumWcfConnectionStatus.Connected);
                                     bRetVal = true;
                                 }
                             }
                         }
                         else
                         {
-                            m_ConnectionStatusUpdate(WcfConnection.enumWcfConnectionStatus.CONNECTED);
-                            _RetCode = ReturnCodes.enumRetCodes.ALL_SUCCEEDED;
+                            m_ConnectionStatusUpdate(WcfConnection.enumWcfConnectionStatus.Connected);
+                            _RetCode = ReturnCodes.enumRetCodes.Success;
                             bRetVal = true;
                         }
                     }
@@ -486,13 +487,13 @@ namespace _torleLin
                     {
                         // A failed connect withdraws accessibility, and that also disconnects
                         // everything through m_AccessStatusUpdate.
-                        m_AccessStatusUpdate(WcfConnection.enumWcfAccessStatus.UNAVAILABLE, false);
+                        m_AccessStatusUpdate(WcfConnection.enumWcfAccessStatus.NotAccessible, false);
                     }
                 }
                 catch (Exception e)
                 {
                     szDiagMsg = string.Format("CloudView::Connect() Exception = {0}", e.Message);
-                    m_Diag.SendMsg(Diagnostics.enumDiagMsgType.ERROR, szDiagMsg);
+                    m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, szDiagMsg);
                 }
             }
             return bRetVal;
@@ -502,7 +503,7 @@ namespace _torleLin
         {
             lock (LockPublicFunction)
             {
-                m_Diag.SendMsg(Diagnostics.enumDiagMsgType.STATUS, "CloudView::Disconnect() called");
+                m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Info, "CloudView::Disconnect() called");
                 m_Disconnect();
             }
         }
@@ -542,7 +543,7 @@ namespace _torleLin
             catch (Exception e)
             {
                 szDiagMsg = string.Format("CloudView::Find() Exception = {0}", e.Message);
-                m_Diag.SendMsg(Diagnostics.enumDiagMsgType.ERROR, szDiagMsg);
+                m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, szDiagMsg);
             }
             return bRetVal;
         }
@@ -560,11 +561,11 @@ namespace _torleLin
             {
                 // These checks run before the try, so their InvalidOperationException reaches the
                 // caller. Errors inside the try are only logged.
-                if(base.AccessStatus != WcfConnection.enumWcfAccessStatus.ACCESSIBLE)
+                if(base.AccessStatus != WcfConnection.enumWcfAccessStatus.Accessible)
                 {
                     throw new InvalidOperationException("CloudView is NOT accessible");
                 }
-                if(base.ConnectionStatus != WcfConnection.enumWcfConnectionStatus.CONNECTED)
+                if(base.ConnectionStatus != WcfConnection.enumWcfConnectionStatus.Connected)
                 {
                     throw new InvalidOperationException("CloudView is NOT connected");
                 }
@@ -589,12 +590,12 @@ namespace _torleLin
                     szDiagMsg = string.Format("CloudView::Login() UserName = {0}, Synchronous = {1}",
                                                                                                     m_UserName, 
                                                                                                     _Synchronous.ToString());
-                    m_Diag.SendMsg(Diagnostics.enumDiagMsgType.STATUS, szDiagMsg);
+                    m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Info, szDiagMsg);
                     // m_LoginComplete is a ManualResetEvent, so it must be reset before the thread
                     // is woken. Otherwise a Set left over from an earlier login would let WaitOne
                     // return at once.
                     m_LoginComplete.Reset();
-                    m_Login_StatusUpdate(SharedCloudView.enumCloudViewLoginStatus.CONNECTED);
+                    m_Login_StatusUpdate(SharedCloudView.enumCloudViewLoginStatus.ValidatingUserCredentials);
                     m_LoginWO[(int)enumThreadLoginEvents.UserCredentialsValidate].Set();
                     if (_Synchronous)
                     {
@@ -610,7 +611,7 @@ namespace _torleLin
             catch (Exception e)
             {
                 szDiagMsg = string.Format("CloudView::Login() Exception = {0}", e.Message);
-                m_Diag.SendMsg(Diagnostics.enumDiagMsgType.ERROR, szDiagMsg);
+                m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, szDiagMsg);
             }
             }
             // The status is read after the lock is released, so a status change made by the login
@@ -626,14 +627,14 @@ namespace _torleLin
         public ReturnCodes.enumRetCodes Logout()
         {
             string szDiagMsg;
-            int RetCode = (int)ReturnCodes.enumRetCodes.FAILED;
+            int RetCode = (int)ReturnCodes.enumRetCodes.Failure;
             
             lock (LockPublicFunction)
             {
             try
             {
                 szDiagMsg = string.Format("CloudView::Logout()");
-                m_Diag.SendMsg(Diagnostics.enumDiagMsgType.STATUS, szDiagMsg);
+                m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Info, szDiagMsg);
 
                 if(m_bHasLoginCredentials && m_UserId != 0)
                 {
@@ -656,7 +657,7 @@ namespace _torleLin
                         m_NotifierClientEvents = null;
                     }
 
-                    if (ConnectionStatus == WcfConnection.enumWcfConnectionStatus.CONNECTED)
+                    if (ConnectionStatus == WcfConnection.enumWcfConnectionStatus.Connected)
                     {
                         RetCode = m_ServiceCloudView.Logout(m_UserId);
                     }
@@ -668,13 +669,13 @@ namespace _torleLin
                     m_Diag.SetProperty(m_DiagProps[(int)DiagProps.USER_PASSWORD], m_UserPassword);
                     m_Diag.SetProperty(m_DiagProps[(int)DiagProps.USER_ID], m_UserId);
                     m_Diag.SetProperty(m_DiagProps[(int)DiagProps.HAS_USER_CREDENTIALS],  m_bHasLoginCredentials.ToString());
-                    RetCode = (int)ReturnCodes.enumRetCodes.ALL_SUCCEEDED;
+                    RetCode = (int)ReturnCodes.enumRetCodes.Success;
                 }
             }
             catch (Exception e)
             {
                 szDiagMsg = string.Format("CloudView::Logout() Exception = {0}", e.Message);
-                m_Diag.SendMsg(Diagnostics.enumDiagMsgType.ERROR, szDiagMsg);
+                m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, szDiagMsg);
             }
             }
             return (ReturnCodes.enumRetCodes)RetCode;
@@ -693,11 +694,11 @@ namespace _torleLin
 
             lock (LockPublicFunction)
             {
-                if(base.AccessStatus != WcfConnection.enumWcfAccessStatus.ACCESSIBLE)
+                if(base.AccessStatus != WcfConnection.enumWcfAccessStatus.Accessible)
                 {
                     throw new InvalidOperationException("CloudView is NOT accessible");
                 }
-                if(base.ConnectionStatus != WcfConnection.enumWcfConnectionStatus.CONNECTED)
+                if(base.ConnectionStatus != WcfConnection.enumWcfConnectionStatus.Connected)
                 {
                     throw new InvalidOperationException("CloudView is NOT connected");
                 }
@@ -709,7 +710,7 @@ namespace _torleLin
                 catch (Exception e)
                 {
                     szDiagMsg = string.Format("CloudView::ShareCreate() Exception = {0}", e.Message);
-                    m_Diag.SendMsg(Diagnostics.enumDiagMsgType.ERROR, szDiagMsg);
+                    m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, szDiagMsg);
                 }
             }
             return CloudViewShare;
@@ -736,7 +737,7 @@ namespace _torleLin
             catch (Exception e)
             {    
                     szDiagMsg = string.Format("CloudView::SharesGet() Exception = {0}", e.Message);
-                    m_Diag.SendMsg(Diagnostics.enumDiagMsgType.ERROR, szDiagMsg);
+                    m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, szDiagMsg);
             }
             }
             return CloudViewShares;
@@ -749,22 +750,22 @@ namespace _torleLin
         public ReturnCodes.enumRetCodes ShareDelete(Guid _ShareId)
         {
             string szDiagMsg;
-            int RetCode = (int)ReturnCodes.enumRetCodes.FAILED;
+            int RetCode = (int)ReturnCodes.enumRetCodes.Failure;
 
             lock (LockPublicFunction)
             {
-                if(base.AccessStatus != WcfConnection.enumWcfAccessStatus.ACCESSIBLE)
+                if(base.AccessStatus != WcfConnection.enumWcfAccessStatus.Accessible)
                 {
                     throw new InvalidOperationException("CloudView is NOT accessible");
                 }
-                if(base.ConnectionStatus != WcfConnection.enumWcfConnectionStatus.CONNECTED)
+                if(base.ConnectionStatus != WcfConnection.enumWcfConnectionStatus.Connected)
                 {
                     throw new InvalidOperationException("CloudView is NOT connected");
                 }
 
             try
             {
-                m_Diag.SendMsg(Diagnostics.enumDiagMsgType.STATUS, "CloudView::ShareDelete() called");
+                m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Info, "CloudView::ShareDelete() called");
                 if (m_ServiceCloudView != null)
                 {
                     SharedCloudView.CMND_CLOUD_VIEW_REQ_ShareDelete cmd = new SharedCloudView.CMND_CLOUD_VIEW_REQ_ShareDelete(_ShareId);
@@ -774,7 +775,7 @@ namespace _torleLin
             catch (Exception e)
             {
                 szDiagMsg = string.Format("CloudView::ShareDelete() Exception = {0}", e.Message);
-                m_Diag.SendMsg(Diagnostics.enumDiagMsgType.ERROR, szDiagMsg);
+                m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, szDiagMsg);
             }
             }
             return (ReturnCodes.enumRetCodes)RetCode;
@@ -812,7 +813,7 @@ namespace _torleLin
             {
                 szDiagMsg = string.Format("CloudView::v_SrcBase_Diagnostics() Exception = {0}",
                                                                                 e.Message);
-                m_Diag.SendMsg(Diagnostics.enumDiagMsgType.ERROR, szDiagMsg);
+                m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, szDiagMsg);
             }
         }
 
@@ -831,7 +832,7 @@ namespace _torleLin
                 szDiagMsg = string.Format("CloudView::SrcClip_NotifierEvent() Event ID = {0}, Exception = {1}",
                                                                                 _NotifierEvent.EventId.ToString(),
                                                                                 e.Message);
-                m_Diag.SendMsg(Diagnostics.enumDiagMsgType.ERROR, szDiagMsg);
+                m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, szDiagMsg);
             }
             return bRetVal;
         }
@@ -854,7 +855,7 @@ namespace _torleLin
             {
                 szDiagMsg = string.Format("CloudView::v_SrcConn_ServiceSendStatusEnable() catch (Exception e)\n{0}",
                                                                                                 e.ToString());
-                m_Diag.SendMsg(Diagnostics.enumDiagMsgType.ERROR, szDiagMsg);
+                m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, szDiagMsg);
             }
         }
 
@@ -868,17 +869,17 @@ namespace _torleLin
 
             try
             {
-                if (m_LoginStatus != SharedCloudView.enumCloudViewLoginStatus.SUCCEEDED)
+                if (m_LoginStatus != SharedCloudView.enumCloudViewLoginStatus.LoggedIn)
                 {
                     m_LoginWO[(int)enumThreadLoginEvents.ClipArchiveInitPending].Set();
-                    m_Diag.SendMsg(Diagnostics.enumDiagMsgType.STATUS, "ClipView::v_SrcClip_ClipsInitPending() called");
+                    m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Info, "ClipView::v_SrcClip_ClipsInitPending() called");
                 }
             }
             catch (Exception e)
             {
                 szDiagMsg = string.Format("CloudView::v_SrcClip_ClipsInitPending() catch (Exception e)\n{0}",
                                                                                                 e.ToString());
-                m_Diag.SendMsg(Diagnostics.enumDiagMsgType.ERROR, szDiagMsg);
+                m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, szDiagMsg);
             }
         }
 
@@ -897,7 +898,7 @@ namespace _torleLin
             {
                 szDiagMsg = string.Format("CloudView::v_SrcClip_ClipsInitComplete() catch (Exception e)\n{0}",
                                                                                                 e.ToString());
-                m_Diag.SendMsg(Diagnostics.enumDiagMsgType.ERROR, szDiagMsg);
+                m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, szDiagMsg);
             }
         }
 
@@ -920,10 +921,10 @@ namespace _torleLin
                 m_ServiceCloudView.SendConnectionStatus = true;
                 // The handler is attached before Connect, so the first status change is already
                 // seen.
-                if (m_ServiceCloudView.Connect() == WcfConnection.enumWcfConnectionStatus.CONNECTED)
+                if (m_ServiceCloudView.Connect() == WcfConnection.enumWcfConnectionStatus.Connected)
                 {
                     CurrentWcfConnectionType = m_ServiceCloudView.WcfConnectionType;
-                    m_AccessStatusUpdate(WcfConnection.enumWcfAccessStatus.ACCESSIBLE, false);
+                    m_AccessStatusUpdate(WcfConnection.enumWcfAccessStatus.Accessible, false);
                     if (_Disconnect)
                     {
                         m_Disconnect();
@@ -934,13 +935,13 @@ namespace _torleLin
                 {
                     szDiagMsg = string.Format("CloudView::m_Initialize() IPAddress = {0} m_ServiceCloudView FAILED",
                                                                                                             IPAddress.ToString());
-                    m_Diag.SendMsg(Diagnostics.enumDiagMsgType.ERROR, szDiagMsg);
+                    m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, szDiagMsg);
                 }
             }
             catch (Exception e)
             {
                 szDiagMsg = string.Format("CloudView::m_Initialize() catch (Exception e)\n{0}", e.ToString());
-                m_Diag.SendMsg(Diagnostics.enumDiagMsgType.ERROR, szDiagMsg);
+                m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, szDiagMsg);
             }
 
             return bRetVal;
@@ -954,7 +955,7 @@ namespace _torleLin
         ReturnCodes.enumRetCodes m_InitNotifier()
         {
             string szDiagMsg;
-            ReturnCodes.enumRetCodes RetVal = ReturnCodes.enumRetCodes.FAILED;
+            ReturnCodes.enumRetCodes RetVal = ReturnCodes.enumRetCodes.Failure;
 
             try
             {
@@ -963,7 +964,7 @@ namespace _torleLin
                     m_InitNotifierId();
                     m_ServiceNotifier = new ConnectServiceNotifier(m_NotifierId, ComputerName, IPAddress, NetTcpPort,
                                                                     HttpPort, DefaultWcfConnectionType, SendTimeout);
-                    if (m_ServiceNotifier.Connect() == WcfConnection.enumWcfConnectionStatus.CONNECTED)
+                    if (m_ServiceNotifier.Connect() == WcfConnection.enumWcfConnectionStatus.Connected)
                     {
                         // Here the handler is attached only after a successful Connect, so the
                         // initial CONNECTED is not seen through it. Access is set by the caller's
@@ -974,18 +975,18 @@ namespace _torleLin
                         // user actions.
                         m_ServiceNotifier.KeepConnectionAlive = true;
                         m_NotifierClientCreate();
-                        RetVal = ReturnCodes.enumRetCodes.ALL_SUCCEEDED;
+                        RetVal = ReturnCodes.enumRetCodes.Success;
                     }
                 }
                 else
                 {
-                    RetVal = ReturnCodes.enumRetCodes.ALL_SUCCEEDED;
+                    RetVal = ReturnCodes.enumRetCodes.Success;
                 }
             }
             catch (Exception e)
             {
                 szDiagMsg = string.Format("CloudView::m_InitNotifier() Exception = {0}", e.Message);
-                m_Diag.SendMsg(Diagnostics.enumDiagMsgType.ERROR, szDiagMsg);
+                m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, szDiagMsg);
             }
             return RetVal;
         }
@@ -1001,24 +1002,24 @@ namespace _torleLin
 
             try
             {
-                _RetCode = (int)ReturnCodes.enumRetCodes.FAILED;
+                _RetCode = (int)ReturnCodes.enumRetCodes.Failure;
                 Share = new CloudViewShare();
                 Share.v_SrcBase_Diagnostics(new Diagnostics(m_Diag.Enabled, m_Diag.Id, "Share: " + _ShareId.ToString()));
                 _RetCode = (int)Share.i_Initialize(_ShareId, m_UserName, DefaultWcfConnectionType, ComputerName,
                                                     IPAddress, NetTcpPort, HttpPort, SendTimeout, _Disconnect);
 
-                if (_RetCode != (int)ReturnCodes.enumRetCodes.ALL_SUCCEEDED)
+                if (_RetCode != (int)ReturnCodes.enumRetCodes.Success)
                 {
                     szDiagMsg = string.Format("CloudView::m_ShareInit() _RetCode = {0} ShareId = {1}",
                                                                                         _RetCode.ToString(),
                                                                                         _ShareId.ToString());
-                    m_Diag.SendMsg(Diagnostics.enumDiagMsgType.ERROR, szDiagMsg);
+                    m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, szDiagMsg);
                 }
             }
             catch (Exception e)
             {
                 szDiagMsg = string.Format("CloudView::m_ShareInit() Exception = {0}", e.Message);
-                m_Diag.SendMsg(Diagnostics.enumDiagMsgType.ERROR, szDiagMsg);
+                m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, szDiagMsg);
             }
             return Share;
         }
@@ -1031,7 +1032,7 @@ namespace _torleLin
         ReturnCodes.enumRetCodes m_ShareRemove(Guid _ShareId)
         {
             string szDiagMsg;
-            ReturnCodes.enumRetCodes RetCode = ReturnCodes.enumRetCodes.FAILED;
+            ReturnCodes.enumRetCodes RetCode = ReturnCodes.enumRetCodes.Failure;
 
             try
             {
@@ -1045,14 +1046,14 @@ namespace _torleLin
                         m_Shares.Remove(_ShareId);
                         m_Diag.SetProperty(m_DiagProps[(int)DiagProps.SHARE_CTR], m_Shares.Count);
                         szDiagMsg = string.Format("CloudView::m_ShareRemove() ShareId = {0}", _ShareId.ToString());
-                        m_Diag.SendMsg(Diagnostics.enumDiagMsgType.STATUS, szDiagMsg);
+                        m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Info, szDiagMsg);
                     }
                 }
             }
             catch (Exception e)
             {
                 szDiagMsg = string.Format("CloudView::m_ShareRemove() Exception = {0}", e.Message);
-                m_Diag.SendMsg(Diagnostics.enumDiagMsgType.ERROR, szDiagMsg);
+                m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, szDiagMsg);
             }
             return RetCode;
         }
@@ -1087,7 +1088,7 @@ namespace _torleLin
             catch (Exception e)
             {
                 szDiagMsg = string.Format("CloudView::m_SharesRelease() Exception = {0}", e.Message);
-                m_Diag.SendMsg(Diagnostics.enumDiagMsgType.ERROR, szDiagMsg);
+                m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, szDiagMsg);
             }
         }
 
@@ -1112,7 +1113,7 @@ namespace _torleLin
             catch (Exception e)
             {
                 szDiagMsg = string.Format("CloudView::m_SharesNotifierEvent() Exception = {0}", e.Message);
-                m_Diag.SendMsg(Diagnostics.enumDiagMsgType.ERROR, szDiagMsg);
+                m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, szDiagMsg);
             }
         }
 
@@ -1133,7 +1134,7 @@ namespace _torleLin
             catch (Exception e)
             {
                 szDiagMsg = string.Format("CloudView::m_NotifierLoginSharesEvent() Exception = {0}", e.Message);
-                m_Diag.SendMsg(Diagnostics.enumDiagMsgType.ERROR, szDiagMsg);
+                m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, szDiagMsg);
             }
         }
 
@@ -1144,13 +1145,13 @@ namespace _torleLin
         void m_InitId()
         {
             string szDiagMsg;
-            int RetCode = (int)ReturnCodes.enumRetCodes.FAILED;
+            int RetCode = (int)ReturnCodes.enumRetCodes.Failure;
 
             try
             {
                 byte[] ReqPkt = m_ServiceCloudView.Command(0, null, ref RetCode);
 
-                if (RetCode == (int)ReturnCodes.enumRetCodes.ALL_SUCCEEDED)
+                if (RetCode == (int)ReturnCodes.enumRetCodes.Success)
                 {
                     SharedCloudView.CMND_CLOUD_VIEW_REPLY_Id CmdRet = new SharedCloudView.CMND_CLOUD_VIEW_REPLY_Id(ReqPkt);
                     Id = CmdRet.Id;
@@ -1159,20 +1160,20 @@ namespace _torleLin
             catch (Exception e)
             {
                 szDiagMsg = string.Format("CloudView::m_InitId() Exception = {0}", e.Message);
-                m_Diag.SendMsg(Diagnostics.enumDiagMsgType.ERROR, szDiagMsg);
+                m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, szDiagMsg);
             }
         }
 
         void m_InitComputerName()
         {
             string szDiagMsg;
-            int RetCode = (int)ReturnCodes.enumRetCodes.FAILED;
+            int RetCode = (int)ReturnCodes.enumRetCodes.Failure;
 
             try
             {
                 byte[] ReqPkt = m_ServiceCloudView.Command(1, null, ref RetCode);
 
-                if (RetCode == (int)ReturnCodes.enumRetCodes.ALL_SUCCEEDED)
+                if (RetCode == (int)ReturnCodes.enumRetCodes.Success)
                 {
                     SharedCloudView.CMND_CLOUD_VIEW_REPLY_ComputerName CmndRet = new SharedCloudView.CMND_CLOUD_VIEW_REPLY_ComputerName(ReqPkt);
                     ComputerName = CmndRet.ComputerName;
@@ -1181,20 +1182,20 @@ namespace _torleLin
             catch (Exception e)
             {
                 szDiagMsg = string.Format("CloudView::m_InitDisplayName() Exception = {0}", e.Message);
-                m_Diag.SendMsg(Diagnostics.enumDiagMsgType.ERROR, szDiagMsg);
+                m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, szDiagMsg);
             }
         }
 
         void m_InitNotifierId()
         {
             string szDiagMsg;
-            int RetCode = (int)ReturnCodes.enumRetCodes.FAILED;
+            int RetCode = (int)ReturnCodes.enumRetCodes.Failure;
 
             try
             {
                 byte[] ReqPkt = m_ServiceCloudView.Command(5, null, ref RetCode);
 
-                if (RetCode == (int)ReturnCodes.enumRetCodes.ALL_SUCCEEDED)
+                if (RetCode == (int)ReturnCodes.enumRetCodes.Success)
                 {
                     SharedCloudView.CMND_CLOUD_VIEW_REPLY_NotifierId CmdRet = new SharedCloudView.CMND_CLOUD_VIEW_REPLY_NotifierId(ReqPkt);
                     m_NotifierId = CmdRet.Id;
@@ -1203,7 +1204,7 @@ namespace _torleLin
             catch (Exception e)
             {
                 szDiagMsg = string.Format("CloudView::m_InitNotifierId() Exception = {0}", e.Message);
-                m_Diag.SendMsg(Diagnostics.enumDiagMsgType.ERROR, szDiagMsg);
+                m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, szDiagMsg);
             }
         }
 
@@ -1213,13 +1214,13 @@ namespace _torleLin
         void m_InitUserId()
         {
             string szDiagMsg;
-            int RetCode = (int)ReturnCodes.enumRetCodes.FAILED;
+            int RetCode = (int)ReturnCodes.enumRetCodes.Failure;
 
             try
             {
                 byte[] ReqPkt = m_ServiceCloudView.Command(2, null, ref RetCode);
 
-                if (RetCode == (int)ReturnCodes.enumRetCodes.ALL_SUCCEEDED)
+                if (RetCode == (int)ReturnCodes.enumRetCodes.Success)
                 {
                     SharedCloudView.CMND_CLOUD_VIEW_REPLY_UserId CmdRet = new SharedCloudView.CMND_CLOUD_VIEW_REPLY_UserId(ReqPkt);
                     m_UserId = CmdRet.UserId;
@@ -1229,7 +1230,7 @@ namespace _torleLin
             catch (Exception e)
             {
                 szDiagMsg = string.Format("CloudView::m_InitClipArchiveId() Exception = {0}", e.Message);
-                m_Diag.SendMsg(Diagnostics.enumDiagMsgType.ERROR, szDiagMsg);
+                m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, szDiagMsg);
             }
         }
 
@@ -1250,11 +1251,11 @@ namespace _torleLin
                     szDiagMsg = string.Format("CloudView::m_AccessStatusUpdate() AccessStatus = {0}, InitProps = {1}",
                                                                                                     _AccessStatus.ToString(),
                                                                                                     _SrcClip_InitProps.ToString());
-                    m_Diag.SendMsg(Diagnostics.enumDiagMsgType.STATUS, szDiagMsg);
+                    m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Info, szDiagMsg);
 
                     if (bRetVal = SrcConn_AccessStatusUpdate(_AccessStatus))
                     {
-                        if (_AccessStatus.Equals(WcfConnection.enumWcfAccessStatus.ACCESSIBLE))
+                        if (_AccessStatus.Equals(WcfConnection.enumWcfAccessStatus.Accessible))
                         {
                             SrcClip_AccessStatusUpdate(_AccessStatus, _SrcClip_InitProps);
                             // m_Shares is enumerated here without its own lock, only under
@@ -1284,7 +1285,7 @@ namespace _torleLin
             {
                 szDiagMsg = string.Format("CloudView::m_AccessStatusUpdate() catch (Exception) = {0}",
                                                                                                 e.Message);
-                m_Diag.SendMsg(Diagnostics.enumDiagMsgType.ERROR, szDiagMsg);
+                m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, szDiagMsg);
             }
             return bRetVal;
         }
@@ -1298,19 +1299,19 @@ namespace _torleLin
         {
             string szDiagMsg;
             bool bRetVal = false;
-            WcfConnection.enumWcfConnectionStatus SrcConnStatus = WcfConnection.enumWcfConnectionStatus.INITIALIZED;
+            WcfConnection.enumWcfConnectionStatus SrcConnStatus = WcfConnection.enumWcfConnectionStatus.Unknown;
 
             try
             {
                 szDiagMsg = string.Format("CloudView::m_ConnectionStatusUpdate() ConnectionStatus = {0}",
                                                                                                 _ConnectionStatus.ToString());
-                m_Diag.SendMsg(Diagnostics.enumDiagMsgType.STATUS, szDiagMsg);
+                m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Info, szDiagMsg);
 
                 if (bRetVal = SrcConn_ConnectionStatusUpdate(_ConnectionStatus))
                 {
-                    SrcConnStatus = _ConnectionStatus == WcfConnection.enumWcfConnectionStatus.CONNECTED
-                        ? WcfConnection.enumWcfConnectionStatus.CLIPS_CONNECTED
-                        : WcfConnection.enumWcfConnectionStatus.CLIPS_DISCONNECTED;
+                    SrcConnStatus = _ConnectionStatus == WcfConnection.enumWcfConnectionStatus.Connected
+                        ? WcfConnection.enumWcfConnectionStatus.NotConnected
+                        : WcfConnection.enumWcfConnectionStatus.NotAllowed;
                     SrcClip_ClipsConnectionStatusUpdate(SrcConnStatus);
                     foreach (CloudViewShare CloudViewShare in m_Shares.Values)
                     {
@@ -1323,7 +1324,7 @@ namespace _torleLin
             catch (Exception e)
             {
                 szDiagMsg = string.Format("CloudView::v_SrcConn_ConnectionStatusUpdate() Exception = {0}", e.Message);
-                m_Diag.SendMsg(Diagnostics.enumDiagMsgType.ERROR, szDiagMsg);
+                m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, szDiagMsg);
             }
             return bRetVal;
         }
@@ -1342,14 +1343,14 @@ namespace _torleLin
                 {
                     Monitor.Enter(LockDisconnect);
 
-                    m_Diag.SendMsg(Diagnostics.enumDiagMsgType.STATUS, "CloudView::m_Disconnect() called");
-                    m_ConnectionStatusUpdate(WcfConnection.enumWcfConnectionStatus.CLIPS_CONNECTED);
+                    m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Info, "CloudView::m_Disconnect() called");
+                    m_ConnectionStatusUpdate(WcfConnection.enumWcfConnectionStatus.NotConnected);
                     m_DisconnectServices();
                 }
                 catch (Exception e)
                 {
                     szDiagMsg = string.Format("CloudView::m_Disconnect() Exception = {0}", e.Message);
-                    m_Diag.SendMsg(Diagnostics.enumDiagMsgType.ERROR, szDiagMsg);
+                    m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, szDiagMsg);
                 }
             }
             finally
@@ -1389,7 +1390,7 @@ namespace _torleLin
             {
                 szDiagMsg = string.Format("CloudView::m_ServiceDisconnect() Exception = {0}",
                                                                                 e.Message);
-                m_Diag.SendMsg(Diagnostics.enumDiagMsgType.STATUS, szDiagMsg);
+                m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Info, szDiagMsg);
             }
         }
 
@@ -1405,22 +1406,22 @@ namespace _torleLin
             {
                 m_NotifierClientEvents = new NotifierClientEvents(m_ServiceNotifier);
                 m_NotifierClientEvents.On_NE_EventHandler += new NE_EventHandler(m_On_NE_EventHandler);
-                m_NotifierClientEvents.I_EventAdd(NotifierEvents.enumNotifierEventIDs.NE_CLOUD_VIEW_SHARE_NEW);
-                m_NotifierClientEvents.I_EventAdd(NotifierEvents.enumNotifierEventIDs.NE_CLOUD_VIEW_SHARE_REMOVED);
-                m_NotifierClientEvents.I_EventAdd(NotifierEvents.enumNotifierEventIDs.NE_SHARE_UNAVAILABLE);
-                m_NotifierClientEvents.I_EventAdd(NotifierEvents.enumNotifierEventIDs.NE_SHARE_AVAILABLE);
-                m_NotifierClientEvents.I_EventAdd(NotifierEvents.enumNotifierEventIDs.NE_CLIP_CLOUD_CLIP_LOCK);
-                m_NotifierClientEvents.I_EventAdd(NotifierEvents.enumNotifierEventIDs.NE_CLIP_CLOUD_CLIP_UNLOCK);
-                m_NotifierClientEvents.I_EventAdd(NotifierEvents.enumNotifierEventIDs.NE_CLIP_CLOUD_CLIP_POSTER_FILE_UPDATE);
-                m_NotifierClientEvents.I_EventAdd(NotifierEvents.enumNotifierEventIDs.NE_CLIP_CLOUD_CLIP_ADD);
-                m_NotifierClientEvents.I_EventAdd(NotifierEvents.enumNotifierEventIDs.NE_CLIP_CLOUD_CLIP_UPDATE);
-                m_NotifierClientEvents.I_EventAdd(NotifierEvents.enumNotifierEventIDs.NE_SHARE_USERS_UPDATE);
-                m_NotifierClientEvents.I_EventAdd(NotifierEvents.enumNotifierEventIDs.NE_CLIP_CLOUD_CLIP_TAG_ADD);
-                m_NotifierClientEvents.I_EventAdd(NotifierEvents.enumNotifierEventIDs.NE_CLIP_CLOUD_CLIP_TAG_UPDATE);
-                m_NotifierClientEvents.I_EventAdd(NotifierEvents.enumNotifierEventIDs.NE_CLIP_CLOUD_CLIP_TAG_REMOVE);
-                m_NotifierClientEvents.I_EventAdd(NotifierEvents.enumNotifierEventIDs.NE_CLIP_CLOUD_CLIP_REMOVE);
-                m_NotifierClientEvents.I_EventAdd(NotifierEvents.enumNotifierEventIDs.NE_SHARE_CLIPS_INIT_COMPLETE);
-                m_NotifierClientEvents.I_EventAdd(NotifierEvents.enumNotifierEventIDs.NE_CLIP_CLOUD_CLIP_EVIDENCE_PREVIEW_PROGRESS);
+                m_NotifierClientEvents.I_EventAdd(NotifierEvents.enumNotifierEventIDs.ID_CloudViewShareNew);
+                m_NotifierClientEvents.I_EventAdd(NotifierEvents.enumNotifierEventIDs.ID_CloudViewShareRemoved);
+                m_NotifierClientEvents.I_EventAdd(NotifierEvents.enumNotifierEventIDs.ID_ClipNewAcknowledgeShare);
+                m_NotifierClientEvents.I_EventAdd(NotifierEvents.enumNotifierEventIDs.ID_CloudViewShareUserPermissionChange);
+                m_NotifierClientEvents.I_EventAdd(NotifierEvents.enumNotifierEventIDs.ID_ClipPercentComplete);
+                m_NotifierClientEvents.I_EventAdd(NotifierEvents.enumNotifierEventIDs.ID_ClipNewAcknowledge);
+                m_NotifierClientEvents.I_EventAdd(NotifierEvents.enumNotifierEventIDs.ID_ClipArchiveDiskSpaceChange);
+                m_NotifierClientEvents.I_EventAdd(NotifierEvents.enumNotifierEventIDs.ID_ClipNew);
+                m_NotifierClientEvents.I_EventAdd(NotifierEvents.enumNotifierEventIDs.ID_ClipComplete);
+                m_NotifierClientEvents.I_EventAdd(NotifierEvents.enumNotifierEventIDs.ID_CloudViewShareUsersAdded);
+                m_NotifierClientEvents.I_EventAdd(NotifierEvents.enumNotifierEventIDs.ID_ClipCommentChange);
+                m_NotifierClientEvents.I_EventAdd(NotifierEvents.enumNotifierEventIDs.ID_ClipGroupCommentChange);
+                m_NotifierClientEvents.I_EventAdd(NotifierEvents.enumNotifierEventIDs.ID_ClipFolderIdChange);
+                m_NotifierClientEvents.I_EventAdd(NotifierEvents.enumNotifierEventIDs.ID_ClipDelete);
+                m_NotifierClientEvents.I_EventAdd(NotifierEvents.enumNotifierEventIDs.ID_ClipArchiveClipsInitComplete);
+                m_NotifierClientEvents.I_EventAdd(NotifierEvents.enumNotifierEventIDs.ID_ClipArchiveFoldersChanged);
                 RetVal = true;
             }
             catch (Exception)
@@ -1432,7 +1433,7 @@ namespace _torleLin
         CloudViewShare m_ShareCreate(string _ShareName, string _Users, bool _EmailShareCreate, ref Guid _ShareId)
         {
             string szDiagMsg;
-            int RetCode = (int)ReturnCodes.enumRetCodes.FAILED;
+            int RetCode = (int)ReturnCodes.enumRetCodes.Failure;
             byte[] ReqPkt;
             CloudViewShare CloudViewShare = null;
 
@@ -1442,7 +1443,7 @@ namespace _torleLin
                     = new SharedCloudView.CMND_CLOUD_VIEW_REQ_ShareCreate(_ShareName, _Users, _EmailShareCreate);
                 ReqPkt = m_ServiceCloudView.Command(CmndReq.CommandId, CmndReq.ToByteArray(), ref RetCode);
 
-                if (RetCode == (int)ReturnCodes.enumRetCodes.ALL_SUCCEEDED)
+                if (RetCode == (int)ReturnCodes.enumRetCodes.Success)
                 {
                     SharedCloudView.CMND_CLOUD_VIEW_REPLY_ShareCreate CmdRet 
                         = new SharedCloudView.CMND_CLOUD_VIEW_REPLY_ShareCreate(ReqPkt);
@@ -1451,7 +1452,7 @@ namespace _torleLin
                     // The share-new notifier event for the same id may also add a share. The
                     // indexer keeps only whichever arrives last.
                     CloudViewShare = m_ShareInit(_ShareId, true, ref RetCode);
-                    if (RetCode == (int)ReturnCodes.enumRetCodes.ALL_SUCCEEDED && CloudViewShare != null)
+                    if (RetCode == (int)ReturnCodes.enumRetCodes.Success && CloudViewShare != null)
                     {
                         CloudViewShare.OnShareConnectionStatusHandler += new ConnectionStatusEventHandler(m_OnConnectionStatusHandler);
                         lock (m_Shares)
@@ -1465,7 +1466,7 @@ namespace _torleLin
             catch (Exception e)
             {
                 szDiagMsg = string.Format("CloudView::m_ShareCreate() Exception = {0}", e.Message);
-                m_Diag.SendMsg(Diagnostics.enumDiagMsgType.STATUS, szDiagMsg);
+                m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Info, szDiagMsg);
             }
             return CloudViewShare;
         }
@@ -1501,7 +1502,7 @@ namespace _torleLin
             catch (Exception e)
             {
                 szDiagMsg = string.Format("CloudView::m_ThreadLoginCreate() Exception = {0}", e.Message);
-                m_Diag.SendMsg(Diagnostics.enumDiagMsgType.ERROR, szDiagMsg);
+                m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, szDiagMsg);
             }
         }
 
@@ -1522,7 +1523,7 @@ namespace _torleLin
             catch (Exception e)
             {
                 szDiagMsg = string.Format("CloudView::m_ThreadLoginRelease() Exception = {0}", e.Message);
-                m_Diag.SendMsg(Diagnostics.enumDiagMsgType.ERROR, szDiagMsg);
+                m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, szDiagMsg);
             }
         }
 
@@ -1534,12 +1535,12 @@ namespace _torleLin
         void m_Login_UserCredentialsValidate()
         {
             string szDiagMsg;
-            int RetCode = (int)ReturnCodes.enumRetCodes.FAILED;
+            int RetCode = (int)ReturnCodes.enumRetCodes.Failure;
 
             try
             {
                 RetCode = m_ServiceCloudView.Login(m_UserName, m_UserPassword, ref m_UserId);
-                if (RetCode == (int)ReturnCodes.enumRetCodes.ALL_SUCCEEDED)
+                if (RetCode == (int)ReturnCodes.enumRetCodes.Success)
                 {
                     // Credentials count as held as soon as the server accepts them, before Attach.
                     // If a later step fails, m_Login_Failed still sees them and sends a server
@@ -1548,26 +1549,26 @@ namespace _torleLin
                     m_Diag.SetProperty(m_DiagProps[(int)DiagProps.USER_ID], m_UserId);
                     m_Diag.SetProperty(m_DiagProps[(int)DiagProps.HAS_USER_CREDENTIALS], m_bHasLoginCredentials.ToString());
                     RetCode = m_ServiceCloudView.Attach(m_UserId);
-                    if (RetCode == (int)ReturnCodes.enumRetCodes.ALL_SUCCEEDED)
+                    if (RetCode == (int)ReturnCodes.enumRetCodes.Success)
                     {
                         // m_InitId must run before the first status update that should reach
                         // callers. m_Login_StatusUpdate raises OnLoginStatusHandler only when Id
                         // is not Guid.Empty.
                         m_InitId();
-                        if(m_InitNotifier() == ReturnCodes.enumRetCodes.ALL_SUCCEEDED)
+                        if(m_InitNotifier() == ReturnCodes.enumRetCodes.Success)
                         {
-                            m_Login_StatusUpdate(SharedCloudView.enumCloudViewLoginStatus.AUTHENTICATED);
+                            m_Login_StatusUpdate(SharedCloudView.enumCloudViewLoginStatus.ValidatedUserCredentials);
                             m_LoginWO[(int)enumThreadLoginEvents.ClipArchiveInitRequest].Set();
                         }
                         else
                         {
-                            m_Login_StatusUpdate(SharedCloudView.enumCloudViewLoginStatus.ATTACH_FAILED);
+                            m_Login_StatusUpdate(SharedCloudView.enumCloudViewLoginStatus.LoginGeneralError);
                             m_LoginWO[(int)enumThreadLoginEvents.Failed].Set();
                         }
                                             }
                     else
                     {
-                        m_Login_StatusUpdate(SharedCloudView.enumCloudViewLoginStatus.ATTACH_FAILED);
+                        m_Login_StatusUpdate(SharedCloudView.enumCloudViewLoginStatus.LoginGeneralError);
                         m_LoginWO[(int)enumThreadLoginEvents.Failed].Set();
                     }
                 }
@@ -1575,21 +1576,21 @@ namespace _torleLin
                 {
                     // A failure code not listed here still signals Failed. The login status is
                     // then left unchanged, so callers see no distinct failure status.
-                    if (RetCode == (int)ReturnCodes.enumRetCodes.LOGIN_INVALID_USER)
+                    if (RetCode == (int)ReturnCodes.enumRetCodes.LoginUserNameInvalid)
                     {
-                        m_Login_StatusUpdate(SharedCloudView.enumCloudViewLoginStatus.FAILED_INVALID_USER);
+                        m_Login_StatusUpdate(SharedCloudView.enumCloudViewLoginStatus.UserNameInvalid);
                     }
-                    else if (RetCode == (int)ReturnCodes.enumRetCodes.LOGIN_INVALID_PASSWORD)
+                    else if (RetCode == (int)ReturnCodes.enumRetCodes.LoginPasswordInvalid)
                     {
-                        m_Login_StatusUpdate(SharedCloudView.enumCloudViewLoginStatus.FAILED_INVALID_PASSWORD);
+                        m_Login_StatusUpdate(SharedCloudView.enumCloudViewLoginStatus.UserPasswordInvalid);
                     }
-                    else if (RetCode == (int)ReturnCodes.enumRetCodes.LOGIN_ALREADY_LOGGED_IN)
+                    else if (RetCode == (int)ReturnCodes.enumRetCodes.LoginAccountInactive)
                     {
-                        m_Login_StatusUpdate(SharedCloudView.enumCloudViewLoginStatus.FAILED_ALREADY_LOGGED_IN);
+                        m_Login_StatusUpdate(SharedCloudView.enumCloudViewLoginStatus.LoginAccountInactive);
                     }
-                    else if (RetCode == (int)ReturnCodes.enumRetCodes.LOGIN_ID_INVALID_LICENSE)
+                    else if (RetCode == (int)ReturnCodes.enumRetCodes.LoginTimeout)
                     {
-                        m_Login_StatusUpdate(SharedCloudView.enumCloudViewLoginStatus.FAILED_INVALID_LICENSE);
+                        m_Login_StatusUpdate(SharedCloudView.enumCloudViewLoginStatus.LoginTimeout);
                     }
                     m_LoginWO[(int)enumThreadLoginEvents.Failed].Set();
                 }
@@ -1597,7 +1598,7 @@ namespace _torleLin
             catch (Exception e)
             {
                 szDiagMsg = string.Format("CloudView::m_Login_UserCredentialsValidate() Exception = {0}", e.Message);
-                m_Diag.SendMsg(Diagnostics.enumDiagMsgType.ERROR, szDiagMsg);
+                m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, szDiagMsg);
             }
         }
 
@@ -1609,13 +1610,13 @@ namespace _torleLin
         void m_Login_SrcClipInitRequest()
         {
             string szDiagMsg;
-            int RetCode = (int)ReturnCodes.enumRetCodes.FAILED;
+            int RetCode = (int)ReturnCodes.enumRetCodes.Failure;
 
             try
             {
-                m_Login_StatusUpdate(SharedCloudView.enumCloudViewLoginStatus.CLIP_ARCHIVE_INIT_PENDING);
+                m_Login_StatusUpdate(SharedCloudView.enumCloudViewLoginStatus.RetrievingClips);
                 byte[] ReqPkt = m_ServiceCloudView.Command(8, null, ref RetCode);
-                if (RetCode == (int)ReturnCodes.enumRetCodes.ALL_SUCCEEDED)
+                if (RetCode == (int)ReturnCodes.enumRetCodes.Success)
                 {
                     SharedCloudView.CMND_CLOUD_VIEW_REPLY_ClipArchiveInit CmdRet = new SharedCloudView.CMND_CLOUD_VIEW_REPLY_ClipArchiveInit(ReqPkt);
                     if (SrcClip_InitializeRemoteEx(CmdRet.Id, false))
@@ -1630,7 +1631,7 @@ namespace _torleLin
                         else
                         {
                             m_LoginWO[(int)enumThreadLoginEvents.SharesInitRequest].Set();
-                            RetCode = (int)ReturnCodes.enumRetCodes.ALL_SUCCEEDED;
+                            RetCode = (int)ReturnCodes.enumRetCodes.Success;
                         }
                     }
                 }
@@ -1638,15 +1639,15 @@ namespace _torleLin
             catch (Exception e)
             {
                 szDiagMsg = string.Format("CloudView::m_LoginClipArchiveInit() Exception = {0}", e.Message);
-                m_Diag.SendMsg(Diagnostics.enumDiagMsgType.ERROR, szDiagMsg);
+                m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, szDiagMsg);
             }
             finally
             {
                 // This runs in finally, so an exception also counts as failure. RetCode then still
                 // holds FAILED, or the code of the last call.
-                if (RetCode != (int)ReturnCodes.enumRetCodes.ALL_SUCCEEDED)
+                if (RetCode != (int)ReturnCodes.enumRetCodes.Success)
                 {
-                    m_Login_StatusUpdate(SharedCloudView.enumCloudViewLoginStatus.SRC_CLIP_INIT_REQUEST_FAILED);
+                    m_Login_StatusUpdate(SharedCloudView.enumCloudViewLoginStatus.RetrievingClipsFailed);
                     m_LoginWO[(int)enumThreadLoginEvents.Failed].Set();
                 }
             }
@@ -1660,20 +1661,20 @@ namespace _torleLin
         void m_Login_SharesInitRequest()
         {
             string szDiagMsg;
-            int RetCode = (int)ReturnCodes.enumRetCodes.FAILED;
+            int RetCode = (int)ReturnCodes.enumRetCodes.Failure;
             byte[] ReqPkt;
             Guid[] ShareIds = null;
 
             try
             {
-                m_Login_StatusUpdate(SharedCloudView.enumCloudViewLoginStatus.SHARES_INIT_REQUEST);
+                m_Login_StatusUpdate(SharedCloudView.enumCloudViewLoginStatus.RetrievingShares);
                 ReqPkt = m_ServiceCloudView.Command(7, null, ref RetCode);
-                if (RetCode == (int)ReturnCodes.enumRetCodes.ALL_SUCCEEDED)
+                if (RetCode == (int)ReturnCodes.enumRetCodes.Success)
                 {
                     SharedCloudView.CMND_CLOUD_VIEW_REPLY_SharesInit CmdRet = new SharedCloudView.CMND_CLOUD_VIEW_REPLY_SharesInit(ReqPkt);
                     ShareIds = CmdRet.ShareIDs;
                     szDiagMsg = string.Format("CloudView::m_Login_SharesInitRequest() num Shares = {0}", ShareIds.Count());
-                    m_Diag.SendMsg(Diagnostics.enumDiagMsgType.STATUS, szDiagMsg);
+                    m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Info, szDiagMsg);
                     CloudViewShare Share;
 
                     // The first share that fails stops the loop. RetCode then holds that failure,
@@ -1682,7 +1683,7 @@ namespace _torleLin
                     foreach (Guid ShareId in ShareIds)
                     {
                         Share = m_ShareInit(ShareId, false, ref RetCode);
-                        if (RetCode == (int)ReturnCodes.enumRetCodes.ALL_SUCCEEDED && Share != null)
+                        if (RetCode == (int)ReturnCodes.enumRetCodes.Success && Share != null)
                         {
                             Share.OnShareConnectionStatusHandler += new ConnectionStatusEventHandler(m_OnConnectionStatusHandler);
                             lock (m_LoginShares)
@@ -1703,17 +1704,17 @@ namespace _torleLin
             catch (Exception e)
             {
                 szDiagMsg = string.Format("CloudView::m_Login_SharesInitRequest() Exception = {0}", e.Message);
-                m_Diag.SendMsg(Diagnostics.enumDiagMsgType.ERROR, szDiagMsg);
+                m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, szDiagMsg);
             }
             finally
             {
-                if (RetCode == (int)ReturnCodes.enumRetCodes.ALL_SUCCEEDED)
+                if (RetCode == (int)ReturnCodes.enumRetCodes.Success)
                 {
                     m_LoginWO[(int)enumThreadLoginEvents.ShareClipsInitRequest].Set();
                 }
                 else
                 {
-                    m_Login_StatusUpdate(SharedCloudView.enumCloudViewLoginStatus.SHARES_INIT_FAILED);
+                    m_Login_StatusUpdate(SharedCloudView.enumCloudViewLoginStatus.RetrievingSharesFailed);
                     m_LoginWO[(int)enumThreadLoginEvents.Failed].Set();
                 }
             }
@@ -1736,7 +1737,7 @@ namespace _torleLin
 
                 lock (m_LoginShares)
                 {
-                    m_Login_StatusUpdate(SharedCloudView.enumCloudViewLoginStatus.SHARE_CLIPS_INIT_REQUEST);
+                    m_Login_StatusUpdate(SharedCloudView.enumCloudViewLoginStatus.RetrievingShareClips);
 
                     if (m_LoginShares.Count() != 0)
                     {
@@ -1752,7 +1753,7 @@ namespace _torleLin
                         {
                             szDiagMsg = string.Format("CloudView::m_Login_ShareClipsInitRequest() Id = {0}",
                                                                                             ShareId.ToString());
-                            m_Diag.SendMsg(Diagnostics.enumDiagMsgType.STATUS, szDiagMsg);
+                            m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Info, szDiagMsg);
                             // The handlers are added each time this share is picked.
                             Share.OnClipsInitPendingHandler += new ClipsInitPendingEventHandler(m_OnCloudViewShare_ClipsInitPendingHandler);
                             Share.OnClipsInitCompleteHandler += new ClipsInitCompleteEventHandler(m_OnCloudViewShare_ClipsInitCompleteHandler);
@@ -1773,7 +1774,7 @@ namespace _torleLin
             {
                 szDiagMsg = string.Format("CloudView::m_Login_ShareClipsInitRequest() Exception = {0}",
                                                                                                 e.Message);
-                m_Diag.SendMsg(Diagnostics.enumDiagMsgType.ERROR, szDiagMsg);
+                m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, szDiagMsg);
             }
         }
 
@@ -1791,7 +1792,7 @@ namespace _torleLin
                 lock (m_LoginShares)
                 {
                     szDiagMsg = string.Format("CloudView::m_Login_ShareClipsInitComplete() Id = {0}", _ShareId.ToString());
-                    m_Diag.SendMsg(Diagnostics.enumDiagMsgType.STATUS, szDiagMsg);
+                    m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Info, szDiagMsg);
                
                     // An id not in m_LoginShares, such as a duplicate completion, is ignored. It
                     // does not signal the next step, so one completion cannot advance the chain
@@ -1809,7 +1810,7 @@ namespace _torleLin
             catch (Exception e)
             {
                 szDiagMsg = string.Format("CloudView::m_Login_ShareClipsInitComplete() Exception = {0}", e.Message);
-                m_Diag.SendMsg(Diagnostics.enumDiagMsgType.ERROR, szDiagMsg);
+                m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, szDiagMsg);
             }
         }
 
@@ -1826,10 +1827,10 @@ namespace _torleLin
             {
                 foreach (CloudViewShare Share in m_Shares.Values)
                 {
-                    Share.i_ConnectionStatusUpdate(WcfConnection.enumWcfConnectionStatus.CLIPS_CONNECTED);
+                    Share.i_ConnectionStatusUpdate(WcfConnection.enumWcfConnectionStatus.NotConnected);
                     Share.i_DisconnectService();
                 }
-                m_Login_StatusUpdate(SharedCloudView.enumCloudViewLoginStatus.SUCCEEDED);
+                m_Login_StatusUpdate(SharedCloudView.enumCloudViewLoginStatus.LoggedIn);
 
                 m_LoginComplete.Set();
             }
@@ -1837,7 +1838,7 @@ namespace _torleLin
             {
                 
                     szDiagMsg = string.Format("CloudView::m_Login_LoggedIn() Exception = {0}", e.Message);
-                    m_Diag.SendMsg(Diagnostics.enumDiagMsgType.ERROR, szDiagMsg);
+                    m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, szDiagMsg);
             }
         }
 
@@ -1855,14 +1856,14 @@ namespace _torleLin
 
             try
             {
-                m_Diag.SendMsg(Diagnostics.enumDiagMsgType.STATUS, "CloudView::m_Login_Timeout() called");
-                m_Login_StatusUpdate(SharedCloudView.enumCloudViewLoginStatus.FAILED_INVALID_LICENSE);
+                m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Info, "CloudView::m_Login_Timeout() called");
+                m_Login_StatusUpdate(SharedCloudView.enumCloudViewLoginStatus.LoginTimeout);
                 m_Login_Failed();
             }
             catch (Exception e)
             {
                 szDiagMsg = string.Format("CloudView::m_Login_Timeout() Exception = {0}", e.Message);
-                m_Diag.SendMsg(Diagnostics.enumDiagMsgType.ERROR, szDiagMsg);
+                m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, szDiagMsg);
            }
         }
 
@@ -1876,7 +1877,7 @@ namespace _torleLin
             string szDiagMsg;
             try
             {
-                m_Diag.SendMsg(Diagnostics.enumDiagMsgType.ERROR, "CloudView::m_Login_Failed() called");
+                m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, "CloudView::m_Login_Failed() called");
                 if (m_ServiceNotifier != null)
                 {
                     // Status reporting is switched off before Disconnect, so this teardown does
@@ -1935,7 +1936,7 @@ namespace _torleLin
             catch (Exception e)
             {
                 szDiagMsg = string.Format("CloudView::m_Login_Failed() Exception = {0}", e.Message);
-                m_Diag.SendMsg(Diagnostics.enumDiagMsgType.ERROR, szDiagMsg);
+                m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, szDiagMsg);
             }
         }
 
@@ -1955,7 +1956,7 @@ namespace _torleLin
                     m_LoginStatus = _LoginStatus;
                     szDiagMsg = string.Format("CloudView::m_Login_StatusUpdate() Status = {0}", m_LoginStatus.ToString());
 
-                    m_Diag.SendMsg(Diagnostics.enumDiagMsgType.STATUS, szDiagMsg);
+                    m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Info, szDiagMsg);
 
                     if (Id != Guid.Empty)
                     {
@@ -1966,7 +1967,7 @@ namespace _torleLin
             catch (Exception e)
             {
                 szDiagMsg = string.Format("CloudView::m_Login_StatusUpdate() Exception = {0}", e.Message);
-                m_Diag.SendMsg(Diagnostics.enumDiagMsgType.ERROR, szDiagMsg);
+                m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, szDiagMsg);
             }
         }
 
@@ -1978,7 +1979,7 @@ namespace _torleLin
         void m_NE_CloudViewShareNewHandler(ref EventArgs_NE e)
         {
             string szDiagMsg;
-            int RetCode = (int)ReturnCodes.enumRetCodes.FAILED;
+            int RetCode = (int)ReturnCodes.enumRetCodes.Failure;
 
             NotifierEvents.NE_CloudViewShareNew CloudView
                 = new NotifierEvents.NE_CloudViewShareNew(e.EventData);
@@ -1990,11 +1991,11 @@ namespace _torleLin
                 {
                     szDiagMsg = string.Format("CloudView::m_NE_CloudViewShareNewHandler() ShareId = {0}", 
                                                                     CloudView.CloudViewShareId.ToString());
-                    m_Diag.SendMsg(Diagnostics.enumDiagMsgType.STATUS, szDiagMsg);
+                    m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Info, szDiagMsg);
 
                     CloudViewShare Share = m_ShareInit(CloudView.CloudViewShareId, true, ref RetCode);
 
-                    if (RetCode == (int)ReturnCodes.enumRetCodes.ALL_SUCCEEDED && Share != null)
+                    if (RetCode == (int)ReturnCodes.enumRetCodes.Success && Share != null)
                     {
                         Share.OnShareConnectionStatusHandler += new ConnectionStatusEventHandler(m_OnConnectionStatusHandler);
                         lock (m_Shares)
@@ -2009,7 +2010,7 @@ namespace _torleLin
             catch (Exception ex)
             {
                 szDiagMsg = string.Format("CloudView::m_NE_CloudViewShareNewHandler() Exception = {0}", ex.Message);
-                m_Diag.SendMsg(Diagnostics.enumDiagMsgType.ERROR, szDiagMsg);
+                m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, szDiagMsg);
             }
         }
 
@@ -2028,7 +2029,7 @@ namespace _torleLin
                 if (m_Shares.ContainsKey(CloudView.CloudViewShareId))
                 {
                     szDiagMsg = string.Format("CloudView::m_NE_CloudViewShareRemovedHandler() ShareId = {0}", CloudView.CloudViewShareId);
-                    m_Diag.SendMsg(Diagnostics.enumDiagMsgType.STATUS, szDiagMsg);
+                    m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Info, szDiagMsg);
                     e_ShareRemoved(new EventArgsCloudViewShareRemoved(Id, CloudView.CloudViewShareId));
                     m_ShareRemove(CloudView.CloudViewShareId);
                 }
@@ -2036,7 +2037,7 @@ namespace _torleLin
             catch (Exception ex)
             {
                 szDiagMsg = string.Format("CloudView::m_NE_CloudViewShareRemovedHandler() Exception = {0}", ex.Message);
-                m_Diag.SendMsg(Diagnostics.enumDiagMsgType.ERROR, szDiagMsg);
+                m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, szDiagMsg);
             }
         }
 
@@ -2092,7 +2093,7 @@ namespace _torleLin
                     // loop starts a new 20 s wait, so a slow clip archive init that keeps
                     // reporting progress does not time out.
                     m_LoginWO[(int)enumThreadLoginEvents.ClipArchiveInitPending].Reset();
-                    m_Diag.SendMsg(Diagnostics.enumDiagMsgType.STATUS, "SrcClip::t_Login() ClipArchiveInitPending");
+                    m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Info, "SrcClip::t_Login() ClipArchiveInitPending");
                 }
                 else if (WaitResult == (int)enumThreadLoginEvents.SharesInitRequest)
                 {

@@ -89,7 +89,7 @@ namespace _torleLin
             catch (Exception e)
             {
                 String strException = String.Format("Dispose() catch (Exception e)\n{0}", e.ToString());
-                SendMsg(enumDiagMsgType.CRITICAL, strException);
+                SendMsg(enumDiagMsgType.Error, strException);
             }
         }
 
@@ -203,7 +203,7 @@ namespace _torleLin
         {
             // Returns RC_FAIL unless both the factory and the diagnostics object were obtained.
             string strException;
-            enumRetCodes enumRetCode = enumRetCodes.RC_FAIL;
+            enumRetCodes enumRetCode = enumRetCodes.Failure;
             try
             {
                 // The class id and interface id come from the interop types' Guid attributes.
@@ -235,7 +235,7 @@ namespace _torleLin
                         // RC_OK requires the object to have been filled.
                         if (m_DiagObject != null)
                         {
-                            enumRetCode = enumRetCodes.RC_OK;
+                            enumRetCode = enumRetCodes.Success;
                         }
                     }
                 }
@@ -245,7 +245,7 @@ namespace _torleLin
                 // SendMsg does nothing if m_DiagObject was never set, so a failure before creation
                 // leaves no diagnostic trace.
                 strException = String.Format("m_DiagCreateSvcs() catch (Exception) = {0}", e.Message);
-                SendMsg(enumDiagMsgType.CRITICAL, strException);
+                SendMsg(enumDiagMsgType.Error, strException);
 
             }
 
@@ -274,7 +274,7 @@ namespace _torleLin
             catch (Exception e)
             {
                 strException = String.Format("m_DiagRelease() catch (Exception) = {0}", e.Message);
-                SendMsg(enumDiagMsgType.CRITICAL, strException);
+                SendMsg(enumDiagMsgType.Error, strException);
 
 
             }

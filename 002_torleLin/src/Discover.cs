@@ -11,6 +11,7 @@ using _calnoTo.Diagnostics;
 using _calnoTo.DiscoveryMessages;
 
 using BraviVik;
+using DiagnosticCollection;
 
 namespace _torleLin
 {
@@ -39,7 +40,7 @@ namespace _torleLin
       #endregion Types
 
       #region Members
-      protected enumDiscoverBroadcast m_Broadcast = enumDiscoverBroadcast.NONE;
+      protected enumDiscoverBroadcast m_Broadcast = enumDiscoverBroadcast.Disable;
       protected IPAddress m_IPAddress = IPAddress.Parse("0.0.0.0");
       private System.Timers.Timer m_InitTimer;
       private System.Timers.Timer m_DiscoverTimer;
@@ -449,14 +450,14 @@ namespace _torleLin
       private void m_DiscoverRequestMsg()
       {
          string diagMsg;
-         enumDiscoverType discoverType = enumDiscoverType.NONE;
+         enumDiscoverType discoverType = enumDiscoverType.None;
 
          try
          {
             // ADD is always set, so the NONE check below never blocks the send; only a null send
             // socket does.
-            discoverType |= enumDiscoverType.ADD;
-            if (discoverType != enumDiscoverType.NONE && m_DiscoverSocketSend != null)
+            discoverType |= enumDiscoverType.Engine;
+            if (discoverType != enumDiscoverType.None && m_DiscoverSocketSend != null)
             {
                lock (m_DiscoverSocketSend)
                {
@@ -555,7 +556,7 @@ namespace _torleLin
       private enumRetCodes m_DiagCreateSvcs(string DiagName, double _DiagParentId)
       {
          string diagMsg;
-         enumRetCodes retCode = enumRetCodes.RC_DEVICE_CREATEOBJECT_FAILED;
+         enumRetCodes retCode = enumRetCodes.Failure;
 
          try
          {
@@ -586,7 +587,7 @@ namespace _torleLin
                         m_DiagTimer.Elapsed += new System.Timers.ElapsedEventHandler(m_OnDiagTimerElapsed);
                         m_DiagTimer.Enabled = true;
 
-                        retCode = enumRetCodes.RC_OK;
+                        retCode = enumRetCodes.Success;
                      }//if()
                   }//if()
                }//if()

@@ -131,7 +131,7 @@ namespace _torleLin
             catch (Exception e)
             {
                 _Msg = String.Format("Engine::Dispose() catch (Exception e)\n{0}", e.ToString());
-                m_Diag.SendMsg(enumDiagMsgType.ERROR, _Msg);
+                m_Diag.SendMsg(enumDiagMsgType.Error, _Msg);
             }
         }
 
@@ -160,7 +160,7 @@ namespace _torleLin
             catch (Exception e)
             {
                 _Msg = String.Format("Engine::Shutdown() catch (Exception e)\n{0}", e.ToString());
-                m_Diag.SendMsg(enumDiagMsgType.ERROR, _Msg);
+                m_Diag.SendMsg(enumDiagMsgType.Error, _Msg);
             }
         }
 
@@ -177,10 +177,10 @@ namespace _torleLin
                 if (Sender == m_ServiceNotifier)
                 {
                     m_Diag.SetProperty(m_DiagProps[(int)DiagProps.NOTIFIER_CONN_STATUS], _Event.WcfConnectionStatus.ToString());
-                    if ((_Event.WcfConnectionStatus == enumWcfConnectionStatus.DISCONNECTED) &&
+                    if ((_Event.WcfConnectionStatus == enumWcfConnectionStatus.UnableToConnect) &&
                         (m_EngineNetworkAdapter != null))
                     {
-                        m_EngineNetworkAdapter.i_UpdateAccessStatus(enumWcfAccessStatus.NOT_ENGINE, true);
+                        m_EngineNetworkAdapter.i_UpdateAccessStatus(enumWcfAccessStatus.NotAccessible, true);
                     }
                 }
                 else if (Sender == m_ServiceEngine)
@@ -188,12 +188,12 @@ namespace _torleLin
                     m_Diag.SetProperty(m_DiagProps[(int)DiagProps.ENGINE_CONN_STATUS], _Event.WcfConnectionStatus.ToString());
                 }
                 _Msg = String.Format("Engine::OnConnectionStatusHandler() [{0}] ConnectionStatus({1}) = {2}", _Event.DiagName, _Event.WcfConnectionType, _Event.WcfConnectionStatus.ToString());
-                m_Diag.SendMsg(enumDiagMsgType.DEBUG, _Msg);
+                m_Diag.SendMsg(enumDiagMsgType.Info, _Msg);
             }
             catch (Exception ex)
             {
                 _Msg = String.Format("Engine::m_OnConnectionStatusHandler() Exception = {0}", ex.Message);
-                m_Diag.SendMsg(enumDiagMsgType.ERROR, _Msg);
+                m_Diag.SendMsg(enumDiagMsgType.Error, _Msg);
             }
         }
 
@@ -206,138 +206,129 @@ namespace _torleLin
         {
             switch (_NotifierEvent.EventId)
             {
-                case (Int32)enumNotifierEventIDs.NE_ENGINE_CONNECTIONS_CHANGE:
+                case (Int32)enumNotifierEventIDs.ID_EngineConnectionsChange:
                     m_NE_EngineConnectionsChange(ref _NotifierEvent);
                     break;
-                case (Int32)enumNotifierEventIDs.NE_NETWORK_ADAPTER_SIGNAL_QUALITY_CHANGE:
+                case (Int32)enumNotifierEventIDs.ID_NetworkAdapterSignalQuality:
                     m_NE_NetworkAdapterSignalQualityChange(ref _NotifierEvent);
                     break;
-                case (Int32)enumNotifierEventIDs.NE_WIRELESS_ACCESS_POINTS:
+                case (Int32)enumNotifierEventIDs.ID_WirelessAccessPoints:
                     m_NE_WirelessAccessPoints(ref _NotifierEvent);
                     break;
-                case (Int32)enumNotifierEventIDs.NE_WIRELESS_CONNECTION_CHANGE:
+                case (Int32)enumNotifierEventIDs.ID_WirelessConnectionChanged:
                     m_NE_WirelessConnectionChanged(ref _NotifierEvent);
                     break;
-                case (Int32)enumNotifierEventIDs.NE_NETWORK_IPSETTINGS_CHANGE:
+                case (Int32)enumNotifierEventIDs.ID_NetworkAdapterIPSettingsChanged:
                     m_NE_NetworkIPSettingsChanged(ref _NotifierEvent);
                     break;
-                case (Int32)enumNotifierEventIDs.NE_WIRELESS_PROFILES_CHANGE:
+                case (Int32)enumNotifierEventIDs.ID_WirelessProfiles:
                     m_NE_WirelessProfilesChanged(ref _NotifierEvent);
                     break;
-                case (Int32)enumNotifierEventIDs.NE_WIRELESS_CONNECT_STATUS:
+                case (Int32)enumNotifierEventIDs.ID_WirelessConnectStatus:
                     m_NE_WirelessConnectStatus(ref _NotifierEvent);
                     break;
-                case (Int32)enumNotifierEventIDs.NE_WIRELESS_DISCONNECT_STATUS:
+                case (Int32)enumNotifierEventIDs.ID_WirelessDisconnectStatus:
                     m_NE_WirelessDisconnectStatus(ref _NotifierEvent);
                     break;
-                case (Int32)enumNotifierEventIDs.NE_IPSETTINGS_CHANGE_STATUS:
+                case (Int32)enumNotifierEventIDs.ID_NetworkAdapterIPSettingsChangeStatus:
                     m_NE_NetworkAdapterIPSettingsChangeStatus(ref _NotifierEvent);
                     break;
-                case (Int32)enumNotifierEventIDs.NE_WIRELESS_CHANNEL_CHANGED:
+                case (Int32)enumNotifierEventIDs.ID_WirelessChannelChanged:
                     m_NE_WirelessChannelChanged(ref _NotifierEvent);
                     break;
-                case (Int32)enumNotifierEventIDs.NE_NETWORK_ADAPTER_ADDED:
+                case (Int32)enumNotifierEventIDs.ID_NetworkAdapterAdded:
                     m_NE_NetworkAdapterAdded(ref _NotifierEvent);
                     break;
-                case (Int32)enumNotifierEventIDs.NE_NETWORK_ADAPTER_REMOVED:
+                case (Int32)enumNotifierEventIDs.ID_NetworkAdapterRemoved:
                     m_NE_NetworkAdapterRemoved(ref _NotifierEvent);
                     break;
-                case (Int32)enumNotifierEventIDs.NE_PROFILE_CHANGE_STATUS:
+                case (Int32)enumNotifierEventIDs.ID_NetworkAdapterProfileChangeStatus:
                     m_NE_NetworkAdapterProfileChangeStatus(ref _NotifierEvent);
                     break;
-                case (Int32)enumNotifierEventIDs.NE_ENGINE_COMBINED_FRAME_RATES_CHANGE:
+                case (Int32)enumNotifierEventIDs.ID_EngineCombinedFrameRatesChange:
                     m_NE_CombinedFrameRatesChange(ref _NotifierEvent);
                     break;
-                case (Int32)enumNotifierEventIDs.NE_MANUAL_GPIO_EVENT_CHANGE:
+                case (Int32)enumNotifierEventIDs.ID_EngineGPIOEventChange:
                     m_NE_GpioEventChange(ref _NotifierEvent);
                     break;
-                case (Int32)enumNotifierEventIDs.NE_CAMERA_NEW:
+                case (Int32)enumNotifierEventIDs.ID_CameraNew:
                     m_NE_CameraNew(ref _NotifierEvent);
                     break;
-                case (Int32)enumNotifierEventIDs.NE_APPROX_BUFFER_DURATION_CHANGE:
+                case (Int32)enumNotifierEventIDs.ID_ApproxBufferDurationChange:
                     m_CameraNotifierEvent(new NE_ApproxBufferDurationChange(_NotifierEvent.EventData));
                     break;
-                case (Int32)enumNotifierEventIDs.NE_FIXED_FRAME_RATE_CHANGE:
+                case (Int32)enumNotifierEventIDs.ID_FixedFrameRateChange:
                     m_CameraNotifierEvent(new NE_FixedFrameRateChange(_NotifierEvent.EventData));
                     break;
-                case (Int32)enumNotifierEventIDs.NE_GAIN_CHANGE:
+                case (Int32)enumNotifierEventIDs.ID_GainChange:
                     m_CameraNotifierEvent(new NE_GainChange(_NotifierEvent.EventData));
                     break;
-                case (Int32)enumNotifierEventIDs.NE_IMAGE_QUALITY_CHANGE:
+                case (Int32)enumNotifierEventIDs.ID_ImageQualityChange:
                     m_CameraNotifierEvent(new NE_ImageQualityChange(_NotifierEvent.EventData));
                     break;
-                case (Int32)enumNotifierEventIDs.NE_LENSMOTOR_STATUS:
+                case (Int32)enumNotifierEventIDs.ID_RemoteLensStatus:
                     m_CameraNotifierEvent(new NE_RemoteLensStatus(_NotifierEvent.EventData));
                     break;
-                case (Int32)enumNotifierEventIDs.NE_MOTOR_STATUS:
+                case (Int32)enumNotifierEventIDs.ID_RemoteLensMotorStatus:
                     m_CameraNotifierEvent(new NE_RemoteLensMotorStatus(_NotifierEvent.EventData));
                     break;
-                case (Int32)enumNotifierEventIDs.NE_MOTOR_POSITION:
+                case (Int32)enumNotifierEventIDs.ID_RemoteLensMotorPosition:
                     m_CameraNotifierEvent(new NE_RemoteLensMotorPosition(_NotifierEvent.EventData));
                     break;
-                case (Int32)enumNotifierEventIDs.NE_SHUTTER_RATE_CHANGE:
+                case (Int32)enumNotifierEventIDs.ID_ShutterRateChange:
                     m_CameraNotifierEvent(new NE_ShutterRateChange(_NotifierEvent.EventData));
                     break;
-                case (Int32)enumNotifierEventIDs.NE_SHUTTER_RATE_MIN_CHANGE:
+                case (Int32)enumNotifierEventIDs.ID_ShutterRateMinChange:
                     m_CameraNotifierEvent(new NE_ShutterRateMinChange(_NotifierEvent.EventData));
                     break;
-                case (Int32)enumNotifierEventIDs.NE_ROI_CHANGE:
+                case (Int32)enumNotifierEventIDs.ID_RegionOfInterestChange:
                     m_CameraNotifierEvent(new NE_RegionOfInterestChange(_NotifierEvent.EventData));
                     break;
-                case (Int32)enumNotifierEventIDs.NE_ROI_ESTIMATE:
+                case (Int32)enumNotifierEventIDs.ID_RegionOfInterestEstimate:
                     m_CameraNotifierEvent(new NE_RegionOfInterestEstimate(_NotifierEvent.EventData));
                     break;
-                case (Int32)enumNotifierEventIDs.NE_CAMERA_ACCESS_STATUS_CHANGE:
+                case (Int32)enumNotifierEventIDs.ID_CameraAccessStatusChange:
                     m_CameraNotifierEvent(new NE_CameraAccessStatusChange(_NotifierEvent.EventData));
                     break;
-                case (Int32)enumNotifierEventIDs.NE_CAMERA_CAPTURE_STATE_CHANGE:
+                case (Int32)enumNotifierEventIDs.ID_CameraCaptureStateChange:
                     m_CameraNotifierEvent(new NE_CameraCaptureStateChange(_NotifierEvent.EventData));
                     break;
-                case (Int32)enumNotifierEventIDs.NE_CAMERA_DATAPATH_STATE_CHANGE:
+                case (Int32)enumNotifierEventIDs.ID_CameraDataPathStateChange:
                     m_CameraNotifierEvent(new NE_CameraDataPathStateChange(_NotifierEvent.EventData));
                     break;
-                case (Int32)enumNotifierEventIDs.NE_FRAME_BUFFER_COPY:
+                case (Int32)enumNotifierEventIDs.ID_ClipNew:
                     v_SrcClip_NotifierEvent(ref _NotifierEvent);
                     break;
-                case (Int32)enumNotifierEventIDs.NE_IMAGE_INFO_CHANGE:
+                case (Int32)enumNotifierEventIDs.ID_ClipPercentComplete:
                     v_SrcClip_NotifierEvent(ref _NotifierEvent);
                     break;
-                case (Int32)enumNotifierEventIDs.NE_TEMPERATURE_CHANGE:
+                case (Int32)enumNotifierEventIDs.ID_ClipComplete:
                     v_SrcClip_NotifierEvent(ref _NotifierEvent);
                     break;
-                case (Int32)enumNotifierEventIDs.NE_TIME_SYNC:
+                case (Int32)enumNotifierEventIDs.ID_ClipCommentChange:
                     v_SrcClip_NotifierEvent(ref _NotifierEvent);
                     break;
-                case (Int32)enumNotifierEventIDs.NE_TRIGGER_CHANGE:
+                case (Int32)enumNotifierEventIDs.ID_ClipDelete:
                     v_SrcClip_NotifierEvent(ref _NotifierEvent);
                     break;
-                case (Int32)enumNotifierEventIDs.NE_CAMERA_LOST_FEED:
+                case (Int32)enumNotifierEventIDs.ID_ClipArchiveDiskSpaceChange:
                     v_SrcClip_NotifierEvent(ref _NotifierEvent);
                     break;
-                case (Int32)enumNotifierEventIDs.NE_CAMERA_RESTORED_FEED:
+                case (Int32)enumNotifierEventIDs.ID_ClipArchiveFoldersChanged:
                     v_SrcClip_NotifierEvent(ref _NotifierEvent);
                     break;
-                case (Int32)enumNotifierEventIDs.NE_CAMERA_LENS_CHANGE:
+                case (Int32)enumNotifierEventIDs.ID_ClipGroupCommentChange:
                     v_SrcClip_NotifierEvent(ref _NotifierEvent);
                     break;
-                case (Int32)enumNotifierEventIDs.NE_CAMERA_MINMAX_SHUTTER:
+                case (Int32)enumNotifierEventIDs.ID_ClipFolderIdChange:
                     v_SrcClip_NotifierEvent(ref _NotifierEvent);
                     break;
-                case (Int32)enumNotifierEventIDs.NE_CAMERA_STATUS:
+                case (Int32)enumNotifierEventIDs.ID_ClipArchiveClipsInitComplete:
                     v_SrcClip_NotifierEvent(ref _NotifierEvent);
                     break;
-                /*these notifiers are for internal use only*/
-                case (Int32)enumNotifierEventIDs.NE_FPGA_ERROR:
-                case (Int32)enumNotifierEventIDs.NE_SFP_RED_LIGHT:
-                case (Int32)enumNotifierEventIDs.NE_SFP_GREEN_LIGHT:
-                case (Int32)enumNotifierEventIDs.NE_FPGA_TEMPERATURE:
-                case (Int32)enumNotifierEventIDs.NE_CAMERA_TIME:
-                case (Int32)enumNotifierEventIDs.NE_UPGRADE_STATUS:
-                case (Int32)enumNotifierEventIDs.NE_CAMERA_UPGRADE_STATUS:
-                case (Int32)enumNotifierEventIDs.NE_CHUNK_SPACE_ERROR:
-                case (Int32)enumNotifierEventIDs.NE_COMM_ERROR:
-                case (Int32)enumNotifierEventIDs.NE_FPGA_VOLT_ERROR:
-                case (Int32)enumNotifierEventIDs.NE_TIME_FOR_PING:
+                case (Int32)enumNotifierEventIDs.ID_ClipNewAcknowledge:
+                    v_SrcClip_NotifierEvent(ref _NotifierEvent);
+                    break;
                 default:
                     break;
             }
@@ -357,7 +348,7 @@ namespace _torleLin
             catch (Exception e)
             {
                 _Msg = String.Format("Engine::m_OnNetworkAdapterAddedHandler() Exception = {0}", e.Message);
-                m_Diag.SendMsg(enumDiagMsgType.ERROR, _Msg);
+                m_Diag.SendMsg(enumDiagMsgType.Error, _Msg);
             }
         }
 
@@ -372,7 +363,7 @@ namespace _torleLin
             catch (Exception e)
             {
                 _Msg = String.Format("Engine::m_OnNetworkAdapterRemovedHandler() Exception = {0}", e.Message);
-                m_Diag.SendMsg(enumDiagMsgType.ERROR, _Msg);
+                m_Diag.SendMsg(enumDiagMsgType.Error, _Msg);
             }
         }
 
@@ -386,13 +377,13 @@ namespace _torleLin
 
             try
             {
-                m_Diag.SendMsg(enumDiagMsgType.DEBUG, "Engine::m_OnAttemptConnnectionHandler() called ");
+                m_Diag.SendMsg(enumDiagMsgType.Info, "Engine::m_OnAttemptConnnectionHandler() called ");
                 m_DiscoverWO[(int)enumDiscoverEvents.Immediate].Set();
             }
             catch (Exception e)
             {
                 _Msg = String.Format("Engine::m_OnAttemptConnnectionHandler() Exception = {0}", e.Message);
-                m_Diag.SendMsg(enumDiagMsgType.ERROR, _Msg);
+                m_Diag.SendMsg(enumDiagMsgType.Error, _Msg);
             }
         }
 
@@ -407,7 +398,7 @@ namespace _torleLin
             catch (Exception e)
             {
                 _Msg = String.Format("Engine::m_OnNetworkAdapterDiscoverStatusHandler() Exception = {0}", e.Message);
-                m_Diag.SendMsg(enumDiagMsgType.ERROR, _Msg);
+                m_Diag.SendMsg(enumDiagMsgType.Error, _Msg);
             }
         }
 
@@ -429,7 +420,7 @@ namespace _torleLin
             catch (Exception e)
             {
                 _Msg = String.Format("Engine::e_NetworkAdapterAdded() EXCEPTION = {0}", e.Message);
-                m_Diag.SendMsg(enumDiagMsgType.ERROR, _Msg);
+                m_Diag.SendMsg(enumDiagMsgType.Error, _Msg);
             }
         }
 
@@ -447,7 +438,7 @@ namespace _torleLin
             catch (Exception e)
             {
                 _Msg = String.Format("Engine::e_NetworkAdapterRemoved() EXCEPTION = {0}", e.Message);
-                m_Diag.SendMsg(enumDiagMsgType.ERROR, _Msg);
+                m_Diag.SendMsg(enumDiagMsgType.Error, _Msg);
             }
         }
 
@@ -465,7 +456,7 @@ namespace _torleLin
             catch (Exception e)
             {
                 _Msg = String.Format("Engine::e_NetworkAdapterConnectedChanged() EXCEPTION = {0}", e.Message);
-                m_Diag.SendMsg(enumDiagMsgType.ERROR, _Msg);
+                m_Diag.SendMsg(enumDiagMsgType.Error, _Msg);
             }
         }
 
@@ -481,7 +472,7 @@ namespace _torleLin
             catch (Exception e)
             {
                 String _Msg = String.Format("Engine::e_ConnectionCountChanged() EXCEPTION = {0}", e.Message);
-                m_Diag.SendMsg(enumDiagMsgType.ERROR, _Msg);
+                m_Diag.SendMsg(enumDiagMsgType.Error, _Msg);
             }
         }
 
@@ -499,7 +490,7 @@ namespace _torleLin
             catch (Exception e)
             {
                 _Msg = String.Format("Engine::e_NetworkAdapterDiscoverStatus() EXCEPTION = {0}", e.Message);
-                m_Diag.SendMsg(enumDiagMsgType.ERROR, _Msg);
+                m_Diag.SendMsg(enumDiagMsgType.Error, _Msg);
             }
         }
 
@@ -514,7 +505,7 @@ namespace _torleLin
             try
             {
                 _Msg = String.Format("Engine::e_AccessStatus() send async event {0}", _AccessStatus.ToString());
-                m_Diag.SendMsg(enumDiagMsgType.DEBUG, _Msg);
+                m_Diag.SendMsg(enumDiagMsgType.Info, _Msg);
                 new Thread(new ParameterizedThreadStart(e_SrcConn_AccessStatus)).Start(new EventArgsAccessStatus(Id, _AccessStatus));
                 if (m_Cameras != null)
                 {
@@ -533,7 +524,7 @@ namespace _torleLin
             catch (Exception e)
             {
                 _Msg = String.Format("Engine::e_AccessStatus() EXCEPTION = {0}", e.Message);
-                m_Diag.SendMsg(enumDiagMsgType.ERROR, _Msg);
+                m_Diag.SendMsg(enumDiagMsgType.Error, _Msg);
             }
         }
 
@@ -551,7 +542,7 @@ namespace _torleLin
             catch (Exception e)
             {
                 _Msg = String.Format("Engine::e_NewCamera() EXCEPTION = {0}", e.Message);
-                m_Diag.SendMsg(enumDiagMsgType.ERROR, _Msg);
+                m_Diag.SendMsg(enumDiagMsgType.Error, _Msg);
             }
         }
 
@@ -569,7 +560,7 @@ namespace _torleLin
             catch (Exception e)
             {
                 _Msg = String.Format("Engine::e_RemoveCamera() EXCEPTION = {0}", e.Message);
-                m_Diag.SendMsg(enumDiagMsgType.ERROR, _Msg);
+                m_Diag.SendMsg(enumDiagMsgType.Error, _Msg);
             }
         }
 
@@ -586,7 +577,7 @@ namespace _torleLin
             catch (Exception e)
             {
                 _Msg = String.Format("Engine::e_NewCamera() EXCEPTION = {0}", e.Message);
-                m_Diag.SendMsg(enumDiagMsgType.ERROR, _Msg);
+                m_Diag.SendMsg(enumDiagMsgType.Error, _Msg);
             }
         }
 
@@ -617,7 +608,7 @@ namespace _torleLin
             catch (Exception e)
             {
                 _Msg = String.Format("Engine::e_EngineInitialized() EXCEPTION = {0}", e.Message);
-                m_Diag.SendMsg(enumDiagMsgType.ERROR, _Msg);
+                m_Diag.SendMsg(enumDiagMsgType.Error, _Msg);
             }
         }
 
@@ -763,6 +754,7 @@ namespace _torleLin
         public event CombinedFrameRatesChangeEventHandler OnCombinedFrameRatesChangeHandler;
         public event GPIOChangeEventHandler OnGPIOChangeHandler;
         internal event EngineInitializedEventHandler OnEngineInitializedHandler;
+        internal event AccessStatusEventHandler OnUpgradeAccessStatusHandler;
 
         /// <summary>
         /// Opens a client session. The server must be accessible, and the slot count must not be
@@ -775,24 +767,24 @@ namespace _torleLin
             String _Msg;
             Boolean _Status = false;
 
-            _RetCode = enumRetCodes.Failed;
+            _RetCode = enumRetCodes.Failure;
 
             try
             {
-                m_Diag.SendMsg(enumDiagMsgType.DEBUG, "Engine:: Connect() ENTER");
+                m_Diag.SendMsg(enumDiagMsgType.Info, "Engine:: Connect() ENTER");
                 lock (LockPublicFunction)
                 {
-                    if (AccessStatus != enumWcfAccessStatus.ACCESSIBLE)
+                    if (AccessStatus != enumWcfAccessStatus.Accessible)
                     {
-                        m_Diag.SendMsg(enumDiagMsgType.ERROR, "Connect() failed AccessStatus != Accessible");
+                        m_Diag.SendMsg(enumDiagMsgType.Error, "Connect() failed AccessStatus != Accessible");
                         return false;
                     }
                     else if ((m_CurrentConnectionCnt != -1) && (m_MaxConnectionCnt != -1) && (m_CurrentConnectionCnt == m_MaxConnectionCnt))
                     {
-                        _RetCode = enumRetCodes.MaxConnectionsReached;
+                        _RetCode = enumRetCodes.ExceededMaxConnectionLimit;
                         return false;
                     }
-                    else if (m_ServiceEngine.Connect() == enumWcfConnectionStatus.CONNECTED)
+                    else if (m_ServiceEngine.Connect() == enumWcfConnectionStatus.Connected)
                     {
                         // A connection slot is claimed only when the counts were read. Otherwise
                         // the session opens without registering.
@@ -809,16 +801,16 @@ namespace _torleLin
                         }
                         if (_Status = SrcClip_Connect(ref _RetCode))
                         {
-                            m_ConnectionStatusUpdate(enumWcfConnectionStatus.CONNECTED, true);
+                            m_ConnectionStatusUpdate(enumWcfConnectionStatus.Connected, true);
                         }
                     }
                 }
-                m_Diag.SendMsg(enumDiagMsgType.DEBUG, "Engine:: Connect() LEAVE");
+                m_Diag.SendMsg(enumDiagMsgType.Info, "Engine:: Connect() LEAVE");
             }
             catch (Exception e)
             {
                 _Msg = String.Format("Engine::Connect() Exception = {0}",e.Message);
-                m_Diag.SendMsg(enumDiagMsgType.ERROR, _Msg);
+                m_Diag.SendMsg(enumDiagMsgType.Error, _Msg);
             }
             return _Status;
         }
@@ -827,9 +819,9 @@ namespace _torleLin
         {
             lock (LockPublicFunction)
             {
-                if (AccessStatus == enumWcfAccessStatus.ACCESSIBLE)
+                if (AccessStatus == enumWcfAccessStatus.Accessible)
                 {
-                    m_Diag.SendMsg(enumDiagMsgType.DEBUG, "Engine::Disconnect() called");
+                    m_Diag.SendMsg(enumDiagMsgType.Info, "Engine::Disconnect() called");
                     m_Disconnect(false, true);
                 }
             }
@@ -871,7 +863,7 @@ namespace _torleLin
                         {
                             _Key = Guid.NewGuid();
                             _Msg = String.Format("Engine::GetCamera() Camera Id = {0}, Key Id = {1} ", CameraId.ToString(), _Key.ToString());
-                            m_Diag.SendMsg(enumDiagMsgType.DEBUG, _Msg);
+                            m_Diag.SendMsg(enumDiagMsgType.Info, _Msg);
                             _Camera = new Camera();
                             _Camera.v_SrcBase_Diagnostics(new Diagnostics(m_Diag.Enabled, m_Diag.Id, "Camera " + CameraId.ToString()));
                             _Camera.i_SrcConn_Initialize(ComputerName, IPAddress, NetTcpPort, HttpPort, DefaultWcfConnectionType);
@@ -906,7 +898,7 @@ namespace _torleLin
                 catch (Exception e)
                 {
                     _Msg = String.Format("Engine::GetCamera() Exception = {0}", e.Message);
-                    m_Diag.SendMsg(enumDiagMsgType.ERROR, _Msg);
+                    m_Diag.SendMsg(enumDiagMsgType.Error, _Msg);
                 }
             }
             return _Camera;
@@ -937,7 +929,7 @@ namespace _torleLin
                                 {
                                     _Camera = CameraKeys[_Key];
                                     _Msg = String.Format("Engine::ReleaseCamera() Camera Id = {0}, Key Id = {1} ", _CameraId.ToString(), _Key.ToString());
-                                    m_Diag.SendMsg(enumDiagMsgType.DEBUG, _Msg);
+                                    m_Diag.SendMsg(enumDiagMsgType.Info, _Msg);
                                     _Camera.Dispose();
                                     CameraKeys.Remove(_Key);
                                     if (CameraKeys.Count == 0)
@@ -953,7 +945,7 @@ namespace _torleLin
             catch (Exception e)
             {
                 _Msg = String.Format("Engine::ReleaseCamera() Exception = {0}", e.Message);
-                m_Diag.SendMsg(enumDiagMsgType.ERROR, _Msg);
+                m_Diag.SendMsg(enumDiagMsgType.Error, _Msg);
             }
         }
 
@@ -964,20 +956,21 @@ namespace _torleLin
         public enumRetCodes GetUpgrade(ref Upgrade _Upgrade)
         {
             string _Msg;
-            enumRetCodes _RetCode = enumRetCodes.Failed;
+            enumRetCodes _RetCode = enumRetCodes.Failure;
 
             try
             {
                 lock(LockPublicFunction)
                 {
-                    if (AccessStatus != enumWcfAccessStatus.ACCESSIBLE)
+                    if (AccessStatus != enumWcfAccessStatus.Accessible)
                     {
-                        return enumRetCodes.Failed;
+                        return enumRetCodes.Failure;
                     }
 
                     if (m_Upgrade == null)
                     {
                         m_Upgrade = new Upgrade();
+                        m_Upgrade.OnAccessStatusHandler += (Sender, e) => { if (OnUpgradeAccessStatusHandler != null) OnUpgradeAccessStatusHandler(Sender, e); };
                         m_Upgrade.Diagnostics(m_Diag.Enabled, m_Diag.Id, "Upgrade");
                         if (m_Upgrade.Initialize(CurrentWcfConnectionType, ComputerName, IPAddress,
                             NetTcpPort, HttpPort))
@@ -1001,7 +994,7 @@ namespace _torleLin
             catch (Exception e)
             {
                 _Msg = string.Format("Engine::GetUpgrade() Exception = {0}", e.Message);
-                m_Diag.SendMsg(enumDiagMsgType.ERROR, _Msg);
+                m_Diag.SendMsg(enumDiagMsgType.Error, _Msg);
             }
             return _RetCode;
         }
@@ -1013,16 +1006,16 @@ namespace _torleLin
         public int ChangeSystemTime(_calnoTo.Engine.SystemTimeDescription _SystemTimeDescription)
         {
             String _Msg;
-            int _RetCode = (int)enumRetCodes.Failed;
+            int _RetCode = (int)enumRetCodes.Failure;
             CMND_ENGINE_REQ_SystemTimeChange _Cmd;
 
             lock (LockPublicFunction)
             {
-                if (AccessStatus != enumWcfAccessStatus.ACCESSIBLE)
+                if (AccessStatus != enumWcfAccessStatus.Accessible)
                 {
                     throw new InvalidOperationException("Engine is NOT accessible");
                 }
-                if (ConnectionStatus != enumWcfConnectionStatus.CONNECTED)
+                if (ConnectionStatus != enumWcfConnectionStatus.Connected)
                 {
                     throw new InvalidOperationException("Engine is NOT connected");
                 }
@@ -1035,7 +1028,7 @@ namespace _torleLin
                 catch (Exception e)
                 {
                     _Msg = String.Format("Engine::SystemTimeChange() Exception = {0}", e.Message);
-                    m_Diag.SendMsg(enumDiagMsgType.ERROR, _Msg);
+                    m_Diag.SendMsg(enumDiagMsgType.Error, _Msg);
                 }
             }
             return _RetCode;
@@ -1048,28 +1041,28 @@ namespace _torleLin
         public int Reboot()
         {
             String _Msg;
-            int _RetCode = (int)enumRetCodes.Failed;
+            int _RetCode = (int)enumRetCodes.Failure;
 
             lock (LockPublicFunction)
             {
-                if (AccessStatus != enumWcfAccessStatus.ACCESSIBLE)
+                if (AccessStatus != enumWcfAccessStatus.Accessible)
                 {
                     throw new InvalidOperationException("Engine is NOT accessible");
                 }
-                if (ConnectionStatus != enumWcfConnectionStatus.CONNECTED)
+                if (ConnectionStatus != enumWcfConnectionStatus.Connected)
                 {
                     throw new InvalidOperationException("Engine is NOT connected");
                 }
                 try
                 {
-                    m_ServiceEngine.Command((int)enumCommandIds.CMND_DEVICE_REQ_REBOOT, (byte[])null, ref _RetCode);
+                    m_ServiceEngine.Command((int)enumEngineCommands.Reboot, (byte[])null, ref _RetCode);
                     m_AccessStatusNotAccessibleEx();
                     _RetCode = (int)enumRetCodes.Success;
                 }
                 catch (Exception e)
                 {
                     _Msg = String.Format("Engine::Reboot() Exception = {0}", e.Message);
-                    m_Diag.SendMsg(enumDiagMsgType.ERROR, _Msg);
+                    m_Diag.SendMsg(enumDiagMsgType.Error, _Msg);
                 }
             }
             return _RetCode;
@@ -1082,28 +1075,28 @@ namespace _torleLin
         public int ResetBuffer()
         {
             String _Msg;
-            int _RetCode = (int)enumRetCodes.Failed;
+            int _RetCode = (int)enumRetCodes.Failure;
 
             lock (LockPublicFunction)
             {
-                if (AccessStatus != enumWcfAccessStatus.ACCESSIBLE)
+                if (AccessStatus != enumWcfAccessStatus.Accessible)
                 {
                     throw new InvalidOperationException("Engine is NOT accessible");
                 }
-                if (ConnectionStatus != enumWcfConnectionStatus.CONNECTED)
+                if (ConnectionStatus != enumWcfConnectionStatus.Connected)
                 {
                     throw new InvalidOperationException("Engine is NOT connected");
                 }
                 try
                 {
-                    m_ServiceEngine.Command((int)enumCommandIds.CMND_ENGINE_REQ_RESETBUFFER, (byte[])null, ref _RetCode);
-                    m_Diag.SendMsg(enumDiagMsgType.DEBUG, "Engine::ResetBuffer() called");
+                    m_ServiceEngine.Command((int)enumEngineCommands.ResetBuffer, (byte[])null, ref _RetCode);
+                    m_Diag.SendMsg(enumDiagMsgType.Info, "Engine::ResetBuffer() called");
                     _RetCode = (int)enumRetCodes.Success;
                 }
                 catch (Exception e)
                 {
                     _Msg = String.Format("Engine::ResetBuffer() Exception = {0}", e.Message);
-                    m_Diag.SendMsg(enumDiagMsgType.ERROR, _Msg);
+                    m_Diag.SendMsg(enumDiagMsgType.Error, _Msg);
                 }
             }
             return _RetCode;
@@ -1119,17 +1112,17 @@ namespace _torleLin
             string _Msg;
             CMND_ENGINE_REQ_LicenseValidateProductKey _Cmd = null;
             CMND_ENGINE_REPLY_LicenseValidateProductKey _Return = null;
-            int RetCode = (int)enumRetCodes.Failed;
+            int RetCode = (int)enumRetCodes.Failure;
             _HardwareKey = "NA";
             byte[] _ReturnBytes;
 
             lock (LockPublicFunction)
             {
-                if (AccessStatus != enumWcfAccessStatus.ACCESSIBLE)
+                if (AccessStatus != enumWcfAccessStatus.Accessible)
                 {
                     throw new InvalidOperationException("Engine is NOT accessible");
                 }
-                if (ConnectionStatus != enumWcfConnectionStatus.CONNECTED)
+                if (ConnectionStatus != enumWcfConnectionStatus.Connected)
                 {
                     throw new InvalidOperationException("Engine is NOT connected");
                 }
@@ -1147,7 +1140,7 @@ namespace _torleLin
                 catch (Exception e)
                 {
                     _Msg = string.Format("Engine::LicenseValidateProductKey() Exception = {0}", e.Message);
-                    m_Diag.SendMsg(enumDiagMsgType.ERROR, _Msg);
+                    m_Diag.SendMsg(enumDiagMsgType.Error, _Msg);
                 }
             }
             return RetCode;
@@ -1162,17 +1155,17 @@ namespace _torleLin
             string _Msg;
             CMND_ENGINE_REQ_LicenseValidateActivationKey _Cmd = null;
             CMND_ENGINE_REPLY_LicenseValidateActivationKey _Return = null;
-            int RetCode = (int)enumRetCodes.Failed;
-            _ActivationCode = _calnoTo.License.enumActivationCodes.INVALID_ACTIVATIONKEY;
+            int RetCode = (int)enumRetCodes.Failure;
+            _ActivationCode = _calnoTo.License.enumActivationCodes.ActivationKeyInvalid;
             byte[] _ReturnBytes;
 
             lock (LockPublicFunction)
             {
-                if (AccessStatus != enumWcfAccessStatus.ACCESSIBLE)
+                if (AccessStatus != enumWcfAccessStatus.Accessible)
                 {
                     throw new InvalidOperationException("Engine is NOT accessible");
                 }
-                if (ConnectionStatus != enumWcfConnectionStatus.CONNECTED)
+                if (ConnectionStatus != enumWcfConnectionStatus.Connected)
                 {
                     throw new InvalidOperationException("Engine is NOT connected");
                 }
@@ -1185,7 +1178,7 @@ namespace _torleLin
                         _Return =
                             new CMND_ENGINE_REPLY_LicenseValidateActivationKey(_ReturnBytes);
                         _ActivationCode = _Return.ActivationCode;
-                        if (_ActivationCode == _calnoTo.License.enumActivationCodes.VALID_ACTIVATIONKEY)
+                        if (_ActivationCode == _calnoTo.License.enumActivationCodes.Success)
                         {
                             m_InitLicense();
                             RetCode = (int)enumRetCodes.Success;
@@ -1195,15 +1188,15 @@ namespace _torleLin
                             _Msg =
                             String.Format("Engine::LicenseValidateActivationKey() FAILED ActivationCode = {0}",
                                 _ActivationCode.ToString());
-                            m_Diag.SendMsg(enumDiagMsgType.ERROR, _Msg);
-                            RetCode = (int)enumRetCodes.Failed;
+                            m_Diag.SendMsg(enumDiagMsgType.Error, _Msg);
+                            RetCode = (int)enumRetCodes.Failure;
                         }
                     }
                 }
                 catch (Exception e)
                 {
                     _Msg = string.Format("Engine::LicenseValidateActivationKey() Exception = {0}", e.Message);
-                    m_Diag.SendMsg(enumDiagMsgType.ERROR, _Msg);
+                    m_Diag.SendMsg(enumDiagMsgType.Error, _Msg);
                 }
             }
             return RetCode;
@@ -1214,17 +1207,17 @@ namespace _torleLin
             string _Msg;
             CMND_ENGINE_REQ_LicenseValidateClient _Cmd = null;
             CMND_ENGINE_REPLY_LicenseValidateClient _Return = null;
-            int RetCode = (int)enumRetCodes.Failed;
-            _ClientValidationCode = _calnoTo.License.enumClientValidationCodes.INVALID_PRODUCTKEY;
+            int RetCode = (int)enumRetCodes.Failure;
+            _ClientValidationCode = _calnoTo.License.enumClientValidationCodes.ClientKeyInvalid;
             byte[] _ReturnBytes;
 
             lock (LockPublicFunction)
             {
-                if (AccessStatus != enumWcfAccessStatus.ACCESSIBLE)
+                if (AccessStatus != enumWcfAccessStatus.Accessible)
                 {
                     throw new InvalidOperationException("Engine is NOT accessible");
                 }
-                if (ConnectionStatus != enumWcfConnectionStatus.CONNECTED)
+                if (ConnectionStatus != enumWcfConnectionStatus.Connected)
                 {
                     throw new InvalidOperationException("Engine is NOT connected");
                 }
@@ -1242,7 +1235,7 @@ namespace _torleLin
                 catch (Exception e)
                 {
                     _Msg = string.Format("Engine::LicenseValidateClient() Exception = {0}", e.Message);
-                    m_Diag.SendMsg(enumDiagMsgType.ERROR, _Msg);
+                    m_Diag.SendMsg(enumDiagMsgType.Error, _Msg);
                 }
             }
             return RetCode;
@@ -1255,16 +1248,16 @@ namespace _torleLin
         public int GpioChange(int _GpioPreEvent, int _GpioPostEvent, int _GpioOffsetEvent)
         {
             string _Msg;
-            int RetCode = (int)enumRetCodes.Failed;
+            int RetCode = (int)enumRetCodes.Failure;
             CMND_ENGINE_REQ_GPIOEventChange _Cmd;
 
             lock (LockPublicFunction)
             {
-                if (AccessStatus != enumWcfAccessStatus.ACCESSIBLE)
+                if (AccessStatus != enumWcfAccessStatus.Accessible)
                 {
                     throw new InvalidOperationException("Engine is NOT accessible");
                 }
-                if (ConnectionStatus != enumWcfConnectionStatus.CONNECTED)
+                if (ConnectionStatus != enumWcfConnectionStatus.Connected)
                 {
                     throw new InvalidOperationException("Engine is NOT connected");
                 }
@@ -1276,7 +1269,7 @@ namespace _torleLin
                 catch (Exception e)
                 {
                     _Msg = String.Format("Engine::GpioPChange() Exception = {0}", e.Message);
-                    m_Diag.SendMsg(enumDiagMsgType.ERROR, _Msg);
+                    m_Diag.SendMsg(enumDiagMsgType.Error, _Msg);
                 }
             }
             return RetCode;
@@ -1304,16 +1297,16 @@ namespace _torleLin
                 m_Diag.SetProperty(m_DiagProps[(int)DiagProps.DISPLAY_NAME], m_DisplayName);
                 m_Diag.SetProperty(m_DiagProps[(int)DiagProps.ENGINE_VERSION], m_Version.ToString());
                 _Msg = String.Format("Engine::i_Discover() Engine = {0}", ComputerName);
-                m_Diag.SendMsg(enumDiagMsgType.DEBUG, _Msg);
+                m_Diag.SendMsg(enumDiagMsgType.Info, _Msg);
                 m_NetworkManagerEngine.EngineId = Id;
-                m_NetworkManagerEngine.i_SetConnectivityParameters(new ConnectivityParameters(ComputerName, IPAddress.None, DefaultWcfConnectionType, HttpPort, NetTcpPort, SendTimeout, Guid.Empty, NetworkAdapterType.ADAPTER_TYPE_UNKNOWN));
+                m_NetworkManagerEngine.i_SetConnectivityParameters(new ConnectivityParameters(ComputerName, IPAddress.None, DefaultWcfConnectionType, HttpPort, NetTcpPort, SendTimeout, Guid.Empty, NetworkAdapterType.Unknown));
                 m_NetworkManagerEngine.i_ParseDiscoverResponseMsg(_DiscoverDeviceResponseMsg, true);
                 _Status = true;
             }
             catch (Exception e)
             {
                 _Msg = String.Format("Engine::i_Discover() Exception = {0}", e.Message);
-                m_Diag.SendMsg(enumDiagMsgType.ERROR, _Msg);
+                m_Diag.SendMsg(enumDiagMsgType.Error, _Msg);
             }
             return _Status;
         }
@@ -1343,10 +1336,10 @@ namespace _torleLin
                     IPAddress = _IPAddress;
                     m_Diag.SetProperty(m_DiagProps[(int)DiagProps.WAN_ENGINE], m_bWanEngine.ToString());
                     _Msg = String.Format("Engine::Find() attempting to connect to Remote Engine = {0}", ComputerName);
-                    m_Diag.SendMsg(enumDiagMsgType.DEBUG, _Msg);
+                    m_Diag.SendMsg(enumDiagMsgType.Info, _Msg);
                     m_NetworkManagerEngine.WanEngine = true;
                     m_ServiceEngine = new ConnectServiceEngine(ComputerName, IPAddress, NetTcpPort, HttpPort, DefaultWcfConnectionType, SendTimeout);
-                    if (m_ServiceEngine.Connect() == enumWcfConnectionStatus.CONNECTED)
+                    if (m_ServiceEngine.Connect() == enumWcfConnectionStatus.Connected)
                     {
                         m_UpdateWcfConnectionType();
                         m_InitNetworkAdapters();
@@ -1361,7 +1354,7 @@ namespace _torleLin
             catch (Exception e)
             {
                 _Msg = String.Format("Engine::Find() Exception = {0}", e.Message);
-                m_Diag.SendMsg(enumDiagMsgType.ERROR, _Msg);
+                m_Diag.SendMsg(enumDiagMsgType.Error, _Msg);
             }
             return _Status;
         }
@@ -1406,7 +1399,7 @@ namespace _torleLin
             catch (Exception e)
             {
                 _Msg = String.Format("Engine::CloudView::v_SrcBase_Diagnostics() Exception = {0}", e.Message);
-                m_Diag.SendMsg(enumDiagMsgType.ERROR, _Msg);
+                m_Diag.SendMsg(enumDiagMsgType.Error, _Msg);
             }
         }
 
@@ -1427,7 +1420,7 @@ namespace _torleLin
             catch (Exception e)
             {
                 _Msg = String.Format("Engine::v_SrcConn_ServiceSendStatusEnable() catch (Exception e)\n{0}", e.ToString());
-                m_Diag.SendMsg(enumDiagMsgType.ERROR, _Msg);
+                m_Diag.SendMsg(enumDiagMsgType.Error, _Msg);
             }
         }
 
@@ -1452,7 +1445,7 @@ namespace _torleLin
             catch (Exception e)
             {
                 _Msg = string.Format("Engine::m_DiscoverCreate() catch (Exception) = {0}", e.Message);
-                m_Diag.SendMsg(enumDiagMsgType.ERROR, _Msg);
+                m_Diag.SendMsg(enumDiagMsgType.Error, _Msg);
             }
         }
 
@@ -1470,7 +1463,7 @@ namespace _torleLin
             catch (Exception e)
             {
                 _Msg = string.Format("Engine::m_DiscoverRelease() catch (Exception) = {0}", e.Message);
-                m_Diag.SendMsg(enumDiagMsgType.ERROR, _Msg);
+                m_Diag.SendMsg(enumDiagMsgType.Error, _Msg);
             }
         }
 
@@ -1496,7 +1489,7 @@ namespace _torleLin
             try
             {
                 _Msg = String.Format("Engine::m_Initialize() attempt to initialize {0}({1})", m_DisplayName, IPAddress.ToString());
-                m_Diag.SendMsg(enumDiagMsgType.DEBUG, _Msg);
+                m_Diag.SendMsg(enumDiagMsgType.Info, _Msg);
                 if (m_ServiceEngine == null)
                 {
                     m_ServiceEngine = new ConnectServiceEngine(ComputerName, IPAddress, NetTcpPort, HttpPort, DefaultWcfConnectionType, SendTimeout);
@@ -1508,7 +1501,7 @@ namespace _torleLin
                 m_ServiceEngine.OnConnectionStatusHandler += m_OnConnectionStatusHandler;
                 enumWcfConnectionStatus _WcfConnectionStatus;
                 _WcfConnectionStatus = m_ServiceEngine.Connect();
-                if (_WcfConnectionStatus == enumWcfConnectionStatus.CONNECTED)
+                if (_WcfConnectionStatus == enumWcfConnectionStatus.Connected)
                 {
                     m_UpdateWcfConnectionType();
                     m_InitId();
@@ -1517,13 +1510,13 @@ namespace _torleLin
                     m_ServiceNotifier.SendConnectionStatus = true;
                     m_ServiceNotifier.OnConnectionStatusHandler += m_OnConnectionStatusHandler;
                     _WcfConnectionStatus = m_ServiceNotifier.Connect();
-                    if (_WcfConnectionStatus == enumWcfConnectionStatus.CONNECTED)
+                    if (_WcfConnectionStatus == enumWcfConnectionStatus.Connected)
                     {
                         if (SrcClip_InitializeRemote(true))
                         {
                             m_InitializeProperties();
                             m_NotifierClientCreate();
-                            m_AccessStatusUpdate(enumWcfAccessStatus.ACCESSIBLE, false);
+                            m_AccessStatusUpdate(enumWcfAccessStatus.Accessible, false);
                             // This leaves the session in the SRC_CLIP_CONNECTED state without
                             // raising child events. Opening the session is left to the public
                             // Connect.
@@ -1532,7 +1525,7 @@ namespace _torleLin
                             m_InitalizedEvent.Set();
                             m_Diag.SetProperty(m_DiagProps[(int)DiagProps.INITIALIZED], m_bInitialized.ToString());
                             _Msg = String.Format("Engine::m_Initialize() {0}({1}) successful!!", m_DisplayName, IPAddress.ToString());
-                            m_Diag.SendMsg(enumDiagMsgType.DEBUG, _Msg);
+                            m_Diag.SendMsg(enumDiagMsgType.Info, _Msg);
                             new Thread(new ParameterizedThreadStart(e_EngineInitialized)).Start(new EventArgsEngineInitialized(Id));
                             _Status = true;
                         }
@@ -1541,20 +1534,20 @@ namespace _torleLin
                     {
                         _Msg = String.Format("Engine::m_Initialize() m_ServiceNotifier.Connect() failed RetCode = {0}\rComputer Name = {1}\rIP Address = {2}\rHTTP Port = {3}\rNETTCP Port = {4}\rConnection Type = {5}",
                         _WcfConnectionStatus.ToString(), ComputerName, IPAddress.ToString(), HttpPort.ToString(), NetTcpPort.ToString(), DefaultWcfConnectionType.ToString());
-                        m_Diag.SendMsg(enumDiagMsgType.ERROR, _Msg);
+                        m_Diag.SendMsg(enumDiagMsgType.Error, _Msg);
                     }
                 }
                 else
                 {
                     _Msg = String.Format("Engine::m_Initialize() m_ServiceEngine.Connect() failed RetCode = {0}\rComputer Name = {1}\rIP Address = {2}\rHTTP Port = {3}\rNETTCP Port = {4}\rConnection Type = {5}",
                         _WcfConnectionStatus.ToString(), ComputerName, IPAddress.ToString(), HttpPort.ToString(), NetTcpPort.ToString(), DefaultWcfConnectionType.ToString());
-                    m_Diag.SendMsg(enumDiagMsgType.ERROR, _Msg);
+                    m_Diag.SendMsg(enumDiagMsgType.Error, _Msg);
                 }
             }
             catch (Exception e)
             {
                 _Msg = String.Format("Engine::m_Initialize() catch (Exception) = {0}", e.Message);
-                m_Diag.SendMsg(enumDiagMsgType.ERROR, _Msg);
+                m_Diag.SendMsg(enumDiagMsgType.Error, _Msg);
             }
             return _Status;
         }
@@ -1567,7 +1560,7 @@ namespace _torleLin
         private void m_InitializeProperties()
         {
             String _Msg;
-            enumWcfConnectionStatus _WcfConnectionStatus = enumWcfConnectionStatus.NOT_CONNECTED;
+            enumWcfConnectionStatus _WcfConnectionStatus = enumWcfConnectionStatus.NotConnected;
 
             try
             {
@@ -1575,7 +1568,7 @@ namespace _torleLin
                 _Msg = String.Format("Engine::m_InitializeProperties() CurrConnectionStatus = {0}", _WcfConnectionStatus.ToString());
                 // Connect() is called even when the channel is already connected. The status
                 // captured before the call decides whether to disconnect afterwards.
-                if (m_ServiceEngine.Connect() == enumWcfConnectionStatus.CONNECTED)
+                if (m_ServiceEngine.Connect() == enumWcfConnectionStatus.Connected)
                 {
                     m_InitDisplayName();
                     m_InitFpgaProperties();
@@ -1590,7 +1583,7 @@ namespace _torleLin
                     // list. It then calls m_CamerasInit, which needs the channel that is still
                     // open at this point.
                     m_InitializedTimeGet();
-                    if (_WcfConnectionStatus != enumWcfConnectionStatus.CONNECTED)
+                    if (_WcfConnectionStatus != enumWcfConnectionStatus.Connected)
                     {
                         m_ServiceEngine.Disconnect();
                     }
@@ -1599,7 +1592,7 @@ namespace _torleLin
             catch (Exception e)
             {
                 _Msg = String.Format("Engine::m_InitializeProperties() catch (Exception) = {0}", e.Message);
-                m_Diag.SendMsg(enumDiagMsgType.ERROR, _Msg);
+                m_Diag.SendMsg(enumDiagMsgType.Error, _Msg);
             }
         }
 
@@ -1613,7 +1606,7 @@ namespace _torleLin
 
             try
             {
-                m_Diag.SendMsg(enumDiagMsgType.DEBUG, "Engine::m_Release() ENTER");
+                m_Diag.SendMsg(enumDiagMsgType.Info, "Engine::m_Release() ENTER");
                 if (m_ServiceNotifier != null)
                 {
                     m_ServiceNotifier.Disconnect();
@@ -1638,12 +1631,12 @@ namespace _torleLin
                     m_Upgrade.Dispose();
                     m_Upgrade = null;
                 }
-                m_Diag.SendMsg(enumDiagMsgType.DEBUG, "Engine::m_Release() LEAVE");
+                m_Diag.SendMsg(enumDiagMsgType.Info, "Engine::m_Release() LEAVE");
             }
             catch (Exception e)
             {
                 _Msg = String.Format("Engine::m_Release() Exception = {0}",e.Message);
-                m_Diag.SendMsg(enumDiagMsgType.ERROR, _Msg);
+                m_Diag.SendMsg(enumDiagMsgType.Error, _Msg);
             }
         }
 
@@ -1656,15 +1649,15 @@ namespace _torleLin
         {
             String _Msg;
             Boolean _Status = false;
-            enumWcfConnectionStatus _SrcClipStatus = enumWcfConnectionStatus.NOT_CONNECTED;
+            enumWcfConnectionStatus _SrcClipStatus = enumWcfConnectionStatus.NotConnected;
 
             try
             {
                 _Msg = String.Format("Engine::m_ConnectionStatusUpdate() ConnectionStatus = {0}, SendEvent = {1}", _ConnectionStatus.ToString(), _SendEvent.ToString());
-                m_Diag.SendMsg(enumDiagMsgType.DEBUG, _Msg);
+                m_Diag.SendMsg(enumDiagMsgType.Info, _Msg);
                 if (_Status = SrcConn_ConnectionStatusUpdate(_ConnectionStatus))
                 {
-                    _SrcClipStatus = (_ConnectionStatus == enumWcfConnectionStatus.CONNECTED) ? enumWcfConnectionStatus.SRC_CLIP_CONNECTED : enumWcfConnectionStatus.SRC_CLIP_DISCONNECTED;
+                    _SrcClipStatus = (_ConnectionStatus == enumWcfConnectionStatus.Connected) ? enumWcfConnectionStatus.NotConnected : enumWcfConnectionStatus.NotAllowed;
                     SrcClip_ClipsConnectionStatusUpdate(_SrcClipStatus);
                     m_CamerasConnectionStatusUpdate(_SrcClipStatus, _SendEvent);
                     if (_SendEvent)
@@ -1677,7 +1670,7 @@ namespace _torleLin
             catch (Exception e)
             {
                 _Msg = String.Format("Engine::m_ConnectionStatusUpdate() Exception = {0}", e.Message);
-                m_Diag.SendMsg(enumDiagMsgType.ERROR, _Msg);
+                m_Diag.SendMsg(enumDiagMsgType.Error, _Msg);
             }
             return _Status;
         }
@@ -1693,13 +1686,13 @@ namespace _torleLin
                 Monitor.Enter(LockDisconnect);
                 // SRC_CLIP_CONNECTED is the state used after a disconnect; every disconnect path
                 // here uses it.
-                m_ConnectionStatusUpdate(enumWcfConnectionStatus.SRC_CLIP_CONNECTED, _SendChildEvent);
+                m_ConnectionStatusUpdate(enumWcfConnectionStatus.NotConnected, _SendChildEvent);
                 m_DisconnectServices(_DisconnectNotifier);
             }
             catch (Exception e)
             {
                 String _Msg = String.Format("Engine::m_Disconnect() Exception = {0}", e.Message);
-                m_Diag.SendMsg(enumDiagMsgType.ERROR, _Msg);
+                m_Diag.SendMsg(enumDiagMsgType.Error, _Msg);
             }
             finally
             {
@@ -1727,7 +1720,7 @@ namespace _torleLin
             catch (Exception e)
             {
                 String _Msg = String.Format("Engine::m_DisconnectServices() Exception = {0}", e.Message);
-                m_Diag.SendMsg(enumDiagMsgType.DEBUG, _Msg);
+                m_Diag.SendMsg(enumDiagMsgType.Info, _Msg);
             }
             finally
             {
@@ -1752,10 +1745,10 @@ namespace _torleLin
                 lock (LockAccessStatus)
                 {
                     _Msg = String.Format("Engine::m_AccessStatusUpdate() AccessStatus = {0}, InitProps = {1}", _AccessStatus.ToString(), _InitProps.ToString());
-                    m_Diag.SendMsg(enumDiagMsgType.DEBUG, _Msg);
+                    m_Diag.SendMsg(enumDiagMsgType.Info, _Msg);
                     if (_Status = SrcConn_AccessStatusUpdate(_AccessStatus))
                     {
-                        if (_AccessStatus == enumWcfAccessStatus.ACCESSIBLE)
+                        if (_AccessStatus == enumWcfAccessStatus.Accessible)
                         {
                             if (_InitProps)
                             {
@@ -1772,12 +1765,12 @@ namespace _torleLin
                             m_CurrentConnectionsUpdate(0);
                             SrcClip_AccessStatusUpdate(_AccessStatus, _InitProps);
                             m_CamerasAccessStatusUpdate(_AccessStatus, _InitProps);
-                            m_ConnectionStatusUpdate(enumWcfConnectionStatus.SRC_CLIP_CONNECTED, false);
+                            m_ConnectionStatusUpdate(enumWcfConnectionStatus.NotConnected, false);
                             if (m_NetworkManagerEngine != null)
                             {
                                 m_NetworkManagerEngine.i_SetConnectivityParameters(
                                 new ConnectivityParameters(ComputerName, IPAddress.None, CurrentWcfConnectionType,
-                                HttpPort, NetTcpPort, SendTimeout, Guid.Empty, NetworkAdapterType.ADAPTER_TYPE_UNKNOWN));
+                                HttpPort, NetTcpPort, SendTimeout, Guid.Empty, NetworkAdapterType.Unknown));
                             }
                             e_AccessStatus(_AccessStatus);
                             m_DisconnectServices(true);
@@ -1793,7 +1786,7 @@ namespace _torleLin
             catch (Exception e)
             {
                 _Msg = String.Format("Engine::m_AccessStatusUpdate() catch (Exception) = {0}", e.Message);
-                m_Diag.SendMsg(enumDiagMsgType.ERROR, _Msg);
+                m_Diag.SendMsg(enumDiagMsgType.Error, _Msg);
             }
             return _Status;
         }
@@ -1812,17 +1805,17 @@ namespace _torleLin
             {
                 lock (LockAccessStatus)
                 {
-                    if (m_AccessStatusUpdate(enumWcfAccessStatus.NOT_ENGINE, false))
+                    if (m_AccessStatusUpdate(enumWcfAccessStatus.NotAccessible, false))
                     {
                         if (m_EngineNetworkAdapter != null)
                         {
                             if (!m_bWanEngine)
                             {
-                                m_EngineNetworkAdapter.i_UpdateAccessStatus(enumWcfAccessStatus.NOT_ENGINE, false);
+                                m_EngineNetworkAdapter.i_UpdateAccessStatus(enumWcfAccessStatus.NotAccessible, false);
                             }
                             else
                             {
-                                m_EngineNetworkAdapter.i_UpdateAccessStatus(enumWcfAccessStatus.NOT_ENGINE, true);
+                                m_EngineNetworkAdapter.i_UpdateAccessStatus(enumWcfAccessStatus.NotAccessible, true);
                             }
                         }
                         _Status = true;
@@ -1832,7 +1825,7 @@ namespace _torleLin
             catch (Exception e)
             {
                 _Msg = String.Format("Engine::m_AccessStatusUpdateEx() catch (Exception) = {0}", e.Message);
-                m_Diag.SendMsg(enumDiagMsgType.ERROR, _Msg);
+                m_Diag.SendMsg(enumDiagMsgType.Error, _Msg);
             }
             return _Status;
         }
@@ -1852,13 +1845,13 @@ namespace _torleLin
                         new EventArgsEngineConnectionCountChanged(Id, m_CurrentConnectionCnt));
                     m_Diag.SetProperty(m_DiagProps[(int)DiagProps.CURRENT_CONNECTION_CNT], m_CurrentConnectionCnt.ToString());
                     _Msg = String.Format("Engine::m_CurrentConnectionsUpdate() CurrentConnectionCnt = {0}", m_CurrentConnectionCnt);
-                    m_Diag.SendMsg(enumDiagMsgType.DEBUG, _Msg);
+                    m_Diag.SendMsg(enumDiagMsgType.Info, _Msg);
                 }
             }
             catch (Exception e)
             {
                 _Msg = String.Format("Engine::m_CurrentConnectionsUpdate() catch (Exception) = {0}", e.Message);
-                m_Diag.SendMsg(enumDiagMsgType.ERROR, _Msg);
+                m_Diag.SendMsg(enumDiagMsgType.Error, _Msg);
             }
         }
 
@@ -1876,7 +1869,7 @@ namespace _torleLin
                 {
                     IPAddress = _IPAddress;
                     _Msg = String.Format("Engine::m_IPAddressUpdate() IP Address = {0}", IPAddress.ToString());
-                    m_Diag.SendMsg(enumDiagMsgType.DEBUG, _Msg);
+                    m_Diag.SendMsg(enumDiagMsgType.Info, _Msg);
                     if (m_ServiceNotifier != null)
                     {
                         m_ServiceNotifier.IPAddressUpdate(IPAddress, false);
@@ -1914,50 +1907,51 @@ namespace _torleLin
                 m_NotifierClientEvents = new NotifierClientEvents(m_ServiceNotifier);
                 m_NotifierClientEvents.On_NE_EventHandler += m_On_NE_EventHandler;
 
-                m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.NE_APPROX_BUFFER_DURATION_CHANGE);
-                m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.NE_FIXED_FRAME_RATE_CHANGE);
-                m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.NE_ENGINE_COMBINED_FRAME_RATES_CHANGE);
-                m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.NE_GAIN_CHANGE);
-                m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.NE_IMAGE_QUALITY_CHANGE);
-                m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.NE_LENSMOTOR_STATUS);
-                m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.NE_MOTOR_STATUS);
-                m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.NE_MOTOR_POSITION);
-                m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.NE_SHUTTER_RATE_CHANGE);
-                m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.NE_SHUTTER_RATE_MIN_CHANGE);
+                m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.ID_ApproxBufferDurationChange);
+                m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.ID_FixedFrameRateChange);
+                m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.ID_EngineCombinedFrameRatesChange);
+                m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.ID_GainChange);
+                m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.ID_ImageQualityChange);
+                m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.ID_RemoteLensStatus);
+                m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.ID_RemoteLensMotorStatus);
+                m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.ID_RemoteLensMotorPosition);
+                m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.ID_ShutterRateChange);
+                m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.ID_ShutterRateMinChange);
 
-                m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.NE_ROI_CHANGE);
-                m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.NE_ROI_ESTIMATE);
-                m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.NE_MANUAL_GPIO_EVENT_CHANGE);
+                m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.ID_RegionOfInterestChange);
+                m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.ID_RegionOfInterestEstimate);
+                m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.ID_EngineGPIOEventChange);
 
-                m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.NE_CAMERA_ACCESS_STATUS_CHANGE);
-                m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.NE_CAMERA_NEW);
-                m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.NE_CAMERA_CAPTURE_STATE_CHANGE);
-                m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.NE_CAMERA_DATAPATH_STATE_CHANGE);
-                m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.NE_CAMERA_MINMAX_SHUTTER);
-                m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.NE_CAMERA_STATUS);
+                m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.ID_CameraAccessStatusChange);
+                m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.ID_CameraNew);
+                m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.ID_CameraCaptureStateChange);
+                m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.ID_CameraDataPathStateChange);
+                m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.ID_ClipFolderIdChange);
+                m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.ID_ClipArchiveClipsInitComplete);
+                m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.ID_ClipNewAcknowledge);
 
-                m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.NE_FRAME_BUFFER_COPY);
-                m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.NE_IMAGE_INFO_CHANGE);
-                m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.NE_TEMPERATURE_CHANGE);
-                m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.NE_TIME_SYNC);
-                m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.NE_TRIGGER_CHANGE);
-                m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.NE_CAMERA_LENS_CHANGE);
-                m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.NE_CAMERA_LOST_FEED);
-                m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.NE_CAMERA_RESTORED_FEED);
+                m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.ID_ClipNew);
+                m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.ID_ClipPercentComplete);
+                m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.ID_ClipComplete);
+                m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.ID_ClipCommentChange);
+                m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.ID_ClipDelete);
+                m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.ID_ClipGroupCommentChange);
+                m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.ID_ClipArchiveDiskSpaceChange);
+                m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.ID_ClipArchiveFoldersChanged);
 
-                m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.NE_ENGINE_CONNECTIONS_CHANGE);
-                m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.NE_NETWORK_ADAPTER_SIGNAL_QUALITY_CHANGE);
-                m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.NE_WIRELESS_ACCESS_POINTS);
-                m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.NE_WIRELESS_CONNECTION_CHANGE);
-                m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.NE_NETWORK_IPSETTINGS_CHANGE);
-                m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.NE_WIRELESS_PROFILES_CHANGE);
-                m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.NE_WIRELESS_CONNECT_STATUS);
-                m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.NE_WIRELESS_DISCONNECT_STATUS);
-                m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.NE_IPSETTINGS_CHANGE_STATUS);
-                m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.NE_WIRELESS_CHANNEL_CHANGED);
-                m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.NE_NETWORK_ADAPTER_ADDED);
-                m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.NE_NETWORK_ADAPTER_REMOVED);
-                m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.NE_PROFILE_CHANGE_STATUS);
+                m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.ID_EngineConnectionsChange);
+                m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.ID_NetworkAdapterSignalQuality);
+                m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.ID_WirelessAccessPoints);
+                m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.ID_WirelessConnectionChanged);
+                m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.ID_NetworkAdapterIPSettingsChanged);
+                m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.ID_WirelessProfiles);
+                m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.ID_WirelessConnectStatus);
+                m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.ID_WirelessDisconnectStatus);
+                m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.ID_NetworkAdapterIPSettingsChangeStatus);
+                m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.ID_WirelessChannelChanged);
+                m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.ID_NetworkAdapterAdded);
+                m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.ID_NetworkAdapterRemoved);
+                m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.ID_NetworkAdapterProfileChangeStatus);
                 _Status = true;
             }
             catch (Exception)
@@ -1969,11 +1963,11 @@ namespace _torleLin
         private void m_InitId()
         {
             String _Msg;
-            int _RetCode = (int)enumRetCodes.Failed;
+            int _RetCode = (int)enumRetCodes.Failure;
 
             try
             {
-                byte[] _ReturnBytes = m_ServiceEngine.Command((int)enumCommandIds.CMND_DEVICE_REQ_ID_GET, (byte[])null, ref _RetCode);
+                byte[] _ReturnBytes = m_ServiceEngine.Command((int)enumEngineCommands.IdGet, (byte[])null, ref _RetCode);
                 if (_RetCode == (int)enumRetCodes.Success)
                 {
                     CMND_ENGINE_REPLY_IdGet _ReturnMsg =
@@ -1984,7 +1978,7 @@ namespace _torleLin
             catch (Exception e)
             {
                 _Msg = String.Format("Engine::m_InitId() Exception = {0}", e.Message);
-                m_Diag.SendMsg(enumDiagMsgType.ERROR, _Msg);
+                m_Diag.SendMsg(enumDiagMsgType.Error, _Msg);
             }
         }
 
@@ -1999,13 +1993,13 @@ namespace _torleLin
             String _Msg;
             bool _Status = false;
             CMND_ENGINE_REPLY_InitializedTimeGet _Return;
-            int _RetCode = (int)enumRetCodes.Failed;
+            int _RetCode = (int)enumRetCodes.Failure;
             long _InitTime;
             byte[] _ReturnBytes;
 
             try
             {
-                _ReturnBytes = m_ServiceEngine.Command((int)enumCommandIds.CMND_ENGINE_REQ_INITIALIZETIME_GET, (byte[])null,
+                _ReturnBytes = m_ServiceEngine.Command((int)enumEngineCommands.InitializedTimeGet, (byte[])null,
                     ref _RetCode);
                 if (_RetCode == (int)enumRetCodes.Success)
                 {
@@ -2021,7 +2015,7 @@ namespace _torleLin
                         if (m_bInitialized)
                         {
                             _Msg = String.Format("Engine::m_InitializedTimeGet() Reboot Occurred Initialize Time = {0}", DateTime.FromFileTime(m_InitializedTime).ToString());
-                            m_Diag.SendMsg(enumDiagMsgType.DEBUG, _Msg);
+                            m_Diag.SendMsg(enumDiagMsgType.Info, _Msg);
                             foreach(Guid _CameraId in m_CameraIds)
                             {
                                 e_RemoveCamera(new EventArgsRemoveCamera(Id, _CameraId));
@@ -2038,7 +2032,7 @@ namespace _torleLin
             catch (Exception e)
             {
                 _Msg = String.Format("Engine::m_InitializedTimeGet Exception = {0}", e.Message);
-                m_Diag.SendMsg(enumDiagMsgType.ERROR, _Msg);
+                m_Diag.SendMsg(enumDiagMsgType.Error, _Msg);
             }
             return _Status;
         }
@@ -2046,11 +2040,11 @@ namespace _torleLin
         private void m_InitVersion()
         {
             String _Msg;
-            int _RetCode = (int)enumRetCodes.Failed;
+            int _RetCode = (int)enumRetCodes.Failure;
 
             try
             {
-                byte[] _ReturnBytes = m_ServiceEngine.Command((int)enumCommandIds.CMND_DEVICE_VERSION_GET, (byte[])null, ref _RetCode);
+                byte[] _ReturnBytes = m_ServiceEngine.Command((int)enumEngineCommands.VersionGet, (byte[])null, ref _RetCode);
                 if (_RetCode == (int)enumRetCodes.Success)
                 {
                     CMND_ENGINE_REPLY_VersionGet _ReturnMsg =
@@ -2063,18 +2057,18 @@ namespace _torleLin
             catch (Exception e)
             {
                 _Msg = String.Format("Engine::m_InitVersion Exception = {0}", e.Message);
-                m_Diag.SendMsg(enumDiagMsgType.ERROR, _Msg);
+                m_Diag.SendMsg(enumDiagMsgType.Error, _Msg);
             }
         }
 
         private void m_InitBufferSize()
         {
             String _Msg;
-            int _RetCode = (int)enumRetCodes.Failed;
+            int _RetCode = (int)enumRetCodes.Failure;
 
             try
             {
-                byte[] _ReturnBytes = m_ServiceEngine.Command((int)enumCommandIds.CMND_ENGINE_REQ_BUFFERSIZE_GET, (byte[])null, ref _RetCode);
+                byte[] _ReturnBytes = m_ServiceEngine.Command((int)enumEngineCommands.BufferSizeGet, (byte[])null, ref _RetCode);
                 if (_RetCode == (int)enumRetCodes.Success)
                 {
                     CMND_ENGINE_REPLY_BufferSizeGet _ReturnMsg = new CMND_ENGINE_REPLY_BufferSizeGet(_ReturnBytes);
@@ -2085,18 +2079,18 @@ namespace _torleLin
             catch (Exception e)
             {
                 _Msg = String.Format("Engine::m_InitBufferSize() Exception = {0}", e.Message);
-                m_Diag.SendMsg(enumDiagMsgType.ERROR, _Msg);
+                m_Diag.SendMsg(enumDiagMsgType.Error, _Msg);
             }
         }
 
         private void m_InitMaxConnections()
         {
             String _Msg;
-            int _RetCode = (int)enumRetCodes.Failed;
+            int _RetCode = (int)enumRetCodes.Failure;
 
             try
             {
-                byte[] _ReturnBytes = m_ServiceEngine.Command((int)enumCommandIds.CMND_ENGINE_REQ_MAXCONNECTIONS_GET, (byte[])null, ref _RetCode);
+                byte[] _ReturnBytes = m_ServiceEngine.Command((int)enumEngineCommands.MaxConnectionsGet, (byte[])null, ref _RetCode);
                 if (_RetCode == (int)enumRetCodes.Success)
                 {
                     CMND_ENGINE_REPLY_MaxConnectionsGet _ReturnMsg =
@@ -2108,18 +2102,18 @@ namespace _torleLin
             catch (Exception e)
             {
                 _Msg = String.Format("Engine::m_InitMaxConnections() Exception = {0}", e.Message);
-                m_Diag.SendMsg(enumDiagMsgType.ERROR, _Msg);
+                m_Diag.SendMsg(enumDiagMsgType.Error, _Msg);
             }
         }
 
         private void m_InitCurrentConnections()
         {
             String _Msg;
-            int _RetCode = (int)enumRetCodes.Failed;
+            int _RetCode = (int)enumRetCodes.Failure;
 
             try
             {
-                byte[] _ReturnBytes = m_ServiceEngine.Command((int)enumCommandIds.CMND_ENGINE_REQ_CURRENTCONNECTIONS_GET, (byte[])null,
+                byte[] _ReturnBytes = m_ServiceEngine.Command((int)enumEngineCommands.CurrentConnectionsGet, (byte[])null,
                     ref _RetCode);
                 if (_RetCode == (int)enumRetCodes.Success)
                 {
@@ -2131,18 +2125,18 @@ namespace _torleLin
             catch (Exception e)
             {
                 _Msg = String.Format("Engine::m_InitMaxConnections() Exception = {0}", e.Message);
-                m_Diag.SendMsg(enumDiagMsgType.ERROR, _Msg);
+                m_Diag.SendMsg(enumDiagMsgType.Error, _Msg);
             }
         }
 
         private void m_InitDisplayName()
         {
             String _Msg;
-            int _RetCode = (int)enumRetCodes.Failed;
+            int _RetCode = (int)enumRetCodes.Failure;
 
             try
             {
-                byte[] _ReturnBytes = m_ServiceEngine.Command((int)enumCommandIds.CMND_DEVICE_REQ_DISPLAYNAME_GET, (byte[])null, ref _RetCode);
+                byte[] _ReturnBytes = m_ServiceEngine.Command((int)enumEngineCommands.DisplayNameGet, (byte[])null, ref _RetCode);
                 if (_RetCode == (int)enumRetCodes.Success)
                 {
                     CMND_ENGINE_REPLY_DisplayNameGet _ReturnMsg = new CMND_ENGINE_REPLY_DisplayNameGet(_ReturnBytes);
@@ -2153,7 +2147,7 @@ namespace _torleLin
             catch (Exception e)
             {
                 _Msg = String.Format("Engine::m_InitDisplayName() Exception = {0}", e.Message);
-                m_Diag.SendMsg(enumDiagMsgType.ERROR, _Msg);
+                m_Diag.SendMsg(enumDiagMsgType.Error, _Msg);
             }
         }
 
@@ -2164,12 +2158,12 @@ namespace _torleLin
         private void m_InitFpgaProperties()
         {
             String _Msg;
-            int _RetCode = (int)enumRetCodes.Failed;
+            int _RetCode = (int)enumRetCodes.Failure;
             byte[] _ReturnBytes = null;
 
             try
             {
-                _ReturnBytes = m_ServiceEngine.Command((int)enumCommandIds.CMND_ENGINE_REQ_FPGAPROPERTIES_GET, (byte[])null, ref _RetCode);
+                _ReturnBytes = m_ServiceEngine.Command((int)enumEngineCommands.FpgaPropertiesGet, (byte[])null, ref _RetCode);
                 if (_RetCode == (int)enumRetCodes.Success)
                 {
                     CMND_ENGINE_REPLY_FpgaPropertiesGet _ReturnMsg = new CMND_ENGINE_REPLY_FpgaPropertiesGet(_ReturnBytes);
@@ -2179,7 +2173,7 @@ namespace _torleLin
                 else
                 {
                     m_FpgaBitFileVersion = new Version(0, 0);
-                    m_Type = _calnoTo.Engine.enumEngineTypes.ENGINE_TYPE_UNKNOWN;
+                    m_Type = _calnoTo.Engine.enumEngineTypes.Unknown;
                 }
                 m_Diag.SetProperty(m_DiagProps[(int)DiagProps.FPGA_BITFILE_TYPE], m_Type.ToString());
                 m_Diag.SetProperty(m_DiagProps[(int)DiagProps.FPGA_BITFILE_VERSION], m_FpgaBitFileVersion.ToString());
@@ -2187,7 +2181,7 @@ namespace _torleLin
             catch (Exception e)
             {
                 _Msg = String.Format("Engine::m_InitFpgaProperties() Exception = {0}", e.Message);
-                m_Diag.SendMsg(enumDiagMsgType.ERROR, _Msg);
+                m_Diag.SendMsg(enumDiagMsgType.Error, _Msg);
             }
         }
 
@@ -2221,7 +2215,7 @@ namespace _torleLin
             catch (Exception e)
             {
                 _Msg = String.Format("Engine::m_InitNetworkAdapters() Exception = {0}", e.Message);
-                m_Diag.SendMsg(enumDiagMsgType.ERROR, _Msg);
+                m_Diag.SendMsg(enumDiagMsgType.Error, _Msg);
             }
         }
 
@@ -2232,19 +2226,19 @@ namespace _torleLin
         private void m_InitLicense()
         {
             String _Msg;
-            int _RetCode = (int)enumRetCodes.Failed;
+            int _RetCode = (int)enumRetCodes.Failure;
             byte[] _ReturnBytes = null;
 
             try
             {
-                _ReturnBytes = m_ServiceEngine.Command((int)enumCommandIds.CMND_ENGINE_REQ_LICENSE_TYPE_GET, (byte[])null, ref _RetCode);
+                _ReturnBytes = m_ServiceEngine.Command((int)enumEngineCommands.LicenseTypeGet, (byte[])null, ref _RetCode);
                 if (_RetCode == (int)enumRetCodes.Success)
                 {
                     CMND_ENGINE_REPLY_LicenseTypeGet _ReturnMsg = new CMND_ENGINE_REPLY_LicenseTypeGet(_ReturnBytes);
                     m_LicenseType = _ReturnMsg.Type;
                     m_Diag.SetProperty(m_DiagProps[(int)DiagProps.LICENSE_TYPE], m_LicenseType.ToString());
                 }
-                _ReturnBytes = m_ServiceEngine.Command((int)enumCommandIds.CMND_ENGINE_REQ_LICENSE_EXPIRATION_GET,
+                _ReturnBytes = m_ServiceEngine.Command((int)enumEngineCommands.LicenseExpirationGet,
                     (byte[])null, ref _RetCode);
                 if (_RetCode == (int)enumRetCodes.Success)
                 {
@@ -2252,7 +2246,7 @@ namespace _torleLin
                     m_LicenseExpiration = _ReturnMsg.Expiration;
                     m_Diag.SetProperty(m_DiagProps[(int)DiagProps.LICENSE_EXPIRATION], m_LicenseExpiration.ToString());
                 }
-                _ReturnBytes = m_ServiceEngine.Command((int)enumCommandIds.CMND_ENGINE_REQ_LICENSE_HARDWAREKEY_GET,
+                _ReturnBytes = m_ServiceEngine.Command((int)enumEngineCommands.LicenseHardwareKeyGet,
                     (byte[])null, ref _RetCode);
                 if (_RetCode == (int)enumRetCodes.Success)
                 {
@@ -2264,18 +2258,18 @@ namespace _torleLin
             catch (Exception e)
             {
                 _Msg = String.Format("Engine::m_InitLicense() Exception = {0}", e.Message);
-                m_Diag.SendMsg(enumDiagMsgType.ERROR, _Msg);
+                m_Diag.SendMsg(enumDiagMsgType.Error, _Msg);
             }
         }
 
         private void m_InitCombinedFrameRates()
         {
             String _Msg;
-            int _RetCode = (int)enumRetCodes.Failed;
+            int _RetCode = (int)enumRetCodes.Failure;
 
             try
             {
-                byte[] _ReturnBytes = m_ServiceEngine.Command((int)enumCommandIds.CMND_ENGINE_REQ_COMBINEDFRAMERATES_GET, (byte[])null,
+                byte[] _ReturnBytes = m_ServiceEngine.Command((int)enumEngineCommands.CombinedFrameRatesGet, (byte[])null,
                     ref _RetCode);
                 if (_RetCode == (int)enumRetCodes.Success)
                 {
@@ -2289,7 +2283,7 @@ namespace _torleLin
             catch (Exception e)
             {
                 _Msg = String.Format("Engine::Discovery::m_InitId() Exception = {0}", e.Message);
-                m_Diag.SendMsg(enumDiagMsgType.ERROR, _Msg);
+                m_Diag.SendMsg(enumDiagMsgType.Error, _Msg);
             }
         }
 
@@ -2297,12 +2291,12 @@ namespace _torleLin
         {
             CMND_ENGINE_REPLY_GPIOEventGet _Return = null;
             String _Msg;
-            int _RetCode = (int)enumRetCodes.Failed;
+            int _RetCode = (int)enumRetCodes.Failure;
             byte[] _ReturnBytes = null;
 
             try
             {
-                _ReturnBytes = m_ServiceEngine.Command((int)enumCommandIds.CMND_ENGINE_REQ_GPIOEVENT_GET, (byte[])null, ref _RetCode);
+                _ReturnBytes = m_ServiceEngine.Command((int)enumEngineCommands.GPIOEventGet, (byte[])null, ref _RetCode);
                 if (_RetCode == (int)enumRetCodes.Success)
                 {
                     _Return = new CMND_ENGINE_REPLY_GPIOEventGet(_ReturnBytes);
@@ -2317,7 +2311,7 @@ namespace _torleLin
             catch (Exception e)
             {
                 _Msg = String.Format("Engine::m_InitGpioEvent() Exception = {0}", e.Message);
-                m_Diag.SendMsg(enumDiagMsgType.ERROR, _Msg);
+                m_Diag.SendMsg(enumDiagMsgType.Error, _Msg);
             }
         }
 
@@ -2334,25 +2328,25 @@ namespace _torleLin
             enumWcfAccessStatus _AccessStatus;
             try
             {
-                if ((_AccessStatus = m_NetworkManagerEngine.i_GetAccessStatus(ref _NetworkAdapterEngine)) != enumWcfAccessStatus.NOT_LOCALLY_ACCESSIBLE)
+                if ((_AccessStatus = m_NetworkManagerEngine.i_GetAccessStatus(ref _NetworkAdapterEngine)) != enumWcfAccessStatus.NotLocallyAccessible)
                 {
                     _Msg = String.Format("Engine::m_AttemptDiscoverConnection() NEW EngineNetworkAdapter = '{0}', AccessStatus = {1}\rCURRENT EngineNetworkAdapter = '{2}', AccessStatus = {3}",
                         _NetworkAdapterEngine != null ? _NetworkAdapterEngine.Name : "null", _AccessStatus.ToString(),
                         m_EngineNetworkAdapter != null ? m_EngineNetworkAdapter.Name : "null", AccessStatus.ToString());
-                    m_Diag.SendMsg(enumDiagMsgType.DEBUG, _Msg);
+                    m_Diag.SendMsg(enumDiagMsgType.Info, _Msg);
                     // When the adapter changes, the old one is first dropped to NOT_ENGINE. This
                     // tears down services bound to the old IP before the new adapter is adopted.
                     if (m_EngineNetworkAdapter != _NetworkAdapterEngine)
                     {
                         if (m_EngineNetworkAdapter != null)
                         {
-                            m_AccessStatusUpdate(enumWcfAccessStatus.NOT_ENGINE, false);
+                            m_AccessStatusUpdate(enumWcfAccessStatus.NotAccessible, false);
                         }
                         m_UpdateEngineNetworkAdapter(_NetworkAdapterEngine);
                     }
                     if (_AccessStatus != AccessStatus)
                     {
-                        if (_AccessStatus == enumWcfAccessStatus.ACCESSIBLE)
+                        if (_AccessStatus == enumWcfAccessStatus.Accessible)
                         {
                             // The IP must be switched to the new adapter before m_Initialize or
                             // the notifier reconnect, because both build endpoints from IPAddress.
@@ -2368,33 +2362,33 @@ namespace _torleLin
                                     m_DiscoverWO[(int)enumDiscoverEvents.Delay].Set();
                                 }
                             }
-                            else if (m_ServiceNotifier.Connect() == enumWcfConnectionStatus.CONNECTED)
+                            else if (m_ServiceNotifier.Connect() == enumWcfConnectionStatus.Connected)
                             {
-                                m_AccessStatusUpdate(enumWcfAccessStatus.ACCESSIBLE, true);
+                                m_AccessStatusUpdate(enumWcfAccessStatus.Accessible, true);
                             }
                             else
                             {
-                                m_Diag.SendMsg(enumDiagMsgType.DEBUG, "Engine::m_AttemptDiscoverConnection() m_ServiceNotifier.Connect() FAILED");
+                                m_Diag.SendMsg(enumDiagMsgType.Info, "Engine::m_AttemptDiscoverConnection() m_ServiceNotifier.Connect() FAILED");
                                 m_DiscoverWO[(int)enumDiscoverEvents.Delay].Set();
                             }
                         }
                         else
                         {
-                            m_AccessStatusUpdate(enumWcfAccessStatus.NOT_ENGINE, false);
+                            m_AccessStatusUpdate(enumWcfAccessStatus.NotAccessible, false);
                         }
                     }
                 }
                 else
                 {
-                    m_Diag.SendMsg(enumDiagMsgType.DEBUG, "Engine::m_AttemptDiscoverConnection() NOT locally accessible");
+                    m_Diag.SendMsg(enumDiagMsgType.Info, "Engine::m_AttemptDiscoverConnection() NOT locally accessible");
                     m_UpdateEngineNetworkAdapter(null);
-                    m_AccessStatusUpdate(enumWcfAccessStatus.NOT_LOCALLY_ACCESSIBLE, false);
+                    m_AccessStatusUpdate(enumWcfAccessStatus.NotLocallyAccessible, false);
                 }
             }
             catch (Exception e)
             {
                 _Msg = String.Format("Engine::m_AttemptDiscoverConnection() Exception = {0}", e.Message);
-                m_Diag.SendMsg(enumDiagMsgType.ERROR, _Msg);
+                m_Diag.SendMsg(enumDiagMsgType.Error, _Msg);
             }
 
             return _Status;
@@ -2416,14 +2410,14 @@ namespace _torleLin
                     if (m_EngineNetworkAdapter != null)
                     {
                         _Msg = String.Format("Engine::m_UpdateEngineNetworkAdapter() m_NetworkAdapterEngine = {0}({1})", m_EngineNetworkAdapter.Name, m_EngineNetworkAdapter.IPAddress.ToString());
-                        m_Diag.SendMsg(enumDiagMsgType.DEBUG, _Msg);
+                        m_Diag.SendMsg(enumDiagMsgType.Info, _Msg);
                         m_Diag.SetProperty(m_DiagProps[(int)DiagProps.NETWORK_ADAPTER_CONNECTED], m_EngineNetworkAdapter.Name);
                         new Thread(new ParameterizedThreadStart(e_NetworkAdapterConnectedChanged)).Start(
                             new EventArgsNetworkAdapter(m_EngineNetworkAdapter.Id, m_EngineNetworkAdapter.Name));
                     }
                     else
                     {
-                        m_Diag.SendMsg(enumDiagMsgType.DEBUG, "Engine::m_NetworkAdapterEngineUpdate() m_NetworkAdapterEngine = null");
+                        m_Diag.SendMsg(enumDiagMsgType.Info, "Engine::m_NetworkAdapterEngineUpdate() m_NetworkAdapterEngine = null");
                         m_Diag.SetProperty(m_DiagProps[(int)DiagProps.NETWORK_ADAPTER_CONNECTED], "null");
                         new Thread(new ParameterizedThreadStart(e_NetworkAdapterConnectedChanged)).Start(
                             new EventArgsNetworkAdapter(Guid.Empty, ""));
@@ -2434,7 +2428,7 @@ namespace _torleLin
             catch (Exception e)
             {
                 _Msg = String.Format("Engine::m_NetworkAdapterEngineUpdate() Exception = {0}", e.Message);
-                m_Diag.SendMsg(enumDiagMsgType.DEBUG, _Msg);
+                m_Diag.SendMsg(enumDiagMsgType.Info, _Msg);
             }
             return _Status;
         }
@@ -2453,7 +2447,7 @@ namespace _torleLin
             catch (Exception e)
             {
                 _Msg = String.Format("Engine::m_UpdateWcfConnectionType() Exception = {0}",e.Message);
-                m_Diag.SendMsg(enumDiagMsgType.DEBUG, _Msg);
+                m_Diag.SendMsg(enumDiagMsgType.Info, _Msg);
             }
         }
 
@@ -2471,7 +2465,7 @@ namespace _torleLin
             catch (Exception e1)
             {
                 _Msg = string.Format("Engine::m_NE_EngineConnectionsChange() Exception = {0}", e1.Message);
-                m_Diag.SendMsg(enumDiagMsgType.DEBUG, _Msg);
+                m_Diag.SendMsg(enumDiagMsgType.Info, _Msg);
             }
         }
 
@@ -2494,7 +2488,7 @@ namespace _torleLin
             catch (Exception e1)
             {
                 _Msg = string.Format("Engine::m_NE_NetworkAdapterSignalQualityChange() Exception = {0}", e1.Message);
-                m_Diag.SendMsg(enumDiagMsgType.DEBUG, _Msg);
+                m_Diag.SendMsg(enumDiagMsgType.Info, _Msg);
             }
         }
 
@@ -2522,7 +2516,7 @@ namespace _torleLin
             catch (Exception e1)
             {
                 _Msg = string.Format("Engine::m_NE_WirelessAccessPoints() Exception = {0}", e1.Message);
-                m_Diag.SendMsg(enumDiagMsgType.DEBUG, _Msg);
+                m_Diag.SendMsg(enumDiagMsgType.Info, _Msg);
             }
         }
 
@@ -2539,7 +2533,7 @@ namespace _torleLin
                     if (_NetworkAdapterEngine != null)
                     {
                         _Msg = String.Format("Engine::m_NE_WirelessConnectionChange() Wireless Connection Change = {0}\rEngine Id = {1}\rAdapter Id = {2}", (_Event.AccessPointInfo != null) ? _Event.AccessPointInfo.SSID : "null", _Event.EngineId.ToString(), _Event.NetworkAdapterId.ToString());
-                        m_Diag.SendMsg(enumDiagMsgType.DEBUG, _Msg);
+                        m_Diag.SendMsg(enumDiagMsgType.Info, _Msg);
                         _NetworkAdapterEngine.i_WirelessConnectionChange(_Event.AccessPointInfo);
                     }
                 }
@@ -2548,7 +2542,7 @@ namespace _torleLin
             {
                 _Msg =
                     string.Format("Engine::m_NE_WirelessConnectionChange() Exception = {0}", e1.Message);
-                m_Diag.SendMsg(enumDiagMsgType.DEBUG, _Msg);
+                m_Diag.SendMsg(enumDiagMsgType.Info, _Msg);
             }
         }
 
@@ -2569,7 +2563,7 @@ namespace _torleLin
                             _Event.NetworkAdapterSettings.Gateways, _Event.NetworkAdapterSettings.DhcpEnable,
                             _Event.NetworkAdapterSettings.OperationalStatus, _Event.NetworkAdapterSettings.DnsServers,
                             _Event.NetworkAdapterSettings.DnsDhcpEnable, _Event.NetworkAdapterSettings.WinServers, _Event.NetworkAdapterSettings.WinDhcpEnable);
-                        m_Diag.SendMsg(enumDiagMsgType.DEBUG, _Msg);
+                        m_Diag.SendMsg(enumDiagMsgType.Info, _Msg);
                         _NetworkAdapterEngine.i_UpdateSettings(_Event.NetworkAdapterSettings);
 
                     }
@@ -2579,7 +2573,7 @@ namespace _torleLin
             {
                 _Msg =
                     string.Format("Engine::m_NE_WirelessConnectionChange() Exception = {0}", e1.Message);
-                m_Diag.SendMsg(enumDiagMsgType.DEBUG, _Msg);
+                m_Diag.SendMsg(enumDiagMsgType.Info, _Msg);
             }
         }
 
@@ -2597,7 +2591,7 @@ namespace _torleLin
                     if (_NetworkAdapterEngine != null)
                     {
                         _Msg = String.Format("Engine::m_NE_WirelessProfilesChanged() Profile(s) Count = {0}\rEngine Id = {1}\rAdapter Id = {2}", _Event.Count, _Event.EngineId.ToString(), _Event.NetworkAdapterId.ToString());
-                        m_Diag.SendMsg(enumDiagMsgType.DEBUG, _Msg);
+                        m_Diag.SendMsg(enumDiagMsgType.Info, _Msg);
                         for (int loop = 0; loop < _Event.Count; loop++)
                         {
                             _Profiles.Add(_Event.GetWirelessProfileInfo(loop));
@@ -2610,7 +2604,7 @@ namespace _torleLin
             {
                 _Msg =
                     string.Format("Engine::m_NE_WirelessAccessPoints() Exception = {0}", e1.Message);
-                m_Diag.SendMsg(enumDiagMsgType.DEBUG, _Msg);
+                m_Diag.SendMsg(enumDiagMsgType.Info, _Msg);
             }
         }
 
@@ -2627,7 +2621,7 @@ namespace _torleLin
                     if (_NetworkAdapterEngine != null)
                     {
                         _Msg = String.Format("Engine::m_NE_WirelessConnectStatus() Status = {0}", _Event.WirelessConnectStatus.ToString());
-                        m_Diag.SendMsg(enumDiagMsgType.DEBUG, _Msg);
+                        m_Diag.SendMsg(enumDiagMsgType.Info, _Msg);
                         _NetworkAdapterEngine.i_ConnectStatus(_Event.WirelessConnectStatus);
                     }
                 }
@@ -2636,7 +2630,7 @@ namespace _torleLin
             {
                 _Msg =
                     string.Format("Engine::m_NE_WirelessConnectStatus() Exception = {0}", e1.Message);
-                m_Diag.SendMsg(enumDiagMsgType.DEBUG, _Msg);
+                m_Diag.SendMsg(enumDiagMsgType.Info, _Msg);
             }
         }
 
@@ -2653,7 +2647,7 @@ namespace _torleLin
                     if (_NetworkAdapterEngine != null)
                     {
                         _Msg = String.Format("Engine::m_NE_WirelessDisconnectStatus() Status = {0}", _Event.WirelessDisconnectStatus.ToString());
-                        m_Diag.SendMsg(enumDiagMsgType.DEBUG, _Msg);
+                        m_Diag.SendMsg(enumDiagMsgType.Info, _Msg);
                         _NetworkAdapterEngine.i_DisconnectStatus(_Event.WirelessDisconnectStatus);
                     }
                 }
@@ -2662,7 +2656,7 @@ namespace _torleLin
             {
                 _Msg =
                     string.Format("Engine::m_NE_WirelessDisconnectStatus() Exception = {0}", e1.Message);
-                m_Diag.SendMsg(enumDiagMsgType.DEBUG, _Msg);
+                m_Diag.SendMsg(enumDiagMsgType.Info, _Msg);
             }
         }
 
@@ -2679,7 +2673,7 @@ namespace _torleLin
                     if (_NetworkAdapterEngine != null)
                     {
                         _Msg = String.Format("Engine::m_NE_NetworkAdapterIPSettingsChangeStatus() Status = {0}", _Event.IPSettingsChangeStatus.ToString());
-                        m_Diag.SendMsg(enumDiagMsgType.DEBUG, _Msg);
+                        m_Diag.SendMsg(enumDiagMsgType.Info, _Msg);
                         _NetworkAdapterEngine.i_IPSettingsChangeStatus(_Event.IPSettingsChangeStatus);
                     }
                 }
@@ -2688,7 +2682,7 @@ namespace _torleLin
             {
                 _Msg =
                     string.Format("Engine::m_NE_WirelessDisconnectStatus() Exception = {0}", e1.Message);
-                m_Diag.SendMsg(enumDiagMsgType.DEBUG, _Msg);
+                m_Diag.SendMsg(enumDiagMsgType.Info, _Msg);
             }
         }
 
@@ -2705,7 +2699,7 @@ namespace _torleLin
                     if (_NetworkAdapterEngine != null)
                     {
                         _Msg = String.Format("Engine::m_NE_WirelessChannelChanged() Channel = {0}", _Event.Channel.ToString());
-                        m_Diag.SendMsg(enumDiagMsgType.DEBUG, _Msg);
+                        m_Diag.SendMsg(enumDiagMsgType.Info, _Msg);
                         _NetworkAdapterEngine.i_UpdateChannel(_Event.Channel);
                     }
                 }
@@ -2714,7 +2708,7 @@ namespace _torleLin
             {
                 _Msg =
                     string.Format("Engine::m_NE_WirelessDisconnectStatus() Exception = {0}", e1.Message);
-                m_Diag.SendMsg(enumDiagMsgType.DEBUG, _Msg);
+                m_Diag.SendMsg(enumDiagMsgType.Info, _Msg);
             }
         }
 
@@ -2733,7 +2727,7 @@ namespace _torleLin
             {
                 _Msg =
                     string.Format("Engine::m_NE_NetworkAdapterAdded() Exception = {0}", e1.Message);
-                m_Diag.SendMsg(enumDiagMsgType.DEBUG, _Msg);
+                m_Diag.SendMsg(enumDiagMsgType.Info, _Msg);
             }
         }
 
@@ -2752,7 +2746,7 @@ namespace _torleLin
             {
                 _Msg =
                     string.Format("Engine::m_NE_NetworkAdapterRemoved() Exception = {0}", e1.Message);
-                m_Diag.SendMsg(enumDiagMsgType.DEBUG, _Msg);
+                m_Diag.SendMsg(enumDiagMsgType.Info, _Msg);
             }
         }
 
@@ -2769,7 +2763,7 @@ namespace _torleLin
                     if (_NetworkAdapterEngine != null)
                     {
                         _Msg = String.Format("Engine::m_NE_NetworkAdapterProfileChangeStatus() Status = {0}", _Event.ProfileChangeStatus.ToString());
-                        m_Diag.SendMsg(enumDiagMsgType.DEBUG, _Msg);
+                        m_Diag.SendMsg(enumDiagMsgType.Info, _Msg);
                         _NetworkAdapterEngine.i_ProfileChangeStatus(_Event.ProfileChangeStatus);
                     }
                 }
@@ -2778,7 +2772,7 @@ namespace _torleLin
             {
                 _Msg =
                     string.Format("Engine::m_NE_WirelessDisconnectStatus() Exception = {0}", e1.Message);
-                m_Diag.SendMsg(enumDiagMsgType.DEBUG, _Msg);
+                m_Diag.SendMsg(enumDiagMsgType.Info, _Msg);
             }
         }
 
@@ -2796,7 +2790,7 @@ namespace _torleLin
                 {
                     _Msg = "Engine::m_NE_CameraNew() Camera ID = {0}";
                     _Msg = String.Format(_Msg, _Event.CameraId.ToString());
-                    m_Diag.SendMsg(enumDiagMsgType.DEBUG, _Msg);
+                    m_Diag.SendMsg(enumDiagMsgType.Info, _Msg);
                     // This locks m_CameraIds, while m_CamerasInit changes the same list under the
                     // m_Cameras lock. The two paths do not share a lock.
                     lock (m_CameraIds)
@@ -2819,7 +2813,7 @@ namespace _torleLin
             {
                 _Msg =
                     string.Format("Engine::m_NE_CameraNew() Exception = {0}", e1.Message);
-                m_Diag.SendMsg(enumDiagMsgType.DEBUG, _Msg);
+                m_Diag.SendMsg(enumDiagMsgType.Info, _Msg);
             }
         }
 
@@ -2847,7 +2841,7 @@ namespace _torleLin
             {
                 _Msg =
                     string.Format("Engine::m_NE_CombinedFrameRatesChange() Exception = {0}", e1.Message);
-                m_Diag.SendMsg(enumDiagMsgType.DEBUG, _Msg);
+                m_Diag.SendMsg(enumDiagMsgType.Info, _Msg);
             }
         }
 
@@ -2874,7 +2868,7 @@ namespace _torleLin
             {
                 _Msg =
                     string.Format("Engine::m_NE_GpioEventChange() Exception = {0}", e1.Message);
-                m_Diag.SendMsg(enumDiagMsgType.DEBUG, _Msg);
+                m_Diag.SendMsg(enumDiagMsgType.Info, _Msg);
             }
         }
 
@@ -2885,7 +2879,7 @@ namespace _torleLin
         private void m_CamerasInit()
         {
             String _Msg;
-            int _RetCode = (int)enumRetCodes.Failed;
+            int _RetCode = (int)enumRetCodes.Failure;
             byte[] _ReturnBytes = null;
 
             try
@@ -2894,7 +2888,7 @@ namespace _torleLin
                 {
                     lock (m_Cameras)
                     {
-                        _ReturnBytes = m_ServiceEngine.Command((int)enumCommandIds.CMND_ENGINE_REQ_CAMERAIDS_GET, (byte[])null,
+                        _ReturnBytes = m_ServiceEngine.Command((int)enumEngineCommands.CameraIDsGet, (byte[])null,
                             ref _RetCode);
                         if (_RetCode == (int)enumRetCodes.Success)
                         {
@@ -2913,7 +2907,7 @@ namespace _torleLin
                                         Id, _CameraId));
                                 }
                             }
-                            m_Diag.SendMsg(enumDiagMsgType.DEBUG, _Msg);
+                            m_Diag.SendMsg(enumDiagMsgType.Info, _Msg);
                         }
                     }
                 }
@@ -2921,7 +2915,7 @@ namespace _torleLin
             catch (Exception e)
             {
                 _Msg = String.Format("Engine::m_CamerasInit() Exception = {0}", e.Message);
-                m_Diag.SendMsg(enumDiagMsgType.DEBUG, _Msg);
+                m_Diag.SendMsg(enumDiagMsgType.Info, _Msg);
             }
         }
 
@@ -2948,7 +2942,7 @@ namespace _torleLin
             catch (Exception e)
             {
                 _Msg = String.Format("Engine::m_CamerasShutdown() catch (Exception e)\n{0}", e.ToString());
-                m_Diag.SendMsg(enumDiagMsgType.ERROR, _Msg);
+                m_Diag.SendMsg(enumDiagMsgType.Error, _Msg);
             }
         }
 
@@ -2976,7 +2970,7 @@ namespace _torleLin
             catch (Exception e)
             {
                 _Msg = String.Format("Engine::m_CamerasRelease() catch (Exception e)\n{0}", e.ToString());
-                m_Diag.SendMsg(enumDiagMsgType.ERROR, _Msg);
+                m_Diag.SendMsg(enumDiagMsgType.Error, _Msg);
             }
         }
 

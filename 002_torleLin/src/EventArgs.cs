@@ -1,23 +1,13 @@
 using System;
 
 using _calnoTo;
-using _calnoTo.Audio;
 using _calnoTo.Camera;
 using _calnoTo.Engine;
-using _calnoTo.Commander;
 using _calnoTo.ByteArrayBaseClass;
-using _calnoTo.Upgrade;
 using _calnoTo.Clip;
-using _calnoTo.DataLink;
 using _calnoTo.Diagnostics;
-using _calnoTo.GpioBlock;
-using _calnoTo.GPS;
 using _calnoTo.Images;
-using _calnoTo.LensDevice;
-using _calnoTo.Network;
-using _calnoTo.ServiceConfigFile;
 using _calnoTo.WcfConnection;
-using Upgrade;
 using uint64 = System.UInt64;
 
 namespace _torleLin
@@ -338,9 +328,9 @@ namespace _torleLin
     {
         private Guid m_EngineId = Guid.Empty;
         private Guid m_CameraId = Guid.Empty;
-        private Camera.enumRemoteLensDeviceStatus m_LensStatus;
+        private _calnoTo.Camera.enumRemoteLensDeviceStatus m_LensStatus;
 
-        internal EventArgsRemoteLensStatus(Guid _EngineId, Guid _CameraId, Camera.enumRemoteLensDeviceStatus _LensStatus)
+        internal EventArgsRemoteLensStatus(Guid _EngineId, Guid _CameraId, _calnoTo.Camera.enumRemoteLensDeviceStatus _LensStatus)
         {
             m_EngineId = _EngineId;
             m_CameraId = _CameraId;
@@ -357,7 +347,7 @@ namespace _torleLin
             get { return (m_CameraId); }
         }
 
-        public Camera.enumRemoteLensDeviceStatus LensStatus
+        public _calnoTo.Camera.enumRemoteLensDeviceStatus LensStatus
         {
             get { return (m_LensStatus); }
         }
@@ -367,11 +357,11 @@ namespace _torleLin
     {
         private Guid m_DeviceId = Guid.Empty;
         private Guid m_CameraId = Guid.Empty;
-        private Camera.enumRemoteLensMotor m_Motor;
-        private Camera.enumRemoteLensMotorStatus m_MotorStatus;
+        private _calnoTo.Camera.enumRemoteLensMotor m_Motor;
+        private _calnoTo.Camera.enumRemoteLensMotorStatus m_MotorStatus;
 
-        internal EventArgsRemoteLensMotorStatus(Guid _DeviceId, Guid _CameraId, Camera.enumRemoteLensMotor _Motor,
-                                                Camera.enumRemoteLensMotorStatus _MotorStatus)
+        internal EventArgsRemoteLensMotorStatus(Guid _DeviceId, Guid _CameraId, _calnoTo.Camera.enumRemoteLensMotor _Motor,
+                                                _calnoTo.Camera.enumRemoteLensMotorStatus _MotorStatus)
         {
             m_DeviceId = _DeviceId;
             m_CameraId = _CameraId;
@@ -389,12 +379,12 @@ namespace _torleLin
             get { return (m_CameraId); }
         }
 
-        public Camera.enumRemoteLensMotor Motor
+        public _calnoTo.Camera.enumRemoteLensMotor Motor
         {
             get { return (m_Motor); }
         }
 
-        public Camera.enumRemoteLensMotorStatus MotorStatus
+        public _calnoTo.Camera.enumRemoteLensMotorStatus MotorStatus
         {
             get { return (m_MotorStatus); }
         }
@@ -408,12 +398,12 @@ namespace _torleLin
     {
         private Guid m_DeviceId = Guid.Empty;
         private Guid m_CameraId = Guid.Empty;
-        private Camera.enumRemoteLensMotor m_Motor;
+        private _calnoTo.Camera.enumRemoteLensMotor m_Motor;
         private int m_MotorMin = 0;
         private int m_MotorMax = 0;
         private int m_MotorCurrent = 0;
 
-        internal EventArgsRemoteLensMotorPosition(Guid _DeviceId, Guid _CameraId, Camera.enumRemoteLensMotor _Motor,
+        internal EventArgsRemoteLensMotorPosition(Guid _DeviceId, Guid _CameraId, _calnoTo.Camera.enumRemoteLensMotor _Motor,
                                                 int _MotorMin, int _MotorMax, int _MotorCurrent)
         {
             m_DeviceId = _DeviceId;
@@ -434,7 +424,7 @@ namespace _torleLin
             get { return (m_CameraId); }
         }
 
-        public Camera.enumRemoteLensMotor Motor
+        public _calnoTo.Camera.enumRemoteLensMotor Motor
         {
             get { return (m_Motor); }
         }
@@ -784,9 +774,9 @@ namespace _torleLin
     {
         private Guid m_DeviceId = Guid.Empty;
         private Guid m_CameraId = Guid.Empty;
-        private Camera.enumCameraAccessStatus m_RemoteAccessStatus;
+        private _calnoTo.Camera.enumCameraAccessStatus m_RemoteAccessStatus;
 
-        internal EventArgsRemoteAccessStatusChange(Guid _DeviceId, Guid _CameraId, Camera.enumCameraAccessStatus _RemoteAccessStatus)
+        internal EventArgsRemoteAccessStatusChange(Guid _DeviceId, Guid _CameraId, _calnoTo.Camera.enumCameraAccessStatus _RemoteAccessStatus)
         {
             m_DeviceId = _DeviceId;
             m_CameraId = _CameraId;
@@ -803,7 +793,7 @@ namespace _torleLin
             get { return (m_CameraId); }
         }
 
-        public Camera.enumCameraAccessStatus RemoteAccessStatus
+        public _calnoTo.Camera.enumCameraAccessStatus RemoteAccessStatus
         {
             get { return (m_RemoteAccessStatus); }
         }
@@ -813,9 +803,9 @@ namespace _torleLin
     {
         private Guid m_DeviceId = Guid.Empty;
         private Guid m_CameraId = Guid.Empty;
-        private Engine.enumCaptureState m_CaptureState;
+        private _calnoTo.Engine.enumCaptureState m_CaptureState;
 
-        internal EventArgsCaptureStateChange(Guid _DeviceId, Guid _CameraId, Engine.enumCaptureState _CaptureState)
+        internal EventArgsCaptureStateChange(Guid _DeviceId, Guid _CameraId, _calnoTo.Engine.enumCaptureState _CaptureState)
         {
             m_DeviceId = _DeviceId;
             m_CameraId = _CameraId;
@@ -832,7 +822,7 @@ namespace _torleLin
             get { return (m_CameraId); }
         }
 
-        public Engine.enumCaptureState CaptureState
+        public _calnoTo.Engine.enumCaptureState CaptureState
         {
             get { return (m_CaptureState); }
         }
@@ -842,9 +832,9 @@ namespace _torleLin
     {
         private Guid m_DeviceId = Guid.Empty;
         private Guid m_CameraId = Guid.Empty;
-        private Camera.enumCameraDataPathState m_DataPathState;
+        private _calnoTo.Camera.enumCameraDataPathState m_DataPathState;
 
-        internal EventArgsDataPathStateChange(Guid _DeviceId, Guid _CameraId, Camera.enumCameraDataPathState _DataPathState)
+        internal EventArgsDataPathStateChange(Guid _DeviceId, Guid _CameraId, _calnoTo.Camera.enumCameraDataPathState _DataPathState)
         {
             m_DeviceId = _DeviceId;
             m_CameraId = _CameraId;
@@ -861,7 +851,7 @@ namespace _torleLin
             get { return (m_CameraId); }
         }
 
-        public Camera.enumCameraDataPathState DataPathState
+        public _calnoTo.Camera.enumCameraDataPathState DataPathState
         {
             get { return (m_DataPathState); }
         }
@@ -925,9 +915,9 @@ namespace _torleLin
     {
         private Guid m_ClipArchiveId = Guid.Empty;
         private Guid m_ClipId = Guid.Empty;
-        private Clip.enumClipStatus m_ClipStatus;
+        private _calnoTo.Clip.enumClipStatus m_ClipStatus;
 
-        internal EventArgsClipComplete(Guid _ClipArchiveId, Guid _ClipId, Clip.enumClipStatus _ClipStatus)
+        internal EventArgsClipComplete(Guid _ClipArchiveId, Guid _ClipId, _calnoTo.Clip.enumClipStatus _ClipStatus)
         {
             m_ClipArchiveId = _ClipArchiveId;
             m_ClipId = _ClipId;
@@ -944,7 +934,7 @@ namespace _torleLin
             get { return (m_ClipId); }
         }
 
-        public Clip.enumClipStatus ClipStatus
+        public _calnoTo.Clip.enumClipStatus ClipStatus
         {
             get { return (m_ClipStatus); }
         }

@@ -4,7 +4,6 @@ using _calnoTo;
 using _calnoTo.DiscoveryMessages;
 using _calnoTo.NotifierEvents;
 using _calnoTo.ReturnCodes;
-using WcfConnection = _calnoTo.WcfConnection;
 using NetworkAdapterApi;
 using WcfConnectionLib.ConnectService;
 using WcfConnectionLib.ConnectService.Notifier;
@@ -34,7 +33,7 @@ namespace _torleLin {
 		NetworkManagerLocal m_NetworkManagerLocal;
 		bool m_bDiscoverEngines;
 		enumDiscoverBroadcast m_DiscoverBroadcast;
-		WcfConnection.enumWcfConnectionType m_DiscoverWcfConnectionType = WcfConnection.enumWcfConnectionType.Unknown;
+		WcfConnection.enumWcfConnectionType m_DiscoverWcfConnectionType = WcfConnection.enumWcfConnectionType.Auto;
 
 		Diagnostics m_Diag;
 		bool m_DiagEnabled;
@@ -87,7 +86,7 @@ namespace _torleLin {
 				m_Diag.Dispose();
 			} catch (Exception e) {
 				var s = String.Format("Dispose() catch (Exception e)\n{0}", e.ToString());
-				m_Diag.SendMsg(Diagnostics.enumDiagMsgType.Error, s);
+				m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, s);
 			}
 		}
 
@@ -109,27 +108,27 @@ namespace _torleLin {
 				}
 			} catch (Exception e) {
 				var s = String.Format("m_Shutdown() Exception = {0}", e.Message);
-				m_Diag.SendMsg(Diagnostics.enumDiagMsgType.Error, s);
+				m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, s);
 			}
 		}
 
 		private void m_OnConnectionStatusHandler(object Sender, EventArgsConnectionStatus _Event) {
 			var s = String.Format("OnConnectionStatusHandler() {0} ConnectionStatus({1}) = {2}",
 				_Event.DiagName,_Event.WcfConnectionType,_Event.WcfConnectionStatus.ToString());
-			m_Diag.SendMsg(Diagnostics.enumDiagMsgType.Trace, s);
+			m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Info, s);
 
 			// A Connected status only grants access when it comes from m_ServiceNotifier, and the
-			// method returns at once so no later status check runs. ConnectAbnormal or
-			// ConnectClosed from any sender withdraws access with init props set to false. Every
+			// method returns at once so no later status check runs. UnableToConnect (dropped) or
+			// NotConnected (closed) from any sender withdraws access with init props set to false. Every
 			// other status is only traced.
 			if (Sender == m_ServiceNotifier && _Event.WcfConnectionStatus == WcfConnection.enumWcfConnectionStatus.Connected) {
-				m_AccessStatusUpdate(WcfConnection.enumWcfAccessStatus.Granted,true);	// Entry to App
+				m_AccessStatusUpdate(WcfConnection.enumWcfAccessStatus.Accessible,true);	// Entry to App
 				return;
 			}
 
-			if (_Event.WcfConnectionStatus == WcfConnection.enumWcfConnectionStatus.ConnectAbnormal || 
-				_Event.WcfConnectionStatus == WcfConnection.enumWcfConnectionStatus.ConnectClosed) {
-					m_AccessStatusUpdate(WcfConnection.enumWcfAccessStatus.NotGranted,false);
+			if (_Event.WcfConnectionStatus == WcfConnection.enumWcfConnectionStatus.UnableToConnect || 
+				_Event.WcfConnectionStatus == WcfConnection.enumWcfConnectionStatus.NotConnected) {
+					m_AccessStatusUpdate(WcfConnection.enumWcfAccessStatus.NotAccessible,false);
 			}
 		}
 
@@ -139,39 +138,42 @@ namespace _torleLin {
 			// in the other.
 			switch ( _NotifierEvent.EventId) {
 				// Retransmit these events from here
-			case (int)enumNotifierEventIDs.E_Cam_Image: 
+			case (int)enumNotifierEventIDs.ID_ClipNew: 
 				v_SrcClip_NotifierEvent(ref _NotifierEvent); break;
-			case (int)enumNotifierEventIDs.E_Cam_OrganizeBegin: 
+			case (int)enumNotifierEventIDs.ID_ClipPercentComplete: 
 				v_SrcClip_NotifierEvent(ref _NotifierEvent); break;
-			case (int)enumNotifierEventIDs.E_Cam_OrganizeEnd: 
+			case (int)enumNotifierEventIDs.ID_ClipComplete: 
 				v_SrcClip_NotifierEvent(ref _NotifierEvent); break;
-			case (int)enumNotifierEventIDs.E_Cam_LabelBegin: 
+			case (int)enumNotifierEventIDs.ID_ClipCommentChange: 
 				v_SrcClip_NotifierEvent(ref _NotifierEvent); break;
-			case (int)enumNotifierEventIDs.E_Cam_LabelEnd: 
+			case (int)enumNotifierEventIDs.ID_ClipDelete: 
 				v_SrcClip_NotifierEvent(ref _NotifierEvent); break;
-			case (int)enumNotifierEventIDs.E_Cam_VideoBegin: 
+			case (int)enumNotifierEventIDs.ID_ExportClipsZipFileStatus: 
 				v_SrcClip_NotifierEvent(ref _NotifierEvent); break;
-			case (int)enumNotifierEventIDs.E_Cam_VideoEnd: 
+			case (int)enumNotifierEventIDs.ID_ExportClipsZipFileAddStatus: 
 				v_SrcClip_NotifierEvent(ref _NotifierEvent); break;
-			case (int)enumNotifierEventIDs.E_Cam_WorkspaceBegin: 
+			case (int)enumNotifierEventIDs.ID_ExportClipsZipFileCopyStatus: 
 				v_SrcClip_NotifierEvent(ref _NotifierEvent); break;
-			case (int)enumNotifierEventIDs.E_Cam_WorkspaceEnd: 
+			case (int)enumNotifierEventIDs.ID_ExportClipsZipFileCopyPercent: 
 				v_SrcClip_NotifierEvent(ref _NotifierEvent); break;
-			case (int)enumNotifierEventIDs.E_Cam_ProcessView: 
-				v_SrcClip_NotifierEvent(ref _NotifierEvent); break;
-
-			case (int)enumNotifierEventIDs.E_Cam_AutomatchBeginSelected: 
+			case (int)enumNotifierEventIDs.ID_ClipArchiveDiskSpaceChange: 
 				v_SrcClip_NotifierEvent(ref _NotifierEvent); break;
 
-			case (int)enumNotifierEventIDs.E_Cam_QualifyBegin: 
-				v_SrcClip_NotifierEvent(ref _NotifierEvent); break;
-			case (int)enumNotifierEventIDs.E_Cam_QualifyEnd: 
+			case (int)enumNotifierEventIDs.ID_ExportClipsZipFileAddPercent: 
 				v_SrcClip_NotifierEvent(ref _NotifierEvent); break;
 
-			case (int)enumNotifierEventIDs.E_AWinScreenUpdated: 
+			case (int)enumNotifierEventIDs.ID_ClipArchiveFoldersChanged: 
+				v_SrcClip_NotifierEvent(ref _NotifierEvent); break;
+			case (int)enumNotifierEventIDs.ID_ClipGroupCommentChange: 
 				v_SrcClip_NotifierEvent(ref _NotifierEvent); break;
 
-			case (int)enumNotifierEventIDs.E_Cam_InspectionBegin:
+			case (int)enumNotifierEventIDs.ID_ClipFolderIdChange: 
+				v_SrcClip_NotifierEvent(ref _NotifierEvent); break;
+
+			case (int)enumNotifierEventIDs.ID_ClipArchiveClipsInitComplete:
+				v_SrcClip_NotifierEvent(ref _NotifierEvent);
+				break;
+			case (int)enumNotifierEventIDs.ID_ClipNewAcknowledge:
 				v_SrcClip_NotifierEvent(ref _NotifierEvent);
 				break;
 			default: 
@@ -187,6 +189,7 @@ namespace _torleLin {
 				if (m_EngineDictionary.ContainsKey(_Event.Id)) {
 					var eng = m_EngineDictionary[_Event.Id];
 					eng.OnAccessStatusHandler += m_OnEngineAccessStatusHandler;
+					eng.OnUpgradeAccessStatusHandler += m_OnUpgradeAccessStatusHandler;
 
 					// Send notify event of new connection
 					new System.Threading.Thread(e_EngineNew).Start(
@@ -218,7 +221,7 @@ namespace _torleLin {
 				// Responses for an Id already in m_EngineDictionary are ignored, so repeated
 				// discover replies create one Engine only. An engine that fails i_Discover is
 				// disposed and not kept.
-				if (drmsg.DiscoverType == enumDiscoverType.DiscoverEngine && 
+				if (drmsg.DiscoverType == enumDiscoverType.Engine && 
 					// If engine already exist, then skip
 					m_EngineDictionary.ContainsKey(drmsg.Id) == false) {
 					// EngineDiscoverCallback has been passed responsed message, 
@@ -237,7 +240,7 @@ namespace _torleLin {
 				}
 			} catch (Exception e) {
 				var s = String.Format("m_OnDiscoverResponseMsgHandler() Exception = {0}", e.Message);
-				m_Diag.SendMsg(Diagnostics.enumDiagMsgType.Error, s);
+				m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, s);
 			}
 		}
 
@@ -254,7 +257,7 @@ namespace _torleLin {
 				}
 			} catch (Exception e) {
 				var s = String.Format("e_EngineNew() EXCEPTION = {0}", e.Message);
-				m_Diag.SendMsg(Diagnostics.enumDiagMsgType.Error, s);
+				m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, s);
 			}
 		}
 
@@ -265,7 +268,7 @@ namespace _torleLin {
 				}
 			} catch (Exception e) {
 				var s = String.Format("e_EngineAccessStatus() EXCEPTION = {0}", e.Message);
-				m_Diag.SendMsg(Diagnostics.enumDiagMsgType.Error, s);
+				m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, s);
 			}
 		}
 
@@ -276,7 +279,7 @@ namespace _torleLin {
 				}
 			} catch (Exception e) {
 				var s = String.Format("e_UpgradeAccessStatus() EXCEPTION = {0}", e.Message);
-				m_Diag.SendMsg(Diagnostics.enumDiagMsgType.Error, s);
+				m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, s);
 			}
 		}
 
@@ -287,7 +290,7 @@ namespace _torleLin {
 				}
 			} catch (Exception e) {
 				var s = String.Format("e_NetworkAdaptersChanged() EXCEPTION = {0}", e.Message);
-				m_Diag.SendMsg(Diagnostics.enumDiagMsgType.Error, s);
+				m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, s);
 			}
 		}
 
@@ -310,7 +313,7 @@ namespace _torleLin {
 					}
 				}  catch (Exception e) {
 					var s = String.Format("EngineDiscoverEnable() catch (Exception) = {0}", e.Message);
-					m_Diag.SendMsg(Diagnostics.enumDiagMsgType.Error, s);
+					m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, s);
 				}
 			}
 			return (bRet);
@@ -327,7 +330,7 @@ namespace _torleLin {
 					bRet = true;
 				}  catch (Exception e) {
 					var s = String.Format("EngineDiscoverMessage() catch (Exception) = {0}", e.Message);
-					m_Diag.SendMsg(Diagnostics.enumDiagMsgType.Error, s);
+					m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, s);
 				}
 			}
 			return (bRet);
@@ -349,6 +352,7 @@ namespace _torleLin {
 						m_EngineDictionary.Add(_Engine.Id,_Engine);
 
 						_Engine.OnAccessStatusHandler += m_OnEngineAccessStatusHandler;
+						_Engine.OnUpgradeAccessStatusHandler += m_OnUpgradeAccessStatusHandler;
 						bRet = true;
 						}
 					else {
@@ -357,7 +361,7 @@ namespace _torleLin {
 				}  catch (Exception e) {
 					_Engine.Dispose();
 					var s = String.Format("EngineFindMessage() catch (Exception) = {0}", e.Message);
-					m_Diag.SendMsg(Diagnostics.enumDiagMsgType.Error, s);
+					m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, s);
 				}
 			}
 			return (bRet);
@@ -378,7 +382,7 @@ namespace _torleLin {
 				}  catch (Exception e) {
 					_CloudView.Dispose();
 					var s = String.Format("CloudViewFindMessage() catch (Exception) = {0}", e.Message);
-					m_Diag.SendMsg(Diagnostics.enumDiagMsgType.Error, s);
+					m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, s);
 				}
 			}
 			return (bRet);
@@ -396,7 +400,7 @@ namespace _torleLin {
 					}
 				}  catch (Exception e) {
 					var s = String.Format("NetworkEnable() catch (Exception) = {0}", e.Message);
-					m_Diag.SendMsg(Diagnostics.enumDiagMsgType.Error, s);
+					m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, s);
 				}
 			}
 			return (bRet);
@@ -426,7 +430,7 @@ namespace _torleLin {
 				var bEnabled = m_Diag.Enabled;
 			} catch (Exception e) {
 				var s = String.Format("v_SrcBase_Diagnostics() Exception = {0}", e.Message);
-				m_Diag.SendMsg(Diagnostics.enumDiagMsgType.Error, s);
+				m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, s);
 			}
 		}
 
@@ -452,7 +456,7 @@ namespace _torleLin {
 				}
 			} catch (Exception e) {
 				var s = String.Format("m_InitNetworkManager() catch (Exception) = {0}", e.Message);
-				m_Diag.SendMsg(Diagnostics.enumDiagMsgType.Error, s);
+				m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, s);
 			}
 			return (bRet);
 		}
@@ -468,7 +472,7 @@ namespace _torleLin {
 				}
 			} catch (Exception e) {
 				var s = String.Format("LocalComputer::m_InitEx() Exception = {0}", e.Message);
-				m_Diag.SendMsg(Diagnostics.enumDiagMsgType.Error, s);
+				m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, s);
 			}
 			return (bRet);
 		}
@@ -483,7 +487,7 @@ namespace _torleLin {
 
 				// Starts as Http503 and is replaced with the notifier's actual type only after a
 				// successful connect.
-				DefaultWcfConnectionType = WcfConnection.enumWcfConnectionType.Http503;
+				DefaultWcfConnectionType = WcfConnection.enumWcfConnectionType.Http;
 				CurrentWcfConnectionType = DefaultWcfConnectionType;
 
 				// Get a connection to the engine and secondly to the engine events server.
@@ -511,14 +515,14 @@ namespace _torleLin {
 					// returns false and no status is sent.
 					if (SrcClip_InitializeLocal(false)) {
 						// Access to application was granted because device is local to app
-						m_AccessStatusUpdate(WcfConnection.enumWcfAccessStatus.Granted,false);
+						m_AccessStatusUpdate(WcfConnection.enumWcfAccessStatus.Accessible,false);
 						m_ConnectionStatusUpdate(WcfConnection.enumWcfConnectionStatus.Connected);
 						bRet= true;
 					}
 				}
 			} catch (Exception e) {
 				var s = String.Format("LocalComputer::m_Init() Exception = {0}", e.Message);
-				m_Diag.SendMsg(Diagnostics.enumDiagMsgType.Error, s);
+				m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, s);
 			}
 			return (bRet);
 		}
@@ -539,7 +543,7 @@ namespace _torleLin {
 				}
 			} catch (Exception e) {
 				var s = String.Format("m_InitDiscoverEngines() Exception = {0}", e.Message);
-				m_Diag.SendMsg(Diagnostics.enumDiagMsgType.Error, s);
+				m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, s);
 			}
 			return (bRet);
 		}
@@ -548,38 +552,38 @@ namespace _torleLin {
 			bool bRet = false;
 			try {
 				m_CreateServiceConfigFile = new CreateServiceConfigFile();
-				if (m_CreateServiceConfigFile.Open(true) != enumRetCodes.OK)
+				if (m_CreateServiceConfigFile.Open(true) != enumRetCodes.Success)
 					return (false);
 
 				m_CreateServiceNotifier = new CreateServiceNotifier(
 					_XmlConfigPath,_XmlConfigFile);
-				if (m_CreateServiceNotifier.Open(true) != enumRetCodes.OK)
+				if (m_CreateServiceNotifier.Open(true) != enumRetCodes.Success)
 					return (false);
 
 				m_CreateServiceNotifierPostEvent = new CreateServiceNotifierPostEvent();
-				if (m_CreateServiceNotifierPostEvent.Open(true) != enumRetCodes.OK)
+				if (m_CreateServiceNotifierPostEvent.Open(true) != enumRetCodes.Success)
 					return (false);
 
 				m_CreateServiceClipArchive = new CreateServiceClipArchive(
 					_XmlConfigPath,_XmlConfigFile);
-				if (m_CreateServiceClipArchive.Open(true) != enumRetCodes.OK)
+				if (m_CreateServiceClipArchive.Open(true) != enumRetCodes.Success)
 					return (false);
 
 				m_CreateServiceClip = new CreateServiceClip(
 					_XmlConfigPath,_XmlConfigFile);
-				if (m_CreateServiceClip.Open(true) != enumRetCodes.OK)
+				if (m_CreateServiceClip.Open(true) != enumRetCodes.Success)
 					return (false);
 				bRet = true;
 			} catch (Exception e) {
 				var s = String.Format("m_SelfHostedServicesCreate() Exception = {0}", e.Message);
-				m_Diag.SendMsg(Diagnostics.enumDiagMsgType.Error, s);
+				m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, s);
 			}
 			return (bRet);
 		}
 
 		void m_SelfHostedServicesRelease() {
 			try {
-				m_Diag.SendMsg(Diagnostics.enumDiagMsgType.Trace, "m_SelfHostedServicesRelease() ENTER");
+				m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Info, "m_SelfHostedServicesRelease() ENTER");
 				if (m_CreateServiceClip != null)
 					m_CreateServiceClip.Close();
 				if (m_CreateServiceClipArchive != null)
@@ -591,10 +595,10 @@ namespace _torleLin {
 				// Must be closed last, config file is shared
 				if (m_CreateServiceConfigFile != null)
 					m_CreateServiceConfigFile.Close();
-				m_Diag.SendMsg(Diagnostics.enumDiagMsgType.Trace, "m_SelfHostedServicesRelease() LEAVE");
+				m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Info, "m_SelfHostedServicesRelease() LEAVE");
 			} catch (Exception e) {
 				var s = String.Format("m_SelfHostedServicesRelease() Exception = {0}", e.Message);
-				m_Diag.SendMsg(Diagnostics.enumDiagMsgType.Error, s);
+				m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, s);
 			}
 		}
 
@@ -602,24 +606,25 @@ namespace _torleLin {
 			bool bRet = false;
 			try {
 				m_NotifierClientEvents = new NotifierClientEvents(m_ServiceNotifier);
-				m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.E_Cam_AutomatchBeginSelected);
-				m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.E_Cam_InspectionBegin);
-				m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.E_Cam_ProcessView);
-				m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.E_Cam_Image);
+				m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.ID_ExportClipsZipFileAddPercent);
+				m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.ID_ClipArchiveClipsInitComplete);
+				m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.ID_ClipArchiveDiskSpaceChange);
+				m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.ID_ClipNew);
 
-				m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.E_Cam_OrganizeBegin);
-				m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.E_Cam_VideoBegin);
-				m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.E_Cam_WorkspaceBegin);
-				m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.E_Cam_LabelBegin);
+				m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.ID_ClipPercentComplete);
+				m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.ID_ExportClipsZipFileStatus);
+				m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.ID_ExportClipsZipFileCopyStatus);
+				m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.ID_ClipCommentChange);
 
-				m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.E_Cam_OrganizeEnd);
-				m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.E_Cam_VideoEnd);
-				m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.E_Cam_WorkspaceEnd);
-				m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.E_Cam_LabelEnd);
+				m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.ID_ClipComplete);
+				m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.ID_ExportClipsZipFileAddStatus);
+				m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.ID_ExportClipsZipFileCopyPercent);
+				m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.ID_ClipDelete);
 
-				m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.E_AWinScreenUpdated);
-				m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.E_Cam_QualifyBegin);
-				m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.E_Cam_QualifyEnd);
+				m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.ID_ClipFolderIdChange);
+				m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.ID_ClipArchiveFoldersChanged);
+				m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.ID_ClipGroupCommentChange);
+				m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.ID_ClipNewAcknowledge);
 
 				// The handler is attached after all I_EventAdd calls. A throw partway through
 				// leaves m_NotifierClientEvents created but not wired.
@@ -628,7 +633,7 @@ namespace _torleLin {
 				bRet = true;
 			} catch (Exception e) {
 				var s = String.Format("m_NotifierClientCreate() Exception = {0}", e.Message);
-				m_Diag.SendMsg(Diagnostics.enumDiagMsgType.Error, s);
+				m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, s);
 			}
 			return (bRet);
 		}
@@ -649,7 +654,7 @@ namespace _torleLin {
 				}
 			} catch (Exception e) {
 				var s = String.Format("m_AccessStatusUpdate() Exception = {0}", e.Message);
-				m_Diag.SendMsg(Diagnostics.enumDiagMsgType.Error, s);
+				m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, s);
 			}
 			return (bRet);
 		}
@@ -662,14 +667,14 @@ namespace _torleLin {
 					// Maps only Connected to ClipsConnected. Every other status, Unknown included,
 					// becomes ClipsDisconnected.
 					cn = ( _ConnectionStatus == WcfConnection.enumWcfConnectionStatus.Connected ) ? 
-						WcfConnection.enumWcfConnectionStatus.ClipsConnected : WcfConnection.enumWcfConnectionStatus.ClipsDisconnected;
+						WcfConnection.enumWcfConnectionStatus.NotConnected : WcfConnection.enumWcfConnectionStatus.NotAllowed;
 					SrcClip_ClipsConnectionStatusUpdate(cn);
 					new System.Threading.Thread(e_SrcConn_ConnectionStatusChanged).Start(
 						new EventArgsConnectionStatusChanged(_ConnectionStatus));
 				}
 			} catch (Exception e) {
 				var s = String.Format("m_ConnectionStatusUpdate() Exception = {0}", e.Message);
-				m_Diag.SendMsg(Diagnostics.enumDiagMsgType.Error, s);
+				m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, s);
 			}
 			return (bRet);
 		}

@@ -12,7 +12,6 @@ using _calnoTo;
 using _calnoTo.NetworkAdapters;
 using _calnoTo.WcfConnection;
 using _calnoTo.Engine;
-using _calnoTo.VelviVoLog;
 using _calnoTo.Diagnostics;
 using _calnoTo.DiscoveryMessages;
 using NetworkAdapterApi;
@@ -189,7 +188,7 @@ namespace _torleLin
 				if (base.IPSettingsEnable == true && m_bWanEngine != true)
 					bChangeIPSettings = true;
 				sMsg = string.Format("IPSettingsEnable() {0} ", bChangeIPSettings.ToString());
-				m_DiagSendMsg(enumDiagMsgType.PassiveStatus, sMsg, false);
+				m_DiagSendMsg(enumDiagMsgType.Info, sMsg, false);
 				return (bChangeIPSettings);
 			}
 		}
@@ -213,7 +212,7 @@ namespace _torleLin
 					}
 					else
 					{
-						IPCommand E = new IPCommand(enumIPCommands.IP_DHCP_DISABLE);
+						IPCommand E = new IPCommand(enumIPCommands.IP_STATIC_SETTINGS);
 						E.AdapterName = m_Name;
 						E.AdapterId = m_Id;
 						E.IPAddress = _IPAddress;
@@ -239,13 +238,13 @@ namespace _torleLin
 				// adding to it. An empty sequence queues only the clear.
 				lock (m_IPCommands)
 				{
-					IPCommand E = new IPCommand(enumIPCommands.IP_CLEAR_GATEWAYS);
+					IPCommand E = new IPCommand(enumIPCommands.GATEWAY_REMOVE_ALL);
 					E.AdapterName = m_Name;
 					E.AdapterId = m_Id;
 					m_IPCommands.Add(E);
 					foreach (IPAddress F in _Gateways)
 					{
-						E = new IPCommand(enumIPCommands.IP_ADD_GATEWAY);
+						E = new IPCommand(enumIPCommands.GATEWAY_ADD);
 						E.AdapterName = m_Name;
 						E.AdapterId = m_Id;
 						E.Gateway = F;
@@ -266,7 +265,7 @@ namespace _torleLin
 			{
 				lock (m_IPCommands)
 				{
-					IPCommand E = new IPCommand(enumIPCommands.DNS_DHCP_ENABLE);
+					IPCommand E = new IPCommand(enumIPCommands.DNS_SOURCE);
 					E.AdapterName = m_Name;
 					E.AdapterId = m_Id;
 					E.DnsDhcpEnable = _DhcpEnable;
@@ -289,13 +288,13 @@ namespace _torleLin
 				{
 					// Clear first, then add each server in order. An empty list clears all DNS
 					// servers.
-					IPCommand E = new IPCommand(enumIPCommands.DNS_CLEAR_SERVERS);
+					IPCommand E = new IPCommand(enumIPCommands.DNS_REMOVE_ALL);
 					E.AdapterName = m_Name;
 					E.AdapterId = m_Id;
 					m_IPCommands.Add(E);
 					foreach (IPAddress F in _DnsServers)
 					{
-						E = new IPCommand(enumIPCommands.DNS_ADD_SERVER);
+						E = new IPCommand(enumIPCommands.DNS_ADD);
 						E.AdapterName = m_Name;
 						E.AdapterId = m_Id;
 						E.DnsServer = F;
@@ -316,7 +315,7 @@ namespace _torleLin
 			{
 				lock (m_IPCommands)
 				{
-					IPCommand E = new IPCommand(enumIPCommands.WINS_DHCP_ENABLE);
+					IPCommand E = new IPCommand(enumIPCommands.WIN_SOURCE);
 					E.AdapterName = m_Name;
 					E.AdapterId = m_Id;
 					E.WinDhcpEnable = _DhcpEnable;
@@ -338,13 +337,13 @@ namespace _torleLin
 				{
 					// Clear first, then add each server in order. An empty list clears all WINS
 					// servers.
-					IPCommand E = new IPCommand(enumIPCommands.WINS_CLEAR_SERVERS);
+					IPCommand E = new IPCommand(enumIPCommands.WIN_REMOVE_ALL);
 					E.AdapterName = m_Name;
 					E.AdapterId = m_Id;
 					m_IPCommands.Add(E);
 					foreach (IPAddress F in _WinServers)
 					{
-						E = new IPCommand(enumIPCommands.WINS_ADD_SERVER);
+						E = new IPCommand(enumIPCommands.WIN_ADD);
 						E.AdapterName = m_Name;
 						E.AdapterId = m_Id;
 						E.WinServer = F;
@@ -437,7 +436,7 @@ namespace _torleLin
 					m_UpdateProfiles();
 					//If connectted to this Network Adapter check access status.
 					//Prevents freezing of App Wfc Connection Types, ie. TCP To Http connection changes (8/16/20)
-					if (m_AccessStatus != enumWcfAccessStatus.Open)
+					if (m_AccessStatus != enumWcfAccessStatus.Accessible)
 						i_TestAccessStatus(false);
 					//Send network adapter changed change
 					if (bUpdateIPCommandGenerated == true)
@@ -499,7 +498,7 @@ namespace _torleLin
 					m_AccessStatus = _AccessStatus;
 					m_DiagSetProperty(DP_ACCESS_STATUS, m_AccessStatus.ToString());
 					sMsg = string.Format("i_UpdateAccessStatus() m_AccessStatus = {0}", m_AccessStatus.ToString());
-					m_DiagSendMsg(enumDiagMsgType.PassiveStatus, sMsg, false);
+					m_DiagSendMsg(enumDiagMsgType.Info, sMsg, false);
 					//Send access status change
 					new Thread(new ParameterizedThreadStart(e_AccessStatusChange)).Start(
 						new EventArgsNetworkAdapterAccessStatus(m_Id, m_Name, m_AccessStatus));
@@ -532,7 +531,7 @@ namespace _torleLin
 				_ConnectivityParameters.IPAddress.ToString(), _ConnectivityParameters.ComputerName,
 				_ConnectivityParameters.WcfConnectionType.ToString(), _ConnectivityParameters.HttpPort.ToString(), _ConnectivityParameters.NetTcpPort.ToString(),
 				_ConnectivityParameters.NetworkAdapterId.ToString(), _ConnectivityParameters.NetworkAdapterType.ToString());
-			m_DiagSendMsg(enumDiagMsgType.PassiveStatus, sMsg, false);
+			m_DiagSendMsg(enumDiagMsgType.Info, sMsg, false);
 		}
 		internal void i_UpdateSignalQuality(int _SignalQuality)
 		{
@@ -941,7 +940,7 @@ namespace _torleLin
 					_WlanReasonCode = F.WlanReasonCode;
 					_sWlanReasonCode = F.WlanReasonCodeAsString;
 					sMsg = string.Format("v_AddProfile() WlanReasonCode = {0}", _sWlanReasonCode);
-					m_DiagSendMsg((_WlanReasonCode == WlanReasonCode.WLAN_REASON_CODE_SUCCESS) ? enumDiagMsgType.PassiveStatus : enumDiagMsgType.Error,
+					m_DiagSendMsg((_WlanReasonCode == WlanReasonCode.WLAN_REASON_CODE_SUCCESS) ? enumDiagMsgType.Info : enumDiagMsgType.Error,
 								sMsg, false);
 					if (_WlanReasonCode == WlanReasonCode.WLAN_REASON_CODE_SUCCESS)
 						bRetVal = true;
@@ -1051,18 +1050,18 @@ namespace _torleLin
 						ConnectServiceEngine F = new ConnectServiceEngine(m_ConnectivityParameters.ComputerName, m_IPAddress,
 																				m_ConnectivityParameters.NetTcpPort, m_ConnectivityParameters.HttpPort,
 																				m_ConnectivityParameters.WcfConnectionType, m_ConnectivityParameters.SendTimeout);
-						if (F.Connect() == enumWcfConnectionStatus.Success)
+						if (F.Connect() == enumWcfConnectionStatus.Connected)
 						{
 							enumWcfConnectionType E1 = F.WcfConnectionType;
 							F.Disconnect();
-							AccessStatus = enumWcfAccessStatus.Open;
+							AccessStatus = enumWcfAccessStatus.Accessible;
 							sMsg = string.Format("TestAccessStatus() Access Status = {0}, Local Adapter Operational Status = {1}, connection SUCCEEDED\rWCF Default Connection Type = {2}\rWCF Connection Type = {3}",
 								AccessStatus.ToString(), E.OperationalStatus.ToString(), m_ConnectivityParameters.WcfConnectionType.ToString(), E1.ToString());
 							m_FailedConnectionCtr = 0;
 						}
 						else
 						{
-							AccessStatus = enumWcfAccessStatus.Failure;
+							AccessStatus = enumWcfAccessStatus.NotAccessible;
 							sMsg = string.Format("TestAccessStatus() Access Status = {0}, Local Adapter Operational Status = {1}, connection FAILED\rWCF Default Connection Type = {2}",
 								AccessStatus.ToString(), E.OperationalStatus.ToString(), m_ConnectivityParameters.WcfConnectionType.ToString());
 							m_FailedConnectionCtr++;	
@@ -1074,7 +1073,7 @@ namespace _torleLin
 					{
 						// Adapter down does not set Delay, so no retry is scheduled. The next test
 						// waits for an Immediate request.
-						AccessStatus = enumWcfAccessStatus.Failure;
+						AccessStatus = enumWcfAccessStatus.NotAccessible;
 						sMsg = string.Format("TestAccessStatus() Access Status = {0}, Local Adapter Operational Status = {1}",
 							AccessStatus.ToString(), E.OperationalStatus.ToString());
 					}
@@ -1083,13 +1082,13 @@ namespace _torleLin
 				{
 					// No local adapter on the engine's subnet. The failure counter is left alone
 					// here, so the next successful connect is logged normally.
-					AccessStatus = enumWcfAccessStatus.Uplugged;
+					AccessStatus = enumWcfAccessStatus.NotLocallyAccessible;
 					sMsg = string.Format("TestAccessStatus() Access Status = {0}, Local Adapter  = null", AccessStatus.ToString());
 				}
 
 				//If first failed connection or this is a connection are working fine, no log message if last sMsg was also the same.
 				if (m_FailedConnectionCtr <= 1)
-					m_DiagSendMsg(enumDiagMsgType.PassiveStatus, sMsg, false);
+					m_DiagSendMsg(enumDiagMsgType.Info, sMsg, false);
 				//Update failed connection counter
 				m_DiagSetProperty(DP_FAILED_CONNECT_CTR, m_FailedConnectionCtr);
 				i_UpdateAccessStatus(AccessStatus, false);
@@ -1108,7 +1107,7 @@ namespace _torleLin
 		private enumWcfAccessStatus															m_TestWanAccessStatus()
 		{
 			string sMsg;
-			enumWcfAccessStatus AccessStatus = enumWcfAccessStatus.Failure;
+			enumWcfAccessStatus AccessStatus = enumWcfAccessStatus.NotAccessible;
 			try
 			{
 				//Determine access status
@@ -1117,18 +1116,18 @@ namespace _torleLin
 					ConnectServiceEngine F = new ConnectServiceEngine(m_ConnectivityParameters.ComputerName, m_IPAddress,
 																			m_ConnectivityParameters.NetTcpPort, m_ConnectivityParameters.HttpPort,
 																			m_ConnectivityParameters.WcfConnectionType, m_ConnectivityParameters.SendTimeout);
-					if (F.Connect() == enumWcfConnectionStatus.Success)
+					if (F.Connect() == enumWcfConnectionStatus.Connected)
 					{
 						enumWcfConnectionType E = F.WcfConnectionType;
 						F.Disconnect();
-						AccessStatus = enumWcfAccessStatus.Open;
+						AccessStatus = enumWcfAccessStatus.Accessible;
 						sMsg = string.Format("TestAccessStatus() Access Status = {0} connection SUCCEEDED\rWCF Default Connection Type = {1}\rWCF Connection Type = {2}",
 							AccessStatus.ToString(), m_ConnectivityParameters.WcfConnectionType.ToString(), E.ToString());
 						m_FailedConnectionCtr = 0;
 					}
 					else
 					{
-						AccessStatus = enumWcfAccessStatus.Failure;
+						AccessStatus = enumWcfAccessStatus.NotAccessible;
 						sMsg = string.Format("TestAccessStatus() Access Status = {0} connection FAILED\rWCF Default Connection Type = {1}",
 							AccessStatus.ToString(), m_ConnectivityParameters.WcfConnectionType.ToString());
 						m_FailedConnectionCtr++;
@@ -1138,14 +1137,14 @@ namespace _torleLin
 				}
 				else
 				{
-					AccessStatus = enumWcfAccessStatus.Failure;
+					AccessStatus = enumWcfAccessStatus.NotAccessible;
 					sMsg = string.Format("TestAccessStatus() Access Status = {0}, Local Adapter Operational Status = DOWN", AccessStatus.ToString());
 					m_FailedConnectionCtr++;
 				}
 
 				//If first failed connection or this is a connection are working fine, no log message if last sMsg was also the same.
 				if (m_FailedConnectionCtr <= 1)
-					m_DiagSendMsg(enumDiagMsgType.PassiveStatus, sMsg, false);
+					m_DiagSendMsg(enumDiagMsgType.Info, sMsg, false);
 				//Update failed connection counter
 				m_DiagSetProperty(DP_FAILED_CONNECT_CTR, m_FailedConnectionCtr);
 				i_UpdateAccessStatus(AccessStatus, false);
@@ -1462,7 +1461,7 @@ namespace _torleLin
 					ConnectServiceEngine E = new ConnectServiceEngine(m_ConnectivityParameters.ComputerName, m_ConnectivityParameters.IPAddress,
 																			m_ConnectivityParameters.NetTcpPort, m_ConnectivityParameters.HttpPort,
 																			m_ConnectivityParameters.WcfConnectionType, m_ConnectivityParameters.SendTimeout);
-					if (E.Connect() == enumWcfConnectionStatus.Success)
+					if (E.Connect() == enumWcfConnectionStatus.Connected)
 					{
 						bRetVal = E.Command(_CommandId, _CommandArray, ref _RetCode);
 						if (_RetCode != 0)
@@ -1598,7 +1597,7 @@ namespace _torleLin
 								CMND_ENGINE_REQ_NetworkAdapterIPCmndAdd F = new CMND_ENGINE_REQ_NetworkAdapterIPCmndAdd(m_Id, E);
 								m_SendEngineCommand(F.CommandId, F.ToByteArray(), ref retcode);
 								sMsg = string.Format("t_IPCommands() sending IPCommand = {0}", E.Command.ToString());
-								m_DiagSendMsg(enumDiagMsgType.PassiveStatus, sMsg, false);
+								m_DiagSendMsg(enumDiagMsgType.Info, sMsg, false);
 							}
 							// Every queued command is sent before this issue request. Each
 							// command's retcode is overwritten by the next send and is not
@@ -1617,7 +1616,7 @@ namespace _torleLin
 
 							new System.Threading.Thread(new ParameterizedThreadStart(
 								e_IPSettingsChangeStatus)).Start(
-								new EventArgsIPSettingsChangeStatus(m_Id, m_Name, NetworkAdapterIPSettingsChangeStatus.Success));
+								new EventArgsIPSettingsChangeStatus(m_Id, m_Name, NetworkAdapterIPSettingsChangeStatus.Complete));
 
 							// Clearing comes last, so a batch stays queued if an exception leaves
 							// the loop early.
@@ -1625,7 +1624,7 @@ namespace _torleLin
 						}
 					}
 					//Locally(Active) added by user, Network Adapter has been dropped --- special case
-					else if (m_AccessStatus == enumWcfAccessStatus.Uplugged)
+					else if (m_AccessStatus == enumWcfAccessStatus.NotLocallyAccessible)
 					{
 						//Dropped Network Adapter can not handle m_SendEngineCommand();
 						//Save since may be used later to send to correct adapter
@@ -1637,7 +1636,7 @@ namespace _torleLin
 							foreach (IPCommand E in m_IPCommands)
 							{
 								sMsg = string.Format("t_IPCommands() sending IPCommand = {0}", E.Command.ToString());
-								m_DiagSendMsg(enumDiagMsgType.PassiveStatus, sMsg, false);
+								m_DiagSendMsg(enumDiagMsgType.Info, sMsg, false);
 								DiscoverIPCmndAddMsg F = new DiscoverIPCmndAddMsg(Id, MacAddress, E);
 								M.i_DiscoverIPCmndAddMsg(F);
 							}

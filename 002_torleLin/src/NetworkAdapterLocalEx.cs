@@ -107,7 +107,7 @@ namespace _torleLin
 		    catch(Exception ex)
             {
                 LogMsg = String.Format("NetworkAdapterLocalEx::Shutdown() catch (Exception e)\n{0}", ex.ToString());
-				m_DiagSendMsg(enumDiagMsgType.Exception, LogMsg, true);
+				m_DiagSendMsg(enumDiagMsgType.Error, LogMsg, true);
             }
         }
 
@@ -131,7 +131,7 @@ namespace _torleLin
 		    catch(Exception ex)
             {
                 LogMsg = String.Format("NetworkAdapterLocal::Dispose() catch (Exception e)\n{0}", ex.ToString());
-				m_DiagSendMsg(enumDiagMsgType.Exception, LogMsg, true);
+				m_DiagSendMsg(enumDiagMsgType.Error, LogMsg, true);
             }
         }
         #endregion
@@ -163,7 +163,7 @@ namespace _torleLin
 		    catch(Exception ex)
             {
                 LogMsg = String.Format("e_DiscoverResponseMsg() EXCEPTION = {0}", ex.Message);
-				m_DiagSendMsg(enumDiagMsgType.Exception, LogMsg, true);
+				m_DiagSendMsg(enumDiagMsgType.Error, LogMsg, true);
             }
         }
 
@@ -180,7 +180,7 @@ namespace _torleLin
             catch (Exception ex)
             {
                 LogMsg = String.Format("e_DiscoverResponseMsg() EXCEPTION = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.Exception, LogMsg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, LogMsg, true);
             }
         }
         #endregion
@@ -204,7 +204,7 @@ namespace _torleLin
                 m_DiscoverBroadcast = _DiscoverBroadcast;
     
 
-			    m_DiagSendMsg(enumDiagMsgType.Traffic, "DiscoverEnable() called", false);
+			    m_DiagSendMsg(enumDiagMsgType.Info, "DiscoverEnable() called", false);
                 if (m_OperationalStatus == OperationalStatus.Up)
 			    {
                     // The current address is pushed right after creation because address updates
@@ -218,7 +218,7 @@ namespace _torleLin
 		    catch(Exception ex)
             {
                 LogMsg = String.Format("DiscoverEnable() catch (Exception) = {0}", ex.Message);
-				m_DiagSendMsg(enumDiagMsgType.Exception, LogMsg, true);
+				m_DiagSendMsg(enumDiagMsgType.Error, LogMsg, true);
             }
             return RetVal;
         }
@@ -244,7 +244,7 @@ namespace _torleLin
             catch (Exception ex)
             {
                 LogMsg = String.Format("DiscoverMessage() catch (Exception) = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.Exception, LogMsg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, LogMsg, true);
             }
             return RetVal;
         }
@@ -260,7 +260,7 @@ namespace _torleLin
                 {
                     lock (m_Discover)
                     {
-                        m_DiagSendMsg(enumDiagMsgType.Traffic, "i_DiscoverIPCmndAddMsg() called", false);
+                        m_DiagSendMsg(enumDiagMsgType.Info, "i_DiscoverIPCmndAddMsg() called", false);
                         RetVal = m_Discover.DiscoverIPCmndAddMsg(_DiscoverIPCmndAddMsg);
                     }
                 }
@@ -268,7 +268,7 @@ namespace _torleLin
             catch (Exception ex)
             {
                 LogMsg = String.Format("i_DiscoverIPCmndAddMsg() catch (Exception) = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.Exception, LogMsg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, LogMsg, true);
             }
             return RetVal;
         }
@@ -284,7 +284,7 @@ namespace _torleLin
                 {
                     lock (m_Discover)
                     {
-                        m_DiagSendMsg(enumDiagMsgType.Traffic, "i_DiscoverIPCmndIssueMsg() called", false);
+                        m_DiagSendMsg(enumDiagMsgType.Info, "i_DiscoverIPCmndIssueMsg() called", false);
                         RetVal = m_Discover.DiscoverIPCmndIssueMsg(_DiscoverIPCmndIssueMsg);
                     }
                 }
@@ -292,7 +292,7 @@ namespace _torleLin
             catch (Exception ex)
             {
                 LogMsg = String.Format("i_DiscoverIPCmndIssueMsg() catch (Exception) = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.Exception, LogMsg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, LogMsg, true);
             }
             return RetVal;
         }
@@ -318,7 +318,7 @@ namespace _torleLin
             catch (Exception ex)
             {
                 LogMsg = String.Format("v_UpdateOperationalStatus() catch (Exception) = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.Exception, LogMsg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, LogMsg, true);
             }
             return RetVal;
         }
@@ -339,7 +339,7 @@ namespace _torleLin
             catch (Exception ex)
             {
                 LogMsg = String.Format("v_UpdateIPAddress() catch (Exception) = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.Exception, LogMsg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, LogMsg, true);
             }
             return RetVal;
         }
@@ -373,7 +373,7 @@ namespace _torleLin
             catch (Exception ex)
             {
                 LogMsg = String.Format("v_GetSecurityKey() Exception = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.Exception, LogMsg, false);
+                m_DiagSendMsg(enumDiagMsgType.Error, LogMsg, false);
             }
             return RetVal;
         }		
@@ -401,7 +401,7 @@ namespace _torleLin
             catch (Exception ex)
             {
                 LogMsg = String.Format("v_GetSSID() Exception = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.Exception, LogMsg, false);
+                m_DiagSendMsg(enumDiagMsgType.Error, LogMsg, false);
             }
             return RetVal;
         }
@@ -433,7 +433,7 @@ namespace _torleLin
 		    catch(Exception ex)
             {
                 LogMsg = String.Format("v_GetProfile() Exception = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.Exception, LogMsg, false);
+                m_DiagSendMsg(enumDiagMsgType.Error, LogMsg, false);
             }
             return RetVal;
         }
@@ -451,7 +451,7 @@ namespace _torleLin
                 {
                     if (_DhcpEnable == true)
                     {
-                        IPCommand IPCmnd_Dhcp = new IPCommand(enumIPCommands.DHCP);
+                        IPCommand IPCmnd_Dhcp = new IPCommand(enumIPCommands.IP_DHCP_ENABLE);
                         IPCmnd_Dhcp.AdapterName = m_Name;
                         IPCmnd_Dhcp.AdapterId = m_Id;
                         IPCmnd_Dhcp.IPDhcpEnable = _DhcpEnable;
@@ -460,7 +460,7 @@ namespace _torleLin
                     }
                     else
                     {
-                        IPCommand IPCmnd_StaticStaticIPConfig = new IPCommand(enumIPCommands.StaticIP_GW_Subnet);
+                        IPCommand IPCmnd_StaticStaticIPConfig = new IPCommand(enumIPCommands.IP_STATIC_SETTINGS);
                         IPCmnd_StaticStaticIPConfig.AdapterName = m_Name;
                         IPCmnd_StaticStaticIPConfig.AdapterId = m_Id;
                         IPCmnd_StaticStaticIPConfig.IPAddress = _IPAddress;
@@ -473,7 +473,7 @@ namespace _torleLin
 		    catch(Exception ex)
             {
                 LogMsg = String.Format("v_Cmnd_SetIPConfig() Exception = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.Exception, LogMsg, false);
+                m_DiagSendMsg(enumDiagMsgType.Error, LogMsg, false);
             }
         }
 
@@ -484,14 +484,14 @@ namespace _torleLin
             {
                 lock (m_IPCommands)
                 {
-                    IPCommand IPCmnd = new IPCommand(enumIPCommands.GW_DeleteAll);
+                    IPCommand IPCmnd = new IPCommand(enumIPCommands.GATEWAY_REMOVE_ALL);
                     IPCmnd.AdapterName = m_Name;
                     IPCmnd.AdapterId = m_Id;
                     m_IPCommands.Add(IPCmnd);
 
                     foreach (IPAddress gw in _Gateways)
                     {
-                        IPCommand IPCmnd_GW_Add = new IPCommand(enumIPCommands.GW_Add);
+                        IPCommand IPCmnd_GW_Add = new IPCommand(enumIPCommands.GATEWAY_ADD);
                         IPCmnd_GW_Add.AdapterName = m_Name;
                         IPCmnd_GW_Add.AdapterId = m_Id;
                         IPCmnd_GW_Add.Gateway = gw;
@@ -502,7 +502,7 @@ namespace _torleLin
 		    catch(Exception ex)
             {
                 LogMsg = String.Format("v_Cmnd_ChangeGateways() Exception = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.Exception, LogMsg, false);
+                m_DiagSendMsg(enumDiagMsgType.Error, LogMsg, false);
             }
         }
 
@@ -513,7 +513,7 @@ namespace _torleLin
             {
                 lock (m_IPCommands)
                 {
-                    IPCommand IPCmnd_DnsDHCP = new IPCommand(enumIPCommands.Dns_DHCP);
+                    IPCommand IPCmnd_DnsDHCP = new IPCommand(enumIPCommands.DNS_SOURCE);
                     IPCmnd_DnsDHCP.AdapterName = m_Name;
                     IPCmnd_DnsDHCP.AdapterId = m_Id;
                     IPCmnd_DnsDHCP.DnsDhcpEnable = _DhcpEnable;
@@ -523,7 +523,7 @@ namespace _torleLin
 		    catch(Exception ex)
             {
                 LogMsg = String.Format("v_SetDnsServerConfiguration() Exception = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.Exception, LogMsg, false);
+                m_DiagSendMsg(enumDiagMsgType.Error, LogMsg, false);
             }
         }
         
@@ -534,14 +534,14 @@ namespace _torleLin
             {
                 lock (m_IPCommands)
                 {
-                    IPCommand IPCmnd = new IPCommand(enumIPCommands.Dns_DeleteAll);
+                    IPCommand IPCmnd = new IPCommand(enumIPCommands.DNS_REMOVE_ALL);
                     IPCmnd.AdapterName = m_Name;
                     IPCmnd.AdapterId = m_Id;
                     m_IPCommands.Add(IPCmnd);
 
                     foreach (IPAddress dns in _DnsServers)
                     {
-                        IPCommand IPCmnd_Dns_Add = new IPCommand(enumIPCommands.Dns_Add);
+                        IPCommand IPCmnd_Dns_Add = new IPCommand(enumIPCommands.DNS_ADD);
                         IPCmnd_Dns_Add.AdapterName = m_Name;
                         IPCmnd_Dns_Add.AdapterId = m_Id;
                         IPCmnd_Dns_Add.DnsServer = dns;
@@ -552,7 +552,7 @@ namespace _torleLin
 		    catch(Exception ex)
             {
                 LogMsg = String.Format("v_Cmnd_ChangeDnsServers() Exception = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.Exception, LogMsg, false);
+                m_DiagSendMsg(enumDiagMsgType.Error, LogMsg, false);
             }
         }
        
@@ -563,7 +563,7 @@ namespace _torleLin
             {
                 lock (m_IPCommands)
                 {
-                    IPCommand IPCmnd_WinDHCP = new IPCommand(enumIPCommands.Wins_DHCP);
+                    IPCommand IPCmnd_WinDHCP = new IPCommand(enumIPCommands.WIN_SOURCE);
                     IPCmnd_WinDHCP.AdapterName = m_Name;
                     IPCmnd_WinDHCP.AdapterId = m_Id;
                     IPCmnd_WinDHCP.WinDhcpEnable = _DhcpEnable;
@@ -573,7 +573,7 @@ namespace _torleLin
 		    catch(Exception ex)
             {
                 LogMsg = String.Format("v_Cmnd_SetWinServerConfig() Exception = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.Exception, LogMsg, false);
+                m_DiagSendMsg(enumDiagMsgType.Error, LogMsg, false);
             }
         }
         
@@ -584,14 +584,14 @@ namespace _torleLin
             {
                 lock (m_IPCommands)
                 {
-                    IPCommand IPCmnd = new IPCommand(enumIPCommands.Wins_DeleteAll);
+                    IPCommand IPCmnd = new IPCommand(enumIPCommands.WIN_REMOVE_ALL);
                     IPCmnd.AdapterName = m_Name;
                     IPCmnd.AdapterId = m_Id;
                     m_IPCommands.Add(IPCmnd);
 
                     foreach (IPAddress wins in _WinServers)
                     {
-                        IPCommand IPCmnd_Wins_Add = new IPCommand(enumIPCommands.Wins_Add);
+                        IPCommand IPCmnd_Wins_Add = new IPCommand(enumIPCommands.WIN_ADD);
                         IPCmnd_Wins_Add.AdapterName = m_Name;
                         IPCmnd_Wins_Add.AdapterId = m_Id;
                         IPCmnd_Wins_Add.WinServer = wins;
@@ -602,7 +602,7 @@ namespace _torleLin
 		    catch(Exception ex)
             {
                 LogMsg = String.Format("v_Cmnd_ChangeWinServers() Exception = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.Exception, LogMsg, false);
+                m_DiagSendMsg(enumDiagMsgType.Error, LogMsg, false);
             }
         }
 
@@ -624,7 +624,7 @@ namespace _torleLin
 		    catch(Exception ex)
             {
                 LogMsg = String.Format("v_IssueCommands() catch (Exception) = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.Exception, LogMsg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, LogMsg, true);
             }
         }
         #endregion
@@ -645,7 +645,7 @@ namespace _torleLin
             {
                 if (m_Discover == null)
                 {
-                    m_DiagSendMsg(enumDiagMsgType.Traffic, "DiscoverCreate() called", false);
+                    m_DiagSendMsg(enumDiagMsgType.Info, "DiscoverCreate() called", false);
 
                     m_Discover = new Discover();
                     // The lock is taken on the new object so that callers on other threads, who
@@ -662,7 +662,7 @@ namespace _torleLin
 		    catch(Exception ex)
             {
                 LogMsg = String.Format("m_DiscoverCreate() catch (Exception) = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.Exception, LogMsg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, LogMsg, true);
             }
             return RetVal;
         }
@@ -676,7 +676,7 @@ namespace _torleLin
                 {
                     lock (m_Discover)
                     {
-                        m_DiagSendMsg(enumDiagMsgType.Traffic, "m_DiscoverRelease() called", false);
+                        m_DiagSendMsg(enumDiagMsgType.Info, "m_DiscoverRelease() called", false);
                         m_Discover.Dispose();
                     }
                     // The field is cleared outside the lock. Callers that already passed their
@@ -687,7 +687,7 @@ namespace _torleLin
             catch (Exception ex)
             {
                 LogMsg = String.Format("m_DiscoverRelease() Exception = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.Exception, LogMsg, false);
+                m_DiagSendMsg(enumDiagMsgType.Error, LogMsg, false);
             }
         }
 
@@ -711,7 +711,7 @@ namespace _torleLin
             catch (Exception ex)
             {
                 LogMsg = String.Format("m_UpdateDiscover() Exception = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.Exception, LogMsg, false);
+                m_DiagSendMsg(enumDiagMsgType.Error, LogMsg, false);
             }
         }
 
@@ -737,7 +737,7 @@ namespace _torleLin
             catch (Exception ex)
             {
                 LogMsg = String.Format("m_UpdateDiscoverIPAddress() Exception = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.Exception, LogMsg, false);
+                m_DiagSendMsg(enumDiagMsgType.Error, LogMsg, false);
             }
             return RetVal;
         }
@@ -762,7 +762,7 @@ namespace _torleLin
             catch (Exception ex)
             {
                 LogMsg = String.Format("m_IPCommandCreate() catch (Exception) = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.Exception, LogMsg, false);
+                m_DiagSendMsg(enumDiagMsgType.Error, LogMsg, false);
             }       
         }
 
@@ -784,7 +784,7 @@ namespace _torleLin
             catch (Exception ex)
             {
                 LogMsg = String.Format("m_IPCommandRelease() catch (Exception) = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.Exception, LogMsg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, LogMsg, true);
             }
         }
 
@@ -801,12 +801,12 @@ namespace _torleLin
             {
                 RetVal = ((Environment.OSVersion.Version.Major == 5) && (Environment.OSVersion.Version.Minor >= 1)) ? true : false;
                 LogMsg = String.Format("m_IsXP() {0}, Version = {1}.{2}", RetVal.ToString(), Environment.OSVersion.Version.Major, Environment.OSVersion.Version.Minor);
-                m_DiagSendMsg(enumDiagMsgType.Traffic, LogMsg, true);
+                m_DiagSendMsg(enumDiagMsgType.Info, LogMsg, true);
             }
             catch (Exception ex)
             {
                 LogMsg = String.Format("m_IsXP() catch (Exception) = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.Exception, LogMsg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, LogMsg, true);
             }
             return RetVal;
         }
@@ -835,7 +835,7 @@ namespace _torleLin
                         // a slow subscriber cannot hold up the command loop while the queue lock
                         // is held.
                         Thread IPSettingsStatusThread = new Thread(this.e_IPSettingsChangeStatus);
-                        IPSettingsStatusThread.Start(new EventArgsIPSettingsChangeStatus(m_Id, m_Name, NetworkAdapterIPSettingsChangeStatus.Changing));
+                        IPSettingsStatusThread.Start(new EventArgsIPSettingsChangeStatus(m_Id, m_Name, NetworkAdapterIPSettingsChangeStatus.Started));
                     
                         // Commands run in the order they were queued. A DeleteAll entry always
                         // comes before its Add entries, so the adapter ends with exactly the
@@ -845,14 +845,14 @@ namespace _torleLin
                         {
                             Command.PrepareArgument();
                             LogMsg = String.Format("t_IPCommands() \"{0}\"\rArguments = {1}", Command.Command.ToString(), Command.CommandArguments);
-                            m_DiagSendMsg(enumDiagMsgType.Traffic, LogMsg, false);
+                            m_DiagSendMsg(enumDiagMsgType.Info, LogMsg, false);
 
                             // continue issuing commands ignoring the failures
                             CmndStatus = Command.IssueCommand();
                             if (!CmndStatus)
                             {
                                 LogMsg = String.Format("t_IPCommands() \"{0}\" failed Command Output = {1}", Command.Command.ToString(), Command.CommandOutput);
-                                m_DiagSendMsg(enumDiagMsgType.Exception, LogMsg, false);
+                                m_DiagSendMsg(enumDiagMsgType.Error, LogMsg, false);
                             }
                         }
                         Thread RefreshNetworkAdapter = new Thread(this.e_RequestNetworkAdapterRefresh);
@@ -864,7 +864,7 @@ namespace _torleLin
                         Thread.Sleep(1000 /* = 1 sec */);   // give time for windows NetworkChange_NetworkAddressChanged to kick in
 
                         IPSettingsStatusThread = new Thread(this.e_IPSettingsChangeStatus);
-                        IPSettingsStatusThread.Start(new EventArgsIPSettingsChangeStatus(m_Id, m_Name, NetworkAdapterIPSettingsChangeStatus.Changed));
+                        IPSettingsStatusThread.Start(new EventArgsIPSettingsChangeStatus(m_Id, m_Name, NetworkAdapterIPSettingsChangeStatus.Complete));
 
                         // The queue is cleared only after every command has run, whether it failed
                         // or not. A failed command is logged and dropped, never retried.

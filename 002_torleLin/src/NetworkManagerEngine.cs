@@ -39,7 +39,7 @@ namespace _torleLin
     internal event EventHandler OnAttemptConnectionHandler;
     internal event NetworkAdapterDiscoverStatusEventHandler OnNetworkAdapterDiscoverStatusHandler;
 
-    private NetworkAdapterDiscoverStatus m_DiscoverStatus = NetworkAdapterDiscoverStatus.NotRunning;
+    private NetworkAdapterDiscoverStatus m_DiscoverStatus = NetworkAdapterDiscoverStatus.Complete;
     private Guid m_EngineId = Guid.Empty;
     private ConnectivityParameters m_ConnectivityParameters = new ConnectivityParameters();
 
@@ -99,7 +99,7 @@ namespace _torleLin
     {
       try
       {
-        m_DiagSendMsg(enumDiagMsgType.Entry, "Dispose() ENTER", true);
+        m_DiagSendMsg(enumDiagMsgType.Info, "Dispose() ENTER", true);
         m_DiscoverStatusRelease();
         m_AdpaterInfoRelease();
         if (m_NetWorkAdapters != null)
@@ -108,7 +108,7 @@ namespace _torleLin
             Adapter.Dispose();
         }
         m_DiagRelease();
-        m_DiagSendMsg(enumDiagMsgType.Entry, "Dispose() LEAVE", true);
+        m_DiagSendMsg(enumDiagMsgType.Info, "Dispose() LEAVE", true);
       }
       catch (Exception ex)
       {
@@ -150,7 +150,7 @@ namespace _torleLin
     {
       try
       {
-        m_DiagSendMsg(enumDiagMsgType.Entry, "m_OnAttemptConnectionTimerElapsed() called", false);
+        m_DiagSendMsg(enumDiagMsgType.Info, "m_OnAttemptConnectionTimerElapsed() called", false);
         // The reconnect event runs on its own thread, so a slow subscriber does not hold up the
         // timer thread.
         new Thread(e_AttemptConnection).Start();
@@ -174,7 +174,7 @@ namespace _torleLin
       try
       {
         Msg = string.Format("m_OnLocalNetworkAdapter_OperationalStatusChangeHandler() OperationalStatus = {0}, Adapter = '{1}'", _Event.Status, _Event.Name);
-        m_DiagSendMsg(enumDiagMsgType.Entry, Msg, false);
+        m_DiagSendMsg(enumDiagMsgType.Info, Msg, false);
         // Any local adapter change drops every non-WAN engine adapter, so they are learned again
         // through a new discovery.
         lock (m_NetWorkAdapters)
@@ -188,7 +188,7 @@ namespace _torleLin
           {
             // No new discovery is started while one is running. Adapters are still removed, and
             // the running discovery's replies add them back.
-            bDiscover = m_DiscoverStatus == NetworkAdapterDiscoverStatus.Running ? false : true;
+            bDiscover = m_DiscoverStatus == NetworkAdapterDiscoverStatus.Started ? false : true;
             m_RemoveNetworkAdapters(RemoveAdapters, bDiscover);
           }
 
@@ -209,7 +209,7 @@ namespace _torleLin
       try
       {
         Msg = string.Format("m_OnLocalNetworkAdapter_IPSettingsChangedHandler() Adapter = {0}", _Event.Name);
-        m_DiagSendMsg(enumDiagMsgType.Entry, Msg, false);
+        m_DiagSendMsg(enumDiagMsgType.Info, Msg, false);
         lock (m_NetWorkAdapters)
         {
           foreach (NetworkAdapterEngine Adapter in m_NetWorkAdapters.Values)
@@ -219,7 +219,7 @@ namespace _torleLin
           }
           if (RemoveAdapters.Count() > 0)
           {
-            bDiscover = m_DiscoverStatus == NetworkAdapterDiscoverStatus.Running ? false : true;
+            bDiscover = m_DiscoverStatus == NetworkAdapterDiscoverStatus.Started ? false : true;
             m_RemoveNetworkAdapters(RemoveAdapters, bDiscover);
           }
         }
@@ -239,7 +239,7 @@ namespace _torleLin
       try
       {
         Msg = string.Format("m_OnLocalNetworkAdapter_ConnectionChangedHandler() Adapter = {0}", _Event.Name);
-        m_DiagSendMsg(enumDiagMsgType.Entry, Msg, false);
+        m_DiagSendMsg(enumDiagMsgType.Info, Msg, false);
         lock (m_NetWorkAdapters)
         {
           foreach (NetworkAdapterEngine Adapter in m_NetWorkAdapters.Values)
@@ -249,7 +249,7 @@ namespace _torleLin
           }
           if (RemoveAdapters.Count() > 0)
           {
-            bDiscover = m_DiscoverStatus == NetworkAdapterDiscoverStatus.Running ? false : true;
+            bDiscover = m_DiscoverStatus == NetworkAdapterDiscoverStatus.Started ? false : true;
             m_RemoveNetworkAdapters(RemoveAdapters, bDiscover);
           }
         }
@@ -266,7 +266,7 @@ namespace _torleLin
     {
       string Msg;
       Msg = string.Format("m_OnEngineNetworkAdapter_AccessStatusChangeHandler() AccessStatus = {0}, Adapter = {1}", _Event.AccessStatus, _Event.Name);
-      m_DiagSendMsg(enumDiagMsgType.Entry, Msg, false);
+      m_DiagSendMsg(enumDiagMsgType.Info, Msg, false);
       // Any access change on an engine adapter arms a single reconnect attempt 1000 ms later.
       m_AttemptConnectionTimer.Enabled = true;
     }
@@ -348,7 +348,7 @@ namespace _torleLin
         EventArgsNetworkAdapterDiscoverStatus ea = (EventArgsNetworkAdapterDiscoverStatus)_Param;
 
         Msg = string.Format("e_NetworkAdapterDiscoverStatus() Status = {0}", ea.DiscoverStatus.ToString());
-        m_DiagSendMsg(enumDiagMsgType.Entry, Msg, false);
+        m_DiagSendMsg(enumDiagMsgType.Info, Msg, false);
         if (OnNetworkAdapterDiscoverStatusHandler != null && m_Shutdown == false)
           OnNetworkAdapterDiscoverStatusHandler(this, ea);
       }
@@ -381,8 +381,8 @@ namespace _torleLin
       // diagnostic objects.
       if (m_DiagnosticsEnabled == _Enable) return;
       m_DiagnosticsEnabled = _Enable;
-      if (m_DiagCreateSvcs("Network Manager Engine", _ParentId) == enumRetCodes.RETCODE_OK)
-        m_DiagSendMsg(enumDiagMsgType.Entry, "Diagnostics() called", false);
+      if (m_DiagCreateSvcs("Network Manager Engine", _ParentId) == enumRetCodes.Success)
+        m_DiagSendMsg(enumDiagMsgType.Info, "Diagnostics() called", false);
     }
 
     internal bool i_ParseDiscoverResponseMsg(DiscoverResponseMsg _DiscoverResponseMsg, bool _Delay)
@@ -428,7 +428,7 @@ namespace _torleLin
 
         Msg = string.Format("i_ParseDiscoverResponseMsg() AdapterName = {0}({1})\rIP Address = {2}",
           _NetworkAdapterInfo.Name, _NetworkAdapterInfo.Id.ToString(), _NetworkAdapterInfo.IPAddress.ToString());
-        m_DiagSendMsg(enumDiagMsgType.Entry, Msg, false);
+        m_DiagSendMsg(enumDiagMsgType.Info, Msg, false);
 
         bDiscover = i_AdapterInfoAdd(_NetworkAdapterInfo, _Delay);
       }
@@ -439,7 +439,7 @@ namespace _torleLin
     internal void i_NetworkAdaptersInit()
     {
       string Msg;
-      int RetCode = (int)enumRetCodes.RETCODE_ERROR;
+      int RetCode = (int)enumRetCodes.Failure;
       byte[] _ReturnData = null;
       CMND_ENGINE_REPLY_NetworkAdaptersGet Reply = null;
       int j = 0;
@@ -447,13 +447,13 @@ namespace _torleLin
       try
       {
         // Adapters reported by the engine are staged on the delayed path, like discovery replies.
-        _ReturnData = m_SendEngineCommand((int)enumEngineCommands.ECMD_NETWORK_ADAPTERS_GET, null, ref RetCode);
-        if (RetCode == (int)enumRetCodes.RETCODE_OK)
+        _ReturnData = m_SendEngineCommand((int)enumEngineCommands.NetworkAdaptersGet, null, ref RetCode);
+        if (RetCode == (int)enumRetCodes.Success)
         {
           Reply = new CMND_ENGINE_REPLY_NetworkAdaptersGet(_ReturnData);
 
           Msg = string.Format("i_NetworkAdaptersInit() returned {0} NetworkAdapter(s)", Reply.Count);
-          m_DiagSendMsg(enumDiagMsgType.Entry, Msg, false);
+          m_DiagSendMsg(enumDiagMsgType.Info, Msg, false);
 
           for (j = 0; j < Reply.Count; j++)
           {
@@ -532,7 +532,7 @@ namespace _torleLin
           if (NetworkAdapterWired != null)
           {
             WiredAccessStatus = NetworkAdapterWired.AccessStatus;
-            if (WiredAccessStatus == enumWcfAccessStatus.AccessOk)
+            if (WiredAccessStatus == enumWcfAccessStatus.Accessible)
             {
               _NetworkAdapterEngine = NetworkAdapterWired;
               return WiredAccessStatus;
@@ -543,7 +543,7 @@ namespace _torleLin
           if (NetworkAdapterWireless != null)
           {
             WirelessAccessStatus = NetworkAdapterWireless.AccessStatus;
-            if (WirelessAccessStatus == enumWcfAccessStatus.AccessOk)
+            if (WirelessAccessStatus == enumWcfAccessStatus.Accessible)
             {
               _NetworkAdapterEngine = NetworkAdapterWireless;
               return WirelessAccessStatus;
@@ -551,13 +551,13 @@ namespace _torleLin
           }
 
           // Reached only when neither adapter is AccessOk.
-          if ((NetworkAdapterWired != null) && (WiredAccessStatus == enumWcfAccessStatus.NoAccess))
+          if ((NetworkAdapterWired != null) && (WiredAccessStatus == enumWcfAccessStatus.NotAccessible))
           {
             _NetworkAdapterEngine = NetworkAdapterWired;
             return WiredAccessStatus;
           }
 
-          if ((NetworkAdapterWireless != null) && (WirelessAccessStatus == enumWcfAccessStatus.NoAccess))
+          if ((NetworkAdapterWireless != null) && (WirelessAccessStatus == enumWcfAccessStatus.NotAccessible))
           {
             _NetworkAdapterEngine = NetworkAdapterWireless;
             return WirelessAccessStatus;
@@ -567,7 +567,7 @@ namespace _torleLin
           if ((NetworkAdapterWired == null) && (NetworkAdapterWireless == null))
           {
             _NetworkAdapterEngine = null;
-            return enumWcfAccessStatus.NoAccess;
+            return enumWcfAccessStatus.NotAccessible;
           }
 
           // Engine adapters exist but none is AccessOk or NoAccess. If a local wired or wireless
@@ -578,7 +578,7 @@ namespace _torleLin
           if (LocalAdapter != null)
           {
             if (LocalAdapter.OperationalStatus == System.Net.NetworkInformation.OperationalStatus.Up)
-              return enumWcfAccessStatus.NoAdapter;
+              return enumWcfAccessStatus.NotLocallyAccessible;
           }
 
 
@@ -586,10 +586,10 @@ namespace _torleLin
           if (LocalAdapterWireless != null)
           {
             if (LocalAdapterWireless.OperationalStatus == System.Net.NetworkInformation.OperationalStatus.Up)
-              return enumWcfAccessStatus.NoAdapter;
+              return enumWcfAccessStatus.NotLocallyAccessible;
           }
 
-          return enumWcfAccessStatus.NoAccess;
+          return enumWcfAccessStatus.NotAccessible;
         }
       }
       catch (Exception ex)
@@ -671,7 +671,7 @@ namespace _torleLin
                              m_ConnectivityParameters.NetTcpPort,
                              m_ConnectivityParameters.NetworkAdapterId.ToString(),
                              m_ConnectivityParameters.NetworkAdapterType.ToString());
-        m_DiagSendMsg(enumDiagMsgType.Entry, Msg, false);
+        m_DiagSendMsg(enumDiagMsgType.Info, Msg, false);
         lock (m_NetWorkAdapters)
         {
           foreach (NetworkAdapterEngine Adpt in m_NetWorkAdapters.Values)
@@ -719,7 +719,7 @@ namespace _torleLin
           {
             Msg = string.Format("i_AdapterInfoAdd() UPDATED(m_NetworkAdaptersInfo) AdapterName = {0}({1})\rIP Address = {2}",
                                                                     _NetworkAdapterInfo.Name, _NetworkAdapterInfo.Id.ToString(), _NetworkAdapterInfo.IPAddress.ToString());
-            m_DiagSendMsg(enumDiagMsgType.Entry, Msg, false);
+            m_DiagSendMsg(enumDiagMsgType.Info, Msg, false);
 
             m_NetworkAdaptersInfo[_NetworkAdapterInfo.Id].DhcpEnable = _NetworkAdapterInfo.DhcpEnable;
             m_NetworkAdaptersInfo[_NetworkAdapterInfo.Id].IPAddress = _NetworkAdapterInfo.IPAddress;
@@ -734,7 +734,7 @@ namespace _torleLin
           {
             Msg = string.Format("i_AdapterInfoAdd() ADDED(m_NetworkAdaptersInfo) AdapterName = {0}({1})\rIP Address = {2}",
                                                                     _NetworkAdapterInfo.Name, _NetworkAdapterInfo.Id.ToString(), _NetworkAdapterInfo.IPAddress.ToString());
-            m_DiagSendMsg(enumDiagMsgType.Entry, Msg, false);
+            m_DiagSendMsg(enumDiagMsgType.Info, Msg, false);
             m_NetworkAdaptersInfo.Add(_NetworkAdapterInfo.Id, _NetworkAdapterInfo);
           }
           // _Delay chooses between the batched path (250 ms pause) and the immediate path of
@@ -862,7 +862,7 @@ namespace _torleLin
             {
               Msg = string.Format("m_AdapterInfoUpdate() ADDED(m_NetWorkAdapters) AdapterName = {0}({1})\rIP Address = {2}",
                                                                       _NetworkAdapterInfo.Name, _NetworkAdapterInfo.Id.ToString(), _NetworkAdapterInfo.IPAddress.ToString());
-              m_DiagSendMsg(enumDiagMsgType.Entry, Msg, false);
+              m_DiagSendMsg(enumDiagMsgType.Info, Msg, false);
               _NetworkAdapterEngine = new NetworkAdapterEngine(_NetworkAdapterInfo.Type);
               _NetworkAdapterEngine.OnAccessStatusChangeHandler += m_OnEngineNetworkAdapter_AccessStatusChangeHandler;
               _NetworkAdapterEngine.OnRemoveNetworkAdapterHandler += m_OnEngineNetworkAdapter_RemoveNetworkAdapterHandler;
@@ -946,7 +946,7 @@ namespace _torleLin
     {
       string Msg;
       byte[] _ReturnBuffer = null;
-      _RetCode = (int)enumRetCodes.RETCODE_ERROR;
+      _RetCode = (int)enumRetCodes.Failure;
 
       try
       {
@@ -963,7 +963,7 @@ namespace _torleLin
           if (_ServiceEngine.Connect() == enumWcfConnectionStatus.Connected)
           {
             _ReturnBuffer = _ServiceEngine.Command(_CommandId, _CommandArray, ref _RetCode);
-            if (_RetCode != (int)enumRetCodes.RETCODE_OK)
+            if (_RetCode != (int)enumRetCodes.Success)
             {
               Msg = string.Format("m_SendEngineCommand() RetCode = {0}, Command Id = {1}", _RetCode, _CommandId);
               m_DiagSendMsg(enumDiagMsgType.Error, Msg, false);
@@ -1030,7 +1030,7 @@ namespace _torleLin
       {
         Msg = string.Format("m_RemoveNetworkAdapter() REMOVED NetworkAdapter[{0}] = '{1}' Type = {2}",
                               _NetworkAdapterEngine.Id.ToString(), _NetworkAdapterEngine.Name, _NetworkAdapterEngine.Type.ToString());
-        m_DiagSendMsg(enumDiagMsgType.Entry, Msg, false);
+        m_DiagSendMsg(enumDiagMsgType.Info, Msg, false);
 
         // The adapter leaves the map before the removed event is raised and before Dispose, so
         // lookups stop returning it once subscribers hear of the removal.
@@ -1144,9 +1144,9 @@ namespace _torleLin
         {
           // A Start while a run is already going is ignored, so the Running event is raised once
           // per run and the 20000 ms limit is not restarted.
-          if (m_DiscoverStatus == NetworkAdapterDiscoverStatus.NotRunning)
+          if (m_DiscoverStatus == NetworkAdapterDiscoverStatus.Complete)
           {
-            m_DiscoverStatus = NetworkAdapterDiscoverStatus.Running;
+            m_DiscoverStatus = NetworkAdapterDiscoverStatus.Started;
             // A discovery run that gets no matching reply is marked NotRunning again after 20000
             // ms, so the status cannot stay stuck at Running.
             Timeout = TimeSpan.FromMilliseconds(20000);
@@ -1158,9 +1158,9 @@ namespace _torleLin
         {
           // Complete or timeout while NotRunning does nothing, so stray replies outside a run
           // raise no status event.
-          if (m_DiscoverStatus == NetworkAdapterDiscoverStatus.Running)
+          if (m_DiscoverStatus == NetworkAdapterDiscoverStatus.Started)
           {
-            m_DiscoverStatus = NetworkAdapterDiscoverStatus.NotRunning;
+            m_DiscoverStatus = NetworkAdapterDiscoverStatus.Complete;
             Timeout = TimeSpan.FromMilliseconds(System.Threading.Timeout.Infinite);
             new Thread(e_NetworkAdapterDiscoverStatus).Start(new EventArgsNetworkAdapterDiscoverStatus(m_DiscoverStatus));
           }
@@ -1173,7 +1173,7 @@ namespace _torleLin
     private enumRetCodes m_DiagCreateSvcs(string DiagName, double _DiagParentId)
     {
       string Msg;
-      enumRetCodes ret = enumRetCodes.RETCODE_ERROR;
+      enumRetCodes ret = enumRetCodes.Failure;
 
       try
       {
@@ -1205,7 +1205,7 @@ namespace _torleLin
                 m_DiagTimer = new System.Timers.Timer(1000);
                 m_DiagTimer.Elapsed += m_OnDiagTimerElapsed;
                 m_DiagTimer.Enabled = true;
-                ret = enumRetCodes.RETCODE_OK;
+                ret = enumRetCodes.Success;
               }
             }
           }

@@ -6,7 +6,6 @@ using System.Threading;
 using System.Diagnostics;
 using _calnoTo.NetworkAdapters;
 using NetworkAdapterApi;
-using _calnoTo.Events;
 using ManagedWifi;
 using System.Net.NetworkInformation;
 using _calnoTo.ReturnCodes;
@@ -92,7 +91,7 @@ namespace _torleLin
             }
             catch (Exception e) {
                 Msg = string.Format("NetworkManagerLocal() catch (Exception e)\n{0}", e.ToString());
-                m_DiagSendMsg(enumDiagMsgType.DMT_EXCEPTION, Msg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg, true);
             }
         }
         internal virtual void Shutdown()
@@ -111,7 +110,7 @@ namespace _torleLin
         {
             string Msg;
             try {
-                m_DiagSendMsg(enumDiagMsgType.DMT_DEBUG, "Dispose() ENTER", true);
+                m_DiagSendMsg(enumDiagMsgType.Info, "Dispose() ENTER", true);
 
                 // The consumer thread stops first, then the adapter thread, so no scan touches the
                 // dictionary while the adapters are disposed. The WlanClient is disposed after the
@@ -128,11 +127,11 @@ namespace _torleLin
 
                 m_DiagRelease();
 
-                m_DiagSendMsg(enumDiagMsgType.DMT_DEBUG, "Dispose() LEAVE", true);
+                m_DiagSendMsg(enumDiagMsgType.Info, "Dispose() LEAVE", true);
             }
             catch (Exception e) {
                 Msg = string.Format("Dispose() catch (Exception e)\n{0}", e.ToString());
-                m_DiagSendMsg(enumDiagMsgType.DMT_EXCEPTION, Msg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg, true);
             }
         }
         private void m_OnDiscoverResponseMsgHandler(object _Sender, EventArgsDiscoverResponseMsg _Event)
@@ -153,11 +152,11 @@ namespace _torleLin
         protected void m_OnNetworkAvailabilityChanged(object sender, NetworkAvailabilityEventArgs e)
         {
             string Msg = string.Format("OnNetworkAvailabilityChanged() network {0}", e.IsAvailable.ToString());
-            m_DiagSendMsg(enumDiagMsgType.DMT_DEBUG, Msg, true);
+            m_DiagSendMsg(enumDiagMsgType.Info, Msg, true);
         }
         private void m_OnNetworkAddressChanged(object sender, EventArgs e)
         {
-            m_DiagSendMsg(enumDiagMsgType.DMT_DEBUG, "m_OnNetworkAddressChanged() called", false);
+            m_DiagSendMsg(enumDiagMsgType.Info, "m_OnNetworkAddressChanged() called", false);
             m_NetworkAdapterWO[(int)enumNetworkAdapterEvents.Immediate].Set();
         }
         private void m_OnDiagTimerElapsed(object sender, ElapsedEventArgs e)
@@ -169,7 +168,7 @@ namespace _torleLin
         }
         private void m_OnRequestNetworkAdapterRefreshHandler(object sender, EventArgs e)
         {
-            m_DiagSendMsg(enumDiagMsgType.DMT_DEBUG, "m_OnRequestNetworkAdapterRefreshHandler() called", false);
+            m_DiagSendMsg(enumDiagMsgType.Info, "m_OnRequestNetworkAdapterRefreshHandler() called", false);
             m_NetworkAdapterWO[(int)enumNetworkAdapterEvents.Delay].Set();
         }
         private void e_DiscoverResponseMsg(object _Param)
@@ -183,7 +182,7 @@ namespace _torleLin
             }
             catch (Exception e) {
                 Msg = string.Format("e_DiscoverResponseMsg() EXCEPTION = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.DMT_EXCEPTION, Msg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg, true);
             }
         }
         private void e_NetworkAdaptersChanged()
@@ -196,7 +195,7 @@ namespace _torleLin
             }
             catch (Exception e) {
                 Msg = string.Format("e_NetworkAdaptersChanged() EXCEPTION = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.DMT_EXCEPTION, Msg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg, true);
             }
         }
         public static NetworkManagerLocal Instance
@@ -221,8 +220,8 @@ namespace _torleLin
             // any existing diagnostic object is kept.
             if (m_DiagnosticsEnabled != _Enable) {
                 m_DiagnosticsEnabled = _Enable;
-                if (m_DiagCreateSvcs("Network Manager Local", _ParentId) == enumRetCodes.SUCESS) {
-                    m_DiagSendMsg(enumDiagMsgType.DMT_DEBUG, "Diagnostics() called", false);
+                if (m_DiagCreateSvcs("Network Manager Local", _ParentId) == enumRetCodes.Success) {
+                    m_DiagSendMsg(enumDiagMsgType.Info, "Diagnostics() called", false);
                 }
             }
         }
@@ -259,7 +258,7 @@ namespace _torleLin
                 m_bDiscover = true;
                 m_DiscoverBroadcast = _DiscoverBroadcast;
                 m_DiagSetProperty((int)enumDiagProps.DP_DISCOVER, m_bDiscover.ToString());
-                m_DiagSendMsg(enumDiagMsgType.DMT_DEBUG, "DiscoverEnable() called", false);
+                m_DiagSendMsg(enumDiagMsgType.Info, "DiscoverEnable() called", false);
                 // The queue and the consumer thread are created before any adapter is subscribed.
                 // Responses that arrive earlier are dropped by the null check in
                 // m_OnDiscoverResponseMsgHandler.
@@ -279,7 +278,7 @@ namespace _torleLin
             }
             catch (Exception e) {
                 Msg = string.Format("DiscoverEnable() catch (Exception) = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.DMT_EXCEPTION, Msg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg, true);
             }
             return bRet;
         }
@@ -297,7 +296,7 @@ namespace _torleLin
             }
             catch (Exception e) {
                 Msg = string.Format("DiscoverMessage() catch (Exception) = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.DMT_EXCEPTION, Msg, false);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg, false);
             }
         }
         internal bool i_DiscoverIPCmndAddMsg(DiscoverIPCmndAddMsg _DiscoverIPCmndAddMsg)
@@ -306,7 +305,7 @@ namespace _torleLin
             bool bRet = false;
             try {
                 if (m_bDiscover) {
-                    m_DiagSendMsg(enumDiagMsgType.DMT_DEBUG, "i_DiscoverIPCmndAddMsg() called", false);
+                    m_DiagSendMsg(enumDiagMsgType.Info, "i_DiscoverIPCmndAddMsg() called", false);
                     if (m_NetWorkAdapters != null) {
                         lock (m_NetWorkAdapters) {
                             foreach (NetworkAdapterLocalEx NetworkAdapter in m_NetWorkAdapters.Values) {
@@ -319,7 +318,7 @@ namespace _torleLin
             }
             catch (Exception e) {
                 Msg = string.Format("DiscoverMessage() catch (Exception) = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.DMT_EXCEPTION, Msg, false);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg, false);
             }
             return bRet;
         }
@@ -329,7 +328,7 @@ namespace _torleLin
             bool bRet = false;
             try {
                 if (m_bDiscover) {
-                    m_DiagSendMsg(enumDiagMsgType.DMT_DEBUG, "i_DiscoverIPCmndIssueMsg() called", false);
+                    m_DiagSendMsg(enumDiagMsgType.Info, "i_DiscoverIPCmndIssueMsg() called", false);
                     if (m_NetWorkAdapters != null) {
                         lock (m_NetWorkAdapters) {
                             foreach (NetworkAdapterLocalEx NetworkAdapter in m_NetWorkAdapters.Values) {
@@ -342,7 +341,7 @@ namespace _torleLin
             }
             catch (Exception e) {
                 Msg = string.Format("i_DiscoverIPCmndIssueMsg() catch (Exception) = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.DMT_EXCEPTION, Msg, false);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg, false);
             }
             return bRet;
         }
@@ -392,7 +391,7 @@ namespace _torleLin
             }
             catch (Exception e) {
                 Msg = string.Format("m_NetworkAdpaterCreate() catch (Exception) = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.DMT_EXCEPTION, Msg, false);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg, false);
             }
         }
         private void m_NetworkAdpaterRelease()
@@ -407,7 +406,7 @@ namespace _torleLin
             }
             catch (Exception e) {
                 Msg = string.Format("m_NetworkAdpaterRelease() catch (Exception) = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.DMT_EXCEPTION, Msg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg, true);
             }
         }
         private void m_NetworkAdaptersRemoved()
@@ -424,7 +423,7 @@ namespace _torleLin
                             // whose reported type becomes anything else is treated as removed.
                             if ((NetworkInterface.NetworkInterfaceType == NetworkInterfaceType.Ethernet) ||
                                 (NetworkInterface.NetworkInterfaceType == NetworkInterfaceType.Wireless80211)) {
-                                if (KnownNetWorkInterface.Id.Equals(new Guid(NetworkInterface.Id))) {
+                                if (KnownNetWorkInterface.Id.Equals(NetworkAdapterLocal.IdToGuid(NetworkInterface.Id))) {
                                     bFound = true;
                                     break;
                                 }
@@ -442,7 +441,7 @@ namespace _torleLin
                         Msg = string.Format("m_NetworkAdaptersRemoved() REMOVED NetworkAdapter[{0}] = '{1}', IP = {2}, Type = {3}",
                         RemovedNetWorkAdapter.Id.ToString(), RemovedNetWorkAdapter.Name, RemovedNetWorkAdapter.IPAddress.ToString(),
                         RemovedNetWorkAdapter.Type.ToString());
-                        m_DiagSendMsg(enumDiagMsgType.DMT_DEBUG, Msg, false);
+                        m_DiagSendMsg(enumDiagMsgType.Info, Msg, false);
                         // The adapter is disposed before it leaves the dictionary, while it can
                         // still be reached for the log message above.
                         RemovedNetWorkAdapter.Dispose();
@@ -452,7 +451,7 @@ namespace _torleLin
             }
             catch (Exception e) {
                 Msg = string.Format("m_NetworkAdaptersRemoved() Exception = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.DMT_EXCEPTION, Msg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg, true);
             }
         }
         private void m_NetworkAdaptersUpdate()
@@ -469,9 +468,9 @@ namespace _torleLin
                             var bHasId = false;
                             NetworkAdapterLocalEx NewNetworkAdapter = null;
                             WlanInterface WlanAdapter = null;
-                            // NetworkInterface.Id is a GUID string. Both this scan and
+                            // NetworkInterface.Id is turned into a Guid (IdToGuid). Both this scan and
                             // m_NetworkAdaptersRemoved key the dictionary by the parsed Guid.
-                            Guid Id = new Guid(NetworkInterface.Id);
+                            Guid Id = NetworkAdapterLocal.IdToGuid(NetworkInterface.Id);
 
                             foreach (var KnownNetWorkInterface in m_NetWorkAdapters.Values) {
                                 if (KnownNetWorkInterface.Id == Id) {
@@ -485,7 +484,7 @@ namespace _torleLin
                                 // same GUID. Before the Start branch has created the client, every
                                 // adapter is classed as LAN.
                                 var bIsWlanAdapter = m_IsWlanAdapter(Id, ref WlanAdapter);
-                                NetworkAdapterType Type = (bIsWlanAdapter) ? NetworkAdapterType.NAT_WLAN  : NetworkAdapterType.NAT_LAN;
+                                NetworkAdapterType Type = (bIsWlanAdapter) ? NetworkAdapterType.Wireless  : NetworkAdapterType.Wired;
                                 NewNetworkAdapter = new NetworkAdapterLocalEx(Type);
                                 NewNetworkAdapter.Diagnostics(m_DiagnosticsEnabled, m_DiagId, NetworkInterface.Name);
                                 NewNetworkAdapter.OnRequestNetworkAdapterRefreshHandler += m_OnRequestNetworkAdapterRefreshHandler;
@@ -506,7 +505,7 @@ namespace _torleLin
                                 m_NetWorkAdapters.Add(NewNetworkAdapter.Id, NewNetworkAdapter);
                                 Msg = string.Format("m_NetworkAdaptersUpdate() FOUND NetworkAdapter[{0}] = '{1}', IP = {2}, Type = {3}",
                                 NewNetworkAdapter.Id.ToString(), NewNetworkAdapter.Name, NewNetworkAdapter.IPAddress.ToString(), NewNetworkAdapter.Type.ToString());
-                                m_DiagSendMsg(enumDiagMsgType.DMT_DEBUG, Msg, false);
+                                m_DiagSendMsg(enumDiagMsgType.Info, Msg, false);
                                 bChanged = true;
                             }
                         }
@@ -522,7 +521,7 @@ namespace _torleLin
             }
             catch (Exception e) {
                 Msg = string.Format("m_NetworkAdaptersIterate() Exception = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.DMT_EXCEPTION, Msg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg, true);
             }
         }
         private bool m_IsWlanAdapter(Guid _NetworkInterfaceId, ref WlanInterface _WlanAdapter)
@@ -542,7 +541,7 @@ namespace _torleLin
             }
             catch (Exception e) {
                 Msg = string.Format("m_IsWlanAdapter() Exception = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.DMT_EXCEPTION, Msg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg, true);
             }
             return bRet;
         }
@@ -593,7 +592,7 @@ namespace _torleLin
                     (RetEvent == (int)enumNetworkAdapterEvents.Delay)) {
 
                     Msg = string.Format("t_NetworkAdapters() _RetEvent = {0} called", RetEvent);
-                    m_DiagSendMsg(enumDiagMsgType.DMT_DEBUG, Msg, false);
+                    m_DiagSendMsg(enumDiagMsgType.Info, Msg, false);
                     if (RetEvent == (int)enumNetworkAdapterEvents.Start) {
                         if (m_WlanClient == null) {
                             m_WlanClient = new WlanClient();
@@ -625,7 +624,7 @@ namespace _torleLin
         private enumRetCodes m_DiagCreateSvcs(string DiagName, double _DiagParentId)
         {
             string Msg;
-            enumRetCodes RetCode = enumRetCodes.ERROR;
+            enumRetCodes RetCode = enumRetCodes.Failure;
             try {
                 if (m_DiagnosticsEnabled) {
                     Guid _clsidCollection = typeof(DiagCollectionClass).GUID;
@@ -648,7 +647,7 @@ namespace _torleLin
                                 m_DiagTimer = new System.Timers.Timer(1000);
                                 m_DiagTimer.Elapsed += new ElapsedEventHandler(m_OnDiagTimerElapsed);
                                 m_DiagTimer.Enabled = true;
-                                RetCode = enumRetCodes.SUCESS;
+                                RetCode = enumRetCodes.Success;
                             }
                         }
                     }
@@ -656,7 +655,7 @@ namespace _torleLin
             }
             catch (Exception e) {
                 Msg = string.Format("NetworkManager::m_DiagCreateSvcs() catch (Exception) = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.DMT_EXCEPTION, Msg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg, true);
             }
             return RetCode;
         }
@@ -678,7 +677,7 @@ namespace _torleLin
             }
             catch (Exception e) {
                 Msg = string.Format("NetworkManager::m_DiagRelease() catch (Exception) = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.DMT_EXCEPTION, Msg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg, true);
             }
         }
         private void m_DiagCreateProperties()

@@ -47,7 +47,7 @@ namespace _torleLin
             }
             catch (Exception e) {
                 stLog = String.Format("SrcConnection() catch (Exception) = {0}", e.Message);
-                m_Diag.SendMsg(Diagnostics.enumDiagMsgType.ALARM, stLog);
+                m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, stLog);
             }
         }
 
@@ -112,7 +112,7 @@ namespace _torleLin
                 stLog = String.Format("v_SrcBase_Diagnostics() Exception = {0}", e.Message);
                 // If _Diagnostics itself was null, m_Diag is null here and this report throws out
                 // of the method.
-                m_Diag.SendMsg(Diagnostics.enumDiagMsgType.ALARM, stLog);
+                m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, stLog);
             }
         }
     }

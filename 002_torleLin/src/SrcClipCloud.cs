@@ -1,21 +1,11 @@
 using System;
 
 using _calnoTo;
-using _calnoTo.GpsTimeData;
 using _calnoTo.ReturnCodes;
-using _calnoTo.WanCloudArchive;
-using _calnoTo.YtBestRes;
 using _calnoTo.ClipArchive;
 using _calnoTo.Diagnostics;
 using _calnoTo.WcfConnection;
 
-using _calnoTo.CamDevice;
-using _calnoTo.CamGroup;
-using _calnoTo.CamFolder;
-using _calnoTo.MediaData;
-using _calnoTo.EnumData;
-using _calnoTo.YoutubeData;
-using _calnoTo.MetadataRampart;
 
 using _torleLin;
 
@@ -39,16 +29,16 @@ namespace _torleLin
         //
         public int ClipUpload(Clip _Clip, Guid _GroupId, Guid _FolderId)
         {
-            int retCode = (int)enumRetCodes.RC_UNKNOWN_ERROR;
+            int retCode = (int)enumRetCodes.Failure;
             ConnectServiceClipArchive connectServiceClipArchive = null;
 
             lock (LockPublicFunction)
             {
                 // These checks throw rather than return a code, and they throw while the lock is
                 // held; the lock is still released because lock unwinds on exceptions.
-                if (AccessStatus != enumWcfAccessStatus.ACCESSIBLE)
+                if (AccessStatus != enumWcfAccessStatus.Accessible)
                     throw new System.InvalidOperationException("NOT accessible");
-                if (ConnectionStatus != enumWcfConnectionStatus.CLIENT_CONNECTED)
+                if (ConnectionStatus != enumWcfConnectionStatus.Connected)
                     throw new System.InvalidOperationException("NOT connected");
                 try
                 {
@@ -63,12 +53,12 @@ namespace _torleLin
                     // the exception is caught below.
                     connectServiceClipArchive = new ConnectServiceClipArchive(false, m_Diag.Id);
                     enumWcfConnectionStatus wcfConnectionStatus = connectServiceClipArchive.Connect();
-                    if (wcfConnectionStatus == enumWcfConnectionStatus.CLIENT_CONNECTED)
+                    if (wcfConnectionStatus == enumWcfConnectionStatus.Connected)
                     {
                         CMND_CLIP_ARCHIVE_REQ_ClipUpload Cmnd_Clip_Archive_Req_ClipUpload =
                             new CMND_CLIP_ARCHIVE_REQ_ClipUpload(_Clip.Id, ComputerName, IPAddress, CurrentWcfConnectionType,
                                                                  HttpPort, NetTcpPort, SendTimeout, ClipArchiveId, Path, _GroupId, _FolderId);
-                        connectServiceClipArchive.Command((int)enumCommandId.ECLIP_ARCHIVE_REQ_ClipUpload_,
+                        connectServiceClipArchive.Command((int)enumClipArchiveCommands.ClipUpload,
                             Cmnd_Clip_Archive_Req_ClipUpload.ToByteArray(), ref retCode);
                         connectServiceClipArchive.Disconnect();
                     }//if()
@@ -79,7 +69,7 @@ namespace _torleLin
                 catch (Exception ex)
                 {
                     string diagMsg = string.Format("ClipUpload() Exception = {0}", ex.Message);
-                    m_Diag.SendMsg(Diagnostics.enumDiagMsgType.DIAGMSG_TYPE_ERROR, diagMsg);
+                    m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, diagMsg);
                 }
             }//lock
             return retCode;
@@ -89,7 +79,7 @@ namespace _torleLin
         //
         public int ClipImport(
             string _ClipName,
-            Clip.enumClipType _ClipType,
+            _calnoTo.Clip.enumClipType _ClipType,
             long _MarkerTime,
             string _Comment,
 
@@ -99,13 +89,13 @@ namespace _torleLin
             Guid _FolderId)
         {
             string diagMsg;
-            int retCode = (int)enumRetCodes.RC_UNKNOWN_ERROR;
+            int retCode = (int)enumRetCodes.Failure;
 
             lock (LockPublicFunction)
             {
-                if (AccessStatus != enumWcfAccessStatus.ACCESSIBLE)
+                if (AccessStatus != enumWcfAccessStatus.Accessible)
                     throw new System.InvalidOperationException("NOT accessible");
-                if (ConnectionStatus != enumWcfConnectionStatus.CLIENT_CONNECTED)
+                if (ConnectionStatus != enumWcfConnectionStatus.Connected)
                     throw new System.InvalidOperationException("NOT connected");
                 try
                 {
@@ -125,7 +115,7 @@ namespace _torleLin
                 catch (Exception e)
                 {
                     diagMsg = string.Format("ClipImport() Exception = {0}", e.Message);
-                    m_Diag.SendMsg(Diagnostics.enumDiagMsgType.DIAGMSG_TYPE_ERROR, diagMsg);
+                    m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, diagMsg);
                 }
             }//lock
             return retCode;
@@ -147,7 +137,7 @@ namespace _torleLin
                 diagMsg = string.Format("v_SrcBase_Diagnostics() Exception = {0}", e.Message);
                 // If the base call throws, m_Diag has not been assigned yet, so this line
                 // dereferences the earlier value, which can be null.
-                m_Diag.SendMsg(Diagnostics.enumDiagMsgType.DIAGMSG_TYPE_ERROR, diagMsg);
+                m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, diagMsg);
             }//catch()
         }//v_SrcBase_Diagnostics()
 

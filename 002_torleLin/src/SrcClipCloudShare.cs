@@ -33,14 +33,14 @@ namespace _torleLin
                 Msg = String.Format("SrcClipCloudShare::v_SrcBase_Diagnostics() Exception = {0}", eX.Message);
                 // m_Diag is assigned only after the base call returns, so if that call throws,
                 // this line runs while m_Diag is still unset.
-                m_Diag.SendMsg(Diagnostics.enumDiagMsgType.ERROR, Msg);
+                m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, Msg);
             }
         }
 
         protected override int v_CMND_CLIP_ARCHIVE_REQ_ClipsGet(int _ClipCtr, int _NumberRequested, ref Byte[] _CmndReplyByteArray)
         {
             String Msg;
-            int Status = (int)CommandChannelData.COMMAND_RESULT.FAILED_PARAMETER;
+            int Status = (int)_calnoTo.ReturnCodes.enumRetCodes.Failure;
             try {
                 // The share variant of the request carries this source's Id and the user name, so
                 // the archive returns the clips of that share and user.
@@ -50,7 +50,7 @@ namespace _torleLin
                 _CmndReplyByteArray = m_ServiceClipArchive.Command(CMND.EventId, CMND.ToByteArray(), ref Status);
             } catch (Exception eX) {
                 Msg = String.Format("SrcClipCloudShare::v_CMND_CLIP_ARCHIVE_REQ_ClipsGet() Exception = {0}", eX.Message);
-                m_Diag.SendMsg(Diagnostics.enumDiagMsgType.ERROR, Msg);
+                m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, Msg);
             }
             return Status;
         }
@@ -58,7 +58,7 @@ namespace _torleLin
         protected override int v_CMND_CLIP_ARCHIVE_REQ_NewAcknowledge(Guid[] _ClipIDs)
         {
             String Msg;
-            int Status = (int)CommandChannelData.COMMAND_RESULT.FAILED_PARAMETER;
+            int Status = (int)_calnoTo.ReturnCodes.enumRetCodes.Failure;
             try {
                 // The reply to the acknowledgement is discarded, so only Status reports the
                 // outcome.
@@ -66,7 +66,7 @@ namespace _torleLin
                 m_ServiceClipArchive.Command(CMND.EventId, CMND.ToByteArray(), ref Status);
             } catch (Exception eX) {
                 Msg = String.Format("SrcClipCloudShare::v_CMND_CLIP_REQ_NewAcknowledge() Exception = {0}", eX.Message);
-                m_Diag.SendMsg(Diagnostics.enumDiagMsgType.ERROR, Msg);
+                m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, Msg);
             }
             return Status;
         }
@@ -82,7 +82,7 @@ namespace _torleLin
                 Clip.UserName = m_UserName;
             } catch (Exception eX) {
                 Msg = String.Format("SrcClipCloudShare::v_SrcClip_ClipNew() Exception = {0}", eX.Message);
-                m_Diag.SendMsg(Diagnostics.enumDiagMsgType.ERROR, Msg);
+                m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, Msg);
             }
             // Returns null if construction threw.
             return Clip;
@@ -98,7 +98,7 @@ namespace _torleLin
                 Handled = base.v_SrcClip_NotifierEvent(ref _NotifierEvent);
                 if (!Handled) {
                     switch (_NotifierEvent.EventId) {
-                        case (int)NotifierChannelData.EVENT.CLIP_NEW_ACKNOWLEDGE_SHARE:
+                        case (int)enumNotifierEventIDs.ID_ClipNewAcknowledgeShare:
                             Handled = m_NE_ClipNewAcknowledgeShare(ref _NotifierEvent);
                             break;
                     }
@@ -106,7 +106,7 @@ namespace _torleLin
             } catch (Exception eX) {
                 Msg = String.Format("SrcClipCloudShare::v_SrcClip_NotifierEvent() Event ID = {0}, Exception = {1}", 
                     _NotifierEvent.EventId.ToString(), eX.Message);
-                m_Diag.SendMsg(Diagnostics.enumDiagMsgType.ERROR, Msg);
+                m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, Msg);
             }
             return Handled;
         }
@@ -132,7 +132,7 @@ namespace _torleLin
                 }
             } catch (Exception eX) {
                 Msg = String.Format("SrcClipCloudShare::m_NE_ClipNewAcknowledgeShare() Exception = {0}", eX.Message);
-                m_Diag.SendMsg(Diagnostics.enumDiagMsgType.ERROR, Msg);
+                m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, Msg);
             }
             // Handled stays false even after forwarding, so the caller treats this event as
             // unhandled.

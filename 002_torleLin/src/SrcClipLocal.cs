@@ -133,7 +133,7 @@ namespace _torleLin
                     // Both zeros are passed positionally to the request; ClipDownload always sends
                     // 0 for them along with the Download flag.
                     c = new CMND_CLIP_ARCHIVE_REQ_MakeClip(
-                        ClipArchive.enumClipSource.DeviceClipArchive,
+                        _calnoTo.Clip.enumClipImageSource.Clip,
                         _Clip.Id,
                         _Clip.ComputerName,
                         _Clip.IPAddress,
@@ -145,7 +145,7 @@ namespace _torleLin
                         0,
                         0,
                         _Clip.MarkerTime,
-                        enumMakeClipFlags.Download,
+                        enumMakeClipFlags.EntireSource,
                         _Clip.OriginalLocation,
                         _Clip.Comment,
                         _GroupId,
@@ -154,19 +154,19 @@ namespace _torleLin
 
                     // The result is reported only through err; the method does not check it and
                     // returns whatever the service set.
-                    m_ServiceClipArchive.Command(CMND_CLIP_ARCHIVE.CLIP_DOWNLOAD, c.ToByteArray(), ref err);
+                    m_ServiceClipArchive.Command((int)enumClipArchiveCommands.MakeClip, c.ToByteArray(), ref err);
                 }
                 catch (Exception e)
                 {
                     s = String.Format("ClipDownLoad() Exception = {0}", e.Message);
-                    m_Diag.SendMsg(Diagnostics.enumDiagMsgType.ERROR, s);
+                    m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, s);
                 }
             }
 
             return err;
         }
 
-        public int ClipImport(string _ClipName, Clip.enumClipType _ClipType, long _MarkerTime, string _Comment, Guid _GroupId, string _GroupComment, Guid _FolderId)
+        public int ClipImport(string _ClipName, _calnoTo.Clip.enumClipType _ClipType, long _MarkerTime, string _Comment, Guid _GroupId, string _GroupComment, Guid _FolderId)
         {
             string s;
             int err = 1;
@@ -190,7 +190,7 @@ namespace _torleLin
                 catch (Exception ex)
                 {
                     s = String.Format("ClipImport() Exception = {0}", ex.Message);
-                    m_Diag.SendMsg(Diagnostics.enumDiagMsgType.ERROR, s);
+                    m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, s);
                 }
             }
             return err;
@@ -217,14 +217,14 @@ namespace _torleLin
                     // _Key is overwritten here, so any value the caller passes in is ignored; the
                     // Guid sent with the request is the one returned through ref, and later export
                     // notifications carry it back as their Key.
-                    _Key = new Guid();
+                    _Key = Guid.NewGuid();
                     c = new CMND_CLIP_ARCHIVE_REQ_ExportClips(_ExportPath, _ExportFileName, _ClipIds, _Key);
-                    m_ServiceClipArchive.Command(CMND_CLIP_ARCHIVE.CLIPS_EXPORT, c.ToByteArray(), ref err);
+                    m_ServiceClipArchive.Command((int)enumClipArchiveCommands.ExportClips, c.ToByteArray(), ref err);
                 }
                 catch (Exception e)
                 {
                     s = String.Format("ClipsExport() Exception = {0}", e.Message);
-                    m_Diag.SendMsg(Diagnostics.enumDiagMsgType.ERROR, s);
+                    m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, s);
                 }
             }
 
@@ -253,7 +253,7 @@ namespace _torleLin
             catch (Exception e)
             {
                 s = String.Format("v_SrcBase_Diagnostics() Exception = {0}", e.Message);
-                m_Diag.SendMsg(Diagnostics.enumDiagMsgType.ERROR, s);
+                m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, s);
             }
         }
 
@@ -272,19 +272,19 @@ namespace _torleLin
                 // only the base result, so an export event handled below returns false.
                 if (!(b = base.v_SrcClip_NotifierEvent(ref _NotifierEvent)))
                 {
-                    if (_NotifierEvent.EventId == NotifierEvent.ClipArchive_ExportClipsZipFileStatus)
+                    if (_NotifierEvent.EventId == (int)enumNotifierEventIDs.ID_ExportClipsZipFileStatus)
                         m_NE_ExportClipsZipFileStatusHandler(ref _NotifierEvent);
 
-                    else if (_NotifierEvent.EventId == NotifierEvent.ClipArchive_ExportClipsZipFileAddStatus)
+                    else if (_NotifierEvent.EventId == (int)enumNotifierEventIDs.ID_ExportClipsZipFileAddStatus)
                         m_NE_ExportClipsZipFileAddStatusHandler(ref _NotifierEvent);
 
-                    else if (_NotifierEvent.EventId == NotifierEvent.ClipArchive_ExportClipsZipFileAddPercent)
+                    else if (_NotifierEvent.EventId == (int)enumNotifierEventIDs.ID_ExportClipsZipFileAddPercent)
                         m_NE_ExportClipsZipFileAddPercentHandler(ref _NotifierEvent);
 
-                    else if (_NotifierEvent.EventId == NotifierEvent.ClipArchive_ExportClipsZipFileCopyStatus)
+                    else if (_NotifierEvent.EventId == (int)enumNotifierEventIDs.ID_ExportClipsZipFileCopyStatus)
                         m_NE_ExportClipsZipFileCopyStatusHandler(ref _NotifierEvent);
 
-                    else if (_NotifierEvent.EventId == NotifierEvent.ClipArchive_ExportClipsZipFileCopyPercent)
+                    else if (_NotifierEvent.EventId == (int)enumNotifierEventIDs.ID_ExportClipsZipFileCopyPercent)
                         m_NE_ExportClipsZipFileCopyPercentHandler(ref _NotifierEvent);
                 }
 
@@ -294,7 +294,7 @@ namespace _torleLin
             {
                 // On failure b keeps the value the base returned, or false if the base threw.
                 s = String.Format("SrcClip_NotifierEvent() Event ID = {0}, Exception = {1}", _NotifierEvent.EventId.ToString(), e.Message);
-                m_Diag.SendMsg(Diagnostics.enumDiagMsgType.ERROR, s);
+                m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, s);
             }
             return b;
         }
@@ -319,7 +319,7 @@ namespace _torleLin
               catch (Exception ExceptionRvd)
               {
                   s = String.Format("m_NE_ExportClipsZipFileStatusHandler() Exception = {0}", ExceptionRvd.Message);
-                  m_Diag.SendMsg(Diagnostics.enumDiagMsgType.ERROR, s);
+                  m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, s);
               }
           }
 
@@ -339,7 +339,7 @@ namespace _torleLin
               catch (Exception ExceptionRvd)
               {
                   s = String.Format("m_NE_ExportClipsZipFileAddStatusHandler() Exception = {0}", ExceptionRvd.Message);
-                  m_Diag.SendMsg(Diagnostics.enumDiagMsgType.ERROR, s);
+                  m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, s);
               }
           }
 
@@ -361,7 +361,7 @@ namespace _torleLin
               catch (Exception ExceptionRvd)
               {
                   s = String.Format("m_NE_ExportClipsZipFileAddPercentHandler() Exception = {0}", ExceptionRvd.Message);
-                  m_Diag.SendMsg(Diagnostics.enumDiagMsgType.ERROR, s);
+                  m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, s);
               }
           }
 
@@ -381,7 +381,7 @@ namespace _torleLin
               catch (Exception ExceptionRvd)
               {
                   s = String.Format("m_NE_ExportClipsZipFileCopyStatusHandler() Exception = {0}", ExceptionRvd.Message);
-                  m_Diag.SendMsg(Diagnostics.enumDiagMsgType.ERROR, s);
+                  m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, s);
               }
           }
 
@@ -406,7 +406,7 @@ namespace _torleLin
               catch (Exception ExceptionRvd)
               {
                   s = String.Format("m_NE_ExportClipsZipFileCopyPercentHandler() Exception = {0}", ExceptionRvd.Message);
-                  m_Diag.SendMsg(Diagnostics.enumDiagMsgType.ERROR, s);
+                  m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, s);
               }
           }
 

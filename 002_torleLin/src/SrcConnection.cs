@@ -50,10 +50,10 @@ namespace _torleLin
         /// </summary>
         private int                                     m_HttpPort = -1;                // Contains the network HTTP port identifier.
         private int                                     m_NetTcpPort = -1;              // Contains the network TCP port identifier.
-        private WcfConnection.enumWcfConnectionType     m_DefaultWcfConnectionType = WcfConnection.enumWcfConnectionType.NET_TCP;// Default connection type to be used.
-        private WcfConnection.enumWcfConnectionType     m_CurrentWcfConnectionType = WcfConnection.enumWcfConnectionType.NET_TCP;// Current connection type being used.
-        private WcfConnection.enumWcfAccessStatus       m_AccessStatus = WcfConnection.enumWcfAccessStatus.UNKNOWN;// Contains the current access status of the connection.
-        private WcfConnection.enumWcfConnectionStatus   m_ConnectionStatus = WcfConnection.enumWcfConnectionStatus.DISCONNECTED;// Contains the current connection status.
+        private WcfConnection.enumWcfConnectionType     m_DefaultWcfConnectionType = WcfConnection.enumWcfConnectionType.NetTcp;// Default connection type to be used.
+        private WcfConnection.enumWcfConnectionType     m_CurrentWcfConnectionType = WcfConnection.enumWcfConnectionType.NetTcp;// Current connection type being used.
+        private WcfConnection.enumWcfAccessStatus       m_AccessStatus = WcfConnection.enumWcfAccessStatus.Unknown;// Contains the current access status of the connection.
+        private WcfConnection.enumWcfConnectionStatus   m_ConnectionStatus = WcfConnection.enumWcfConnectionStatus.NotConnected;// Contains the current connection status.
         /// <summary>
         /// Timeout is in seconds; with the default of 5, a send waits up to five seconds.
         /// </summary>
@@ -81,7 +81,7 @@ namespace _torleLin
                 stLog = String.Format("SrcConnection::SrcConnection() catch (Exception) = {0}", e.Message);
                 // m_Diag is not attached until v_SrcBase_Diagnostics runs, so it is null at
                 // construction and this report would throw.
-                m_Diag.SendMsg(Diagnostics.enumDiagMsgType.ALARM, stLog);
+                m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, stLog);
             }
         }
 
@@ -96,7 +96,7 @@ namespace _torleLin
             }
             catch (Exception e) {
                 stLog = String.Format("SrcConnection::Dispose() catch (Exception e)\n{0}", e.ToString());
-                m_Diag.SendMsg(Diagnostics.enumDiagMsgType.ALARM, stLog);
+                m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, stLog);
             }
             return;
         }
@@ -276,7 +276,7 @@ namespace _torleLin
             {
                 bool returnValue;
                 lock (LockPublicFunction) {
-                    returnValue = (m_AccessStatus == WcfConnection.enumWcfAccessStatus.ACCESS_GRANTED ? true : false);
+                    returnValue = (m_AccessStatus == WcfConnection.enumWcfAccessStatus.Accessible ? true : false);
                 }
                 return returnValue;
             }
@@ -294,7 +294,7 @@ namespace _torleLin
                 lock (LockPublicFunction) {
                     // Every status except CONNECT_FAILED_WCF_CHANNEL_FAULT permits a connection
                     // attempt, including DISCONNECTED and UNKNOWN-like states.
-                    returnValue = (m_ConnectionStatus == WcfConnection.enumWcfConnectionStatus.CONNECT_FAILED_WCF_CHANNEL_FAULT ? false : true);
+                    returnValue = (m_ConnectionStatus == WcfConnection.enumWcfConnectionStatus.NotAllowed ? false : true);
                 }
                 return returnValue;
             }
@@ -310,7 +310,7 @@ namespace _torleLin
             {
                 bool returnValue;
                 lock (LockPublicFunction) {
-                    returnValue = (m_ConnectionStatus == WcfConnection.enumWcfConnectionStatus.CONNECT_SUCCESS ? true : false);
+                    returnValue = (m_ConnectionStatus == WcfConnection.enumWcfConnectionStatus.Connected ? true : false);
                 }
                 return returnValue;
             }
@@ -362,6 +362,16 @@ namespace _torleLin
 
 
         /// <summary>
+        /// Gets the send timeout without taking LockPublicFunction, for the worker threads that
+        /// run while a caller holds it.
+        /// </summary>
+        protected int SrcConn_SendTimeout
+        {
+            get { return m_SendTimeout; }
+        }
+
+
+        /// <summary>
         /// Gets if shutdown in progress.
         /// </summary>
         protected bool SrcConn_Shutdown
@@ -398,7 +408,7 @@ namespace _torleLin
         {
             // The base class cannot connect; derived classes override this, and the default always
             // reports FAIL_CONNECT.
-            _RetCode = _calnoTo.ReturnCodes.enumRetCodes.FAIL_CONNECT;
+            _RetCode = _calnoTo.ReturnCodes.enumRetCodes.Failure;
             return false;
         }
 
@@ -422,7 +432,7 @@ namespace _torleLin
             }
             catch (Exception e) {
                 stLog = String.Format("SrcConnection::v_SrcConn_Shutdown() Exception = {0}", e.Message);
-                m_Diag.SendMsg(Diagnostics.enumDiagMsgType.ALARM, stLog);
+                m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, stLog);
             }
         }
 
@@ -469,7 +479,7 @@ namespace _torleLin
             }
             catch (Exception e) {
                 stLog = String.Format("SrcConnection::v_SrcBase_Diagnostics() Exception = {0}", e.Message);
-                m_Diag.SendMsg(Diagnostics.enumDiagMsgType.ALARM, stLog);
+                m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, stLog);
             }
         }
 
@@ -492,14 +502,14 @@ namespace _torleLin
                         // into a locked member on another thread.
                         m_Diag.SetProperty(m_DiagProps[(int)DiagProps.ACCESS_STATUS], m_AccessStatus.ToString());
                         stLog = String.Format("SrcConnection::SrcConn_AccessStatusUpdate() {0}", _AccessStatus.ToString());
-                        m_Diag.SendMsg(Diagnostics.enumDiagMsgType.PROGRESS, stLog);
+                        m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Info, stLog);
                         returnValue = true;
                     }
                 }
             }
             catch (Exception e) {
                 stLog = String.Format("SrcConnection::SrcConn_AccessStatusUpdate() catch (Exception) = {0}", e.Message);
-                m_Diag.SendMsg(Diagnostics.enumDiagMsgType.ALARM, stLog);
+                m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, stLog);
             }
             return returnValue;
         }
@@ -522,14 +532,14 @@ namespace _torleLin
                         m_ConnectionStatus = _ConnectionStatus;
                         m_Diag.SetProperty(m_DiagProps[(int)DiagProps.CONNECTION_STATUS], m_ConnectionStatus.ToString());
                         stLog = String.Format("SrcConnection::SrcConn_ConnectionStatusUpdate() ConnectionStatus = {0}", m_ConnectionStatus.ToString());
-                        m_Diag.SendMsg(Diagnostics.enumDiagMsgType.PROGRESS, stLog);
+                        m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Info, stLog);
                         returnValue = true;
                     }
                 }
             }
             catch (Exception e) {
                 stLog = String.Format("SrcConnection::SrcConn_ConnectionStatusUpdate() Exception = {0}", e.Message);
-                m_Diag.SendMsg(Diagnostics.enumDiagMsgType.ALARM, stLog);
+                m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, stLog);
             }
             return returnValue;
         }
@@ -555,7 +565,7 @@ namespace _torleLin
                         // parameter is documented as IPv4; an empty list throws and yields false.
                         _IPAddress = IPHostEntry.AddressList[0];
                         stLog = String.Format("SrcConnection::ScrConn_IPAddressParse() Source Name = {0}, IP Address = {1}", _SourceName, _IPAddress.ToString());
-                        m_Diag.SendMsg(Diagnostics.enumDiagMsgType.PROGRESS, stLog);
+                        m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Info, stLog);
                         returnValue = true;
                     }
                 }
@@ -567,7 +577,7 @@ namespace _torleLin
             }
             catch (Exception e) {
                 stLog = String.Format("SrcConnection::SrcConn_IPAddressParse() Exception = {0}", e.Message);
-                m_Diag.SendMsg(Diagnostics.enumDiagMsgType.ALARM, stLog);
+                m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, stLog);
             }
             return returnValue;
         }

@@ -82,12 +82,12 @@ namespace _torleLin
 
         // WCF Connection Types
         private enumWcfConnectionType
-            m_DefaultWcfConnectionType = enumWcfConnectionType.WCPT_UNKNOWN,
-            m_CurrentWcfConnectionType = enumWcfConnectionType.WCPT_UNKNOWN;
+            m_DefaultWcfConnectionType = enumWcfConnectionType.Auto,
+            m_CurrentWcfConnectionType = enumWcfConnectionType.Auto;
 
-        private enumWcfAccessStatus m_AccessStatus = enumWcfAccessStatus.WASTAT_UNKNOWN;
+        private enumWcfAccessStatus m_AccessStatus = enumWcfAccessStatus.Unknown;
 
-        private enumWcfConnectionStatus m_ConnectionStatus = enumWcfConnectionStatus.WCSTAT_DISCONNECTED;
+        private enumWcfConnectionStatus m_ConnectionStatus = enumWcfConnectionStatus.NotConnected;
 
         // Diagnostic Data
         internal enum enumDiagProps
@@ -145,7 +145,7 @@ namespace _torleLin
             catch (Exception e)
             {
                 lMsg = string.Format("Shutdown() catch (Exception e)\n{0}", e.ToString());
-                m_DiagSendMsg(enumDiagMsgType.MSG_TYPE_ERROR, lMsg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, lMsg, true);
             }
             return;
         }
@@ -160,20 +160,20 @@ namespace _torleLin
 
             try
             {
-                m_DiagSendMsg(enumDiagMsgType.MSG_TYPE_INFO, "Dispose() ENTER", true);
+                m_DiagSendMsg(enumDiagMsgType.Info, "Dispose() ENTER", true);
 
                 if (m_ServiceUpgrade != null)
                     m_ServiceUpgrade.Dispose();
 
                 m_DiagRelease();
 
-                m_DiagSendMsg(enumDiagMsgType.MSG_TYPE_INFO, "Dispose() LEAVE", true);
+                m_DiagSendMsg(enumDiagMsgType.Info, "Dispose() LEAVE", true);
 
             }
             catch (Exception e)
             {
                 lMsg = string.Format("Dispose() catch (Exception e)\n{0}", e.ToString());
-                m_DiagSendMsg(enumDiagMsgType.MSG_TYPE_ERROR, lMsg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, lMsg, true);
             }
             return;
         }
@@ -199,7 +199,7 @@ namespace _torleLin
                                                                           _Event.DiagName,
                                                                           _Event.WcfConnectionType,
                                                                           _Event.WcfConnectionStatus.ToString());
-            m_DiagSendMsg(enumDiagMsgType.MSG_TYPE_INFO, lMsg, false);
+            m_DiagSendMsg(enumDiagMsgType.Info, lMsg, false);
 
             // Only want to handle status from the sender
             if (Sender == m_ServiceUpgrade)
@@ -219,16 +219,16 @@ namespace _torleLin
              EventArgsUpgradePostEvent _PostedEvent)
         {
             // Unrecognized event ids are ignored silently.
-            switch ((UpgradeEventIds)_PostedEvent.EventId)
+            switch ((enumUpgradeEventIDs)_PostedEvent.EventId)
             {
 
-                case UpgradeEventIds.UGEID_PROCESS_STARTED:
+                case enumUpgradeEventIDs.ID_ProcessStarted:
                     m_UPE_ProcessStarted(ref _PostedEvent);
                     break;
-                case UpgradeEventIds.UGEID_PROCESS_COMPLETE:
+                case enumUpgradeEventIDs.ID_ProcessComplete:
                     m_UPE_ProcessComplete(ref _PostedEvent);
                     break;
-                case UpgradeEventIds.UGEID_PROCESS_STATUS:
+                case enumUpgradeEventIDs.ID_ProcessStatus:
                     m_UPE_ProcessStatus(ref _PostedEvent);
                     break;
                 default:
@@ -368,7 +368,7 @@ namespace _torleLin
         {
             get
             {
-                if (this.m_AccessStatus == enumWcfAccessStatus.WASTAT_ACCESSIBLE)
+                if (this.m_AccessStatus == enumWcfAccessStatus.Accessible)
                     return true;
                 else
                     return false;
@@ -379,7 +379,7 @@ namespace _torleLin
         {
             get
             {
-                if (this.m_ConnectionStatus == enumWcfConnectionStatus.WCSTAT_CONNECTED)
+                if (this.m_ConnectionStatus == enumWcfConnectionStatus.Connected)
                     return true;
                 else
                     return false;
@@ -407,12 +407,12 @@ namespace _torleLin
             {
                 // Connect never attempts a connection unless access is WASTAT_ACCESSIBLE, and it
                 // returns false without touching m_ConnectionStatus.
-                if (this.m_AccessStatus != enumWcfAccessStatus.WASTAT_ACCESSIBLE)
+                if (this.m_AccessStatus != enumWcfAccessStatus.Accessible)
                     return false;
 
                 // The assignment records whatever status Connect returns, so a failed attempt
                 // overwrites the cached status as well.
-                if ((m_ConnectionStatus = m_ServiceUpgrade.Connect()) == enumWcfConnectionStatus.WCSTAT_CONNECTED)
+                if ((m_ConnectionStatus = m_ServiceUpgrade.Connect()) == enumWcfConnectionStatus.Connected)
                     lbRetVal = true;
 
                 return lbRetVal;
@@ -430,7 +430,7 @@ namespace _torleLin
             {
                 // The status is marked DISCONNECTING before the call. The final DISCONNECTED value
                 // arrives only through m_OnConnectionStatusHandler.
-                m_ConnectionStatus = enumWcfConnectionStatus.WCSTAT_DISCONNECTING;
+                m_ConnectionStatus = enumWcfConnectionStatus.NotConnected;
                 m_ServiceUpgrade.Disconnect();
                 return;
             }
@@ -447,7 +447,7 @@ namespace _torleLin
 
             // Set before taking the lock, so if a precondition throws below, the caller's _RetCode
             // still reads RET_UNKNOWN.
-            _RetCode = (int)enumRetCodes.RET_UNKNOWN;
+            _RetCode = (int)enumRetCodes.Failure;
 
             Monitor.Enter(m_PublicFunctionLock);
 
@@ -455,10 +455,10 @@ namespace _torleLin
             {
                 // These checks sit outside the inner try, so they throw InvalidOperationException
                 // to the caller. The finally still releases the lock.
-                if (m_AccessStatus != enumWcfAccessStatus.WASTAT_ACCESSIBLE)
+                if (m_AccessStatus != enumWcfAccessStatus.Accessible)
                     throw new InvalidOperationException("EngineUpgrade is NOT accessible");
 
-                if (m_ConnectionStatus != enumWcfConnectionStatus.WCSTAT_CONNECTED)
+                if (m_ConnectionStatus != enumWcfConnectionStatus.Connected)
                     throw new InvalidOperationException("EngineUpgrade is NOT connected");
 
                 // Return the Reference Id or Reference GUID (Wfc)
@@ -488,16 +488,16 @@ namespace _torleLin
         {
             string lMsg;
 
-            _RetCode = (int)enumRetCodes.RET_UNKNOWN;
+            _RetCode = (int)enumRetCodes.Failure;
 
             Monitor.Enter(m_PublicFunctionLock);
 
             try
             {
-                if (m_AccessStatus != enumWcfAccessStatus.WASTAT_ACCESSIBLE)
+                if (m_AccessStatus != enumWcfAccessStatus.Accessible)
                     throw new InvalidOperationException("EngineUpgrade is NOT accessible");
 
-                if (m_ConnectionStatus != enumWcfConnectionStatus.WCSTAT_CONNECTED)
+                if (m_ConnectionStatus != enumWcfConnectionStatus.Connected)
                     throw new InvalidOperationException("EngineUpgrade is NOT connected");
 
                 try
@@ -524,16 +524,16 @@ namespace _torleLin
         {
             string lMsg;
 
-            _RetCode = (int)enumRetCodes.RET_UNKNOWN;
+            _RetCode = (int)enumRetCodes.Failure;
 
             Monitor.Enter(m_PublicFunctionLock);
 
             try
             {
-                if (m_AccessStatus != enumWcfAccessStatus.WASTAT_ACCESSIBLE)
+                if (m_AccessStatus != enumWcfAccessStatus.Accessible)
                     throw new InvalidOperationException("EngineUpgrade is NOT accessible");
 
-                if (m_ConnectionStatus != enumWcfConnectionStatus.WCSTAT_CONNECTED)
+                if (m_ConnectionStatus != enumWcfConnectionStatus.Connected)
                     throw new InvalidOperationException("EngineUpgrade is NOT connected");
 
                 try
@@ -562,16 +562,16 @@ namespace _torleLin
             // Stays 0 when the service call throws, so 0 means no process id was obtained.
             int lProcessId = 0;
 
-            _RetCode = (int)enumRetCodes.RET_UNKNOWN;
+            _RetCode = (int)enumRetCodes.Failure;
 
             Monitor.Enter(m_PublicFunctionLock);
 
             try
             {
-                if (m_AccessStatus != enumWcfAccessStatus.WASTAT_ACCESSIBLE)
+                if (m_AccessStatus != enumWcfAccessStatus.Accessible)
                     throw new InvalidOperationException("EngineUpgrade is NOT accessible");
 
-                if (m_ConnectionStatus != enumWcfConnectionStatus.WCSTAT_CONNECTED)
+                if (m_ConnectionStatus != enumWcfConnectionStatus.Connected)
                     throw new InvalidOperationException("EngineUpgrade is NOT connected");
 
                 try
@@ -600,16 +600,16 @@ namespace _torleLin
         {
             string lMsg;
 
-            _RetCode = (int)enumRetCodes.RET_UNKNOWN;
+            _RetCode = (int)enumRetCodes.Failure;
 
             Monitor.Enter(m_PublicFunctionLock);
 
             try
             {
-                if (m_AccessStatus != enumWcfAccessStatus.WASTAT_ACCESSIBLE)
+                if (m_AccessStatus != enumWcfAccessStatus.Accessible)
                     throw new InvalidOperationException("EngineUpgrade is NOT accessible");
 
-                if (m_ConnectionStatus != enumWcfConnectionStatus.WCSTAT_CONNECTED)
+                if (m_ConnectionStatus != enumWcfConnectionStatus.Connected)
                     throw new InvalidOperationException("EngineUpgrade is NOT connected");
 
                 try
@@ -670,7 +670,7 @@ namespace _torleLin
 
                 lMsg = string.Format("Initialize() attempting to initialize {0}({1})",
                         this.m_ComputerName, this.m_IPAddress.ToString());
-                m_DiagSendMsg(enumDiagMsgType.MSG_TYPE_INFO, lMsg, true);
+                m_DiagSendMsg(enumDiagMsgType.Info, lMsg, true);
 
                 // Create the WCF service client
                 m_ServiceUpgrade = new ConnectServiceUpgrade(m_ComputerName, m_IPAddress, m_NetTcpPort, m_HttpPort, m_DefaultWcfConnectionType, m_SendTimeout);
@@ -679,7 +679,7 @@ namespace _torleLin
                 m_ServiceUpgrade.SendConnectionStatus = true;
 
                 // Connect
-                if (m_ServiceUpgrade.Connect() == enumWcfConnectionStatus.WCSTAT_CONNECTED)
+                if (m_ServiceUpgrade.Connect() == enumWcfConnectionStatus.Connected)
                 {
                     // Event handlers are attached only when the first connect succeeds. If it
                     // fails, no posted or connection events are ever forwarded and access stays at
@@ -692,12 +692,12 @@ namespace _torleLin
                     m_ServiceUpgrade.Disconnect();
 
                     // Set access to available
-                    AccessStatusUpdate(enumWcfAccessStatus.WASTAT_ACCESSIBLE);
+                    AccessStatusUpdate(enumWcfAccessStatus.Accessible);
 
                     lMsg = string.Format("Initialize() initialized {0}({1})",
                             this.m_ComputerName, this.m_IPAddress.ToString());
 
-                    m_DiagSendMsg(enumDiagMsgType.MSG_TYPE_INFO, lMsg, true);
+                    m_DiagSendMsg(enumDiagMsgType.Info, lMsg, true);
 
                     lbRetVal = true;
 
@@ -706,7 +706,7 @@ namespace _torleLin
             catch (Exception e)
             {
                 lMsg = string.Format("Initialize() catch Exception  = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.MSG_TYPE_ERROR, lMsg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, lMsg, true);
 
             }
 
@@ -721,9 +721,9 @@ namespace _torleLin
             {
                 m_DiagnosticsEnabled = _Enable;
 
-                if (m_DiagCreateSvcs(_Name, _ParentId) == enumRetCodes.RET_OK)
+                if (m_DiagCreateSvcs(_Name, _ParentId) == enumRetCodes.Success)
                 {
-                    m_DiagSendMsg(enumDiagMsgType.MSG_TYPE_INFO, "Diagnostics() called", false);
+                    m_DiagSendMsg(enumDiagMsgType.Info, "Diagnostics() called", false);
                 }
             }
         }
@@ -738,10 +738,10 @@ namespace _torleLin
             m_DiagSetProperty((int)enumDiagProps.DP_ACCESS_STATUS, m_AccessStatus.ToString());
 
             lMsg = string.Format("AccessStatusUpdate() {0}", _AccessStatus.ToString());
-            m_DiagSendMsg(enumDiagMsgType.MSG_TYPE_INFO, lMsg, false);
+            m_DiagSendMsg(enumDiagMsgType.Info, lMsg, false);
 
             // If the access is not accessible, disconnect
-            if (m_AccessStatus != enumWcfAccessStatus.WASTAT_ACCESSIBLE)
+            if (m_AccessStatus != enumWcfAccessStatus.Accessible)
                 m_ServiceUpgrade.Disconnect();
 
             // Access State chnaged, so notify FWD the event
@@ -763,7 +763,7 @@ namespace _torleLin
                 m_DiagSetProperty((int)enumDiagProps.DP_IP_ADDRESS, m_IPAddress.ToString());
 
                 lMsg = string.Format("IPAddressUpdate() {0}", m_IPAddress.ToString());
-                m_DiagSendMsg(enumDiagMsgType.MSG_TYPE_INFO, lMsg, false);
+                m_DiagSendMsg(enumDiagMsgType.Info, lMsg, false);
 
                 if (m_ServiceUpgrade != null)
                     m_ServiceUpgrade.IPAddressUpdate(m_IPAddress, false);
@@ -869,7 +869,7 @@ namespace _torleLin
         protected enumRetCodes m_DiagCreateSvcs(string DiagName, double _DiagParentId)
         {
             string lMsg;
-            enumRetCodes lRetCode = enumRetCodes.RET_FAILED;
+            enumRetCodes lRetCode = enumRetCodes.Failure;
 
             try
             {
@@ -907,7 +907,7 @@ namespace _torleLin
                                 m_DiagTimer = new System.Timers.Timer(1000);
                                 m_DiagTimer.Elapsed += new ElapsedEventHandler(m_OnDiagTimerElapsed);
                                 m_DiagTimer.Enabled = true;
-                                lRetCode = enumRetCodes.RET_OK;
+                                lRetCode = enumRetCodes.Success;
                             }
                         }
                     }
@@ -916,7 +916,7 @@ namespace _torleLin
             catch (Exception e)
             {
                 lMsg = string.Format("NetworkManager::m_DiagCreateSvcs() catch (Exception) = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.MSG_TYPE_ERROR, lMsg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, lMsg, true);
             }
 
             return (lRetCode);
@@ -949,7 +949,7 @@ namespace _torleLin
                 lMsg = string.Format("NetworkManager::m_DiagRelease() catch (Exception) = {0}", e.Message);
                 // Tracing is off here, so a release failure is reported only to the diagnostic
                 // object if it still exists.
-                m_DiagSendMsg(enumDiagMsgType.MSG_TYPE_ERROR, lMsg, false);
+                m_DiagSendMsg(enumDiagMsgType.Error, lMsg, false);
             }
         }
 

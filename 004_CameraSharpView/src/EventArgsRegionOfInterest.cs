@@ -1,4 +1,6 @@
+using System;
 using System.Windows;
+using ClipSharpView;
 
 namespace CameraSharpView
 
@@ -19,5 +21,18 @@ namespace CameraSharpView
 
 
     public enum enumRegionOfInterst { Begin, Complete, Cancel, Incomplete };
+
+    public class EventArgsRegionOfInterest : EventArgs
+    {
+        private enumRegionOfInterst m_RegionOfInterestStatus;
+        internal EventArgsRegionOfInterest(enumRegionOfInterst RegionOfInterestStatus)
+        {
+            m_RegionOfInterestStatus = RegionOfInterestStatus;
+        }
+        public enumRegionOfInterst RegionOfInterestStatus
+        {
+            get { return m_RegionOfInterestStatus; }
+        }
+    }
 
 }

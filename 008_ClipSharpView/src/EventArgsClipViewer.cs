@@ -1,5 +1,3 @@
-using ClipSharpDeviceInterface;
-using SharpDeviceInterface;
 using SharpView;
 using System;
 using System.Windows;

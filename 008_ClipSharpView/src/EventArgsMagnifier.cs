@@ -1,5 +1,4 @@
-using ClipSharpDeviceInterface;
-using SharpDeviceInterface;
+using CameraSharpView;
 using SharpView;
 using System;
 using System.Windows;

@@ -33,10 +33,10 @@ namespace SharpSlider {
 	/// </summary>
 	internal class DataPathStateChangedEventArgs : EventArgs {
 
-		private Camera.enumCameraDataPathState m_DataPathState;
+		private _calnoTo.Camera.enumCameraDataPathState m_DataPathState;
 		private Guid m_CameraId = Guid.Empty;
 
-		public DataPathStateChangedEventArgs(Guid _CameraId, Camera.enumCameraDataPathState _DataPathState) {
+		public DataPathStateChangedEventArgs(Guid _CameraId, _calnoTo.Camera.enumCameraDataPathState _DataPathState) {
 			m_CameraId = _CameraId;
 			m_DataPathState = _DataPathState;
 		}
@@ -45,7 +45,7 @@ namespace SharpSlider {
 			get { return m_CameraId; }
 		}
 
-		public Camera.enumCameraDataPathState DataPathState {
+		public _calnoTo.Camera.enumCameraDataPathState DataPathState {
 			get { return m_DataPathState; }
 		}
 	}

@@ -215,7 +215,7 @@ namespace SharpSlider
             catch(Exception e)
             {
                 msg = String.Format("e_OnImageSourceConnected() EXCEPTION = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.DMT_ERROR, msg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, msg, true);
             }
         }
 
@@ -233,7 +233,7 @@ namespace SharpSlider
             catch (Exception e)
             {
                 msg = String.Format("e_OnImageSourceAvailable() EXCEPTION = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.DMT_ERROR, msg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, msg, true);
             }
         }
 
@@ -251,7 +251,7 @@ namespace SharpSlider
             catch (Exception e)
             {
                 msg = String.Format("e_OnBoundaries() EXCEPTION = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.DMT_ERROR, msg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, msg, true);
             }
         }
         /// <summary>
@@ -272,7 +272,7 @@ namespace SharpSlider
             catch (Exception e)
             {
                 msg = String.Format("e_OnImageSourceFrameRateChange() EXCEPTION = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.DMT_ERROR, msg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, msg, true);
             }
         }
 
@@ -339,7 +339,7 @@ namespace SharpSlider
             catch(Exception e)
             {
                 msg = String.Format("v_Release() EXCEPTION = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.DMT_ERROR, msg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, msg, true);
             }
         }
 
@@ -359,7 +359,7 @@ namespace SharpSlider
             catch (Exception e)
             {
                 msg = String.Format("i_StartProgress() catch (Exception) = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.DMT_ERROR, msg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, msg, true);
             }
         }
 
@@ -377,7 +377,7 @@ namespace SharpSlider
             catch (Exception e)
             {
                 msg = String.Format("i_StopProgress() catch (Exception) = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.DMT_ERROR, msg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, msg, true);
             }
         }
         #endregion
@@ -397,14 +397,14 @@ namespace SharpSlider
 
             try
             {
-                _RetCode = (int)enumRetCodes.RC_BASE_ERROR;
+                _RetCode = (int)enumRetCodes.Failure;
                 mbi = m_ImageSource.ImageByOffset(_RequestedOffset, 1, m_CurrRequestedId, ref _RetCode);
-                if (_RetCode == (int)enumRetCodes.RC_OK)
+                if (_RetCode == (int)enumRetCodes.Success)
                 {
                     // One image was asked for, so only index 0 is read.
                     returnbi = mbi.BufferImage2020s[0];
                     _RetCode = (int)returnbi.RetCode;
-                    if (_RetCode == (int)enumRetCodes.RC_OK)
+                    if (_RetCode == (int)enumRetCodes.Success)
                     {
                         m_CurrRequestedId = mbi.BufferImage2020s[0].ImageId;
                     }
@@ -412,13 +412,13 @@ namespace SharpSlider
                 else
                 {
                     msg = String.Format("i_RequestByOffsetSingle() RetCode = {0}", _RetCode);
-                    m_DiagSendMsg(enumDiagMsgType.DMT_ERROR, msg, false);
+                    m_DiagSendMsg(enumDiagMsgType.Error, msg, false);
                 }
             }
             catch (Exception e)
             {
                 msg = String.Format("i_RequestByOffsetSingle() catch (Exception) = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.DMT_ERROR, msg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, msg, true);
             }
 
             return returnbi;   
@@ -434,9 +434,9 @@ namespace SharpSlider
 
             try
             {
-                _RetCode = (int)enumRetCodes.RC_BASE_ERROR;
+                _RetCode = (int)enumRetCodes.Failure;
                 mbi = m_ImageSource.ImageByOffset(_RequestedOffset, 1, m_CurrRequestedId, ref _RetCode);
-                if (_RetCode == (int)enumRetCodes.RC_OK && mbi != null)
+                if (_RetCode == (int)enumRetCodes.Success && mbi != null)
                 {
                     int i;
 
@@ -450,14 +450,14 @@ namespace SharpSlider
                             bi = mbi.BufferImage2020s[i];
                             m_ImageList.Add(bi);
                             _RetCode = (int)bi.RetCode;
-                            if (_RetCode == (int)enumRetCodes.RC_OK)
+                            if (_RetCode == (int)enumRetCodes.Success)
                             {
                                 m_CurrRequestedId = bi.ImageId;
                             }
                             else
                             {
                                 msg = String.Format("i_RequestByOffsetMulti() Index = {0}, Offset = {1}, LastId = {2}, RetCode = {3}", i, _RequestedOffset, m_CurrRequestedId, ((enumRetCodes)_RetCode).ToString()); 
-                                m_DiagSendMsg(enumDiagMsgType.DMT_ERROR, msg, false);
+                                m_DiagSendMsg(enumDiagMsgType.Error, msg, false);
                                 break;
                             }
                         }
@@ -466,13 +466,13 @@ namespace SharpSlider
                 else
                 {
                     msg = String.Format("i_RequestByOffsetMulti() RetCode = {0}, RequestedOffset = {1}, LastRequestedId = {2}", _RetCode, _RequestedOffset, m_CurrRequestedId);
-                    m_DiagSendMsg(enumDiagMsgType.DMT_ERROR, msg, false);
+                    m_DiagSendMsg(enumDiagMsgType.Error, msg, false);
                 }
             }
             catch (Exception e)
             {
                 msg = String.Format("i_RequestByOffsetMulti() catch (Exception) = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.DMT_ERROR, msg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, msg, true);
             }
         }
 
@@ -487,12 +487,12 @@ namespace SharpSlider
 
             try
             {
-                _RetCode = (int)enumRetCodes.RC_BASE_ERROR;
+                _RetCode = (int)enumRetCodes.Failure;
                 bi = m_ImageSource.ImageByTime((Int64)_RequestTime, m_CurrRequestedId, ref _RetCode);
-                if (_RetCode == (int)enumRetCodes.RC_OK)
+                if (_RetCode == (int)enumRetCodes.Success)
                 {
                     _RetCode = (int)bi.RetCode;
-                    if (_RetCode == (int)enumRetCodes.RC_OK)
+                    if (_RetCode == (int)enumRetCodes.Success)
                     {
                         m_CurrRequestedId = bi.ImageId;
                     }
@@ -500,13 +500,13 @@ namespace SharpSlider
                 else
                 {
                     msg = String.Format("i_RequestByTime() RetCode = {0}", _RetCode);
-                    m_DiagSendMsg(enumDiagMsgType.DMT_ERROR, msg, false);
+                    m_DiagSendMsg(enumDiagMsgType.Error, msg, false);
                 }
             }
             catch (Exception e)
             {
                 msg = String.Format("i_RequestByTime() catch (Exception) = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.DMT_ERROR, msg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, msg, true);
             }
             return bi;
         }
@@ -521,12 +521,12 @@ namespace SharpSlider
 
             try
             {
-                _RetCode = (int)enumRetCodes.RC_BASE_ERROR;
+                _RetCode = (int)enumRetCodes.Failure;
                 bi = m_ImageSource.ImageUpper(ref _RetCode);
-                if (_RetCode == (int)enumRetCodes.RC_OK)
+                if (_RetCode == (int)enumRetCodes.Success)
                 {
                     _RetCode = (int)bi.RetCode;
-                    if (_RetCode == (int)enumRetCodes.RC_OK)
+                    if (_RetCode == (int)enumRetCodes.Success)
                     {
                         m_CurrRequestedId = bi.ImageId;
                     }
@@ -534,13 +534,13 @@ namespace SharpSlider
                 else
                 {
                     msg = String.Format("i_RequestUpper() RetCode = {0}", _RetCode);
-                    m_DiagSendMsg(enumDiagMsgType.DMT_ERROR, msg, false);
+                    m_DiagSendMsg(enumDiagMsgType.Error, msg, false);
                 }
             }
             catch (Exception e)
             {
                 msg = String.Format("i_RequestUpper() catch (Exception) = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.DMT_ERROR, msg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, msg, true);
             }
             return bi;
         }
@@ -555,12 +555,12 @@ namespace SharpSlider
 
             try
             {
-                _RetCode = (int)enumRetCodes.RC_BASE_ERROR;
+                _RetCode = (int)enumRetCodes.Failure;
                 bi = m_ImageSource.ImageLower(0, 1, ref _RetCode);
-                if (_RetCode == (int)enumRetCodes.RC_OK)
+                if (_RetCode == (int)enumRetCodes.Success)
                 {
                     _RetCode = (int)bi.RetCode;
-                    if (_RetCode == (int)enumRetCodes.RC_OK)
+                    if (_RetCode == (int)enumRetCodes.Success)
                     {
                         v_BufferImageAdd(bi);
                         m_CurrRequestedId = bi.ImageId;
@@ -569,14 +569,14 @@ namespace SharpSlider
                 else
                 {
                     msg = String.Format("i_RequestLower() RetCode = {0}", _RetCode);
-                    m_DiagSendMsg(enumDiagMsgType.DMT_ERROR, msg, false);
+                    m_DiagSendMsg(enumDiagMsgType.Error, msg, false);
                 }
             }
             catch (Exception e)
             {
 
                 msg = String.Format("i_RequestLower() catch (Exception) = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.DMT_ERROR, msg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, msg, true);
             }
             return bi;
         }
@@ -588,7 +588,7 @@ namespace SharpSlider
         internal int i_RequestBoundaryTimes(out Int64 _BeginTime, out Int64 _EndTime, out bool _bWrapped)
         {
             string msg;
-            int RetCode = (int)enumRetCodes.RC_BASE_ERROR;
+            int RetCode = (int)enumRetCodes.Failure;
 
             _BeginTime = 0;
             _EndTime = 0;
@@ -605,7 +605,7 @@ namespace SharpSlider
             catch (Exception e)
             {
                 msg = String.Format("i_RequestBoundaryTimes() catch (Exception) = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.DMT_ERROR, msg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, msg, true);
             }
 
             return RetCode;
@@ -618,7 +618,7 @@ namespace SharpSlider
         internal int i_GetCurrentBoundaryTimes(out Int64 _BeginTime, out Int64 _EndTime, out bool _bWrapped)
         {
             string msg;
-            int RetCode = (int)enumRetCodes.RC_BASE_ERROR;
+            int RetCode = (int)enumRetCodes.Failure;
 
             _BeginTime = 0;
             _EndTime = 0;
@@ -636,7 +636,7 @@ namespace SharpSlider
             catch (Exception e)
             {
                 msg = String.Format("i_GetCurrentBoundaryTimes() catch (Exception) = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.DMT_ERROR, msg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, msg, true);
             }
 
             return RetCode;
@@ -656,7 +656,7 @@ namespace SharpSlider
 
             try
             {
-                if (m_Viewer != null && _BufferImage2020.RetCode == enumRetCodes.RC_OK)
+                if (m_Viewer != null && _BufferImage2020.RetCode == enumRetCodes.Success)
                 {
                     QueryPerformanceCounter(out Time);
                     // Converts counter ticks to milliseconds. For example, with a frequency of
@@ -682,7 +682,7 @@ namespace SharpSlider
             catch (Exception e)
             {
                 msg = String.Format("i_DisplayImageImmediate() catch (Exception) = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.DMT_ERROR, msg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, msg, true);
             }
         }
 
@@ -694,7 +694,7 @@ namespace SharpSlider
         internal int i_ImageListDisplay(ref UInt64 _TimeStamp, ref uint _FrameRate)
         {
             string msg;
-            int RetCode = (int)enumRetCodes.RC_BASE_ERROR;
+            int RetCode = (int)enumRetCodes.Failure;
             BufferImage2020 bi;
 
             try
@@ -707,7 +707,7 @@ namespace SharpSlider
                         m_ImageList.RemoveAt(0);
                     }
                     RetCode = (int)bi.RetCode;
-                    if (RetCode == (int)enumRetCodes.RC_OK)
+                    if (RetCode == (int)enumRetCodes.Success)
                     {
                         _TimeStamp = bi.Image.Timestamp;
                         _FrameRate = bi.Image.FrameRate;
@@ -716,19 +716,19 @@ namespace SharpSlider
                     else
                     {
                         msg = String.Format("i_ImageListDisplay() RetCode = {0}", ((enumRetCodes)RetCode).ToString());
-                        m_DiagSendMsg(enumDiagMsgType.DMT_ERROR, msg, true);
+                        m_DiagSendMsg(enumDiagMsgType.Error, msg, true);
                     }
                 }
                 else
                 {
                     msg = String.Format("i_ImageListDisplay() m_ImageList.Count() = {0}", m_ImageList.Count);
-                    m_DiagSendMsg(enumDiagMsgType.DMT_ERROR, msg, true);
+                    m_DiagSendMsg(enumDiagMsgType.Error, msg, true);
                 }
             }
             catch (Exception e)
             {
                 msg = String.Format("i_ImageListDisplay() catch (Exception) = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.DMT_ERROR, msg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, msg, true);
             }
             return RetCode;
         }
@@ -749,7 +749,7 @@ namespace SharpSlider
             catch (Exception e)
             {
                 msg = String.Format("i_ImageListClear() catch (Exception) = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.DMT_ERROR, msg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, msg, true);
             }
         }
 
@@ -768,7 +768,7 @@ namespace SharpSlider
             catch (Exception e)
             {
                 msg = String.Format("i_RequestedIdUpdate() catch (Exception) = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.DMT_ERROR, msg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, msg, true);
             }
         }
         #endregion
@@ -789,13 +789,13 @@ namespace SharpSlider
             {
                 if (v_CheckConnection())
                 {
-                    RetVal = m_ImageSource.GetDataSizeByTime(BeginTime, EndTime, ref DataSize, ref ImageCount);
+                    RetVal = m_ImageSource.GetDataSizeByTime(BeginTime, EndTime, out DataSize, out ImageCount);
                 }
             }
             catch (Exception e)
             {
                 msg = String.Format("i_GetSegmentSizeByTime() Exception = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.DMT_ERROR, msg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, msg, true);
             }
             return RetVal;
         }
@@ -814,7 +814,7 @@ namespace SharpSlider
             catch (Exception e)
             {
                 msg = String.Format("i_SetViewerBorder() Exception = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.DMT_ERROR, msg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, msg, true);
             }
         }
 
@@ -832,7 +832,7 @@ namespace SharpSlider
             catch (Exception e)
             {
                 msg = String.Format("i_SetViewerBorder() Exception = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.DMT_ERROR, msg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, msg, true);
             }
         }
 
@@ -850,7 +850,7 @@ namespace SharpSlider
             catch (Exception e)
             {
                 msg = String.Format("i_SetViewerBorder() Exception = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.DMT_ERROR, msg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, msg, true);
             }
         }
         internal void i_SetViewerStatusMessageColor(string _Color)
@@ -867,7 +867,7 @@ namespace SharpSlider
             catch (Exception e)
             {
                 msg = String.Format("i_SetViewerBorder() Exception = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.DMT_ERROR, msg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, msg, true);
             }
         }
         /// <summary>
@@ -889,7 +889,7 @@ namespace SharpSlider
             catch (Exception e)
             {
                 msg = String.Format("i_PlayBackRateUpdate() Exception = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.DMT_ERROR, msg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, msg, true);
             }
         }
         #endregion
@@ -925,7 +925,7 @@ namespace SharpSlider
             catch (Exception e)
             {
                 msg = String.Format("m_ConnectThreadCreate() Exception = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.DMT_ERROR, msg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, msg, true);
             }
         }
 
@@ -948,7 +948,7 @@ namespace SharpSlider
             catch (Exception e)
             {
                 msg = String.Format("m_ConnectThreadRelease() Exception = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.DMT_ERROR, msg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, msg, true);
             }
         }
         /// <summary>
@@ -973,7 +973,7 @@ namespace SharpSlider
             catch(Exception e)
             {
                 msg = String.Format("m_FrameRateUpdate() Exception = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.DMT_ERROR, msg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, msg, true);
             }
 
             return FrameRateChanged;
@@ -1012,7 +1012,7 @@ namespace SharpSlider
         protected enumRetCodes m_DiagCreateSvcs(string DiagName, double _DiagParentId)
         {
             string msg;
-            enumRetCodes RetVal = enumRetCodes.RC_BASE_ERROR;
+            enumRetCodes RetVal = enumRetCodes.Failure;
             IntPtr obj;
 
             try
@@ -1039,7 +1039,7 @@ namespace SharpSlider
                                 m_DiagTimer = new System.Timers.Timer(1000);
                                 m_DiagTimer.Elapsed += m_OnDiagTimerElapsed;
                                 m_DiagTimer.Enabled = true;
-                                RetVal = enumRetCodes.RC_OK;
+                                RetVal = enumRetCodes.Success;
                             }
                         }
                     }
@@ -1048,7 +1048,7 @@ namespace SharpSlider
             catch (Exception e)
             {
                 msg = String.Format("m_DiagCreateSvcs() catch (Exception) = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.DMT_ERROR, msg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, msg, true);
             }
 
             return RetVal;
@@ -1077,7 +1077,7 @@ namespace SharpSlider
             catch (Exception e)
             {
                 msg = String.Format("m_DiagRelease() catch (Exception) = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.DMT_ERROR, msg, false);
+                m_DiagSendMsg(enumDiagMsgType.Error, msg, false);
             }
         }
 
@@ -1105,7 +1105,7 @@ namespace SharpSlider
             catch (Exception e)
             {
                 msg = String.Format("m_DiagCreateProperties() catch (Exception) = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.DMT_ERROR, msg, false);
+                m_DiagSendMsg(enumDiagMsgType.Error, msg, false);
             }
         }
         protected void m_DiagSetProperty(int _PropertyIndex, Object _Propery)
@@ -1122,7 +1122,7 @@ namespace SharpSlider
             catch (Exception e)
             {
                 msg = String.Format("m_DiagSetProperty() catch (Exception) = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.DMT_ERROR, msg, false);
+                m_DiagSendMsg(enumDiagMsgType.Error, msg, false);
             }
         }
 
@@ -1174,16 +1174,23 @@ namespace SharpSlider
             catch (Exception error)
             {
                 msg = String.Format("m_OnDiagTimerElapsed() EXCEPTION = {0}", error.Message);
-                m_DiagSendMsg(enumDiagMsgType.DMT_ERROR, msg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, msg, true);
             }
         }
         #endregion
 
-        [DllImportAttribute("Kernel32.dll")]
-        protected static extern bool QueryPerformanceCounter(out UInt64 lpPerformanceCount);
+        // kernel32's performance counter is absent on Mono; Stopwatch reads the same counter.
+        protected static bool QueryPerformanceCounter(out UInt64 lpPerformanceCount)
+        {
+            lpPerformanceCount = (UInt64)Stopwatch.GetTimestamp();
+            return true;
+        }
 
-        [DllImportAttribute("Kernel32.dll")]
-        protected static extern bool QueryPerformanceFrequency(out Int64 lpFrequency);
+        protected static bool QueryPerformanceFrequency(out Int64 lpFrequency)
+        {
+            lpFrequency = Stopwatch.Frequency;
+            return true;
+        }
         #endregion
     }
 }

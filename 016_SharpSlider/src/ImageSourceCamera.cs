@@ -67,7 +67,7 @@ namespace SharpSlider
             catch (Exception Ex)
             {
                 Msg = string.Format("m_OnViewer_PropertyChanged() EXCEPTION = {0}", Ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_ERR, Msg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg, true);
             }
         }
 
@@ -84,16 +84,16 @@ namespace SharpSlider
                 if (m_Release == false)
                 {
                     Msg = string.Format("m_OnCamera_ConnectionStatusChangedHandler() ConnectionStatus = {0}", e.ConnectionStatus.ToString());
-                    m_DiagSendMsg(enumDiagMsgType.DIAG_INFO2, Msg, false);
+                    m_DiagSendMsg(enumDiagMsgType.Info, Msg, false);
 
-                    if (e.ConnectionStatus != enumWcfConnectionStatus.CONNECTED)
+                    if (e.ConnectionStatus != enumWcfConnectionStatus.Connected)
                         m_ConnectWO[0].Set();
                 }
             }
             catch (Exception Ex)
             {
                 Msg = string.Format("m_OnCamera_ConnectionStatusChangedHandler() EXCEPTION = {0}", Ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_ERR, Msg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg, true);
             }
         }
 
@@ -109,7 +109,7 @@ namespace SharpSlider
                 if (m_Release == false)
                 {
                     Msg = string.Format("m_OnCamera_AccessStatusHandler() Status = {0}", e.AccessStatus.ToString());
-                    m_DiagSendMsg(enumDiagMsgType.DIAG_INFO2, Msg, false);
+                    m_DiagSendMsg(enumDiagMsgType.Info, Msg, false);
 
                     m_ConnectWO[0].Set();
                 }
@@ -117,7 +117,7 @@ namespace SharpSlider
             catch (Exception Ex)
             {
                 Msg = string.Format("m_OnCamera_AccessStatusHandler() EXCEPTION = {0}", Ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_ERR, Msg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg, true);
             }
         }
 
@@ -133,7 +133,7 @@ namespace SharpSlider
                 if (m_Release == false)
                 {
                     Msg = string.Format("m_OnCamera_RemoteAccessStatusChangeHandler() Status = {0}", e.RemoteAccessStatus.ToString());
-                    m_DiagSendMsg(enumDiagMsgType.DIAG_INFO2, Msg, false);
+                    m_DiagSendMsg(enumDiagMsgType.Info, Msg, false);
 
                     m_ConnectWO[0].Set();
                 }
@@ -141,7 +141,7 @@ namespace SharpSlider
             catch (Exception Ex)
             {
                 Msg = string.Format("m_OnCamera_RemoteAccessStatusChangeHandler() EXCEPTION = {0}", Ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_ERR, Msg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg, true);
             }
         }
 
@@ -173,7 +173,7 @@ namespace SharpSlider
             catch (Exception Ex)
             {
                 Msg = string.Format("m_OnCamera_BoundariesHandler() EXCEPTION = {0}", Ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_ERR, Msg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg, true);
             }
         }
 
@@ -207,7 +207,7 @@ namespace SharpSlider
             catch (Exception Ex)
             {
                 Msg = string.Format("m_OnCamera_LiveImageHandler() EXCEPTION = {0}", Ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_ERR, Msg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg, true);
             }
         }
 
@@ -226,7 +226,7 @@ namespace SharpSlider
                 m_DiagSetProperty((int)DP_ImageSourceCamera.DP_DATA_PATH_STATE, m_DataPathState.ToString());
 
                 Msg = string.Format("m_OnCamera_DataPathStateChangeHandler() State = {0}", m_DataPathState.ToString());
-                m_DiagSendMsg(enumDiagMsgType.DIAG_INFO2, Msg, false);
+                m_DiagSendMsg(enumDiagMsgType.Info, Msg, false);
 
                 DataPathStateChangedEventArgs Args = new DataPathStateChangedEventArgs(m_Id, m_DataPathState);
                 e_DataPathStateChanged_Thread = new Thread(e_DataPathStateChanged);
@@ -235,7 +235,7 @@ namespace SharpSlider
             catch (Exception Ex)
             {
                 Msg = string.Format("m_OnCamera_DataPathStateChangeHandler() EXCEPTION = {0}", Ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_ERR, Msg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg, true);
             }
         }
 
@@ -255,7 +255,7 @@ namespace SharpSlider
             catch (Exception Ex)
             {
                 Msg = string.Format("e_LiveImageAvailable() EXCEPTION = {0}", Ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_ERR, Msg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg, true);
             }
         }
 
@@ -274,7 +274,7 @@ namespace SharpSlider
             catch (Exception Ex)
             {
                 Msg = string.Format("e_DataPathStateChanged() EXCEPTION = {0}", Ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_ERR, Msg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg, true);
             }
         }
         #endregion
@@ -321,7 +321,7 @@ namespace SharpSlider
                     //
                     // MUST enable to complete the connect
                     //
-                    m_ConnectWO[(int)enumObjectIndex.WO_CONFIGURED].Set();
+                    m_ConnectWO[(int)enumConnectEvents.Connect].Set();
 
                     Ret = true;
                 }
@@ -329,7 +329,7 @@ namespace SharpSlider
             catch (Exception Ex)
             {
                 Msg = string.Format("v_Configure() EXCEPTION = {0}", Ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_ERR, Msg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg, true);
             }
 
             return (Ret);
@@ -344,7 +344,7 @@ namespace SharpSlider
         {
             bool            Ret = false;
             string          Msg;
-            enumRetCodes    RetCode = enumRetCodes.ALL_OK;
+            enumRetCodes    RetCode = enumRetCodes.Success;
 
             try
             {
@@ -356,14 +356,14 @@ namespace SharpSlider
                     if (m_Camera.IsAccessible == true)
                     {
                         if ((m_Camera.IsConnectionAllowed == true) && 
-                            (m_Camera.DataPathState == _calnoTo.Camera.enumCameraDataPathState.READY) &&
+                            (m_Camera.DataPathState == _calnoTo.Camera.enumCameraDataPathState.Started) &&
                             (m_Camera.IsConnected == false))
                         {
                             // The progress indicator brackets the Connect call. An exception from
                             // Connect leaves it running, because StopProgress is skipped.
                             m_Viewer.StartProgress();
 
-                            Ret = m_Camera.Connect(out RetCode);
+                            Ret = m_Camera.Connect(ref RetCode);
                             if (Ret == true)
                                 m_IsAvailableUpdate(true);
 
@@ -384,7 +384,7 @@ namespace SharpSlider
             catch (Exception Ex)
             {
                 Msg = string.Format("v_Connect() EXCEPTION = {0}", Ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_ERR, Msg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg, true);
             }
 
             return (Ret);
@@ -418,7 +418,7 @@ namespace SharpSlider
             catch (Exception Ex)
             {
                 Msg = string.Format("v_Release() EXCEPTION = {0}", Ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_ERR, Msg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg, true);
             }
         }
 
@@ -438,7 +438,7 @@ namespace SharpSlider
             catch (Exception Ex)
             {
                 Msg = string.Format("i_MakeClip() Exception = {0}", Ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_ERR, Msg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg, true);
             }
 
             return (Ret);
@@ -463,7 +463,7 @@ namespace SharpSlider
             catch (Exception Ex)
             {
                 Msg = string.Format("v_DiagPropsCreate() Exception = {0}", Ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_ERR, Msg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg, true);
             }
         }
 
@@ -480,7 +480,7 @@ namespace SharpSlider
             catch (Exception Ex)
             {
                 Msg = string.Format("v_DiagPropsUpdate() Exception = {0}", Ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_ERR, Msg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg, true);
             }
         }
         #endregion
@@ -497,13 +497,13 @@ namespace SharpSlider
                     int Ret = m_Camera.BoundariesStart();
 
                     Msg = string.Format("i_StartBoundaries() Ret = {0}", Ret);
-                    m_DiagSendMsg(enumDiagMsgType.DIAG_INFO2, Msg, false);
+                    m_DiagSendMsg(enumDiagMsgType.Info, Msg, false);
                 }
             }
             catch (Exception Ex)
             {
                 Msg = string.Format("i_StartBoundaries() catch (Exception) = {0}", Ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_ERR, Msg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg, true);
             }
         }
 
@@ -518,13 +518,13 @@ namespace SharpSlider
                     int Ret = m_Camera.BoundariesStop();
 
                     Msg = string.Format("i_StopBoundaries() Ret = {0}", Ret);
-                    m_DiagSendMsg(enumDiagMsgType.DIAG_INFO2, Msg, false);
+                    m_DiagSendMsg(enumDiagMsgType.Info, Msg, false);
                 }
             }
             catch (Exception Ex)
             {
                 Msg = string.Format("i_StopBoundaries() catch (Exception) = {0}", Ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_ERR, Msg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg, true);
             }
         }
 
@@ -540,13 +540,13 @@ namespace SharpSlider
                     int Ret = m_Camera.LiveImageStart(25);
 
                     Msg = string.Format("i_StartLiveImages() Ret = {0}", Ret);
-                    m_DiagSendMsg(enumDiagMsgType.DIAG_INFO2, Msg, false);
+                    m_DiagSendMsg(enumDiagMsgType.Info, Msg, false);
                 }
             }
             catch (Exception Ex)
             {
                 Msg = string.Format("i_StartLiveImages() catch (Exception) = {0}", Ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_ERR, Msg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg, true);
             }
         }
 
@@ -562,7 +562,7 @@ namespace SharpSlider
             catch (Exception Ex)
             {
                 Msg = string.Format("i_StopLiveImages() catch (Exception) = {0}", Ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_ERR, Msg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg, true);
             }
         }
 
@@ -598,7 +598,7 @@ namespace SharpSlider
             catch (Exception Ex)
             {
                 Msg = string.Format("i_DisplayLiveImage() catch (Exception) = {0}", Ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_ERR, Msg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg, true);
             }
 
             return (Ret);
@@ -627,7 +627,7 @@ namespace SharpSlider
                         e_OnImageSourceConnected(new ImageSourceConnectedEventArgs(Id));
 
                     Msg = string.Format("m_IsAvailableUpdate() IsAvailable = {0}", IsAvailable.ToString());
-                    m_DiagSendMsg(enumDiagMsgType.DIAG_INFO2, Msg, false);
+                    m_DiagSendMsg(enumDiagMsgType.Info, Msg, false);
 
                     Thread e_OnImageSourceAvailableThread = new Thread(e_OnImageSourceAvailable);
                     e_OnImageSourceAvailableThread.Start(new ImageSourceAvailableEventArgs(Id, IsAvailable));
@@ -671,7 +671,7 @@ namespace SharpSlider
             {
                 bool Ret = false;
 
-                if ((IsAvailable == true) && (m_DataPathState == _calnoTo.Camera.enumCameraDataPathState.READY))
+                if ((IsAvailable == true) && (m_DataPathState == _calnoTo.Camera.enumCameraDataPathState.Started))
                     Ret = true;
 
                 return (Ret);

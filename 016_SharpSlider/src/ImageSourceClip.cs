@@ -93,7 +93,7 @@ namespace SharpSlider
             m_SrcClip = _SrcClip;
             ((ClipViewer)m_Viewer).AddClip(m_SrcClip, _Id, m_DiagnosticsEnabled, m_DiagId);
             m_ImageSourceType = enumImageSourceType.Clip;
-            m_DiagSetProperty((int)eChildProperties.CHILD_TYPE, m_ImageSourceType.ToString());
+            m_DiagSetProperty((int)DP_ImageSource.DP_TYPE, m_ImageSourceType.ToString());
         }
 
         #region Event Handlers
@@ -106,15 +106,15 @@ namespace SharpSlider
                 if (false == m_Release)
                 {
                     string Buffer = string.Format("m_OnClip_AccessStatusHandler() Status = {0}", e.AccessStatus.ToString());
-                    m_DiagSendMsg(Diagnostics.enumDiagMsgType.DMT_MSG, Buffer, false);
+                    m_DiagSendMsg(Diagnostics.enumDiagMsgType.Info, Buffer, false);
 
-                    m_ConnectWO[(int)e_ConnectWO.WO_ManualEvent].Set();
+                    m_ConnectWO[(int)enumConnectEvents.Connect].Set();
                 }
             }
             catch (Exception ex)
             {
                 string Buffer = string.Format("m_OnClip_AccessStatusHandler() EXCEPTION = {0}", ex.Message);
-                m_DiagSendMsg(Diagnostics.enumDiagMsgType.DMT_ERROR, Buffer, true);
+                m_DiagSendMsg(Diagnostics.enumDiagMsgType.Error, Buffer, true);
             }
         }
 
@@ -125,15 +125,15 @@ namespace SharpSlider
                 if (false == m_Release)
                 {
                     string Buffer = string.Format("m_OnClip_ConnectionStatusChangedHandler() Status = {0}", e.ConnectionStatus.ToString());
-                    m_DiagSendMsg(Diagnostics.enumDiagMsgType.DMT_MSG, Buffer, false);
+                    m_DiagSendMsg(Diagnostics.enumDiagMsgType.Info, Buffer, false);
 
-                    m_ConnectWO[(int)e_ConnectWO.WO_ManualEvent].Set();
+                    m_ConnectWO[(int)enumConnectEvents.Connect].Set();
                 }
             }
             catch (Exception ex)
             {
                 string Buffer = string.Format("m_OnClip_ConnectionStatusChangedHandler() EXCEPTION = {0}", ex.Message);
-                m_DiagSendMsg(Diagnostics.enumDiagMsgType.DMT_ERROR, Buffer, true);
+                m_DiagSendMsg(Diagnostics.enumDiagMsgType.Error, Buffer, true);
             }
         }
         #endregion Event Handlers
@@ -170,7 +170,7 @@ namespace SharpSlider
 
             try
             {
-                _RetCode = (int)ReturnCodes.enumRetCodes.RC_ERR_FAILED;
+                _RetCode = (int)ReturnCodes.enumRetCodes.Failure;
                 // Offsets are relative to m_CurrRequestedId, and it moves only when the image
                 // found carries RC_OK, so a bad image leaves the position unchanged.
                 long NextRequestedIdx = m_CurrRequestedId + _RequestedOffset;
@@ -183,18 +183,18 @@ namespace SharpSlider
                     {
                         ReadImg = m_ImageIndexLookup[NextRequestedIdx];
                         _RetCode = (int)ReadImg.RetCode;
-                        if ((int)ReturnCodes.enumRetCodes.RC_OK == _RetCode)
+                        if ((int)ReturnCodes.enumRetCodes.Success == _RetCode)
                             m_CurrRequestedId = ReadImg.ImageId;
                     }
 
                     else
-                        _RetCode = (int)ReturnCodes.enumRetCodes.RC_CLIP_ID_INVALID;
+                        _RetCode = (int)ReturnCodes.enumRetCodes.DoesNotExistInBuffer;
                 }
             }
             catch (Exception ex)
             {
                 string Buffer = string.Format("i_RequestByOffsetSingle() catch (Exception) = {0}", ex.Message);
-                m_DiagSendMsg(Diagnostics.enumDiagMsgType.DMT_ERROR, Buffer, true);
+                m_DiagSendMsg(Diagnostics.enumDiagMsgType.Error, Buffer, true);
             }
             return ReadImg;
         }
@@ -209,7 +209,7 @@ namespace SharpSlider
 
             try
             {
-                _RetCode = (int)ReturnCodes.enumRetCodes.RC_ERR_FAILED;
+                _RetCode = (int)ReturnCodes.enumRetCodes.Failure;
                 long NextRequestedIdx = m_CurrRequestedId + _RequestedOffset;
 
                 lock(m_ImageIndexLookup)
@@ -225,18 +225,18 @@ namespace SharpSlider
                             m_ImageList.Add(ReqBufferImage);
                         }
                         _RetCode = (int)ReqBufferImage.RetCode;
-                        if ((int)ReturnCodes.enumRetCodes.RC_OK == _RetCode)
+                        if ((int)ReturnCodes.enumRetCodes.Success == _RetCode)
                             m_CurrRequestedId = ReqBufferImage.ImageId;
                     }
 
                     else
-                        _RetCode = (int)ReturnCodes.enumRetCodes.RC_CLIP_ID_INVALID;
+                        _RetCode = (int)ReturnCodes.enumRetCodes.DoesNotExistInBuffer;
                 }
             }
             catch (Exception ex)
             {
                 string Buffer = string.Format("i_RequestByOffsetMulti() catch (Exception) = {0}", ex.Message);
-                m_DiagSendMsg(Diagnostics.enumDiagMsgType.DMT_ERROR, Buffer, true);
+                m_DiagSendMsg(Diagnostics.enumDiagMsgType.Error, Buffer, true);
             }
         }
 
@@ -255,7 +255,7 @@ namespace SharpSlider
                 _RetCode = m_BufferIndexForTimeStamp(_RequestTime, (UInt32)m_CurrRequestedId, ref _CurrIndex);
 
                 // If the Available Images found use them
-                if ((int)ReturnCodes.enumRetCodes.RC_OK == _RetCode)
+                if ((int)ReturnCodes.enumRetCodes.Success == _RetCode)
                 {
                     lock(m_ImageIndexLookup)
                     {
@@ -264,22 +264,22 @@ namespace SharpSlider
                         // numbering.
                         ReadImg = m_ImageIndexLookup[(int)_CurrIndex];
                         _RetCode = (int)ReadImg.RetCode;
-                        if ((int)ReturnCodes.enumRetCodes.RC_OK == _RetCode)
+                        if ((int)ReturnCodes.enumRetCodes.Success == _RetCode)
                             m_CurrRequestedId = ReadImg.ImageId;
                     }
                 }
 
-                // If there are not enough available images, 
-                // find a Displayable Result along with status why it could not be displayed
-                else if ((int)ReturnCodes.enumRetCodes.RC_CLIP_REQUEST_OUTSIDE == _RetCode)
+                // If there are not enough available images (the search reports a time before or
+                // after the buffered ones), the manager falls back to a request to the device
+                else if (((int)ReturnCodes.enumRetCodes.TooFarInPast == _RetCode) || ((int)ReturnCodes.enumRetCodes.TooFarInFuture == _RetCode))
                 {
-                    _RetCode = (int)ReturnCodes.enumRetCodes.RC_CLIP_ID_INVALID;
+                    _RetCode = (int)ReturnCodes.enumRetCodes.DoesNotExistInBuffer;
                 }
             }
             catch (Exception ex)
             {
                 string Buffer = string.Format("i_BufferRequestByTime() catch (Exception) = {0}", ex.Message);
-                m_DiagSendMsg(Diagnostics.enumDiagMsgType.DMT_ERROR, Buffer, true);
+                m_DiagSendMsg(Diagnostics.enumDiagMsgType.Error, Buffer, true);
             }
             return ReadImg;
         }
@@ -293,7 +293,7 @@ namespace SharpSlider
         {
             try
             {
-                m_DiagSendMsg(Diagnostics.enumDiagMsgType.DMT_MSG, "i_BufferReset() called", false);
+                m_DiagSendMsg(Diagnostics.enumDiagMsgType.Info, "i_BufferReset() called", false);
 
                 // All buffer and adjuster state is reset under the same lock the readers take, so
                 // a request never sees half-cleared state.
@@ -323,7 +323,7 @@ namespace SharpSlider
             catch (Exception ex)
             {
                 string Buffer = string.Format("i_BufferReset() catch (Exception) = {0}", ex.Message);
-                m_DiagSendMsg(Diagnostics.enumDiagMsgType.DMT_ERROR, Buffer, true);
+                m_DiagSendMsg(Diagnostics.enumDiagMsgType.Error, Buffer, true);
             }
         }
         #endregion Buffering Methods
@@ -340,7 +340,7 @@ namespace SharpSlider
             try
             {
                 // m_Key is filled in by GetClip and must be passed back unchanged to ReleaseClip.
-                m_Clip = m_SrcClip.GetClip(Id, ref m_Key);
+                m_Clip = m_SrcClip.GetClip(Id, out m_Key);
                 if (null != m_Clip)
                 {
                     m_ImageSource = m_Clip;
@@ -352,14 +352,14 @@ namespace SharpSlider
 
                     // Signals the connect wait object right away, so waiting for a connection can
                     // go ahead without an event from the clip.
-                    m_ConnectWO[(int)e_ConnectWO.WO_ManualEvent].Set();
+                    m_ConnectWO[(int)enumConnectEvents.Connect].Set();
                     Ret = true;
                 }
             }
             catch (Exception ex)
             {
                 string Buffer = string.Format("v_Configure() catch (Exception) = {0}", ex.Message);
-                m_DiagSendMsg(Diagnostics.enumDiagMsgType.DMT_ERROR, Buffer, true);
+                m_DiagSendMsg(Diagnostics.enumDiagMsgType.Error, Buffer, true);
             }
             return Ret;
         }
@@ -369,7 +369,7 @@ namespace SharpSlider
             string Buffer = "";
    
             bool						Ret = false;
-            ReturnCodes.enumRetCodes	RetCode = ReturnCodes.enumRetCodes.RC_ERR_FAILED;
+            ReturnCodes.enumRetCodes	RetCode = ReturnCodes.enumRetCodes.Failure;
 
             // At this point we haven't received any Events that connection has been established
             // Just like Cameras we MUST wait until we get an event that indicates we are connected
@@ -393,7 +393,7 @@ namespace SharpSlider
                             else
                             {
                                 Buffer = string.Format("v_Connect() Clip.Connect() Ret = {0}", Ret);
-                                m_DiagSendMsg(Diagnostics.enumDiagMsgType.DMT_ERROR, Buffer, false);
+                                m_DiagSendMsg(Diagnostics.enumDiagMsgType.Error, Buffer, false);
                             }
                         }
                     }
@@ -404,7 +404,7 @@ namespace SharpSlider
             catch (Exception ex)
             {
                 Buffer = string.Format("v_Connect() catch (Exception) = {0}", ex.Message);
-                m_DiagSendMsg(Diagnostics.enumDiagMsgType.DMT_ERROR, Buffer, true);
+                m_DiagSendMsg(Diagnostics.enumDiagMsgType.Error, Buffer, true);
             }
             return Ret;
         }
@@ -432,13 +432,13 @@ namespace SharpSlider
             catch (Exception ex)
             {
                 string Buffer = string.Format("v_Release() catch (Exception) = {0}", ex.Message);
-                m_DiagSendMsg(Diagnostics.enumDiagMsgType.DMT_ERROR, Buffer, true);
+                m_DiagSendMsg(Diagnostics.enumDiagMsgType.Error, Buffer, true);
             }
         }
 
         internal override int v_MakeClip(long BeginTime, long EndTime, long MarkerTime, Guid _GroupId)
         {
-            int Ret = (int)ReturnCodes.enumRetCodes.RC_ERR_FAILED;
+            int Ret = (int)ReturnCodes.enumRetCodes.Failure;
 
             try
             {
@@ -447,7 +447,7 @@ namespace SharpSlider
             catch (Exception ex)
             {
                 string Buffer = string.Format("i_MakeClip() Exception = {0}", ex.Message);
-                m_DiagSendMsg(Diagnostics.enumDiagMsgType.DMT_ERROR, Buffer, true);
+                m_DiagSendMsg(Diagnostics.enumDiagMsgType.Error, Buffer, true);
             }
             return Ret;
         }
@@ -458,7 +458,7 @@ namespace SharpSlider
         internal override int v_BufferImageRequest(ref int _BufferPercentComplete)
         {
             string					Buffer = "";
-            int						Ret = (int)ReturnCodes.enumRetCodes.RC_ERR_FAILED;
+            int						Ret = (int)ReturnCodes.enumRetCodes.Failure;
             MultiBufferImage2020	MultiBufferImage = null;
             BufferImage2020			BufferItem = null;
 
@@ -478,7 +478,7 @@ namespace SharpSlider
                     MultiBufferImage = m_ImageSource.ImageByOffset(1, m_ICA_ImageCntRequest, m_BufferImageId, ref Ret);
                     QueryPerformanceCounter(out StopRequestCount);
 
-                    if ((int)ReturnCodes.enumRetCodes.RC_OK == Ret)
+                    if ((int)ReturnCodes.enumRetCodes.Success == Ret)
                     {
                         // This method adjusts the number of requested images until the optimal
                         // number is found
@@ -491,7 +491,7 @@ namespace SharpSlider
                         {
                             BufferItem = MultiBufferImage.BufferImage2020s[i];
                             Ret = (int)BufferItem.RetCode;
-                            if ((int)ReturnCodes.enumRetCodes.RC_OK == Ret)
+                            if ((int)ReturnCodes.enumRetCodes.Success == Ret)
                             {
                                 m_BufferImageId = BufferItem.ImageId;
                                 // m_ImageIndexLookup is written here without the lock that the
@@ -502,14 +502,14 @@ namespace SharpSlider
                             else
                             {
                                 Buffer = string.Format("v_BufferImageRequest() ImageId = {0}, RetCode = {1}", BufferItem.ImageId, Ret);
-                                m_DiagSendMsg(Diagnostics.enumDiagMsgType.DMT_ERROR, Buffer, false);
+                                m_DiagSendMsg(Diagnostics.enumDiagMsgType.Error, Buffer, false);
                             }
                         }
                     }
                     else
                     {
                         Buffer = string.Format("v_BufferImageRequest() ImageId = {0}, RetCode = {1}", m_BufferImageId, Ret);
-                        m_DiagSendMsg(Diagnostics.enumDiagMsgType.DMT_ERROR, Buffer, false);
+                        m_DiagSendMsg(Diagnostics.enumDiagMsgType.Error, Buffer, false);
                     }
                 }
 
@@ -529,7 +529,7 @@ namespace SharpSlider
             catch (Exception ex)
             {
                 Buffer = string.Format("v_BufferImageRequest() catch (Exception) = {0}", ex.Message);
-                m_DiagSendMsg(Diagnostics.enumDiagMsgType.DMT_ERROR, Buffer, true);
+                m_DiagSendMsg(Diagnostics.enumDiagMsgType.Error, Buffer, true);
             }
             return Ret;
         }
@@ -615,12 +615,12 @@ namespace SharpSlider
                                             FinalDataRate, OptimalDataRate, m_ICA_ImageCntFound, m_ICA_ImageCntRequest);
                         }
 
-                        m_DiagSendMsg(Diagnostics.enumDiagMsgType.DMT_MSG, Buffer, false);
+                        m_DiagSendMsg(Diagnostics.enumDiagMsgType.Info, Buffer, false);
 
                         if (m_ICA_ImageCntFound)
                         {
                             Buffer = string.Format("m_BufferImageCntAdjust() ImageCntFound = TRUE, ImageCntRequest = {0}", m_ICA_ImageCntRequest);
-                            m_DiagSendMsg(Diagnostics.enumDiagMsgType.DMT_MSG, Buffer, false);
+                            m_DiagSendMsg(Diagnostics.enumDiagMsgType.Info, Buffer, false);
                         }
                         m_DiagSetProperty((int)DP_ImageSourceClip.DP_ICA_IMAGECNT_REQUEST, m_ICA_ImageCntRequest);
                         m_DiagSetProperty((int)DP_ImageSourceClip.DP_ICA_IMAGECNT_FOUND, m_ICA_ImageCntFound.ToString());
@@ -631,7 +631,7 @@ namespace SharpSlider
             catch (Exception ex)
             {
                 string Buffer = string.Format("m_BufferImageCntAdjust() catch (Exception) = {0}", ex.Message);
-                m_DiagSendMsg(Diagnostics.enumDiagMsgType.DMT_ERROR, Buffer, true);
+                m_DiagSendMsg(Diagnostics.enumDiagMsgType.Error, Buffer, true);
             }
         }
         //************************************************************************************
@@ -641,7 +641,7 @@ namespace SharpSlider
         internal override int v_BufferImageAdd(BufferImage2020 _BufferImage2020)
         {
             string Buffer = "";
-            int Ret = (int)ReturnCodes.enumRetCodes.RC_ERR_FAILED;
+            int Ret = (int)ReturnCodes.enumRetCodes.Failure;
 
             try
             {
@@ -658,7 +658,7 @@ namespace SharpSlider
             catch (Exception ex)
             {
                 Buffer = string.Format("v_BufferImageAdd() catch (Exception) = {0}", ex.Message);
-                m_DiagSendMsg(Diagnostics.enumDiagMsgType.DMT_ERROR, Buffer, true);
+                m_DiagSendMsg(Diagnostics.enumDiagMsgType.Error, Buffer, true);
             }
             return Ret;
         }
@@ -694,7 +694,7 @@ namespace SharpSlider
             catch (Exception ex)
             {
                 Buffer = string.Format("v_DiagPropsCreate() Exception = {0}", ex.Message);
-                m_DiagSendMsg(Diagnostics.enumDiagMsgType.DMT_ERROR, Buffer, true);
+                m_DiagSendMsg(Diagnostics.enumDiagMsgType.Error, Buffer, true);
             }
         }
 
@@ -712,7 +712,7 @@ namespace SharpSlider
             catch (Exception ex)
             {
                 Buffer = string.Format("v_DiagPropsUpdate() Exception = {0}", ex.Message);
-                m_DiagSendMsg(Diagnostics.enumDiagMsgType.DMT_ERROR, Buffer, true);
+                m_DiagSendMsg(Diagnostics.enumDiagMsgType.Error, Buffer, true);
             }
         }
         #endregion Diagnostics
@@ -738,7 +738,7 @@ namespace SharpSlider
             catch (Exception ex)
             {
                 string Buffer = string.Format("m_BufferingEnable() catch (Exception) = {0}", ex.Message);
-                m_DiagSendMsg(Diagnostics.enumDiagMsgType.DMT_ERROR, Buffer, true);
+                m_DiagSendMsg(Diagnostics.enumDiagMsgType.Error, Buffer, true);
             }
         }
 
@@ -755,7 +755,7 @@ namespace SharpSlider
                 {
                     IsAvailable = _IsAvailable;
                     Buffer = string.Format("m_IsAvailableUpdate() IsAvailable = {0}", IsAvailable.ToString());
-                    m_DiagSendMsg(Diagnostics.enumDiagMsgType.DMT_MSG, Buffer, false);
+                    m_DiagSendMsg(Diagnostics.enumDiagMsgType.Info, Buffer, false);
                     // Call the base class and let the USER know we are available
                     e_OnImageSourceAvailable(new ImageSourceAvailableEventArgs(Id, IsAvailable));
                     if (_IsAvailable)
@@ -772,7 +772,7 @@ namespace SharpSlider
             catch (Exception ex)
             {
                 Buffer = string.Format("m_IsAvailableUpdate() catch (Exception) = {0}", ex.Message);
-                m_DiagSendMsg(Diagnostics.enumDiagMsgType.DMT_ERROR, Buffer, true);
+                m_DiagSendMsg(Diagnostics.enumDiagMsgType.Error, Buffer, true);
             }
             return Ret;
         }
@@ -789,18 +789,18 @@ namespace SharpSlider
             try
             {
                 Ret = m_ImageSource.BoundariesRequest(ref FirstImageTime, ref LastImageTime, ref Recording);
-                if ((int)ReturnCodes.enumRetCodes.RC_OK == Ret)
+                if ((int)ReturnCodes.enumRetCodes.Success == Ret)
                 {
                     // Last and first times are passed in that order; m_ImageCount is the only
                     // result kept, and a failed boundaries request leaves the old count.
-                    m_ImageSource.GetDataSizeByTime(LastImageTime, FirstImageTime, ref Size, ref m_ImageCount);
+                    m_ImageSource.GetDataSizeByTime(LastImageTime, FirstImageTime, out Size, out m_ImageCount);
                     m_DiagSetProperty((int)DP_ImageSourceClip.DP_IMAGE_CNT, m_ImageCount);
                 }
             }
             catch (Exception ex)
             {
                 Buffer = string.Format("m_InitImageCount() catch (Exception) = {0}", ex.Message);
-                m_DiagSendMsg(Diagnostics.enumDiagMsgType.DMT_ERROR, Buffer, true);
+                m_DiagSendMsg(Diagnostics.enumDiagMsgType.Error, Buffer, true);
             }
         }
 
@@ -826,7 +826,7 @@ namespace SharpSlider
             catch (Exception ex)
             {
                 Buffer = string.Format("m_ImageLookupClear() catch (Exception) = {0}", ex.Message);
-                m_DiagSendMsg(Diagnostics.enumDiagMsgType.DMT_ERROR, Buffer, true);
+                m_DiagSendMsg(Diagnostics.enumDiagMsgType.Error, Buffer, true);
             }
         }
 
@@ -836,7 +836,7 @@ namespace SharpSlider
         //********************************************************************************************
         private int m_BufferIndexForTimeStamp(UInt64 _RequestTime, UInt32 _PrevIndex, ref UInt32 _CurrIndex)
         {
-            int Ret = (int)ReturnCodes.enumRetCodes.RC_ERR_FAILED;
+            int Ret = (int)ReturnCodes.enumRetCodes.Failure;
             string Buffer = "";
 
             UInt32 Min_r1 = 0;
@@ -859,7 +859,7 @@ namespace SharpSlider
 
             try
             {
-                Ret = (int)ReturnCodes.enumRetCodes.RC_ERR_FAILED;
+                Ret = (int)ReturnCodes.enumRetCodes.Failure;
                 // No buffered timestamps is reported as data missing after, so callers treat an
                 // empty buffer like a request past the end.
                 if (0 != m_ImageTimestampLookup.Count())
@@ -875,11 +875,11 @@ namespace SharpSlider
                     // function know it must request additional images.
                     if (_RequestTime < Min_t1)
                     {
-                        Ret = (int)ReturnCodes.enumRetCodes.RC_CLIP_INSUFFICIENT_DATA_BEFORE;
+                        Ret = (int)ReturnCodes.enumRetCodes.TooFarInPast;
                     }
                     else if (_RequestTime > Max_t2)
                     {
-                        Ret = (int)ReturnCodes.enumRetCodes.RC_CLIP_INSUFFICIENT_DATA_AFTER;
+                        Ret = (int)ReturnCodes.enumRetCodes.TooFarInFuture;
                     }
                     else
                     {
@@ -951,11 +951,11 @@ namespace SharpSlider
                             // of failing the search, so an overshoot still lands on a buffered
                             // index.
                             Ret = m_BufferAdjustIndex(_CurrIndex, Incr, ref _CurrIndex);
-                            if ((int)ReturnCodes.enumRetCodes.RC_CLIP_INSUFFICIENT_DATA_BEFORE == Ret)
+                            if ((int)ReturnCodes.enumRetCodes.TooFarInPast == Ret)
                             {
                                 _CurrIndex = Min_r1;
                             }
-                            else if ((int)ReturnCodes.enumRetCodes.RC_CLIP_INSUFFICIENT_DATA_AFTER == Ret)
+                            else if ((int)ReturnCodes.enumRetCodes.TooFarInFuture == Ret)
                             {
                                 _CurrIndex = Max_r2;
                             }
@@ -974,7 +974,7 @@ namespace SharpSlider
                                     // current image is the last one at or before the request.
                                     Ret = m_BufferAdjustIndex(_CurrIndex, 1, ref New_r);
                                     // If that index was possible
-                                    if ((int)ReturnCodes.enumRetCodes.RC_OK == Ret)
+                                    if ((int)ReturnCodes.enumRetCodes.Success == Ret)
                                     {
                                         UInt64 uTime2 = m_ImageTimestampLookup[(int)New_r];
                                         if (_RequestTime == uTime2)
@@ -1003,7 +1003,7 @@ namespace SharpSlider
                                     // overwrites _CurrIndex even if the step is then rejected.
                                     Ret = m_BufferAdjustIndex(_CurrIndex, -1, ref _CurrIndex);
                                     // If that index is possible
-                                    if ((int)ReturnCodes.enumRetCodes.RC_OK == Ret)
+                                    if ((int)ReturnCodes.enumRetCodes.Success == Ret)
                                     {
                                         New_t = m_ImageTimestampLookup[(int)_CurrIndex];
                                         // this should NOT fail but it is the loop terminator
@@ -1017,13 +1017,13 @@ namespace SharpSlider
                 }
                 else
                 {
-                    Ret = (int)ReturnCodes.enumRetCodes.RC_CLIP_INSUFFICIENT_DATA_AFTER;
+                    Ret = (int)ReturnCodes.enumRetCodes.TooFarInFuture;
                 }
             }
             catch (Exception ex)
             {
                 Buffer = string.Format("m_BufferIndexForTimeStamp() catch (Exception) = {0}", ex.Message);
-                m_DiagSendMsg(Diagnostics.enumDiagMsgType.DMT_ERROR, Buffer, true);
+                m_DiagSendMsg(Diagnostics.enumDiagMsgType.Error, Buffer, true);
             }
             return Ret;
         }
@@ -1051,18 +1051,18 @@ namespace SharpSlider
                 if (iOffset <= uOverHigh)
                 {
                     _OffsetIndex = (uint) iOffset;
-                    Ret = (int)ReturnCodes.enumRetCodes.RC_OK;
+                    Ret = (int)ReturnCodes.enumRetCodes.Success;
                 }
 
                 else // Requested Index Too High
                 {
-                    Ret = (int)ReturnCodes.enumRetCodes.RC_CLIP_INSUFFICIENT_DATA_AFTER;
+                    Ret = (int)ReturnCodes.enumRetCodes.TooFarInFuture;
                 }
             }
 
             else // Requested Index Too Low
             {
-                Ret = (int)ReturnCodes.enumRetCodes.RC_CLIP_INSUFFICIENT_DATA_BEFORE;
+                Ret = (int)ReturnCodes.enumRetCodes.TooFarInPast;
             }
 
             return Ret;

@@ -8,15 +8,9 @@ using _calnoTo.Viewer;
 using _calnoTo.Images;
 using _calnoTo.Diagnostics;
 using _calnoTo.ReturnCodes;
-using _calnoTo.XmlSettings;
-using _calnoTo.Parameters;
 using BraviVik;
 namespace SharpSlider
 {
-    delegate void ImageSourceAvailableEventHandler(object Sender, ImageSourceAvailableEventArgs _Event);
-    delegate void ImageSourceBoundariesEventHandler(object Sender, EventArgsBoundaries _Event);
-    delegate void ImageSourceImageDisplayedEventHandler(object Sender, ImageDisplayedEventArgs _Event);
-    delegate void ImageSourceBufferPercentCompleteEventHandler(object Sender, BufferPercentCompleteEventArgs _Event);
     internal class ImageSourceManager
     {
         internal enum DP_ImageSourceManager
@@ -56,7 +50,7 @@ namespace SharpSlider
         protected UInt64 m_RequestedTime = 0;
         protected Int32 m_RequestedOffset = 0;
        
-        protected enumRetCodes m_CurrDisplayRetCode = enumRetCodes.RC_GeneralError;
+        protected enumRetCodes m_CurrDisplayRetCode = enumRetCodes.Failure;
         protected UInt64 m_CurrDisplayTimeStamp = 0;
         protected uint m_CurrDisplayFrameRate = 0;
         protected bool m_bFrameRateDiff = false;
@@ -123,11 +117,18 @@ namespace SharpSlider
 
         #region Perf Counter
 
-        [DllImport("Kernel32.dll")]
-        static extern bool QueryPerformanceCounter(out UInt64 lpPerformanceCount);
+        // kernel32's performance counter is absent on Mono; Stopwatch reads the same counter.
+        static bool QueryPerformanceCounter(out UInt64 lpPerformanceCount)
+        {
+            lpPerformanceCount = (UInt64)System.Diagnostics.Stopwatch.GetTimestamp();
+            return true;
+        }
 
-        [DllImport("Kernel32.dll")]
-        static extern bool QueryPerformanceFrequency(out Int64 lpFrequency);
+        static bool QueryPerformanceFrequency(out Int64 lpFrequency)
+        {
+            lpFrequency = System.Diagnostics.Stopwatch.Frequency;
+            return true;
+        }
 
         #endregion
 
@@ -234,7 +235,7 @@ namespace SharpSlider
             catch (Exception ex)
             {
                 DbgString = String.Format("m_OnDiagTimerElapsed() Exception = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.V_FAULT, DbgString, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, DbgString, true);
             }
         }
 
@@ -245,14 +246,14 @@ namespace SharpSlider
             try
             {
                 DbgString = String.Format("m_OnImageSourceFrameRateChange() Id = {0}, FrameRate = {1}", _Event.Id.ToString(), _Event.FrameRate);
-                m_DiagSendMsg(enumDiagMsgType.V_CONSOLE, DbgString, false);
+                m_DiagSendMsg(enumDiagMsgType.Info, DbgString, false);
 
                 v_ViewerAppearance();
             }
             catch (Exception ex)
             {
                 DbgString = String.Format("m_OnImageSourceFrameRateChange() Exception = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.V_FAULT, DbgString, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, DbgString, true);
             }
         }
 
@@ -275,7 +276,7 @@ namespace SharpSlider
             catch (Exception ex)
             {
                 DbgString = String.Format("e_OnImageSourceAvailable() Exception = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.V_FAULT, DbgString, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, DbgString, true);
             }
         }
 
@@ -294,7 +295,7 @@ namespace SharpSlider
             catch (Exception ex)
             {
                 DbgString = String.Format("e_OnBoundaries() Exception = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.V_FAULT, DbgString, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, DbgString, true);
             }
         }
 
@@ -310,7 +311,7 @@ namespace SharpSlider
             {
                 ImageDisplayedEventArgs Param = (ImageDisplayedEventArgs)_Param;
                 m_CurrDisplayRetCode = Param.RetCode;
-                if (enumRetCodes.RC_Ok == Param.RetCode)
+                if (enumRetCodes.Success == Param.RetCode)
                 {
                     m_CurrDisplayTimeStamp = Param.TimeStamp;
                     m_CurrDisplayFrameRate = Param.FrameRate;
@@ -318,7 +319,7 @@ namespace SharpSlider
                 else
                 {
                     DbgString = String.Format("e_OnImageDisplayed() Retcode = {0}", Param.RetCode.ToString());
-                    m_DiagSendMsg(enumDiagMsgType.V_FAULT, DbgString, false);
+                    m_DiagSendMsg(enumDiagMsgType.Error, DbgString, false);
                 }
 
                 if (null != OnImageDisplayed)
@@ -329,7 +330,7 @@ namespace SharpSlider
             catch (Exception ex)
             {
                 DbgString = String.Format("e_OnImageDisplayed() Exception = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.V_FAULT, DbgString, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, DbgString, true);
             }
         }
 
@@ -348,7 +349,7 @@ namespace SharpSlider
             catch (Exception ex)
             {
                 DbgString = String.Format("e_OnBufferPercentComplete() Exception = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.V_FAULT, DbgString, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, DbgString, true);
             }
         }
 
@@ -447,7 +448,7 @@ namespace SharpSlider
             catch (Exception ex)
             {
                 DbgString = String.Format("v_RequestEventSet() Exception = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.V_FAULT, DbgString, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, DbgString, true);
             }
 
         }
@@ -484,7 +485,7 @@ namespace SharpSlider
                         m_DiagSetProperty((Int32)DP_ImageSourceManager.DP_AVAILABLE_SOURCE, m_AvailableSource.ToString());
 
                         DbgString = String.Format("m_UpdateSourcesAccessible() AvailableSource = {0}", m_AvailableSource.ToString());
-                        m_DiagSendMsg(enumDiagMsgType.V_CONSOLE, DbgString, false);
+                        m_DiagSendMsg(enumDiagMsgType.Info, DbgString, false);
 
                         // Raises the availability event on a new thread so subscribers do not run
                         // while the m_Sources lock is held.
@@ -498,7 +499,7 @@ namespace SharpSlider
             catch (Exception ex)
             {
                 DbgString = String.Format("m_UpdateSourcesAvailable() Exception = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.V_FAULT, DbgString, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, DbgString, true);
             }
 
             return m_AvailableSource;
@@ -542,7 +543,7 @@ namespace SharpSlider
             catch (Exception ex)
             {
                 DbgString = String.Format("v_Shutdown() Exception = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.V_FAULT, DbgString, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, DbgString, true);
             }
         }
 
@@ -568,7 +569,7 @@ namespace SharpSlider
             catch (Exception ex)
             {
                 DbgString = String.Format("i_RequestByTime() Exception = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.V_FAULT, DbgString, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, DbgString, true);
             }
         }
 
@@ -602,7 +603,7 @@ namespace SharpSlider
             catch (Exception ex)
             {
                 DbgString = String.Format("i_RequestByOffset() Exception = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.V_FAULT, DbgString, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, DbgString, true);
             }
         }
 
@@ -617,7 +618,7 @@ namespace SharpSlider
             catch (Exception ex)
             {
                 DbgString = String.Format("i_RequestUpper() Exception = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.V_FAULT, DbgString, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, DbgString, true);
             }
         }
 
@@ -632,7 +633,7 @@ namespace SharpSlider
             catch (Exception ex)
             {
                 DbgString = String.Format("i_RequestLower() Exception = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.V_FAULT, DbgString, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, DbgString, true);
             }
         }
 
@@ -647,7 +648,7 @@ namespace SharpSlider
             catch (Exception ex)
             {
                 DbgString = String.Format("i_StopDisplayLoop() Exception = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.V_FAULT, DbgString, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, DbgString, true);
             }
         }
 
@@ -662,13 +663,13 @@ namespace SharpSlider
             catch (Exception ex)
             {
                 DbgString = String.Format("i_MakeClip() Exception = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.V_FAULT, DbgString, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, DbgString, true);
             }
         }
 
         internal Int32 i_GetSegmentSizeByTime(Int64 _BeginTime, Int64 _EndTime, out UInt64 _DataSize, out UInt32 _ImageCount)
         {
-            int RetCode = (int)enumRetCodes.RC_GeneralError;
+            int RetCode = (int)enumRetCodes.Failure;
             String DbgString;
 
             _DataSize = 0;
@@ -681,7 +682,7 @@ namespace SharpSlider
             catch (Exception ex)
             {
                 DbgString = String.Format("i_GetSegmentSizeByTime() Exception = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.V_FAULT, DbgString, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, DbgString, true);
             }
 
             return RetCode;
@@ -709,7 +710,7 @@ namespace SharpSlider
             catch (Exception ex)
             {
                 DbgString = String.Format("i_PlayBackRateUpdate() Exception = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.V_FAULT, DbgString, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, DbgString, true);
             }
         }
 
@@ -742,7 +743,7 @@ namespace SharpSlider
             catch (Exception ex)
             {
                 DbgString = String.Format("m_AddImageSource() Exception = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.V_FAULT, DbgString, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, DbgString, true);
             }
         }
 
@@ -772,7 +773,7 @@ namespace SharpSlider
             catch (Exception ex)
             {
                 DbgString = String.Format("m_RemoveImageSource() Exception = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.V_FAULT, DbgString, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, DbgString, true);
             }
         }
 
@@ -792,7 +793,7 @@ namespace SharpSlider
             catch (Exception ex)
             {
                 DbgString = String.Format("m_ReleaseImageSources() Exception = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.V_FAULT, DbgString, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, DbgString, true);
             }
         }
 
@@ -802,7 +803,7 @@ namespace SharpSlider
 
         protected void m_SourcesRequestByTime(UInt64 _RequestedTime, Boolean _SendEvent)
         {
-            enumRetCodes RetCode = enumRetCodes.RC_GeneralError;
+            enumRetCodes RetCode = enumRetCodes.Failure;
             UInt64 TimeStamp = 0;
             UInt32 FrameRate = 0;
             String DbgString;
@@ -817,10 +818,10 @@ namespace SharpSlider
                     if (true == Source.IsAvailable)
                     {
                         RetCode = (enumRetCodes)m_RequestByTime(Source, _RequestedTime, ref TimeStamp, ref FrameRate);
-                        if (enumRetCodes.RC_Ok != RetCode)
+                        if (enumRetCodes.Success != RetCode)
                         {
                             DbgString = String.Format("m_SourcesRequestByTime() RetCode = {0}, Id = {1}", RetCode.ToString(), Source.Id.ToString());
-                            m_DiagSendMsg(enumDiagMsgType.V_FAULT, DbgString, false);
+                            m_DiagSendMsg(enumDiagMsgType.Error, DbgString, false);
 
                             break;
                         }
@@ -833,13 +834,13 @@ namespace SharpSlider
             catch (Exception ex)
             {
                 DbgString = String.Format("m_SourcesRequestByTime() Exception = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.V_FAULT, DbgString, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, DbgString, true);
             }
         }
 
         protected Int32 m_RequestByTime(ImageSource _ImageSource, UInt64 _RequestedTime, ref UInt64 _TimeStamp, ref UInt32 _FrameRate)
         {
-            Int32 RetCode = (int)enumRetCodes.RC_GeneralError;
+            Int32 RetCode = (int)enumRetCodes.Failure;
             String DbgString;
 
             try
@@ -848,10 +849,10 @@ namespace SharpSlider
                 
                 // The image's own return code is checked only when the source call succeeded, and
                 // the image is shown only when both are Ok.
-                if (true == RetCode.Equals((int)enumRetCodes.RC_Ok))
+                if (true == RetCode.Equals((int)enumRetCodes.Success))
                 {
                     RetCode = (int)RequestedBufferImage.RetCode;
-                    if (RetCode == (int)enumRetCodes.RC_Ok)
+                    if (RetCode == (int)enumRetCodes.Success)
                     {
                         _TimeStamp = RequestedBufferImage.Image.Timestamp;
                         _FrameRate = RequestedBufferImage.Image.FrameRate;
@@ -862,7 +863,7 @@ namespace SharpSlider
             catch (Exception ex)
             {
                 DbgString = String.Format("m_RequestByTime() Exception = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.V_FAULT, DbgString, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, DbgString, true);
             }
 
             return RetCode;
@@ -871,7 +872,7 @@ namespace SharpSlider
 
         protected void m_SourcesRequestByOffsetSingle(Int32 _RequestedOffset)
         {
-            enumRetCodes RetCode = enumRetCodes.RC_GeneralError;
+            enumRetCodes RetCode = enumRetCodes.Failure;
             UInt64 TimeStamp = 0;
             UInt32 FrameRate = 0;
             String DbgString;
@@ -883,10 +884,10 @@ namespace SharpSlider
                     if (true == Source.IsAvailable)
                     {
                         RetCode = (enumRetCodes)m_RequestByOffsetSingle(Source, _RequestedOffset, ref TimeStamp, ref FrameRate);
-                        if (enumRetCodes.RC_Ok != RetCode)
+                        if (enumRetCodes.Success != RetCode)
                         {
                             DbgString = String.Format("m_SourcesRequestByOffsetSingle() RetCode = {0}, Id = {1}", RetCode.ToString(), Source.Id.ToString());
-                            m_DiagSendMsg(enumDiagMsgType.V_FAULT, DbgString, false);
+                            m_DiagSendMsg(enumDiagMsgType.Error, DbgString, false);
                             break;
                         }
                     }
@@ -897,7 +898,7 @@ namespace SharpSlider
             catch (Exception ex)
             {
                 DbgString = String.Format("m_SourcesRequestByOffsetSingle() Exception = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.V_FAULT, DbgString, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, DbgString, true);
             }
         }
 
@@ -905,17 +906,17 @@ namespace SharpSlider
         {
             // Starts as Ok, unlike the by-time variant, so the outcome depends on the value the
             // source writes back.
-            Int32 RetCode = (int)enumRetCodes.RC_Ok;
+            Int32 RetCode = (int)enumRetCodes.Success;
             String DbgString;
 
             try
             {
                 BufferImage2020 RequestedBufferImage = _ImageSource.i_RequestByOffsetSingle(_RequestedOffset, ref RetCode);
 
-                if (true == RetCode.Equals((int)enumRetCodes.RC_Ok))
+                if (true == RetCode.Equals((int)enumRetCodes.Success))
                 {
                     RetCode = (int)RequestedBufferImage.RetCode;
-                    if (RetCode == (int)enumRetCodes.RC_Ok)
+                    if (RetCode == (int)enumRetCodes.Success)
                     {
                         _TimeStamp = RequestedBufferImage.Image.Timestamp;
                         _FrameRate = RequestedBufferImage.Image.FrameRate;
@@ -926,7 +927,7 @@ namespace SharpSlider
             catch (Exception ex)
             {
                 DbgString = String.Format("m_RequestByOffsetSingle() Exception = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.V_FAULT, DbgString, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, DbgString, true);
             }
 
             return RetCode;
@@ -953,13 +954,13 @@ namespace SharpSlider
             catch (Exception ex)
             {
                 DbgString = String.Format("m_SourcesRequestByOffsetMulti() Exception = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.V_FAULT, DbgString, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, DbgString, true);
             }
         }
 
          protected void m_SourcesRequestUpper()
         {
-            enumRetCodes RetCode = enumRetCodes.RC_GeneralError;
+            enumRetCodes RetCode = enumRetCodes.Failure;
             UInt64 TimeStamp = 0;
             UInt32 FrameRate = 0;
             String DbgString;
@@ -971,10 +972,10 @@ namespace SharpSlider
                     if (true == Source.IsAvailable)
                     {
                         RetCode = (enumRetCodes)m_RequestUpper(Source, ref TimeStamp, ref FrameRate);
-                        if (enumRetCodes.RC_Ok != RetCode)
+                        if (enumRetCodes.Success != RetCode)
                         {
                             DbgString = String.Format("m_SourcesRequestUpper() RetCode = {0}, Id = {1}", RetCode.ToString(), Source.Id.ToString());
-                            m_DiagSendMsg(enumDiagMsgType.V_FAULT, DbgString, false);
+                            m_DiagSendMsg(enumDiagMsgType.Error, DbgString, false);
                             break;
                         }
                     }
@@ -985,23 +986,23 @@ namespace SharpSlider
             catch (Exception ex)
             {
                 DbgString = String.Format("m_SourcesRequestUpper() Exception = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.V_FAULT, DbgString, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, DbgString, true);
             }
          }
 
         protected Int32 m_RequestUpper(ImageSource _ImageSource, ref UInt64 _TimeStamp, ref UInt32 _FrameRate)
         {
-            Int32 RetCode = (int)enumRetCodes.RC_Ok;
+            Int32 RetCode = (int)enumRetCodes.Success;
             String DbgString;
 
             try
             {
                 BufferImage2020 RequestedBufferImage = _ImageSource.i_RequestUpper(ref RetCode);
 
-                if (true == RetCode.Equals((int)enumRetCodes.RC_Ok))
+                if (true == RetCode.Equals((int)enumRetCodes.Success))
                 {
                     RetCode = (int)RequestedBufferImage.RetCode;
-                    if (RetCode == (int)enumRetCodes.RC_Ok)
+                    if (RetCode == (int)enumRetCodes.Success)
                     {
                         _TimeStamp = RequestedBufferImage.Image.Timestamp;
                         _FrameRate = RequestedBufferImage.Image.FrameRate;
@@ -1012,7 +1013,7 @@ namespace SharpSlider
             catch (Exception ex)
             {
                 DbgString = String.Format("m_RequestUpper() Exception = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.V_FAULT, DbgString, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, DbgString, true);
             }
 
             return RetCode;
@@ -1020,7 +1021,7 @@ namespace SharpSlider
 
         protected void m_SourcesRequestLower()
          {
-            enumRetCodes RetCode = enumRetCodes.RC_GeneralError;
+            enumRetCodes RetCode = enumRetCodes.Failure;
             UInt64 TimeStamp = 0;
             UInt32 FrameRate = 0;
             String DbgString;
@@ -1032,10 +1033,10 @@ namespace SharpSlider
                     if (true == Source.IsAvailable)
                     {
                         RetCode = (enumRetCodes)m_RequestLower(Source, ref TimeStamp, ref FrameRate);
-                        if (enumRetCodes.RC_Ok != RetCode)
+                        if (enumRetCodes.Success != RetCode)
                         {
                             DbgString = String.Format("m_SourcesRequestLower() RetCode = {0}, Id = {1}", RetCode.ToString(), Source.Id.ToString());
-                            m_DiagSendMsg(enumDiagMsgType.V_FAULT, DbgString, false);
+                            m_DiagSendMsg(enumDiagMsgType.Error, DbgString, false);
                             break;
                         }
                     }
@@ -1046,23 +1047,23 @@ namespace SharpSlider
             catch (Exception ex)
             {
                 DbgString = String.Format("m_SourcesRequestLower() Exception = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.V_FAULT, DbgString, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, DbgString, true);
             }
         }
 
         protected Int32 m_RequestLower(ImageSource _ImageSource, ref UInt64 _TimeStamp, ref UInt32 _FrameRate)
         {
-            Int32 RetCode = (int)enumRetCodes.RC_Ok;
+            Int32 RetCode = (int)enumRetCodes.Success;
             String DbgString;
 
             try
             {
                 BufferImage2020 RequestedBufferImage = _ImageSource.i_RequestLower(ref RetCode);
 
-                if (true == RetCode.Equals((int)enumRetCodes.RC_Ok))
+                if (true == RetCode.Equals((int)enumRetCodes.Success))
                 {
                     RetCode = (int)RequestedBufferImage.RetCode;
-                    if (RetCode == (int)enumRetCodes.RC_Ok)
+                    if (RetCode == (int)enumRetCodes.Success)
                     {
                         _TimeStamp = RequestedBufferImage.Image.Timestamp;
                         _FrameRate = RequestedBufferImage.Image.FrameRate;
@@ -1073,7 +1074,7 @@ namespace SharpSlider
             catch (Exception ex)
             {
                 DbgString = String.Format("m_RequestLower() Exception = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.V_FAULT, DbgString, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, DbgString, true);
             }
 
             return RetCode;
@@ -1089,7 +1090,7 @@ namespace SharpSlider
         /// </summary>
         protected Int32 m_SourcesImageListDisplay()
          {
-             enumRetCodes RetCode = enumRetCodes.RC_GeneralError;
+             enumRetCodes RetCode = enumRetCodes.Failure;
              UInt64 TimeStamp = 0;
              UInt32 FrameRate = 0;
              String DbgString;
@@ -1103,10 +1104,10 @@ namespace SharpSlider
                          // The time stamp and rate passed out are those of the last source that
                          // displayed.
                          RetCode =(enumRetCodes)Source.i_ImageListDisplay(ref TimeStamp, ref FrameRate);
-                         if (enumRetCodes.RC_Ok != RetCode)
+                         if (enumRetCodes.Success != RetCode)
                          {
                              DbgString = String.Format("m_SourcesImageListDisplay() RetCode = {0}, Id = {1}", RetCode.ToString(), Source.Id.ToString());
-                             m_DiagSendMsg(enumDiagMsgType.V_FAULT, DbgString, false);
+                             m_DiagSendMsg(enumDiagMsgType.Error, DbgString, false);
                              break;
                          }
                      }
@@ -1117,7 +1118,7 @@ namespace SharpSlider
              catch (Exception ex)
              {
                  DbgString = String.Format("m_SourcesImageListDisplay() Exception = {0}", ex.Message);
-                 m_DiagSendMsg(enumDiagMsgType.V_FAULT, DbgString, true);
+                 m_DiagSendMsg(enumDiagMsgType.Error, DbgString, true);
              }
 
              return (int)RetCode;
@@ -1149,7 +1150,7 @@ namespace SharpSlider
             catch (Exception ex)
             {
                 DbgString = String.Format("m_SourcesImageListCheckEmpty() Exception = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.V_FAULT, DbgString, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, DbgString, true);
             }
 
             return RetCode;
@@ -1158,7 +1159,7 @@ namespace SharpSlider
         protected Int32 m_SourcesImageListCheckThreshold()
         {
            String DbgString;
-           Int32 RetCode = (int)enumRetCodes.RC_Ok;
+           Int32 RetCode = (int)enumRetCodes.Success;
            try
            {
                // Threshold checks only run while repeat playback is active, which is signalled by
@@ -1184,7 +1185,7 @@ namespace SharpSlider
            catch (Exception ex)
            {
                DbgString = String.Format("m_SourcesImageListCheck() Exception = {0}", ex.Message);
-               m_DiagSendMsg(enumDiagMsgType.V_FAULT, DbgString, true);
+               m_DiagSendMsg(enumDiagMsgType.Error, DbgString, true);
            }
 
            return RetCode;
@@ -1200,12 +1201,12 @@ namespace SharpSlider
                 {
                     Source.i_ImageListClear();
                 }
-                m_DiagSendMsg(enumDiagMsgType.V_CONSOLE, "m_SourcesImageListClear called", false);
+                m_DiagSendMsg(enumDiagMsgType.Info, "m_SourcesImageListClear called", false);
             }
             catch (Exception ex)
             {
                 DbgString = String.Format("m_SourcesImageListClear() Exception = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.V_FAULT, DbgString, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, DbgString, true);
             }
         }
 
@@ -1223,7 +1224,7 @@ namespace SharpSlider
             catch (Exception ex)
             {
                 DbgString = String.Format("m_SourcesImageListClear() Exception = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.V_FAULT, DbgString, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, DbgString, true);
             }
         }
         #endregion
@@ -1256,7 +1257,7 @@ namespace SharpSlider
             catch (Exception ex)
             {
                 DbgString = String.Format("m_RepeatRequestStop() Exception = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.V_FAULT, DbgString, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, DbgString, true);
             }
         }
 
@@ -1282,7 +1283,7 @@ namespace SharpSlider
             catch (Exception ex)
             {
                 DbgString = String.Format("m_SourcesMakeClip() Exception = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.V_FAULT, DbgString, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, DbgString, true);
             }
         }
 
@@ -1293,7 +1294,7 @@ namespace SharpSlider
         /// </summary>
         protected int m_SourcesGetSegmentSizeByTime(Int64 _BeginTime, Int64 _EndTime, out UInt64 _DataSize, out UInt32 _ImageCount)
         {
-            int RetCode = (int)enumRetCodes.RC_GeneralError;
+            int RetCode = (int)enumRetCodes.Failure;
             String DbgString;
 
             _DataSize = 0;
@@ -1325,7 +1326,7 @@ namespace SharpSlider
             catch (Exception ex)
             {
                 DbgString = String.Format("m_SourcesGetSegmentSizeByTime() Exception = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.V_FAULT, DbgString, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, DbgString, true);
             }
 
             return RetCode;
@@ -1374,7 +1375,7 @@ namespace SharpSlider
             catch (Exception ex)
             {
                 DbgString = String.Format("m_SourcesIsFrameRateDiff() Exception = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.V_FAULT, DbgString, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, DbgString, true);
             }
         }
 
@@ -1392,7 +1393,7 @@ namespace SharpSlider
             catch (Exception ex)
             {
                 DbgString = String.Format("m_SourcesViewerBorderUpdate() Exception = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.V_FAULT, DbgString, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, DbgString, true);
             }
         }
 
@@ -1410,7 +1411,7 @@ namespace SharpSlider
             catch (Exception ex)
             {
                 DbgString = String.Format("m_SourcesViewerStatusMessage() Exception = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.V_FAULT, DbgString, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, DbgString, true);
             }
         }
 
@@ -1428,7 +1429,7 @@ namespace SharpSlider
             catch (Exception ex)
             {
                 DbgString = String.Format("m_SourcesViewerBorderUpdate() Exception = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.V_FAULT, DbgString, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, DbgString, true);
             }
         }
 
@@ -1446,7 +1447,7 @@ namespace SharpSlider
             catch (Exception ex)
             {
                 DbgString = String.Format("m_SourcesPlayBackRateUpdate() Exception = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.V_FAULT, DbgString, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, DbgString, true);
             }
         }
 
@@ -1491,7 +1492,7 @@ namespace SharpSlider
                     // RequestComplete stays reset while sources are filling. StopDisplay and the
                     // threshold check wait on or test this event.
                     m_RepeatRequestWO[(Int32)enumRepeatRequestEvents.RequestComplete].Reset();
-                    Int32 RequestedRetCode = (int)enumRetCodes.RC_GeneralError;
+                    Int32 RequestedRetCode = (int)enumRetCodes.Failure;
                     m_SourcesRequestByOffsetMulti(m_RequestedOffset, ref RequestedRetCode);
                     m_RepeatRequestWO[(Int32)enumRepeatRequestEvents.RequestComplete].Set();
                     // Display starts only after the first fill, so the display loop has images to
@@ -1500,7 +1501,7 @@ namespace SharpSlider
  
                     // Retcode starts as a general error and is only updated by the sources. When
                     // no source is available, no threshold check happens.
-                    if (((Int32)enumRetCodes.RC_Ok == RequestedRetCode))
+                    if (((Int32)enumRetCodes.Success == RequestedRetCode))
                     {
                         m_SourcesImageListCheckThreshold();
                     }
@@ -1509,11 +1510,11 @@ namespace SharpSlider
                 {
                     m_RequestWO[(int)enumRequestEvents.RequestByOffsetMulti].Reset();
                     m_RepeatRequestWO[(Int32)enumRepeatRequestEvents.RequestComplete].Reset();
-                    Int32 RequestedRetCode = (int)enumRetCodes.RC_GeneralError;
+                    Int32 RequestedRetCode = (int)enumRetCodes.Failure;
                     m_SourcesRequestByOffsetMulti(m_RequestedOffset, ref RequestedRetCode);
                     m_RepeatRequestWO[(Int32)enumRepeatRequestEvents.RequestComplete].Set();
 
-                    if (((Int32)enumRetCodes.RC_Ok == RequestedRetCode))
+                    if (((Int32)enumRetCodes.Success == RequestedRetCode))
                     {
                         m_SourcesImageListCheckThreshold();
                     }
@@ -1534,14 +1535,14 @@ namespace SharpSlider
                     // Goes back to the infinite wait so the loop idles until the next request.
                     RepeatDisplayWaitTime = TimeSpan.FromMilliseconds(Timeout.Infinite);
                     m_BufferStoppedEvent.Set();
-                    m_DiagSendMsg(enumDiagMsgType.V_CONSOLE, "t_RequestThread() BUFFERING stopped", false);
+                    m_DiagSendMsg(enumDiagMsgType.Info, "t_RequestThread() BUFFERING stopped", false);
                 }
                 else if ((Int32)enumRequestEvents.StartBuffering == waitResult || WaitHandle.WaitTimeout == waitResult)
                 {
                     if ((Int32)enumRequestEvents.StartBuffering == waitResult)
                     {
                         Thread.Sleep(250); //make sure other threads have time to finish
-                        m_DiagSendMsg(enumDiagMsgType.V_CONSOLE, "t_RequestThread() BUFFERING started", false);
+                        m_DiagSendMsg(enumDiagMsgType.Info, "t_RequestThread() BUFFERING started", false);
                         m_RequestWO[(Int32)enumRequestEvents.StartBuffering].Reset();
                         // Marks buffering as running. m_BufferStoppedEvent starts signalled and is
                         // set again when buffering stops.
@@ -1605,7 +1606,7 @@ namespace SharpSlider
                         if(false == this.m_SourcesImageListIsEmpty())
                         {
                             Int32 RetCode = this.m_SourcesImageListDisplay();
-                            if (RetCode == (int)enumRetCodes.RC_Ok)
+                            if (RetCode == (int)enumRetCodes.Success)
                             {
                                 m_SourcesImageListCheckThreshold();
                             }
@@ -1613,7 +1614,7 @@ namespace SharpSlider
                         else 
                         {
                             DbgString = String.Format("t_RepeatDisplayThread() m_SourcesImageListIsEmpty() == true");
-                            m_DiagSendMsg(enumDiagMsgType.V_FAULT, DbgString, false);
+                            m_DiagSendMsg(enumDiagMsgType.Error, DbgString, false);
                         }
 
                         // Restarts the interval from this tick, including when no image was shown
@@ -1674,7 +1675,7 @@ namespace SharpSlider
         protected enumRetCodes m_DiagCreateSvcs(String DiagName, Double _DiagParentId)
         {
             String DbgString;
-            enumRetCodes RetCode = enumRetCodes.RC_GeneralError;
+            enumRetCodes RetCode = enumRetCodes.Failure;
             Guid AppServicesClassGuid = typeof(DiagCollectionClass).GUID;
             Guid AppServicesFactoryGuid = typeof(DiagCollectionFactory).GUID;
             Guid AppServicesFactoryInterface = typeof(DiagCollectionFactoryClass).GUID;
@@ -1706,7 +1707,7 @@ namespace SharpSlider
                                 m_DiagTimer.Elapsed += new System.Timers.ElapsedEventHandler(m_OnDiagTimerElapsed);
                                 m_DiagTimer.Enabled = true;
 
-                                RetCode = enumRetCodes.RC_Ok;
+                                RetCode = enumRetCodes.Success;
                             }
                         }
                     }
@@ -1715,7 +1716,7 @@ namespace SharpSlider
             catch (Exception ex)
             {
                 DbgString = String.Format("m_DiagCreateSvcs() catch (Exception) = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.V_FAULT, DbgString, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, DbgString, true);
             }
 
             return RetCode;
@@ -1746,7 +1747,7 @@ namespace SharpSlider
             catch (Exception ex)
             {
                 DbgString = String.Format("m_DiagRelease() catch (Exception) = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.V_FAULT, DbgString, false);
+                m_DiagSendMsg(enumDiagMsgType.Error, DbgString, false);
             }
         }
 
@@ -1779,7 +1780,7 @@ namespace SharpSlider
             catch (Exception ex)
             {
                 DbgString = String.Format("m_DiagCreateProperties() catch (Exception) = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.V_FAULT, DbgString, false);
+                m_DiagSendMsg(enumDiagMsgType.Error, DbgString, false);
             }
         }
 
@@ -1797,7 +1798,7 @@ namespace SharpSlider
             catch (Exception ex)
             {
                 DbgString = String.Format("m_DiagSetProperty() catch (Exception) = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.V_FAULT, DbgString, false);
+                m_DiagSendMsg(enumDiagMsgType.Error, DbgString, false);
             }
         }
 

@@ -119,7 +119,7 @@ namespace SharpSlider
             catch (Exception e)
             {
                 Msg = string.Format("ImageSourceManagerCamera() Exception = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.DM_ERROR, Msg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg, true);
             }
         }
 
@@ -130,7 +130,7 @@ namespace SharpSlider
             try
             {
                 Msg = string.Format("m_OnEngine_CombinedFrameRatesChangeHandler() Combined Frame Rate = {0}, Combined Frame Rate Limit = {1}", _Event.CombinedFrameRates, _Event.CombinedFrameRatesLimit);
-                m_DiagSendMsg(enumDiagMsgType.DM_TRACE_1, Msg, false);
+                m_DiagSendMsg(enumDiagMsgType.Info, Msg, false);
 
                 m_EngineCombinedFrameRates = _Event.CombinedFrameRates;
                 m_EngineCombinedFrameRatesLimit = _Event.CombinedFrameRatesLimit;
@@ -152,7 +152,7 @@ namespace SharpSlider
             catch (Exception e)
             {
                 Msg = string.Format("m_OnEngine_CombinedFrameRatesChangeHandler() Exception = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.DM_ERROR, Msg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg, true);
             }
         }
 
@@ -177,13 +177,13 @@ namespace SharpSlider
                 }
 
                 Msg = string.Format("m_OnImageSource_Connected() Camera Id = {0}", _Event.Id.ToString());
-                m_DiagSendMsg(enumDiagMsgType.DM_TRACE_1, Msg, false);
+                m_DiagSendMsg(enumDiagMsgType.Info, Msg, false);
             }
 
             catch (Exception e)
             {
                 Msg = string.Format("m_OnImageSource_Connected() Exception = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.DM_ERROR, Msg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg, true);
             }
         }
 
@@ -194,7 +194,7 @@ namespace SharpSlider
             try
             {
                 Msg = string.Format("m_OnImageSource_Available() Camera Id = {0}, Available = {1}", _Event.Id.ToString(), _Event.Available.ToString());
-                m_DiagSendMsg(enumDiagMsgType.DM_TRACE_1, Msg, false);
+                m_DiagSendMsg(enumDiagMsgType.Info, Msg, false);
 
                 if (!_Event.Available)                                                  // If the image source is NOT available
                 {
@@ -225,7 +225,7 @@ namespace SharpSlider
             catch (Exception e)
             {
                 Msg = string.Format("m_OnImageSource_Available() Exception = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.DM_ERROR, Msg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg, true);
             }
         }
 
@@ -252,7 +252,7 @@ namespace SharpSlider
             catch (Exception e)
             {
                 Msg = string.Format("m_OnImageSource_LiveImagesAvailable() Exception = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.DM_ERROR, Msg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg, true);
             }
         }
 
@@ -277,7 +277,7 @@ namespace SharpSlider
             catch (Exception e)
             {
                 Msg = string.Format("m_OnImageSource_Boundaries() Exception = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.DM_ERROR, Msg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg, true);
             }
         }
 
@@ -288,13 +288,13 @@ namespace SharpSlider
             try
             {
                 Msg = string.Format("m_OnImageSource_DataPathStateChanged() Camera Id = {0}, Data Path State = {1}", _Event.CameraId.ToString(), _Event.DataPathState.ToString());
-                m_DiagSendMsg(enumDiagMsgType.DM_TRACE_1, Msg, false);
+                m_DiagSendMsg(enumDiagMsgType.Info, Msg, false);
             }
 
             catch (Exception e)
             {
                 Msg = string.Format("m_OnImageSource_DataPathStateChanged() EXCEPTION = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.DM_ERROR, Msg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg, true);
             }
         }
 
@@ -314,7 +314,7 @@ namespace SharpSlider
             catch (Exception e)
             {
                 Msg = string.Format("m_OnImageSource_GoLive() EXCEPTION = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.DM_ERROR, Msg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg, true);
             }
         }
 
@@ -330,7 +330,7 @@ namespace SharpSlider
             catch (Exception e)
             {
                 Msg = string.Format("e_OnImageSourceCameraGoLive() Exception = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.DM_ERROR, Msg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg, true);
             }
         }
 
@@ -345,7 +345,7 @@ namespace SharpSlider
             try
             {
                 Msg = string.Format("v_AddImageSource() ImageSource Id = {0}", _Id.ToString());
-                m_DiagSendMsg(enumDiagMsgType.DM_TRACE_1, Msg, false);
+                m_DiagSendMsg(enumDiagMsgType.Info, Msg, false);
 
                 // The cast assumes the viewer is a CameraViewer; any other viewer throws, and the
                 // exception is logged below.
@@ -367,7 +367,7 @@ namespace SharpSlider
             catch (Exception e)
             {
                 Msg = string.Format("v_AddImageSource() Exception = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.DM_ERROR, Msg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg, true);
             }
         }
 
@@ -378,7 +378,7 @@ namespace SharpSlider
             try
             {
                 Msg = string.Format("v_RemoveImageSource() ImageSource Id = {0}", _Id.ToString());
-                m_DiagSendMsg(enumDiagMsgType.DM_TRACE_1, Msg, false);
+                m_DiagSendMsg(enumDiagMsgType.Info, Msg, false);
 
                 // The source is removed from m_Sources first, so the rebuilt threads no longer see
                 // it.
@@ -390,7 +390,7 @@ namespace SharpSlider
             catch (Exception e)
             {
                 Msg = string.Format("v_RemoveImageSource() Exception = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.DM_ERROR, Msg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg, true);
             }
         }
 
@@ -414,7 +414,7 @@ namespace SharpSlider
             catch (Exception e)
             {
                 Msg = string.Format("v_SourcesAvailableUpdate() Exception = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.DM_ERROR, Msg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg, true);
             }
 
             // This always returns false.
@@ -460,7 +460,7 @@ namespace SharpSlider
             catch (Exception e)
             {
                 Msg = string.Format("v_ViewerAppearance() Exception = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.DM_ERROR, Msg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg, true);
             }
         }
 
@@ -484,7 +484,7 @@ namespace SharpSlider
             catch (Exception e)
             {
                 Msg = string.Format("v_DiagPropsCreate() Exception = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.DM_ERROR, Msg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg, true);
             }
         }
 
@@ -496,14 +496,14 @@ namespace SharpSlider
             {
                 if (m_DiagObject != null)
                 {
-                    m_DiagSetProperty((uint)ImageSourceManagerCameraDiagProps.DP_LIVE_IMAGE_CTR, m_DiagLiveImagesCtr);
+                    m_DiagSetProperty((int)ImageSourceManagerCameraDiagProps.DP_LIVE_IMAGE_CTR, m_DiagLiveImagesCtr);
                 }
             }
 
             catch (Exception e)
             {
                 Msg = string.Format("v_DiagPropsUpdate() Exception = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.DM_ERROR, Msg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg, true);
             }
         }
 
@@ -520,7 +520,7 @@ namespace SharpSlider
                 lock (m_LiveImagesLock)
                 {
                     Msg = string.Format("i_StartLiveImages()");
-                    m_DiagSendMsg(enumDiagMsgType.DM_TRACE_1, Msg, false);
+                    m_DiagSendMsg(enumDiagMsgType.Info, Msg, false);
 
                     // Calling this again while live images are active does nothing.
                     if (!m_bLiveImagesActive)                                                                               // if images are NOT displaying
@@ -550,7 +550,7 @@ namespace SharpSlider
             catch (Exception e)
             {
                 Msg = string.Format("i_StartLiveImages() catch (Exception) = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.DM_ERROR, Msg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg, true);
             }
         }
 
@@ -561,7 +561,7 @@ namespace SharpSlider
             try
             {
                 Msg = string.Format("i_StopLiveImages() ENTER");
-                m_DiagSendMsg(enumDiagMsgType.DM_TRACE_1, Msg, false);
+                m_DiagSendMsg(enumDiagMsgType.Info, Msg, false);
 
                 lock (m_LiveImagesLock)
                 {
@@ -578,13 +578,13 @@ namespace SharpSlider
                 }
 
                 Msg = string.Format("i_StopLiveImages() LEAVE");
-                m_DiagSendMsg(enumDiagMsgType.DM_TRACE_1, Msg, false);
+                m_DiagSendMsg(enumDiagMsgType.Info, Msg, false);
             }
 
             catch (Exception e)
             {
                 Msg = string.Format("i_StopLiveImages() catch (Exception) = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.DM_ERROR, Msg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg, true);
             }
         }
 
@@ -601,7 +601,7 @@ namespace SharpSlider
                 lock (m_LiveImagesLock)
                 {
                     Msg = string.Format("m_LiveImagesAdd() Camera Id = {0}", _Id.ToString());
-                    m_DiagSendMsg(enumDiagMsgType.DM_TRACE_1, Msg, false);
+                    m_DiagSendMsg(enumDiagMsgType.Info, Msg, false);
 
                     // Outside live mode, only the boundaries track the camera. The live event is
                     // created when i_StartLiveImages is called.
@@ -630,7 +630,7 @@ namespace SharpSlider
             catch (Exception e)
             {
                 Msg = string.Format("m_LiveImagesAdd() Exception = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.DM_ERROR, Msg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg, true);
             }
         }
 
@@ -643,7 +643,7 @@ namespace SharpSlider
                 lock (m_LiveImagesLock)
                 {
                     Msg = string.Format("m_LiveImagesRemove() Camera Id = {0}", _Id.ToString());
-                    m_DiagSendMsg(enumDiagMsgType.DM_TRACE_1, Msg, false);
+                    m_DiagSendMsg(enumDiagMsgType.Info, Msg, false);
 
                     if (m_bLiveImagesActive)
                     {
@@ -669,7 +669,7 @@ namespace SharpSlider
             catch (Exception e)
             {
                 Msg = string.Format("m_LiveImagesRemove() Exception = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.DM_ERROR, Msg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg, true);
             }
         }
 
@@ -692,7 +692,7 @@ namespace SharpSlider
             catch (Exception e)
             {
                 Msg = string.Format("m_LiveImagesThreadCreate() Exception = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.DM_ERROR, Msg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg, true);
             }
         }
 
@@ -709,22 +709,22 @@ namespace SharpSlider
                     m_bExitLiveImagesThread = true;
                     m_LiveImagesEventsSet(true);
 
-                    m_DiagSendMsg(enumDiagMsgType.DM_TRACE_1, "m_LiveImagesThreadRelease() before", false);
+                    m_DiagSendMsg(enumDiagMsgType.Info, "m_LiveImagesThreadRelease() before", false);
                     m_LiveImagesThread.Join();
-                    m_DiagSendMsg(enumDiagMsgType.DM_TRACE_1, "m_LiveImagesThreadRelease() after", false);
+                    m_DiagSendMsg(enumDiagMsgType.Info, "m_LiveImagesThreadRelease() after", false);
 
                     m_LiveImagesThread = null;
 
                     // The counter restarts for each thread lifetime.
                     m_DiagLiveImagesCtr = 0;
-                    m_DiagSetProperty((uint)ImageSourceManagerCameraDiagProps.DP_LIVE_IMAGE_CTR, m_DiagLiveImagesCtr);
+                    m_DiagSetProperty((int)ImageSourceManagerCameraDiagProps.DP_LIVE_IMAGE_CTR, m_DiagLiveImagesCtr);
                 }
             }
 
             catch (Exception e)
             {
                 Msg = string.Format("m_LiveImagesThreadRelease() Exception = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.DM_ERROR, Msg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg, true);
             }
         }
 
@@ -751,7 +751,7 @@ namespace SharpSlider
             catch (Exception e)
             {
                 Msg = string.Format("m_LiveImagesStartSources() Exception = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.DM_ERROR, Msg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg, true);
             }
         }
 
@@ -776,7 +776,7 @@ namespace SharpSlider
             catch (Exception e)
             {
                 Msg = string.Format("m_LiveImagesStopSources() Exception = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.DM_ERROR, Msg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg, true);
             }
         }
 
@@ -799,7 +799,7 @@ namespace SharpSlider
             catch (Exception e)
             {
                 Msg = string.Format("m_LiveImagesEventsSet() Exception = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.DM_ERROR, Msg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg, true);
             }
         }
 
@@ -812,7 +812,7 @@ namespace SharpSlider
                 lock (m_BoundariesLock)
                 {
                     Msg = string.Format("m_BoundariesAdd() Camera Id = {0}", _Id.ToString());
-                    m_DiagSendMsg(enumDiagMsgType.DM_TRACE_1, Msg, false);
+                    m_DiagSendMsg(enumDiagMsgType.Info, Msg, false);
 
                     // Unlike live images, boundaries are tracked whether or not live mode is
                     // active. Any existing event for this id is replaced with an unsignalled one.
@@ -829,7 +829,7 @@ namespace SharpSlider
             catch (Exception e)
             {
                 Msg = string.Format("m_BoundariesAdd() Exception = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.DM_ERROR, Msg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg, true);
             }
         }
 
@@ -842,7 +842,7 @@ namespace SharpSlider
                 lock (m_BoundariesLock)
                 {
                     Msg = string.Format("m_BoundariesRemove() Camera Id = {0}", _Id.ToString());
-                    m_DiagSendMsg(enumDiagMsgType.DM_TRACE_1, Msg, false);
+                    m_DiagSendMsg(enumDiagMsgType.Info, Msg, false);
 
                     m_BoundariesStopSources();
                     m_BoundariesThreadRelease();
@@ -865,7 +865,7 @@ namespace SharpSlider
             catch (Exception e)
             {
                 Msg = string.Format("m_BoundariesRemove() Exception = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.DM_ERROR, Msg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg, true);
             }
         }
 
@@ -888,7 +888,7 @@ namespace SharpSlider
             catch (Exception e)
             {
                 Msg = string.Format("m_BoundariesThreadCreate() Exception = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.DM_ERROR, Msg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg, true);
             }
         }
 
@@ -910,14 +910,14 @@ namespace SharpSlider
                     m_BoundariesThread = null;
 
                     m_DiagBoundariesCtr = 0;
-                    m_DiagSetProperty((uint)ImageSourceManagerCameraDiagProps.DP_BOUNDARIES_CTR, m_DiagBoundariesCtr);
+                    m_DiagSetProperty((int)ImageSourceManagerCameraDiagProps.DP_BOUNDARIES_CTR, m_DiagBoundariesCtr);
                 }
             }
 
             catch (Exception e)
             {
                 Msg = string.Format("m_BoundariesThreadRelease() Exception = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.DM_ERROR, Msg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg, true);
             }
         }
 
@@ -942,7 +942,7 @@ namespace SharpSlider
             catch (Exception e)
             {
                 Msg = string.Format("m_BoundariesStartSources() Exception = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.DM_ERROR, Msg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg, true);
             }
         }
 
@@ -967,7 +967,7 @@ namespace SharpSlider
             catch (Exception e)
             {
                 Msg = string.Format("m_BoundariesStopSources() Exception = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.DM_ERROR, Msg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg, true);
             }
         }
 
@@ -990,7 +990,7 @@ namespace SharpSlider
             catch (Exception e)
             {
                 Msg = string.Format("m_BoundariesEventsSet() Exception = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.DM_ERROR, Msg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg, true);
             }
         }
 
@@ -1010,7 +1010,7 @@ namespace SharpSlider
 
                 if (!Ret)
                 { 
-                    m_DiagSendMsg(enumDiagMsgType.DM_ERROR, "t_LiveImageThread() TIMEOUT", false);
+                    m_DiagSendMsg(enumDiagMsgType.Error, "t_LiveImageThread() TIMEOUT", false);
                 }
 
                 // The events must be reset before the frames are read, otherwise a signal that
@@ -1121,7 +1121,7 @@ namespace SharpSlider
                         t.Start(new EventArgsBoundaries(Guid.Empty, MinBoundaryEnd, MaxBoundaryStart, TryAheadEnableFlag));         // send out Boundaries event to Playback Manager
 
                         m_DiagBoundariesCtr++;
-                        m_DiagSetProperty((uint)ImageSourceManagerCameraDiagProps.DP_BOUNDARIES_CTR, m_DiagBoundariesCtr);
+                        m_DiagSetProperty((int)ImageSourceManagerCameraDiagProps.DP_BOUNDARIES_CTR, m_DiagBoundariesCtr);
                     }
                 }
             }

@@ -68,7 +68,7 @@ namespace SharpSlider
                 // Only Snapshot clips turn on buffering, and with it the buffer thread. Any
                 // exception in the constructor is swallowed, so the manager can be left
                 // unconfigured without any error report.
-                m_BufferingSet(((this.m_SrcClip.SrcClipType == _calnoTo.ClipArchive.enumSrcClipType.Snapshot) ? true : false));
+                m_BufferingSet(((this.m_SrcClip.SrcClipType == _calnoTo.ClipArchive.enumSrcClipType.Engine) ? true : false));
             }
             catch (Exception)
             {
@@ -88,7 +88,7 @@ namespace SharpSlider
             string
                 diagMsg;
             int
-                retCode = (int)_calnoTo.ReturnCodes.enumRetCodes._RC_GENERIC_ERROR_;
+                retCode = (int)_calnoTo.ReturnCodes.enumRetCodes.Failure;
             long
                 beginTime,
                 endTime;
@@ -102,7 +102,7 @@ namespace SharpSlider
             try
             {
                 diagMsg = string.Format("m_OnImageSource_Connected() Camera Id = {0}", _Event.Id.ToString());
-                m_DiagSendMsg(enumDiagMsgType.Event, diagMsg, false);
+                m_DiagSendMsg(enumDiagMsgType.Info, diagMsg, false);
 
                 // Locks the source map so that add and remove cannot change it while it is being
                 // iterated.
@@ -113,7 +113,7 @@ namespace SharpSlider
                         if (sourceClip.IsAvailable)
                         {
                             retCode = sourceClip.i_RequestBoundaryTimes(out beginTime, out endTime, out frameRateDiff);
-                            if (retCode == (int)_calnoTo.ReturnCodes.enumRetCodes._RC_OK_)
+                            if (retCode == (int)_calnoTo.ReturnCodes.enumRetCodes.Success)
                             {
                                 // While buffering, every source starts at its lower boundary,
                                 // whatever its marker. For example, with boundaries 100..500 a
@@ -148,7 +148,7 @@ namespace SharpSlider
                                 this.e_OnImageDisplayed(new ImageDisplayedEventArgs((_calnoTo.ReturnCodes.enumRetCodes)retCode, timestamp, frameRate));
                             }
 
-                            if (retCode != (int)_calnoTo.ReturnCodes.enumRetCodes._RC_OK_)
+                            if (retCode != (int)_calnoTo.ReturnCodes.enumRetCodes.Success)
                             {
                                 diagMsg = string.Format("m_OnImageSource_Connected() RetCode = {0}", retCode);
                                 m_DiagSendMsg(enumDiagMsgType.Error, diagMsg, false);
@@ -174,7 +174,7 @@ namespace SharpSlider
             try
             {
                 diagMsg = string.Format("m_OnImageSource_Available() Clip Id = {0}, Available = {1}", _Event.Id.ToString(), _Event.Available.ToString());
-                m_DiagSendMsg(enumDiagMsgType.Event, diagMsg, false);
+                m_DiagSendMsg(enumDiagMsgType.Info, diagMsg, false);
 
                 // Boundaries and buffering are recomputed only when a source becomes available.
                 // The available-sources state is refreshed in both cases.
@@ -210,7 +210,7 @@ namespace SharpSlider
                 sourceClip.OnImageSourceAvailable += new ImageSourceAvailableEventHandler(this.m_OnImageSource_Available);
 
                 diagMsg = string.Format("v_AddImageSource() ImageSource Id = {0}", _Id.ToString());
-                m_DiagSendMsg(enumDiagMsgType.Event, diagMsg, false);
+                m_DiagSendMsg(enumDiagMsgType.Info, diagMsg, false);
 
                 // The new source takes the manager's buffering mode before it is added to the set.
                 sourceClip.Buffering = m_Buffering;
@@ -237,7 +237,7 @@ namespace SharpSlider
             try
             {
                 _DiagMsg = string.Format("v_RemoveImageSource() ImageSource Id = {0}", _Id.ToString());
-                m_DiagSendMsg(enumDiagMsgType.Event, _DiagMsg, false);
+                m_DiagSendMsg(enumDiagMsgType.Info, _DiagMsg, false);
 
                 // Stops without reset: the remaining sources keep their buffers, and buffering
                 // resumes after the boundaries are recomputed for the smaller set.
@@ -296,7 +296,7 @@ namespace SharpSlider
             string
                 diagMsg;
             int
-                retCode = (int)_calnoTo.ReturnCodes.enumRetCodes._RC_GENERIC_ERROR_;
+                retCode = (int)_calnoTo.ReturnCodes.enumRetCodes.Failure;
             bool
                 retVal = false;
             int
@@ -312,7 +312,7 @@ namespace SharpSlider
                         if (imageSource.IsAvailable)
                         {
                             retCode = imageSource.v_BufferImageRequest(ref percentComplete);
-                            if (retCode == (int)_calnoTo.ReturnCodes.enumRetCodes._RC_OK_)
+                            if (retCode == (int)_calnoTo.ReturnCodes.enumRetCodes.Success)
                             {
                                 retVal = true;
                             }
@@ -333,7 +333,7 @@ namespace SharpSlider
                     if (tempPercent != m_BufferPercentComplete)
                     {
                         m_BufferPercentComplete = tempPercent;
-                        m_DiagSetProperty((int)DP_ImageSourceManager.DP_ImageBufferPercentComplete, m_BufferPercentComplete);
+                        m_DiagSetProperty((int)DP_ImageSourceManager.DP_BUFFER_PERCENT_COMPLETE, m_BufferPercentComplete);
                         // Progress is raised on a new thread so that subscribers never block
                         // buffering; it is raised only when the value changes.
                         new Thread(new ParameterizedThreadStart(this.e_OnBufferPercentComplete)).Start(new BufferPercentCompleteEventArgs(m_BufferPercentComplete));
@@ -484,21 +484,21 @@ namespace SharpSlider
                     // The BufferRequest repeat event stays reset while the multi-frame request
                     // runs, and is set again when it finishes, so anything waiting on it resumes
                     // only after the request completes.
-                    this.m_RepeatRequestWO[(int)enumRepeatRequestEvents.BufferRequest].Reset();
-                    retValue = (int)enumRetCodes._RC_GENERIC_ERROR_;
+                    this.m_RepeatRequestWO[(int)enumRepeatRequestEvents.RequestComplete].Reset();
+                    retValue = (int)enumRetCodes.Failure;
                     this.m_SourcesBufferRequestByOffsetMulti(this.m_RequestedOffset, ref retValue);
-                    this.m_RepeatRequestWO[(int)enumRepeatRequestEvents.BufferRequest].Set();
-                    if (retValue == (int)enumRetCodes._RC_OK_)
+                    this.m_RepeatRequestWO[(int)enumRepeatRequestEvents.RequestComplete].Set();
+                    if (retValue == (int)enumRetCodes.Success)
                     {
                         // The display timer starts only on the first request of a multi-step run,
                         // not on each repeat.
                         if (waitRetVal == (int)enumBufferEvents.RequestByOffsetMultiStart)
                         {
-                            this.m_RepeatDisplayWO[(int)enumRepeatDisplayEvents.BufferDisplayTimerStart].Set();
+                            this.m_RepeatDisplayWO[(int)enumRepeatDisplayEvents.StartDisplay].Set();
                         }
                         this.m_SourcesImageListCheckThreshold();
                     }
-                    else if (retValue == (int)enumRetCodes._RC_BOUNDARY_HIT_)
+                    else if (retValue == (int)enumRetCodes.DoesNotExistInBuffer)
                     {
                         // On a boundary hit the same request is passed to the base request events,
                         // using the index of the buffer event that fired.
@@ -529,7 +529,7 @@ namespace SharpSlider
                 {
                     m_Buffering = _Buffering;
 
-                    m_DiagSetProperty((int)DP_ImageSourceManager.DP_Buffering, m_Buffering.ToString());
+                    m_DiagSetProperty((int)DP_ImageSourceManager.DP_BUFFERING, m_Buffering.ToString());
 
                     if (m_Buffering)
                     {
@@ -567,7 +567,7 @@ namespace SharpSlider
             string
                 diagMsg;
             int
-                retVal = (int)_calnoTo.ReturnCodes.enumRetCodes._RC_GENERIC_ERROR_;
+                retVal = (int)_calnoTo.ReturnCodes.enumRetCodes.Failure;
             long
                 beginTimeTemp = 0,
                 endTimeTemp = 0;
@@ -594,9 +594,9 @@ namespace SharpSlider
                     }
                 }
                 diagMsg = string.Format("m_BoundariesUpdate() _RetCode = {0}, BeginTime = {1}, EndTime = {2}", retVal, beginTime.ToString(), endTime.ToString());
-                m_DiagSendMsg((retVal == (int)_calnoTo.ReturnCodes.enumRetCodes._RC_OK_) ? enumDiagMsgType.Event : enumDiagMsgType.Error, diagMsg, false);
+                m_DiagSendMsg((retVal == (int)_calnoTo.ReturnCodes.enumRetCodes.Success) ? enumDiagMsgType.Info : enumDiagMsgType.Error, diagMsg, false);
 
-                if (retVal == (int)_calnoTo.ReturnCodes.enumRetCodes._RC_OK_)
+                if (retVal == (int)_calnoTo.ReturnCodes.enumRetCodes.Success)
                 {
                     // Note that the argument order passes the end time before the begin time. The
                     // event is raised on its own thread so that callers are not blocked.
@@ -617,7 +617,7 @@ namespace SharpSlider
             string
                 diagMsg;
             int
-                retValue = (int)_calnoTo.ReturnCodes.enumRetCodes._RC_GENERIC_ERROR_;
+                retValue = (int)_calnoTo.ReturnCodes.enumRetCodes.Failure;
             ulong
                 timestamp = 0;
             uint
@@ -634,7 +634,7 @@ namespace SharpSlider
                             _RequestedOffset,
                             ref timestamp,
                             ref frameRate);
-                        if (retValue != (int)_calnoTo.ReturnCodes.enumRetCodes._RC_OK_)
+                        if (retValue != (int)_calnoTo.ReturnCodes.enumRetCodes.Success)
                         {
                             diagMsg = string.Format("m_SourcesBufferRequestByOffsetSingle() RetCode = {0}, Id = {1}", ((enumRetCodes)retValue).ToString(), imageSourceClip.Id);
                             m_DiagSendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, diagMsg, false);
@@ -642,7 +642,7 @@ namespace SharpSlider
                             // On a boundary hit the request is handed to the base request path,
                             // and no displayed event is raised. Any other failure stops the loop
                             // but still reports the failed code.
-                            if (retValue == (int)_calnoTo.ReturnCodes.enumRetCodes._RC_BOUNDARY_HIT_)
+                            if (retValue == (int)_calnoTo.ReturnCodes.enumRetCodes.DoesNotExistInBuffer)
                             {
                                 this.m_RequestWO[(int)enumRequestEvents.RequestByOffsetSingle].Set();
                                 return;
@@ -677,7 +677,7 @@ namespace SharpSlider
                         // The shared return code is also passed out to the caller; the first
                         // boundary hit stops the remaining sources.
                         imageSourceClip.i_BufferRequestByOffsetMulti(_RequestedOffset, ref _RequestedRetCode);
-                        if (_RequestedRetCode == (int)_calnoTo.ReturnCodes.enumRetCodes._RC_BOUNDARY_HIT_)
+                        if (_RequestedRetCode == (int)_calnoTo.ReturnCodes.enumRetCodes.DoesNotExistInBuffer)
                         {
                             break;
                         }
@@ -698,7 +698,7 @@ namespace SharpSlider
             string
                 diagMsg;
             int
-                retValue = (int)_calnoTo.ReturnCodes.enumRetCodes._RC_GENERIC_ERROR_;
+                retValue = (int)_calnoTo.ReturnCodes.enumRetCodes.Failure;
             ulong
                 timestamp = 0;
             uint
@@ -715,9 +715,9 @@ namespace SharpSlider
                             _RequestedTime,
                             ref timestamp,
                             ref frameRate);
-                        if (retValue != (int)_calnoTo.ReturnCodes.enumRetCodes._RC_OK_)
+                        if (retValue != (int)_calnoTo.ReturnCodes.enumRetCodes.Success)
                         {
-                            if (retValue == (int)_calnoTo.ReturnCodes.enumRetCodes._RC_BOUNDARY_HIT_)
+                            if (retValue == (int)_calnoTo.ReturnCodes.enumRetCodes.DoesNotExistInBuffer)
                             {
                                 this.m_RequestWO[(int)enumRequestEvents.RequestByTime].Set();
                                 return;
@@ -749,7 +749,7 @@ namespace SharpSlider
             string
                 diagMsg;
             int
-                retValue = (int)enumRetCodes._RC_GENERIC_ERROR_;
+                retValue = (int)enumRetCodes.Failure;
 
             try
             {
@@ -758,10 +758,10 @@ namespace SharpSlider
 
                 // The request call's own code is checked before image2020 is dereferenced. The
                 // image's own code then decides whether it is shown.
-                if (retValue == (int)enumRetCodes._RC_OK_)
+                if (retValue == (int)enumRetCodes.Success)
                 {
                     retValue = (int)image2020.RetCode;
-                    if (retValue == (int)enumRetCodes._RC_OK_)
+                    if (retValue == (int)enumRetCodes.Success)
                     {
                         _TimeStamp = image2020.Image.Timestamp;
                         _FrameRate = image2020.Image.FrameRate;
@@ -806,17 +806,17 @@ namespace SharpSlider
             string
                 diagMsg;
             int
-                retValue = (int)_calnoTo.ReturnCodes.enumRetCodes._RC_GENERIC_ERROR_;
+                retValue = (int)_calnoTo.ReturnCodes.enumRetCodes.Failure;
 
             try
             {
                 BufferImage2020
                     image2020 = _ImageSourceClip.i_BufferRequestByTime(_RequestedTime, ref retValue);
 
-                if (retValue == (int)enumRetCodes._RC_OK_)
+                if (retValue == (int)enumRetCodes.Success)
                 {
                     retValue = (int)image2020.RetCode;
-                    if (retValue == (int)enumRetCodes._RC_OK_)
+                    if (retValue == (int)enumRetCodes.Success)
                     {
                         _TimeStamp = image2020.Image.Timestamp;
                         _FrameRate = image2020.Image.FrameRate;
@@ -860,9 +860,9 @@ namespace SharpSlider
                     }
 
                     diagMsg = "m_BufferingStart() SIGNAL EVENT";
-                    m_DiagSendMsg(enumDiagMsgType.Event, diagMsg, false);
+                    m_DiagSendMsg(enumDiagMsgType.Info, diagMsg, false);
 
-                    this.m_RequestWO[(int)enumRequestEvents.BufferStart].Set();
+                    this.m_RequestWO[(int)enumRequestEvents.StartBuffering].Set();
                 }
             }
             catch (Exception _Exception)
@@ -887,9 +887,9 @@ namespace SharpSlider
                     if (!this.m_BufferStoppedEvent.WaitOne(0))
                     {
                         diagMsg = "m_BufferingStop() SIGNAL EVENT";
-                        m_DiagSendMsg(enumDiagMsgType.Event, diagMsg, false);
+                        m_DiagSendMsg(enumDiagMsgType.Info, diagMsg, false);
 
-                        this.m_RequestWO[(int)enumRequestEvents.BufferStop].Set();
+                        this.m_RequestWO[(int)enumRequestEvents.StopBuffering].Set();
                         this.m_BufferStoppedEvent.WaitOne();
                     }
 

@@ -25,6 +25,7 @@ namespace SharpSlider
     /// </summary>
     internal enum enumImageSourceType
     {
+        SourceTypeNone = -1,
         Camera = 0,
         Clip = 1
     }

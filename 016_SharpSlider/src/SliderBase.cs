@@ -402,7 +402,7 @@ namespace SharpSlider
                     delegate(object arg)
                     {
                         _DiagString = String.Format("m_OnImageSourceManager_ImageSourceAvailable() IsAvailable = {0}", _Event.Available.ToString());
-                        m_DiagSendMsg(enumDiagMsgType.DMT_DETAIL_STATE, _DiagString, false);
+                        m_DiagSendMsg(enumDiagMsgType.Info, _DiagString, false);
                         if (_Event.Available == true)
                         {
                             m_cmdSingleStepFwd.IsEnabled = true;
@@ -455,7 +455,7 @@ namespace SharpSlider
             catch (Exception e)
             {
                 _DiagString = String.Format("m_OnImageSourceManager_ImageSourceAvailable() Exception = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.DMT_ERROR, _DiagString, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, _DiagString, true);
             }
         }
         protected void m_OnImageSourceManager_Boundaries(object sender, EventArgsBoundaries e)
@@ -491,7 +491,7 @@ namespace SharpSlider
             catch (Exception ex)
             {
                 _DiagString = String.Format("m_OnImageSourceManager_Boundaries() Exception = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.DMT_ERROR, _DiagString, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, _DiagString, true);
             }
 
         }
@@ -510,7 +510,7 @@ namespace SharpSlider
             catch (Exception ex)
             {
                 _DiagString = String.Format("m_OnImageSourceManager_BufferPercentComplete() Exception = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.DMT_ERROR, _DiagString, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, _DiagString, true);
             }
 
         }
@@ -526,7 +526,7 @@ namespace SharpSlider
                     if (m_ImageSourceManager != null)
                     {
 
-                        if (_Event.RetCode == enumRetCodes.RC_OK)
+                        if (_Event.RetCode == enumRetCodes.Success)
                         {
                             m_AccuScan.SetFrameRate(_Event.FrameRate);
                             // Real-time playback steps this many frames per request, using integer
@@ -548,7 +548,7 @@ namespace SharpSlider
                                     m_MainScale.GetBoundaryTimes(out StartLimit, out EndLimit);
                                     Boolean _IsFromClip = (m_ImageSourceManager.ImageSourceType == enumImageSourceType.Clip) ? true : false;
                                     m_dlgMakeClip.SetCursorTime((Int64)_Event.TimeStamp, StartLimit, EndLimit,
-                                                                 (UInt64)m_AccuScan.GetFrameRate(), _IsFromClip);
+                                                                 m_AccuScan.GetFrameRate(), _IsFromClip);
                                 }
                             }
                             // Forward buttons are re-enabled only when the last step was not
@@ -600,10 +600,10 @@ namespace SharpSlider
                                 m_InvalidStepSize = 1;
                             }
                         }
-                        else if (_Event.RetCode == enumRetCodes.RC_E_REACHED_BOUNDARY_HIGH)
+                        else if (_Event.RetCode == enumRetCodes.TooFarInFuture)
                         {
                             _DiagString = String.Format("ImageSource_OnImageDisplayed() RetCode = {0}", _Event.RetCode.ToString());
-                            m_DiagSendMsg(enumDiagMsgType.DMT_ERROR, _DiagString, false);
+                            m_DiagSendMsg(enumDiagMsgType.Error, _DiagString, false);
                             // When the high latch is allowed (camera source), reaching the newest
                             // buffered image switches to live images instead of disabling the
                             // forward buttons.
@@ -648,10 +648,10 @@ namespace SharpSlider
                                 m_InvalidStepSize = m_LastStepSize;
                             }
                         }
-                        else if (_Event.RetCode == enumRetCodes.RC_E_REACHED_BOUNDARY_LOW)
+                        else if (_Event.RetCode == enumRetCodes.TooFarInPast)
                         {
                             _DiagString = String.Format("ImageSource_OnImageDisplayed() RetCode = {0}", _Event.RetCode.ToString());
-                            m_DiagSendMsg(enumDiagMsgType.DMT_ERROR, _DiagString, false);
+                            m_DiagSendMsg(enumDiagMsgType.Error, _DiagString, false);
                             // This mirrors the high-boundary case with negative step sizes. A
                             // failed step of -5 disables single and multi backward, since -5 >= -5
                             // and -5 is not -1, so single backward stays enabled.
@@ -674,7 +674,7 @@ namespace SharpSlider
                         else
                         {
                             _DiagString = String.Format("ImageSource_OnImageDisplayed() RetCode = {0}", _Event.RetCode.ToString());
-                            m_DiagSendMsg(enumDiagMsgType.DMT_ERROR, _DiagString, false);
+                            m_DiagSendMsg(enumDiagMsgType.Error, _DiagString, false);
 
                             m_InvalidStepSize = m_LastStepSize;
                         }
@@ -686,7 +686,7 @@ namespace SharpSlider
             catch (Exception ex)
             {
                 _DiagString = String.Format("m_OnImageSourceManager_ImageDisplayed() Exception = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.DMT_ERROR, _DiagString, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, _DiagString, true);
             }
         }
         protected void m_OnImageSourceManagerCamera_GoLive(Object sender, EventArgs e)
@@ -716,7 +716,7 @@ namespace SharpSlider
             catch (Exception ex)
             {
                 _DiagString = String.Format("m_OnImageSource_GoLive() Exception = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.DMT_ERROR, _DiagString, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, _DiagString, true);
             }
         }
         protected void StepTimer_Tick(Object sender, EventArgs e)
@@ -780,7 +780,7 @@ namespace SharpSlider
                     // The last argument is true here, because live mode was just left whenever it
                     // was set, so the dialog always treats the cursor as unlatched when it opens.
                     m_dlgMakeClip.SetCursorTime(PreviousTime, StartLimit, EndLimit, 
-                        (UInt64)m_AccuScan.GetFrameRate(), (m_MainScale.GetLatchState() == CursorLatchStates.CURSOR_LATCH_NONE));
+                        m_AccuScan.GetFrameRate(), (m_MainScale.GetLatchState() == CursorLatchStates.CURSOR_LATCH_NONE));
                     // While the dialog is open, camera latches are disabled so the cursor cannot
                     // jump back to live or to the low end.
                     if (m_ImageSourceManager.ImageSourceType == enumImageSourceType.Camera)
@@ -808,8 +808,8 @@ namespace SharpSlider
             {
                 if (m_dlgMakeClip.GetResult(out StartClipTime, out EndClipTime, out CursorTime) == true)
                 {
-                    // The start time is passed as both the clip start and the third argument.
-                    m_ImageSourceManager.i_MakeClip(StartClipTime, EndClipTime, StartClipTime);
+                    // The cursor time the dialog centred the clip on is the clip's marker.
+                    m_ImageSourceManager.i_MakeClip(StartClipTime, EndClipTime, CursorTime);
                 }
                 if (m_ImageSourceManager.ImageSourceType == enumImageSourceType.Camera)
                 {
@@ -940,7 +940,7 @@ namespace SharpSlider
             catch (Exception e)
             {
                 string _Msg = String.Format("i_AddCamera() catch (Exception) = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.DMT_ERROR, _Msg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, _Msg, true);
             }
 
         }
@@ -1398,7 +1398,7 @@ namespace SharpSlider
         /// </summary>
         protected enumRetCodes m_DiagCreateSvcs(string DiagName, double _DiagParentId)
         {
-            enumRetCodes _RetCode = enumRetCodes.RC_E_INVALID_OBJ;
+            enumRetCodes _RetCode = enumRetCodes.Failure;
             try
             {
                 if (m_DiagnosticsEnabled == true)
@@ -1424,7 +1424,7 @@ namespace SharpSlider
                                 m_DiagTimer = new System.Timers.Timer(1000);
                                 m_DiagTimer.Elapsed += new System.Timers.ElapsedEventHandler(m_OnDiagTimerElapsed);
                                 m_DiagTimer.Enabled = true;
-                                _RetCode = enumRetCodes.RC_OK;
+                                _RetCode = enumRetCodes.Success;
                             }
                         }
                     }
@@ -1433,7 +1433,7 @@ namespace SharpSlider
             catch (Exception e)
             {
                 String _Msg = String.Format("m_DiagCreateSvcs() catch (Exception) = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.DMT_ERROR, _Msg, true);
+                m_DiagSendMsg(enumDiagMsgType.Error, _Msg, true);
             }
             return _RetCode;
         }
@@ -1459,7 +1459,7 @@ namespace SharpSlider
             catch (Exception e)
             {
                 String _Msg = String.Format("m_DiagRelease() catch (Exception) = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.DMT_ERROR, _Msg, false);
+                m_DiagSendMsg(enumDiagMsgType.Error, _Msg, false);
             }
         }
         protected void m_DiagCreateProperties()
@@ -1475,7 +1475,7 @@ namespace SharpSlider
             catch (Exception e)
             {
                 String _Msg = String.Format("m_DiagCreateProperties() catch (Exception) = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.DMT_ERROR, _Msg, false);
+                m_DiagSendMsg(enumDiagMsgType.Error, _Msg, false);
             }
         }
         protected void m_DiagSetProperty(Int32 _PropertyIndex, Object _Propery)

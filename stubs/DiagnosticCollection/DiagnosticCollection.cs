@@ -7,4 +7,11 @@ namespace DiagnosticCollection
     {
         VIDXDIAG_SEVERITY_LUDICROUS = 0,
     }
+
+    // The object type 002's Discover passes to DiagObjectCreate (a diagnostics object with a time
+    // line). The server's value is not known here; it is never sent, the server cannot be reached.
+    public enum enumDiagObjPropTypes
+    {
+        DOT_USE_TIMELINE = 1,
+    }
 }

@@ -24,6 +24,6 @@ namespace WcfServiceClip
         [OperationContract]
         Int32 I_Complete(Int32 _Status);
         [OperationContract]
-        Byte[] I_Command(Int32 _CommandId, Byte[] _CommandRequest, out Int32 _RetCode);
+        Byte[] I_Command(Int32 _CommandId, Byte[] _CommandRequest, ref Int32 _RetCode);
     } // public interface IServiceClipCreate
 } // namespace WcfServiceClip

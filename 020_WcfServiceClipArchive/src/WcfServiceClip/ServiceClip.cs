@@ -23,11 +23,11 @@ namespace WcfServiceClip
         public int I_ConnectionStatus()
         {
             string DiagMsg;
-            int RetCode = (int) ReturnCodes.enumRetCodes.RetCode_Failed;
+            int RetCode = (int) ReturnCodes.enumRetCodes.Failure;
 
             try
             {
-                RetCode = (int)ReturnCodes.enumRetCodes.RetCode_SUCCESS;
+                RetCode = (int)ReturnCodes.enumRetCodes.Success;
             }
             catch(Exception ex)
             {
@@ -42,7 +42,7 @@ namespace WcfServiceClip
         {
             string DiagMsg;
             ReturnCodes.enumRetCodes 
-            RetCode = ReturnCodes.enumRetCodes.RetCode_Failed;
+            RetCode = ReturnCodes.enumRetCodes.Failure;
 
             try
             {
@@ -56,7 +56,7 @@ namespace WcfServiceClip
 
                     String filename = m_ClipArchive.i_ClipFileNameGet(_Id, ref RetCode);
 
-                    CLIP_Open mCLIP_Open = new CLIP_Open(Path.GetFileName(filename), Path.GetDirectoryName(filename), enumClipFlags.Read | enumClipFlags.Copy);
+                    CLIP_Open mCLIP_Open = new CLIP_Open(Path.GetFileName(filename), Path.GetDirectoryName(filename), enumClipFlags.OpenExisting);
 
                     RetCode = base.Open(mCLIP_Open);
                 }
@@ -96,7 +96,7 @@ namespace WcfServiceClip
 
         public byte[] I_ImageByOffset(int _Offset, int _NumImages, long _PrevImageId, ref int _RetCode)
         {
-            _RetCode = (int)ReturnCodes.enumRetCodes.RetCode_Failed;
+            _RetCode = (int)ReturnCodes.enumRetCodes.Failure;
 
             string DiagMsg;
             try
@@ -114,7 +114,7 @@ namespace WcfServiceClip
 
         public byte[] I_ImageById(long _ImageId, ref int _RetCode)
         {
-            _RetCode = (int)ReturnCodes.enumRetCodes.RetCode_Failed;
+            _RetCode = (int)ReturnCodes.enumRetCodes.Failure;
 
             string DiagMsg;
             try
@@ -132,7 +132,7 @@ namespace WcfServiceClip
 
         public byte[] I_ImageByTime(long _TimeStamp, long _PrevImageId, ref int _RetCode)
         {
-            _RetCode = (int)ReturnCodes.enumRetCodes.RetCode_Failed;
+            _RetCode = (int)ReturnCodes.enumRetCodes.Failure;
 
             string DiagMsg;
             try
@@ -150,7 +150,7 @@ namespace WcfServiceClip
 
         public byte[] I_ImageUpper(ref int _RetCode)
         {
-            _RetCode = (int)ReturnCodes.enumRetCodes.RetCode_Failed;
+            _RetCode = (int)ReturnCodes.enumRetCodes.Failure;
 
             string DiagMsg;
             try
@@ -168,7 +168,7 @@ namespace WcfServiceClip
 
         public byte[] I_ImageLower(int _Offset, int _NumImages, ref int _RetCode)
         {
-            _RetCode = (int)ReturnCodes.enumRetCodes.RetCode_Failed;
+            _RetCode = (int)ReturnCodes.enumRetCodes.Failure;
 
             string DiagMsg;
             try
@@ -189,74 +189,74 @@ namespace WcfServiceClip
             string DiagMsg;
             byte[] ReplyByteArray = null;
 
-            _RetCode = (int)ReturnCodes.enumRetCodes.RetCode_Failed;
+            _RetCode = (int)ReturnCodes.enumRetCodes.Failure;
 
             try
             {
                 switch (_CommandId)
                 {
-                    case (int)_calnoTo.Clip.enumCommand.Close:
+                    case (int)_calnoTo.Clip.enumClipCommands.Close:
 #if TRACE
                         Trace.WriteLine(string.Format("ServiceClip::I_Command() Command = Close"));
 #endif
                         base.Close();
                         break;
-                    case (int)_calnoTo.Clip.enumCommand.IdGet:
+                    case (int)_calnoTo.Clip.enumClipCommands.IdGet:
                         ReplyByteArray = m_CMND_IdGet(_CmndReqByteArray, ref _RetCode);
                         break;
-                    case (int)_calnoTo.Clip.enumCommand.TypeGet:
+                    case (int)_calnoTo.Clip.enumClipCommands.TypeGet:
                         ReplyByteArray = m_CMND_TypeGet(_CmndReqByteArray, ref _RetCode);
                         break;
-                    case (int)_calnoTo.Clip.enumCommand.LocationGet:
+                    case (int)_calnoTo.Clip.enumClipCommands.LocationGet:
                         ReplyByteArray = m_CMND_LocationGet(_CmndReqByteArray, ref _RetCode);
                         break;
-                    case (int)_calnoTo.Clip.enumCommand.MarkerTimeGet:
+                    case (int)_calnoTo.Clip.enumClipCommands.MarkerTimeGet:
                         ReplyByteArray = m_CMND_MarkerTimeGet(_CmndReqByteArray, ref _RetCode);
                         break;
-                    case (int)_calnoTo.Clip.enumCommand.CommentGet:
+                    case (int)_calnoTo.Clip.enumClipCommands.CommentGet:
                         ReplyByteArray = m_CMND_CommentGet(_CmndReqByteArray, ref _RetCode);
                         break;
-                    case (int)_calnoTo.Clip.enumCommand.CommentChange:
+                    case (int)_calnoTo.Clip.enumClipCommands.CommentChange:
                         ReplyByteArray = m_CMND_CommentChange(_CmndReqByteArray, ref _RetCode);
                         break;
-                    case (int)_calnoTo.Clip.enumCommand.GroupCommentChange:
+                    case (int)_calnoTo.Clip.enumClipCommands.GroupCommentChange:
                         ReplyByteArray = m_CMND_GroupCommentChange(_CmndReqByteArray, ref _RetCode);
                         break;
-                    case (int)_calnoTo.Clip.enumCommand.MakeClip:
+                    case (int)_calnoTo.Clip.enumClipCommands.MakeClip:
                         ReplyByteArray = m_CMND_MakeClip(_CmndReqByteArray, ref _RetCode);
                         break;
-                    case (int)_calnoTo.Clip.enumCommand.SizeGet:
+                    case (int)_calnoTo.Clip.enumClipCommands.SizeGet:
                         ReplyByteArray = m_CMND_SizeGet(_CmndReqByteArray, ref _RetCode);
                         break;
-                    case (int)CommonImageSource.enumCommand.PixelTypeGet:
+                    case (int)CommonImageSource.enumCommonImageSourceCommands.PixelTypeGet:
                         ReplyByteArray = m_CMND_PixelTypeGet(_CmndReqByteArray, ref _RetCode);
                         break;
-                    case (int)CommonImageSource.enumCommand.MaxWidthGet:
+                    case (int)CommonImageSource.enumCommonImageSourceCommands.MaxWidthGet:
                         ReplyByteArray = m_CMND_MaxWidthGet(_CmndReqByteArray, ref _RetCode);
                         break;
-                    case (int)CommonImageSource.enumCommand.MaxHeightGet:
+                    case (int)CommonImageSource.enumCommonImageSourceCommands.MaxHeightGet:
                         ReplyByteArray = m_CMND_MaxHeightGet(_CmndReqByteArray, ref _RetCode);
                         break;
-                    case (int)CommonImageSource.enumCommand.MaxImageSizeGet:
+                    case (int)CommonImageSource.enumCommonImageSourceCommands.MaxImageSizeGet:
                         ReplyByteArray = m_CMND_MaxImageSizeGet(_CmndReqByteArray, ref _RetCode);
                         break;
-                    case (int)CommonImageSource.enumCommand.BufferSizeByIdGet:
+                    case (int)CommonImageSource.enumCommonImageSourceCommands.BufferSizeByIdGet:
                         ReplyByteArray = m_CMND_BufferSizeByIdGet(_CmndReqByteArray, ref _RetCode);
                         break;
-                    case (int)CommonImageSource.enumCommand.BufferSizeByTimeGet:
+                    case (int)CommonImageSource.enumCommonImageSourceCommands.BufferSizeByTimeGet:
                         ReplyByteArray = m_CMND_BufferSizeByTimeGet(_CmndReqByteArray, ref _RetCode);
                         break;
-                    case (int)_calnoTo.Clip.enumCommand.NewAcknowledge:
+                    case (int)_calnoTo.Clip.enumClipCommands.NewAcknowledge:
                         ReplyByteArray = m_CMND_NewAcknowledge(_CmndReqByteArray, ref _RetCode);
                         break;
-                    case (int)_calnoTo.Clip.enumCommand.NewAcknowledgeShare:
+                    case (int)_calnoTo.Clip.enumClipCommands.NewAcknowledgeShare:
                         ReplyByteArray = m_CMND_NewAcknowledgeShare(_CmndReqByteArray, ref _RetCode);
                         break;
-                    case (int)CommonImageSource.enumCommand.ImageIdForTime:
+                    case (int)CommonImageSource.enumCommonImageSourceCommands.ImageIdForTimeGet:
                         ReplyByteArray = m_CMND_ImageIdForTime(_CmndReqByteArray, ref _RetCode);
                         break;
                     default:
-                        _RetCode = (int)ReturnCodes.enumRetCodes.RetCode_Unsupported_Cmd;
+                        _RetCode = (int)ReturnCodes.enumRetCodes.InvalidCommandId;
                         break;
                 }
             }
@@ -324,7 +324,7 @@ namespace WcfServiceClip
             try
             {
                 CMND_CLIP_REPLY_IdGet = new CMND_CLIP_REPLY_IdGet(m_Id);
-                _RetCode = (int)ReturnCodes.enumRetCodes.RetCode_SUCCESS;
+                _RetCode = (int)ReturnCodes.enumRetCodes.Success;
             }
             catch (Exception ex)
             {
@@ -342,7 +342,7 @@ namespace WcfServiceClip
             try
             {
                 CMND_CLIP_REPLY_TypeGet = new CMND_CLIP_REPLY_TypeGet(m_Type);
-                _RetCode = (int)ReturnCodes.enumRetCodes.RetCode_SUCCESS;
+                _RetCode = (int)ReturnCodes.enumRetCodes.Success;
             }
             catch (Exception ex)
             {
@@ -360,7 +360,7 @@ namespace WcfServiceClip
             try
             {
                 CMND_CLIP_REPLY_LocationGet = new CMND_CLIP_REPLY_LocationGet(m_OriginalLocation);
-                _RetCode = (int)ReturnCodes.enumRetCodes.RetCode_SUCCESS;
+                _RetCode = (int)ReturnCodes.enumRetCodes.Success;
             }
             catch (Exception ex)
             {
@@ -378,7 +378,7 @@ namespace WcfServiceClip
             try
             {
                 CMND_CLIP_REPLY_MarkerTimeGet = new CMND_CLIP_REPLY_MarkerTimeGet (m_MarkerTime);
-                _RetCode = (int)ReturnCodes.enumRetCodes.RetCode_SUCCESS;
+                _RetCode = (int)ReturnCodes.enumRetCodes.Success;
             }
             catch (Exception ex)
             {
@@ -396,7 +396,7 @@ namespace WcfServiceClip
             try
             {
                 CMND_CLIP_REPLY_CommentGet = new CMND_CLIP_REPLY_CommentGet(m_Comment);
-                _RetCode = (int)ReturnCodes.enumRetCodes.RetCode_SUCCESS;
+                _RetCode = (int)ReturnCodes.enumRetCodes.Success;
             }
             catch (Exception ex)
             {
@@ -417,12 +417,12 @@ namespace WcfServiceClip
                 Trace.WriteLine(DiagMsg);
 
                 _RetCode = base.WriteXmlValue("\\Properties", "Comment", new ManagedVariant.Variant(CMND_CLIP_REQ_CommentChange.Comment));
-                if (_RetCode == (int)ReturnCodes.enumRetCodes.RetCode_SUCCESS)
+                if (_RetCode == (int)ReturnCodes.enumRetCodes.Success)
                 {
                     if (m_ClipArchive != null)
                     {
                         CMND_CLIP_ARCHIVE_REQ_ClipCommentChange CMND_CLIP_ARCHIVE_REQ_ClipCommentChange = new CMND_CLIP_ARCHIVE_REQ_ClipCommentChange(m_Id, CMND_CLIP_REQ_CommentChange.Comment);
-                        m_ClipArchive.i_Command((int)_calnoTo.ClipArchive.enumCommand.ClipCommentChange, CMND_CLIP_ARCHIVE_REQ_ClipCommentChange.ToByteArray(), ref _RetCode);
+                        m_ClipArchive.i_Command((int)_calnoTo.ClipArchive.enumClipArchiveCommands.ClipCommentChange, CMND_CLIP_ARCHIVE_REQ_ClipCommentChange.ToByteArray(), ref _RetCode);
                     }
                 }
                 else
@@ -451,12 +451,12 @@ namespace WcfServiceClip
                 Trace.WriteLine(DiagMsg);
 
                 _RetCode = base.WriteXmlValue("\\Properties", "GroupComment", new ManagedVariant.Variant(CMND_CLIP_REQ_GroupCommentChange.GroupComment));
-                if (_RetCode == (int)ReturnCodes.enumRetCodes.RetCode_SUCCESS)
+                if (_RetCode == (int)ReturnCodes.enumRetCodes.Success)
                 {
                     if (m_ClipArchive != null)
                     {
                         CMND_CLIP_ARCHIVE_REQ_ClipGroupCommentChange CMND_CLIP_ARCHIVE_REQ_ClipGroupCommentChange = new CMND_CLIP_ARCHIVE_REQ_ClipGroupCommentChange(m_Id, CMND_CLIP_REQ_GroupCommentChange.GroupComment);
-                        m_ClipArchive.i_Command((int)_calnoTo.ClipArchive.enumCommand.ClipGroupCommentChange, CMND_CLIP_ARCHIVE_REQ_ClipGroupCommentChange.ToByteArray(), ref _RetCode);
+                        m_ClipArchive.i_Command((int)_calnoTo.ClipArchive.enumClipArchiveCommands.ClipGroupCommentChange, CMND_CLIP_ARCHIVE_REQ_ClipGroupCommentChange.ToByteArray(), ref _RetCode);
                     }
                 }
                 else
@@ -481,7 +481,7 @@ namespace WcfServiceClip
             try
             {
                 mCMND_CLIP_PixelTypeGet = new CMND_CLIP_REPLY_PixelTypeGet(m_PixelType);
-                _RetCode = (int)ReturnCodes.enumRetCodes.RetCode_SUCCESS;
+                _RetCode = (int)ReturnCodes.enumRetCodes.Success;
             }
             catch (Exception ex)
             {
@@ -500,7 +500,7 @@ namespace WcfServiceClip
             try
             {
                 mCMND_CLIP_MaxWidthGet = new CMND_CLIP_REPLY_MaxWidthGet(m_MaxWidth);
-                _RetCode = (int)ReturnCodes.enumRetCodes.RetCode_SUCCESS;
+                _RetCode = (int)ReturnCodes.enumRetCodes.Success;
             }
             catch (Exception ex)
             {
@@ -519,7 +519,7 @@ namespace WcfServiceClip
             try
             {
                 mCMND_CLIP_MaxHeightGet = new CMND_CLIP_REPLY_MaxHeightGet(m_MaxHeight);
-                _RetCode = (int)ReturnCodes.enumRetCodes.RetCode_SUCCESS;
+                _RetCode = (int)ReturnCodes.enumRetCodes.Success;
             }
             catch (Exception ex)
             {
@@ -538,7 +538,7 @@ namespace WcfServiceClip
             try
             {
                 mCMN_IMG_SRC_MaxImageSizeGet = new CMND_CMN_IMAGE_SRC_REPLY_MaxImageSizeGet(m_MaxImageSize);
-                _RetCode = (int)ReturnCodes.enumRetCodes.RetCode_SUCCESS;
+                _RetCode = (int)ReturnCodes.enumRetCodes.Success;
             }
             catch (Exception ex)
             {
@@ -559,9 +559,9 @@ namespace WcfServiceClip
             try
             {
                 CMND_CMN_IMAGE_SRC_REQ_BufferSizeById mCMN_IMG_SRC_REQ_BufferSizeById = new CMND_CMN_IMAGE_SRC_REQ_BufferSizeById(_CmndReqByteArray);
-                base.GetBufferSizeById(mCMN_IMG_SRC_REQ_BufferSizeById.BeginImageId, mCMN_IMG_SRC_REQ_BufferSizeById.EndImageId, ref pBufferImageSize, ref pBufferNumImages, ref _RetCode);
+                base.GetBufferSizeById(mCMN_IMG_SRC_REQ_BufferSizeById.BeginImageId, mCMN_IMG_SRC_REQ_BufferSizeById.EndImageId, out pBufferImageSize, out pBufferNumImages, ref _RetCode);
 
-                if (_RetCode == (int)ReturnCodes.enumRetCodes.RetCode_SUCCESS)
+                if (_RetCode == (int)ReturnCodes.enumRetCodes.Success)
                 {
                     mCMN_IMG_SRC_BufferSizeById = new CMND_CMN_IMAGE_SRC_REPLY_BufferSizeById(pBufferImageSize, pBufferNumImages);
                     return mCMN_IMG_SRC_BufferSizeById.ToByteArray();
@@ -586,9 +586,9 @@ namespace WcfServiceClip
             try
             {
                 CMND_CMN_IMAGE_SRC_REQ_BufferSizeByTime mCMN_IMG_SRC_REQ_BufferSizeByTime = new CMND_CMN_IMAGE_SRC_REQ_BufferSizeByTime(_CmndReqByteArray);
-                base.GetBufferSizeByTime(mCMN_IMG_SRC_REQ_BufferSizeByTime.BeginImageTime, mCMN_IMG_SRC_REQ_BufferSizeByTime.EndImageTime, ref pBufferImageSize, ref pBufferNumImages, ref _RetCode);
+                base.GetBufferSizeByTime(mCMN_IMG_SRC_REQ_BufferSizeByTime.BeginImageTime, mCMN_IMG_SRC_REQ_BufferSizeByTime.EndImageTime, out pBufferImageSize, out pBufferNumImages, ref _RetCode);
 
-                if (_RetCode == (int)ReturnCodes.enumRetCodes.RetCode_SUCCESS)
+                if (_RetCode == (int)ReturnCodes.enumRetCodes.Success)
                 {
                     mCMN_IMG_SRC_BufferSizeByTime = new CMND_CMN_IMAGE_SRC_REPLY_BufferSizeByTime(pBufferImageSize, pBufferNumImages);
                     return mCMN_IMG_SRC_BufferSizeByTime.ToByteArray();
@@ -613,9 +613,9 @@ namespace WcfServiceClip
             {
                 CMND_CMN_IMAGE_SRC_REQ_ImageIdForTime mCMN_IMG_SRC_REQ_ImageIdForTime = new CMND_CMN_IMAGE_SRC_REQ_ImageIdForTime(_CmndReqByteArray);
  
-                base.GetImageIdForTime(mCMN_IMG_SRC_REQ_ImageIdForTime.Time, mCMN_IMG_SRC_REQ_ImageIdForTime.PrevImageId, ref mPrevImageId, ref _RetCode);
+                base.GetImageIdForTime(mCMN_IMG_SRC_REQ_ImageIdForTime.Time, mCMN_IMG_SRC_REQ_ImageIdForTime.PrevImageId, out mPrevImageId, ref _RetCode);
 
-                if (_RetCode == (int)ReturnCodes.enumRetCodes.RetCode_SUCCESS)
+                if (_RetCode == (int)ReturnCodes.enumRetCodes.Success)
                 {
                     mCMN_IMG_SRC_ImageIdForTime = new CMND_CMN_IMAGE_SRC_REPLY_ImageIdForTime(mPrevImageId);
                     return mCMN_IMG_SRC_ImageIdForTime.ToByteArray();
@@ -661,7 +661,7 @@ namespace WcfServiceClip
             try
             {
                 CMND_CLIP_REPLY_SizeGet = new CMND_CLIP_REPLY_SizeGet(m_Size);
-                _RetCode = (int)ReturnCodes.enumRetCodes.RetCode_SUCCESS;
+                _RetCode = (int)ReturnCodes.enumRetCodes.Success;
 
             }
             catch (Exception ex)
@@ -678,7 +678,7 @@ namespace WcfServiceClip
             Queue<Guid> ClipIdQueue = new Queue<Guid>();
             try
             {
-                if ((base.Status & enumClipFlags.New) != enumClipFlags.New)
+                if (base.New)
                 {
                     bool New = false;
                     _RetCode = base.WriteXmlValue("\\Properties", "New", new ManagedVariant.Variant(New.ToString()));
@@ -707,11 +707,11 @@ namespace WcfServiceClip
             Queue<Guid> ClipIdQueue = new Queue<Guid>();
             try
             {
-                if ((base.Status & enumClipFlags.New) != enumClipFlags.New)
+                if (base.New)
                 {
                     bool New = false;
                     _RetCode = base.WriteXmlValue("\\Properties", "New", new ManagedVariant.Variant(New.ToString()));
-                    if (_RetCode == (int)ReturnCodes.enumRetCodes.RetCode_SUCCESS)
+                    if (_RetCode == (int)ReturnCodes.enumRetCodes.Success)
                     {
                         if (m_ClipArchive != null)
                         {
@@ -735,15 +735,15 @@ namespace WcfServiceClip
         protected int m_MakeClip(Int64 _BeginTime, Int64 _EndTime, Int64 _MarkerTime, Guid _GroupId, Guid _FolderId)
         {
             string DiagMsg;
-            int RetCode = (int)ReturnCodes.enumRetCodes.RetCode_Failed;
+            int RetCode = (int)ReturnCodes.enumRetCodes.Failure;
 
             try
             {
-                CMND_CLIP_ARCHIVE_REQ_MakeClip mCMND_CLIP_ARCHIVE_REQ_MakeClip = new CMND_CLIP_ARCHIVE_REQ_MakeClip(enumClipImageSource.Server, 
+                CMND_CLIP_ARCHIVE_REQ_MakeClip mCMND_CLIP_ARCHIVE_REQ_MakeClip = new CMND_CLIP_ARCHIVE_REQ_MakeClip(enumClipImageSource.Clip, 
                                                                                                        m_Id, 
                                                                                                        m_ComputerName, 
                                                                                                        IPAddress.None,
-                                                                                                       enumWcfConnectionType.TestPage,
+                                                                                                       enumWcfConnectionType.Auto,
                                                                                                        0, 0, 0,
                                                                                                        m_Type, 
                                                                                                        _BeginTime, 
@@ -757,7 +757,7 @@ namespace WcfServiceClip
 
                 if (m_ClipArchive != null)
                 {
-                    m_ClipArchive.i_Command((int)_calnoTo.ClipArchive.enumCommand.MakeClip, mCMND_CLIP_ARCHIVE_REQ_MakeClip.ToByteArray(), ref RetCode);
+                    m_ClipArchive.i_Command((int)_calnoTo.ClipArchive.enumClipArchiveCommands.MakeClip, mCMND_CLIP_ARCHIVE_REQ_MakeClip.ToByteArray(), ref RetCode);
                 }
             }
             catch (Exception ex)

@@ -96,16 +96,16 @@ namespace WcfServiceClip
 
                 CLIP_Create clip = new CLIP_Create(clipCreate.FileName, clipCreate.FilePath, clipCreate.Flags, clipCreate.ImageCount, clipCreate.DataSize, clipCreate.PixelType, clipCreate.MaxWidth, clipCreate.MaxHeight, clipCreate.MaxImageSize);
                 retCode = (int)Create(clip);
-                if (retCode == (int)ClipReturnCode.RET_CLIP_OPERATION_SUCCESS)
+                if (retCode == (int)ReturnCodes.enumRetCodes.Success)
                 {
                     m_SrcImageCnt = clipCreate.ImageCount;
                     m_DefaultImage = clipCreate.DefaultImage;
-                    m_ClipArchive = ClipArchiveManager.Instance.i_ClipArchiveGet(_ClipArchiveId);
+                    m_ClipArchive = (_ClipArchiveId == Guid.Empty) ? ClipArchiveManager.Instance.ClipArchiveDefault : ClipArchiveManager.Instance.i_ClipArchiveGet(_ClipArchiveId);
                     CMND_CLIP_ARCHIVE_REQ_ClipNew cmnd_ClipNew = new
                         CMND_CLIP_ARCHIVE_REQ_ClipNew(Id,
                         FilePath,
                         FileName,
-                        enumClipStatus.CLIP_CURRENT,
+                        enumClipStatus.Pending,
                         clipCreate.Type,
                         clipCreate.MarkerTime,
                         clipCreate.OriginalLocation,
@@ -139,7 +139,7 @@ namespace WcfServiceClip
                 multiBufferImage2020 = new MultiBufferImage2020(_ByteArray);
                 uint cnt = (uint)multiBufferImage2020.BufferImage2020s.Count();
                 retCode = WriteImages(ref multiBufferImage2020);
-                if (retCode == (int)ClipReturnCode.RET_CLIP_OPERATION_SUCCESS)
+                if (retCode == (int)ReturnCodes.enumRetCodes.Success)
                 {
                     m_DestCurrImageCnt += cnt;
                     int PcntComplete = (int)(((double)m_DestCurrImageCnt / (double)m_SrcImageCnt) * 100.0);
@@ -188,7 +188,7 @@ namespace WcfServiceClip
             string TraceMsg;
             Guid clipId = Guid.Empty;
             long size = 0;
-            enumPixelFormat pixelType = enumPixelFormat.NONE;
+            enumPixelFormat pixelType = enumPixelFormat.UNKNOWN;
             int maxWidth = 0;
             int maxHeight = 0;
             uint maxImageSize = 0;
@@ -255,7 +255,7 @@ namespace WcfServiceClip
             string TraceMsg;
             try
             {
-                string FilePathName = _Path + "\\" + _Name;
+                string FilePathName = Path.Combine(_Path, _Name);
                 TraceMsg = string.Format("m_DeleteClip() Deleting File = {0}", FilePathName);
                 System.Diagnostics.Trace.WriteLine(TraceMsg);
                 File.Delete(FilePathName);

@@ -246,6 +246,7 @@ namespace WcfServiceClipArchive
         {
 
             m_Notifiers = new Dictionary<Guid, ConnectServiceNotifierPostEvent>();
+            m_Clips = new Dictionary<Guid, ClipInfo>();
         }
 
         public void Dispose()
@@ -280,7 +281,7 @@ namespace WcfServiceClipArchive
             } catch (System.Exception exception)
             {
                 Msg = string.Format("ClipArchive::Dispose() catch (Exception) = {0}", exception.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERR, Msg);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg);
             }
         }
 
@@ -347,7 +348,7 @@ namespace WcfServiceClipArchive
                 m_DiagSetProperty((int)enumDiagProps.DP_DISK_SPACE_CLIPS_LIMIT, m_DiskSpaceClipsLimit);
 
                 Msg = string.Format("g_Initialize() Id = {0}, GetClips = {1}", m_Id.ToString(), _GetClips.ToString());
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_INFO, Msg);
+                m_DiagSendMsg(enumDiagMsgType.Info, Msg);
 
                 m_ThreadReformatClipCreate();
                 m_ThreadClipMakersCreate();
@@ -378,7 +379,7 @@ namespace WcfServiceClipArchive
 
             try
             {
-                m_FoldersFullFileName = string.Format("{0}\\{1}", _FilePath, _FileName);
+                m_FoldersFullFileName = Path.Combine(_FilePath, _FileName);
                 if (File.Exists(m_FoldersFullFileName))
                 {
                     StreamReader textReader = new StreamReader(m_FoldersFullFileName);
@@ -387,13 +388,13 @@ namespace WcfServiceClipArchive
                 }
                 m_DiagSetProperty((int)enumDiagProps.DP_FOLDERS_LENGTH, m_Folders.Length);
                 Msg = string.Format("g_FoldersFileInit() Full File Name = {0} string length = {1}", m_FoldersFullFileName, m_Folders.Length.ToString());
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_INFO, Msg);
+                m_DiagSendMsg(enumDiagMsgType.Info, Msg);
                 m_ThreadFoldersFileUpdateCreate();
             }
             catch (System.Exception exception)
             {
                 Msg = string.Format("g_FoldersFileInit() Exception = {0}", exception.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERR, Msg);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg);
             }
         }
 
@@ -425,20 +426,20 @@ namespace WcfServiceClipArchive
                 m_DiagSetProperty((int)enumDiagProps.DP_FOLDERS_LENGTH, m_Folders.Length);
                 Msg = string.Format("g_FoldersDBInit() UserId = {0}, Folders Length = {1}",
                     _UserId.ToString(), m_Folders.Length.ToString());
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_INFO, Msg);
+                m_DiagSendMsg(enumDiagMsgType.Info, Msg);
                 m_ThreadFoldersDBUpdateCreate();
             }
             catch (System.Exception exception)
             {
                 Msg = string.Format("g_FoldersDBInit() Exception = {0}", exception.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERR, Msg);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg);
             }
         }
 
         public enumRetCodes g_NotifierAdd(Guid _NotifierId)
         {
             string Msg;
-            enumRetCodes rc = enumRetCodes.RC_ERROR;
+            enumRetCodes rc = enumRetCodes.Failure;
             ConnectServiceNotifierPostEvent connectServiceNotifierPostEvent = null;
 
             try
@@ -448,21 +449,22 @@ namespace WcfServiceClipArchive
                 connectServiceNotifierPostEvent.SendConnectionStatus = true;
                 
                 enumWcfConnectionStatus _wcfConnectionStatus = connectServiceNotifierPostEvent.Connect();
-                if (_wcfConnectionStatus == enumWcfConnectionStatus.WCFCON_STATUS_CONNECTED)
+                // Kept also when not yet connected: m_NotifierPostEvent connects it again.
+                lock (m_Notifiers)
                 {
-                    lock (m_Notifiers)
-                    {
-                        m_Notifiers[_NotifierId] = connectServiceNotifierPostEvent;
-                    }
+                    m_Notifiers[_NotifierId] = connectServiceNotifierPostEvent;
+                }
+                if (_wcfConnectionStatus == enumWcfConnectionStatus.Connected)
+                {
                     Msg = string.Format("i_NotifierAdd() Notifier ID = {0} ConnectionStatus = {1}", _NotifierId.ToString(), _wcfConnectionStatus.ToString());
-                    m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_INFO, Msg);
+                    m_DiagSendMsg(enumDiagMsgType.Info, Msg);
                     m_DiagSetProperty((int)enumDiagProps.DP_NOTIFIER_NUM, m_Notifiers.Count());
                 }
             } 
             catch (System.Exception exception)
             {
                 Msg = string.Format("i_NotifierAdd() catch(Exception) = {0}", exception.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERR, Msg);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg);
             }
             return rc;
         }
@@ -470,7 +472,7 @@ namespace WcfServiceClipArchive
         public enumRetCodes g_NotifierRemove(Guid _NotifierId)
         {
             string Msg;
-            enumRetCodes rc = enumRetCodes.RC_ERROR;
+            enumRetCodes rc = enumRetCodes.Failure;
             ConnectServiceNotifierPostEvent connectServiceNotifierPostEvent = null;
             
             try
@@ -484,7 +486,7 @@ namespace WcfServiceClipArchive
                         connectServiceNotifierPostEvent.Dispose();
                         m_Notifiers.Remove(_NotifierId);
                         Msg = string.Format("i_NotifierRemove() Notifier ID = {0}", _NotifierId.ToString());
-                        m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_INFO, Msg);
+                        m_DiagSendMsg(enumDiagMsgType.Info, Msg);
                         m_DiagSetProperty((int)enumDiagProps.DP_NOTIFIER_NUM, m_Notifiers.Count());
                     }
                 }
@@ -492,7 +494,7 @@ namespace WcfServiceClipArchive
             catch (System.Exception exception) 
             {
                 Msg = string.Format("i_NotifierRemove() catch(Exception) = {0}", exception.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERR, Msg);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg);
             }
             return rc;
         }
@@ -515,7 +517,7 @@ namespace WcfServiceClipArchive
             ClipInfo clipInfo;
             string FileName = "";
             
-            _RetCode = enumRetCodes.RC_ERROR;
+            _RetCode = enumRetCodes.Failure;
 
             lock (m_Clips)
             {
@@ -523,7 +525,7 @@ namespace WcfServiceClipArchive
                 {
                     clipInfo = m_Clips[_Id];
                     FileName = clipInfo.FullFileName;
-                    _RetCode = enumRetCodes.RC_OK;
+                    _RetCode = enumRetCodes.Success;
                 }
             }
 
@@ -655,7 +657,7 @@ namespace WcfServiceClipArchive
             catch (System.Exception exception) 
             { 
                 Msg = string.Format("g_Command() Exception = {0}", exception.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERR, Msg);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg);
             }
             return CmndRepByteArray;
         }
@@ -676,7 +678,7 @@ namespace WcfServiceClipArchive
             } catch (System.Exception exception)
             {
                 Msg = string.Format("m_OnClipCreateHandler() Exception = {0}", exception.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERR, Msg);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg);
             }
         }
 
@@ -691,7 +693,7 @@ namespace WcfServiceClipArchive
             catch (System.Exception exception) 
             {
                 Msg = string.Format("m_OnClipPercentCompleteHandler() Exception = {0}", exception.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERR, Msg);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg);
             }
         }
 
@@ -720,7 +722,7 @@ namespace WcfServiceClipArchive
             } catch (System.Exception exception)
             {
                 Msg = string.Format("m_OnClipCompleteHandler() Exception = {0}", exception.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERR, Msg);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg);
             }
         }
 
@@ -734,25 +736,25 @@ namespace WcfServiceClipArchive
             if (e.EventType == ZipProgressEventType.Saving_Started)
             {
                 NEExportClipsZipFileStatus = new NE_ExportClipsZipFileStatus(
-                    m_Id, m_ExportClipsCurrKey, enumExportClipStatus.EXPORT_CLIPS_FILE_ZIP_BEGIN);
+                    m_Id, m_ExportClipsCurrKey, enumExportClipStatus.Started);
                 m_NotifierPostEvent(114, NEExportClipsZipFileStatus.ToByteArray());
             }
             if (e.EventType == ZipProgressEventType.Saving_Completed)
             {
                 NEExportClipsZipFileStatus = new NE_ExportClipsZipFileStatus(
-                    m_Id, m_ExportClipsCurrKey, enumExportClipStatus.EXPORT_CLIPS_FILE_ZIP_END);
+                    m_Id, m_ExportClipsCurrKey, enumExportClipStatus.Complete);
                 m_NotifierPostEvent(114, NEExportClipsZipFileStatus.ToByteArray());
             }
             if (e.EventType == ZipProgressEventType.Saving_BeforeWriteEntry)
             {
                 NEExportClipsZipFileAddStatus = new NE_ExportClipsZipFileAddStatus(
-                    m_Id, m_ExportClipsCurrKey, m_ExportClipsCurrKey, enumExportClipStatus.EXPORT_CLIPS_FILE_ZIP_BEGIN);
+                    m_Id, m_ExportClipsCurrKey, m_ExportClipsCurrKey, enumExportClipStatus.Started);
                 m_NotifierPostEvent(115, NEExportClipsZipFileAddStatus.ToByteArray());
             }
             if (e.EventType == ZipProgressEventType.Saving_AfterWriteEntry)
             {
                 NEExportClipsZipFileAddStatus = new NE_ExportClipsZipFileAddStatus(
-                    m_Id, m_ExportClipsCurrKey, m_ExportClipsCurrKey, enumExportClipStatus.EXPORT_CLIPS_FILE_ZIP_END);
+                    m_Id, m_ExportClipsCurrKey, m_ExportClipsCurrKey, enumExportClipStatus.Complete);
                 m_NotifierPostEvent(115, NEExportClipsZipFileAddStatus.ToByteArray());
             }
             if (e.EventType == ZipProgressEventType.Saving_EntryBytesRead)
@@ -796,7 +798,7 @@ namespace WcfServiceClipArchive
             catch (System.Exception exception)
             {
                 Msg = string.Format("m_OnClipReformatPercentCompleteHandler() Exception = {0}", exception.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERR, Msg);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg);
             }
         }
 
@@ -825,7 +827,7 @@ namespace WcfServiceClipArchive
                             {
                                 clipInfo = m_Clips[_Event.m_Id];
 
-                                if (_Event.m_Status == enumClipStatus.CSE_ABORTED)
+                                if (_Event.m_Status == enumClipStatus.Abort)
                                 {
                                     m_Clips.Remove(_Event.m_Id);
                                 }
@@ -841,9 +843,9 @@ namespace WcfServiceClipArchive
                                     clipInfo.DefaultImage = null;
                                     m_Clips[_Event.m_Id] = clipInfo;
 
-                                    CLIPOpen = new CLIP_Open(Path.GetFileName(clipInfo.FullFileName), Path.GetDirectoryName(clipInfo.FullFileName), enumClipFlags.Default);
+                                    CLIPOpen = new CLIP_Open(Path.GetFileName(clipInfo.FullFileName), Path.GetDirectoryName(clipInfo.FullFileName), enumClipFlags.None);
                                     rc = clipLocal.Open(CLIPOpen);
-                                    if (rc == enumRetCodes.RC_OK)
+                                    if (rc == enumRetCodes.Success)
                                     {
                                         clipInfo.DefaultImage = byDefaultImage = m_DefaultImageGet(clipLocal, clipLocal.MarkerTime);
                                         clipLocal.WriteXmlValue("\\Properties", "Type", new Variant((Int32)clipInfo.Type));
@@ -886,7 +888,7 @@ namespace WcfServiceClipArchive
                             byDefaultImage);
                         m_NotifierPostEvent(110, neClipComplete.ToByteArray());
 
-                        dmt = _Event.m_Status < 0 ? enumDiagMsgType.DIAG_MSG_ERR : enumDiagMsgType.DIAG_MSG_INFO;
+                        dmt = _Event.m_Status < 0 ? enumDiagMsgType.Error : enumDiagMsgType.Info;
                         Msg = string.Format("m_OnClipReformatCompleteHandler() Clip Id = {0}, Clip Status = {1}",
                             _Event.m_Id.ToString(), _Event.m_Status.ToString());
                         m_DiagSendMsg(dmt, Msg);
@@ -897,7 +899,7 @@ namespace WcfServiceClipArchive
             catch (System.Exception exception)
             {
                 Msg = string.Format("m_OnClipReformatCompleteHandler() Exception = {0}", exception.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERR, Msg);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg);
             }
         }
 
@@ -913,7 +915,7 @@ namespace WcfServiceClipArchive
         {
             string Msg = string.Format("m_OnConnectionStatusHandler() {0} ConnectionStatus({1}) = {2}",
                     _Event.DiagName, _Event.WcfConnectionType, _Event.WcfConnectionStatus.ToString());
-            m_DiagSendMsgEx(enumDiagMsgType.DIAG_MSG_INFO, Msg, true);
+            m_DiagSendMsgEx(enumDiagMsgType.Info, Msg, true);
         }
 
         private void m_OnClipUploadCompleteHandler(object Sender, EventArgsClipUploadComplete e)
@@ -946,11 +948,11 @@ namespace WcfServiceClipArchive
 
         private void t_ClipsInit()
         {
-            m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_INFO, "t_ClipsInit() BEGIN");
+            m_DiagSendMsg(enumDiagMsgType.Info, "t_ClipsInit() BEGIN");
             m_ClipsInit();
             m_bClipsInitComplete = true;
             m_DiagSetProperty((int)enumDiagProps.DP_INIT_COMPLETE, m_bClipsInitComplete.ToString());
-            m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_INFO, string.Format("t_ClipsInit() FINISH ClipCount = {0}", m_Clips.Count.ToString()));
+            m_DiagSendMsg(enumDiagMsgType.Info, string.Format("t_ClipsInit() FINISH ClipCount = {0}", m_Clips.Count.ToString()));
 
             m_ClipsInitComplete.Set();
             NE_ClipArchiveClipsInitComplete neClipArchiveClipsInitComplete = new NE_ClipArchiveClipsInitComplete(m_Id);
@@ -990,7 +992,7 @@ namespace WcfServiceClipArchive
                     } catch (System.Exception exception)
                     {
                         Msg = string.Format("t_ClipMaker() Exception = {0}", exception.Message);
-                        m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERR, Msg);
+                        m_DiagSendMsg(enumDiagMsgType.Error, Msg);
                     }
                 }
                 else if (EventId == (int)enumThreadClipMakerEvents.Exit)
@@ -1029,12 +1031,12 @@ namespace WcfServiceClipArchive
                                 m_ExportClipsCurrKey = CmndReqExportClips.Key;
                             }
                             ClipIds = CmndReqExportClips.Clips;
-                            ZipTempFullFileName = Environment.GetEnvironmentVariable("TEMP") + "\\" + CmndReqExportClips.ExportFileName;
-                            ZipDestFullFileName = CmndReqExportClips.ExportPath + "\\" + CmndReqExportClips.ExportFileName;
+                            ZipTempFullFileName = Path.Combine(Path.GetTempPath(), CmndReqExportClips.ExportFileName);
+                            ZipDestFullFileName = Path.Combine(CmndReqExportClips.ExportPath, CmndReqExportClips.ExportFileName);
                             Msg = string.Format("t_ExportClips() Export Path = {0}, Export File Name = {1}, Key = {2}\rZip Source File = {3}\rZip Dest File = {4}\r",
                                 CmndReqExportClips.ExportPath, CmndReqExportClips.ExportFileName, CmndReqExportClips.Key.ToString(),
                                 ZipTempFullFileName, ZipDestFullFileName);
-                            m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_INFO, Msg);
+                            m_DiagSendMsg(enumDiagMsgType.Info, Msg);
 
                             using (var zip = new ZipFile())
                             {
@@ -1049,7 +1051,7 @@ namespace WcfServiceClipArchive
                                 options.ProductName = @"VELVALIX - almeRel.com";
                                 options.SfxExeWindowTitle = "VELVALIX Pack-N-Go";
                                 options.Quiet = true;
-                                options.IconFile = Directory.GetCurrentDirectory() + @"\2020Icon.ico";
+                                options.IconFile = Path.Combine(Directory.GetCurrentDirectory(), "2020Icon.ico");
                                 options.Description = @"VELVALIX Pack-N-Go Clip Package";
                                 options.PostExtractCommandLine = @"""%APPDATA%\VELVALIX Clip Archive\ClipImporter.exe""";
 
@@ -1068,20 +1070,20 @@ namespace WcfServiceClipArchive
                                     catch (System.Exception exception)
                                     {
                                         Msg = string.Format("m_ExportClipsCopy() Exception = {0}", exception.Message);
-                                        m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERR, Msg);
+                                        m_DiagSendMsg(enumDiagMsgType.Error, Msg);
                                     }
                                 }
                                 // Generate list of the clips included and save as TEMP file
-                                File.WriteAllLines(Environment.GetEnvironmentVariable("TEMP") + "\\ClipList.txt", sourceClips.ToArray());
-                                zip.AddFile(Environment.GetEnvironmentVariable("TEMP") + "\\ClipList.txt", "");
-                                zip.AddFile(Directory.GetCurrentDirectory() + @"\ClipImporter.exe", "");
+                                File.WriteAllLines(Path.Combine(Path.GetTempPath(), "ClipList.txt"), sourceClips.ToArray());
+                                zip.AddFile(Path.Combine(Path.GetTempPath(), "ClipList.txt"), "");
+                                zip.AddFile(Path.Combine(Directory.GetCurrentDirectory(), "ClipImporter.exe"), "");
 
                                 zip.SaveSelfExtractor(ZipTempFullFileName, options);
                             }
 
-                            if (File.Exists(Environment.GetEnvironmentVariable("TEMP") + "\\ClipList.txt"))
+                            if (File.Exists(Path.Combine(Path.GetTempPath(), "ClipList.txt")))
                             {
-                                File.Delete(Environment.GetEnvironmentVariable("TEMP") + "\\ClipList.txt");
+                                File.Delete(Path.Combine(Path.GetTempPath(), "ClipList.txt"));
                             }
 
                             m_ExportClipsMove(ZipTempFullFileName, ZipDestFullFileName);
@@ -1089,10 +1091,10 @@ namespace WcfServiceClipArchive
                         catch (System.Exception exception)
                         {
                             NEExportClipsZipFileStatus = new NE_ExportClipsZipFileStatus(
-                                m_Id, CmndReqExportClips.Key,enumExportClipStatus.EXPORT_CLIPS_FILE_ZIP_ERROR);
+                                m_Id, CmndReqExportClips.Key,enumExportClipStatus.Failed);
                             m_NotifierPostEvent(114, NEExportClipsZipFileStatus.ToByteArray());
                             Msg = string.Format("m_ExportClipsCopy() Exception = {0}", exception.Message);
-                            m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERR, Msg);
+                            m_DiagSendMsg(enumDiagMsgType.Error, Msg);
                         }
                     }
                 }
@@ -1129,14 +1131,14 @@ namespace WcfServiceClipArchive
                                 {
                                     clipLocal.ReformatStart();
                                     Msg = string.Format("t_ReformatClip() REFORMATTING Clip Id = {0}", clipInfo.Id.ToString());
-                                    m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_INFO, Msg);
+                                    m_DiagSendMsg(enumDiagMsgType.Info, Msg);
                                 }
                             }
                         }
                     } catch (System.Exception exception)
                     {
                         Msg = string.Format("t_ReformatClip() Exception = {0}", exception.Message);
-                        m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERR, Msg);
+                        m_DiagSendMsg(enumDiagMsgType.Error, Msg);
                     }
                 }
                 else if (EventId == (int)enumThreadReformatClipEvents.Exit)
@@ -1179,7 +1181,7 @@ namespace WcfServiceClipArchive
                     } catch (System.Exception exception)
                     {
                         Msg = string.Format("t_ClipUpload() Exception = {0}", exception.Message);
-                        m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERR, Msg);
+                        m_DiagSendMsg(enumDiagMsgType.Error, Msg);
                     }
                 }
                 else if (EventId == (int)enumThreadClipUploadEvents.Exit)
@@ -1212,7 +1214,7 @@ namespace WcfServiceClipArchive
                     catch (System.Exception exception)
                     {
                         Msg = string.Format("t_FoldersUpdate() Exception = {0}", exception.Message);
-                        m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERR, Msg);
+                        m_DiagSendMsg(enumDiagMsgType.Error, Msg);
                     }
                 }
                 else if (EventId == (int)enumThreadFoldersUpdateEvents.Exit)
@@ -1254,7 +1256,7 @@ namespace WcfServiceClipArchive
                     catch (System.Exception exception)
                     {
                         Msg = string.Format("t_FoldersDBUpdate() Exception = {0}", exception.Message);
-                        m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERR, Msg);
+                        m_DiagSendMsg(enumDiagMsgType.Error, Msg);
                     }
                 }
                 else if (EventId == (int)enumThreadFoldersUpdateEvents.Exit)
@@ -1302,24 +1304,24 @@ namespace WcfServiceClipArchive
                                     clipInfo = m_Clips[id];
                                     clipInfo.FolderId = ClipFolderId;
                                     m_Clips[id] = clipInfo;
-                                    CLIP_Open CLIPOpen = new CLIP_Open(Path.GetFileName(clipInfo.FullFileName), Path.GetDirectoryName(clipInfo.FullFileName), enumClipFlags.Default);
+                                    CLIP_Open CLIPOpen = new CLIP_Open(Path.GetFileName(clipInfo.FullFileName), Path.GetDirectoryName(clipInfo.FullFileName), enumClipFlags.None);
                                     ClipLocal clipLocal = new ClipLocal();
                                     rc = clipLocal.Open(CLIPOpen);
-                                    if (rc == enumRetCodes.RC_OK)
+                                    if (rc == enumRetCodes.Success)
                                     {
                                         clipLocal.WriteXmlValue("\\Properties", "FolderId", new Variant(clipInfo.FolderId.ToString()));
                                         Msg += string.Format("Clip Id = {0}\r", id.ToString());
                                         clipLocal.Close();
                                     }
-                                    rc = enumRetCodes.RC_OK;
+                                    rc = enumRetCodes.Success;
                                 }
                                 else
                                 {
                                     Msg = string.Format("t_FoldersIdChange() Clip Id = {0} did not find Id in dictionary", id.ToString());
-                                    m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERR, Msg);
+                                    m_DiagSendMsg(enumDiagMsgType.Error, Msg);
                                 }
                             }
-                            m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_INFO, Msg);
+                            m_DiagSendMsg(enumDiagMsgType.Info, Msg);
                         } // lock
                         {
                             NE_ClipFolderIdChange neClipFolderIdChange = new NE_ClipFolderIdChange(
@@ -1391,7 +1393,7 @@ namespace WcfServiceClipArchive
                         {
                             foreach (Guid ClipId in ClipIds)
                             {
-                                if (v_ClipDelete(ClipId) == enumRetCodes.RC_OK)
+                                if (v_ClipDelete(ClipId) == enumRetCodes.Success)
                                 {
                                     arrClipDelStatus.Enqueue(ClipId);
                                 }
@@ -1436,13 +1438,13 @@ namespace WcfServiceClipArchive
             Guid _GroupId, string _GroupComment, Guid _FolderId, bool _New)
         {
             string Msg;
-            enumRetCodes rc = enumRetCodes.RC_ERROR;
+            enumRetCodes rc = enumRetCodes.Failure;
             
             try
             {
                 ClipInfo clipInfo;
                 clipInfo = new ClipInfo();
-                string FullFileName = _Path + "\\" + _Name;
+                string FullFileName = Path.Combine(_Path, _Name);
 
                 clipInfo.Id = _Id;
                 clipInfo.Type = _Type;
@@ -1473,14 +1475,14 @@ namespace WcfServiceClipArchive
                 Msg = string.Format("m_ClipNew() Clip Id = {0}, Clip Status = {1}\rClip Type = {2}\rClip Original Location = {3}\rClip Marker Time = {4}\rClip Comment = {5}\rClip Group Id = {6}\rClip Group Comment = {7}\rClip Folder Id = {8}\rClip New = {9}",
                     _Id.ToString(), _Status.ToString(), _Type.ToString(), _OriginalLocation,
                     _MarkerTime, _Comment, _GroupId.ToString(), _GroupComment, _FolderId, _New.ToString());
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_INFO, Msg);
+                m_DiagSendMsg(enumDiagMsgType.Info, Msg);
 
-                rc = enumRetCodes.RC_OK;
+                rc = enumRetCodes.Success;
             } 
             catch (System.Exception exception)
             {
                 Msg = string.Format("m_ClipNew() Exception = {0}", exception.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERR, Msg);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg);
             }
 
             return rc;
@@ -1489,7 +1491,7 @@ namespace WcfServiceClipArchive
         protected virtual enumRetCodes v_ClipCopy(CMND_CLIP_ARCHIVE_REQ_ClipCopy _CmndRequest, ref Guid _ClipId)
         {
             string Msg;
-            enumRetCodes rc = enumRetCodes.RC_ERROR;
+            enumRetCodes rc = enumRetCodes.Failure;
 
             try
             {
@@ -1501,15 +1503,15 @@ namespace WcfServiceClipArchive
                     Guid ClipGroupId = _CmndRequest.ClipGroupId;
                     bool New = true;
 
-                    string FullFileName = m_ClipPath + "\\" + _ClipId.ToString();
+                    string FullFileName = Path.Combine(m_ClipPath, _ClipId.ToString());
                     File.Copy(ClipSource, FullFileName);
 
                     ClipInfo clipInfo;
                     clipInfo = new ClipInfo();
                     clipInfo.FullFileName = FullFileName;
-                    CLIP_Open CLIPOpen = new CLIP_Open(Path.GetFileName(FullFileName), Path.GetDirectoryName(FullFileName), enumClipFlags.Default | enumClipFlags.RetrieveAccurateOriginalLocation);
+                    CLIP_Open CLIPOpen = new CLIP_Open(Path.GetFileName(FullFileName), Path.GetDirectoryName(FullFileName), enumClipFlags.None);
                     ClipLocal clipLocal = new ClipLocal();
-                    if (clipLocal.Open(CLIPOpen) == enumRetCodes.RC_OK)
+                    if (clipLocal.Open(CLIPOpen) == enumRetCodes.Success)
                     {
                         clipInfo.Id = clipLocal.Id;
                         clipInfo.Type = clipLocal.Type;
@@ -1541,7 +1543,7 @@ namespace WcfServiceClipArchive
                         clipLocal.Close();
 
                         NE_ClipNew neClipNew = new NE_ClipNew(
-                            m_Id, clipInfo.Id, enumClipStatus.CSB_PENDING,
+                            m_Id, clipInfo.Id, enumClipStatus.Pending,
                             clipInfo.Type, clipInfo.OriginalLocation,
                             clipInfo.MarkerTime, clipInfo.Comment, 0,
                             clipInfo.FullFileName, clipInfo.GroupId, clipInfo.GroupComment, clipInfo.FolderId, clipInfo.New);
@@ -1565,22 +1567,22 @@ namespace WcfServiceClipArchive
                             clipInfo.MarkerTime, clipInfo.Comment,
                             clipInfo.GroupId.ToString(), clipInfo.GroupComment,
                             clipInfo.FolderId.ToString(), clipInfo.New.ToString(), clipInfo.DefaultImage.Count());
-                        m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_INFO, Msg);
+                        m_DiagSendMsg(enumDiagMsgType.Info, Msg);
                     }
                     m_DiagSetProperty((int)enumDiagProps.DP_CLIP_CTR, m_Clips.Count);
                     m_DiskSpaceClipsUpdate();
-                    rc = enumRetCodes.RC_OK;
+                    rc = enumRetCodes.Success;
                 }
                 else
                 {
                     Msg = string.Format("v_ClipCopy() Clip = {0} NOT found", ClipSource);
-                    m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERR, Msg);
+                    m_DiagSendMsg(enumDiagMsgType.Error, Msg);
                 }
             }
             catch (System.Exception exception)
             {
                 Msg = string.Format("v_ClipCopy() catch (Exception) = {0}", exception.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERR, Msg);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg);
             }
             return rc;
         }
@@ -1588,14 +1590,14 @@ namespace WcfServiceClipArchive
         protected virtual enumRetCodes v_ClipDelete(Guid _ClipId)
         {
             string Msg;
-            enumRetCodes rc = enumRetCodes.RC_ERROR;
+            enumRetCodes rc = enumRetCodes.Failure;
 
             try
             {
                 if (m_Clips.ContainsKey(_ClipId))
                 {
                     ClipInfo clipInfo = m_Clips[_ClipId];
-                    if (clipInfo.Status == enumClipStatus.CS_COMPLETE)
+                    if (clipInfo.Status == enumClipStatus.Complete)
                     {
                         if (File.Exists(clipInfo.FullFileName))
                         {
@@ -1606,41 +1608,41 @@ namespace WcfServiceClipArchive
                                 m_DiskSpaceClipsUpdate();
                                 m_Clips.Remove(_ClipId);
                                 m_DiagSetProperty((int)enumDiagProps.DP_CLIP_CTR, m_Clips.Count);
-                                rc = enumRetCodes.RC_OK;
+                                rc = enumRetCodes.Success;
                             }
                             catch (System.Exception exception)
                             {
                                 Msg = string.Format("v_ClipDelete() Exception = {0}", exception.Message);
-                                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERR, Msg);
+                                m_DiagSendMsg(enumDiagMsgType.Error, Msg);
                             }
                         }
                         else
                         {
                             Msg = string.Format("v_ClipDelete() File = {0} does not exist", clipInfo.FullFileName);
-                            m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERR, Msg);
+                            m_DiagSendMsg(enumDiagMsgType.Error, Msg);
                         }
                     }
-                    else if (clipInfo.Status <= enumClipStatus.CSE_NONE)
+                    else if (clipInfo.Status <= enumClipStatus.Unknown)
                     {
                         m_Clips.Remove(_ClipId);
-                        rc = enumRetCodes.RC_OK;
+                        rc = enumRetCodes.Success;
                     }
                     else
                     {
                         Msg = string.Format("v_ClipDelete() Clip Id = {0} has status = {1}", _ClipId.ToString(), clipInfo.Status.ToString());
-                        m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERR, Msg);
+                        m_DiagSendMsg(enumDiagMsgType.Error, Msg);
                     }
                 }
                 else
                 {
                     Msg = string.Format("v_ClipDelete() Clip Id = {0} did not find Id in dictionary", _ClipId.ToString());
-                    m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERR, Msg);
+                    m_DiagSendMsg(enumDiagMsgType.Error, Msg);
                 }
             }
             catch (System.Exception exception)
             {
                 Msg = string.Format("v_ClipDelete() Exception = {0}", exception.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERR, Msg);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg);
             }
             return rc;
         }
@@ -1669,15 +1671,15 @@ namespace WcfServiceClipArchive
                         if (m_Clips.ContainsKey(ClipId))
                         {
                             clipInfo = m_Clips[ClipId];
-                            if ((Int32)clipInfo.Status <= 0 || ((Int32)clipInfo.Status & (Int32)enumClipStatus.CSB_PENDING) != (Int32)enumClipStatus.CSB_PENDING)
+                            if ((Int32)clipInfo.Status <= 0 || ((Int32)clipInfo.Status & (Int32)enumClipStatus.Pending) != (Int32)enumClipStatus.Pending)
                             {
                                 clipInfo.New = false;
                                 m_Clips[ClipId] = clipInfo;
                                 if (CmndReqClipNewAck.UpdateClips)
                                 {
-                                    CLIP_Open CLIPOpen = new CLIP_Open(Path.GetFileName(clipInfo.FullFileName), Path.GetDirectoryName(clipInfo.FullFileName), enumClipFlags.Default);
+                                    CLIP_Open CLIPOpen = new CLIP_Open(Path.GetFileName(clipInfo.FullFileName), Path.GetDirectoryName(clipInfo.FullFileName), enumClipFlags.None);
                                     ClipLocal clipLocal = new ClipLocal();
-                                    if (clipLocal.Open(CLIPOpen) == enumRetCodes.RC_OK)
+                                    if (clipLocal.Open(CLIPOpen) == enumRetCodes.Success)
                                     {
                                         clipLocal.WriteXmlValue("\\Properties", "New", new Variant(clipInfo.New.ToString()));
                                         clipLocal.Close();
@@ -1694,11 +1696,11 @@ namespace WcfServiceClipArchive
                         else
                         {
                             Msg = string.Format("v_ClipNewAcknowledge() Clip Id = {0} did not find Id in dictionary", ClipId.ToString());
-                            m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERR, Msg);
+                            m_DiagSendMsg(enumDiagMsgType.Error, Msg);
                         }
                     }
                 }
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_INFO, Msg);
+                m_DiagSendMsg(enumDiagMsgType.Info, Msg);
                 if (ClipIds.Count != 0)
                 {
                     NE_ClipNewAcknowledge neClipNewAcknowledge = new NE_ClipNewAcknowledge(
@@ -1710,7 +1712,7 @@ namespace WcfServiceClipArchive
             catch (System.Exception exception)
             {
                 Msg = string.Format("v_ClipNewAcknowledge() Exception = {0}", exception.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERR, Msg);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg);
             }
         }
         
@@ -1744,7 +1746,7 @@ namespace WcfServiceClipArchive
             } catch (System.Exception exception)
             {
                 Msg = string.Format("m_ExportClipsRelease() catch (Exception) = {0}", exception.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERR, Msg);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg);
             }
         }
 
@@ -1757,9 +1759,9 @@ namespace WcfServiceClipArchive
            
             try
             {
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_INFO, "ExportClipsCopy() Enter");
+                m_DiagSendMsg(enumDiagMsgType.Info, "ExportClipsCopy() Enter");
                 NEExportClipsZipFileCopyStatus = new NE_ExportClipsZipFileCopyStatus(
-                    m_Id, m_ExportClipsCurrKey, enumExportClipStatus.EXPORT_CLIPS_FILE_COPY_BEGIN);
+                    m_Id, m_ExportClipsCurrKey, enumExportClipStatus.Started);
                 m_NotifierPostEvent(116, NEExportClipsZipFileCopyStatus.ToByteArray());
 
                 using (FileStream source = new FileStream(_ZipSrcFullFileName, FileMode.Open, FileAccess.Read))
@@ -1776,7 +1778,7 @@ namespace WcfServiceClipArchive
                             double percentage = (double)totalBytes / fileSize * 100;
                             Msg = string.Format("m_ExportClipsMove() Percentage = {0}, File Length = {1}, Total Bytes = {2}",
                                 percentage, fileSize, totalBytes);
-                            m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_INFO, Msg);
+                            m_DiagSendMsg(enumDiagMsgType.Info, Msg);
                             destination.Write(buffer, 0, currentBlockSize);
                             NEExportClipsZipFileCopyPercent = new NE_ExportClipsZipFileCopyPercent(
                                 m_Id, m_ExportClipsCurrKey, (Int32)percentage);
@@ -1785,18 +1787,18 @@ namespace WcfServiceClipArchive
                     }
                 }
                 NEExportClipsZipFileCopyStatus = new NE_ExportClipsZipFileCopyStatus(
-                    m_Id, m_ExportClipsCurrKey, enumExportClipStatus.EXPORT_CLIPS_FILE_COPY_END);
+                    m_Id, m_ExportClipsCurrKey, enumExportClipStatus.Complete);
                 m_NotifierPostEvent(116, NEExportClipsZipFileCopyStatus.ToByteArray());
                 
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_INFO, "ExportClipsCopy() leave");
+                m_DiagSendMsg(enumDiagMsgType.Info, "ExportClipsCopy() leave");
             }
             catch (System.Exception exception)
             {
                 NEExportClipsZipFileCopyStatus = new NE_ExportClipsZipFileCopyStatus(
-                    m_Id, m_ExportClipsCurrKey, enumExportClipStatus.EXPORT_CLIPS_FILE_COPY_ERROR);
+                    m_Id, m_ExportClipsCurrKey, enumExportClipStatus.Failed);
                 m_NotifierPostEvent(116, NEExportClipsZipFileCopyStatus.ToByteArray());
                 Msg = string.Format("m_ExportClipsCopy() Exception = {0}", exception.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERR, Msg);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg);
             }
 
             if (File.Exists(_ZipSrcFullFileName))
@@ -1827,10 +1829,10 @@ namespace WcfServiceClipArchive
                             try
                             {
                                 clipInfo.FullFileName = path;
-                                CLIP_Open CLIPOpen = new CLIP_Open(Path.GetFileName(path), Path.GetDirectoryName(path), enumClipFlags.NoReformat | enumClipFlags.RetrieveAccurateOriginalLocation);
+                                CLIP_Open CLIPOpen = new CLIP_Open(Path.GetFileName(path), Path.GetDirectoryName(path), enumClipFlags.None);
                                 ClipLocal ClipLocal = new ClipLocal();
                                 rc = ClipLocal.Open(CLIPOpen);
-                                if (rc == enumRetCodes.RC_OK)
+                                if (rc == enumRetCodes.Success)
                                 {
                                     clipInfo.Id = ClipLocal.Id;
                                     clipInfo.Type = ClipLocal.Type;
@@ -1857,13 +1859,13 @@ namespace WcfServiceClipArchive
                                 {
                                     Msg = string.Format("m_ClipsInit() _ClipLocal.Open() FAILED RetCode = {0}, ClipName = {1}",
                                         rc.ToString(), path);
-                                    m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERR, Msg);
+                                    m_DiagSendMsg(enumDiagMsgType.Error, Msg);
                                 }
                                 ClipLocal.Dispose();
                             } catch (System.Exception exception)
                             {
                                 Msg = string.Format("m_ClipsInit() Exception = {0}", exception.Message);
-                                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERR, Msg);
+                                m_DiagSendMsg(enumDiagMsgType.Error, Msg);
                             }
                         } // foreach
                     } // lock
@@ -1873,13 +1875,13 @@ namespace WcfServiceClipArchive
                 else
                 {
                     Msg = string.Format("m_ClipsInit() path {0} NOT found", m_ClipPath);
-                    m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERR, Msg);
+                    m_DiagSendMsg(enumDiagMsgType.Error, Msg);
                 }
             }
             catch (System.Exception exception)
             {
                 Msg = string.Format("m_ClipsInit() Exception = {0}", exception.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERR, Msg);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg);
             }
         }
 
@@ -1894,13 +1896,13 @@ namespace WcfServiceClipArchive
             try
             {
                 byImage = _ClipLocal.ReadImageByTime(_MarkerTime, 0, ref RetCode);
-                if (RetCode == (int)enumRetCodes.RC_OK)
+                if (RetCode == (int)enumRetCodes.Success)
                 {
                     multiBufferImage2020 = new MultiBufferImage2020(byImage);
                     if (multiBufferImage2020.BufferImage2020s.Length != 0)
                     {
                         bufferImage2020 = multiBufferImage2020.BufferImage2020s[0];
-                        if (bufferImage2020.RetCode != enumRetCodes.RC_OK)
+                        if (bufferImage2020.RetCode != enumRetCodes.Success)
                         {
                             byImage = _ClipLocal.ReadImageLower(ref RetCode);
                         }
@@ -1909,13 +1911,13 @@ namespace WcfServiceClipArchive
                 else
                 {
                     Msg = string.Format("m_DefaultImageGet() ReadImageByTime() RetCode = {0}", RetCode);
-                    m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERR, Msg);
+                    m_DiagSendMsg(enumDiagMsgType.Error, Msg);
                 }
             } 
             catch (System.Exception exception)
             {
                 Msg = string.Format("m_DefaultImageGet() Exception = {0}", exception.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERR, Msg);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg);
             }
             return byImage;
         }
@@ -1923,11 +1925,11 @@ namespace WcfServiceClipArchive
         private enumRetCodes m_ClipImport(CMND_CLIP_ARCHIVE_REQ_ClipImport _CmndReq)
         {
             string Msg;
-            enumRetCodes rc = enumRetCodes.RC_ERROR;
+            enumRetCodes rc = enumRetCodes.Failure;
 
             try
             {
-                String ClipName = m_ClipPath + "\\" + _CmndReq.Name;
+                String ClipName = Path.Combine(m_ClipPath, _CmndReq.Name);
                 if (m_IsPlainFileName(_CmndReq.Name) && File.Exists(ClipName))
                 {
                     ClipInfo clipInfo;
@@ -1935,10 +1937,10 @@ namespace WcfServiceClipArchive
                     bool New = true;
 
                     clipInfo.FullFileName = ClipName;
-                    CLIP_Open CLIPOpen = new CLIP_Open(Path.GetFileName(ClipName), Path.GetDirectoryName(ClipName), enumClipFlags.Default | enumClipFlags.RetrieveAccurateOriginalLocation);
+                    CLIP_Open CLIPOpen = new CLIP_Open(Path.GetFileName(ClipName), Path.GetDirectoryName(ClipName), enumClipFlags.None);
                     ClipLocal clipLocal = new ClipLocal();
                     rc = clipLocal.Open(CLIPOpen);
-                    if (rc == enumRetCodes.RC_OK)
+                    if (rc == enumRetCodes.Success)
                     {
                         clipInfo.Id = clipLocal.Id;
                         clipInfo.Type = clipLocal.Type;
@@ -1974,10 +1976,10 @@ namespace WcfServiceClipArchive
                             clipInfo.MarkerTime, clipInfo.Comment,
                             clipInfo.GroupId.ToString(), clipInfo.GroupComment,
                             clipInfo.FolderId.ToString(), clipInfo.New.ToString(), clipInfo.DefaultImage.Count());
-                        m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_INFO, Msg);
+                        m_DiagSendMsg(enumDiagMsgType.Info, Msg);
 
                         NE_ClipNew neClipNew = new NE_ClipNew(
-                            m_Id, clipInfo.Id, enumClipStatus.CSB_PENDING,
+                            m_Id, clipInfo.Id, enumClipStatus.Pending,
                             clipInfo.Type, clipInfo.OriginalLocation,
                             clipInfo.MarkerTime, clipInfo.Comment, 0,
                             clipInfo.FullFileName, clipInfo.GroupId, clipInfo.GroupComment, clipInfo.FolderId, clipInfo.New);
@@ -1995,11 +1997,11 @@ namespace WcfServiceClipArchive
                             clipInfo.DefaultImage);
                         m_NotifierPostEvent(110, neClipComplete.ToByteArray());
                     }
-                    else if(rc == enumRetCodes.RC_NOT_INITIALIZED)
+                    else if(rc == enumRetCodes.NotInitialized)
                     {
                         clipInfo.Id = new Guid(_CmndReq.Name);
-                        clipInfo.Status = enumClipStatus.CSB_PENDING;
-                        clipInfo.Type = enumClipType.CT_REGULAR;
+                        clipInfo.Status = enumClipStatus.Pending;
+                        clipInfo.Type = enumClipType.User;
                         clipInfo.OriginalLocation = "CAMERA";
                         clipInfo.MarkerTime = _CmndReq.MarkerTime;
                         clipInfo.Comment = _CmndReq.Comment;
@@ -2035,8 +2037,8 @@ namespace WcfServiceClipArchive
                             clipInfo.Id.ToString(), clipInfo.Type.ToString(),
                             clipInfo.OriginalLocation, clipInfo.MarkerTime, clipInfo.Comment, clipInfo.GroupId,
                             clipInfo.FolderId, clipInfo.New);
-                        m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_INFO, Msg);
-                        rc = enumRetCodes.RC_OK;
+                        m_DiagSendMsg(enumDiagMsgType.Info, Msg);
+                        rc = enumRetCodes.Success;
                     }
                     m_DiagSetProperty((int)enumDiagProps.DP_CLIP_CTR, m_Clips.Count);
                     m_DiskSpaceClipsUpdate();
@@ -2044,14 +2046,14 @@ namespace WcfServiceClipArchive
                 else
                 {
                     Msg = string.Format("m_ClipImport() Clip {0} NOT found", ClipName);
-                    m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERR, Msg);
+                    m_DiagSendMsg(enumDiagMsgType.Error, Msg);
                 }
 
             }
             catch (System.Exception exception)
             {
                 Msg = string.Format("m_ClipImport() Exception = {0}", exception.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERR, Msg);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg);
             }
 
             return rc;
@@ -2063,7 +2065,7 @@ namespace WcfServiceClipArchive
             Int32 _ClipWidthMax, Int32 _ClipHeightMax, UInt32 _ClipImageSizeMax, Byte[] _ClipDefaultImage)
         {
             string Msg;
-            enumRetCodes rc = enumRetCodes.RC_ERROR;
+            enumRetCodes rc = enumRetCodes.Failure;
             ClipInfo clipInfo;
             
 
@@ -2083,7 +2085,7 @@ namespace WcfServiceClipArchive
                         clipInfo.MaxImageSize = _ClipImageSizeMax;
                         clipInfo.DefaultImage = _ClipDefaultImage;
                         m_Clips[_ClipId] = clipInfo;
-                        if (_ClipStatus == enumClipStatus.CSE_ABORTED)
+                        if (_ClipStatus == enumClipStatus.Abort)
                         {
                             m_Clips.Remove(_ClipId);
                         }
@@ -2102,16 +2104,16 @@ namespace WcfServiceClipArchive
                     _ClipPercentComplete, _ClipSize, _ClipPixelFormat, _ClipWidthMax, _ClipHeightMax, _ClipImageSizeMax, _ClipDefaultImage);
                 m_NotifierPostEvent(110, neClipComplete.ToByteArray());
 
-                enumDiagMsgType dmt = _ClipStatus < 0 ? enumDiagMsgType.DIAG_MSG_ERR : enumDiagMsgType.DIAG_MSG_INFO;
+                enumDiagMsgType dmt = _ClipStatus < 0 ? enumDiagMsgType.Error : enumDiagMsgType.Info;
                 Msg = string.Format("m_ClipComplete() Clip Id = {0}, Clip Status = {1}\rDefaultImageSize = {2}\r\rClipSize = {3}",
                     _ClipId.ToString(), _ClipStatus.ToString(), _ClipDefaultImage.Count(), _ClipSize);
                 m_DiagSendMsg(dmt, Msg);
 
-                rc = enumRetCodes.RC_OK;
+                rc = enumRetCodes.Success;
             } catch  (System.Exception exception)
             {
                     Msg = string.Format("m_ClipComplete() Exception = {0}", exception.Message);
-                    m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERR, Msg);
+                    m_DiagSendMsg(enumDiagMsgType.Error, Msg);
             }
 
             return rc;
@@ -2120,7 +2122,7 @@ namespace WcfServiceClipArchive
         private enumRetCodes m_ClipPercentComplete(Guid _ClipId, Int32 _ClipPercentComplete)
         {
             string Msg;
-            enumRetCodes rc = enumRetCodes.RC_ERROR;
+            enumRetCodes rc = enumRetCodes.Failure;
             ClipInfo clipInfo;
 
 
@@ -2140,12 +2142,12 @@ namespace WcfServiceClipArchive
                     m_Id, _ClipId, _ClipPercentComplete);
                 m_NotifierPostEvent(109, neClipPercentComplete.ToByteArray());
                 
-                rc = enumRetCodes.RC_OK;
+                rc = enumRetCodes.Success;
             }
             catch (System.Exception exception)
             {
                 Msg = string.Format("m_ClipPercentComplete() Exception = {0}", exception.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERR, Msg);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg);
             }
 
             return rc;
@@ -2158,7 +2160,7 @@ namespace WcfServiceClipArchive
             try
             {
                 Msg = string.Format("m_ThreadClipsInitCreate() Synched = {0}", _bSynched.ToString());
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_INFO, Msg);
+                m_DiagSendMsg(enumDiagMsgType.Info, Msg);
                 m_ClipsInitComplete = new ManualResetEvent(false);
                 m_ClipsInitThread = new Thread(t_ClipsInit);
                 m_ClipsInitThread.Start();
@@ -2170,7 +2172,7 @@ namespace WcfServiceClipArchive
             catch (System.Exception exception)
             {
                 Msg = string.Format("m_ThreadInitCreate() Exception = {0}", exception.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERR, Msg);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg);
             }
         }
 
@@ -2223,7 +2225,7 @@ namespace WcfServiceClipArchive
             catch (System.Exception exception)
             {
                 Msg = string.Format("m_ClipMakersRelease() Exception = {0}", exception.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERR, Msg);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg);
             }
         }
 
@@ -2295,7 +2297,7 @@ namespace WcfServiceClipArchive
             catch (System.Exception exception)
             {
                 Msg = string.Format("m_ClipUploadRelease() Exception = {0}", exception.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERR, Msg);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg);
             }
         }
 
@@ -2357,7 +2359,7 @@ namespace WcfServiceClipArchive
             catch (System.Exception exception)
             {
                 Msg = string.Format("m_ReformatClipRelease() Exception = {0}", exception.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERR, Msg);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg);
             }
         }
 
@@ -2367,7 +2369,7 @@ namespace WcfServiceClipArchive
             {
                 foreach (ConnectServiceNotifierPostEvent connectServiceNotifierPostEvent in m_Notifiers.Values)
                 {
-                    if (connectServiceNotifierPostEvent.WcfConnectionStatus == enumWcfConnectionStatus.WCFCON_STATUS_CONNECTED)
+                    if (connectServiceNotifierPostEvent.Connect() == enumWcfConnectionStatus.Connected)
                     {
                         connectServiceNotifierPostEvent.PostEvent(_EventId, _Event);
                     }
@@ -2411,7 +2413,7 @@ namespace WcfServiceClipArchive
             catch (System.Exception exception)
             {
                 Msg = string.Format("m_ClipUploadRelease() Exception = {0}", exception.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERR, Msg);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg);
             }
         }
 
@@ -2430,7 +2432,7 @@ namespace WcfServiceClipArchive
             catch (System.Exception exception)
             {
                 Msg = string.Format("m_ClipMoveCreate() Exception = {0}", exception.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERR, Msg);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg);
             }
         }
 
@@ -2452,7 +2454,7 @@ namespace WcfServiceClipArchive
             catch (System.Exception exception)
             {
                 Msg = string.Format("m_ClipMoveRelease() Exception = {0}", exception.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERR, Msg);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg);
             }
         }
 
@@ -2471,7 +2473,7 @@ namespace WcfServiceClipArchive
             catch (System.Exception exception)
             {
                 Msg = string.Format("m_ClipCopyCreate() Exception = {0}", exception.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERR, Msg);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg);
             }
         }
 
@@ -2493,7 +2495,7 @@ namespace WcfServiceClipArchive
             catch (System.Exception exception)
             {
                 Msg = string.Format("m_ClipCopyRelease() Exception = {0}", exception.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERR, Msg);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg);
             }
         }
 
@@ -2512,7 +2514,7 @@ namespace WcfServiceClipArchive
             catch (System.Exception exception)
             {
                 Msg = string.Format("m_ClipDeleteCreate() Exception = {0}", exception.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERR, Msg);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg);
             }
         }
 
@@ -2534,7 +2536,7 @@ namespace WcfServiceClipArchive
             catch (System.Exception exception)
             {
                 Msg = string.Format("m_ClipDeleteRelease() Exception = {0}", exception.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERR, Msg);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg);
             }
         }
 
@@ -2557,7 +2559,7 @@ namespace WcfServiceClipArchive
             catch (System.Exception exception)
             {
                 Msg = string.Format("m_ThreadClipNewAcknowledgeCreate() Exception = {0}", exception.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERR, Msg);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg);
             }
         }
 
@@ -2581,7 +2583,7 @@ namespace WcfServiceClipArchive
             {
                 Msg = string.Format(
                     "m_ThreadClipNewAcknowledgeRelease() Exception = {0}", exception.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERR, Msg);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg);
             }
         }
 
@@ -2622,7 +2624,7 @@ namespace WcfServiceClipArchive
             } catch (System.Exception exception)
             {
                 Msg = string.Format("m_CMND_ComputerNameGet() Exception = {0}", exception.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERR, Msg);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg);
             }
             return CmndRepComputerNameGet.ToByteArray();
         }
@@ -2648,7 +2650,7 @@ namespace WcfServiceClipArchive
                         CmndReq.SrcConnectionType.ToString(), CmndReq.SrcHttpPort, CmndReq.SrcNetTcpPort,
                         CmndReq.BeginTime, CmndReq.EndTime, CmndReq.MarkerTime, CmndReq.Flags,
                         CmndReq.OriginalLocation, CmndReq.Comment, CmndReq.GroupId.ToString(), CmndReq.GroupComment, CmndReq.FolderId.ToString());
-                    m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_INFO, Msg);
+                    m_DiagSendMsg(enumDiagMsgType.Info, Msg);
                     clipMaker.OnClipCreateHandler += new ClipCreateEventHandler(m_OnClipCreateHandler);
                     clipMaker.OnClipPercentCompleteHandler += new ClipPercentCompleteEventHandler(m_OnClipPercentCompleteHandler);
                     clipMaker.OnClipCompleteHandler += new ClipCompleteEventHandler(m_OnClipCompleteHandler);
@@ -2665,12 +2667,12 @@ namespace WcfServiceClipArchive
                 {
                     Msg = string.Format("m_CMND_MakeClip() ClipMaker count = {0} and limit = {1}",
                         m_ClipMakerIdList.Count, m_ClipMakerLimit);
-                    m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERR, Msg);
+                    m_DiagSendMsg(enumDiagMsgType.Error, Msg);
                 }
             } catch (System.Exception exception)
             {
                 Msg = string.Format("m_CMND_MakeClip() Exception = {0}", exception.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERR, Msg);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg);
             }
             return null;
         }
@@ -2686,7 +2688,7 @@ namespace WcfServiceClipArchive
                 CmndReq = new CMND_CLIP_ARCHIVE_REQ_ClipCommentChange(_CmndReqByteArray);
                 Msg = string.Format("m_CMND_ClipCommentChange() Clip Id = {0}, Comment = {1}",
                     CmndReq.ClipId.ToString(), CmndReq.ClipComment);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_INFO, Msg);
+                m_DiagSendMsg(enumDiagMsgType.Info, Msg);
 
                 lock (m_Clips)
                 {
@@ -2700,7 +2702,7 @@ namespace WcfServiceClipArchive
                     else
                     {
                         Msg = string.Format("m_CMND_ClipCommentChange() Clip Id = {0} did not find Id in dictionary", CmndReq.ClipId.ToString());
-                        m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERR, Msg);
+                        m_DiagSendMsg(enumDiagMsgType.Error, Msg);
                     }
                 }
                 NE_ClipCommentChange neClipCommentChange = new NE_ClipCommentChange(
@@ -2709,7 +2711,7 @@ namespace WcfServiceClipArchive
             } catch (System.Exception exception)
             {
                 Msg = string.Format("m_CMND_ClipCommentChange() Exception = {0}", exception.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERR, Msg);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg);
             }
             return null;
         }
@@ -2726,7 +2728,7 @@ namespace WcfServiceClipArchive
                 CmndReq = new CMND_CLIP_ARCHIVE_REQ_ClipGroupCommentChange(_CmndReqByteArray);
                 Msg = string.Format("m_CMND_ClipGroupCommentChange() Clip Id = {0}, Comment = {1}",
                     CmndReq.ClipId.ToString(), CmndReq.ClipGroupComment);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_INFO, Msg);
+                m_DiagSendMsg(enumDiagMsgType.Info, Msg);
 
                 lock (m_Clips)
                 {
@@ -2740,7 +2742,7 @@ namespace WcfServiceClipArchive
                     else
                     {
                         Msg = string.Format("m_CMND_ClipGroupCommentChange() Clip Id = {0} did not find Id in dictionary", CmndReq.ClipId.ToString());
-                        m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERR, Msg);
+                        m_DiagSendMsg(enumDiagMsgType.Error, Msg);
                     }
                 }
                 NE_ClipGroupCommentChange neClipGroupCommentChange = new NE_ClipGroupCommentChange(
@@ -2750,7 +2752,7 @@ namespace WcfServiceClipArchive
             catch (System.Exception exception)
             {
                 Msg = string.Format("m_CMND_ClipGroupCommentChange() Exception = {0}", exception.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERR, Msg);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg);
             }
             return null;
         }
@@ -2775,14 +2777,14 @@ namespace WcfServiceClipArchive
                     m_ClipMoveDictionary[ClipFolderId] = Ids;
                 }
                 Msg = string.Format("m_CMND_ClipMove() FolderId = {0}, Clip count = {1}", ClipFolderId.ToString(), Ids.Count());
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_INFO, Msg);
+                m_DiagSendMsg(enumDiagMsgType.Info, Msg);
                 m_ClipMoveWO[(int)enumThreadClipMoveEvents.Start].Set();
                 _RetCode = 0;
             }
             catch (System.Exception exception)
             {
                 Msg = string.Format("m_CMND_ClipMove() Exception = {0}", exception.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERR, Msg);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg);
             }
             return null;
         }
@@ -2802,13 +2804,14 @@ namespace WcfServiceClipArchive
                     m_ClipDeleteQueue.Enqueue(CmndReq);
                 }
                 Msg = string.Format("m_CMND_ClipDelete() ClipCount = {0}", CmndReq.ClipIDs.Count());
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_INFO, Msg);
+                m_DiagSendMsg(enumDiagMsgType.Info, Msg);
                 m_ClipDeleteWO[(int)enumThreadClipDeleteEvents.Start].Set();
+                _RetCode = 0;
             }
             catch (System.Exception exception)
             {
                 Msg = string.Format("m_CMND_ClipDelete() Exception = {0}", exception.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERR, Msg);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg);
             }
             return null;
         }
@@ -2833,9 +2836,9 @@ namespace WcfServiceClipArchive
                 CmndReqExportClips = new CMND_CLIP_ARCHIVE_REQ_ExportClips(_CmndReqByteArray);
                 Msg = string.Format("m_CMND_ExportClips() Export Path = {0}, Export File Name = {1}, Key = {2}",
                     CmndReqExportClips.ExportPath, CmndReqExportClips.ExportFileName, CmndReqExportClips.Key.ToString());
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_INFO, Msg);
+                m_DiagSendMsg(enumDiagMsgType.Info, Msg);
                 if (m_IsPlainFileName(CmndReqExportClips.ExportFileName) &&
-                    Directory.Exists(CmndReqExportClips.ExportPath) && !File.Exists(CmndReqExportClips.ExportPath + "\\" + CmndReqExportClips.ExportFileName))
+                    Directory.Exists(CmndReqExportClips.ExportPath) && !File.Exists(Path.Combine(CmndReqExportClips.ExportPath, CmndReqExportClips.ExportFileName)))
                 {
                     lock (m_ExportClipsQueue)
                     {
@@ -2848,7 +2851,7 @@ namespace WcfServiceClipArchive
             catch (System.Exception exception)
             {
                 Msg = string.Format("m_CMND_ExportClips() catch(Exception) = {0}", exception.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERR, Msg);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg);
             }
             return CmndRepByteArray;
         }
@@ -2883,12 +2886,12 @@ namespace WcfServiceClipArchive
                     }
                 }
                 Msg = string.Format("m_CMND_ClipAbort() Clip Id = {0}", CmndReq.ClipId.ToString());
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_INFO, Msg);
+                m_DiagSendMsg(enumDiagMsgType.Info, Msg);
             } 
             catch (System.Exception exception) 
             {
                 Msg = string.Format("m_CMND_ClipAbort() Exception = {0}", exception.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERR, Msg);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg);
             }
             return null;
         }
@@ -2930,7 +2933,7 @@ namespace WcfServiceClipArchive
                             }
                             Msg = string.Format("m_CMND_ClipsGet() Clips {0} thru {1}({2}) more remaining = {3}",
                                 CmndReq.PrevClipCount, ClipCount, CmndRep.Count, CmndRep.MoreClips);
-                            m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_INFO, Msg);
+                            m_DiagSendMsg(enumDiagMsgType.Info, Msg);
                             CmndRepByteArray = CmndRep.ToByteArray();
                             _RetCode = 0;
                         }
@@ -2938,7 +2941,7 @@ namespace WcfServiceClipArchive
                         {
                             Msg = string.Format("m_CMND_ClipsGet() requested clips = {0} out of range {1}",
                                 CmndReq.PrevClipCount, m_Clips.Count());
-                            m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERR, Msg);
+                            m_DiagSendMsg(enumDiagMsgType.Error, Msg);
                         }
                     }
                 }
@@ -2946,7 +2949,7 @@ namespace WcfServiceClipArchive
             catch (System.Exception exception)
             {
                 Msg = string.Format("m_CMND_ClipsGet() Exception = {0}", exception.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERR, Msg);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg);
             }
             return CmndRepByteArray;
         }
@@ -2969,7 +2972,7 @@ namespace WcfServiceClipArchive
             catch (System.Exception exception)
             {
                 Msg = string.Format("m_CMND_DiskSpaceClipsGet() Exception = {0}", exception.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERR, Msg);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg);
             }
             return CmndRepDiskSpaceClipsGet.ToByteArray();
         }
@@ -2988,7 +2991,7 @@ namespace WcfServiceClipArchive
             catch (System.Exception exception)
             {
                 Msg = string.Format("m_CMND_ClipAdd() Exception = {0}", exception.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERR, Msg);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg);
             }
             return null;
         }
@@ -3006,7 +3009,7 @@ namespace WcfServiceClipArchive
             catch (System.Exception exception)
             {
                 Msg = string.Format("m_CMND_PathGet() Exception = {0}", exception.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERR, Msg);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg);
             }
             return CmndRepPathGet.ToByteArray();
 
@@ -3032,7 +3035,7 @@ namespace WcfServiceClipArchive
                             CmndReq.DestIPAddress.ToString(), CmndReq.DestConnectionType.ToString(),
                             CmndReq.DestHttpPort, CmndReq.DestNetTcpPort,
                             CmndReq.DestClipArchiveId.ToString(), CmndReq.DestGroupId.ToString(), CmndReq.DestFolderId.ToString());
-                        m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_INFO, Msg);
+                        m_DiagSendMsg(enumDiagMsgType.Info, Msg);
                         clipUpload = new ClipUpload(m_DiagnosticsEnabled, m_DiagId);
                         clipUpload.OnClipUploadCompleteHandler += new ClipUploadCompleteEventHandler(m_OnClipUploadCompleteHandler);
                         clipUpload.SetSource(clipInfo.Id, clipInfo.FullFileName);
@@ -3051,12 +3054,12 @@ namespace WcfServiceClipArchive
                 {
                     Msg = string.Format("m_CMND_ClipUpload() ClipUpload count = {0} and limit = {1}",
                         m_ClipUploadIdList.Count, m_ClipUploadLimit);
-                    m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERR, Msg);
+                    m_DiagSendMsg(enumDiagMsgType.Error, Msg);
                 }
             } catch (System.Exception exception)
             {
                 Msg = string.Format("m_CMND_ClipUpload() Exception = {0}", exception.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERR, Msg);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg);
             }
             return null;
         }
@@ -3077,7 +3080,7 @@ namespace WcfServiceClipArchive
             } catch (System.Exception exception)
             {
                 Msg = string.Format("m_CMND_ClipNew() Exception = {0}", exception.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERR, Msg);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg);
             }
             return null;
         }
@@ -3096,7 +3099,7 @@ namespace WcfServiceClipArchive
             } catch (System.Exception exception)
             {
                 Msg = string.Format("m_CMND_ClipPercentComplete() Exception = {0}", exception.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERR, Msg);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg);
             }
 
             return null;
@@ -3117,7 +3120,7 @@ namespace WcfServiceClipArchive
             } catch (System.Exception exception)
             {
                 Msg = string.Format("m_CMND_ClipComplete() Exception = {0}", exception.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERR, Msg);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg);
             }
             return null;
         }
@@ -3137,13 +3140,14 @@ namespace WcfServiceClipArchive
                     m_ClipCopyQueue.Enqueue(CmndReq);
                 }
                 Msg = string.Format("m_CMND_ClipCopy() ClipSource = {0}, FolderId = {1}, GroupId = {2}", CmndReq.ClipSource, CmndReq.ClipFolderId.ToString(), CmndReq.ClipGroupId.ToString());
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_INFO, Msg);
+                m_DiagSendMsg(enumDiagMsgType.Info, Msg);
                 m_ClipCopyWO[(int)enumThreadClipCopyEvents.Start].Set();
+                _RetCode = 0;
             }
             catch (System.Exception exception)
             {
                 Msg = string.Format("m_CMND_ClipCopy() Exception = {0}", exception.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERR, Msg);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg);
             }
             return null;
         }
@@ -3164,7 +3168,7 @@ namespace WcfServiceClipArchive
             catch (System.Exception exception)
             {
                 Msg = string.Format("m_CMND_ClipsInitRequest() Exception = {0}", exception.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERR, Msg);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg);
             }
             return null;
         }
@@ -3179,13 +3183,13 @@ namespace WcfServiceClipArchive
             {
                 CmdRepClipsInitComplete = new CMND_CLIP_ARCHIVE_REPLY_ClipsInitComplete(m_bClipsInitComplete);
                 Msg = string.Format("m_CMND_ClipsInitComplete() ClipsInitComplete = {0}", m_bClipsInitComplete.ToString());
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_INFO, Msg);
+                m_DiagSendMsg(enumDiagMsgType.Info, Msg);
                 _RetCode = 0;
             }
             catch (System.Exception exception)
             {
                 Msg = string.Format("m_CMND_ClipsInitComplete() Exception = {0}", exception.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERR, Msg);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg);
             }
             return CmdRepClipsInitComplete.ToByteArray();
         }
@@ -3206,7 +3210,7 @@ namespace WcfServiceClipArchive
             catch (System.Exception exception)
             {
                 Msg = string.Format("m_CMND_ClipNewAcknowledge() Exception = {0}", exception.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERR, Msg);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg);
             }
             return null;
         }
@@ -3235,7 +3239,7 @@ namespace WcfServiceClipArchive
             catch (System.Exception exception)
             {
                 Msg = string.Format("m_CMND_DataLinkTest() Exception = {0}", exception.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERR, Msg);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg);
             }
             return CmdRepDataLinkTest.ToByteArray();
         }
@@ -3278,12 +3282,12 @@ namespace WcfServiceClipArchive
                     }
                 }
                 Msg = string.Format("m_CMND_ClipAbortUpload() Clip Id = {0}", CmndReq.ClipId.ToString());
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_INFO, Msg);
+                m_DiagSendMsg(enumDiagMsgType.Info, Msg);
             }
             catch (System.Exception exception)
             {
                 Msg = string.Format("m_CMND_ClipAbortUpload() Exception = {0}", exception.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERR, Msg);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg);
             }
             return null;
         }
@@ -3340,7 +3344,7 @@ namespace WcfServiceClipArchive
                     m_Folders = CmndReqFoldersUpdate.Folders;
                     m_DiagSetProperty((int)enumDiagProps.DP_FOLDERS_LENGTH, m_Folders.Length);
                     Msg = string.Format("m_CMND_FoldersUpdate() Folders Length = {0}", m_Folders.Length.ToString());
-                    m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_INFO, Msg);
+                    m_DiagSendMsg(enumDiagMsgType.Info, Msg);
                     
                     NE_ClipArchiveFoldersChange neClipArchiveFoldersChange = new NE_ClipArchiveFoldersChange(
                         m_Id, m_Folders, CmndReqFoldersUpdate.ClientId);
@@ -3352,7 +3356,7 @@ namespace WcfServiceClipArchive
             catch (System.Exception exception)
             {
                 Msg = string.Format("ClipArchive::m_CMND_FoldersUpdate() Exception = {0}", exception.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERR, Msg);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg);
             }
             return null;
         }
@@ -3365,7 +3369,7 @@ namespace WcfServiceClipArchive
         protected enumRetCodes m_DiagCreateSvcs(String DiagName, double _DiagParentId)
         {
             string Msg;
-            enumRetCodes rc = enumRetCodes.RC_ERROR;
+            enumRetCodes rc = enumRetCodes.Failure;
             try
             {
                 if (m_DiagnosticsEnabled)
@@ -3389,7 +3393,7 @@ namespace WcfServiceClipArchive
                                 m_DiagTimer = new System.Timers.Timer(1000);
                                 m_DiagTimer.Elapsed += new System.Timers.ElapsedEventHandler(m_OnDiagTimerElapsed);
                                 m_DiagTimer.Enabled = true;
-                                rc = enumRetCodes.RC_OK;
+                                rc = enumRetCodes.Success;
                             }
                         }
                     }
@@ -3398,7 +3402,7 @@ namespace WcfServiceClipArchive
             catch (System.Exception exception)
             {
                 Msg = string.Format("ClipArchive::m_DiagCreateSvcs() catch (Exception) = {0}", exception.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERR, Msg);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg);
             }
             return rc;
         }
@@ -3422,7 +3426,7 @@ namespace WcfServiceClipArchive
             } catch (System.Exception exception)
             {
                 Msg = string.Format("ClipArchive::m_DiagRelease() catch (Exception) = {0}", exception.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_ERR, Msg);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg);
             }
         }
 

@@ -24,19 +24,15 @@ using System.Diagnostics;
 
 namespace WcfServiceClipArchive
 {
-    internal delegate void ClipCreateEventHandler(object sender, EventArgsClipCreate e);
-    internal delegate void ClipPercentCompleteEventHandler(object sender, EventArgsClipBase e);
-    internal delegate void ClipCompleteEventHandler(object sender, EventArgsClipComplete e);
 
     internal class ClipMaker : IDisposable
     {
 
         #region PERFORMANCE
-        [DllImport("Kernel32.dll")]
-        protected static extern bool QueryPerformanceCounter(out long lpPerformanceCount);
+        // kernel32 timers are absent on Mono: the same counter through Stopwatch.
+        protected static bool QueryPerformanceCounter(out long lpPerformanceCount) { lpPerformanceCount = System.Diagnostics.Stopwatch.GetTimestamp(); return true; }
 
-        [DllImport("Kernel32.dll")]
-        protected static extern bool QueryPerformanceFrequency(out long lpFrequency);
+        protected static bool QueryPerformanceFrequency(out long lpFrequency) { lpFrequency = System.Diagnostics.Stopwatch.Frequency; return true; }
         #endregion
 
         #region DIAG
@@ -111,7 +107,7 @@ namespace WcfServiceClipArchive
 
         private enumRetCodes m_DiagCreateSvcs(string DiagName)
         {
-            enumRetCodes _RetCode = enumRetCodes.RET_ERROR;
+            enumRetCodes _RetCode = enumRetCodes.Failure;
 
             try
             {
@@ -142,7 +138,7 @@ namespace WcfServiceClipArchive
                                 this.m_DiagTimer = new System.Timers.Timer(1000);
                                 this.m_DiagTimer.Elapsed += new ElapsedEventHandler(this.m_OnDiagTimerElapsed);
                                 this.m_DiagTimer.Enabled = true;
-                                _RetCode = enumRetCodes.RET_SUCCESS;
+                                _RetCode = enumRetCodes.Success;
                             }
                         }
                     }
@@ -154,7 +150,7 @@ namespace WcfServiceClipArchive
             catch (Exception e)
             {
                 string _DiagStr = string.Format("m_DiagCreateSvcs() catch (Exception) = {0}", e.Message);
-                this.m_DiagSendMsg(_calnoTo.Diagnostics.enumDiagMsgType.DM_ERROR, _DiagStr);
+                this.m_DiagSendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, _DiagStr);
             }
 
             return (_RetCode);
@@ -311,7 +307,7 @@ namespace WcfServiceClipArchive
             catch (Exception e)
             {
                 _DiagString = string.Format("e_ClipCreate() Exception = {0}", e.Message);
-                this.m_DiagSendMsg(_calnoTo.Diagnostics.enumDiagMsgType.DM_ERROR, _DiagString);
+                this.m_DiagSendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, _DiagString);
             }
 
         }
@@ -473,7 +469,7 @@ namespace WcfServiceClipArchive
 
             // A clip still in the create or run state when disposed is unfinished, so its partial
             // file is removed.
-            if (((int)this.m_DestStatus & m_DestStatusRunMask) == (int)_calnoTo.Clip.enumClipStatus.CLIP_CREATE)
+            if (((int)this.m_DestStatus & m_DestStatusRunMask) == (int)_calnoTo.Clip.enumClipStatus.Pending)
             {
                 this.m_DestDeleteClip();
             }
@@ -535,7 +531,7 @@ namespace WcfServiceClipArchive
             catch (Exception e)
             {
                 _DiagString = string.Format("SetImageSource() catch (Exception) = {0}", e.Message);
-                this.m_DiagSendMsg(_calnoTo.Diagnostics.enumDiagMsgType.DM_ERROR, _DiagString);
+                this.m_DiagSendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, _DiagString);
             }
 
         }
@@ -554,7 +550,7 @@ namespace WcfServiceClipArchive
             try
             {
 
-                this.m_DiagSendMsg(enumDiagMsgType.DM_INFO, "CreateClip() called");
+                this.m_DiagSendMsg(enumDiagMsgType.Info, "CreateClip() called");
 
                 // Only raises the create announcement. Making the clip starts separately, through
                 // MakeClip.
@@ -564,7 +560,7 @@ namespace WcfServiceClipArchive
             catch (Exception e)
             {
                 _DiagString = string.Format("CreateClip() catch (Exception) = {0}", e.Message);
-                this.m_DiagSendMsg(_calnoTo.Diagnostics.enumDiagMsgType.DM_ERROR, _DiagString);
+                this.m_DiagSendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, _DiagString);
 
             }
         }
@@ -583,7 +579,7 @@ namespace WcfServiceClipArchive
 
             try
             {
-                this.m_DiagSendMsg(enumDiagMsgType.DM_INFO, "MakeClip() called");
+                this.m_DiagSendMsg(enumDiagMsgType.Info, "MakeClip() called");
 
                 this.m_bMaking = true;
                 // Source setup runs on the work thread, and each step then queues the next.
@@ -593,7 +589,7 @@ namespace WcfServiceClipArchive
             catch (Exception e)
             {
                 _DiagString = string.Format("MakeClip() catch (Exception) = {0}", e.Message);
-                this.m_DiagSendMsg(_calnoTo.Diagnostics.enumDiagMsgType.DM_ERROR, _DiagString);
+                this.m_DiagSendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, _DiagString);
 
             }
         }
@@ -611,7 +607,7 @@ namespace WcfServiceClipArchive
 
             // Abort is accepted only while the clip is being created or made. Any other status
             // means the clip has already finished or failed.
-            if (((int)this.m_DestStatus & m_DestStatusRunMask) == (int)_calnoTo.Clip.enumClipStatus.CLIP_CREATE)
+            if (((int)this.m_DestStatus & m_DestStatusRunMask) == (int)_calnoTo.Clip.enumClipStatus.Pending)
             {
                 // The flag is set before the event so that a work step already queued sees it and
                 // does nothing while ClipAbort is handled.
@@ -621,7 +617,7 @@ namespace WcfServiceClipArchive
             else
             {
                 _DiagString = string.Format("AbortClip() can't abort clip status = {0}", this.m_DestStatus.ToString());
-                this.m_DiagSendMsg(_calnoTo.Diagnostics.enumDiagMsgType.DM_ERROR, _DiagString);
+                this.m_DiagSendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, _DiagString);
             }
         }
 
@@ -664,7 +660,7 @@ namespace WcfServiceClipArchive
             catch (Exception e)
             {
                 _DiagString = string.Format("m_MakeClipCreate() catch (Exception) = {0}", e.Message);
-                this.m_DiagSendMsg(_calnoTo.Diagnostics.enumDiagMsgType.DM_ERROR, _DiagString);
+                this.m_DiagSendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, _DiagString);
 
             }
         }
@@ -700,11 +696,11 @@ namespace WcfServiceClipArchive
         private void m_SrcInit()
         {
             string _DiagString;
-            int _RetCode = (int)enumRetCodes.RET_ERROR;
+            int _RetCode = (int)enumRetCodes.Failure;
 
             try
             {
-                this.m_DiagSendMsg(enumDiagMsgType.DM_INFO, "m_SrcInit() called");
+                this.m_DiagSendMsg(enumDiagMsgType.Info, "m_SrcInit() called");
 
                 if (this.m_SrcType == _calnoTo.Clip.enumClipImageSource.Camera)
                 {
@@ -715,7 +711,7 @@ namespace WcfServiceClipArchive
                     _RetCode = this.m_SrcImageClip();
                 }
 
-                if (_RetCode == (int)enumRetCodes.RET_SUCCESS)
+                if (_RetCode == (int)enumRetCodes.Success)
                 {
                     this.m_DiagSetProperty(ClipMaker.enumDiagProps.DP_IMAGE_CNT_FOUND, this.m_ICA_ImageCntFound.ToString());
                     this.m_DiagSetProperty(ClipMaker.enumDiagProps.DP_IMAGE_CNT_REQUEST, this.m_ICA_ImageCntRequest);
@@ -725,7 +721,7 @@ namespace WcfServiceClipArchive
                 else
                 {
                     _DiagString = string.Format("m_SrcInit() _RetCode = {0}", _RetCode.ToString());
-                    this.m_DestCompleteError(_calnoTo.Clip.enumClipStatus.CLIP_INIT_ERROR, _DiagString);
+                    this.m_DestCompleteError(_calnoTo.Clip.enumClipStatus.ErrorGeneral, _DiagString);
                 }
 
 
@@ -733,7 +729,7 @@ namespace WcfServiceClipArchive
             catch (Exception e)
             {
                 _DiagString = string.Format("m_SrcInit() Exception = {0}", e.Message);
-                this.m_DiagSendMsg(_calnoTo.Diagnostics.enumDiagMsgType.DM_ERROR, _DiagString);
+                this.m_DiagSendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, _DiagString);
 
             }
 
@@ -749,28 +745,28 @@ namespace WcfServiceClipArchive
         private int m_SrcImageCamera()
         {
             string _DiagString;
-            int _RetCode = (int)enumRetCodes.RET_ERROR;
+            int _RetCode = (int)enumRetCodes.Failure;
             enumWcfConnectionStatus _RetStatus;
 
             // A camera source is always reached over a local NetTcp connection, whatever
             // connection type was requested.
-            this.m_SrcConnectionType = enumWcfConnectionType.ConnectNetTcpLocal;
+            this.m_SrcConnectionType = enumWcfConnectionType.NetTcp;
             this.m_ImageSrcCameraService = new ConnectServicevelvaLixera(this.m_SrcId);
 
             if (this.m_ImageSrcCameraService != null)
             {
-                this.m_DestStatus |= _calnoTo.Clip.enumClipStatus.CLIP_CONNECT_LOCAL;
+                this.m_DestStatus |= _calnoTo.Clip.enumClipStatus.Creating;
                 _RetStatus = m_ImageSrcCameraService.Connect();
                 _DiagString = string.Format("m_SrcImageCamera() {0} connection to {1} has status = {2}\rNetTcp Port = {3}\rHttp Port = {4}",
                     m_SrcConnectionType.ToString(),
                     m_SrcComputerName, _RetStatus.ToString(), this.m_SrcNetTcpPort, this.m_SrcHttpPort);
 
                 _calnoTo.Diagnostics.enumDiagMsgType _DiagMsgType =
-                    (_RetStatus == enumWcfConnectionStatus.RET_CONNECTED) ? enumDiagMsgType.DM_INFO : enumDiagMsgType.DM_ERROR;
+                    (_RetStatus == enumWcfConnectionStatus.Connected) ? enumDiagMsgType.Info : enumDiagMsgType.Error;
                 this.m_DiagSendMsg(_DiagMsgType, _DiagString);
 
 
-                if (_RetStatus == enumWcfConnectionStatus.RET_CONNECTED)
+                if (_RetStatus == enumWcfConnectionStatus.Connected)
                 {
                     this.m_CommonImageSource = this.m_ImageSrcCameraService;
                     // The return codes of these queries are ignored, so a failed query leaves the
@@ -779,7 +775,7 @@ namespace WcfServiceClipArchive
                     this.m_SrcMaxWidthGet();
                     this.m_SrcMaxHeightGet();
                     this.m_SrcMaxImageSizeGet();
-                    _RetCode = (int)enumRetCodes.RET_SUCCESS;
+                    _RetCode = (int)enumRetCodes.Success;
 
                 }
             }
@@ -798,7 +794,7 @@ namespace WcfServiceClipArchive
         private int m_SrcImageClip()
         {
             string _DiagString;
-            int _RetCode = (int)enumRetCodes.RET_ERROR;
+            int _RetCode = (int)enumRetCodes.Failure;
 
             try
             {
@@ -809,7 +805,7 @@ namespace WcfServiceClipArchive
                 {
 
                     this.m_ImageSrcClipService = new ConnectServiceClip(this.m_SrcId);
-                    this.m_DestStatus |= _calnoTo.Clip.enumClipStatus.CLIP_CONNECT_LOCAL;
+                    this.m_DestStatus |= _calnoTo.Clip.enumClipStatus.Creating;
 
                 } else
                 {
@@ -817,7 +813,7 @@ namespace WcfServiceClipArchive
                         this.m_SrcNetTcpPort, this.m_SrcHttpPort, this.m_SrcConnectionType,
                         this.m_SrcSendTimeout, this.m_SrcId);
 
-                    this.m_DestStatus |= _calnoTo.Clip.enumClipStatus.CLIP_CONNECT_REMOTE;
+                    this.m_DestStatus |= _calnoTo.Clip.enumClipStatus.Downloading;
                     // A remote source starts the request-size search at one image per request.
                     this.m_ICA_ImageCntFound = false;
                     this.m_ICA_ImageCntRequest = 1;
@@ -833,17 +829,17 @@ namespace WcfServiceClipArchive
                         _RetStatus.ToString(), this.m_SrcNetTcpPort, this.m_SrcHttpPort);
 
                     _calnoTo.Diagnostics.enumDiagMsgType _DiagMsgType =
-                        (_RetStatus == enumWcfConnectionStatus.RET_CONNECTED) ? enumDiagMsgType.DM_INFO : enumDiagMsgType.DM_ERROR;
+                        (_RetStatus == enumWcfConnectionStatus.Connected) ? enumDiagMsgType.Info : enumDiagMsgType.Error;
                     this.m_DiagSendMsg(_DiagMsgType, _DiagString);
 
-                    if (_RetStatus == enumWcfConnectionStatus.RET_CONNECTED)
+                    if (_RetStatus == enumWcfConnectionStatus.Connected)
                     {
                         this.m_CommonImageSource = this.m_ImageSrcClipService;
                         this.m_SrcPixelTypeGet();
                         this.m_SrcMaxWidthGet();
                         this.m_SrcMaxHeightGet();
                         this.m_SrcMaxImageSizeGet();
-                        _RetCode = (int)enumRetCodes.RET_SUCCESS;
+                        _RetCode = (int)enumRetCodes.Success;
                     }
 
                 }
@@ -853,7 +849,7 @@ namespace WcfServiceClipArchive
             catch (Exception e)
             {
                 _DiagString = string.Format("m_SrcImageClip() catch (Exception) = {0}", e.Message);
-                this.m_DiagSendMsg(_calnoTo.Diagnostics.enumDiagMsgType.DM_ERROR, _DiagString);
+                this.m_DiagSendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, _DiagString);
 
             }
 
@@ -901,7 +897,7 @@ namespace WcfServiceClipArchive
             {
                 // This replaces any earlier status bits. The connection flags are ORed in later by
                 // source setup.
-                this.m_DestStatus = _calnoTo.Clip.enumClipStatus.CLIP_CREATE;
+                this.m_DestStatus = _calnoTo.Clip.enumClipStatus.Pending;
                 this.m_DestCurrPercentComplete = 0;
 
                 this.m_DiagSetProperty(ClipMaker.enumDiagProps.DP_DEST_CURR_PERCENT_COMPLETE, this.m_DestCurrPercentComplete);
@@ -916,7 +912,7 @@ namespace WcfServiceClipArchive
             catch (Exception e)
             {
                 _DiagString = string.Format("m_ClipCreate() Exception = {0}", e.Message);
-                this.m_DiagSendMsg(_calnoTo.Diagnostics.enumDiagMsgType.DM_ERROR, _DiagString);
+                this.m_DiagSendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, _DiagString);
 
             }
         }
@@ -931,7 +927,7 @@ namespace WcfServiceClipArchive
         private void m_DestInit()
         {
             string _DiagString;
-            int _RetCode = (int)enumRetCodes.RET_ERROR;
+            int _RetCode = (int)enumRetCodes.Failure;
             Int64 _BoundaryUpper = 0;
             Int64 _BoundaryLower = 0;
             bool _BoundaryStop = false;
@@ -939,7 +935,7 @@ namespace WcfServiceClipArchive
             try
             {
 
-                this.m_DiagSendMsg(enumDiagMsgType.DM_INFO, "m_DestInit() called");
+                this.m_DiagSendMsg(enumDiagMsgType.Info, "m_DestInit() called");
 
                 if (this.m_bAbort == false)
                 {
@@ -949,11 +945,11 @@ namespace WcfServiceClipArchive
 
                         this.m_CommonImageSource.BoundariesRequest(ref _BoundaryUpper, ref _BoundaryLower, ref _BoundaryStop, ref _RetCode);
 
-                        if (_RetCode == (int)enumRetCodes.RET_SUCCESS)
+                        if (_RetCode == (int)enumRetCodes.Success)
                         {
 
                             //	Adjust for tracking clip
-                            if ((this.m_ClipFlags & _calnoTo.ClipArchive.enumMakeClipFlags.CLIP_TRACK) == _calnoTo.ClipArchive.enumMakeClipFlags.CLIP_TRACK)
+                            if ((this.m_ClipFlags & _calnoTo.ClipArchive.enumMakeClipFlags.EntireSource) == _calnoTo.ClipArchive.enumMakeClipFlags.EntireSource)
                             {
                                 this.m_ClipBeginTime = _BoundaryLower;
                                 this.m_ClipEndTime = _BoundaryUpper;
@@ -979,7 +975,7 @@ namespace WcfServiceClipArchive
                                 // the images arrive or the clip is aborted.
                                 _DiagString = string.Format("m_DestInit() waiting on images to be in source\rm_ClipBeginTime = {0}\rm_ClipEndTime   = {1}\r_BoundaryUpper  = {2}",
                                     this.m_ClipBeginTime, this.m_ClipEndTime, _BoundaryUpper);
-                                this.m_DiagSendMsg(enumDiagMsgType.DM_INFO, _DiagString);
+                                this.m_DiagSendMsg(enumDiagMsgType.Info, _DiagString);
                                 Thread.Sleep(1000);
                                 this.m_MakeClipWO[(int)enumThreadMakeClipEvents.DestInit].Set();
                             }
@@ -987,14 +983,14 @@ namespace WcfServiceClipArchive
                         else
                         {
                             _DiagString = string.Format("m_DestInit() m_CommonImageSource.BoundariesRequest() _RetCode = {0}", _RetCode.ToString());
-                            this.m_DestCompleteError(_calnoTo.Clip.enumClipStatus.CLIP_INIT_ERROR, _DiagString);
+                            this.m_DestCompleteError(_calnoTo.Clip.enumClipStatus.ErrorGeneral, _DiagString);
                         }
 
                     }
                     else
                     {
                         _DiagString = string.Format("m_DestInit() m_CommonImageSource = null");
-                        this.m_DestCompleteError(_calnoTo.Clip.enumClipStatus.CLIP_INIT_ERROR, _DiagString);
+                        this.m_DestCompleteError(_calnoTo.Clip.enumClipStatus.ErrorGeneral, _DiagString);
                     }
 
                 }
@@ -1006,7 +1002,7 @@ namespace WcfServiceClipArchive
             catch (Exception e)
             {
                 _DiagString = string.Format("m_DestInit() Exception = {0}", e.Message);
-                this.m_DiagSendMsg(_calnoTo.Diagnostics.enumDiagMsgType.DM_ERROR, _DiagString);
+                this.m_DiagSendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, _DiagString);
 
             }
 
@@ -1023,7 +1019,7 @@ namespace WcfServiceClipArchive
         {
             string _DiagString;
             bool _bResult = false;
-            int _RetCode = (int)enumRetCodes.RET_ERROR;
+            int _RetCode = (int)enumRetCodes.Failure;
             byte[] _ImageReplyByteArray1 = null;
             byte[] _ImageReplyByteArray2 = null;
             MultiBufferImage2020 _BeginMultiImage = null;
@@ -1036,7 +1032,7 @@ namespace WcfServiceClipArchive
             {
                 _ImageReplyByteArray1 = this.m_CommonImageSource.ImageByTime(this.m_ClipBeginTime, 0, ref _RetCode);
 
-                if (_RetCode == (int)enumRetCodes.RET_SUCCESS)
+                if (_RetCode == (int)enumRetCodes.Success)
                 {
                     _BeginMultiImage = new MultiBufferImage2020(_ImageReplyByteArray1);
                     if (_BeginMultiImage.BufferImage2020s.Length > 0)
@@ -1045,7 +1041,7 @@ namespace WcfServiceClipArchive
 
                         _ImageReplyByteArray2 = this.m_CommonImageSource.ImageByTime(this.m_ClipEndTime, 0, ref _RetCode);
 
-                        if (_RetCode == (int)enumRetCodes.RET_SUCCESS)
+                        if (_RetCode == (int)enumRetCodes.Success)
                         {
                             _EndMultiImage = new MultiBufferImage2020(_ImageReplyByteArray2);
                             if (_EndMultiImage.BufferImage2020s.Length > 0)
@@ -1054,7 +1050,7 @@ namespace WcfServiceClipArchive
 
                                 _RetCode = this.m_SrcBufferSizeGet(_BeginImage.ImageId, _EndImage.ImageId);
 
-                                if (_RetCode == (int)enumRetCodes.RET_SUCCESS)
+                                if (_RetCode == (int)enumRetCodes.Success)
                                 {
                                     // m_DestFileSizeLimit is compared in bytes with the summed
                                     // image data. The default is 1,000,000,000.
@@ -1077,7 +1073,7 @@ namespace WcfServiceClipArchive
                                             this.m_DestCurrPercentComplete = 0;
                                             _DiagString = string.Format("m_DestDetermineSize()\rm_SrcCurrOffset = {0}\rm_SrcCurrNumImages = {1}\rm_SrcCurrImageId = {2}\rm_DestCurrImage = {3}\rm_DestCurrPercentComplete = {4}",
                                                 this.m_SrcCurrOffset, this.m_SrcCurrNumImages, this.m_SrcCurrImageId, this.m_DestCurrImage, this.m_DestCurrPercentComplete);
-                                            this.m_DiagSendMsg(enumDiagMsgType.DM_INFO, _DiagString);
+                                            this.m_DiagSendMsg(enumDiagMsgType.Info, _DiagString);
                                             _bResult = true;
 
                                         }
@@ -1085,7 +1081,7 @@ namespace WcfServiceClipArchive
                                         {
                                             _DiagString = string.Format("m_DestDetermineSize() Disk Space Used = {0} exceeded limit = {1}",
                                                 _DiskSpaceUsed, this.m_DiskSpaceLimit);
-                                            this.m_DestCompleteError(_calnoTo.Clip.enumClipStatus.CLIP_DISK_SPACE_ERROR, _DiagString);
+                                            this.m_DestCompleteError(_calnoTo.Clip.enumClipStatus.ErrorExceededDiskSpaceLimit, _DiagString);
 
                                         }
                                     }
@@ -1093,34 +1089,34 @@ namespace WcfServiceClipArchive
                                     {
                                         _DiagString = string.Format("m_DestDetermineSize() Size = {0} exceeded limit = {1}",
                                             this.m_SrcDataSize, this.m_DestFileSizeLimit);
-                                        this.m_DestCompleteError(_calnoTo.Clip.enumClipStatus.CLIP_FILE_SIZE_ERROR, _DiagString);
+                                        this.m_DestCompleteError(_calnoTo.Clip.enumClipStatus.ErrorExceededSizeLimit, _DiagString);
                                     }
                                 }
                                 else
                                 {
                                     _DiagString = string.Format("m_DestDetermineSize() m_SrcBufferSizeGet() _RetCode = {0}\rBegin Image ID = {1}\rEnd Image ID = {2}",
                                         _RetCode.ToString(), _BeginImage.ImageId, _EndImage.ImageId);
-                                    this.m_DestCompleteError(_calnoTo.Clip.enumClipStatus.CLIP_RUN_ERROR, _DiagString);
+                                    this.m_DestCompleteError(_calnoTo.Clip.enumClipStatus.ErrorGeneral, _DiagString);
                                 }
                             }
                             else
                             {
                                 _DiagString = string.Format("m_DestDetermineSize() _EndMultiImage.BufferImage2020s.Length = {0}", _EndMultiImage.BufferImage2020s.Length);
-                                this.m_DestCompleteError(_calnoTo.Clip.enumClipStatus.CLIP_RUN_ERROR, _DiagString);
+                                this.m_DestCompleteError(_calnoTo.Clip.enumClipStatus.ErrorGeneral, _DiagString);
                             }
                         }
                         else
                         {
                             _DiagString = string.Format("m_DestDetermineSize() m_CommonImageSource.ImageByTime({0})(End) _RetCode = {1}",
                                 this.m_ClipEndTime, _RetCode.ToString());
-                            this.m_DestCompleteError(_calnoTo.Clip.enumClipStatus.CLIP_RUN_ERROR, _DiagString);
+                            this.m_DestCompleteError(_calnoTo.Clip.enumClipStatus.ErrorGeneral, _DiagString);
                         }
 
                     }
                     else
                     {
                         _DiagString = string.Format("m_DestDetermineSize() _BeginMultiImage.BufferImage2020s.Length = {0}", _BeginMultiImage.BufferImage2020s.Length);
-                        this.m_DestCompleteError(_calnoTo.Clip.enumClipStatus.CLIP_RUN_ERROR, _DiagString);
+                        this.m_DestCompleteError(_calnoTo.Clip.enumClipStatus.ErrorGeneral, _DiagString);
                     }
 
                 }
@@ -1128,7 +1124,7 @@ namespace WcfServiceClipArchive
                 {
                     _DiagString = string.Format("m_DestDetermineSize() m_CommonImageSource.ImageByTime({0})(Begin) _RetCode = {1}",
                         this.m_ClipBeginTime, _RetCode.ToString());
-                    this.m_DestCompleteError(_calnoTo.Clip.enumClipStatus.CLIP_RUN_ERROR, _DiagString);
+                    this.m_DestCompleteError(_calnoTo.Clip.enumClipStatus.ErrorGeneral, _DiagString);
                 }
 
 
@@ -1137,7 +1133,7 @@ namespace WcfServiceClipArchive
             catch (Exception e)
             {
                 _DiagString = string.Format("m_DestDetermineSize() catch (Exception) = {0}", e.Message);
-                this.m_DestCompleteError(_calnoTo.Clip.enumClipStatus.CLIP_RUN_ERROR, _DiagString);
+                this.m_DestCompleteError(_calnoTo.Clip.enumClipStatus.ErrorGeneral, _DiagString);
 
             }
 
@@ -1156,15 +1152,15 @@ namespace WcfServiceClipArchive
         {
             string _DiagString;
             bool _bReturn = false;
-            enumRetCodes _RetCode = enumRetCodes.RET_ERROR;
+            enumRetCodes _RetCode = enumRetCodes.Failure;
 
             this.m_DestClip = new ClipLocal();
             _calnoTo.Clip.CLIP_Create _ClipCreate = new _calnoTo.Clip.CLIP_Create(this.m_DestFileName.ToString(), this.m_DestPath,
-                _calnoTo.Clip.enumClipFlags.CLIP_NONE, this.m_SrcImageCnt, this.m_SrcDataSize,
+                _calnoTo.Clip.enumClipFlags.None, this.m_SrcImageCnt, this.m_SrcDataSize,
                 this.m_SrcPixelType, this.m_SrcMaxWidth, this.m_SrcMaxHeight, this.m_SrcMaxImageSize);
             _RetCode = this.m_DestClip.Create(_ClipCreate);
 
-            if (_RetCode == enumRetCodes.RET_SUCCESS)
+            if (_RetCode == enumRetCodes.Success)
             {
                 this.m_DiagSetProperty(ClipMaker.enumDiagProps.DP_DEST_FILE_NAME, this.m_DestFileName);
                 this.m_DiagSetProperty(ClipMaker.enumDiagProps.DP_DEST_FILE_PATH, this.m_DestPath);
@@ -1175,7 +1171,7 @@ namespace WcfServiceClipArchive
                 _DiagString = string.Format("m_DestCreateClip() _RetCode = {0}\rDest File Name = {1}\rDest File Path = {2}\rSrc Image Cnt = {3}\rSrc Data Size = {4}\rSrc Pixel Type = {5}\rSrc Max Width = {6}\rSrc Max Height = {7}\rSrc Max Image Size = {8}\r",
                     _RetCode.ToString(), this.m_DestFileName, this.m_DestPath, this.m_SrcImageCnt, this.m_SrcDataSize, this.m_SrcPixelType.ToString(),
                     this.m_SrcMaxWidth, this.m_SrcMaxHeight, this.m_SrcMaxImageSize);
-                this.m_DestCompleteError(_calnoTo.Clip.enumClipStatus.CLIP_RUN_ERROR, _DiagString);
+                this.m_DestCompleteError(_calnoTo.Clip.enumClipStatus.ErrorGeneral, _DiagString);
 
             }
 
@@ -1192,7 +1188,7 @@ namespace WcfServiceClipArchive
         private void m_DestTransfer()
         {
             string _DiagString;
-            int _RetCode = (int)enumRetCodes.RET_ERROR;
+            int _RetCode = (int)enumRetCodes.Failure;
             byte[] _ByteArray = null;
             MultiBufferImage2020 _ReplyMultiImage = null;
             BufferImage2020 _LastImage = null;
@@ -1216,7 +1212,7 @@ namespace WcfServiceClipArchive
                         _ByteArray = this.m_CommonImageSource.ImageByOffset(this.m_SrcCurrOffset, this.m_SrcCurrNumImages, this.m_SrcCurrImageId, ref _RetCode);
                         QueryPerformanceCounter(out _DB_StopRequestCount);
 
-                        if (_RetCode == (int)enumRetCodes.RET_SUCCESS)
+                        if (_RetCode == (int)enumRetCodes.Success)
                         {
                             _ReplyByteArraySize = _ByteArray.Count();
                             // The timing covers only the ImageByOffset call, so local parsing and
@@ -1235,7 +1231,7 @@ namespace WcfServiceClipArchive
                             this.m_DiagSetProperty(ClipMaker.enumDiagProps.DP_SRC_CURR_NUM_IMAGES, this.m_SrcCurrNumImages);
 
                             _RetCode = this.m_DestClip.WriteImages(ref _ReplyMultiImage);
-                            if (_RetCode == (int)enumRetCodes.RET_SUCCESS)
+                            if (_RetCode == (int)enumRetCodes.Success)
                             {
                                 this.m_DestCurrImage += (uint)(_ReplyMultiImage.BufferImage2020s.Count());
                                 this.m_DiagSetProperty(ClipMaker.enumDiagProps.DP_DEST_CURR_IMAGE, this.m_DestCurrImage);
@@ -1274,21 +1270,21 @@ namespace WcfServiceClipArchive
                             else
                             {
                                 _DiagString = string.Format("m_DestTransfer()m_DestClip.WriteImages() _RetCode = {0}", _RetCode.ToString());
-                                this.m_DestCompleteError(_calnoTo.Clip.enumClipStatus.CLIP_RUN_ERROR, _DiagString);
+                                this.m_DestCompleteError(_calnoTo.Clip.enumClipStatus.ErrorGeneral, _DiagString);
                             }
                         }
                         else
                         {
                             _DiagString = string.Format("m_DestTransfer() m_CommonImageSource.ImageByOffset() _RetCode = {0}\rm_SrcCurrOffset = {1}\rm_SrcCurrNumImages = {2}\rm_SrcCurrImageId = {3}",
                                 _RetCode.ToString(), this.m_SrcCurrOffset, this.m_SrcCurrNumImages, this.m_SrcCurrImageId);
-                            this.m_DestCompleteError(_calnoTo.Clip.enumClipStatus.CLIP_RUN_ERROR, _DiagString);
+                            this.m_DestCompleteError(_calnoTo.Clip.enumClipStatus.ErrorGeneral, _DiagString);
 
                         }
                     }
                     else
                     {
                         _DiagString = string.Format("m_DestTransfer() m_CommonImageSource = null");
-                        this.m_DestCompleteError(_calnoTo.Clip.enumClipStatus.CLIP_RUN_ERROR, _DiagString);
+                        this.m_DestCompleteError(_calnoTo.Clip.enumClipStatus.ErrorGeneral, _DiagString);
 
                     }
 
@@ -1299,7 +1295,7 @@ namespace WcfServiceClipArchive
             catch (Exception e)
             {
                 _DiagString = string.Format("m_DestTransfer() Exception = {0}", e.Message);
-                this.m_DestCompleteError(_calnoTo.Clip.enumClipStatus.CLIP_RUN_ERROR, _DiagString);
+                this.m_DestCompleteError(_calnoTo.Clip.enumClipStatus.ErrorGeneral, _DiagString);
 
             }
         }
@@ -1332,7 +1328,7 @@ namespace WcfServiceClipArchive
 
                         // Setting CLIP_COMPLETE here is what keeps m_DestComplete from deleting
                         // the file.
-                        this.m_DestStatus = _calnoTo.Clip.enumClipStatus.CLIP_COMPLETE;
+                        this.m_DestStatus = _calnoTo.Clip.enumClipStatus.Complete;
                         this.m_DestCurrPercentComplete = 100;
 
                         this.m_MakeClipWO[(int)enumThreadMakeClipEvents.DestComplete].Set();
@@ -1340,7 +1336,7 @@ namespace WcfServiceClipArchive
                     else
                     {
                         _DiagString = string.Format("m_DestXml() m_DestClip = null");
-                        this.m_DestCompleteError(_calnoTo.Clip.enumClipStatus.CLIP_RUN_ERROR, _DiagString);
+                        this.m_DestCompleteError(_calnoTo.Clip.enumClipStatus.ErrorGeneral, _DiagString);
 
                     }
 
@@ -1352,7 +1348,7 @@ namespace WcfServiceClipArchive
             catch (Exception e)
             {
                 _DiagString = string.Format("m_DestXml() Exception = {0}", e.Message);
-                this.m_DestCompleteError(_calnoTo.Clip.enumClipStatus.CLIP_RUN_ERROR, _DiagString);
+                this.m_DestCompleteError(_calnoTo.Clip.enumClipStatus.ErrorGeneral, _DiagString);
 
             }
         }
@@ -1370,19 +1366,19 @@ namespace WcfServiceClipArchive
 
             try
             {
-                string _FileName = this.m_DestPath + @"\" + this.m_DestFileName;
+                string _FileName = Path.Combine(this.m_DestPath, this.m_DestFileName);
                 if (System.IO.File.Exists(_FileName) == true)
                 {
                     System.IO.File.Delete(_FileName);
                     _DiagString = string.Format("m_DestDeleteClip() Deleted File = {0}", _FileName);
-                    this.m_DiagSendMsg(enumDiagMsgType.DM_INFO, _DiagString);
+                    this.m_DiagSendMsg(enumDiagMsgType.Info, _DiagString);
 
                 }
             }
             catch (Exception e)
             {
                 _DiagString = string.Format("m_DestDeleteClip() Exception = {0}", e.Message);
-                this.m_DiagSendMsg(_calnoTo.Diagnostics.enumDiagMsgType.DM_ERROR, _DiagString);
+                this.m_DiagSendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, _DiagString);
             }
         }
 
@@ -1396,7 +1392,7 @@ namespace WcfServiceClipArchive
         private void m_DefaultImageGet()
         {
             string _DiagString;
-            int _RetCode = (int)enumRetCodes.RET_ERROR;
+            int _RetCode = (int)enumRetCodes.Failure;
             MultiBufferImage2020 _MultiImage = null;
             BufferImage2020 _Image2020 = null;
 
@@ -1407,7 +1403,7 @@ namespace WcfServiceClipArchive
                     if (this.m_CommonImageSource != null)
                     {
                         this.m_DefaultImage = this.m_CommonImageSource.ImageByTime(this.m_ClipMarkerTime, 0, ref _RetCode);
-                        if (_RetCode == (int)enumRetCodes.RET_SUCCESS)
+                        if (_RetCode == (int)enumRetCodes.Success)
                         {
                             _MultiImage = new MultiBufferImage2020(this.m_DefaultImage);
                             if (_MultiImage.BufferImage2020s.Length > 0)
@@ -1416,19 +1412,19 @@ namespace WcfServiceClipArchive
                                 // If the marker-time image comes back with a failing per-image
                                 // code, the first image at offset 0 is used as the default image
                                 // instead.
-                                if (_Image2020.RetCode != enumRetCodes.RET_SUCCESS)
+                                if (_Image2020.RetCode != enumRetCodes.Success)
                                 {
                                     this.m_DefaultImage = this.m_CommonImageSource.ImageByOffset(0, 1, 0, ref _RetCode);
                                 }
                             }
 
                             _DiagString = string.Format("m_DefaultImageGet() DefaultImage Size = {0}", this.m_DefaultImage.Count());
-                            this.m_DiagSendMsg(enumDiagMsgType.DM_INFO, _DiagString);
+                            this.m_DiagSendMsg(enumDiagMsgType.Info, _DiagString);
                         }
                         else
                         {
                             _DiagString = string.Format("m_DefaultImageGet() ReadImageByTime() RetCode = {0}, MarkerTime = {1}", _RetCode, this.m_ClipMarkerTime);
-                            this.m_DestCompleteError(_calnoTo.Clip.enumClipStatus.CLIP_RUN_ERROR, _DiagString);
+                            this.m_DestCompleteError(_calnoTo.Clip.enumClipStatus.ErrorGeneral, _DiagString);
                         }
 
                     }
@@ -1439,7 +1435,7 @@ namespace WcfServiceClipArchive
             catch (Exception e)
             {
                 _DiagString = string.Format("m_DestDefaultImage() Exception = {0}", e.Message);
-                this.m_DiagSendMsg(_calnoTo.Diagnostics.enumDiagMsgType.DM_ERROR, _DiagString);
+                this.m_DiagSendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, _DiagString);
 
             }
 
@@ -1458,18 +1454,18 @@ namespace WcfServiceClipArchive
 
             try
             {
-                    this.m_DestStatus = _calnoTo.Clip.enumClipStatus.CLIP_ABORT;
+                    this.m_DestStatus = _calnoTo.Clip.enumClipStatus.Abort;
                     this.m_DestCurrPercentComplete = 100;
 
                     _DiagString = string.Format("m_ClipAbort() called clip status = {0}", this.m_DestStatus.ToString());
-                    this.m_DiagSendMsg(enumDiagMsgType.DM_INFO, _DiagString);
+                    this.m_DiagSendMsg(enumDiagMsgType.Info, _DiagString);
 
                     this.m_MakeClipWO[(int)enumThreadMakeClipEvents.DestComplete].Set();
             }
             catch (Exception e)
             {
                 _DiagString = string.Format("m_ClipAbort() Exception = {0}", e.Message);
-                this.m_DestCompleteError(_calnoTo.Clip.enumClipStatus.CLIP_RUN_ERROR, _DiagString);
+                this.m_DestCompleteError(_calnoTo.Clip.enumClipStatus.ErrorGeneral, _DiagString);
             }
         }
 
@@ -1482,7 +1478,7 @@ namespace WcfServiceClipArchive
             string _DiagString;
 
             _DiagString = string.Format("m_DestComplete() called clip status = {0}", this.m_DestStatus.ToString());
-            this.m_DiagSendMsg(enumDiagMsgType.DM_INFO, _DiagString);
+            this.m_DiagSendMsg(enumDiagMsgType.Info, _DiagString);
 
             if (this.m_DestClip != null)
             {
@@ -1496,7 +1492,7 @@ namespace WcfServiceClipArchive
 
             // Any status other than CLIP_COMPLETE, including abort and every error, removes the
             // file. The size is still read first so that it can be reported.
-            if (this.m_DestStatus != _calnoTo.Clip.enumClipStatus.CLIP_COMPLETE)
+            if (this.m_DestStatus != _calnoTo.Clip.enumClipStatus.Complete)
             {
                 this.m_DestDeleteClip();
             }
@@ -1539,7 +1535,7 @@ namespace WcfServiceClipArchive
             // This is the single error exit for every step. It sets the status, forces the
             // percentage to 100 and queues DestComplete, which deletes the file and raises the
             // completion event.
-            this.m_DiagSendMsg(enumDiagMsgType.DM_ERROR, _DiagString);
+            this.m_DiagSendMsg(enumDiagMsgType.Error, _DiagString);
             this.m_DestStatus = _ClipStatus;
             this.m_DestCurrPercentComplete = 100;
             this.m_MakeClipWO[(int)enumThreadMakeClipEvents.DestComplete].Set();
@@ -1557,13 +1553,13 @@ namespace WcfServiceClipArchive
         private int m_SrcPixelTypeGet()
         {
             byte[] _ByteArray = null;
-            int _RetCode = (int)enumRetCodes.RET_ERROR;
+            int _RetCode = (int)enumRetCodes.Failure;
             CMND_CMN_IMAGE_SRC_REPLY_PixelTypeGet _CmndReply;
 
             // The numeric command codes 100 to 104 select the query on the common image source
             // interface, and each reply is parsed by its matching reply type.
             _ByteArray = this.m_CommonImageSource.Command(100, null, ref _RetCode);
-            if (_RetCode == (int)enumRetCodes.RET_SUCCESS)
+            if (_RetCode == (int)enumRetCodes.Success)
             {
                 _CmndReply = new CMND_CMN_IMAGE_SRC_REPLY_PixelTypeGet(_ByteArray);
                 this.m_SrcPixelType = _CmndReply.PixelFormat;
@@ -1586,11 +1582,11 @@ namespace WcfServiceClipArchive
         private int m_SrcMaxWidthGet()
         {
             byte[] _ByteArray = null;
-            int _RetCode = (int)enumRetCodes.RET_ERROR;
+            int _RetCode = (int)enumRetCodes.Failure;
             CMND_CMN_IMAGE_SRC_REPLY_MaxWidthGet _CmndReply;
 
             _ByteArray = this.m_CommonImageSource.Command(101, null, ref _RetCode);
-            if (_RetCode == (int)enumRetCodes.RET_SUCCESS)
+            if (_RetCode == (int)enumRetCodes.Success)
             {
                 _CmndReply = new CMND_CMN_IMAGE_SRC_REPLY_MaxWidthGet(_ByteArray);
                 this.m_SrcMaxWidth = _CmndReply.MaxImageWidth;
@@ -1612,11 +1608,11 @@ namespace WcfServiceClipArchive
         private int m_SrcMaxHeightGet()
         {
             byte[] _ByteArray = null;
-            int _RetCode = (int)enumRetCodes.RET_ERROR;
+            int _RetCode = (int)enumRetCodes.Failure;
             CMND_CMN_IMAGE_SRC_REPLY_MaxHeightGet _CmndReply;
 
             _ByteArray = this.m_CommonImageSource.Command(102, null, ref _RetCode);
-            if (_RetCode == (int)enumRetCodes.RET_SUCCESS)
+            if (_RetCode == (int)enumRetCodes.Success)
             {
                 _CmndReply = new CMND_CMN_IMAGE_SRC_REPLY_MaxHeightGet(_ByteArray);
                 this.m_SrcMaxHeight = _CmndReply.MaxImageHeight;
@@ -1638,11 +1634,11 @@ namespace WcfServiceClipArchive
         private int m_SrcMaxImageSizeGet()
         {
             byte[] _ByteArray = null;
-            int _RetCode = (int)enumRetCodes.RET_ERROR;
+            int _RetCode = (int)enumRetCodes.Failure;
             CMND_CMN_IMAGE_SRC_REPLY_MaxImageSizeGet _CmndReply;
 
             _ByteArray = this.m_CommonImageSource.Command(103, null, ref _RetCode);
-            if (_RetCode == (int)enumRetCodes.RET_SUCCESS)
+            if (_RetCode == (int)enumRetCodes.Success)
             {
                 _CmndReply = new CMND_CMN_IMAGE_SRC_REPLY_MaxImageSizeGet(_ByteArray);
                 this.m_SrcMaxImageSize = _CmndReply.MaxImageSize;
@@ -1667,7 +1663,7 @@ namespace WcfServiceClipArchive
             string _DiagString;
             byte[] _ByteArrayRequest;
             byte[] _ByteArray;
-            int _RetCode = (int)enumRetCodes.RET_ERROR;
+            int _RetCode = (int)enumRetCodes.Failure;
 
             try
             {
@@ -1676,7 +1672,7 @@ namespace WcfServiceClipArchive
                 _ByteArrayRequest = _CmndRequest.ToByteArray();
 
                 _ByteArray = this.m_CommonImageSource.Command(104, _ByteArrayRequest, ref _RetCode);
-                if (_RetCode == (int)enumRetCodes.RET_SUCCESS)
+                if (_RetCode == (int)enumRetCodes.Success)
                 {
                     CMND_CMN_IMAGE_SRC_REPLY_BufferSizeById _CmndReply = new CMND_CMN_IMAGE_SRC_REPLY_BufferSizeById(_ByteArray);
                     // Sets both the data size in bytes and the image count between the two image
@@ -1691,14 +1687,14 @@ namespace WcfServiceClipArchive
                 else
                 {
                     _DiagString = string.Format("m_SrcBufferSizeGet() m_CommonImageSource.Command() _RetCode = {0}", _RetCode.ToString());
-                    this.m_DiagSendMsg(enumDiagMsgType.DM_ERROR, _DiagString);
+                    this.m_DiagSendMsg(enumDiagMsgType.Error, _DiagString);
                 }
 
             }
             catch (Exception e)
             {
                 _DiagString = string.Format("m_SrcBufferSizeGet() catch (Exception) = {0}", e.Message);
-                this.m_DiagSendMsg(enumDiagMsgType.DM_ERROR, _DiagString);
+                this.m_DiagSendMsg(enumDiagMsgType.Error, _DiagString);
             }
 
             return (_RetCode);
@@ -1815,12 +1811,12 @@ namespace WcfServiceClipArchive
 
                         }
 
-                        this.m_DiagSendMsg(enumDiagMsgType.DM_INFO, _DiagString);
+                        this.m_DiagSendMsg(enumDiagMsgType.Info, _DiagString);
 
                         if (this.m_ICA_ImageCntFound == true)
                         {
                             _DiagString = string.Format("m_BufferImageCntAdjust() ImageCntFound = TRUE, ImageCntRequest = {0}", this.m_ICA_ImageCntRequest);
-                            this.m_DiagSendMsg(enumDiagMsgType.DM_INFO, _DiagString);
+                            this.m_DiagSendMsg(enumDiagMsgType.Info, _DiagString);
                         }
 
                         this.m_DiagSetProperty(ClipMaker.enumDiagProps.DP_IMAGE_CNT_REQUEST, this.m_ICA_ImageCntRequest);
@@ -1834,7 +1830,7 @@ namespace WcfServiceClipArchive
             catch (Exception e)
             {
                 _DiagString = string.Format("m_DestImageCntAdjust() catch (Exception) = {0}", e.Message);
-                this.m_DiagSendMsg(enumDiagMsgType.DM_ERROR, _DiagString);
+                this.m_DiagSendMsg(enumDiagMsgType.Error, _DiagString);
 
             }
 
@@ -1913,7 +1909,7 @@ namespace WcfServiceClipArchive
 
         #region CLIP
 
-        private _calnoTo.Clip.enumClipType m_ClipType = _calnoTo.Clip.enumClipType.Manual;
+        private _calnoTo.Clip.enumClipType m_ClipType = _calnoTo.Clip.enumClipType.User;
         private Int64 m_ClipBeginTime;
         private Int64 m_ClipEndTime;
         private Int64 m_ClipMarkerTime;
@@ -1978,7 +1974,7 @@ namespace WcfServiceClipArchive
         private int m_SrcHttpPort;
         private int m_SrcSendTimeout;
 
-        private _calnoTo.Images.enumPixelFormat m_SrcPixelType = _calnoTo.Images.enumPixelFormat.Unknown;
+        private _calnoTo.Images.enumPixelFormat m_SrcPixelType = _calnoTo.Images.enumPixelFormat.UNKNOWN;
         private int m_SrcMaxWidth;
         private int m_SrcMaxHeight;
         private uint m_SrcMaxImageSize;

@@ -91,10 +91,9 @@ namespace WcfServiceClipArchive
         /// <summary>
         /// Used with QueryPerformanceFrequency to time each WriteImages call for batch-size tuning.
         /// </summary>
-        [DllImport("Kernel32.dll")]
-        protected static extern bool QueryPerformanceCounter(out long lpPerformanceCount);
-        [DllImport("Kernel32.dll")]
-        protected static extern bool QueryPerformanceFrequency(out long lpFrequency);
+        // kernel32 timers are absent on Mono: the same counter through Stopwatch.
+        protected static bool QueryPerformanceCounter(out long lpPerformanceCount) { lpPerformanceCount = System.Diagnostics.Stopwatch.GetTimestamp(); return true; }
+        protected static bool QueryPerformanceFrequency(out long lpFrequency) { lpFrequency = System.Diagnostics.Stopwatch.Frequency; return true; }
         /// <summary>
         /// Gets the class factory of the diagnostics COM server as an out-of-process local server
         /// in m_DiagCreateSvcs.
@@ -139,7 +138,7 @@ namespace WcfServiceClipArchive
         // Source Properties
         Guid m_SrcId = Guid.Empty;
         string m_SrcFileName = string.Empty;
-        Clip.enumClipType m_SrcType = Clip.enumClipType.clslocal;
+        Clip.enumClipType m_SrcType = Clip.enumClipType.User;
         long m_SrcMarkerTime = 0;
         string m_SrcOriginalLocation = string.Empty;
         string m_SrcComment = string.Empty;
@@ -147,7 +146,7 @@ namespace WcfServiceClipArchive
         int m_SrcMaxWidth = 0;
         int m_SrcMaxHeight = 0;
         uint m_SrcMaxImageSize = 0;
-        Images.enumPixelFormat m_SrcPixelType = Images.enumPixelFormat.PIX_UNKNOWN;
+        Images.enumPixelFormat m_SrcPixelType = Images.enumPixelFormat.UNKNOWN;
         long m_SrcMaxImageIndex = 0;
         ulong m_SrcDataSize = 0;
         uint m_SrcDataImageCnt = 0;
@@ -158,7 +157,7 @@ namespace WcfServiceClipArchive
         Guid m_DestId = Guid.Empty;
         string m_DestComputerName = string.Empty;
         IPAddress m_DestIPAddress = IPAddress.None;
-        WcfConnection.enumWcfConnectionType m_DestConnectionType = WcfConnection.enumWcfConnectionType.eWcfUnknown;
+        WcfConnection.enumWcfConnectionType m_DestConnectionType = WcfConnection.enumWcfConnectionType.Auto;
         int m_DestNetTcpPort = 0;
         int m_DestHttpPort = 0;
         int m_DestSendTimeout = 0;
@@ -168,7 +167,7 @@ namespace WcfServiceClipArchive
         Guid m_DestGroupId = Guid.Empty;
         Guid m_DestFolderId = Guid.Empty;
         bool m_DestNew = false;
-        Clip.enumClipStatus m_DestStatus = Clip.enumClipStatus.NULL;
+        Clip.enumClipStatus m_DestStatus = Clip.enumClipStatus.Unknown;
         int m_DestCurrPercentComplete;
         long m_DestFileSize = 0;
         uint m_DestCurrImageCnt = 0;
@@ -286,16 +285,16 @@ namespace WcfServiceClipArchive
         /// </summary>
         internal void AbortClip()
         {
-            if ((m_DestStatus == Clip.enumClipStatus.RAW) ||
-                (m_DestStatus == Clip.enumClipStatus.XML))
+            if ((m_DestStatus == Clip.enumClipStatus.Pending) ||
+                (m_DestStatus == Clip.enumClipStatus.Creating))
             {
                 m_bAbort = true;
                 m_ClipUploadWO[(int)enumThreadClipUploadEvents.ClipAbort].Set();
-            }   // if (m_DestStatus == Clip.enumClipStatus.RAW)
+            }   // if (m_DestStatus == Clip.enumClipStatus.Pending)
             else
             {
                 string DiagString = string.Format("AbortClip() can't abort clip status = {0}", m_DestStatus.ToString());
-                this.m_DiagSendMsg(Diagnostics.enumDiagMsgType.DIAG_OUTPUT_ERROR, DiagString);
+                this.m_DiagSendMsg(Diagnostics.enumDiagMsgType.Error, DiagString);
             }   // else
 
         }	// internal void AbortClip ()
@@ -311,14 +310,14 @@ namespace WcfServiceClipArchive
 
                 // A clip still in RAW never sent Complete, so the archive is told it was aborted.
                 // In other states Complete was already sent or not needed.
-                if (m_DestStatus == Clip.enumClipStatus.RAW)
+                if (m_DestStatus == Clip.enumClipStatus.Pending)
                 {
                         // Update status
-                        m_DestStatus = Clip.enumClipStatus.ABORT;
+                        m_DestStatus = Clip.enumClipStatus.Abort;
                 // Send complete to ClipArchiveService.
-                        if (m_DestClip.WcfConnectionStatus == WcfConnection.enumWcfConnectionStatus.eWcfConnected)
+                        if (m_DestClip.WcfConnectionStatus == WcfConnection.enumWcfConnectionStatus.Connected)
                                 m_DestClip.Complete((int)m_DestStatus);
-                }   // if (m_DestStatus == Clip.enumClipStatus.RAW)
+                }   // if (m_DestStatus == Clip.enumClipStatus.Pending)
 
                 this.m_DestClipRelease();
                 this.m_SrcRelease();
@@ -348,12 +347,12 @@ namespace WcfServiceClipArchive
             try
             {
                 // We are here only when another side closes the connection (Service crash or ungraceful exit)
-                if (_Event.WcfConnectionStatus != WcfConnection.enumWcfConnectionStatus.eWcfConnected)
+                if (_Event.WcfConnectionStatus != WcfConnection.enumWcfConnectionStatus.Connected)
                 {
                     string DiagString = string.Format("m_OnConnectionStatusHandler() ConnectionStatus = {0}", _Event.WcfConnectionStatus.ToString());
                     // Destination has thrown an exception.
-                    this.m_DestCompleteError(Clip.enumClipStatus.ERROR, DiagString);
-                }   // if (_Event.WcfConnectionStatus != WcfConnection.enumWcfConnectionStatus.eWcfConnected)
+                    this.m_DestCompleteError(Clip.enumClipStatus.ErrorGeneral, DiagString);
+                }   // if (_Event.WcfConnectionStatus != WcfConnection.enumWcfConnectionStatus.Connected)
             }   // try
             catch (Exception)
             {
@@ -399,16 +398,16 @@ namespace WcfServiceClipArchive
             catch (Exception e)
             {
                 string DiagString = string.Format("SetImageSource() catch (Exception) = {0}", e.Message);
-                this.m_DiagSendMsg(Diagnostics.enumDiagMsgType.DIAG_OUTPUT_ERROR, DiagString);
+                this.m_DiagSendMsg(Diagnostics.enumDiagMsgType.Error, DiagString);
             }   // catch (Exception e)
 
         }   // public void SetSource (Guid _SrcId, string _SrcFullFileName)
         /// <summary>
         /// Only stores settings. Nothing connects until the ClipCreate event runs m_DestInit.
         /// </summary>
-        public ReturnCodes.enumRetCodes SetDestination(ClipArchive.CMND_CLIP_ARCHIVE_REQ_ClipUpload _CmndReq)
+        public ReturnCodes.enumRetCodes SetDestination(_calnoTo.ClipArchive.CMND_CLIP_ARCHIVE_REQ_ClipUpload _CmndReq)
         {
-            ReturnCodes.enumRetCodes _RetCode = ReturnCodes.enumRetCodes.FAIL;
+            ReturnCodes.enumRetCodes _RetCode = ReturnCodes.enumRetCodes.Failure;
 
             try
             {
@@ -445,7 +444,7 @@ namespace WcfServiceClipArchive
             catch (Exception e)
             {
                 string DiagString = string.Format("SetDestination() catch (Exception) = {0}", e.Message);
-                this.m_DiagSendMsg(Diagnostics.enumDiagMsgType.DIAG_OUTPUT_ERROR, DiagString);
+                this.m_DiagSendMsg(Diagnostics.enumDiagMsgType.Error, DiagString);
             }   // catch (Exception e)
 
             return (_RetCode);
@@ -458,8 +457,8 @@ namespace WcfServiceClipArchive
         {
             try
             {
-                this.m_DiagSendMsg(Diagnostics.enumDiagMsgType.DIAG_FUNC, "CreateClip() called");
-                m_DestStatus = Clip.enumClipStatus.RAW;
+                this.m_DiagSendMsg(Diagnostics.enumDiagMsgType.Info, "CreateClip() called");
+                m_DestStatus = Clip.enumClipStatus.Pending;
                 m_DestCurrPercentComplete = 0;
                 m_DiagSetProperty(enumDiagProps.DP_DEST_STATUS, m_DestStatus.ToString());
                 m_DiagSetProperty(enumDiagProps.DP_DEST_CURR_PERCENT_COMPLETE, m_DestCurrPercentComplete);
@@ -468,7 +467,7 @@ namespace WcfServiceClipArchive
             catch (Exception e)
             {
                 string DiagString = string.Format("CreateClip() catch (Exception) = {0}", e.Message);
-                this.m_DiagSendMsg(Diagnostics.enumDiagMsgType.DIAG_OUTPUT_ERROR, DiagString);
+                this.m_DiagSendMsg(Diagnostics.enumDiagMsgType.Error, DiagString);
             }   // catch (Exception e)
 
         }   // public void CreateClip ()
@@ -480,16 +479,16 @@ namespace WcfServiceClipArchive
         {
             try
             {
-                this.m_DiagSendMsg(Diagnostics.enumDiagMsgType.DIAG_FUNC, "UploadClip() called");
+                this.m_DiagSendMsg(Diagnostics.enumDiagMsgType.Info, "UploadClip() called");
                 m_bUploading = true;
-                if (((m_DestStatus == Clip.enumClipStatus.RAW) ||
-                    (m_DestStatus == Clip.enumClipStatus.XML)))
+                if (((m_DestStatus == Clip.enumClipStatus.Pending) ||
+                    (m_DestStatus == Clip.enumClipStatus.Creating)))
                     m_ClipUploadWO[(int)enumThreadClipUploadEvents.DestTransfer].Set();
             }   // try
             catch (Exception e)
             {
                 string DiagString = string.Format("UploadClip() catch (Exception) = {0}", e.Message);
-                this.m_DiagSendMsg(Diagnostics.enumDiagMsgType.DIAG_OUTPUT_ERROR, DiagString);
+                this.m_DiagSendMsg(Diagnostics.enumDiagMsgType.Error, DiagString);
             }   // catch (Exception e)
         }   // public void Upload ()
 
@@ -516,7 +515,7 @@ namespace WcfServiceClipArchive
             catch (Exception e)
             {
                 string DiagString = string.Format("m_ClipUploadCreate() catch (Exception) = {0}", e.Message);
-                this.m_DiagSendMsg(Diagnostics.enumDiagMsgType.DIAG_OUTPUT_ERROR, DiagString);
+                this.m_DiagSendMsg(Diagnostics.enumDiagMsgType.Error, DiagString);
             }   // catch (Exception e)
 
         }   // private void m_ClipUploadCreate ()
@@ -543,7 +542,7 @@ namespace WcfServiceClipArchive
         /// </summary>
         void m_ClipCreate()
         {
-            ReturnCodes.enumRetCodes _RetCode = ReturnCodes.enumRetCodes.FAIL;
+            ReturnCodes.enumRetCodes _RetCode = ReturnCodes.enumRetCodes.Failure;
 
             try
             {
@@ -552,16 +551,16 @@ namespace WcfServiceClipArchive
                 // opened before destination clip can be created. 
                 _RetCode = this.m_SrcInit();
 
-                if (_RetCode == ReturnCodes.enumRetCodes.OK)
+                if (_RetCode == ReturnCodes.enumRetCodes.Success)
                 {
                     // Initialize destination clip.
                     _RetCode = this.m_DestInit();
-                }   // if (_RetCode == ReturnCodes.enumRetCodes.OK)
+                }   // if (_RetCode == ReturnCodes.enumRetCodes.Success)
             }   // try
             catch (Exception e)
             {
                 string DiagString = string.Format("m_ClipCreate() Exception = {0}", e.Message);
-                this.m_DiagSendMsg(Diagnostics.enumDiagMsgType.DIAG_OUTPUT_ERROR, DiagString);
+                this.m_DiagSendMsg(Diagnostics.enumDiagMsgType.Error, DiagString);
             }   // catch (Exception e)
 
         }   // void m_ClipCreate ()
@@ -571,20 +570,20 @@ namespace WcfServiceClipArchive
         /// </summary>
         ReturnCodes.enumRetCodes m_SrcInit()
         {
-            int _RetCode = (int)ReturnCodes.enumRetCodes.FAIL;
+            int _RetCode = (int)ReturnCodes.enumRetCodes.Failure;
 
             try
             {
-                this.m_DiagSendMsg(Diagnostics.enumDiagMsgType.DIAG_FUNC, "m_SrcInit() called");
+                this.m_DiagSendMsg(Diagnostics.enumDiagMsgType.Info, "m_SrcInit() called");
                 // Open source clip.
                 m_SrcClip = new ClipLocal();
                 Clip.CLIP_Open _Open = new Clip.CLIP_Open(Path.GetFileName(m_SrcFileName),
                                                            Path.GetDirectoryName(m_SrcFileName),
-                                                           Clip.enumClipFlags.CLIP_FLAG_READ_ONLY);
+                                                           Clip.enumClipFlags.OpenExisting);
 
                 _RetCode = (int)m_SrcClip.Open(_Open);
 
-                if (_RetCode == (int)ReturnCodes.enumRetCodes.OK)
+                if (_RetCode == (int)ReturnCodes.enumRetCodes.Success)
                 {
                     m_SrcType = m_SrcClip.Type;
                     m_SrcMarkerTime = m_SrcClip.MarkerTime;
@@ -611,9 +610,9 @@ namespace WcfServiceClipArchive
 
                     // Counts bytes and images from id 0 through the last index. m_SrcDataImageCnt
                     // is the total that m_DestTransfer counts against.
-                    m_SrcClip.GetBufferSizeById(0, m_SrcMaxImageIndex, ref m_SrcDataSize, ref m_SrcDataImageCnt, ref _RetCode);
+                    m_SrcClip.GetBufferSizeById(0, m_SrcMaxImageIndex, out m_SrcDataSize, out m_SrcDataImageCnt, ref _RetCode);
 
-                    if (_RetCode == (int)ReturnCodes.enumRetCodes.OK)
+                    if (_RetCode == (int)ReturnCodes.enumRetCodes.Success)
                     {
                         m_SrcCurrImageId = 0;
                         m_SrcCurrOffset = 0;
@@ -623,19 +622,19 @@ namespace WcfServiceClipArchive
 
                         m_DiagSetProperty(enumDiagProps.DP_SRC_CLIP_DATA_SIZE, m_SrcDataSize);
                         m_DiagSetProperty(enumDiagProps.DP_SRC_CLIP_DATA_IMAGE_CNT, m_SrcDataImageCnt);
-                    }   // if (_RetCode == (int)ReturnCodes.enumRetCodes.OK)
-                }   // if (_RetCode == (int)ReturnCodes.enumRetCodes.OK)
+                    }   // if (_RetCode == (int)ReturnCodes.enumRetCodes.Success)
+                }   // if (_RetCode == (int)ReturnCodes.enumRetCodes.Success)
                 else
                 {
                     string DiagString = string.Format("m_SrcInit() m_SrcClip.Open() _RetCode = {0}", _RetCode.ToString());
                     // Destination has thrown an exception.
-                    this.m_DestCompleteError(Clip.enumClipStatus.ERROR, DiagString);
+                    this.m_DestCompleteError(Clip.enumClipStatus.ErrorGeneral, DiagString);
                 }   // else
             }   // try
             catch (Exception e)
             {
                 string DiagString = string.Format("m_SrcInit() Exception = {0}", e.Message);
-                this.m_DiagSendMsg(Diagnostics.enumDiagMsgType.DIAG_OUTPUT_ERROR, DiagString);
+                this.m_DiagSendMsg(Diagnostics.enumDiagMsgType.Error, DiagString);
             }   // catch (Exception e)
 
             return ((ReturnCodes.enumRetCodes)_RetCode);
@@ -654,23 +653,23 @@ namespace WcfServiceClipArchive
             catch (Exception e)
             {
                 string DiagString = string.Format("m_SrcRelease() Exception = {0}", e.Message);
-                this.m_DiagSendMsg(Diagnostics.enumDiagMsgType.DIAG_OUTPUT_ERROR, DiagString);
+                this.m_DiagSendMsg(Diagnostics.enumDiagMsgType.Error, DiagString);
             }   // catch (Exception e)
 
         }   // void m_SrcRelease ()
 
         ReturnCodes.enumRetCodes m_DestInit()
         {
-            ReturnCodes.enumRetCodes _RetCode = ReturnCodes.enumRetCodes.FAIL;
+            ReturnCodes.enumRetCodes _RetCode = ReturnCodes.enumRetCodes.Failure;
             try
             {
-                this.m_DiagSendMsg(Diagnostics.enumDiagMsgType.DIAG_FUNC, "m_DestInit() called");
+                this.m_DiagSendMsg(Diagnostics.enumDiagMsgType.Info, "m_DestInit() called");
 
                 // The upload id is passed so the archive can match this connection to the clip.
                 m_DestClip = new ConnectServiceClipCreate(m_DestComputerName, m_DestIPAddress, m_DestNetTcpPort, m_DestHttpPort, m_DestConnectionType, m_DestSendTimeout, m_DestId);
                 // Asks for connection-status events, which drive m_OnConnectionStatusHandler.
                 m_DestClip.SendConnectionStatus = true;
-                if (m_DestClip.Connect() == WcfConnection.enumWcfConnectionStatus.eWcfConnected)
+                if (m_DestClip.Connect() == WcfConnection.enumWcfConnectionStatus.Connected)
                 {
                     // Subscribed only after a successful connect, so a failed connect is reported
                     // once, through the else branch.
@@ -678,7 +677,7 @@ namespace WcfServiceClipArchive
                     // Create clip
                     Clip.CLIP_UploadCreate _UploadCreate = new Clip.CLIP_UploadCreate(m_DestClipName,
                                                         m_DestClipPath,
-                                                        Clip.enumClipFlags.CLIP_FLAG_NONE,
+                                                        Clip.enumClipFlags.None,
                                                         m_SrcDataImageCnt,
                                                         m_SrcDataSize,
                                                         m_SrcPixelType,
@@ -697,24 +696,24 @@ namespace WcfServiceClipArchive
 
                     _RetCode = (ReturnCodes.enumRetCodes)m_DestClip.Create(m_DestClipArchiveId, _UploadCreate.ToByteArray ());
 
-                    if (_RetCode != ReturnCodes.enumRetCodes.OK)
+                    if (_RetCode != ReturnCodes.enumRetCodes.Success)
                     {
                         string DiagString = string.Format("m_DestInit() m_DestClip.Create() FAILED RetCode = {0}", _RetCode.ToString());
                         // Destination has thrown an exception.
-                        this.m_DestCompleteError(Clip.enumClipStatus.ERROR, DiagString);
-                    }   // if (_RetCode != ReturnCodes.enumRetCodes.OK)
-                }   // if (m_DestClip.Connect () == WcfConnection.enumWcfConnectionStatus.eWcfConnected)
+                        this.m_DestCompleteError(Clip.enumClipStatus.ErrorGeneral, DiagString);
+                    }   // if (_RetCode != ReturnCodes.enumRetCodes.Success)
+                }   // if (m_DestClip.Connect () == WcfConnection.enumWcfConnectionStatus.Connected)
                 else
                 {
                     string DiagString = string.Format("m_DestInit() m_DestClip.Connect() FAILED");
                     // Destination has thrown an exception.
-                    this.m_DestCompleteError(Clip.enumClipStatus.ERROR, DiagString);
+                    this.m_DestCompleteError(Clip.enumClipStatus.ErrorGeneral, DiagString);
                 }   // else
             }   // try
             catch (Exception e)
             {
                 string DiagString = string.Format("m_DestInit() Exception = {0}", e.Message);
-                this.m_DiagSendMsg(Diagnostics.enumDiagMsgType.DIAG_OUTPUT_ERROR, DiagString);
+                this.m_DiagSendMsg(Diagnostics.enumDiagMsgType.Error, DiagString);
             }   // catch (Exception e)
 
             return (_RetCode);
@@ -736,7 +735,7 @@ namespace WcfServiceClipArchive
             catch (Exception e)
             {
                 string DiagString = string.Format("m_DestClipRelease() Exception = {0}", e.Message);
-                this.m_DiagSendMsg(Diagnostics.enumDiagMsgType.DIAG_OUTPUT_ERROR, DiagString);
+                this.m_DiagSendMsg(Diagnostics.enumDiagMsgType.Error, DiagString);
             }   // catch (Exception e)
 
         }   // private void m_DestClipRelease ()
@@ -747,7 +746,7 @@ namespace WcfServiceClipArchive
         /// </summary>
         void m_DestTransfer()
         {
-            int _RetCode = (int)ReturnCodes.enumRetCodes.FAIL;
+            int _RetCode = (int)ReturnCodes.enumRetCodes.Failure;
             Images.MultiBufferImage2020 _MultiBufferImage = null;
             Images.BufferImage2020 _BufferImage = null;
 
@@ -759,7 +758,7 @@ namespace WcfServiceClipArchive
                                                                         m_SrcCurrNumImages,
                                                                         m_SrcCurrImageId,
                                                                         ref _RetCode);
-                    if (_RetCode == (int)ReturnCodes.enumRetCodes.OK)
+                    if (_RetCode == (int)ReturnCodes.enumRetCodes.Success)
                     {
                         _MultiBufferImage = new Images.MultiBufferImage2020(_ImageBuffer);
                         int _NumImages = _MultiBufferImage.BufferImage2020s.Count();
@@ -782,7 +781,7 @@ namespace WcfServiceClipArchive
                         long _StopRequestCount;
                         QueryPerformanceCounter(out _StopRequestCount);
 
-                        if (_RetCode == (int)ReturnCodes.enumRetCodes.OK)
+                        if (_RetCode == (int)ReturnCodes.enumRetCodes.Success)
                         {
                             // The byte length of the whole batch buffer is recorded with its
                             // duration.
@@ -795,7 +794,7 @@ namespace WcfServiceClipArchive
                             if (m_DestCurrImageCnt >= m_SrcDataImageCnt)
                             {
                                 // We're complete
-                                m_DestStatus = Clip.enumClipStatus.IMGS;
+                                m_DestStatus = Clip.enumClipStatus.Complete;
                                 m_DestCurrPercentComplete = 100;
                                 m_ClipUploadWO[(int)enumThreadClipUploadEvents.DestXml].Set();
                             }   // if (m_DestCurrImageCnt >= m_SrcDataImageCnt)
@@ -817,22 +816,22 @@ namespace WcfServiceClipArchive
 
                                 m_ClipUploadWO[(int)enumThreadClipUploadEvents.DestTransfer].Set();
                             }   // else
-                        }   // if (_RetCode == (int)ReturnCodes.enumRetCodes.OK)
+                        }   // if (_RetCode == (int)ReturnCodes.enumRetCodes.Success)
                         else
                         {
                             string DiagString = string.Format("m_DestTransfer()m_DestClip.WriteImages() _RetCode = {0}", _RetCode.ToString());
 
                             // Destination has thrown an exception.
-                            this.m_DestCompleteError(Clip.enumClipStatus.ERROR, DiagString);
+                            this.m_DestCompleteError(Clip.enumClipStatus.ErrorGeneral, DiagString);
                         }   // else
 
 
-                    }   // if (_RetCode == (int)ReturnCodes.enumRetCodes.OK)
+                    }   // if (_RetCode == (int)ReturnCodes.enumRetCodes.Success)
                     else
                     {
                         string DiagString = string.Format("m_DestTransfer() m_SrcClip.ImageByOffset() _RetCode = {0}\rm_SrcCurrOffset = {1}\rm_SrcCurrNumImages = {2}\rm_SrcCurrImageId = {3}",
                                                 _RetCode.ToString(), m_SrcCurrOffset, m_SrcCurrNumImages, m_SrcCurrImageId);
-                        this.m_DestCompleteError(Clip.enumClipStatus.ERROR, DiagString);
+                        this.m_DestCompleteError(Clip.enumClipStatus.ErrorGeneral, DiagString);
                     }   // else
                 }    // if (m_bAbort == false)
 
@@ -841,7 +840,7 @@ namespace WcfServiceClipArchive
             {
                 string DiagString = string.Format("m_DestTransfer() Exception = {0}", e.Message);
                 // Destination has thrown an exception.
-                this.m_DestCompleteError(Clip.enumClipStatus.ERROR, DiagString);
+                this.m_DestCompleteError(Clip.enumClipStatus.ErrorGeneral, DiagString);
             }   // catch (Exception e)
 
         }   // private void m_DestTransfer ()
@@ -853,7 +852,7 @@ namespace WcfServiceClipArchive
         {
             try
             {
-                this.m_DiagSendMsg(Diagnostics.enumDiagMsgType.DIAG_FUNC, "m_DestXml() called");
+                this.m_DiagSendMsg(Diagnostics.enumDiagMsgType.Info, "m_DestXml() called");
 
                 if (!m_bAbort)
                 {
@@ -900,7 +899,7 @@ namespace WcfServiceClipArchive
                                         "New",
                                         new Variant(m_DestNew.ToString()).ToByteArray());
                         // Update status
-                        m_DestStatus = Clip.enumClipStatus.IMGS;
+                        m_DestStatus = Clip.enumClipStatus.Complete;
                         // Percent complete
                         m_DestCurrPercentComplete = 100;
 
@@ -912,7 +911,7 @@ namespace WcfServiceClipArchive
                         string DiagString = string.Format("m_DestXml() m_DestClip = null");
 
                         // Destination has thrown an exception.
-                        this.m_DestCompleteError(Clip.enumClipStatus.ERROR, DiagString);
+                        this.m_DestCompleteError(Clip.enumClipStatus.ErrorGeneral, DiagString);
                     }   // else
                 }   // if (m_bAbort == false)
 
@@ -922,7 +921,7 @@ namespace WcfServiceClipArchive
                 string DiagString = string.Format("m_DestXml() Exception = {0}", e.Message);
 
                 // Destination has thrown an exception.
-                this.m_DestCompleteError(Clip.enumClipStatus.ERROR, DiagString);
+                this.m_DestCompleteError(Clip.enumClipStatus.ErrorGeneral, DiagString);
             }   // catch (Exception e)
 
         }   // private void m_DestXml ()
@@ -1010,12 +1009,12 @@ namespace WcfServiceClipArchive
                                                 _Pass_Bytes_PerMSec2, m_ICA_ImageCntFound, m_ICA_ImageCntRequest);
                         }   // else
 
-                        this.m_DiagSendMsg(Diagnostics.enumDiagMsgType.DIAG_FUNC, _Diag);
+                        this.m_DiagSendMsg(Diagnostics.enumDiagMsgType.Info, _Diag);
 
                         if (m_ICA_ImageCntFound == true)
                         {
                             string DiagString = String.Format("m_BufferImageCntAdjust() ImageCntFound = TRUE, ImageCntRequest = {0}", m_ICA_ImageCntRequest);
-                            this.m_DiagSendMsg(Diagnostics.enumDiagMsgType.DIAG_FUNC, DiagString);
+                            this.m_DiagSendMsg(Diagnostics.enumDiagMsgType.Info, DiagString);
                         }   // if (m_ICA_ImageCntFound == true)
 
                         // update diagnostics
@@ -1032,7 +1031,7 @@ namespace WcfServiceClipArchive
             catch (Exception e)
             {
                 string DiagString = string.Format("m_DestImageCntAdjust() catch (Exception) = {0}", e.Message);
-                this.m_DiagSendMsg(Diagnostics.enumDiagMsgType.DIAG_OUTPUT_ERROR, DiagString);
+                this.m_DiagSendMsg(Diagnostics.enumDiagMsgType.Error, DiagString);
             }   // catch (Exception e)
 
         }   // private void m_DestImageCntAdjust (long _StartRequestCount, long _StopRequestCount, int _RequestDataSizeBytes)
@@ -1044,16 +1043,16 @@ namespace WcfServiceClipArchive
         {
             try
             {
-                m_DestStatus = Clip.enumClipStatus.ABORT;
+                m_DestStatus = Clip.enumClipStatus.Abort;
                 m_DestCurrPercentComplete = 100;
                 string DiagString = String.Format("m_ClipAbort() called clip status = {0}", m_DestStatus.ToString());
-                this.m_DiagSendMsg(Diagnostics.enumDiagMsgType.DIAG_FUNC, DiagString);
+                this.m_DiagSendMsg(Diagnostics.enumDiagMsgType.Info, DiagString);
                 m_ClipUploadWO[(int)enumThreadClipUploadEvents.DestComplete].Set();
             }   // try
             catch (Exception e)
             {
                 string DiagString = string.Format("m_ClipAbort() Exception = {0}", e.Message);
-                this.m_DiagSendMsg(Diagnostics.enumDiagMsgType.DIAG_OUTPUT_ERROR, DiagString);
+                this.m_DiagSendMsg(Diagnostics.enumDiagMsgType.Error, DiagString);
             }   // catch (Exception e)
 
         }   // private void m_ClipAbort ()
@@ -1069,13 +1068,13 @@ namespace WcfServiceClipArchive
                 // Reset event.
                 m_ClipUploadWO[(int)enumThreadClipUploadEvents.DestComplete].Reset();
                 string DiagString = String.Format("m_DestComplete() called clip status = {0}", m_DestStatus.ToString());
-                this.m_DiagSendMsg(Diagnostics.enumDiagMsgType.DIAG_FUNC, DiagString);
+                this.m_DiagSendMsg(Diagnostics.enumDiagMsgType.Info, DiagString);
 
                 m_DiagSetProperty(enumDiagProps.DP_DEST_CURR_PERCENT_COMPLETE, m_DestCurrPercentComplete);
                 m_DiagSetProperty(enumDiagProps.DP_DEST_STATUS, m_DestStatus.ToString());
 
                 // Send complete to the clip archive service.
-                if (m_DestClip != null && m_DestClip.WcfConnectionStatus == WcfConnection.enumWcfConnectionStatus.eWcfConnected)
+                if (m_DestClip != null && m_DestClip.WcfConnectionStatus == WcfConnection.enumWcfConnectionStatus.Connected)
                     m_DestClip.Complete((int)m_DestStatus);
 
                 this.m_DestClipRelease();
@@ -1088,7 +1087,7 @@ namespace WcfServiceClipArchive
             catch (Exception e)
             {
                 string DiagString = string.Format("m_DestComplete() Exception = {0}", e.Message);
-                this.m_DiagSendMsg(Diagnostics.enumDiagMsgType.DIAG_OUTPUT_ERROR, DiagString);
+                this.m_DiagSendMsg(Diagnostics.enumDiagMsgType.Error, DiagString);
             }   // catch (Exception e)
 
         }   // private void m_DestComplete ()
@@ -1100,19 +1099,19 @@ namespace WcfServiceClipArchive
         {
             try
             {
-                if ((m_DestStatus == Clip.enumClipStatus.RAW) ||
-                    (m_DestStatus == Clip.enumClipStatus.XML))
+                if ((m_DestStatus == Clip.enumClipStatus.Pending) ||
+                    (m_DestStatus == Clip.enumClipStatus.Creating))
                 {
-                    this.m_DiagSendMsg(Diagnostics.enumDiagMsgType.DIAG_OUTPUT_ERROR, _DiagString);
+                    this.m_DiagSendMsg(Diagnostics.enumDiagMsgType.Error, _DiagString);
                     m_DestStatus = _ClipStatus;
                     m_DestCurrPercentComplete = 100;
                     m_ClipUploadWO[(int)enumThreadClipUploadEvents.DestComplete].Set();
-                }   // if ((m_DestStatus == Clip.enumClipStatus.RAW) ||
+                }   // if ((m_DestStatus == Clip.enumClipStatus.Pending) ||
             }   // try
             catch (Exception e)
             {
                 _DiagString = string.Format("m_DestCompleteError() Exception = {0}", e.Message);
-                this.m_DiagSendMsg(Diagnostics.enumDiagMsgType.DIAG_OUTPUT_ERROR, _DiagString);
+                this.m_DiagSendMsg(Diagnostics.enumDiagMsgType.Error, _DiagString);
             }   // catch (Exception e)
 
         }//private void m_DestCompleteError (Clip.enumClipStatus _ClipStatus, string _DiagString)
@@ -1122,7 +1121,7 @@ namespace WcfServiceClipArchive
         /// </summary>
         byte[] m_DefaultImageGet()
         {
-            int _RetCode = (int)ReturnCodes.enumRetCodes.FAIL;
+            int _RetCode = (int)ReturnCodes.enumRetCodes.Failure;
             byte[] _DefaultImage = null;
             Images.MultiBufferImage2020 _MultiBufferImage = null;
             Images.BufferImage2020 _BufferImage = null;
@@ -1135,7 +1134,7 @@ namespace WcfServiceClipArchive
                     // below.
                     _DefaultImage = m_SrcClip.ReadImageByTime(m_SrcMarkerTime, 0, ref _RetCode);
 
-                    if (_RetCode == (int)ReturnCodes.enumRetCodes.OK)
+                    if (_RetCode == (int)ReturnCodes.enumRetCodes.Success)
                     {
                         _MultiBufferImage = new Images.MultiBufferImage2020(_DefaultImage);
 
@@ -1148,22 +1147,22 @@ namespace WcfServiceClipArchive
                             // Get the first buffer image
                             _BufferImage = _MultiBufferImage.BufferImage2020s[0];
                             // Check if the first buffer image was retrieved.
-                            if (_BufferImage.RetCode != ReturnCodes.enumRetCodes.OK)
+                            if (_BufferImage.RetCode != ReturnCodes.enumRetCodes.Success)
                             {
                                 _DefaultImage = m_SrcClip.ReadImageLower(ref _RetCode);
-                            }   // if (_BufferImage.RetCode != ReturnCodes.enumRetCodes.OK)
+                            }   // if (_BufferImage.RetCode != ReturnCodes.enumRetCodes.Success)
                         }   // if (_MultiBufferImage.BufferImage2020s.Length > 0)
 
                         string DiagString = string.Format("m_DefaultImageGet() DefaultImage Size = {0}", _DefaultImage.Count());
 
-                        this.m_DiagSendMsg(Diagnostics.enumDiagMsgType.DIAG_FUNC, DiagString);
-                    }   // if (_RetCode == (int)ReturnCodes.enumRetCodes.OK)
+                        this.m_DiagSendMsg(Diagnostics.enumDiagMsgType.Info, DiagString);
+                    }   // if (_RetCode == (int)ReturnCodes.enumRetCodes.Success)
                     else
                     {
                         string DiagString = string.Format("m_DefaultImageGet() ReadImageByTime() RetCode = {0}, MarkerTime = {1}", _RetCode, m_SrcMarkerTime);
 
                         // Source has failed to return the default image.
-                        this.m_DestCompleteError(Clip.enumClipStatus.ERROR, DiagString);
+                        this.m_DestCompleteError(Clip.enumClipStatus.ErrorGeneral, DiagString);
 
                     }   // else
                 }   // m_SrcClip != null)
@@ -1173,7 +1172,7 @@ namespace WcfServiceClipArchive
             {
                 string DiagString = string.Format("m_DestDefaultImage() Exception = {0}", e.Message);
 
-                this.m_DiagSendMsg(Diagnostics.enumDiagMsgType.DIAG_OUTPUT_ERROR, DiagString);
+                this.m_DiagSendMsg(Diagnostics.enumDiagMsgType.Error, DiagString);
             }   // catch (Exception e)
 
             return (_DefaultImage);
@@ -1226,7 +1225,7 @@ namespace WcfServiceClipArchive
         ReturnCodes.enumRetCodes m_DiagCreateSvcs(String DiagName)
         {
             string _Diag;
-            ReturnCodes.enumRetCodes _RetCode = ReturnCodes.enumRetCodes.FAIL;
+            ReturnCodes.enumRetCodes _RetCode = ReturnCodes.enumRetCodes.Failure;
 
             try
             {
@@ -1256,7 +1255,7 @@ namespace WcfServiceClipArchive
                                 m_DiagTimer = new System.Timers.Timer(1000);
                                 m_DiagTimer.Elapsed += new System.Timers.ElapsedEventHandler(this.m_OnDiagTimerElapsed);
                                 m_DiagTimer.Enabled = true;
-                                _RetCode = ReturnCodes.enumRetCodes.OK;
+                                _RetCode = ReturnCodes.enumRetCodes.Success;
                             }   // if (m_DiagObject != null)
                         }   // if (m_DiagFactory != null)
                     }   // if (pUnk != IntPtr.Zero)
@@ -1266,7 +1265,7 @@ namespace WcfServiceClipArchive
             catch (Exception e)
             {
                 _Diag = string.Format("m_DiagCreateSvcs() catch (Exception) = {0}", e.Message);
-                this.m_DiagSendMsg(Diagnostics.enumDiagMsgType.DIAG_OUTPUT_ERROR, _Diag);
+                this.m_DiagSendMsg(Diagnostics.enumDiagMsgType.Error, _Diag);
             }   // catch (Exception e)
 
             return _RetCode;

@@ -16,6 +16,6 @@ namespace WcfServiceClipArchive
         Int32 I_Initialize(Guid _Id); // must call
 
         [OperationContract]
-        Byte[] I_Command(Int32 _CommandId, Byte[] _CommandRequest, out Int32 _RetCode);
+        Byte[] I_Command(Int32 _CommandId, Byte[] _CommandRequest, ref Int32 _RetCode);
     } // public interface IServiceClipArchive
 } // namespace WcfServiceClipArchive

@@ -49,7 +49,7 @@ namespace WcfServiceClipArchive
         public int I_Initialize(Guid _Id)
         {
             String szDiag;
-            _calnoTo.ReturnCodes.enumRetCodes nRetcode = _calnoTo.ReturnCodes.enumRetCodes.RETCODE_WCF_SERVERERROR;
+            _calnoTo.ReturnCodes.enumRetCodes nRetcode = _calnoTo.ReturnCodes.enumRetCodes.SericeNotAccessible;
 
             try
             {
@@ -62,7 +62,7 @@ namespace WcfServiceClipArchive
                     m_ClipArchive = ClipArchiveManager.Instance.i_ClipArchiveGet(_Id);
                 }
 
-                if (m_ClipArchive != null) { nRetcode = _calnoTo.ReturnCodes.enumRetCodes.RETCODE_OK; }
+                if (m_ClipArchive != null) { nRetcode = _calnoTo.ReturnCodes.enumRetCodes.Success; }
             }
             catch (Exception eX)
             {
@@ -76,11 +76,11 @@ namespace WcfServiceClipArchive
         public int I_ConnectionStatus()     // Always connected
         {
             String szDiag;
-            Int32 nRetCode = (Int32)_calnoTo.ReturnCodes.enumRetCodes.RETCODE_WCF_SERVERERROR;
+            Int32 nRetCode = (Int32)_calnoTo.ReturnCodes.enumRetCodes.SericeNotAccessible;
 
             try
             {
-                nRetCode = (Int32)_calnoTo.ReturnCodes.enumRetCodes.RETCODE_OK;
+                nRetCode = (Int32)_calnoTo.ReturnCodes.enumRetCodes.Success;
             }
             catch (Exception eX)
             {
@@ -96,7 +96,7 @@ namespace WcfServiceClipArchive
         //-----------------
         public Byte[] I_Command(int _CommandId, Byte[] _CommandRequest, ref int _RetCode)
         {
-            _RetCode = (Int32)_calnoTo.ReturnCodes.enumRetCodes.RETCODE_WCF_SERVERERROR;
+            _RetCode = (Int32)_calnoTo.ReturnCodes.enumRetCodes.SericeNotAccessible;
 
             try
             {

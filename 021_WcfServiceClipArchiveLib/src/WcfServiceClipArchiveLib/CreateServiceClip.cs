@@ -65,7 +65,7 @@ public class CreateServiceClip : IDisposable
 			System.Threading.ThreadPool.SetMinThreads(10, 10);
 
 			//--- Load configuration data
-			sFilePathName = _XmlFilePath + "\\" + _XmlFileName;
+			sFilePathName = System.IO.Path.Combine(_XmlFilePath, _XmlFileName);
 			sMsg = string.Format("CreateServiceClip::CreateServiceClip() ConfigFile = {0}",
 					sFilePathName);
 			System.Diagnostics.Trace.WriteLine(sMsg);
@@ -265,8 +265,8 @@ public class CreateServiceClip : IDisposable
 				{
 					NetTcpBinding TcpBind = new NetTcpBinding();
 					TcpBind.Security.Mode = SecurityMode.None;
-					TcpBind.ReliableSession.Enabled = true;
-					TcpBind.ReliableSession.Ordered = true;
+					if (TcpBind.ReliableSession != null) TcpBind.ReliableSession.Enabled = true;
+					if (TcpBind.ReliableSession != null) TcpBind.ReliableSession.Ordered = true;
 					TcpBind.PortSharingEnabled = true;
 					TcpBind.SendTimeout = TimeSpan.FromSeconds(m_WcfTimeout);
 					TcpBind.ReceiveTimeout = TimeSpan.FromSeconds(m_WcfTimeout);
@@ -275,14 +275,14 @@ public class CreateServiceClip : IDisposable
 					TcpBind.MaxConnections = m_ServiceConnections;
 
 					sUri = string.Format("net.tcp://localhost:{0}/ServiceClip", m_NetTcpPort.ToString() );
-					m_HostService.AddServiceEndpoint(typeof(WCFCLIP.IServiceClip), TcpBind, sUri);
+					m_HostService.AddServiceEndpoint(typeof(WCFCLIP.IServiceClip), MicrosoftWorkAround.MonoWcfWorkaround.Binding(TcpBind), MicrosoftWorkAround.MonoWcfWorkaround.Address(sUri));
 				}
 
 				if(m_AllowHttp)
 				{
 					WSHttpBinding WSHttp = new WSHttpBinding();
 					WSHttp.Security.Mode = SecurityMode.None;
-					WSHttp.ReliableSession.Enabled = true;
+					if (WSHttp.ReliableSession != null) WSHttp.ReliableSession.Enabled = true;
 					WSHttp.UseDefaultWebProxy = false;
 					WSHttp.SendTimeout = TimeSpan.FromSeconds(m_WcfTimeout);
 					WSHttp.ReceiveTimeout = TimeSpan.FromSeconds(m_WcfTimeout);
@@ -291,7 +291,7 @@ public class CreateServiceClip : IDisposable
 					WSHttp.ReaderQuotas.MaxArrayLength = 800000;
 
 					sUri = string.Format("http://localhost:{0}/ServiceClip", m_HttpPort.ToString() );
-					m_HostService.AddServiceEndpoint(typeof(WCFCLIP.IServiceClip), WSHttp, sUri);
+					m_HostService.AddServiceEndpoint(typeof(WCFCLIP.IServiceClip), MicrosoftWorkAround.MonoWcfWorkaround.Binding(WSHttp), MicrosoftWorkAround.MonoWcfWorkaround.Address(sUri));
 				}
 
 				if(m_AllowNamedPipes)
@@ -304,7 +304,7 @@ public class CreateServiceClip : IDisposable
 					netPipeBind.ReaderQuotas.MaxArrayLength = 700000;
 
 					sUri = "net.pipe://localhost/ServiceClip";
-					m_HostService.AddServiceEndpoint(typeof(WCFCLIP.IServiceClip), netPipeBind, sUri);
+					m_HostService.AddServiceEndpoint(typeof(WCFCLIP.IServiceClip), MicrosoftWorkAround.MonoWcfWorkaround.Binding(netPipeBind), MicrosoftWorkAround.MonoWcfWorkaround.Address(sUri));
 				}
 
 				System.ServiceModel.Description.ServiceThrottlingBehavior throttle =

@@ -29,7 +29,7 @@ namespace WcfServiceClipArchiveLib
         };
         private AutoResetEvent[] m_HostServiceWO = null;
         private ManualResetEvent m_HostOpenEvent = null;
-        private _calnoTo.ReturnCodes.enumRetCodes m_OpenStatus = _calnoTo.ReturnCodes.enumRetCodes.Fail;
+        private _calnoTo.ReturnCodes.enumRetCodes m_OpenStatus = _calnoTo.ReturnCodes.enumRetCodes.Failure;
 
         public CreateServiceClipArchive(string _XmlFilePath, string _XmlFileName)
         {
@@ -47,7 +47,7 @@ namespace WcfServiceClipArchiveLib
                 m_XmlFilePath = _XmlFilePath;
                 m_XmlFileName = _XmlFileName;
 
-                string ConfigFile = m_XmlFilePath + "\\" + m_XmlFileName;
+                string ConfigFile = System.IO.Path.Combine(m_XmlFilePath, m_XmlFileName);
                 strMessage = String.Format("CreateServiceClipArchive::CreateServiceClipArchive() ConfigFile = {0}", ConfigFile);
                 System.Diagnostics.Trace.WriteLine(strMessage);
                 // read the main config file
@@ -57,7 +57,7 @@ namespace WcfServiceClipArchiveLib
                     if (pConfgFl.Connect() == _calnoTo.WcfConnection.enumWcfConnectionStatus.Connected)
                     {
                         iRetCode = pConfgFl.Open(ConfigFile, ref _SubscriberId);
-                        if (iRetCode == (int)_calnoTo.ReturnCodes.enumRetCodes.Ok)
+                        if (iRetCode == (int)_calnoTo.ReturnCodes.enumRetCodes.Success)
                         {
                             // ports to use
                             m_NetTcpPort = (int)pConfgFl.GetValue(_SubscriberId, @"\Network", @"NetTcpPort", ref iRetCode);
@@ -120,7 +120,7 @@ namespace WcfServiceClipArchiveLib
         public int HttpPort { get { return m_HttpPort; } }
         public _calnoTo.ReturnCodes.enumRetCodes Open(bool _bSynchrounous)
         {
-            _calnoTo.ReturnCodes.enumRetCodes iRetCode = _calnoTo.ReturnCodes.enumRetCodes.Ok;
+            _calnoTo.ReturnCodes.enumRetCodes iRetCode = _calnoTo.ReturnCodes.enumRetCodes.Success;
             m_HostServiceCreate();
             // synchrounous, wait for the thread to open the
             // server connection
@@ -211,7 +211,7 @@ namespace WcfServiceClipArchiveLib
         }
         protected void m_HostServiceOpen()
         {
-            m_OpenStatus = _calnoTo.ReturnCodes.enumRetCodes.Fail;
+            m_OpenStatus = _calnoTo.ReturnCodes.enumRetCodes.Failure;
             // make sure we don't abort 
             string strMessage;
             try
@@ -227,8 +227,8 @@ namespace WcfServiceClipArchiveLib
                     {
                         NetTcpBinding netTcpBinding = new NetTcpBinding();
                         netTcpBinding.Security.Mode = System.ServiceModel.SecurityMode.None;
-                        netTcpBinding.ReliableSession.Enabled = true;
-                        netTcpBinding.ReliableSession.Ordered = true;
+                        if (netTcpBinding.ReliableSession != null) netTcpBinding.ReliableSession.Enabled = true;
+                        if (netTcpBinding.ReliableSession != null) netTcpBinding.ReliableSession.Ordered = true;
                         netTcpBinding.PortSharingEnabled = true;
                         netTcpBinding.SendTimeout = TimeSpan.FromSeconds((double)m_WcfTimeout);
                         netTcpBinding.ReceiveTimeout = TimeSpan.FromSeconds((double)m_WcfTimeout);
@@ -239,15 +239,15 @@ namespace WcfServiceClipArchiveLib
                         string strTcpUri = String.Format("net.tcp://localhost:{0}/ServiceClipArchive", m_NetTcpPort.ToString());
 
                         m_HostService.AddServiceEndpoint(typeof(WcfServiceClipArchive.IServiceClipArchive),
-                                                      netTcpBinding,
-                                                      strTcpUri);
+                                                      MicrosoftWorkAround.MonoWcfWorkaround.Binding(netTcpBinding),
+                                                      MicrosoftWorkAround.MonoWcfWorkaround.Address(strTcpUri));
                     }
                     // add http endpoint
                     if (m_AllowHttp)
                     {
                         WSHttpBinding wsHttpBinding = new WSHttpBinding();
                         wsHttpBinding.Security.Mode = System.ServiceModel.SecurityMode.None;
-                        wsHttpBinding.ReliableSession.Enabled = true;
+                        if (wsHttpBinding.ReliableSession != null) wsHttpBinding.ReliableSession.Enabled = true;
                         wsHttpBinding.UseDefaultWebProxy = false;
                         wsHttpBinding.SendTimeout = TimeSpan.FromSeconds((double)m_WcfTimeout);
                         wsHttpBinding.ReceiveTimeout = TimeSpan.FromSeconds((double)m_WcfTimeout);
@@ -259,8 +259,8 @@ namespace WcfServiceClipArchiveLib
                         string strHttpUri = String.Format("http://localhost:{0}/ServiceClipArchive", m_HttpPort.ToString());
 
                         m_HostService.AddServiceEndpoint(typeof(WcfServiceClipArchive.IServiceClipArchive),
-                                                      wsHttpBinding,
-                                                      strHttpUri);
+                                                      MicrosoftWorkAround.MonoWcfWorkaround.Binding(wsHttpBinding),
+                                                      MicrosoftWorkAround.MonoWcfWorkaround.Address(strHttpUri));
                     }
                     // add names pipe endpoint
                     if (m_AllowNamedPipes)
@@ -275,8 +275,8 @@ namespace WcfServiceClipArchiveLib
                         string strPipeUri = "net.pipe://localhost/ServiceClipArchive";
 
                         m_HostService.AddServiceEndpoint(typeof(WcfServiceClipArchive.IServiceClipArchive),
-                                                      pipeBinding,
-                                                      strPipeUri);
+                                                      MicrosoftWorkAround.MonoWcfWorkaround.Binding(pipeBinding),
+                                                      MicrosoftWorkAround.MonoWcfWorkaround.Address(strPipeUri));
                     }
 
                     // set throttling
@@ -291,7 +291,7 @@ namespace WcfServiceClipArchiveLib
                     m_ClipArchiveManager = WcfServiceClipArchive.ClipArchiveManager.Instance;
                     m_CheckClipArchiveStartup();
                     // opened with success
-                    m_OpenStatus = _calnoTo.ReturnCodes.enumRetCodes.Ok;
+                    m_OpenStatus = _calnoTo.ReturnCodes.enumRetCodes.Success;
                 }
             }
             catch (Exception exExcep)
@@ -317,7 +317,7 @@ namespace WcfServiceClipArchiveLib
         protected void m_CheckClipArchiveStartup()
         {
             string strMessage;
-            int iRetCode = (int)_calnoTo.ReturnCodes.enumRetCodes.Fail;
+            int iRetCode = (int)_calnoTo.ReturnCodes.enumRetCodes.Failure;
             WcfConnectionLib.ConnectService.ConnectServiceConfigFile pConfgFl = null;
             // cinfgiuration file id
             System.Guid _SubscriberId = Guid.Empty;
@@ -333,7 +333,7 @@ namespace WcfServiceClipArchiveLib
             {
                 System.Diagnostics.Trace.WriteLine("CreateServiceClipArchive::m_CheckClipArchiveStartup() called");
                 // configuration file configuration
-                strConfigFile = m_XmlFilePath + "\\" + m_XmlFileName;
+                strConfigFile = System.IO.Path.Combine(m_XmlFilePath, m_XmlFileName);
 
                 // open job settings file lookup service
                 pConfgFl = new WcfConnectionLib.ConnectService.ConnectServiceConfigFile();
@@ -341,11 +341,11 @@ namespace WcfServiceClipArchiveLib
                 if (pConfgFl.Connect() == _calnoTo.WcfConnection.enumWcfConnectionStatus.Connected)
                 {
                     iRetCode = pConfgFl.Open(strConfigFile, ref _SubscriberId);
-                    if (iRetCode == (int)_calnoTo.ReturnCodes.enumRetCodes.Ok)
+                    if (iRetCode == (int)_calnoTo.ReturnCodes.enumRetCodes.Success)
                     {
                         // is the archive enabled on startup
                         bClipArchiveDefaultEnable = Convert.ToBoolean((int)pConfgFl.GetValue(_SubscriberId, @"\Global", @"ClipArchiveDefaultEnable", ref iRetCode));
-                        if (iRetCode == (int)_calnoTo.ReturnCodes.enumRetCodes.Ok)
+                        if (iRetCode == (int)_calnoTo.ReturnCodes.enumRetCodes.Success)
                         {
                             // if the default archive is enabled
                             if (bClipArchiveDefaultEnable)
@@ -371,7 +371,7 @@ namespace WcfServiceClipArchiveLib
                                 iRetCode = clipArchive.g_Initialize(System.Guid.NewGuid(), ArchivePath, ArchiveFileSizeLimit, ArchiveDiskSizeLimit,
                                                                                                ArchiveLocation, true);
                                 // and folders
-                                if (iRetCode == (int)_calnoTo.ReturnCodes.enumRetCodes.Ok)
+                                if (iRetCode == (int)_calnoTo.ReturnCodes.enumRetCodes.Success)
                                 {
                                     clipArchive.g_FoldersFileInit(m_XmlFilePath, "Folders.xml");
                                     // and add it to the manager as the 

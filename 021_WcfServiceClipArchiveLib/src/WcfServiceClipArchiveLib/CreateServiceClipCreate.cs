@@ -26,7 +26,7 @@ namespace WcfServiceClipArchiveLib
         };
         private AutoResetEvent[] m_HostServiceWO = null;
         private ManualResetEvent m_HostOpenEvent = null;
-        private _calnoTo.ReturnCodes.enumRetCodes m_OpenStatus = _calnoTo.ReturnCodes.enumRetCodes.Fail;
+        private _calnoTo.ReturnCodes.enumRetCodes m_OpenStatus = _calnoTo.ReturnCodes.enumRetCodes.Failure;
 
         public CreateServiceClipCreate(string _XmlFilePath, string _XmlFileName)
         {
@@ -39,7 +39,7 @@ namespace WcfServiceClipArchiveLib
                 MicrosoftWorkAround.ThreadPoolTimeoutWorkaround.DoWorkaround();
                 ThreadPool.SetMinThreads(10, 10);
 
-                string ConfigFile = _XmlFilePath + "\\" + _XmlFileName;
+                string ConfigFile = System.IO.Path.Combine(_XmlFilePath, _XmlFileName);
                 strMessage = String.Format("CreateServiceClipCreate::CreateServiceClipCreate() ConfigFile = {0}", ConfigFile);
                 System.Diagnostics.Trace.WriteLine(strMessage);
                 // read the main config file
@@ -49,7 +49,7 @@ namespace WcfServiceClipArchiveLib
                     if (pConfgFl.Connect() == _calnoTo.WcfConnection.enumWcfConnectionStatus.Connected)
                     {
                         iRetCode = pConfgFl.Open(ConfigFile, ref _SubscriberId);
-                        if (iRetCode == (int)_calnoTo.ReturnCodes.enumRetCodes.Ok)
+                        if (iRetCode == (int)_calnoTo.ReturnCodes.enumRetCodes.Success)
                         {
                             // ports to use
                             m_NetTcpPort = (int)pConfgFl.GetValue(_SubscriberId, @"\Network", @"NetTcpPort", ref iRetCode);
@@ -112,7 +112,7 @@ namespace WcfServiceClipArchiveLib
         public int HttpPort { get { return m_HttpPort; } }
         public _calnoTo.ReturnCodes.enumRetCodes Open(bool _bSynchrounous)
         {
-            _calnoTo.ReturnCodes.enumRetCodes iRetCode = _calnoTo.ReturnCodes.enumRetCodes.Ok;
+            _calnoTo.ReturnCodes.enumRetCodes iRetCode = _calnoTo.ReturnCodes.enumRetCodes.Success;
             m_HostServiceCreate();
             // synchrounous, wait for the thread to open the
             // server connection
@@ -203,7 +203,7 @@ namespace WcfServiceClipArchiveLib
         }
         protected void m_HostServiceOpen()
         {
-            m_OpenStatus = _calnoTo.ReturnCodes.enumRetCodes.Fail;
+            m_OpenStatus = _calnoTo.ReturnCodes.enumRetCodes.Failure;
             // make sure we don't abort 
             string strMessage;
             try
@@ -219,8 +219,8 @@ namespace WcfServiceClipArchiveLib
                     {
                         NetTcpBinding netTcpBinding = new NetTcpBinding();
                         netTcpBinding.Security.Mode = System.ServiceModel.SecurityMode.None;
-                        netTcpBinding.ReliableSession.Enabled = true;
-                        netTcpBinding.ReliableSession.Ordered = true;
+                        if (netTcpBinding.ReliableSession != null) netTcpBinding.ReliableSession.Enabled = true;
+                        if (netTcpBinding.ReliableSession != null) netTcpBinding.ReliableSession.Ordered = true;
                         netTcpBinding.PortSharingEnabled = true;
                         netTcpBinding.SendTimeout = TimeSpan.FromSeconds((double)m_WcfTimeout);
                         netTcpBinding.ReceiveTimeout = TimeSpan.FromSeconds((double)m_WcfTimeout);
@@ -231,15 +231,15 @@ namespace WcfServiceClipArchiveLib
                         string strTcpUri = String.Format("net.tcp://localhost:{0}/ServiceClipCreate", m_NetTcpPort.ToString());
 
                         m_HostService.AddServiceEndpoint(typeof(WcfServiceClip.IServiceClipCreate),
-                                                      netTcpBinding,
-                                                      strTcpUri);
+                                                      MicrosoftWorkAround.MonoWcfWorkaround.Binding(netTcpBinding),
+                                                      MicrosoftWorkAround.MonoWcfWorkaround.Address(strTcpUri));
                     }
                     // add http endpoint
                     if (m_AllowHttp)
                     {
                         WSHttpBinding wsHttpBinding = new WSHttpBinding();
                         wsHttpBinding.Security.Mode = System.ServiceModel.SecurityMode.None;
-                        wsHttpBinding.ReliableSession.Enabled = true;
+                        if (wsHttpBinding.ReliableSession != null) wsHttpBinding.ReliableSession.Enabled = true;
                         wsHttpBinding.UseDefaultWebProxy = false;
                         wsHttpBinding.SendTimeout = TimeSpan.FromSeconds((double)m_WcfTimeout);
                         wsHttpBinding.ReceiveTimeout = TimeSpan.FromSeconds((double)m_WcfTimeout);
@@ -251,8 +251,8 @@ namespace WcfServiceClipArchiveLib
                         string strHttpUri = String.Format("http://localhost:{0}/ServiceClipCreate", m_HttpPort.ToString());
 
                         m_HostService.AddServiceEndpoint(typeof(WcfServiceClip.IServiceClipCreate),
-                                                      wsHttpBinding,
-                                                      strHttpUri);
+                                                      MicrosoftWorkAround.MonoWcfWorkaround.Binding(wsHttpBinding),
+                                                      MicrosoftWorkAround.MonoWcfWorkaround.Address(strHttpUri));
                     }
 
 
@@ -265,7 +265,7 @@ namespace WcfServiceClipArchiveLib
                     // open the service
                     m_HostService.Open();
                     // opened with success
-                    m_OpenStatus = _calnoTo.ReturnCodes.enumRetCodes.Ok;
+                    m_OpenStatus = _calnoTo.ReturnCodes.enumRetCodes.Success;
                 }
             }
             catch (Exception exExcep)
