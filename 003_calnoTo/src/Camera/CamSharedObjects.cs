@@ -546,6 +546,7 @@ namespace _calnoTo.Diagnostics
 	public enum enumDiagMsgType
 	{
 		Error = 1,
+		Warning = 2,
 		Info = 4
 	}
 

@@ -4,12 +4,9 @@ using _calnoTo.ClipArchive;
 using _calnoTo.CloudView;
 using _calnoTo.CloudViewShare;
 using _calnoTo.Diagnostics;
-using _calnoTo.IDiagCollection;
 using _calnoTo.NotifierEvents;
 using _calnoTo.ReturnCodes;
-using _calnoTo.Trace;
 using _calnoTo.WcfConnection;
-using Extensions;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
@@ -121,10 +118,10 @@ namespace WcfServiceCloudView
                 m_ThreadWatchDogCreate();
 
                 m_ServiceNotifierDynamic = new ConnectServiceNotifierDynamic();
-                if (m_ServiceNotifierDynamic.Connect() == enumWcfConnectionStatus.CONNECTED)
+                if (m_ServiceNotifierDynamic.Connect() == enumWcfConnectionStatus.Connected)
                 {
                     RetCode = m_ServiceNotifierDynamic.Create(m_NotifierId, true, m_DiagId);
-                    if (RetCode == (int)enumRetCodes.RETCODE_SUCCESS)
+                    if (RetCode == (int)enumRetCodes.Success)
                     {
                         m_ConnectNotifierPostEvent = new ConnectServiceNotifierPostEvent(m_NotifierId);
                         m_ConnectNotifierPostEvent.KeepConnectionAlive = true;
@@ -133,19 +130,19 @@ namespace WcfServiceCloudView
                     else
                     {
                         MsgOutput = string.Format("CloudView() m_ServiceNotifierDynamic.Create() RetCode = {0} ", ((enumRetCodes)RetCode).ToString());
-                        m_DiagSendMsg(enumDiagMsgType.ERR_MSG, MsgOutput);
+                        m_DiagSendMsg(enumDiagMsgType.Error, MsgOutput);
                     }
                 }
                 else
                 {
                     MsgOutput = string.Format("CloudView() m_ServiceNotifierDynamic().Connect() = {0} ", m_ServiceNotifierDynamic.WcfConnectionStatus.ToString());
-                    m_DiagSendMsg(enumDiagMsgType.ERR_MSG, MsgOutput);
+                    m_DiagSendMsg(enumDiagMsgType.Error, MsgOutput);
                 }
             }
             catch (System.Exception ex)
             {
                 MsgOutput = string.Format("m_CMND_Id() Exception = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.ERR_MSG, MsgOutput);
+                m_DiagSendMsg(enumDiagMsgType.Error, MsgOutput);
             }
         }
 
@@ -153,7 +150,7 @@ namespace WcfServiceCloudView
         {
             try
             {
-                m_DiagSendMsgEx(enumDiagMsgType.INFO, "Dispose() ENTER", true);
+                m_DiagSendMsgEx(enumDiagMsgType.Info, "Dispose() ENTER", true);
 
                 m_ThreadShareRemoveRelease();
                 m_ThreadWatchDogRelease();
@@ -194,7 +191,7 @@ namespace WcfServiceCloudView
                     m_ServiceNotifierDynamic = null;
                 }
 
-                m_DiagSendMsgEx(enumDiagMsgType.INFO, "Dispose() LEAVE", true);
+                m_DiagSendMsgEx(enumDiagMsgType.Info, "Dispose() LEAVE", true);
                 m_DiagRelease();
             }
             catch (Exception)
@@ -229,7 +226,7 @@ namespace WcfServiceCloudView
                 if (m_UserName.Equals(_Event.UserName, StringComparison.OrdinalIgnoreCase))
                 {
                     string s1 = string.Format("m_OnCloudViewShare_ShareRemoveHandler() UserName = {0},  ShareId = {1}", _Event.UserName, _Event.ShareId.ToString());
-                    m_DiagSendMsg(enumDiagMsgType.INFO, s1);
+                    m_DiagSendMsg(enumDiagMsgType.Info, s1);
 
                     NE_CloudViewShareRemoved ne = new NE_CloudViewShareRemoved(_Event.ShareId);
                     m_NotifierPostEvent(ne.EventId, ne.ToByteArray());
@@ -272,7 +269,7 @@ namespace WcfServiceCloudView
             catch (Exception ex)
             {
                 MsgOutput = string.Format("CloudView[{0}]::g_AddRef() catch(Exception) = {1}", m_DiagId.ToString(), ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.ERR_MSG, MsgOutput);
+                m_DiagSendMsg(enumDiagMsgType.Error, MsgOutput);
             }
         }
 
@@ -293,7 +290,7 @@ namespace WcfServiceCloudView
             catch (Exception ex)
             {
                 MsgOutput = string.Format("CloudView[{0}]::g_ReleaseRef() catch(Exception) = {1}", m_DiagId.ToString(), ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.ERR_MSG, MsgOutput);
+                m_DiagSendMsg(enumDiagMsgType.Error, MsgOutput);
             }
             return bRetCode;
         }
@@ -302,45 +299,45 @@ namespace WcfServiceCloudView
         {
             string MsgOutput;
             byte[] ba = null;
-            _RetCode = (int)enumRetCodes.RETCODE_FAILURE;
+            _RetCode = (int)enumRetCodes.Failure;
             try
             {
                 switch ((enumCloudViewCommands)_CommandId)
                 {
-                    case enumCloudViewCommands.ID_GET:
+                    case enumCloudViewCommands.Id:
                         ba = m_CMND_Id(_CmndReqByteArray, ref _RetCode); break;
 
-                    case enumCloudViewCommands.COMPUTER_NAME_GET:
+                    case enumCloudViewCommands.ComputerName:
                         ba = m_CMND_ComputerName(_CmndReqByteArray, ref _RetCode); break;
 
-                    case enumCloudViewCommands.CLIP_ARCHIVE_ID_GET:
+                    case enumCloudViewCommands.ClipArchiveId:
                         ba = m_CMND_ClipArchiveId(_CmndReqByteArray, ref _RetCode); break;
 
-                    case enumCloudViewCommands.NOTIFIER_ID_GET:
+                    case enumCloudViewCommands.NotifierId:
                         ba = m_CMND_NotifierId(_CmndReqByteArray, ref _RetCode); break;
 
-                    case enumCloudViewCommands.USER_ID_GET:
+                    case enumCloudViewCommands.UserId:
                         ba = m_CMND_UserId(_CmndReqByteArray, ref _RetCode); break;
 
-                    case enumCloudViewCommands.SHARE_CREATE:
+                    case enumCloudViewCommands.ShareCreate:
                         ba = m_CMND_ShareCreate(_CmndReqByteArray, ref _RetCode); break;
 
-                    case enumCloudViewCommands.CLIP_ARCHIVE_INIT:
+                    case enumCloudViewCommands.ClipArchiveInit:
                         ba = m_CMND_ClipArchiveInit(_CmndReqByteArray, ref _RetCode); break;
 
-                    case enumCloudViewCommands.SHARES_INIT:
+                    case enumCloudViewCommands.SharesInit:
                         ba = m_CMND_SharesInit(_CmndReqByteArray, ref _RetCode); break;
 
-                    case enumCloudViewCommands.SHARE_DELETE:
+                    case enumCloudViewCommands.ShareDelete:
                         ba = m_CMND_ShareDelete(_CmndReqByteArray, ref _RetCode); break;
 
-                    default: _RetCode = (int)enumRetCodes.RETCODE_COMMAND_NOT_SUPPORTED; break;
+                    default: _RetCode = (int)enumRetCodes.InvalidCommandId; break;
                 }
             }
             catch (Exception e)
             {
                 MsgOutput = string.Format("g_Command() catch(Exception) = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.ERR_MSG, MsgOutput);
+                m_DiagSendMsg(enumDiagMsgType.Error, MsgOutput);
             }
 
             return ba;
@@ -349,7 +346,7 @@ namespace WcfServiceCloudView
         internal int i_ShareNew(Guid _ShareId)
         {
             string MsgOutput;
-            int RetCode = (int)enumRetCodes.RETCODE_FAILURE;
+            int RetCode = (int)enumRetCodes.Failure;
             RetCode = 1;
             try
             {
@@ -357,7 +354,7 @@ namespace WcfServiceCloudView
                 if (RetCode == 0)
                 {
                     MsgOutput = string.Format("i_ShareNew() ShareId = {0}", _ShareId.ToString());
-                    m_DiagSendMsg(enumDiagMsgType.INFO, MsgOutput);
+                    m_DiagSendMsg(enumDiagMsgType.Info, MsgOutput);
 
                     NE_CloudViewShareNew ne = new NE_CloudViewShareNew(m_Id, _ShareId);
                     m_NotifierPostEvent(ne.EventId, ne.ToByteArray());
@@ -366,7 +363,7 @@ namespace WcfServiceCloudView
             catch (Exception e)
             {
                 MsgOutput = string.Format("i_ShareNew() catch(Exception) = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.ERR_MSG, MsgOutput);
+                m_DiagSendMsg(enumDiagMsgType.Error, MsgOutput);
             }
             return RetCode;
         }
@@ -374,7 +371,7 @@ namespace WcfServiceCloudView
         internal int i_ShareRelease(Guid _ShareId)
         {
             string MsgOutput;
-            int RetCode = (int)enumRetCodes.RETCODE_FAILURE;
+            int RetCode = (int)enumRetCodes.Failure;
             RetCode = 1;
             try
             {
@@ -383,7 +380,7 @@ namespace WcfServiceCloudView
             catch (Exception e)
             {
                 MsgOutput = string.Format("i_ShareRelease() catch(Exception) = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.ERR_MSG, MsgOutput);
+                m_DiagSendMsg(enumDiagMsgType.Error, MsgOutput);
             }
             return RetCode;
         }
@@ -398,7 +395,7 @@ namespace WcfServiceCloudView
             catch (Exception ex)
             {
                 MsgOutput = string.Format("i_NotifierPostEvent() Exception = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.ERR_MSG, MsgOutput);
+                m_DiagSendMsg(enumDiagMsgType.Error, MsgOutput);
             }
 
         }
@@ -409,16 +406,16 @@ namespace WcfServiceCloudView
         {
             string MsgOutput;
             CMND_CLOUD_VIEW_REPLY_Id CmndReplyId = null;
-            _RetCode = (int)enumRetCodes.RETCODE_FAILURE;
+            _RetCode = (int)enumRetCodes.Failure;
             try
             {
                 CmndReplyId = new CMND_CLOUD_VIEW_REPLY_Id(m_Id);
-                _RetCode = (int)enumRetCodes.RETCODE_SUCCESS;
+                _RetCode = (int)enumRetCodes.Success;
             }
             catch (Exception ex)
             {
                 MsgOutput = string.Format("m_CMND_Id() Exception = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.ERR_MSG, MsgOutput);
+                m_DiagSendMsg(enumDiagMsgType.Error, MsgOutput);
             }
             return CmndReplyId.ToByteArray();
         }
@@ -427,16 +424,16 @@ namespace WcfServiceCloudView
         {
             string MsgOutput;
             CMND_CLOUD_VIEW_REPLY_ComputerName CmndReply = null;
-            _RetCode = (int)enumRetCodes.RETCODE_FAILURE;
+            _RetCode = (int)enumRetCodes.Failure;
             try
             {
                 CmndReply = new CMND_CLOUD_VIEW_REPLY_ComputerName(m_ComputerName);
-                _RetCode = (int)enumRetCodes.RETCODE_SUCCESS;
+                _RetCode = (int)enumRetCodes.Success;
             }
             catch (Exception ex)
             {
                 MsgOutput = string.Format("m_CMND_ComputerNameGet() Exception = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.ERR_MSG, MsgOutput);
+                m_DiagSendMsg(enumDiagMsgType.Error, MsgOutput);
             }
             return CmndReply.ToByteArray();
         }
@@ -445,16 +442,16 @@ namespace WcfServiceCloudView
         {
             string MsgOutput;
             CMND_CLOUD_VIEW_REPLY_ClipArchiveId CmndReply = null;
-            _RetCode = (int)enumRetCodes.RETCODE_FAILURE;
+            _RetCode = (int)enumRetCodes.Failure;
             try
             {
                 CmndReply = new CMND_CLOUD_VIEW_REPLY_ClipArchiveId(m_ClipArchiveId);
-                _RetCode = (int)enumRetCodes.RETCODE_SUCCESS;
+                _RetCode = (int)enumRetCodes.Success;
             }
             catch (Exception ex)
             {
                 MsgOutput = string.Format("m_CMND_ClipArchiveId() Exception = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.ERR_MSG, MsgOutput);
+                m_DiagSendMsg(enumDiagMsgType.Error, MsgOutput);
             }
             return CmndReply.ToByteArray();
         }
@@ -463,16 +460,16 @@ namespace WcfServiceCloudView
         {
             string MsgOutput;
             CMND_CLOUD_VIEW_REPLY_NotifierId CmndReply = null;
-            _RetCode = (int)enumRetCodes.RETCODE_FAILURE;
+            _RetCode = (int)enumRetCodes.Failure;
             try
             {
                 CmndReply = new CMND_CLOUD_VIEW_REPLY_NotifierId(m_NotifierId);
-                _RetCode = (int)enumRetCodes.RETCODE_SUCCESS;
+                _RetCode = (int)enumRetCodes.Success;
             }
             catch (Exception ex)
             {
                 MsgOutput = string.Format("m_CMND_NotifierId() Exception = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.ERR_MSG, MsgOutput);
+                m_DiagSendMsg(enumDiagMsgType.Error, MsgOutput);
             }
             return CmndReply.ToByteArray();
         }
@@ -481,16 +478,16 @@ namespace WcfServiceCloudView
         {
             string MsgOutput;
             CMND_CLOUD_VIEW_REPLY_UserId CmndReply = null;
-            _RetCode = (int)enumRetCodes.RETCODE_FAILURE;
+            _RetCode = (int)enumRetCodes.Failure;
             try
             {
                 CmndReply = new CMND_CLOUD_VIEW_REPLY_UserId(m_UserId);
-                _RetCode = (int)enumRetCodes.RETCODE_SUCCESS;
+                _RetCode = (int)enumRetCodes.Success;
             }
             catch (Exception ex)
             {
                 MsgOutput = string.Format("m_CMND_UserId() Exception = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.ERR_MSG, MsgOutput);
+                m_DiagSendMsg(enumDiagMsgType.Error, MsgOutput);
             }
             return CmndReply.ToByteArray();
         }
@@ -501,7 +498,7 @@ namespace WcfServiceCloudView
             CMND_CLOUD_VIEW_REPLY_ClipArchiveInit CmndReply = null;
             Guid NotifierId = Guid.Empty;
             string Path = string.Empty;
-            _RetCode = (int)enumRetCodes.RETCODE_FAILURE;
+            _RetCode = (int)enumRetCodes.Failure;
             try
             {
                 if (m_ClipArchive == null)
@@ -510,8 +507,8 @@ namespace WcfServiceCloudView
                     m_ClipArchive = new ClipArchive();
                     m_ClipArchive.g_Diagnostics(m_DiagnosticsEnabled, m_DiagId);
                     m_ClipArchive.g_NotifierAdd(m_NotifierId);
-                    _RetCode = m_ClipArchive.g_Initialize(m_ClipArchiveId, m_Path, 1000000000, 40000, enumSrcClipType.CLOUD_VIEW, false);
-                    if (_RetCode == (int)enumRetCodes.RETCODE_SUCCESS)
+                    _RetCode = m_ClipArchive.g_Initialize(m_ClipArchiveId, m_Path, 1000000000, 40000, enumSrcClipType.CloudView, false);
+                    if (_RetCode == (int)enumRetCodes.Success)
                     {
                         m_ClipArchive.g_FoldersDBInit(m_DBConnection, m_UserId);
                         ClipArchiveManager.Instance.i_ClipArchiveAdd(m_ClipArchive);
@@ -520,26 +517,26 @@ namespace WcfServiceCloudView
                         m_DiagSetProperty((int)enumDiagProps.DP_CLIP_ARCHIVE_ID, m_ClipArchiveId.ToString());
 
                         MsgOutput = string.Format("m_CMND_ClipArchiveInit() success ClipArchiveId = {0}", m_ClipArchiveId.ToString());
-                        m_DiagSendMsg(enumDiagMsgType.INFO, MsgOutput);
+                        m_DiagSendMsg(enumDiagMsgType.Info, MsgOutput);
                     }
                     else
                     {
                         MsgOutput = string.Format("CloudView() m_CMND_ClipArchiveInit() RetCode = {0} ", ((enumRetCodes)_RetCode).ToString());
-                        m_DiagSendMsg(enumDiagMsgType.ERR_MSG, MsgOutput);
+                        m_DiagSendMsg(enumDiagMsgType.Error, MsgOutput);
                     }
                 }
                 else
                 {
                     CmndReply = new CMND_CLOUD_VIEW_REPLY_ClipArchiveInit(m_ClipArchiveId);
-                    _RetCode = (int)enumRetCodes.RETCODE_SUCCESS;
+                    _RetCode = (int)enumRetCodes.Success;
                     MsgOutput = string.Format("m_CMND_ClipArchiveInit() EXISTS ClipArchiveId = {0}", m_ClipArchiveId);
-                    m_DiagSendMsg(enumDiagMsgType.INFO, MsgOutput);
+                    m_DiagSendMsg(enumDiagMsgType.Info, MsgOutput);
                 }
             }
             catch (Exception ex)
             {
                 MsgOutput = string.Format("m_CMND_ClipArchiveInit() Exception = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.ERR_MSG, MsgOutput);
+                m_DiagSendMsg(enumDiagMsgType.Error, MsgOutput);
             }
             return CmndReply.ToByteArray();
         }
@@ -549,7 +546,7 @@ namespace WcfServiceCloudView
             string MsgOutput;
             CMND_CLOUD_VIEW_REPLY_SharesInit CmndReply = null;
             Guid[] ShareIds = null;
-            _RetCode = (int)enumRetCodes.RETCODE_FAILURE;
+            _RetCode = (int)enumRetCodes.Failure;
             try
             {
                 if (m_SharesInitialized == false)
@@ -566,14 +563,14 @@ namespace WcfServiceCloudView
                 {
                     MsgOutput = string.Format("m_CMND_SharesInit() EXIST count = {0}", m_Shares.Keys.Count());
                 }
-                m_DiagSendMsg(enumDiagMsgType.INFO, MsgOutput);
+                m_DiagSendMsg(enumDiagMsgType.Info, MsgOutput);
                 CmndReply = new CMND_CLOUD_VIEW_REPLY_SharesInit(m_Shares.Keys.ToArray());
-                _RetCode = (int)enumRetCodes.RETCODE_SUCCESS;
+                _RetCode = (int)enumRetCodes.Success;
             }
             catch (Exception ex)
             {
                 MsgOutput = string.Format("m_CMND_SharesInit() Exception = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.ERR_MSG, MsgOutput);
+                m_DiagSendMsg(enumDiagMsgType.Error, MsgOutput);
             }
             return CmndReply.ToByteArray();
         }
@@ -585,12 +582,12 @@ namespace WcfServiceCloudView
             CMND_CLOUD_VIEW_REPLY_ShareCreate CmndReply = null;
             Guid NewShareId = Guid.Empty;
             CloudViewShare Share = null;
-            _RetCode = (int)enumRetCodes.RETCODE_FAILURE;
+            _RetCode = (int)enumRetCodes.Failure;
             try
             {
                 CmndReq = new CMND_CLOUD_VIEW_REQ_ShareCreate(_CmndReqByteArray);
                 Share = m_ShareCreate(CmndReq.ShareName, CmndReq.Users, CmndReq.EmailOnCreate, ref NewShareId, ref _RetCode);
-                if ((_RetCode == (int)enumRetCodes.RETCODE_SUCCESS) && (Share != null))
+                if ((_RetCode == (int)enumRetCodes.Success) && (Share != null))
                 {
                     foreach (var u in Share.ShareUsers)
                     {
@@ -610,7 +607,7 @@ namespace WcfServiceCloudView
             catch (Exception ex)
             {
                 MsgOutput = string.Format("m_CMND_ShareCreate() Exception = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.ERR_MSG, MsgOutput);
+                m_DiagSendMsg(enumDiagMsgType.Error, MsgOutput);
             }
             return CmndReply.ToByteArray();
         }
@@ -620,7 +617,7 @@ namespace WcfServiceCloudView
             string MsgOutput;
             CMND_CLOUD_VIEW_REQ_ShareDelete CmndReq = null;
             CloudViewShare Share = null;
-            _RetCode = (int)enumRetCodes.RETCODE_FAILURE;
+            _RetCode = (int)enumRetCodes.Failure;
             try
             {
                 CmndReq = new CMND_CLOUD_VIEW_REQ_ShareDelete(_CmndReqByteArray);
@@ -629,7 +626,7 @@ namespace WcfServiceCloudView
                     if (m_Shares.ContainsKey(CmndReq.ShareId))
                     {
                         MsgOutput = string.Format("m_CMND_ShareDelete() ShareId = {0}", CmndReq.ShareId);
-                        m_DiagSendMsg(enumDiagMsgType.INFO, MsgOutput);
+                        m_DiagSendMsg(enumDiagMsgType.Info, MsgOutput);
                         Share = m_Shares[CmndReq.ShareId];
                         Share.MarkedForDeletion = true;
 
@@ -644,7 +641,7 @@ namespace WcfServiceCloudView
             catch (Exception ex)
             {
                 MsgOutput = string.Format("m_CMND_ShareDelete() Exception = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.ERR_MSG, MsgOutput);
+                m_DiagSendMsg(enumDiagMsgType.Error, MsgOutput);
             }
             return null;
         }
@@ -664,7 +661,7 @@ namespace WcfServiceCloudView
                 using (SqlConnection connection = new SqlConnection(connectionString))
                 {
                     MsgOutput = string.Format("m_IsLoginValid() MADE connection = {0}", connectionString);
-                    m_DiagSendMsg(enumDiagMsgType.INFO, MsgOutput);
+                    m_DiagSendMsg(enumDiagMsgType.Info, MsgOutput);
                     connection.Open();
                     string selectCommandString = "Select * FROM SiteUsers WHERE UsernameLower=@UsernameLower";
                     using (SqlCommand command = new SqlCommand(selectCommandString, connection))
@@ -696,7 +693,7 @@ namespace WcfServiceCloudView
             catch (Exception ex)
             {
                 MsgOutput = string.Format("m_IsLoginValid() Exception = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.ERR_MSG, MsgOutput);
+                m_DiagSendMsg(enumDiagMsgType.Error, MsgOutput);
             }
             return bRetCode;
         }
@@ -734,7 +731,7 @@ namespace WcfServiceCloudView
                             }
 
                             MsgOutput = string.Format("m_ShareCreate() Share Name = {0},  Share Id = {1}", Share.Name, Share.Id.ToString());
-                            m_DiagSendMsg(enumDiagMsgType.INFO, MsgOutput);
+                            m_DiagSendMsg(enumDiagMsgType.Info, MsgOutput);
 
                             m_DiagSetProperty((int)enumDiagProps.DP_SHARES_NUM, m_Shares.Count());
                         }
@@ -744,7 +741,7 @@ namespace WcfServiceCloudView
             catch (Exception ex)
             {
                 MsgOutput = string.Format("m_ShareCreate() Exception = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.ERR_MSG, MsgOutput);
+                m_DiagSendMsg(enumDiagMsgType.Error, MsgOutput);
             }
             return Share;
         }
@@ -752,7 +749,7 @@ namespace WcfServiceCloudView
         private int m_ShareInit(Guid _ShareId)
         {
             string MsgOutput;
-            int RetCode = (int)enumRetCodes.RETCODE_FAILURE;
+            int RetCode = (int)enumRetCodes.Failure;
             CloudViewShare Share = null;
 
             RetCode = 1;
@@ -779,13 +776,13 @@ namespace WcfServiceCloudView
                 m_DiagSetProperty((int)enumDiagProps.DP_SHARES_NUM, m_Shares.Count());
 
                 MsgOutput = string.Format("m_ShareInit() Share Name = {0}, Share Id = {1}", Share.Name, Share.Id.ToString());
-                m_DiagSendMsg(enumDiagMsgType.INFO, MsgOutput);
-                RetCode = (int)enumRetCodes.RETCODE_SUCCESS;
+                m_DiagSendMsg(enumDiagMsgType.Info, MsgOutput);
+                RetCode = (int)enumRetCodes.Success;
             }
             catch (Exception ex)
             {
                 MsgOutput = string.Format("m_ShareInit() Exception = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.ERR_MSG, MsgOutput);
+                m_DiagSendMsg(enumDiagMsgType.Error, MsgOutput);
             }
             return RetCode;
         }
@@ -793,7 +790,7 @@ namespace WcfServiceCloudView
         private enumRetCodes m_ShareRelease(Guid _ShareId)
         {
             string MsgOutput;
-            enumRetCodes RetCode = enumRetCodes.RETCODE_FAILURE;
+            enumRetCodes RetCode = enumRetCodes.Failure;
             try
             {
                 lock (m_Shares)
@@ -814,16 +811,16 @@ namespace WcfServiceCloudView
                         m_DiagSetProperty((int)enumDiagProps.DP_SHARES_NUM, m_Shares.Count());
 
                         MsgOutput = string.Format("m_ShareRelease() ShareId = {0}", _ShareId.ToString());
-                        m_DiagSendMsg(enumDiagMsgType.INFO, MsgOutput);
+                        m_DiagSendMsg(enumDiagMsgType.Info, MsgOutput);
 
-                        RetCode = enumRetCodes.RETCODE_SUCCESS;
+                        RetCode = enumRetCodes.Success;
                     }
                 }
             }
             catch (Exception ex)
             {
                 MsgOutput = string.Format("m_ShareRelease() Exception = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.ERR_MSG, MsgOutput);
+                m_DiagSendMsg(enumDiagMsgType.Error, MsgOutput);
             }
             return RetCode;
         }
@@ -840,7 +837,7 @@ namespace WcfServiceCloudView
                     {
                         Share = m_Shares[_ShareId];
                         MsgOutput = string.Format("m_ShareRemove() ShareId = {0}, MarkedForDeletion = {1}", _ShareId.ToString(), Share.MarkedForDeletion.ToString());
-                        m_DiagSendMsg(enumDiagMsgType.INFO, MsgOutput);
+                        m_DiagSendMsg(enumDiagMsgType.Info, MsgOutput);
 
                         if (Share.MarkedForDeletion == true)
                         {
@@ -865,7 +862,7 @@ namespace WcfServiceCloudView
             catch (Exception ex)
             {
                 MsgOutput = string.Format("m_ShareDelete() Exception = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.ERR_MSG, MsgOutput);
+                m_DiagSendMsg(enumDiagMsgType.Error, MsgOutput);
             }
         }
 
@@ -886,7 +883,7 @@ namespace WcfServiceCloudView
             catch (Exception ex)
             {
                 MsgOutput = string.Format("m_ThreadShareRemoveCreate() Exception = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.ERR_MSG, MsgOutput);
+                m_DiagSendMsg(enumDiagMsgType.Error, MsgOutput);
             }
         }
 
@@ -905,7 +902,7 @@ namespace WcfServiceCloudView
             catch (Exception ex)
             {
                 MsgOutput = string.Format("m_ThreadShareRemoveRelease() Exception = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.ERR_MSG, MsgOutput);
+                m_DiagSendMsg(enumDiagMsgType.Error, MsgOutput);
             }
         }
 
@@ -926,7 +923,7 @@ namespace WcfServiceCloudView
             catch (Exception ex)
             {
                 MsgOutput = string.Format("m_ThreadWatchDogCreate() Exception = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.ERR_MSG, MsgOutput);
+                m_DiagSendMsg(enumDiagMsgType.Error, MsgOutput);
             }
         }
 
@@ -945,14 +942,14 @@ namespace WcfServiceCloudView
             catch (Exception ex)
             {
                 MsgOutput = string.Format("m_ThreadWatchDogRelease() Exception = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.ERR_MSG, MsgOutput);
+                m_DiagSendMsg(enumDiagMsgType.Error, MsgOutput);
             }
         }
 
         private enumRetCodes m_DB_Insert_Share(Guid _ShareId, int _OwnerId, string _ShareName, bool _EmailOnCreate)
         {
             string MsgOutput;
-            enumRetCodes RetCode = enumRetCodes.RETCODE_FAILURE;
+            enumRetCodes RetCode = enumRetCodes.Failure;
             try
             {
                 using (SqlConnection connection = new SqlConnection(m_DBConnection))
@@ -964,20 +961,20 @@ namespace WcfServiceCloudView
                     {
                         command.Parameters.AddWithValue("@ShareId", _ShareId);
                         command.Parameters.AddWithValue("@OwnerId", _OwnerId);
-                        command.Parameters.AddWithValue("@Permissions", (int)UserPermissions.NONE);
+                        command.Parameters.AddWithValue("@Permissions", (int)UserPermissions.Pending);
                         command.Parameters.AddWithValue("@Timestamp", DateTime.Now);
                         command.Parameters.AddWithValue("@Name", _ShareName);
                         command.Parameters.AddWithValue("@EmailOnCreate", _EmailOnCreate);
 
                         command.ExecuteNonQuery();
-                        RetCode = enumRetCodes.RETCODE_SUCCESS;
+                        RetCode = enumRetCodes.Success;
                     }
                 }
             }
             catch (Exception ex)
             {
                 MsgOutput = string.Format("m_DB_Insert_Share() Exception = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.ERR_MSG, MsgOutput);
+                m_DiagSendMsg(enumDiagMsgType.Error, MsgOutput);
             }
             return RetCode;
         }
@@ -985,7 +982,7 @@ namespace WcfServiceCloudView
         private enumRetCodes m_DB_Insert_ShareUsers(Guid _ShareId, string _UserNames)
         {
             string MsgOutput;
-            enumRetCodes RetCode = enumRetCodes.RETCODE_FAILURE;
+            enumRetCodes RetCode = enumRetCodes.Failure;
             try
             {
                 var userNames = _UserNames.Split(',');
@@ -1004,10 +1001,10 @@ namespace WcfServiceCloudView
                             command.Parameters.AddWithValue("@Owner", bOwner);
 
                             command.Parameters.AddWithValue("@Permission",
-                                bOwner ? (UserPermissions.FULL_CONTROL)
-                                : (UserPermissions.NONE));
+                                bOwner ? (UserPermissions.Accepted)
+                                : (UserPermissions.Pending));
                             command.ExecuteNonQuery();
-                            RetCode = enumRetCodes.RETCODE_SUCCESS;
+                            RetCode = enumRetCodes.Success;
                         }
                     }
                 }
@@ -1015,7 +1012,7 @@ namespace WcfServiceCloudView
             catch (Exception ex)
             {
                 MsgOutput = string.Format("m_DB_Insert_ShareUsers() Exception = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.ERR_MSG, MsgOutput);
+                m_DiagSendMsg(enumDiagMsgType.Error, MsgOutput);
             }
             return RetCode;
         }
@@ -1038,7 +1035,7 @@ namespace WcfServiceCloudView
                             while (reader.Read())
                             {
                                 var p = (UserPermissions)(int)reader["Permission"];
-                                if ((p == UserPermissions.FULL_CONTROL) || (p == UserPermissions.NONE))
+                                if ((p == UserPermissions.Accepted) || (p == UserPermissions.Pending))
                                 {
                                     shareIds.Enqueue(new Guid((string)reader["ShareId"]));
                                 }
@@ -1050,7 +1047,7 @@ namespace WcfServiceCloudView
             catch (Exception ex)
             {
                 MsgOutput = string.Format("m_DB_SharesGet() Exception = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.ERR_MSG, MsgOutput);
+                m_DiagSendMsg(enumDiagMsgType.Error, MsgOutput);
 
             }
             return shareIds.ToArray();
@@ -1068,10 +1065,10 @@ namespace WcfServiceCloudView
                 {
                     lock (m_ConnectNotifierPostEvent)
                     {
-                        if (m_ConnectNotifierPostEvent.WcfConnectionStatus == enumWcfConnectionStatus.CONNECTED)
+                        if (m_ConnectNotifierPostEvent.WcfConnectionStatus == enumWcfConnectionStatus.Connected)
                         {
                             MsgOutput = string.Format("m_NotifierPostEvent() EventId = {0}", _EventId);
-                            m_DiagSendMsg(enumDiagMsgType.INFO, MsgOutput);
+                            m_DiagSendMsg(enumDiagMsgType.Info, MsgOutput);
                             m_ConnectNotifierPostEvent.PostEvent(_EventId, _Event);
                         }
                     }
@@ -1080,7 +1077,7 @@ namespace WcfServiceCloudView
             catch (Exception ex)
             {
                 MsgOutput = string.Format("m_NotifierPostEvent() Exception = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.ERR_MSG, MsgOutput);
+                m_DiagSendMsg(enumDiagMsgType.Error, MsgOutput);
             }
         }
 
@@ -1116,6 +1113,9 @@ namespace WcfServiceCloudView
             }
         }
 
+        // How long a session with no open channel lives on (5 minutes).
+        internal static int WatchDogMilliseconds = 300000;
+
         void t_WatchDog()
         {
             bool bExit = false;
@@ -1127,7 +1127,7 @@ namespace WcfServiceCloudView
                 if (signaled == (int)ThreadWatchDogEvents.Start)
                 {
                     m_WatchDogWO[(int)ThreadWatchDogEvents.Start].Reset();
-                    tSpan = TimeSpan.FromMilliseconds(300000);
+                    tSpan = TimeSpan.FromMilliseconds(WatchDogMilliseconds);
                 }
                 if (signaled == (int)ThreadWatchDogEvents.Stop)
                 {
@@ -1155,7 +1155,7 @@ namespace WcfServiceCloudView
         private enumRetCodes m_DiagCreateSvcs(string DiagName)
         {
             string MsgOutput;
-            enumRetCodes RetCode = enumRetCodes.RETCODE_FAILURE;
+            enumRetCodes RetCode = enumRetCodes.Failure;
             try
             {
                 if (m_DiagnosticsEnabled == true)
@@ -1177,7 +1177,7 @@ namespace WcfServiceCloudView
                         m_DiagFactory = (BraviVik.DiagCollectionFactory)Marshal.GetObjectForIUnknown(ppv);
                         if (m_DiagFactory != null)
                         {
-                            m_DiagFactory.DiagObjectCreate(CloudViewManager.Instance.DiagId, 0, DiagName, out m_DiagId, out m_DiagObject);
+                            m_DiagFactory.DiagObjectCreate(CloudViewManager.Instance.DiagId, 0, DiagName, ref m_DiagId, ref m_DiagObject);
                             if (m_DiagObject != null)
                             {
                                 m_DiagCreateProperties();
@@ -1185,7 +1185,7 @@ namespace WcfServiceCloudView
                                 m_DiagTimer.Elapsed += m_OnDiagTimerElapsed;
                                 m_DiagTimer.Enabled = true;
 
-                                RetCode = enumRetCodes.RETCODE_SUCCESS;
+                                RetCode = enumRetCodes.Success;
                             }
                         }
                     }
@@ -1194,7 +1194,7 @@ namespace WcfServiceCloudView
             catch (Exception ex)
             {
                 MsgOutput = string.Format("ClipArchive::m_DiagCreateSvcs() catch (Exception) = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.ERR_MSG, MsgOutput);
+                m_DiagSendMsg(enumDiagMsgType.Error, MsgOutput);
             }
             return RetCode;
         }
@@ -1220,7 +1220,7 @@ namespace WcfServiceCloudView
             catch (Exception ex)
             {
                 MsgOutput = string.Format("ClipArchive::m_DiagRelease() catch (Exception) = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.ERR_MSG, MsgOutput);
+                m_DiagSendMsg(enumDiagMsgType.Error, MsgOutput);
             }
         }
 

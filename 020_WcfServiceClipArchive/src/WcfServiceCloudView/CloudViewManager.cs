@@ -92,7 +92,7 @@ namespace WcfServiceCloudView
             try
             {
                 String diagMsg = String.Format("m_OnCloudView_CloudViewWatchDogExpiredHandler() UserName = {0}({1})", _Event.UserName, _Event.UserId);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_TYPE_WARN, diagMsg);
+                m_DiagSendMsg(enumDiagMsgType.Warning, diagMsg);
 
                 m_WatchDogExpiredCtr++;
                 m_DiagSetProperty((int)enumDiagProps.DP_WATCHDOG_EXPIRED_CTR, m_WatchDogExpiredCtr);
@@ -126,6 +126,12 @@ namespace WcfServiceCloudView
         }
         public bool DiagEnable { get { return m_DiagnosticsEnabled; } }
 
+        /// <summary>Connection string of the cloud database (setting \CloudView DBConnection).</summary>
+        public String DBConnection { get; set; }
+
+        /// <summary>Folder of the users' upload folders (setting \CloudView UploadPath).</summary>
+        public String UploadPath { get; set; }
+
         public Double DiagId {  get { return m_DiagId; } }
 
         // INTERNAL FUNCTIONS
@@ -141,7 +147,7 @@ namespace WcfServiceCloudView
                     _CloudView.OnCloudViewWatchDogExpiredHandler += new CloudViewWatchDogExpired(m_OnCloudView_CloudViewWatchDogExpiredHandler);
 
                     String diagMsg = String.Format("i_CloudViewAdd() UserName = {0}({1})", _CloudView.UserName, _CloudView.UserId);
-                    m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_TYPE_INFO, diagMsg);
+                    m_DiagSendMsg(enumDiagMsgType.Info, diagMsg);
                 }
             }
             catch (Exception)
@@ -159,7 +165,7 @@ namespace WcfServiceCloudView
                     cloudView = m_CloudViewDictionary[_UserId];
 
                     diag = String.Format("i_CloudViewGet() UserName = {0}({1})", cloudView.UserName, cloudView.UserId);
-                    m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_TYPE_INFO, diag);
+                    m_DiagSendMsg(enumDiagMsgType.Info, diag);
                 }
             }
             catch (Exception)
@@ -196,7 +202,7 @@ namespace WcfServiceCloudView
                     pCloudView = m_CloudViewDictionary[_UserId];
 
                     diag = String.Format("i_CloudViewRelease() UserName = {0}({1})", pCloudView.UserName, pCloudView.UserId);
-                    m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_TYPE_INFO, diag);
+                    m_DiagSendMsg(enumDiagMsgType.Info, diag);
 
                     m_CloudViewDictionary.Remove(_UserId);
                     pCloudView.Dispose();
@@ -224,7 +230,7 @@ namespace WcfServiceCloudView
             Guid sUidConnPoint = new Guid();
             IntPtr pUnk = new IntPtr();
 
-            enumRetCodes nRetCode = enumRetCodes.RETCODE_FAIL;
+            enumRetCodes nRetCode = enumRetCodes.Failure;
 
             try
             {
@@ -245,8 +251,8 @@ namespace WcfServiceCloudView
                         if (m_DiagFactory != null)
                         {
                             m_DiagFactory.DiagObjectCreate((Double)m_DiagParentId,
-                                (short)enumDiagObjectType.IS_DIAG_OBJECT_TYPE_SERVICE,
-                                DiagName, out m_DiagId, out m_DiagObject);
+                                (short)0,
+                                DiagName, ref m_DiagId, ref m_DiagObject);
 
                             if (m_DiagObject != null)
                             {
@@ -257,7 +263,7 @@ namespace WcfServiceCloudView
                                 m_DiagTimer.Elapsed += new System.Timers.ElapsedEventHandler(m_OnDiagTimerElapsed);
                                 m_DiagTimer.Enabled = true;
 
-                                nRetCode = enumRetCodes.RETCODE_OK;
+                                nRetCode = enumRetCodes.Success;
                             }
                         }
                     }
@@ -266,7 +272,7 @@ namespace WcfServiceCloudView
             catch (Exception eX)
             {
                 szDiag = String.Format("m_DiagCreateSvcs() catch (Exception) = {0}", eX.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_TYPE_ERR, szDiag);
+                m_DiagSendMsg(enumDiagMsgType.Error, szDiag);
             }
 
             return nRetCode;
@@ -294,7 +300,7 @@ namespace WcfServiceCloudView
             catch (Exception eX)
             {
                 szDiag = String.Format("m_DiagRelease() catch (Exception) = {0}", eX.Message);
-                m_DiagSendMsg(enumDiagMsgType.DIAG_MSG_TYPE_WARN, szDiag);
+                m_DiagSendMsg(enumDiagMsgType.Warning, szDiag);
             }
         }
         private void m_DiagCreateProperties()       // SEE enumDiagProps !

@@ -13,8 +13,6 @@ using _calnoTo.ReturnCodes;
 using WcfConnectionLib.ConnectService;
 using WcfServiceClipArchive;
 using BraviVik;
-using ReturnCodes = _calnoTo.ReturnCodes;
-using WcfConnection = _calnoTo.WcfConnection;
 
 namespace WcfServiceCloudView
 {
@@ -84,7 +82,7 @@ namespace WcfServiceCloudView
             catch (Exception e)
             {
                 Msg = String.Format("Dispose() catch(Exception) = {0}", this.m_DiagId.ToString(), e.Message);
-                m_DiagSendMsg(enumDiagMsgType.ERROR, Msg);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg);
             }
         }
         #endregion
@@ -132,7 +130,7 @@ namespace WcfServiceCloudView
         private ReturnCodes.enumRetCodes m_DiagCreateSvcs(string DiagName)
         {
             String Msg;
-            ReturnCodes.enumRetCodes status = ReturnCodes.enumRetCodes.RC_ERROR;
+            ReturnCodes.enumRetCodes status = ReturnCodes.enumRetCodes.Failure;
 
             try
             {
@@ -148,14 +146,14 @@ namespace WcfServiceCloudView
                         this.m_DiagFactory = System.Runtime.InteropServices.Marshal.GetObjectForIUnknown(ptr) as BraviVik.DiagCollectionFactory;
                         if (this.m_DiagFactory != null)
                         {
-                            this.m_DiagFactory.DiagObjectCreate(this.m_DiagParentId, (short)enumDiagCtrlType.STRING, DiagName, out this.m_DiagId, out this.m_DiagObject);
+                            this.m_DiagFactory.DiagObjectCreate(this.m_DiagParentId, (short)0, DiagName, ref this.m_DiagId, ref this.m_DiagObject);
                             if (this.m_DiagObject != null)
                             {
                                 m_DiagCreateProperties();
                                 this.m_DiagTimer = new System.Timers.Timer(1000);
                                 this.m_DiagTimer.Elapsed += new ElapsedEventHandler(this.m_OnDiagTimerElapsed);
                                 this.m_DiagTimer.Enabled = true;
-                                status = ReturnCodes.enumRetCodes.RC_OK;
+                                status = ReturnCodes.enumRetCodes.Success;
                             }
                         }
                     }
@@ -164,7 +162,7 @@ namespace WcfServiceCloudView
             catch (Exception e)
             {
                 Msg = String.Format("m_DiagCreateSvcs() catch (Exception) = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.ERROR, Msg);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg);
             }
             return (status);
         }
@@ -190,7 +188,7 @@ namespace WcfServiceCloudView
             catch (Exception e)
             {
                 Msg = String.Format("m_DiagRelease() catch (Exception) = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.ERROR, Msg);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg);
             }
         }
 
@@ -306,7 +304,7 @@ namespace WcfServiceCloudView
             catch (Exception e)
             {
                 Msg = String.Format("i_AddRef() catch(Exception) = {0}", m_DiagId.ToString(), e.Message);
-                m_DiagSendMsg(enumDiagMsgType.ERROR, Msg);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg);
             }
         }
 
@@ -326,7 +324,7 @@ namespace WcfServiceCloudView
             catch (Exception e)
             {
                 Msg = String.Format("i_ReleaseRef() catch(Exception) = {0}", m_DiagId.ToString(), e.Message);
-                m_DiagSendMsg(enumDiagMsgType.ERROR, Msg);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg);
             }
             return (bRetVal);
         }
@@ -341,7 +339,7 @@ namespace WcfServiceCloudView
         internal ReturnCodes.enumRetCodes i_Initialize(Guid _ShareId, string _DBConnection, bool _GetClips)
         {
             String Msg;
-            ReturnCodes.enumRetCodes retCode = ReturnCodes.enumRetCodes.RC_ERROR;
+            ReturnCodes.enumRetCodes retCode = ReturnCodes.enumRetCodes.Failure;
             try
             {
                 this.m_Id = _ShareId;
@@ -351,21 +349,21 @@ namespace WcfServiceCloudView
                 if (Directory.Exists(this.m_Path) == true)
                 {
                     Msg = String.Format("i_Initialize() Id = {0}, GetClips = {1}\rPath = {2}, ", this.m_Id.ToString(), _GetClips.ToString(), this.m_Path);
-                    m_DiagSendMsg(enumDiagMsgType.INFORM, Msg);
+                    m_DiagSendMsg(enumDiagMsgType.Info, Msg);
 
                     m_DiagSetProperty((int)enumDiagProps.DP_ID, this.m_Id.ToString());
                     m_DiagSetProperty((int)enumDiagProps.DP_PATH, this.m_Path);
 
                     retCode = m_DB_Get_Share(this.m_Id);
-                    if (retCode == ReturnCodes.enumRetCodes.RC_OK)
+                    if (retCode == ReturnCodes.enumRetCodes.Success)
                     {
                         m_ClipArchiveId = Guid.NewGuid();
                         m_DiagSetProperty((int)enumDiagProps.DP_CLIP_ARCHIVE_ID, this.m_ClipArchiveId.ToString());
                         this.m_ClipArchive = new ClipArchiveShare();
                         this.m_ClipArchive.g_Diagnostics(this.m_DiagnosticsEnabled, m_DiagId);
                         this.m_ClipArchive.DBConnection = this.m_DBConnection;
-                        retCode = (ReturnCodes.enumRetCodes)this.m_ClipArchive.g_Initialize(m_ClipArchiveId, this.m_Path, 1000000000ul, 40000ul, enumSrcClipType.CLOUDVIEW, _GetClips);
-                        if (retCode == ReturnCodes.enumRetCodes.RC_OK)
+                        retCode = (ReturnCodes.enumRetCodes)this.m_ClipArchive.g_Initialize(m_ClipArchiveId, this.m_Path, 1000000000ul, 40000ul, enumSrcClipType.CloudView, _GetClips);
+                        if (retCode == ReturnCodes.enumRetCodes.Success)
                         {
                             ClipArchiveManager.Instance.i_ClipArchiveAdd(this.m_ClipArchive);
                             retCode = m_DB_Get_ShareUsers(this.m_Id, this.m_ClipArchive);
@@ -375,13 +373,13 @@ namespace WcfServiceCloudView
                 else
                 {
                     Msg = String.Format("i_Initialize() Path = {0} does NOT exist", this.m_Path);
-                    m_DiagSendMsg(enumDiagMsgType.ERROR, Msg);
+                    m_DiagSendMsg(enumDiagMsgType.Error, Msg);
                 }
             }
             catch (Exception e)
             {
                 Msg = String.Format("i_Initialize() catch(Exception) = {0}", m_DiagId.ToString(), e.Message);
-                m_DiagSendMsg(enumDiagMsgType.ERROR, Msg);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg);
             }
             return (retCode);
         }
@@ -392,49 +390,49 @@ namespace WcfServiceCloudView
             String Msg;
             byte[] RetCmnd = null;
 
-            _RetCode = (int)ReturnCodes.enumRetCodes.RC_ERROR;
+            _RetCode = (int)ReturnCodes.enumRetCodes.Failure;
 
             try
             {
-                switch ((enumCmndReqType)_CommandId)
+                switch ((enumCloudViewShareCommands)_CommandId)
                 {
-                    case enumCmndReqType.CLOUD_VIEW_SHAR_CMND_NAME:
+                    case enumCloudViewShareCommands.Name:
                         RetCmnd = this.m_CMND_Name(_CmndReqByteArray, ref _RetCode);
                         break;
 
-                    case enumCmndReqType.CLOUD_VIEW_SHARE_CLIP_ARCHIVE_ID:
+                    case enumCloudViewShareCommands.ClipArchiveId:
                         RetCmnd = this.m_CMND_ClipArchiveId(_CmndReqByteArray, ref _RetCode);
                         break;
 
-                    case enumCmndReqType.CLOUD_VIEW_SHARE_GET_USERS:
+                    case enumCloudViewShareCommands.ShareUsers:
                         RetCmnd = this.m_CMND_UsersGet(_CmndReqByteArray, ref _RetCode);
                         break;
 
-                    case enumCmndReqType.CLOUD_VIEW_SHARE_USER_ACCEPT:
+                    case enumCloudViewShareCommands.UserAccept:
                         RetCmnd = this.m_CMND_UserAccept(_CmndReqByteArray, ref _RetCode);
                         break;
 
-                    case enumCmndReqType.CLOUD_VIEW_SHARE_USER_DECLINE:
+                    case enumCloudViewShareCommands.UserDecline:
                         RetCmnd = this.m_CMND_UserDecline(_CmndReqByteArray, ref _RetCode);
                         break;
 
-                    case enumCmndReqType.CLOUD_VIEW_SHARE_USER_UNSUBSCRIBE:
+                    case enumCloudViewShareCommands.UserUnsubscribe:
                         RetCmnd = this.m_CMND_UserUnsubscribe(_CmndReqByteArray, ref _RetCode);
                         break;
 
-                    case enumCmndReqType.CLOUD_VIEW_SHARE_USERS_ADD:
+                    case enumCloudViewShareCommands.UsersAdd:
                         RetCmnd = this.m_CMND_UsersAdd(_CmndReqByteArray, ref _RetCode);
                         break;
 
                     default:
-                        _RetCode = (int)ReturnCodes.enumRetCodes.RC_INVALID_CMND_ID;
+                        _RetCode = (int)ReturnCodes.enumRetCodes.InvalidCommandId;
                         break;
                 }
             }
             catch (Exception e)
             {
                 Msg = String.Format("i_Command() catch(Exception) = {0}", m_DiagId.ToString(), e.Message);
-                m_DiagSendMsg(enumDiagMsgType.ERROR, Msg);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg);
             }
             return (RetCmnd);
         }
@@ -442,7 +440,7 @@ namespace WcfServiceCloudView
         internal ReturnCodes.enumRetCodes i_NotifierAdd(Guid _NotifierId)
         {
             String Msg;
-            ReturnCodes.enumRetCodes RetVal = ReturnCodes.enumRetCodes.RC_ERROR;
+            ReturnCodes.enumRetCodes RetVal = ReturnCodes.enumRetCodes.Failure;
             ConnectServiceNotifierPostEvent TmpNotifier = null;
 
             try
@@ -451,7 +449,7 @@ namespace WcfServiceCloudView
                 TmpNotifier.KeepConnectionAlive = true;
                 TmpNotifier.SendConnectionStatus = true;
                 WcfConnection.enumWcfConnectionStatus connectStatus = TmpNotifier.Connect();
-                if (connectStatus == WcfConnection.enumWcfConnectionStatus.WCF_CONN_STATUS_CONNECTED)
+                if (connectStatus == WcfConnection.enumWcfConnectionStatus.Connected)
                 {
                     lock (m_Notifiers) m_Notifiers[_NotifierId] = TmpNotifier;
                     if (this.m_ClipArchive != null)
@@ -459,7 +457,7 @@ namespace WcfServiceCloudView
                         this.m_ClipArchive.g_NotifierAdd(_NotifierId);
                     }
                     Msg = String.Format("i_NotifierAdd() Notifier ID = {0} ConnectionStatus = {1}", _NotifierId.ToString(), connectStatus.ToString());
-                    m_DiagSendMsg(enumDiagMsgType.INFORM, Msg);
+                    m_DiagSendMsg(enumDiagMsgType.Info, Msg);
                     m_DiagSetProperty((int)enumDiagProps.DP_NOTIFIER_NUM, m_Notifiers.Count());
 
                 }
@@ -467,7 +465,7 @@ namespace WcfServiceCloudView
             catch (Exception e)
             {
                 Msg = String.Format("i_NotifierAdd() catch(Exception) = {0}", m_DiagId.ToString(), e.Message);
-                m_DiagSendMsg(enumDiagMsgType.ERROR, Msg);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg);
             }
             return (RetVal);
         }
@@ -475,7 +473,7 @@ namespace WcfServiceCloudView
         internal ReturnCodes.enumRetCodes i_NotifierRemove(Guid _NotifierId)
         {
             String Msg;
-            ReturnCodes.enumRetCodes retCode = ReturnCodes.enumRetCodes.RC_ERROR;
+            ReturnCodes.enumRetCodes retCode = ReturnCodes.enumRetCodes.Failure;
             ConnectServiceNotifierPostEvent TmpNotifier = null;
 
             try
@@ -494,7 +492,7 @@ namespace WcfServiceCloudView
                             this.m_ClipArchive.g_NotifierRemove(_NotifierId);
                         }
                         Msg = String.Format("i_NotifierRemove() Notifier ID = {0}", _NotifierId.ToString());
-                        m_DiagSendMsg(enumDiagMsgType.INFORM, Msg);
+                        m_DiagSendMsg(enumDiagMsgType.Info, Msg);
                         m_DiagSetProperty((int)enumDiagProps.DP_NOTIFIER_NUM, m_Notifiers.Count());
                     }
                 }
@@ -502,7 +500,7 @@ namespace WcfServiceCloudView
             catch (Exception e)
             {
                 Msg = String.Format("i_NotifierRemove() catch(Exception) = {0}", m_DiagId.ToString(), e.Message);
-                m_DiagSendMsg(enumDiagMsgType.ERROR, Msg);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg);
             }
             return (retCode);
         }
@@ -517,7 +515,7 @@ namespace WcfServiceCloudView
             catch (Exception e)
             {
                 Msg = String.Format("i_NotifierPostEvent() Exception = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.ERROR, Msg);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg);
             }
         }
 
@@ -525,7 +523,7 @@ namespace WcfServiceCloudView
         internal ReturnCodes.enumRetCodes i_Delete()
         {
             String Msg;
-            ReturnCodes.enumRetCodes retCode = ReturnCodes.enumRetCodes.RC_ERROR;
+            ReturnCodes.enumRetCodes retCode = ReturnCodes.enumRetCodes.Failure;
             try
             {
                 lock (this.m_ShareUsers)
@@ -544,7 +542,7 @@ namespace WcfServiceCloudView
             catch (Exception e)
             {
                 Msg = String.Format("i_Delete() catch(Exception) = {0}", m_DiagId.ToString(), e.Message);
-                m_DiagSendMsg(enumDiagMsgType.ERROR, Msg);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg);
             }
 
             return (retCode);
@@ -565,10 +563,11 @@ namespace WcfServiceCloudView
 
                     client.Credentials = credentials;
 
-                    client.DeliveryMethod = System.Net.Mail.SmtpDeliveryMethod.Network;
+                    client.DeliveryMethod = System.Net.Mail.SmtpDeliveryMethod.SpecifiedPickupDirectory;
+                    client.PickupDirectoryLocation = CloudViewShareManager.Instance.MailPickupDirectory;
 
                     Msg = String.Format("m_EmailSendCreate() Recipient = {0}\rOwnerName = {1}", _UserName, this.m_OwnerName);
-                    m_DiagSendMsg(enumDiagMsgType.INFORM, Msg);
+                    m_DiagSendMsg(enumDiagMsgType.Info, Msg);
                     using (System.Net.Mail.MailMessage mail = new System.Net.Mail.MailMessage())
                     {
                         mail.BodyEncoding = System.Text.Encoding.ASCII;
@@ -623,7 +622,7 @@ namespace WcfServiceCloudView
             catch (Exception e)
             {
                 Msg = String.Format("m_EmailSendCreate() catch (Exception) = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.ERROR, Msg);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg);
             }
 
         }
@@ -724,7 +723,7 @@ namespace WcfServiceCloudView
             catch (Exception e)
             {
                 Msg = String.Format("m_DB_ExistingUser() Exception = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.ERROR, Msg);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg);
             }
 
             return (NewUser);
@@ -733,7 +732,7 @@ namespace WcfServiceCloudView
         private ReturnCodes.enumRetCodes m_DB_Get_Share(Guid _ShareId)
         {
             String Msg;
-            ReturnCodes.enumRetCodes retCode = ReturnCodes.enumRetCodes.RC_ERROR;
+            ReturnCodes.enumRetCodes retCode = ReturnCodes.enumRetCodes.Failure;
             try
             {
                 using (System.Data.SqlClient.SqlConnection con = new System.Data.SqlClient.SqlConnection(this.m_DBConnection))
@@ -757,9 +756,9 @@ namespace WcfServiceCloudView
                             m_DiagSetProperty((int)enumDiagProps.DP_TIMESTAMP, m_TimeStamp.ToString());
                             m_DiagSetProperty((int)enumDiagProps.DP_EMAIL_ON_CREATE, m_EmailOnCreate.ToString());
                             Msg = String.Format("m_DB_Get_Share() Name = {0}, Owner Id = {1}, EmailOnCreate = {2}", m_Name, m_OwnerId, m_EmailOnCreate.ToString());
-                            m_DiagSendMsg(enumDiagMsgType.INFORM, Msg);
+                            m_DiagSendMsg(enumDiagMsgType.Info, Msg);
 
-                            retCode = ReturnCodes.enumRetCodes.RC_OK;
+                            retCode = ReturnCodes.enumRetCodes.Success;
                         }
                     }
                 }
@@ -767,7 +766,7 @@ namespace WcfServiceCloudView
             catch (Exception e)
             {
                 Msg = String.Format("m_DB_GetShare() Exception = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.ERROR, Msg);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg);
             }
             return (retCode);
         }
@@ -775,7 +774,7 @@ namespace WcfServiceCloudView
         private ReturnCodes.enumRetCodes m_DB_Get_ShareUsers(Guid _ShareId, ClipArchiveShare _ClipArchiveShare)
         {
             String Msg;
-            ReturnCodes.enumRetCodes retCode = ReturnCodes.enumRetCodes.RC_ERROR;
+            ReturnCodes.enumRetCodes retCode = ReturnCodes.enumRetCodes.Failure;
             try
             {
                 using (System.Data.SqlClient.SqlConnection con = new System.Data.SqlClient.SqlConnection(this.m_DBConnection))
@@ -792,7 +791,7 @@ namespace WcfServiceCloudView
                                 string _UserName = (string)reader["UserName"];
                                 CloudViewShareUsers _NewUser = new CloudViewShareUsers();
                                 _NewUser.i_DiagnosticsEnable(m_DiagnosticsEnabled, this.m_DiagId, "User: " + _UserName);
-                                if (_NewUser.i_Initialize(_UserName, _ShareId, m_DBConnection, _ClipArchiveShare) == ReturnCodes.enumRetCodes.RC_OK)
+                                if (_NewUser.i_Initialize(_UserName, _ShareId, m_DBConnection, _ClipArchiveShare) == ReturnCodes.enumRetCodes.Success)
                                 {
                                     this.m_ShareUsers[_UserName] = _NewUser;
                                     if (_NewUser.Owner == true)
@@ -804,14 +803,14 @@ namespace WcfServiceCloudView
                             }
                         }
                     }
-                    retCode = ReturnCodes.enumRetCodes.RC_OK;
+                    retCode = ReturnCodes.enumRetCodes.Success;
                 }
                 this.m_DiagSetProperty((int)enumDiagProps.DP_USER_CTR, m_ShareUsers.Count);
             }
             catch (Exception e)
             {
                 Msg = String.Format("m_DB_GetShare() Exception = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.ERROR, Msg);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg);
             }
 
             return (retCode);
@@ -834,12 +833,12 @@ namespace WcfServiceCloudView
                         cmd.Parameters.AddWithValue("@ShareId", _ShareId);
                         cmd.Parameters.AddWithValue("@UserName", _UserName);
                         cmd.Parameters.AddWithValue("@Owner", false);
-                        cmd.Parameters.AddWithValue("@Permission", (int)UserPermissions.PENDING_APPROVAL);
+                        cmd.Parameters.AddWithValue("@Permission", (int)UserPermissions.Pending);
                         cmd.ExecuteNonQuery();
 
                         TmpUser = new CloudViewShareUsers();
                         TmpUser.i_DiagnosticsEnable(m_DiagnosticsEnabled, this.m_DiagId, "User: " + _UserName);
-                        if (TmpUser.i_Initialize(_UserName, _ShareId, this.m_DBConnection, _ClipArchiveShare) == ReturnCodes.enumRetCodes.RC_OK)
+                        if (TmpUser.i_Initialize(_UserName, _ShareId, this.m_DBConnection, _ClipArchiveShare) == ReturnCodes.enumRetCodes.Success)
                         {
                             TmpUser.i_AddClips();
                             this.m_ShareUsers[_UserName] = TmpUser;
@@ -850,7 +849,7 @@ namespace WcfServiceCloudView
             catch (Exception e)
             {
                 Msg = String.Format("m_DB_Insert_ShareUser() Exception = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.ERROR, Msg);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg);
             }
 
             return (TmpUser);
@@ -859,7 +858,7 @@ namespace WcfServiceCloudView
         private ReturnCodes.enumRetCodes m_DB_Delete()
         {
             String Msg;
-            ReturnCodes.enumRetCodes retCode = ReturnCodes.enumRetCodes.RC_ERROR;
+            ReturnCodes.enumRetCodes retCode = ReturnCodes.enumRetCodes.Failure;
             try
             {
                 using (System.Data.SqlClient.SqlConnection con = new System.Data.SqlClient.SqlConnection(this.m_DBConnection))
@@ -870,14 +869,14 @@ namespace WcfServiceCloudView
                     {
                         cmd.Parameters.AddWithValue("@ShareId", m_Id.ToString());
                         cmd.ExecuteNonQuery();
-                        retCode = ReturnCodes.enumRetCodes.RC_OK;
+                        retCode = ReturnCodes.enumRetCodes.Success;
                     }
                 }
             }
             catch (Exception e)
             {
                 Msg = String.Format("m_DB_Delete() Exception = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.ERROR, Msg);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg);
             }
             return (retCode);
         }
@@ -887,16 +886,16 @@ namespace WcfServiceCloudView
         {
             String Msg;
             CMND_CLOUD_VIEW_SHARE_REPLY_Name Reply = null;
-            _RetCode = (int)ReturnCodes.enumRetCodes.RC_ERROR;
+            _RetCode = (int)ReturnCodes.enumRetCodes.Failure;
             try
             {
                 Reply = new CMND_CLOUD_VIEW_SHARE_REPLY_Name(this.m_Name);
-                _RetCode = (int)ReturnCodes.enumRetCodes.RC_OK;
+                _RetCode = (int)ReturnCodes.enumRetCodes.Success;
             }
             catch (Exception e)
             {
                 Msg = String.Format("m_CMND_Name() Exception = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.ERROR, Msg);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg);
             }
             return (Reply.ToByteArray());
         }
@@ -905,16 +904,16 @@ namespace WcfServiceCloudView
         {
             String Msg;
             CMND_CLOUD_VIEW_SHARE_REPLY_ClipArchiveId Reply = null;
-            _RetCode = (int)ReturnCodes.enumRetCodes.RC_ERROR;
+            _RetCode = (int)ReturnCodes.enumRetCodes.Failure;
             try
             {
                 Reply = new CMND_CLOUD_VIEW_SHARE_REPLY_ClipArchiveId(this.m_ClipArchiveId);
-                _RetCode = (int)ReturnCodes.enumRetCodes.RC_OK;
+                _RetCode = (int)ReturnCodes.enumRetCodes.Success;
             }
             catch (Exception e)
             {
                 Msg = String.Format("m_CMND_ClipArchiveId() Exception = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.ERROR, Msg);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg);
             }
             return (Reply.ToByteArray());
         }
@@ -923,7 +922,7 @@ namespace WcfServiceCloudView
         {
             String Msg;
             CMND_CLOUD_VIEW_SHARE_REPLY_UsersGet Reply = null;
-            _RetCode = (int)ReturnCodes.enumRetCodes.RC_ERROR;
+            _RetCode = (int)ReturnCodes.enumRetCodes.Failure;
             try
             {
                 Reply = new CMND_CLOUD_VIEW_SHARE_REPLY_UsersGet();
@@ -934,12 +933,12 @@ namespace WcfServiceCloudView
                         Reply.AddUser(new CloudViewShare_User(_ShareUser.UserName, _ShareUser.ShareId, _ShareUser.Permission, _ShareUser.Owner));
                     }
                 }
-                _RetCode = (int)ReturnCodes.enumRetCodes.RC_OK;
+                _RetCode = (int)ReturnCodes.enumRetCodes.Success;
             }
             catch (Exception e)
             {
                 Msg = String.Format("m_CMND_UsersGet() Exception = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.ERROR, Msg);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg);
             }
             return (Reply.ToByteArray());
         }
@@ -948,7 +947,7 @@ namespace WcfServiceCloudView
         {
             String Msg;
             CMND_CLOUD_VIEW_SHARE_REQ_UserAccept Reqst;
-            _RetCode = (int)ReturnCodes.enumRetCodes.RC_ERROR;
+            _RetCode = (int)ReturnCodes.enumRetCodes.Failure;
             try
             {
                 Reqst = new CMND_CLOUD_VIEW_SHARE_REQ_UserAccept((byte[])_CmndReqByteArray);
@@ -958,7 +957,7 @@ namespace WcfServiceCloudView
                     {
                         CloudViewShareUsers _User = m_ShareUsers[Reqst.UserName];
                         _RetCode = (int)_User.i_Accept();
-                        NE_CloudViewShareUserPermissionChange _NewNotifierData = new NE_CloudViewShareUserPermissionChange(this.m_Id, Reqst.UserName, UserPermissions.PENDING_VALIDATION);
+                        NE_CloudViewShareUserPermissionChange _NewNotifierData = new NE_CloudViewShareUserPermissionChange(this.m_Id, Reqst.UserName, UserPermissions.Accepted);
                         this.m_NotifierPostEvent(_NewNotifierData.EventId, _NewNotifierData.ToByteArray());
                     }
                 }
@@ -966,7 +965,7 @@ namespace WcfServiceCloudView
             catch (Exception e)
             {
                 Msg = String.Format("m_CMND_UserPermissions() Exception = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.ERROR, Msg);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg);
             }
             return (null);
         }
@@ -975,7 +974,7 @@ namespace WcfServiceCloudView
         {
             String Msg;
             CMND_CLOUD_VIEW_SHARE_REQ_UserDecline Reqst;
-            _RetCode = (int)ReturnCodes.enumRetCodes.RC_ERROR;
+            _RetCode = (int)ReturnCodes.enumRetCodes.Failure;
             try
             {
                 Reqst = new CMND_CLOUD_VIEW_SHARE_REQ_UserDecline((byte[])_CmndReqByteArray);
@@ -987,7 +986,7 @@ namespace WcfServiceCloudView
                         _RetCode = (int)_User.i_Decline();
                         if (_RetCode == 0)
                         {
-                            NE_CloudViewShareUserPermissionChange _NewNotifierData = new NE_CloudViewShareUserPermissionChange(this.m_Id, Reqst.UserName, UserPermissions.DECLINED);
+                            NE_CloudViewShareUserPermissionChange _NewNotifierData = new NE_CloudViewShareUserPermissionChange(this.m_Id, Reqst.UserName, UserPermissions.Declined);
                             this.m_NotifierPostEvent(_NewNotifierData.EventId, _NewNotifierData.ToByteArray());
                             new System.Threading.Thread(e_ShareRemove).Start(new EventArgsCloudViewShareRemove(this.m_Id, Reqst.UserName));
                         }
@@ -997,7 +996,7 @@ namespace WcfServiceCloudView
             catch (Exception e)
             {
                 Msg = String.Format("m_CMND_UserDecline() Exception = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.ERROR, Msg);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg);
             }
             return (null);
         }
@@ -1006,7 +1005,7 @@ namespace WcfServiceCloudView
         {
             String Msg;
             CMND_CLOUD_VIEW_SHARE_REQ_UserUnsubscribe Reqst;
-            _RetCode = (int)ReturnCodes.enumRetCodes.RC_ERROR;
+            _RetCode = (int)ReturnCodes.enumRetCodes.Failure;
             try
             {
                 Reqst = new CMND_CLOUD_VIEW_SHARE_REQ_UserUnsubscribe((byte[])_CmndReqByteArray);
@@ -1018,7 +1017,7 @@ namespace WcfServiceCloudView
                         _RetCode = (int)_User.i_Unsubscribe();
                         if (_RetCode == 0)
                         {
-                            NE_CloudViewShareUserPermissionChange _NewNotifierData = new NE_CloudViewShareUserPermissionChange(this.m_Id, Reqst.UserName, UserPermissions.UNSUBSCRIBED);
+                            NE_CloudViewShareUserPermissionChange _NewNotifierData = new NE_CloudViewShareUserPermissionChange(this.m_Id, Reqst.UserName, UserPermissions.Unsubscibed);
                             this.m_NotifierPostEvent(_NewNotifierData.EventId, _NewNotifierData.ToByteArray());
                             new System.Threading.Thread(e_ShareRemove).Start(new EventArgsCloudViewShareRemove(this.m_Id, Reqst.UserName));
                         }
@@ -1028,7 +1027,7 @@ namespace WcfServiceCloudView
             catch (Exception e)
             {
                 Msg = String.Format("m_CMND_UserDecline() Exception = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.ERROR, Msg);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg);
             }
             return (null);
         }
@@ -1048,7 +1047,7 @@ namespace WcfServiceCloudView
             CMND_CLOUD_VIEW_SHARE_REQ_UsersAdd Request = null;
             CMND_CLOUD_VIEW_SHARE_REPLY_UsersAdd Reply = null;
             NE_CloudViewShareUsersAdded NE_Msg = null;
-            _RetCode = (int)ReturnCodes.enumRetCodes.RC_ERROR;
+            _RetCode = (int)ReturnCodes.enumRetCodes.Failure;
             try
             {
                 Request = new CMND_CLOUD_VIEW_SHARE_REQ_UsersAdd((byte[])_CmndReqByteArray);
@@ -1073,18 +1072,18 @@ namespace WcfServiceCloudView
                                 _User.i_ShareNew(this.Id);
                             }
                             this.i_EmailSendCreate(_UserName);
-                            _RetCode = (int)ReturnCodes.enumRetCodes.RC_OK;
+                            _RetCode = (int)ReturnCodes.enumRetCodes.Success;
                         }
                     }
                 }
 
                 this.m_NotifierPostEvent(NE_Msg.EventId, NE_Msg.ToByteArray());
-                m_DiagSendMsg(enumDiagMsgType.INFORM, Msg);
+                m_DiagSendMsg(enumDiagMsgType.Info, Msg);
             }
             catch (Exception e)
             {
                 Msg = String.Format("m_CMND_UsersAdd() Exception = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.ERROR, Msg);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg);
             }
             return (Reply.ToByteArray());
         }
@@ -1096,7 +1095,7 @@ namespace WcfServiceCloudView
             {
                 foreach (ConnectServiceNotifierPostEvent _Notifier in this.m_Notifiers.Values)
                 {
-                    if (_Notifier.WcfConnectionStatus == WcfConnection.enumWcfConnectionStatus.WCF_CONN_STATUS_CONNECTED)
+                    if (_Notifier.WcfConnectionStatus == WcfConnection.enumWcfConnectionStatus.Connected)
                     {
                         _Notifier.PostEvent(_EventId, _Event);
                     }
@@ -1121,7 +1120,7 @@ namespace WcfServiceCloudView
             catch (Exception e)
             {
                 Msg = String.Format("m_ShareUsersRelease() Exception = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.ERROR, Msg);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg);
             }
         }
 
@@ -1137,7 +1136,7 @@ namespace WcfServiceCloudView
                 client.DeliveryMethod = System.Net.Mail.SmtpDeliveryMethod.Network;
 
                 Msg = String.Format("m_EmailSendCreate() Recipient = {0}\rOwnerName = {1}", _UserName, this.m_OwnerName);
-                m_DiagSendMsg(enumDiagMsgType.INFORM, Msg);
+                m_DiagSendMsg(enumDiagMsgType.Info, Msg);
                 using (System.Net.Mail.MailMessage mail = new System.Net.Mail.MailMessage())
                 {
                     mail.BodyEncoding = System.Text.Encoding.ASCII;
@@ -1205,7 +1204,7 @@ namespace WcfServiceCloudView
             catch (Exception e)
             {
                 Msg = String.Format("m_EmailSendCreate() catch (Exception) = {0}", e.Message);
-                m_DiagSendMsg(enumDiagMsgType.ERROR, Msg);
+                m_DiagSendMsg(enumDiagMsgType.Error, Msg);
             }
         }
 

@@ -1,13 +1,10 @@
 using System;
 using System.Data.SqlClient;
-using Microsoft.SqlServer;
 using Ionic.Zip;
 using System.Diagnostics;
 using _calnoTo;
 using _calnoTo.Clip;
-using _calnoTo.CloudServiceMgnt;
 using _calnoTo.CloudViewShare;
-using _calnoTo.Common;
 using _calnoTo.Diagnostics;
 using _calnoTo.ReturnCodes;
 
@@ -93,7 +90,7 @@ namespace WcfServiceCloudView
             {
                 /*********************************************/
                 DiagMsg = String.Format("Dispose() catch(Exception) = {1}", m_DiagId.ToString(), ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.eDMT_Error, DiagMsg);
+                m_DiagSendMsg(enumDiagMsgType.Error, DiagMsg);
                 /*********************************************/
             }
         }
@@ -115,13 +112,13 @@ namespace WcfServiceCloudView
             try
             {
                 DiagMsg = string.Format("m_OnClipArchiveShare_ClipNewHandler() ClipId = {0}", _Event.ClipId);
-                m_DiagSendMsg(enumDiagMsgType.eDMT_Info, DiagMsg);
+                m_DiagSendMsg(enumDiagMsgType.Info, DiagMsg);
                 m_DB_InsertCloudUserClip(m_ShareId, m_UserName, _Event.ClipId);
             }
             catch (Exception ex)
             {
                 DiagMsg = string.Format("m_OnClipArchiveShare_ClipNewHandler() catch(Exception) = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.eDMT_Error, DiagMsg);
+                m_DiagSendMsg(enumDiagMsgType.Error, DiagMsg);
             }
         }
         internal void i_DiagnosticsEnable(bool _Enable, double _ParentId, string _DiagName)
@@ -133,7 +130,7 @@ namespace WcfServiceCloudView
 
         internal enumRetCodes i_Initialize(string _UserName, Guid _ShareId, string _DBConnection, ClipArchiveShare _ClipArchiveShare)
         {
-            enumRetCodes retCode = enumRetCodes.FAILED;
+            enumRetCodes retCode = enumRetCodes.Failure;
             string DiagMsg;
 
             try
@@ -145,7 +142,7 @@ namespace WcfServiceCloudView
                 m_DiagSetProperty((int)enumDiagProps.DP_USER_NAME, m_UserName);
                 m_DiagSetProperty((int)enumDiagProps.DP_SHARE_ID, m_ShareId.ToString());
                 retCode = m_DB_GetShareUser(m_UserName, m_ShareId);
-                if (retCode == enumRetCodes.SUCCESS)
+                if (retCode == enumRetCodes.Success)
                 {
                     m_ClipArchiveShare.OnClipNewHandler += new ClipArchiveShareClipNewEventHandler(m_OnClipArchiveShare_ClipNewHandler);
 
@@ -154,7 +151,7 @@ namespace WcfServiceCloudView
             catch (Exception ex)
             {
                 DiagMsg = string.Format("i_Initialize() catch(Exception) = {1}", m_DiagId.ToString(), ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.eDMT_Error, DiagMsg);
+                m_DiagSendMsg(enumDiagMsgType.Error, DiagMsg);
             }
 
 
@@ -163,19 +160,19 @@ namespace WcfServiceCloudView
 
         internal enumRetCodes i_Accept()
         {
-            enumRetCodes retCode = enumRetCodes.FAILED;
+            enumRetCodes retCode = enumRetCodes.Failure;
             string DiagMsg;
 
             try
             {
-                m_Permission = UserPermissions.SHARED;
+                m_Permission = UserPermissions.Accepted;
                 m_DiagSetProperty((int)enumDiagProps.DP_PERMISSIONS, m_Permission.ToString());
                 retCode = m_DB_PermissionUpdate(m_Permission);
             }
             catch (Exception ex)
             {
                 DiagMsg = String.Format("i_Accept() catch(Exception) = {1}", m_DiagId.ToString(), ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.eDMT_Error, DiagMsg);
+                m_DiagSendMsg(enumDiagMsgType.Error, DiagMsg);
             }
 
             return retCode;
@@ -183,21 +180,21 @@ namespace WcfServiceCloudView
 
         internal enumRetCodes i_Decline()
         {
-            enumRetCodes retCode = enumRetCodes.FAILED;
+            enumRetCodes retCode = enumRetCodes.Failure;
             string DiagMsg;
 
             try
             {
-                m_Permission = UserPermissions.DECLINED;
+                m_Permission = UserPermissions.Declined;
                 m_DiagSetProperty((int)enumDiagProps.DP_PERMISSIONS, m_Permission.ToString());
                 m_DB_PermissionUpdate(m_Permission);
                 m_DB_DeleteCloudUserClips(m_ShareId, m_UserName);
-                retCode = enumRetCodes.SUCCESS;
+                retCode = enumRetCodes.Success;
             }
             catch (Exception ex)
             {
                 DiagMsg = string.Format("i_Decline() catch(Exception) = {1}", m_DiagId.ToString(), ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.eDMT_Error, DiagMsg);
+                m_DiagSendMsg(enumDiagMsgType.Error, DiagMsg);
             }
 
             return retCode;
@@ -205,21 +202,21 @@ namespace WcfServiceCloudView
 
         internal enumRetCodes i_Unsubscribe()
         {
-            enumRetCodes retCode = enumRetCodes.FAILED;
+            enumRetCodes retCode = enumRetCodes.Failure;
             string DiagMsg;
 
             try
             {
-                m_Permission = UserPermissions.UNSUBSCRIBED;
+                m_Permission = UserPermissions.Unsubscibed;
                 m_DiagSetProperty((int)enumDiagProps.DP_PERMISSIONS, m_Permission.ToString());
                 m_DB_PermissionUpdate(m_Permission);
                 m_DB_DeleteCloudUserClips(m_ShareId, m_UserName);
-                retCode = enumRetCodes.SUCCESS;
+                retCode = enumRetCodes.Success;
             }
             catch (Exception ex)
             {
                 DiagMsg = string.Format("i_Unsubsribe() catch(Exception) = {1}", m_DiagId.ToString(), ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.eDMT_Error, DiagMsg);
+                m_DiagSendMsg(enumDiagMsgType.Error, DiagMsg);
             }
 
             return retCode;
@@ -227,19 +224,19 @@ namespace WcfServiceCloudView
 
         internal enumRetCodes i_Delete()
         {
-            enumRetCodes retCode = enumRetCodes.FAILED;
+            enumRetCodes retCode = enumRetCodes.Failure;
             string DiagMsg;
 
             try
             {
                 m_DB_Delete();
                 m_DB_DeleteCloudUserClips(m_ShareId, m_UserName);
-                retCode = enumRetCodes.SUCCESS;
+                retCode = enumRetCodes.Success;
             }
             catch (Exception ex)
             {
                 DiagMsg = String.Format("i_Delete() catch(Exception) = {1}", m_DiagId.ToString(), ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.eDMT_Error, DiagMsg);
+                m_DiagSendMsg(enumDiagMsgType.Error, DiagMsg);
             }
 
             return retCode;
@@ -247,7 +244,7 @@ namespace WcfServiceCloudView
 
         internal enumRetCodes i_AddClips()
         {
-            enumRetCodes retCode = enumRetCodes.FAILED;
+            enumRetCodes retCode = enumRetCodes.Failure;
             string DiagMsg;
 
             try
@@ -256,12 +253,12 @@ namespace WcfServiceCloudView
                 {
                     m_DB_InsertCloudUserClip(this.ShareId, this.UserName, clipId);
                 }
-                retCode = enumRetCodes.SUCCESS;
+                retCode = enumRetCodes.Success;
             }
             catch (Exception ex)
             {
                 DiagMsg = string.Format("i_AddClips() catch(Exception) = {1}", m_DiagId.ToString(), ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.eDMT_Error, DiagMsg);
+                m_DiagSendMsg(enumDiagMsgType.Error, DiagMsg);
 
             }
             return retCode;
@@ -269,7 +266,7 @@ namespace WcfServiceCloudView
 
         private enumRetCodes m_DB_GetShareUser(string _UserName, Guid _ShareId)
         {
-            enumRetCodes retCode = enumRetCodes.FAILED;
+            enumRetCodes retCode = enumRetCodes.Failure;
             string DiagMsg;
 
             try
@@ -292,7 +289,7 @@ namespace WcfServiceCloudView
                                 m_Owner = (bool)reader["Owner"];
                                 m_DiagSetProperty((int)enumDiagProps.DP_PERMISSIONS, m_Permission.ToString());
                                 m_DiagSetProperty((int)enumDiagProps.DP_OWNER, m_Owner.ToString());
-                                retCode = enumRetCodes.SUCCESS;
+                                retCode = enumRetCodes.Success;
                             }
                         }
                     }
@@ -301,14 +298,14 @@ namespace WcfServiceCloudView
             catch (Exception ex)
             {
                 DiagMsg = string.Format("m_DB_GetShareUser() Exception = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.eDMT_Error, DiagMsg);
+                m_DiagSendMsg(enumDiagMsgType.Error, DiagMsg);
             }
             return retCode;
         }
 
         private enumRetCodes m_DB_PermissionUpdate(UserPermissions _Permission)
         {
-            enumRetCodes retCode = enumRetCodes.FAILED;
+            enumRetCodes retCode = enumRetCodes.Failure;
             string DiagMsg;
 
             try
@@ -324,21 +321,21 @@ namespace WcfServiceCloudView
                         cmd.Parameters.AddWithValue("@UserName", (object)m_UserName ?? DBNull.Value);
                         cmd.Parameters.AddWithValue("@ShareId", m_ShareId.ToString());
                         cmd.ExecuteNonQuery();
-                        retCode = enumRetCodes.SUCCESS;
+                        retCode = enumRetCodes.Success;
                     }
                 }
             }
             catch (Exception ex)
             {
                 DiagMsg = string.Format("m_DB_PermissionUpdate() Exception = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.eDMT_Error, DiagMsg);
+                m_DiagSendMsg(enumDiagMsgType.Error, DiagMsg);
             }
             return retCode;
         }
 
         private enumRetCodes m_DB_Delete()
         {
-            enumRetCodes retCode = enumRetCodes.FAILED;
+            enumRetCodes retCode = enumRetCodes.Failure;
             string DiagMsg;
 
             try
@@ -353,21 +350,21 @@ namespace WcfServiceCloudView
                         cmd.Parameters.AddWithValue("@UserName", (object)m_UserName ?? DBNull.Value);
                         cmd.Parameters.AddWithValue("@ShareId", m_ShareId.ToString());
                         cmd.ExecuteNonQuery();
-                        retCode = enumRetCodes.SUCCESS;
+                        retCode = enumRetCodes.Success;
                     }
                 }
             }
             catch (Exception ex)
             {
                 DiagMsg = string.Format("m_DB_Delete() Exception = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.eDMT_Error, DiagMsg);
+                m_DiagSendMsg(enumDiagMsgType.Error, DiagMsg);
             }
             return retCode;
         }
 
         private enumRetCodes m_DB_InsertCloudUserClip(Guid _ShareId, string _UserName, Guid _ClipId)
         {
-            enumRetCodes retCode = enumRetCodes.FAILED;
+            enumRetCodes retCode = enumRetCodes.Failure;
             string DiagMsg;
 
             try
@@ -385,21 +382,21 @@ namespace WcfServiceCloudView
                         cmd.Parameters.AddWithValue("@UserName", _UserName);
                         cmd.Parameters.AddWithValue("@New", true);
                         cmd.ExecuteNonQuery();
-                        retCode = enumRetCodes.SUCCESS;
+                        retCode = enumRetCodes.Success;
                     }
                 }
             }
             catch (Exception ex)
             {
                 DiagMsg = string.Format("m_DB_InsertCloudUserClip() Exception = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.eDMT_Error, DiagMsg);
+                m_DiagSendMsg(enumDiagMsgType.Error, DiagMsg);
             }
             return retCode;
         }
 
         private enumRetCodes m_DB_DeleteCloudUserClips(Guid _ShareId, string _UserName)
         {
-            enumRetCodes retCode = enumRetCodes.FAILED;
+            enumRetCodes retCode = enumRetCodes.Failure;
             string DiagMsg;
 
             try
@@ -414,21 +411,21 @@ namespace WcfServiceCloudView
                         cmd.Parameters.AddWithValue("@UserName", (object)_UserName ?? DBNull.Value);
                         cmd.Parameters.AddWithValue("@ShareId", _ShareId.ToString());
                         cmd.ExecuteNonQuery();
-                        retCode = enumRetCodes.SUCCESS;
+                        retCode = enumRetCodes.Success;
                     }
                 }
             }
             catch (Exception ex)
             {
                 DiagMsg = string.Format("m_DB_DeleteCloudUserClips() Exception = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.eDMT_Error, DiagMsg);
+                m_DiagSendMsg(enumDiagMsgType.Error, DiagMsg);
             }
             return retCode;
         }
 
         private enumRetCodes m_DiagCreateSvcs(string DiagName)
         {
-            enumRetCodes retCode = enumRetCodes.FAILED;
+            enumRetCodes retCode = enumRetCodes.Failure;
             string DiagMsg;
 
             try
@@ -439,7 +436,7 @@ namespace WcfServiceCloudView
                     Guid IID_IDiagCollection = typeof(DiagCollectionFactory).GUID;
                     Guid CLSID_DiagCollectionFactory = typeof(DiagCollectionFactoryClass).GUID;
                     IntPtr pUnk = new IntPtr();
-                    CoGetClassObject(ref CLSID_DiagCollection, (uint)CLSCTX.CLSCTX_LOCAL_SERVER, new IntPtr(),
+                    CoGetClassObject(ref CLSID_DiagCollection, (uint)ManagedVariant.enumCLSCTX.CLSCTX_LOCAL_SERVER, new IntPtr(),
                         ref IID_IDiagCollection, out pUnk);
                     if (pUnk != IntPtr.Zero)
                     { // OK - Connection exists
@@ -454,7 +451,7 @@ namespace WcfServiceCloudView
                                 m_DiagTimer = new System.Timers.Timer(1000);
                                 m_DiagTimer.Elapsed += m_OnDiagTimerElapsed;   // uses  System.Timers
                                 m_DiagTimer.Enabled = true;
-                                retCode = enumRetCodes.SUCCESS;
+                                retCode = enumRetCodes.Success;
                             }
                         }
                     }
@@ -463,7 +460,7 @@ namespace WcfServiceCloudView
             catch (Exception ex)
             {
                 DiagMsg = string.Format("m_DiagCreateSvcs() catch (Exception) = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.eDMT_Error, DiagMsg);
+                m_DiagSendMsg(enumDiagMsgType.Error, DiagMsg);
             }
             return retCode;
         }
@@ -488,7 +485,7 @@ namespace WcfServiceCloudView
             catch (Exception ex)
             {
                 DiagMsg = string.Format("m_DiagRelease() catch (Exception) = {0}", ex.Message);
-                m_DiagSendMsg(enumDiagMsgType.eDMT_Error, DiagMsg);
+                m_DiagSendMsg(enumDiagMsgType.Error, DiagMsg);
             }
         }
 

@@ -13,13 +13,13 @@ namespace WcfServiceCloudView
         /// On return, _UserId holds the id that I_Attach and I_Logout take.
         /// </summary>
         [OperationContract]
-        Int32 I_Login(String _UserName, String _UserPassword, out Int32 _UserId);
+        Int32 I_Login(String _UserName, String _UserPassword, ref Int32 _UserId);
         [OperationContract]
         Int32 I_Attach(Int32 _UserId);
         [OperationContract]
         Int32 I_Logout(Int32 _UserId);
         [OperationContract]
-        Byte[] I_Command(Int32 _CommandId, Byte[] _CommandRequest, out Int32 _RetCode);
+        Byte[] I_Command(Int32 _CommandId, Byte[] _CommandRequest, ref Int32 _RetCode);
     } // public interface IServiceCloudView
 
     /// <summary>
@@ -37,6 +37,6 @@ namespace WcfServiceCloudView
         [OperationContract]
         Int32 I_Attach(Guid _ShareId);
         [OperationContract]
-        Byte[] I_Command(Int32 _CommandId, Byte[] _CommandRequest, out Int32 _RetCode);
+        Byte[] I_Command(Int32 _CommandId, Byte[] _CommandRequest, ref Int32 _RetCode);
     } // public interface IServiceCloudViewShare
 } // namespace WcfServiceCloudView

@@ -29,6 +29,9 @@ namespace WcfServiceCloudView
         }
         public void Dispose()
         {
+            // The session has ended. Mono never raises the channel's Closed event, so a session
+            // left without a logout is let go here (on Windows m_OnChannelClosed has run already).
+            m_OnChannelClosed(this, EventArgs.Empty);
         }
 
         // Event Handlers
@@ -40,7 +43,7 @@ namespace WcfServiceCloudView
                 String diagMsg = String.Format("ServiceCloudView::m_OnChannelClosed() UserName = {0}({1}) NOT logged out...decrement ref count",
                     m_CloudView.UserName, m_CloudView.UserId);
 
-                CloudViewManager.Instance.i_DiagMsg(_calnoTo.Diagnostics.enumDiagMsgType.DIAG_MSG_TYPE_WARN, diagMsg);
+                CloudViewManager.Instance.i_DiagMsg(_calnoTo.Diagnostics.enumDiagMsgType.Warning, diagMsg);
 
                 m_CloudView.i_ReleaseRef();
                 m_CloudView = null;
@@ -53,7 +56,7 @@ namespace WcfServiceCloudView
                 String diagMsg = String.Format("ServiceCloudView::m_OnChannelFaulted() UserName = {0}({1}) NOT logged out...decrement ref count",
                     m_CloudView.UserName, m_CloudView.UserId);
 
-                CloudViewManager.Instance.i_DiagMsg(_calnoTo.Diagnostics.enumDiagMsgType.DIAG_MSG_TYPE_WARN, diagMsg);
+                CloudViewManager.Instance.i_DiagMsg(_calnoTo.Diagnostics.enumDiagMsgType.Warning, diagMsg);
 
                 m_CloudView.i_ReleaseRef();
                 m_CloudView = null;
@@ -68,11 +71,11 @@ namespace WcfServiceCloudView
         public int I_ConnectionStatus()     // Always connected
         {
             String sDiag;
-            Int32 nRetCode = (Int32)_calnoTo.ReturnCodes.enumRetCodes.RETCODE_WCF_SERVERERROR;
+            Int32 nRetCode = (Int32)_calnoTo.ReturnCodes.enumRetCodes.SericeNotAccessible;
 
             try
             {
-                nRetCode = (Int32)_calnoTo.ReturnCodes.enumRetCodes.RETCODE_OK;
+                nRetCode = (Int32)_calnoTo.ReturnCodes.enumRetCodes.Success;
             }
             catch (Exception eX)
             {
@@ -94,17 +97,17 @@ namespace WcfServiceCloudView
             String userPath = String.Empty;
             CloudView cloudView = null;
 
-            nRetCode = (Int32)_calnoTo.ReturnCodes.enumRetCodes.RETCODE_WCF_SERVERERROR;
+            nRetCode = (Int32)_calnoTo.ReturnCodes.enumRetCodes.SericeNotAccessible;
 
             try
             {
-                dbConnection = String.Format("Server=sqlhost.example;Database=WebClips;Integrated Security=true");
+                dbConnection = CloudViewManager.Instance.DBConnection;
                 nRetCode = m_IsLoginValid(dbConnection, _UserName, _UserPassword, ref _UserId, ref userPath);
 
                 if (nRetCode == 0)      // Valid Login
                 {
                     sDiag = String.Format("ServiceCloudView::I_Login() UserName = {0}({1})", _UserName, _UserId);
-                    CloudViewManager.Instance.i_DiagMsg(_calnoTo.Diagnostics.enumDiagMsgType.DIAG_MSG_TYPE_INFO, sDiag);
+                    CloudViewManager.Instance.i_DiagMsg(_calnoTo.Diagnostics.enumDiagMsgType.Info, sDiag);
 
                     cloudView = CloudViewManager.Instance.i_CloudViewGet(_UserId);
                     if (cloudView == null)
@@ -131,18 +134,18 @@ namespace WcfServiceCloudView
         public int I_Attach(int _UserId)
         {
             String sDiag;
-            int nRetCode = (Int32)_calnoTo.ReturnCodes.enumRetCodes.RETCODE_WCF_SERVERERROR;
+            int nRetCode = (Int32)_calnoTo.ReturnCodes.enumRetCodes.SericeNotAccessible;
 
             try
             {
                 sDiag = String.Format("ServiceCloudView::I_Attach() UserId = {0}", _UserId);
-                CloudViewManager.Instance.i_DiagMsg(_calnoTo.Diagnostics.enumDiagMsgType.DIAG_MSG_TYPE_INFO, sDiag);
+                CloudViewManager.Instance.i_DiagMsg(_calnoTo.Diagnostics.enumDiagMsgType.Info, sDiag);
 
                 m_CloudView = CloudViewManager.Instance.i_CloudViewGet(_UserId);
                 if (m_CloudView != null)
                 {
                     m_CloudView.i_AddRef();
-                    nRetCode = (Int32)_calnoTo.ReturnCodes.enumRetCodes.RETCODE_OK;
+                    nRetCode = (Int32)_calnoTo.ReturnCodes.enumRetCodes.Success;
                 }
             }
             catch (Exception eX)
@@ -156,18 +159,18 @@ namespace WcfServiceCloudView
         public int I_Logout(int _UserId)
         {
             String sDiag;
-            int nRetCode = (Int32)_calnoTo.ReturnCodes.enumRetCodes.RETCODE_WCF_SERVERERROR;
+            int nRetCode = (Int32)_calnoTo.ReturnCodes.enumRetCodes.SericeNotAccessible;
 
             try
             {
                 if (m_CloudView != null)
                 {
                     sDiag = String.Format("ServiceCloudView::I_Logout() UserName = {0}({1})", m_CloudView.UserName, m_CloudView.UserId);
-                    CloudViewManager.Instance.i_DiagMsg(_calnoTo.Diagnostics.enumDiagMsgType.DIAG_MSG_TYPE_INFO, sDiag);
+                    CloudViewManager.Instance.i_DiagMsg(_calnoTo.Diagnostics.enumDiagMsgType.Info, sDiag);
 
                     if (m_CloudView.i_ReleaseRef()) { CloudViewManager.Instance.i_CloudViewRelease(_UserId); }
                     m_CloudView = null;
-                    nRetCode = (Int32)_calnoTo.ReturnCodes.enumRetCodes.RETCODE_OK;
+                    nRetCode = (Int32)_calnoTo.ReturnCodes.enumRetCodes.Success;
                 }
             }
             catch (Exception eX)
@@ -187,7 +190,7 @@ namespace WcfServiceCloudView
             String sDiag;
             Byte[] cmndRetByteArray = null;
 
-            _RetCode = (Int32)_calnoTo.ReturnCodes.enumRetCodes.RETCODE_WCF_SERVERERROR;
+            _RetCode = (Int32)_calnoTo.ReturnCodes.enumRetCodes.SericeNotAccessible;
 
             try
             {
@@ -210,7 +213,7 @@ namespace WcfServiceCloudView
         //-------------------
         private int m_IsLoginValid(String _DBConnection, String _UserName, String _Password, ref int _UserId, ref String _UserPath)
         {
-            int loginRetCode = (Int32)_calnoTo.ReturnCodes.enumRetCodes.RETCODE_WCF_SERVERERROR;
+            int loginRetCode = (Int32)_calnoTo.ReturnCodes.enumRetCodes.SericeNotAccessible;
             String diag;
 
             bool userActive = false;
@@ -239,7 +242,7 @@ namespace WcfServiceCloudView
                                     userActive = (bool)reader["Active"];
                                     
                                     _UserId = (int)reader["Id"];
-                                    _UserPath = System.IO.Path.Combine(@"E:\InetPub\wwwroot\cloud\Uploads", _UserId.ToString());
+                                    _UserPath = System.IO.Path.Combine(CloudViewManager.Instance.UploadPath, _UserId.ToString());
                                 }
 
                                 if (userPassword == _Password)
@@ -252,21 +255,21 @@ namespace WcfServiceCloudView
                                             System.IO.Directory.CreateDirectory(_UserPath);
                                         }
 
-                                        loginRetCode = (Int32)_calnoTo.ReturnCodes.enumRetCodes.RETCODE_OK;
+                                        loginRetCode = (Int32)_calnoTo.ReturnCodes.enumRetCodes.Success;
                                     }
                                     else
                                     {
-                                        loginRetCode = (Int32)_calnoTo.ReturnCodes.enumRetCodes.RETCODE_CLOUD_INACTIVE;
+                                        loginRetCode = (Int32)_calnoTo.ReturnCodes.enumRetCodes.LoginAccountInactive;
                                     }
                                 }
                                 else
                                 {
-                                    loginRetCode = (Int32)_calnoTo.ReturnCodes.enumRetCodes.RETCODE_CLOUD_PASSWORD;
+                                    loginRetCode = (Int32)_calnoTo.ReturnCodes.enumRetCodes.LoginPasswordInvalid;
                                 }
                             }
                             else
                             {
-                                loginRetCode = (Int32)_calnoTo.ReturnCodes.enumRetCodes.RETCODE_CLOUD_NOUSER;
+                                loginRetCode = (Int32)_calnoTo.ReturnCodes.enumRetCodes.LoginUserNameInvalid;
                             }
                         }
                     }

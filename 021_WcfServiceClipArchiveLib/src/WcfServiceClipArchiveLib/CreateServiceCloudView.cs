@@ -71,7 +71,7 @@ public class CreateServiceCloudView
 			//--- Load configuration data
 			m_XmlFilePath = _XmlFilePath;
 			m_XmlFileName = _XmlFileName;
-			sFilePathName = m_XmlFilePath + "\\" + m_XmlFileName;
+			sFilePathName = System.IO.Path.Combine(m_XmlFilePath, m_XmlFileName);
 			sMsg = string.Format("CreateServiceCloudView::CreateServiceCloudView() ConfigFile = {0}",
 					sFilePathName);
 			System.Diagnostics.Trace.WriteLine(sMsg);
@@ -93,6 +93,8 @@ public class CreateServiceCloudView
 						m_MaxConnections = (int)ufCfg.GetValueEx(guFile, "\\Network", "MaxConnections", new M.Variant(20), ref iStatus);
 						m_WcfTimeout = (int)ufCfg.GetValueEx(guFile, "\\Network", "WcfTimeout", new M.Variant(5), ref iStatus);
 						m_ServiceConnections = m_MaxConnections * 100;
+						WCFCV.CloudViewManager.Instance.DBConnection = (string)ufCfg.GetValue(guFile, "\\CloudView", "DBConnection", ref iStatus);
+						WCFCV.CloudViewManager.Instance.UploadPath = (string)ufCfg.GetValue(guFile, "\\CloudView", "UploadPath", ref iStatus);
 						ufCfg.Close(guFile);
 					}
 
@@ -291,8 +293,8 @@ public class CreateServiceCloudView
 				{
 					NetTcpBinding TcpBind = new NetTcpBinding();
 					TcpBind.Security.Mode = SecurityMode.None;
-					TcpBind.ReliableSession.Enabled = true;
-					TcpBind.ReliableSession.Ordered = true;
+					if (TcpBind.ReliableSession != null) TcpBind.ReliableSession.Enabled = true;
+					if (TcpBind.ReliableSession != null) TcpBind.ReliableSession.Ordered = true;
 					TcpBind.PortSharingEnabled = true;
 					TcpBind.SendTimeout = TimeSpan.FromSeconds(m_WcfTimeout);
 					TcpBind.ReceiveTimeout = TimeSpan.FromSeconds(m_WcfTimeout);
@@ -301,14 +303,14 @@ public class CreateServiceCloudView
 					TcpBind.MaxConnections = m_ServiceConnections;
 
 					sUri = string.Format("net.tcp://localhost:{0}/ServiceCloudView", m_NetTcpPort.ToString() );
-					m_HostService.AddServiceEndpoint(typeof(WCFCV.IServiceCloudView), TcpBind, sUri);
+					m_HostService.AddServiceEndpoint(typeof(WCFCV.IServiceCloudView), MicrosoftWorkAround.MonoWcfWorkaround.Binding(TcpBind), MicrosoftWorkAround.MonoWcfWorkaround.Address(sUri));
 				}
 
 				if(m_AllowHttp)
 				{
 					WSHttpBinding WSHttp = new WSHttpBinding();
 					WSHttp.Security.Mode = SecurityMode.None;
-					WSHttp.ReliableSession.Enabled = true;
+					if (WSHttp.ReliableSession != null) WSHttp.ReliableSession.Enabled = true;
 					WSHttp.UseDefaultWebProxy = false;
 					WSHttp.SendTimeout = TimeSpan.FromSeconds(m_WcfTimeout);
 					WSHttp.ReceiveTimeout = TimeSpan.FromSeconds(m_WcfTimeout);
@@ -317,7 +319,7 @@ public class CreateServiceCloudView
 					WSHttp.ReaderQuotas.MaxArrayLength = 800000;
 
 					sUri = string.Format("http://localhost:{0}/ServiceCloudView", m_HttpPort.ToString() );
-					m_HostService.AddServiceEndpoint(typeof(WCFCV.IServiceCloudView), WSHttp, sUri);
+					m_HostService.AddServiceEndpoint(typeof(WCFCV.IServiceCloudView), MicrosoftWorkAround.MonoWcfWorkaround.Binding(WSHttp), MicrosoftWorkAround.MonoWcfWorkaround.Address(sUri));
 				}
 
 				if(m_AllowNamedPipes)
@@ -330,7 +332,7 @@ public class CreateServiceCloudView
 					netPipeBind.ReaderQuotas.MaxArrayLength = 700000;
 
 					sUri = "net.pipe://localhost/ServiceCloudView";
-					m_HostService.AddServiceEndpoint(typeof(WCFCV.IServiceCloudView), netPipeBind, sUri);
+					m_HostService.AddServiceEndpoint(typeof(WCFCV.IServiceCloudView), MicrosoftWorkAround.MonoWcfWorkaround.Binding(netPipeBind), MicrosoftWorkAround.MonoWcfWorkaround.Address(sUri));
 				}
 
 				System.ServiceModel.Description.ServiceThrottlingBehavior throttle =

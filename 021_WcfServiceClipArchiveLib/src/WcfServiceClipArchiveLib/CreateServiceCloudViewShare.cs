@@ -61,7 +61,7 @@ namespace WcfServiceClipArchiveLib
                 m_XmlFilePath = _XmlFilePath;
                 m_XmlFileName = _XmlFileName;
 
-                string lConfigFile = m_XmlFilePath + "\\" + m_XmlFileName;
+                string lConfigFile = System.IO.Path.Combine(m_XmlFilePath, m_XmlFileName);
 
                 string lMsgCtx = string.Format("CreateServiceCloudView::CreateServiceCloudView() ConfigFile = {0}", lConfigFile);
                 Trace.WriteLine(lMsgCtx);
@@ -69,24 +69,26 @@ namespace WcfServiceClipArchiveLib
                 WcfConnectionLib.ConnectService.ConnectServiceConfigFile lConfigFileApp = new WcfConnectionLib.ConnectService.ConnectServiceConfigFile();
                 if (WcfConnection.enumWcfConnectionStatus.Connected == lConfigFileApp.Connect())
                 {
-                    lCtxError = lConfigFileApp.Open(lConfigFile, out lConfigHandle);
+                    lCtxError = lConfigFileApp.Open(lConfigFile, ref lConfigHandle);
                     if (0 == lCtxError)
                     {
                         // get bool enableCloudView
-                        m_CloudViewEnable = (bool)Convert.ToBoolean(lConfigFileApp.GetValue(lConfigHandle, "\\Global", "CloudViewEnable", out lCtxError));
+                        m_CloudViewEnable = (bool)Convert.ToBoolean(lConfigFileApp.GetValue(lConfigHandle, "\\Global", "CloudViewEnable", ref lCtxError));
                         if (0 == lCtxError && m_CloudViewEnable)
                         {
                             // if true, read bAllowNetTcp, bAllowHttp, bAllowNamedPipes
 
-                            m_NetTcpPort = (int)lConfigFileApp.GetValue(lConfigHandle, "\\Network", "NetTcpPort", out lCtxError);
-                            m_HttpPort = (int)lConfigFileApp.GetValue(lConfigHandle, "\\Network", "HttpPort", out lCtxError);
+                            m_NetTcpPort = (int)lConfigFileApp.GetValue(lConfigHandle, "\\Network", "NetTcpPort", ref lCtxError);
+                            m_HttpPort = (int)lConfigFileApp.GetValue(lConfigHandle, "\\Network", "HttpPort", ref lCtxError);
 
-                            m_AllowNetTcp = (bool)Convert.ToBoolean(lConfigFileApp.GetValue(lConfigHandle, "\\Network", "AllowNetTcp", out lCtxError));
-                            m_AllowHttp = (bool)Convert.ToBoolean(lConfigFileApp.GetValue(lConfigHandle, "\\Network", "AllowHttp", out lCtxError));
-                            m_AllowNamedPipes = (bool)Convert.ToBoolean(lConfigFileApp.GetValue(lConfigHandle, "\\Network", "AllowNamedPipes", out lCtxError));
-                            m_MaxConnections = (int)Convert.ToInt32(lConfigFileApp.GetValueEx(lConfigHandle, "\\Network", "MaxConnections", new Variant(20), out lCtxError));
-                            m_WcfTimeout = (int)Convert.ToInt32(lConfigFileApp.GetValueEx(lConfigHandle, "\\Network", "WcfTimeout", new Variant(5), out lCtxError));
+                            m_AllowNetTcp = (bool)Convert.ToBoolean(lConfigFileApp.GetValue(lConfigHandle, "\\Network", "AllowNetTcp", ref lCtxError));
+                            m_AllowHttp = (bool)Convert.ToBoolean(lConfigFileApp.GetValue(lConfigHandle, "\\Network", "AllowHttp", ref lCtxError));
+                            m_AllowNamedPipes = (bool)Convert.ToBoolean(lConfigFileApp.GetValue(lConfigHandle, "\\Network", "AllowNamedPipes", ref lCtxError));
+                            m_MaxConnections = (int)Convert.ToInt32(lConfigFileApp.GetValueEx(lConfigHandle, "\\Network", "MaxConnections", new Variant(20), ref lCtxError));
+                            m_WcfTimeout = (int)Convert.ToInt32(lConfigFileApp.GetValueEx(lConfigHandle, "\\Network", "WcfTimeout", new Variant(5), ref lCtxError));
                             m_ServiceConnections = m_MaxConnections * 1000;
+                            WcfServiceCloudView.CloudViewShareManager.Instance.Path = (string)lConfigFileApp.GetValue(lConfigHandle, "\\CloudView", "SharePath", ref lCtxError);
+                            WcfServiceCloudView.CloudViewShareManager.Instance.MailPickupDirectory = (string)lConfigFileApp.GetValue(lConfigHandle, "\\CloudView", "MailPickupDirectory", ref lCtxError);
 
                             lConfigFileApp.Close(lConfigHandle);
                         }
@@ -154,9 +156,9 @@ namespace WcfServiceClipArchiveLib
 
         public ReturnCodes.enumRetCodes Open(bool _bSynchrounous)
         {
-            ReturnCodes.enumRetCodes lResult = ReturnCodes.enumRetCodes.Ok;
+            ReturnCodes.enumRetCodes lResult = ReturnCodes.enumRetCodes.Success;
 
-            if (!m_CloudViewEnable) return ReturnCodes.enumRetCodes.Failed;
+            if (!m_CloudViewEnable) return ReturnCodes.enumRetCodes.Failure;
 
             // activate service host
             m_HostServiceCreate();
@@ -251,7 +253,7 @@ namespace WcfServiceClipArchiveLib
 
         protected void m_HostServiceOpen()
         {
-            m_OpenStatus = ReturnCodes.enumRetCodes.Failed;
+            m_OpenStatus = ReturnCodes.enumRetCodes.Failure;
             string lMsg;
             try
             {
@@ -265,8 +267,8 @@ namespace WcfServiceClipArchiveLib
                         // net.tcp
                         var lNetTcpBinding = new NetTcpBinding();
                         lNetTcpBinding.Security.Mode = SecurityMode.None;
-                        lNetTcpBinding.ReliableSession.Enabled = true;
-                        lNetTcpBinding.ReliableSession.Ordered = true;
+                        if (lNetTcpBinding.ReliableSession != null) lNetTcpBinding.ReliableSession.Enabled = true;
+                        if (lNetTcpBinding.ReliableSession != null) lNetTcpBinding.ReliableSession.Ordered = true;
                         lNetTcpBinding.PortSharingEnabled = true;
                         lNetTcpBinding.SendTimeout = new TimeSpan(0, 0, m_WcfTimeout);
                         lNetTcpBinding.ReceiveTimeout = new TimeSpan(0, 0, m_WcfTimeout);
@@ -276,7 +278,7 @@ namespace WcfServiceClipArchiveLib
                         lNetTcpBinding.MaxConnections = m_ServiceConnections;
 
                         string lNetTcpStrBase = string.Format("net.tcp://localhost:{0}/ServiceCloudViewShare", m_NetTcpPort.ToString());
-                        m_HostService.AddServiceEndpoint(typeof(WcfServiceCloudView.IServiceCloudViewShare), lNetTcpBinding, lNetTcpStrBase);
+                        m_HostService.AddServiceEndpoint(typeof(WcfServiceCloudView.IServiceCloudViewShare), MonoWcfWorkaround.Binding(lNetTcpBinding), MonoWcfWorkaround.Address(lNetTcpStrBase));
 
                     }
                     if (m_AllowHttp)
@@ -284,7 +286,7 @@ namespace WcfServiceClipArchiveLib
                         // http
                         WSHttpBinding lHttpBinding = new WSHttpBinding();
                         lHttpBinding.Security.Mode = SecurityMode.None;
-                        lHttpBinding.ReliableSession.Enabled = true;
+                        if (lHttpBinding.ReliableSession != null) lHttpBinding.ReliableSession.Enabled = true;
                         lHttpBinding.UseDefaultWebProxy = false;
                         lHttpBinding.SendTimeout = new TimeSpan(0, 0, m_WcfTimeout);
                         lHttpBinding.ReceiveTimeout = new TimeSpan(0, 0, m_WcfTimeout);
@@ -292,7 +294,7 @@ namespace WcfServiceClipArchiveLib
                         lHttpBinding.MaxReceivedMessageSize = 800 * 1000;
                         lHttpBinding.ReaderQuotas.MaxArrayLength = 800 * 1000;
                         string lHttpBase = string.Format("http://localhost:{0}/ServiceCloudViewShare", m_HttpPort.ToString());
-                        m_HostService.AddServiceEndpoint(typeof(WcfServiceCloudView.IServiceCloudViewShare), lHttpBinding, lHttpBase);
+                        m_HostService.AddServiceEndpoint(typeof(WcfServiceCloudView.IServiceCloudViewShare), MonoWcfWorkaround.Binding(lHttpBinding), MonoWcfWorkaround.Address(lHttpBase));
                     }
                     if (m_AllowNamedPipes)
                     {
@@ -303,7 +305,7 @@ namespace WcfServiceClipArchiveLib
                         lNetPipeBinding.MaxReceivedMessageSize = 700 * 1000;
                         lNetPipeBinding.ReaderQuotas.MaxArrayLength = 700 * 1000;
                         string lNetPipeBase = string.Format("net.pipe://localhost/ServiceCloudViewShare");
-                        m_HostService.AddServiceEndpoint(typeof(WcfServiceCloudView.IServiceCloudViewShare), lNetPipeBinding, lNetPipeBase);
+                        m_HostService.AddServiceEndpoint(typeof(WcfServiceCloudView.IServiceCloudViewShare), MonoWcfWorkaround.Binding(lNetPipeBinding), MonoWcfWorkaround.Address(lNetPipeBase));
                     }
 
                     System.ServiceModel.Description.ServiceThrottlingBehavior lServiceThrottling = new System.ServiceModel.Description.ServiceThrottlingBehavior();
@@ -314,7 +316,7 @@ namespace WcfServiceClipArchiveLib
 
                     m_HostService.Open();
 
-                    m_OpenStatus = ReturnCodes.enumRetCodes.Ok;
+                    m_OpenStatus = ReturnCodes.enumRetCodes.Success;
                 }
 
             }
