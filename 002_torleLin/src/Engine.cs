@@ -1347,6 +1347,7 @@ namespace _torleLin
                     }
                     else
                     {
+                        _Status = false;
                         m_Release();
                     }
                 }
