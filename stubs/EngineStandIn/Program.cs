@@ -51,16 +51,11 @@ namespace EngineStandIn
             {
                 m_Open("ConfigFile", configFile.Open(true));
                 EngineDevice.ArchiveFolderCreate(settingsPath, SettingsFileName);
-                notifier = new CreateServiceNotifier(settingsPath, SettingsFileName);
-                m_Open("Notifier", notifier.Open(true));
-                notifierPostEvent = new CreateServiceNotifierPostEvent();
-                m_Open("NotifierPostEvent", notifierPostEvent.Open(true));
-                clipArchive = new CreateServiceClipArchive(settingsPath, SettingsFileName);
-                m_Open("ClipArchive", clipArchive.Open(true));
-                clip = new CreateServiceClip(settingsPath, SettingsFileName);
-                m_Open("Clip", clip.Open(true));
-                clipCreate = new CreateServiceClipCreate(settingsPath, SettingsFileName);
-                m_Open("ClipCreate", clipCreate.Open(true));
+                notifier = m_Open("Notifier", () => new CreateServiceNotifier(settingsPath, SettingsFileName), h => h.Open(true));
+                notifierPostEvent = m_Open("NotifierPostEvent", () => new CreateServiceNotifierPostEvent(), h => h.Open(true));
+                clipArchive = m_Open("ClipArchive", () => new CreateServiceClipArchive(settingsPath, SettingsFileName), h => h.Open(true));
+                clip = m_Open("Clip", () => new CreateServiceClip(settingsPath, SettingsFileName), h => h.Open(true));
+                clipCreate = m_Open("ClipCreate", () => new CreateServiceClipCreate(settingsPath, SettingsFileName), h => h.Open(true));
 
                 EngineDevice.Instance.Initialize(settingsPath, SettingsFileName);
                 hosts = new EngineHosts(EngineDevice.Instance);
@@ -91,6 +86,25 @@ namespace EngineStandIn
             configFile.Close();
             Console.WriteLine("EngineStandIn: closed");
             return exitCode;
+        }
+
+        // A host reads its settings when it is created; on Mono the first calls into the freshly
+        // opened services can be slow enough to make that fail, so a host that does not open is
+        // created again, up to three times.
+        private static T m_Open<T>(string _Name, Func<T> _Create, Func<T, enumRetCodes> _Open) where T : IDisposable
+        {
+            for (int attempt = 1; ; attempt++)
+            {
+                T host = _Create();
+                enumRetCodes rc = _Open(host);
+                if (rc == enumRetCodes.Success || attempt == 3)
+                {
+                    m_Open(_Name, rc);
+                    return host;
+                }
+                host.Dispose();
+                Console.WriteLine("EngineStandIn: the {0} service did not open ({1}); trying again", _Name, rc);
+            }
         }
 
         private static void m_Open(string _Name, enumRetCodes _RetCode)
