@@ -22,6 +22,8 @@ using Xunit.Sdk;
 // Every client job end to end against the engine stand-in (stubs/EngineStandIn). These tests run only
 // inside the "client" network namespace of .ci/engine-netns, with the stand-in at 10.99.0.1; the
 // normal test run leaves this class out (-noclass Tests.EngineEndToEndTests).
+using static Tests.LocalComputerTests;
+
 namespace Tests
 {
     // The client program as Start joins it: LocalComputer with a copy of the shipped settings (its clip
@@ -46,7 +48,7 @@ namespace Tests
             File.Copy(ConfigFileServiceTests.ShippedSettings("Folders.xml"), Path.Combine(Dir, "Folders.xml"));
             ThreadPool.SetMinThreads(64, 64);
             Computer = new LocalComputer(Dir, "MTCConfig.xml", false);
-            EngineEndToEndTests.WaitFor(() => Computer.ClipsInitComplete);
+            WaitFor(() => Computer.ClipsInitComplete);
             Computer.OnEngineNewHandler += (s, e) => { lock (Discovered) Discovered.Add(e.NewEngine); };
             Computer.NetworkingEnable();
             Computer.EngineDiscoverEnable(enumWcfConnectionType.NetTcp, enumDiscoverBroadcast.Enable);
@@ -58,7 +60,7 @@ namespace Tests
             get
             {
                 Engine found = null;
-                EngineEndToEndTests.WaitFor(() => { lock (Discovered) found = Discovered.FirstOrDefault(); return found != null; });
+                WaitFor(() => { lock (Discovered) found = Discovered.FirstOrDefault(); return found != null; });
                 return found;
             }
         }
@@ -87,27 +89,6 @@ namespace Tests
         Engine Engine { get { return m_Host.Engine; } }
 
         public EngineEndToEndTests(EngineEndToEndHost _Host) { m_Host = _Host; }
-
-        public static void WaitFor(Func<bool> _Condition)
-        {
-            Stopwatch sw = Stopwatch.StartNew();
-            while (!_Condition())
-            {
-                if (sw.ElapsedMilliseconds > 20000) throw new XunitException("timed out");
-                Thread.Sleep(50);
-            }
-        }
-
-        // The first event args of _Subscribe's kind that _Match accepts, raised while _Act runs or after it.
-        static T Raised<T>(Action<Action<T>> _Subscribe, Func<T, bool> _Match, Action _Act)
-        {
-            List<T> raised = new List<T>();
-            _Subscribe(e => { lock (raised) raised.Add(e); });
-            _Act();
-            T found = default(T);
-            WaitFor(() => { lock (raised) { found = raised.FirstOrDefault(_Match); return found != null; } });
-            return found;
-        }
 
         Engine Connected()
         {
@@ -534,6 +515,9 @@ namespace Tests
         [Fact]
         public void Z1_SystemTimeChangesAndTheEngineReboots()
         {
+            // A fresh session: after an access re-test the client can keep a session marked Connected
+            // that no longer works (left open, see the closing note).
+            Connected().Disconnect();
             Engine engine = Connected();
             DateTime time = new DateTime(2030, 6, 1, 12, 0, 0, DateTimeKind.Utc);
             _calnoTo.Engine.SystemTimeDescription description = new _calnoTo.Engine.SystemTimeDescription

@@ -65,7 +65,7 @@ namespace Tests
         }
 
         // The first event args of _Subscribe's kind that _Match accepts, raised while _Act runs or after it.
-        static T Raised<T>(Action<Action<T>> _Subscribe, Func<T, bool> _Match, Action _Act)
+        internal static T Raised<T>(Action<Action<T>> _Subscribe, Func<T, bool> _Match, Action _Act)
         {
             List<T> raised = new List<T>();
             _Subscribe(e => { lock (raised) raised.Add(e); });

@@ -224,22 +224,5 @@ namespace _torleLin
                 handler(Sender, _Event);
             }
         }
-
-        private void m_Raise(Delegate _Handler, object _EventArgs)
-        {
-            if (_Handler != null && !SrcConn_Shutdown)
-            {
-                new Thread(() =>
-                {
-                    try
-                    {
-                        _Handler.DynamicInvoke(this, _EventArgs);
-                    }
-                    catch (Exception)
-                    {
-                    }
-                }).Start();
-            }
-        }
     }
 }

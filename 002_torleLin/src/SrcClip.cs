@@ -912,7 +912,7 @@ namespace _torleLin
         /// <summary>
         /// Raises an event on a new thread, as the other sources do; nothing once shutdown began.
         /// </summary>
-        private void m_Raise(Delegate _Handler, object _EventArgs)
+        protected void m_Raise(Delegate _Handler, object _EventArgs)
         {
             if (_Handler == null || SrcConn_Shutdown)
             {

@@ -12,7 +12,7 @@ namespace ManagedWifi
 
     public static class Wlan
     {
-        public enum WlanNotificationSource { None = 0, ACM = 8, MSM = 0x10 }
+        public enum WlanNotificationSource { ACM = 8, MSM = 0x10 }
 
         public enum WlanNotificationCodeAcm
         {
@@ -40,8 +40,6 @@ namespace ManagedWifi
         {
             public WlanNotificationSource notificationSource;
             public int notificationCode;
-            public Guid interfaceGuid;
-            public int dataSize;
             public IntPtr dataPtr;
 
             public object NotificationCode
@@ -55,7 +53,7 @@ namespace ManagedWifi
             }
         }
 
-        public enum Dot11PhyType : uint { Unknown = 0, OFDM = 4, HRDSSS = 5, ERP = 6, HT = 7 }
+        public enum Dot11PhyType : uint { HT = 7 }
 
         public struct Dot11Ssid
         {
@@ -66,7 +64,6 @@ namespace ManagedWifi
         public struct WlanBssEntry
         {
             public Dot11Ssid dot11Ssid;
-            public uint phyId;
             public byte[] dot11Bssid;
             public WirelessConnectionType dot11BssType;
             public Dot11PhyType dot11BssPhyType;
@@ -96,10 +93,10 @@ namespace ManagedWifi
         }
 
         [Flags]
-        public enum WlanConnectionFlags { None = 0, HiddenNetwork = 1 }
+        public enum WlanConnectionFlags { None = 0 }
 
         [Flags]
-        public enum WlanGetAvailableNetworkFlags { IncludeAllAdhocProfiles = 1, IncludeAllManualHiddenProfiles = 2 }
+        public enum WlanGetAvailableNetworkFlags { IncludeAllManualHiddenProfiles = 2 }
 
         [Flags]
         public enum WlanProfileFlags { AllUser = 0 }
@@ -107,19 +104,16 @@ namespace ManagedWifi
         public struct WlanProfileInfo
         {
             public string profileName;
-            public uint profileFlags;
         }
 
         public enum WlanIntfOpcode { Statistics = 0x10000101 }
 
-        public enum WlanOpcodeValueType { QueryOnly = 0, SetByGroupPolicy = 1, SetByUser = 2, Invalid = 3 }
+        public enum WlanOpcodeValueType { QueryOnly = 0 }
 
         // Only the counts the callers read; the native header's MAC counters are left out.
         [System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Sequential)]
         public struct WlanStatistics
         {
-            public ulong FourWayHandshakeFailures;
-            public ulong TKIPCounterMeasuresInvoked;
             public uint NumberOfPhys;
         }
 

@@ -313,7 +313,7 @@ namespace ManagedWifi
             m_Notify(WlanNotificationSource.ACM, (int)WlanNotificationCodeAcm.ConnectionComplete);
             IntPtr quality = Marshal.AllocHGlobal(sizeof(uint));
             Marshal.WriteInt32(quality, (int)accessPoint.SignalQuality);
-            m_Notify(WlanNotificationSource.MSM, (int)WlanNotificationCodeMsm.SignalQualityChange, quality, sizeof(uint));
+            m_Notify(WlanNotificationSource.MSM, (int)WlanNotificationCodeMsm.SignalQualityChange, quality);
             Marshal.FreeHGlobal(quality);
         }
 
@@ -337,9 +337,9 @@ namespace ManagedWifi
                 m_Notifications.Add(notify);
         }
 
-        void m_Notify(WlanNotificationSource source, int code, IntPtr data = default(IntPtr), int dataSize = 0)
+        void m_Notify(WlanNotificationSource source, int code, IntPtr data = default(IntPtr))
         {
-            WlanNotification?.Invoke(new WlanNotificationData { notificationSource = source, notificationCode = code, interfaceGuid = InterfaceGuid, dataPtr = data, dataSize = dataSize });
+            WlanNotification?.Invoke(new WlanNotificationData { notificationSource = source, notificationCode = code, dataPtr = data });
         }
 
         Profile m_FindProfile(string profileName)

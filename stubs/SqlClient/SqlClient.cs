@@ -22,7 +22,6 @@ namespace System.Data.SqlClient
         }
 
         public void Open() { m_Connection.Open(); }
-        public void Close() { m_Connection.Close(); }
         public void Dispose() { m_Connection.Dispose(); }
     }
 
@@ -62,21 +61,12 @@ namespace System.Data.SqlClient
 
         internal SqlParameterCollection(NpgsqlParameterCollection _Parameters) { m_Parameters = _Parameters; }
 
-        public SqlParameter AddWithValue(string parameterName, object value)
+        public void AddWithValue(string parameterName, object value)
         {
             // SqlClient sends an enum as its underlying number; Npgsql would look for a PostgreSQL enum type.
             if (value is Enum) value = Convert.ChangeType(value, Enum.GetUnderlyingType(value.GetType()));
-            return new SqlParameter(m_Parameters.AddWithValue(parameterName, value));
+            m_Parameters.AddWithValue(parameterName, value);
         }
-    }
-
-    public sealed class SqlParameter
-    {
-        private readonly NpgsqlParameter m_Parameter;
-
-        internal SqlParameter(NpgsqlParameter _Parameter) { m_Parameter = _Parameter; }
-
-        public object Value { get { return m_Parameter.Value; } set { m_Parameter.Value = value; } }
     }
 
     public sealed class SqlDataReader : IDisposable
