@@ -524,21 +524,30 @@ namespace Tests
             {
                 wYear = (ushort)time.Year, wMonth = (ushort)time.Month, wDay = (ushort)time.Day, wHour = (ushort)time.Hour,
             };
-            Assert.Equal(0, engine.ChangeSystemTime(description));
-            Assert.Equal(enumWcfAccessStatus.NotAccessible, engine.AccessStatus);
-            // the engine is found again, running on its new clock
-            Computer.EngineDiscoverMessage();
+            // the engine is found again, running on its new clock; its access event comes once its
+            // properties are read again, and only then is a session opened
+            FoundAgain(() => Assert.Equal(0, engine.ChangeSystemTime(description)));
             WithCamera(EngineEndToEndHost.Camera1, camera =>
             {
                 int rc = -1;
                 WaitFor(() => { BufferImage2020 u = camera.ImageUpper(ref rc); return u != null && DateTime.FromFileTimeUtc((long)u.Image.Timestamp) >= time; });
             });
 
-            Assert.Equal(0, engine.Reboot());
-            Assert.Equal(enumWcfAccessStatus.NotAccessible, engine.AccessStatus);
-            Computer.EngineDiscoverMessage();
+            FoundAgain(() => Assert.Equal(0, engine.Reboot()));
             Connected();
             WaitFor(() => engine.CurrentConnectionCnt == 1);
+        }
+
+        // _Command makes the engine go away; discovery finds it again.
+        void FoundAgain(Action _Command)
+        {
+            Raised<EventArgsAccessStatus>(h => Computer.OnEngineAccessStatusHandler += (s, e) => h(e),
+                e => e.AccessStatus == enumWcfAccessStatus.Accessible, () =>
+                {
+                    _Command();
+                    Assert.Equal(enumWcfAccessStatus.NotAccessible, Engine.AccessStatus);
+                    Computer.EngineDiscoverMessage();
+                });
         }
     }
 }

@@ -311,8 +311,9 @@ namespace Tests
 
         public void Dispose()
         {
+            // closed, not aborted: Mono's abort of an HTTP listener races its own dispatcher loop
             foreach (ServiceHost h in m_Hosts)
-                h.Abort();
+                h.Close();
         }
     }
 }
