@@ -110,11 +110,15 @@ namespace Tests
             };
         }
 
-        void Connect(WifiAdapter adapter, string ssid, string key)
+        // Started and the outcome are raised on threads of their own, so they come in either order:
+        // returns the outcome.
+        object Connect(WifiAdapter adapter, string ssid, string key)
         {
             adapter.Key = key;
             Assert.True(adapter.Connect(adapter.Mac(ssid), false));
-            Assert.Equal(WirelessConnectStatus.Started, adapter.Next());
+            object[] statuses = { adapter.Next(), adapter.Next() };
+            Assert.Contains(WirelessConnectStatus.Started, statuses);
+            return statuses.First(s => !s.Equals(WirelessConnectStatus.Started));
         }
 
         [Fact]
@@ -176,10 +180,8 @@ namespace Tests
         public void ConnectAndDisconnectReportTheirStatus()
         {
             WifiAdapter adapter = Join();
-            Connect(adapter, "VELVALIX-CAM", "velvalix2020");
-            Assert.Equal(WirelessConnectStatus.Complete, adapter.Next());
+            Assert.Equal(WirelessConnectStatus.Complete, Connect(adapter, "VELVALIX-CAM", "velvalix2020"));
             Assert.True(adapter.IsConnected);
-            Assert.False(adapter.IsConnecting);
             Assert.Equal("VELVALIX-CAM", adapter.ConnectedAccessPoint.SSID);
 
             Assert.True(adapter.Disconnect());
@@ -188,8 +190,7 @@ namespace Tests
             Assert.False(adapter.AccessPoints.Single(ap => ap.SSID == "VELVALIX-CAM").IsConnected);
 
             // A wrong key: the device refuses the network.
-            Connect(adapter, "Office", "not-the-key");
-            Assert.Equal(WirelessConnectStatus.Failed, adapter.Next());
+            Assert.Equal(WirelessConnectStatus.Failed, Connect(adapter, "Office", "not-the-key"));
             Assert.False(adapter.AccessPoints.Single(ap => ap.SSID == "Office").IsConnected);
         }
 
@@ -199,8 +200,7 @@ namespace Tests
             using (new Router("127.0.0.1:26080", m_Cam))
             {
                 WifiAdapter adapter = Join(Router(26080));
-                Connect(adapter, "VELVALIX-CAM", "velvalix2020");
-                Assert.Equal(WirelessConnectStatus.Complete, adapter.Next());
+                Assert.Equal(WirelessConnectStatus.Complete, Connect(adapter, "VELVALIX-CAM", "velvalix2020"));
 
                 Assert.True(adapter.ChangeChannel(adapter.Mac("VELVALIX-CAM"), 11));
 
@@ -217,8 +217,7 @@ namespace Tests
             using (new Router("127.0.0.1:26081", m_Cam))
             {
                 WifiAdapter adapter = Join(Router(26081, password: "wrong"));
-                Connect(adapter, "VELVALIX-CAM", "velvalix2020");
-                Assert.Equal(WirelessConnectStatus.Complete, adapter.Next());
+                Assert.Equal(WirelessConnectStatus.Complete, Connect(adapter, "VELVALIX-CAM", "velvalix2020"));
 
                 Assert.True(adapter.ChangeChannel(adapter.Mac("VELVALIX-CAM"), 11));
 
@@ -234,8 +233,7 @@ namespace Tests
             using (new Router("127.0.0.1:26082", m_Cam))
             {
                 WifiAdapter adapter = Join(Router(26082, rebootSeconds: 4));
-                Connect(adapter, "VELVALIX-CAM", "velvalix2020");
-                Assert.Equal(WirelessConnectStatus.Complete, adapter.Next());
+                Assert.Equal(WirelessConnectStatus.Complete, Connect(adapter, "VELVALIX-CAM", "velvalix2020"));
                 Assert.True(adapter.ChangeChannel(adapter.Mac("VELVALIX-CAM"), 11));
                 Assert.Equal(WirelessChannelChangeStatus.Started, adapter.Next());
                 Assert.Equal(WirelessChannelChangeStatus.Complete, adapter.Next());

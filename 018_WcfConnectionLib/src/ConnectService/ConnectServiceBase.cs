@@ -584,6 +584,8 @@ namespace WcfConnectionLib.ConnectService
             // Each attempt from the test thread uses 3 seconds for the ping and the connect.
             // Connect's 15 second wait covers several of these.
             TimeSpan ConnectionTO = TimeSpan.FromMilliseconds(3000);
+            // On Mono an Open that never returns is aborted after 6 to 12 seconds, within Connect's wait.
+            IDisposable openWatch = MicrosoftWorkAround.MonoWcfWorkaround.AbortStuckOpen(() => m_ProxyBase, ConnectionTO + ConnectionTO);
 
             try
             {
@@ -628,6 +630,7 @@ namespace WcfConnectionLib.ConnectService
             }
             finally
             {
+                openWatch?.Dispose();
                 Monitor.Exit(m_ProxyLock);
             }
 

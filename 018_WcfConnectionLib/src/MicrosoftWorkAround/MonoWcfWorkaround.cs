@@ -91,6 +91,27 @@ namespace MicrosoftWorkAround
             _Proxy.Close();
         }
 
+        /// <summary>
+        /// Mono's net.tcp client waits for the service's answer to its preamble with no timeout, and
+        /// Mono's listener now and then loses a connection it has accepted, so Open can block for ever
+        /// whatever the binding's OpenTimeout. On Unix the returned timer aborts the proxy that _Proxy
+        /// gives when it is still opening at two ticks _Timeout apart; Open then throws, as an open
+        /// that times out does. Dispose it when the attempt is over. Null on Windows.
+        /// </summary>
+        public static IDisposable AbortStuckOpen(Func<ICommunicationObject> _Proxy, TimeSpan _Timeout)
+        {
+            if (!IsUnix)
+                return null;
+            ICommunicationObject opening = null;
+            return new System.Threading.Timer(state =>
+            {
+                ICommunicationObject proxy = _Proxy();
+                if (proxy != null && proxy == opening && proxy.State == CommunicationState.Opening)
+                    proxy.Abort();
+                opening = proxy;
+            }, null, _Timeout, _Timeout);
+        }
+
         public static Binding Binding(Binding _Binding)
         {
             if (!IsUnix)
