@@ -384,6 +384,16 @@ namespace SharpSlider
                     m_cmdMultiStepFwd.IsEnabled = false;
                     m_cmdRealTimeFwd.IsEnabled = false;
                 }
+                else if (e.CursorLatch == CursorLatchStates.CURSOR_LATCH_LOW)
+                {
+                    // The low latch shows the oldest buffered image. A click on it can come
+                    // straight from the high latch, so live images are stopped first as above.
+                    if (m_LastLatchState == CursorLatchStates.CURSOR_LATCH_HIGH)
+                    {
+                        ((ImageSourceManagerCamera)m_ImageSourceManager).i_StopLiveImages();
+                    }
+                    m_ImageSourceManager.i_RequestLower();
+                }
                 m_LastLatchState = e.CursorLatch;
             }
         }

@@ -9,6 +9,7 @@ using _calnoTo.Images;
 using _calnoTo.Viewer;
 using CircularProgressBar;
 using ImageConvert;
+using MagnifierLib;
 
 namespace SharpView
 {
@@ -17,9 +18,18 @@ namespace SharpView
     /// busy spinner (005) while a source connects and a magnifier lens (012, right click toggles
     /// it). The slider's image sources call IViewer from their worker threads, so every call that
     /// touches an element is handed to the Dispatcher; frames are decoded on the calling thread.
+    /// The elements are built in code, not XAML: WPF loads a XAML component only into a type of
+    /// the assembly that holds it, and ClipViewer (008) derives from this class.
     /// </summary>
-    public partial class ViewerBase : UserControl, IViewer
+    public class ViewerBase : UserControl, IViewer
     {
+        private readonly Border m_Border;
+        private readonly Grid m_Grid;
+        private readonly Image m_Image;
+        private readonly TextBlock m_txtViewerText;
+        private readonly TextBlock m_txtFrameRate;
+        private readonly TextBlock m_txtStatusMessage;
+        private readonly Magnifier m_Magnifier;
         private readonly Brush m_DefaultBorderBrush;
         private readonly ImageConverter m_Converter = new ImageConverter();
         private CircularBar m_Progress;
@@ -30,7 +40,22 @@ namespace SharpView
 
         public ViewerBase()
         {
-            InitializeComponent();
+            m_Image = new Image { Stretch = Stretch.Uniform };
+            m_txtViewerText = new TextBlock { HorizontalAlignment = HorizontalAlignment.Left, VerticalAlignment = VerticalAlignment.Top,
+                Margin = new Thickness(4), Foreground = Brushes.White };
+            m_txtFrameRate = new TextBlock { HorizontalAlignment = HorizontalAlignment.Right, VerticalAlignment = VerticalAlignment.Top,
+                Margin = new Thickness(4), Padding = new Thickness(2, 0, 2, 0), Foreground = Brushes.White, Background = Brushes.Transparent };
+            m_txtStatusMessage = new TextBlock { VerticalAlignment = VerticalAlignment.Bottom, Padding = new Thickness(2, 0, 2, 0),
+                Foreground = Brushes.White, Background = Brushes.Transparent, Visibility = Visibility.Collapsed };
+            m_Magnifier = new Magnifier { Visibility = Visibility.Collapsed };
+            m_Grid = new Grid { ClipToBounds = true };
+            m_Grid.Children.Add(m_Image);
+            m_Grid.Children.Add(m_txtViewerText);
+            m_Grid.Children.Add(m_txtFrameRate);
+            m_Grid.Children.Add(m_txtStatusMessage);
+            m_Grid.Children.Add(m_Magnifier);
+            m_Border = new Border { BorderBrush = Brushes.Gray, BorderThickness = new Thickness(2), Background = Brushes.Black, Child = m_Grid };
+            Content = m_Border;
             m_DefaultBorderBrush = m_Border.BorderBrush;
             MouseRightButtonUp += new MouseButtonEventHandler(m_OnMouseRightButtonUp);
         }
