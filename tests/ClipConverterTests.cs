@@ -135,6 +135,31 @@ namespace Tests
         }
 
         [Fact]
+        public void AClipSlowerThanRealTimeKeepsEveryFrame()
+        {
+            string clipName = WriteClip(10, 320, 240, enumPixelFormat.MONO8, new byte[] { 200 }, new byte[] { 100 });
+            using (ClipConverter converter = Converter(clipName))
+            {
+                Assert.Equal((int)enumRetCodes.Success, converter.BeginConversionAsync(enumConversionPlaybackRate.RealTime, enumConversionQuality.Low, m_Dir, "video", 25));
+                Assert.True(m_Ended.WaitOne(60000));
+            }
+            Assert.Equal("h264,640,480,30/1,10", Probe(Path.Combine(m_Dir, "video.mp4")));
+        }
+
+        [Fact]
+        public void AConversionClosesTheClipSoASecondOneFails()
+        {
+            string clipName = WriteClip(2, 320, 240, enumPixelFormat.MONO8, new byte[] { 200 }, new byte[] { 100 });
+            using (ClipConverter converter = Converter(clipName))
+            {
+                Assert.Equal((int)enumRetCodes.Success, converter.BeginConversion(enumConversionPlaybackRate.Fps25, enumConversionQuality.Low, m_Dir, "first"));
+                Assert.Equal((int)enumRetCodes.Failure, converter.BeginConversion(enumConversionPlaybackRate.Fps25, enumConversionQuality.Low, m_Dir, "second"));
+            }
+            Assert.True(File.Exists(Path.Combine(m_Dir, "first.mp4")));
+            Assert.False(File.Exists(Path.Combine(m_Dir, "second.mp4")));
+        }
+
+        [Fact]
         public void ACancelledConversionReportsCanceledAndLeavesNoFile()
         {
             string clipName = WriteClip(60, 640, 480, enumPixelFormat.MONO8, new byte[] { 200 }, new byte[] { 100 });

@@ -200,10 +200,14 @@ namespace Tests
         }
 
         [Fact]
-        public void OpeningAMissingClipFails()
+        public void OpeningAMissingOrEmptyClipFails()
         {
             ClipLocal clip = new ClipLocal();
             Assert.Equal(enumRetCodes.Failure, clip.Open(new CLIP_Open(Guid.NewGuid().ToString(), m_Dir, enumClipFlags.None)));
+            clip.Close();
+            string empty = Guid.NewGuid().ToString();
+            File.WriteAllBytes(Path.Combine(m_Dir, empty), new byte[0]);
+            Assert.Equal(enumRetCodes.Failure, clip.Open(new CLIP_Open(empty, m_Dir, enumClipFlags.None)));
             clip.Close();
         }
 

@@ -42,7 +42,7 @@ namespace Tests
 
         public EngineEndToEndHost()
         {
-            Directory.CreateDirectory(ClipDir);
+            Directory.CreateDirectory(Dir);
             File.WriteAllText(Path.Combine(Dir, "MTCConfig.xml"),
                 File.ReadAllText(ConfigFileServiceTests.ShippedSettings("MTCConfig.xml")).Replace("/tmp/CameraSystem/ClipArchive", ClipDir));
             File.Copy(ConfigFileServiceTests.ShippedSettings("Folders.xml"), Path.Combine(Dir, "Folders.xml"));
@@ -176,6 +176,31 @@ namespace Tests
             Raised<EventArgsEngineConnectionCountChanged>(h => engine.OnConnectionCountChangedHandler += (s, e) => h(e), e => e.ConnectionCount == 0,
                 () => engine.Disconnect());
             Assert.NotEqual(enumWcfConnectionStatus.Connected, engine.ConnectionStatus);
+        }
+
+        [Fact]
+        public void B2_EventsOfACallRightAfterConnectArrive()
+        {
+            for (int run = 0; run < 5; run++)
+            {
+                LocalComputer client = new LocalComputer(false);
+                try
+                {
+                    Engine engine = new Engine();
+                    Assert.True(client.EngineFindMessage(enumWcfConnectionType.NetTcp, EngineEndToEndHost.EngineAddress, 11000, 11001, ref engine));
+                    enumRetCodes rc = enumRetCodes.Failure;
+                    Raised<EventArgsEngineConnectionCountChanged>(h => engine.OnConnectionCountChangedHandler += (s, e) => h(e), e => e.ConnectionCount == 1,
+                        () => Assert.True(engine.Connect(ref rc)));
+                    Raised<EventArgsGpioChange>(h => engine.OnGPIOChangeHandler += (s, e) => h(e), e => e.PreEvent == 100 + run,
+                        () => Assert.Equal(0, engine.GpioChange(100 + run, 2500, 10)));
+                    Raised<EventArgsEngineConnectionCountChanged>(h => engine.OnConnectionCountChangedHandler += (s, e) => h(e), e => e.ConnectionCount == 0,
+                        () => engine.Disconnect());
+                }
+                finally
+                {
+                    client.Dispose();
+                }
+            }
         }
 
         [Fact]

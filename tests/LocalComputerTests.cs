@@ -132,11 +132,18 @@ namespace Tests
             string zipDir = Path.Combine(m_Host.Dir, "export");
             Directory.CreateDirectory(zipDir);
             Guid key = Guid.Empty;
-            // the archive's final status of this export (the self-extractor it builds needs files beside the program)
-            Raised<EventArgsExportClipsZipFileStatus>(h => Computer.OnExportClipsZipFileStatusHandler += (s, e) => h(e),
+            // the archive's final status of this export and of its copy to the export path: the self-extracting
+            // package holds the clips, their list and the importer
+            List<EventArgsExportClipsZipFileStatus> zipped = new List<EventArgsExportClipsZipFileStatus>();
+            Computer.OnExportClipsZipFileStatusHandler += (s, e) => { lock (zipped) zipped.Add(e); };
+            Assert.Equal(enumExportClipStatus.Complete, Raised<EventArgsExportClipsZipFileCopyStatus>(h => Computer.OnExportClipsZipFileCopyStatusHandler += (s, e) => h(e),
                 e => e.Key == key && e.Status != enumExportClipStatus.Started,
-                () => Assert.Equal(0, Computer.ClipsExport(zipDir, "first.exe", m_Host.Seeds.Skip(3).ToArray(), ref key)));
+                () => Assert.Equal(0, Computer.ClipsExport(zipDir, "first.exe", m_Host.Seeds.Skip(3).ToArray(), ref key))).Status);
+            lock (zipped) Assert.Equal(enumExportClipStatus.Complete, zipped.Last(e => e.Key == key).Status);
             Assert.NotEqual(Guid.Empty, key);
+            using (Ionic.Zip.ZipFile package = Ionic.Zip.ZipFile.Read(Path.Combine(zipDir, "first.exe")))
+                Assert.Equal(m_Host.Seeds.Skip(3).Select(id => id.ToString()).Concat(new[] { "ClipImporter.exe", "ClipList.txt" }).OrderBy(n => n),
+                    package.EntryFileNames.OrderBy(n => n));
 
             Guid second = Guid.Empty;
             Raised<EventArgsExportClipsZipFileStatus>(h => Computer.OnExportClipsZipFileStatusHandler += (s, e) => h(e),

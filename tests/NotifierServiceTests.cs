@@ -122,6 +122,31 @@ namespace Tests
         }
 
         [Fact]
+        public void HttpSubscribersOneAfterTheOtherEachGetEveryEvent()
+        {
+            using (ConnectServiceNotifierPostEvent producer = new ConnectServiceNotifierPostEvent())
+            {
+                Assert.Equal(enumWcfConnectionStatus.Connected, producer.Connect());
+                for (int i = 0; i < 2; i++)
+                    using (Subscriber http = new Subscriber(m_Hosts, Guid.Empty, enumWcfConnectionType.Http, IdX))
+                    {
+                        for (byte n = 0; n < 3; n++) producer.PostEvent(IdX, new byte[] { n });
+                        WaitUntil(() => http.Count == 3);
+                    }
+            }
+        }
+
+        [Fact]
+        public void ASubscriberForAnUnknownNotifierFailsAtOnce()
+        {
+            Stopwatch sw = Stopwatch.StartNew();
+            using (ConnectServiceNotifier unknown = new ConnectServiceNotifier(Guid.NewGuid(), "127.0.0.1", IPAddress.Loopback,
+                m_Hosts.Notifier.NetTcpPort, m_Hosts.Notifier.HttpPort, enumWcfConnectionType.NetTcp, 5))
+                Assert.Equal(enumWcfConnectionStatus.UnableToConnect, unknown.Connect());
+            Assert.True(sw.ElapsedMilliseconds < 5000, sw.ElapsedMilliseconds + " ms");
+        }
+
+        [Fact]
         public void DynamicNotifierDropsASubscriberWhoseChannelClosedAndIsGoneAfterRelease()
         {
             Guid id = Guid.NewGuid();

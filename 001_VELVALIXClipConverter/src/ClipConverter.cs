@@ -233,8 +233,9 @@ namespace _VELVALIXClipConverter
           // rate on this path.
           m_VideoFPS = 30;
           // Integer ratio of source frames to output frames, truncated. For example, 60 / 30 gives
-          // 2, so every second clip frame is kept, and 45 / 30 gives 1, so every frame is kept.
-          m_FramesToSkip = (int)((double)_RealTimeFrameRate / (double)m_VideoFPS);
+          // 2, so every second clip frame is kept, and 45 / 30 gives 1, so every frame is kept; a clip
+          // slower than 30 fps keeps every frame too.
+          m_FramesToSkip = Math.Max(1, (int)((double)_RealTimeFrameRate / (double)m_VideoFPS));
         }
         else
         {
@@ -1041,8 +1042,8 @@ namespace _VELVALIXClipConverter
       {
         if (m_ClipOpen)
         {
-          // m_ClipOpen is not cleared here, so a later call will call Close again.
           m_ClipLocal.Close();
+          m_ClipOpen = false;
           Trace.WriteLine("ClipConverter::CloseLocalClip: Clip Closed Successfully");
           return (int)enumRetCodes.Success;
         }

@@ -1953,6 +1953,9 @@ namespace _torleLin
                 m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.ID_NetworkAdapterAdded);
                 m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.ID_NetworkAdapterRemoved);
                 m_NotifierClientEvents.I_EventAdd(enumNotifierEventIDs.ID_NetworkAdapterProfileChangeStatus);
+                // The adds are one-way calls that the service takes in order: its reply to this call
+                // comes once it holds them all, so an event of the next call is not missed.
+                m_ServiceNotifier.ConnectionStatus();
                 _Status = true;
             }
             catch (Exception)

@@ -21,10 +21,15 @@ namespace ClipAccessApi
 
 		/// <summary>
 		/// Maps the whole file; a _Size larger than the file first grows it to that size.
+		/// An empty file with no size gives null, as the Win32 call refuses it.
 		/// </summary>
 		public static void* CreateFileMapping(void* _hFile, ulong _Size)
 		{
 			FileStream file = (FileStream)GCHandle.FromIntPtr((IntPtr)_hFile).Target;
+			if (_Size == 0 && file.Length == 0)
+			{
+				return null;
+			}
 			if ((long)_Size > file.Length)
 			{
 				file.SetLength((long)_Size);

@@ -135,6 +135,7 @@ namespace WcfServiceNotifier
                         string Msg = string.Format("IServiceNotifierWsHttp[{0}]::I_Unsubscribe() remote client {1} has SubscribeId = {2}", m_Id.ToString(), m_RemoteIPAddress, m_SubscriberId.ToString());
                         Trace.WriteLine(Msg);
                     }
+                    m_SubscriberId = Guid.Empty;
                 }
             }
         }

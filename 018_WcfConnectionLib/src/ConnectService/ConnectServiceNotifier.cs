@@ -522,7 +522,7 @@ namespace WcfConnectionLib.ConnectService
                     }
                     else
                     {
-                        m_ProxyBase.Close();
+                        MicrosoftWorkAround.MonoWcfWorkaround.Close(m_ProxyBase);
 
                         eRetVal = _calnoTo.WcfConnection.enumWcfConnectionStatus.UnableToConnect;
                     }
@@ -533,7 +533,7 @@ namespace WcfConnectionLib.ConnectService
                 // Dump Proxy
                 if (m_ProxyNotifierNetTcp.State == CommunicationState.Opened)
                 {
-                    m_ProxyNotifierNetTcp.Close();
+                    MicrosoftWorkAround.MonoWcfWorkaround.Close(m_ProxyNotifierNetTcp);
                 }
 
                 sIfErrMsg = string.Format("v_ConnectNetTcp() catch (Exception) = {0}", e.Message);
@@ -621,7 +621,7 @@ namespace WcfConnectionLib.ConnectService
                     }
                     else
                     {
-                        m_ProxyBase.Close();
+                        MicrosoftWorkAround.MonoWcfWorkaround.Close(m_ProxyBase);
 
                         eRetVal = _calnoTo.WcfConnection.enumWcfConnectionStatus.UnableToConnect;
                     }
@@ -692,7 +692,7 @@ namespace WcfConnectionLib.ConnectService
                     }
                     else
                     {
-                        m_ProxyBase.Close();
+                        MicrosoftWorkAround.MonoWcfWorkaround.Close(m_ProxyBase);
 
                         eRetVal = _calnoTo.WcfConnection.enumWcfConnectionStatus.UnableToConnect;
                     }
@@ -703,7 +703,7 @@ namespace WcfConnectionLib.ConnectService
                 // Dump Proxy
                 if (m_ProxyNotifierNamedPipes.State == CommunicationState.Opened)
                 {
-                    m_ProxyNotifierNamedPipes.Close();
+                    MicrosoftWorkAround.MonoWcfWorkaround.Close(m_ProxyNotifierNamedPipes);
                 }
 
                 sIfErrMsg = string.Format("v_ConnectNamedPipes() catch (Exception) = {0}", e.Message);

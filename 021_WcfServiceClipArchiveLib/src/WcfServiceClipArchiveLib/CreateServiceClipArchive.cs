@@ -354,6 +354,7 @@ namespace WcfServiceClipArchiveLib
                                 bClipArchiveDiagnostics = Convert.ToBoolean((int)pConfgFl.GetValue(_SubscriberId, @"\ClipArchive", @"DiagnosticsEnabled", ref iRetCode));
                                 // get the root archive path
                                 string ArchivePath = (string)pConfgFl.GetValue(_SubscriberId, @"\ClipArchive", @"Path", ref iRetCode);
+                                System.IO.Directory.CreateDirectory(ArchivePath);
                                 // file size limit
                                 ulong ArchiveFileSizeLimit = (ulong)pConfgFl.GetValue(_SubscriberId, @"\ClipArchive", @"FileSizeLimit", ref iRetCode);
                                 // archive disk size lomit default 40000 Mbytes
