@@ -8,13 +8,12 @@ using _calnoTo.NetworkAdapters;
 using ManagedVariant;
 using ManagedWifi;
 using NetworkAdapterApi;
-using RouterWeb;
 using XmlTreeLib;
 using Xunit;
 
 namespace Tests
 {
-    public class WirelessTests
+    public class WirelessTests : IDisposable
     {
         // The local adapter as a program joins it: the user's answers (key, profile to add) and the
         // channel change setting come from the subclass.
@@ -39,10 +38,11 @@ namespace Tests
                 return true;
             }
 
+            // No profile to add stands for the dialog cancelled.
             protected override bool v_GetProfile(ref TemporaryWirelessProfileInfo _TemporaryProfile)
             {
                 _TemporaryProfile = ProfileToAdd;
-                return true;
+                return ProfileToAdd != null;
             }
 
             public object Next()
@@ -67,26 +67,31 @@ namespace Tests
         }
 
         static readonly byte[] CamBssid = { 0x02, 0x00, 0x56, 0x4C, 0x58, 0x01 };
-        AccessPoint m_Cam = new AccessPoint("VELVALIX-CAM", CamBssid, 6, WirelessAuthentication.WPA2PSK, WirelessEncryption.AES, "velvalix2020", 90);
-        AccessPoint m_Office = new AccessPoint("Office", new byte[] { 0x02, 0, 0, 0, 0, 2 }, 11, WirelessAuthentication.WPA2PSK, WirelessEncryption.AES, "office-wifi", 60);
-        AccessPoint m_Guest = new AccessPoint("Guest", new byte[] { 0x02, 0, 0, 0, 0, 3 }, 1, WirelessAuthentication.open, WirelessEncryption.none, "", 35);
+        WlanClient m_Device;
 
-        // Joins the Wi-Fi device to a local adapter, with Routers.xml (the shipped one, changed as
-        // given) in the current directory while the router library reads it.
+        public void Dispose()
+        {
+            m_Device?.Dispose();
+        }
+
+        // Joins the Wi-Fi device, as the program starts it with the router pages it serves, to a
+        // local adapter, with Routers.xml (the shipped one, changed as given or else for a test
+        // port) in the current directory while the device and the router library read it.
         WifiAdapter Join(Action<XmlTree> routers = null)
         {
             string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
             Directory.CreateDirectory(dir);
             XmlTree tree = new XmlTree();
             Assert.Equal(0, tree.OpenFile(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Routers.xml")));
-            routers?.Invoke(tree);
+            (routers ?? Router(26083))(tree);
             Assert.Equal(0, tree.SaveFile(Path.Combine(dir, "Routers.xml"), true, false));
             string cwd = Directory.GetCurrentDirectory();
             WifiAdapter adapter = new WifiAdapter();
             try
             {
                 Directory.SetCurrentDirectory(dir);
-                Assert.True(adapter.SetWlanAdapter(new WlanInterface("wlan0", m_Cam, m_Office, m_Guest)));
+                m_Device = new WlanClient();
+                Assert.True(adapter.SetWlanAdapter(m_Device.Interfaces.Single()));
             }
             finally
             {
@@ -153,26 +158,29 @@ namespace Tests
                 Assert.Equal(NetworkAdapterProfileChangeStatus.Complete, adapter.Next());
                 adapter.WaitIdle();
             }
-            Assert.Equal(new[] { "Office", "Guest" }, adapter.Profiles.Select(p => p.ProfileName));
-            Assert.Equal(WirelessConnectionMode.auto, adapter.Profiles.First().ConnectionMode);
+            Assert.Equal(new[] { "VELVALIX-CAM", "Office", "Guest" }, adapter.Profiles.Select(p => p.ProfileName));
+            Assert.Equal(WirelessConnectionMode.auto, adapter.Profiles.Single(p => p.ProfileName == "Office").ConnectionMode);
             Assert.True(adapter.AccessPoints.Single(ap => ap.SSID == "Office").HasProfile);
 
             Assert.True(adapter.PositionProfile("Guest", 0));
             Assert.Equal(NetworkAdapterProfileChangeStatus.Started, adapter.Next());
             Assert.Equal(NetworkAdapterProfileChangeStatus.Complete, adapter.Next());
             adapter.WaitIdle();
-            Assert.Equal(new[] { "Guest", "Office" }, adapter.Profiles.Select(p => p.ProfileName));
+            Assert.Equal(new[] { "Guest", "VELVALIX-CAM", "Office" }, adapter.Profiles.Select(p => p.ProfileName));
 
             Assert.True(adapter.DeleteProfile("Office"));
             Assert.Equal(NetworkAdapterProfileChangeStatus.Started, adapter.Next());
             Assert.Equal(NetworkAdapterProfileChangeStatus.Complete, adapter.Next());
             adapter.WaitIdle();
-            Assert.Equal(new[] { "Guest" }, adapter.Profiles.Select(p => p.ProfileName));
+            Assert.Equal(new[] { "Guest", "VELVALIX-CAM" }, adapter.Profiles.Select(p => p.ProfileName));
             Assert.False(adapter.AccessPoints.Single(ap => ap.SSID == "Office").HasProfile);
 
-            // A profile that is not there, or a position past the end, is refused without a status.
+            // A profile that is not there, a position past the end, or no profile given (the dialog
+            // cancelled) is refused without a status.
             Assert.False(adapter.DeleteProfile("Office"));
-            Assert.False(adapter.PositionProfile("Guest", 1));
+            Assert.False(adapter.PositionProfile("Guest", 2));
+            adapter.ProfileToAdd = null;
+            Assert.False(adapter.AddProfile(ref reason));
             Assert.Equal(0, adapter.Events.Count);
         }
 
@@ -197,56 +205,47 @@ namespace Tests
         [Fact]
         public void ChannelChangeGoesThroughTheRouterPages()
         {
-            using (new Router("127.0.0.1:26080", m_Cam))
-            {
-                WifiAdapter adapter = Join(Router(26080));
-                Assert.Equal(WirelessConnectStatus.Complete, Connect(adapter, "VELVALIX-CAM", "velvalix2020"));
+            WifiAdapter adapter = Join(Router(26080));
+            Assert.Equal(WirelessConnectStatus.Complete, Connect(adapter, "VELVALIX-CAM", "velvalix2020"));
 
-                Assert.True(adapter.ChangeChannel(adapter.Mac("VELVALIX-CAM"), 11));
+            Assert.True(adapter.ChangeChannel(adapter.Mac("VELVALIX-CAM"), 11));
 
-                Assert.Equal(WirelessChannelChangeStatus.Started, adapter.Next());
-                Assert.Equal(WirelessChannelChangeStatus.Complete, adapter.Next());
-                Assert.Equal(11u, m_Cam.Channel);
-                Assert.Equal(11u, adapter.ConnectedAccessPoint.Channel);
-            }
+            Assert.Equal(WirelessChannelChangeStatus.Started, adapter.Next());
+            Assert.Equal(WirelessChannelChangeStatus.Complete, adapter.Next());
+            Assert.Equal(11u, adapter.AccessPoints.Single(ap => ap.SSID == "VELVALIX-CAM").Channel);
+            Assert.Equal(11u, adapter.ConnectedAccessPoint.Channel);
         }
 
         [Fact]
         public void RouterThatRefusesTheLoginFailsTheChannelChange()
         {
-            using (new Router("127.0.0.1:26081", m_Cam))
-            {
-                WifiAdapter adapter = Join(Router(26081, password: "wrong"));
-                Assert.Equal(WirelessConnectStatus.Complete, Connect(adapter, "VELVALIX-CAM", "velvalix2020"));
+            WifiAdapter adapter = Join(Router(26081, password: "wrong"));
+            Assert.Equal(WirelessConnectStatus.Complete, Connect(adapter, "VELVALIX-CAM", "velvalix2020"));
 
-                Assert.True(adapter.ChangeChannel(adapter.Mac("VELVALIX-CAM"), 11));
+            Assert.True(adapter.ChangeChannel(adapter.Mac("VELVALIX-CAM"), 11));
 
-                Assert.Equal(WirelessChannelChangeStatus.Started, adapter.Next());
-                Assert.Equal(WirelessChannelChangeStatus.Failed, adapter.Next());
-                Assert.Equal(6u, m_Cam.Channel);
-            }
+            Assert.Equal(WirelessChannelChangeStatus.Started, adapter.Next());
+            Assert.Equal(WirelessChannelChangeStatus.Failed, adapter.Next());
+            Assert.Equal(6u, adapter.ConnectedAccessPoint.Channel);
         }
 
         [Fact]
         public void ChangeRefusedWhileTheRouterRebootsLeavesNoChangePending()
         {
-            using (new Router("127.0.0.1:26082", m_Cam))
-            {
-                WifiAdapter adapter = Join(Router(26082, rebootSeconds: 4));
-                Assert.Equal(WirelessConnectStatus.Complete, Connect(adapter, "VELVALIX-CAM", "velvalix2020"));
-                Assert.True(adapter.ChangeChannel(adapter.Mac("VELVALIX-CAM"), 11));
-                Assert.Equal(WirelessChannelChangeStatus.Started, adapter.Next());
-                Assert.Equal(WirelessChannelChangeStatus.Complete, adapter.Next());
+            WifiAdapter adapter = Join(Router(26082, rebootSeconds: 4));
+            Assert.Equal(WirelessConnectStatus.Complete, Connect(adapter, "VELVALIX-CAM", "velvalix2020"));
+            Assert.True(adapter.ChangeChannel(adapter.Mac("VELVALIX-CAM"), 11));
+            Assert.Equal(WirelessChannelChangeStatus.Started, adapter.Next());
+            Assert.Equal(WirelessChannelChangeStatus.Complete, adapter.Next());
 
-                // The router library is still waiting out the reboot: the second change is refused,
-                // and the disconnect that follows is not taken for its failure.
-                Assert.False(adapter.ChangeChannel(adapter.Mac("VELVALIX-CAM"), 1));
-                Assert.True(adapter.Disconnect());
-                Assert.Equal(WirelessDisconnectStatus.Started, adapter.Next());
-                Assert.Equal(WirelessDisconnectStatus.Complete, adapter.Next());
-                Thread.Sleep(500);
-                Assert.Equal(0, adapter.Events.Count);
-            }
+            // The router library is still waiting out the reboot: the second change is refused,
+            // and the disconnect that follows is not taken for its failure.
+            Assert.False(adapter.ChangeChannel(adapter.Mac("VELVALIX-CAM"), 1));
+            Assert.True(adapter.Disconnect());
+            Assert.Equal(WirelessDisconnectStatus.Started, adapter.Next());
+            Assert.Equal(WirelessDisconnectStatus.Complete, adapter.Next());
+            Thread.Sleep(500);
+            Assert.Equal(0, adapter.Events.Count);
         }
     }
 }

@@ -14,6 +14,9 @@ using System.Runtime.InteropServices;
 using _calnoTo.DiscoveryMessages;
 using System.Timers;
 
+// The tests start network managers of their own, as LocalComputer starts the shared one.
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Tests")]
+
 namespace _torleLin
 {
     internal class NetworkManagerLocal
@@ -153,6 +156,7 @@ namespace _torleLin
         {
             string Msg = string.Format("OnNetworkAvailabilityChanged() network {0}", e.IsAvailable.ToString());
             m_DiagSendMsg(enumDiagMsgType.Info, Msg, true);
+            m_NetworkAdapterWO[(int)enumNetworkAdapterEvents.Immediate].Set();
         }
         private void m_OnNetworkAddressChanged(object sender, EventArgs e)
         {
@@ -375,6 +379,7 @@ namespace _torleLin
                 // twice or start a second thread.
                 if (m_NetworkAdapterThread == null) {
                     NetworkChange.NetworkAddressChanged += m_OnNetworkAddressChanged;
+                    NetworkChange.NetworkAvailabilityChanged += m_OnNetworkAvailabilityChanged;
 
                     m_NetworkAdapterWO = new AutoResetEvent[(int)enumNetworkAdapterEvents.NumEvents];
                     m_NetworkAdapterWO[(int)enumNetworkAdapterEvents.Exit] = new AutoResetEvent(false);
@@ -409,7 +414,7 @@ namespace _torleLin
                 m_DiagSendMsg(enumDiagMsgType.Error, Msg, true);
             }
         }
-        private void m_NetworkAdaptersRemoved()
+        private bool m_NetworkAdaptersRemoved()
         {
             string Msg;
             List<Guid> NetworkInterfacesToDelete = new List<Guid>();
@@ -453,11 +458,12 @@ namespace _torleLin
                 Msg = string.Format("m_NetworkAdaptersRemoved() Exception = {0}", e.Message);
                 m_DiagSendMsg(enumDiagMsgType.Error, Msg, true);
             }
+            return (NetworkInterfacesToDelete.Count > 0);
         }
-        private void m_NetworkAdaptersUpdate()
+        private void m_NetworkAdaptersUpdate(bool _bRemoved)
         {
             string Msg;
-            bool bChanged = false;
+            bool bChanged = _bRemoved;
             try {
                 lock (m_NetWorkAdapters) {
                     NetworkInterface[] NetworkInterfaces = NetworkInterface.GetAllNetworkInterfaces();
@@ -604,10 +610,9 @@ namespace _torleLin
                         Thread.Sleep(250);
                     }
                     // Removal runs before update. Adapters that vanished are disposed and dropped
-                    // before new ones are added, so the change event raised by the update sees the
-                    // pruned set.
-                    m_NetworkAdaptersRemoved();
-                    m_NetworkAdaptersUpdate();
+                    // before new ones are added, so the change event raised by the update, for a
+                    // removal as for an addition, sees the pruned set.
+                    m_NetworkAdaptersUpdate(m_NetworkAdaptersRemoved());
 
                     // Signals that arrived while the scan ran are cleared here, so a burst of
                     // address-change notifications ends in this one scan rather than a string of

@@ -580,12 +580,12 @@ namespace NetworkAdapterApi
       }
 
       /// <summary>
-      /// Success starts as true. If v_GetProfile yields nothing, this returns true without adding
-      /// anything, and it also returns true after an exception.
+      /// If v_GetProfile yields nothing, nothing is added and this returns false, as it does after
+      /// an exception.
       /// </summary>
       public bool AddProfile(ref string _sWlanReasonCode)
       {
-         bool Success = true;
+         bool Success = false;
          WlanReasonCode WlanReasonCode = WlanReasonCode.UNKNOWN;
          try
          {

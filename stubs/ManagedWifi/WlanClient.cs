@@ -3,10 +3,12 @@
 // state in memory: the access points it sees, its ordered profile store, the temporary profile and
 // the network it is connected to. Requests return at once; what they lead to is reported later
 // through WlanNotification, raised in order on the device's own thread, as the native API does.
+// The VELVALIX-CAM access point is the radio of a router whose web pages WlanClient serves.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Security.Cryptography;
@@ -19,7 +21,7 @@ using static ManagedWifi.Wlan;
 namespace ManagedWifi
 {
     /// <summary>An access point in range: the radio side of a router.</summary>
-    public class AccessPoint
+    internal class AccessPoint
     {
         public AccessPoint(string ssid, byte[] bssid, uint channel, WirelessAuthentication authentication, WirelessEncryption encryption, string key, uint signalQuality)
         {
@@ -54,23 +56,40 @@ namespace ManagedWifi
 
     public class WlanClient : IDisposable
     {
+        readonly Router m_Router;
+
         public WlanClient()
         {
             // The one adapter of this machine's stand-in, named as its network interface would be,
-            // and the access points it sees.
+            // and the access points it sees; the camera's network has a profile saved from an
+            // earlier connection.
+            AccessPoint camera = new AccessPoint("VELVALIX-CAM", new byte[] { 0x02, 0x00, 0x56, 0x4C, 0x58, 0x01 }, 6, WirelessAuthentication.WPA2PSK, WirelessEncryption.AES, "velvalix2020", 90);
             Interfaces = new[]
             {
-                new WlanInterface("wlan0",
-                    new AccessPoint("VELVALIX-CAM", new byte[] { 0x02, 0x00, 0x56, 0x4C, 0x58, 0x01 }, 6, WirelessAuthentication.WPA2PSK, WirelessEncryption.AES, "velvalix2020", 90),
+                new WlanInterface("wlan0", camera,
                     new AccessPoint("Office", new byte[] { 0x02, 0x00, 0x00, 0x00, 0x00, 0x02 }, 11, WirelessAuthentication.WPA2PSK, WirelessEncryption.AES, "office-wifi", 60),
                     new AccessPoint("Guest", new byte[] { 0x02, 0x00, 0x00, 0x00, 0x00, 0x03 }, 1, WirelessAuthentication.open, WirelessEncryption.none, "", 35)),
             };
+            Interfaces[0].SetProfile(WlanProfileFlags.AllUser,
+                "<WLANProfile xmlns=\"http://www.microsoft.com/networking/WLAN/profile/v1\"><name>VELVALIX-CAM</name><SSIDConfig><SSID><name>VELVALIX-CAM</name></SSID></SSIDConfig>" +
+                "<connectionType>ESS</connectionType><connectionMode>manual</connectionMode><MSM><security><authEncryption><authentication>WPA2PSK</authentication>" +
+                "<encryption>AES</encryption></authEncryption><sharedKey><keyMaterial>velvalix2020</keyMaterial></sharedKey></security></MSM></WLANProfile>", false);
+
+            // The camera's router serves its pages on the address that Routers.xml in the current
+            // directory, where 026 RouterLib reads it, names; without that address no router is reached.
+            XmlDocument routers = new XmlDocument();
+            if (File.Exists("Routers.xml"))
+                routers.Load("Routers.xml");
+            XmlNode address = routers.SelectSingleNode("/ROOT/RouterTypes/NetgearWNDR4500/Address");
+            if (address != null)
+                m_Router = new Router(address.InnerText, camera);
         }
 
         public WlanInterface[] Interfaces { get; private set; }
 
         public void Dispose()
         {
+            m_Router?.Dispose();
             foreach (WlanInterface wlanInterface in Interfaces)
                 wlanInterface.Dispose();
         }
@@ -96,7 +115,7 @@ namespace ManagedWifi
         ulong m_TransmittedFrames;
         readonly BlockingCollection<Action> m_Notifications = new BlockingCollection<Action>();
 
-        public WlanInterface(string name, params AccessPoint[] inRange)
+        internal WlanInterface(string name, params AccessPoint[] inRange)
         {
             // The Guid 014 NetworkAdapterLocal.IdToGuid makes from a network interface name.
             InterfaceGuid = new Guid(MD5.Create().ComputeHash(Encoding.UTF8.GetBytes(name)));

@@ -1,20 +1,19 @@
-// Stand-in for the web pages of the Netgear WNDR4500 router, the one model 026 RouterLib names; no
-// router is on this machine. It serves the pages 026_WirelessRouterLib/Routers.xml describes: Basic
+// Stand-in for the web pages of the Netgear WNDR4500 router, the one model 026 RouterLib names, whose
+// radio is the VELVALIX-CAM access point that the WlanClient stand-in sees; no router is on this
+// machine. WlanClient serves them on the address 026_WirelessRouterLib/Routers.xml names: Basic
 // credentials, a wireless settings page that hands out a session id, the settings form post, and
-// the reboot post. A posted channel and SSID go to the router's radio, a ManagedWifi stand-in access
-// point, and stations connected to it roam over to them.
+// the reboot post. A posted channel and SSID go to the router's radio, and stations connected to it
+// roam over to them.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Text;
 using System.Threading;
-using ManagedWifi;
-using _calnoTo.NetworkAdapters;
 
-namespace RouterWeb
+namespace ManagedWifi
 {
-    public class Router : IDisposable
+    internal class Router : IDisposable
     {
         readonly HttpListener m_Listener = new HttpListener();
         readonly AccessPoint m_Radio;
@@ -22,10 +21,10 @@ namespace RouterWeb
         string m_SessionId;
 
         /// <param name="address">host:port the pages are served on, e.g. 127.0.0.1:8080</param>
-        public Router(string address, AccessPoint radio, string userName = "admin", string password = "password")
+        public Router(string address, AccessPoint radio)
         {
             m_Radio = radio;
-            m_Credentials = Convert.ToBase64String(Encoding.UTF8.GetBytes(userName + ":" + password));
+            m_Credentials = Convert.ToBase64String(Encoding.UTF8.GetBytes("admin:password"));
             m_Listener.Prefixes.Add("http://" + address + "/");
             m_Listener.Start();
             Thread thread = new Thread(m_Serve);
@@ -57,7 +56,7 @@ namespace RouterWeb
                 }
                 catch (Exception e)
                 {
-                    Console.Error.WriteLine("RouterWeb: {0}", e.Message);
+                    Console.Error.WriteLine("Router: {0}", e.Message);
                 }
                 context.Response.Close();
             }
@@ -129,21 +128,6 @@ namespace RouterWeb
             response.ContentType = "text/html";
             response.ContentLength64 = bytes.Length;
             response.OutputStream.Write(bytes, 0, bytes.Length);
-        }
-    }
-
-    static class Program
-    {
-        // RouterWeb.exe [host:port]: serves the router's pages until Enter is pressed.
-        static void Main(string[] args)
-        {
-            string address = (args.Length > 0) ? args[0] : "127.0.0.1:8080";
-            AccessPoint radio = new AccessPoint("VELVALIX-CAM", new byte[] { 0x02, 0x00, 0x56, 0x4C, 0x58, 0x01 }, 6, WirelessAuthentication.WPA2PSK, WirelessEncryption.AES, "velvalix2020", 90);
-            using (new Router(address, radio))
-            {
-                Console.WriteLine("Router pages on http://{0}/", address);
-                Console.ReadLine();
-            }
         }
     }
 }
