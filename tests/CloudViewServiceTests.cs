@@ -18,15 +18,14 @@ using _calnoTo.CloudViewShare;
 using _calnoTo.ReturnCodes;
 using _calnoTo.WcfConnection;
 using WcfConnectionLib.ConnectService;
-using WcfServiceClipArchiveLib;
-using WcfServiceConfigFileLib;
-using WcfServiceNotifierLib;
+using _torleLin;
+using CloudViewServer;
 using Xunit;
 
 namespace Tests
 {
-    // The services of a cloud server in one process, on the shipped settings with CloudViewEnable on
-    // and the upload, share and mail folders in a temp folder; the database is PostgreSQL (.ci/postgres).
+    // The cloud view server as its start (CloudViewServer) opens it, in this process, on its shipped settings
+    // with the clip archive, upload, share and mail folders in a temp folder; the database is PostgreSQL (.ci/postgres).
     public sealed class CloudViewHosts : IDisposable
     {
         public readonly string Dir = Path.Combine(Path.GetTempPath(), "cloudview-" + Guid.NewGuid());
@@ -34,50 +33,21 @@ namespace Tests
         public string ShareDir { get { return Path.Combine(Dir, "shares"); } }
         public readonly string DBConnection;
         public readonly int NetTcpPort;
-        readonly CreateServiceConfigFile m_Config = new CreateServiceConfigFile();
-        readonly List<Action> m_Close = new List<Action>();
+        readonly Server m_Server;
 
         public CloudViewHosts()
         {
-            try
-            {
-                foreach (string d in new[] { "clips", "uploads", "shares", "mail" }) Directory.CreateDirectory(Path.Combine(Dir, d));
-                string settings = Path.Combine(Dir, "MTCConfig.xml");
-                File.WriteAllText(settings, File.ReadAllText(ConfigFileServiceTests.ShippedSettings("MTCConfig.xml"))
-                    .Replace("/tmp/CameraSystem/ClipArchive", Path.Combine(Dir, "clips"))
-                    .Replace("/tmp/CameraSystem/CloudView/Uploads", Path.Combine(Dir, "uploads"))
-                    .Replace("/tmp/CameraSystem/CloudView/Shares", ShareDir)
-                    .Replace("/tmp/CameraSystem/CloudView/Mail", MailDir)
-                    .Replace("<CloudViewEnable NodeType=\"1\" DataType=\"3\">0<", "<CloudViewEnable NodeType=\"1\" DataType=\"3\">1<"));
-                File.Copy(ConfigFileServiceTests.ShippedSettings("Folders.xml"), Path.Combine(Dir, "Folders.xml"));
-                DBConnection = XDocument.Load(settings).Root.Element("CloudView").Element("DBConnection").Value;
-
-                Assert.Equal(enumRetCodes.Success, m_Config.Open(true));
-                var notifier = new CreateServiceNotifier(Dir, "MTCConfig.xml");
-                Open(notifier.Open(true), notifier.Close);
-                var postEvent = new CreateServiceNotifierPostEvent();
-                Open(postEvent.Open(true), postEvent.Close);
-                var dynamic = new CreateServiceNotifierDynamic();
-                Open(dynamic.Open(true), dynamic.Close);
-                var archive = new CreateServiceClipArchive(Dir, "MTCConfig.xml");
-                Open(archive.Open(true), archive.Close);
-                var cloudView = new CreateServiceCloudView(Dir, "MTCConfig.xml");
-                Open(cloudView.Open(true), cloudView.Close);
-                var share = new CreateServiceCloudViewShare(Dir, "MTCConfig.xml");
-                Open(share.Open(true), share.Close);
-                NetTcpPort = cloudView.NetTcpPort;
-            }
-            catch
-            {
-                Dispose();
-                throw;
-            }
-        }
-
-        void Open(enumRetCodes _Opened, Action _Close)
-        {
-            m_Close.Insert(0, _Close);
-            Assert.Equal(enumRetCodes.Success, _Opened);
+            Directory.CreateDirectory(Dir);
+            string settings = Path.Combine(Dir, "MTCConfig.xml");
+            File.WriteAllText(settings, File.ReadAllText(ConfigFileServiceTests.ShippedSettings("MTCConfig.xml", "CloudViewServer"))
+                .Replace("/tmp/CameraSystem/CloudView/ClipArchive", Path.Combine(Dir, "clips"))
+                .Replace("/tmp/CameraSystem/CloudView/Uploads", Path.Combine(Dir, "uploads"))
+                .Replace("/tmp/CameraSystem/CloudView/Shares", ShareDir)
+                .Replace("/tmp/CameraSystem/CloudView/Mail", MailDir));
+            File.Copy(ConfigFileServiceTests.ShippedSettings("Folders.xml", "CloudViewServer"), Path.Combine(Dir, "Folders.xml"));
+            DBConnection = XDocument.Load(settings).Root.Element("CloudView").Element("DBConnection").Value;
+            m_Server = new Server(Dir);
+            NetTcpPort = m_Server.NetTcpPort;
         }
 
         // A row of SiteUsers; the user name is an e-mail address, as the invitations need.
@@ -110,8 +80,7 @@ namespace Tests
 
         public void Dispose()
         {
-            foreach (Action close in m_Close) close();
-            m_Config.Close();
+            m_Server.Dispose();
             if (Directory.Exists(Dir)) Directory.Delete(Dir, true);
         }
     }
@@ -191,6 +160,66 @@ namespace Tests
         object Permission(Guid _ShareId, string _UserName)
         {
             return m_Hosts.Sql("SELECT Permission FROM CloudShareUsers WHERE ShareId=@S AND UserName=@U", "Permission", ("S", _ShareId.ToString()), ("U", _UserName)).Single();
+        }
+
+        // 002's cloud view of this server, found and connected as a client program does.
+        CloudView ClientView(LocalComputer _Local)
+        {
+            CloudView view = new CloudView(false);
+            Assert.True(_Local.CloudViewFindMessage(enumWcfConnectionType.NetTcp, "127.0.0.1", m_Hosts.NetTcpPort, 0, ref view));
+            enumRetCodes rc = enumRetCodes.Failure;
+            Assert.True(view.Connect(ref rc));
+            return view;
+        }
+
+        [Fact]
+        public void AClientLogsInUploadsSharesAndLogsOut()
+        {
+            int ownerId, guestId;
+            string owner = m_Hosts.AddUser("secret", true, out ownerId);
+            string guest = m_Hosts.AddUser("secret", true, out guestId);
+            // A client program on the server's machine: its local archive is the one the server's start hosts there.
+            LocalComputer local = new LocalComputer(false);
+            try
+            {
+                Guid localClipId = Guid.NewGuid();
+                ClipArchiveHosts.WriteClip(Path.Combine(m_Hosts.Dir, "clips"), localClipId, "to upload", 3, 100);
+                Assert.Equal(0, local.ClipImport(localClipId.ToString(), _calnoTo.Clip.enumClipType.User, 0, "", Guid.Empty, "", Guid.Empty));
+                Guid key;
+                Clip localClip = null;
+                LocalComputerTests.WaitFor(() => (localClip = local.GetClip(localClipId, out key)) != null);
+
+                CloudView ownerView = ClientView(local);
+                Assert.Equal(enumCloudViewLoginStatus.UserPasswordInvalid, ownerView.Login(owner, "wrong", true));
+                Assert.Equal(enumCloudViewLoginStatus.LoggedIn, ownerView.Login(owner, "secret", true));
+                Assert.Equal(0, ownerView.ClipUpload(localClip, Guid.Empty, Guid.Empty));
+                LocalComputerTests.WaitFor(() => ownerView.GetClipIds().Length == 1);
+
+                CloudViewShare share = ownerView.ShareAdd("holiday", owner + "," + guest, true);
+                Assert.NotNull(share);
+                Assert.Contains(guest, File.ReadAllText(Assert.Single(Directory.GetFiles(m_Hosts.MailDir, "*.eml"), f => File.ReadAllText(f).Contains(guest))));
+                enumRetCodes rc = enumRetCodes.Failure;
+                Assert.True(share.Connect(ref rc));
+                Assert.Equal(0, share.ClipUpload(localClip, Guid.Empty, Guid.Empty));
+                LocalComputerTests.WaitFor(() => share.GetClipIds().Length == 1);
+
+                CloudView guestView = ClientView(local);
+                List<enumCloudViewLoginStatus> statuses = new List<enumCloudViewLoginStatus>();
+                guestView.OnLoginStatusHandler += (s, e) => { lock (statuses) statuses.Add(e.LoginStatus); };
+                guestView.Login(guest, "secret", false);
+                LocalComputerTests.WaitFor(() => { lock (statuses) return statuses.Contains(enumCloudViewLoginStatus.LoggedIn); });
+                CloudViewShare seen = Assert.Single(guestView.SharesGet());
+                Assert.Equal(share.GetClipIds(), seen.GetClipIds());
+
+                Assert.Equal(enumRetCodes.Success, ownerView.ShareDelete(share.Id));
+                LocalComputerTests.WaitFor(() => guestView.SharesGet().Length == 0 && ownerView.SharesGet().Length == 0);
+                Assert.Equal(enumRetCodes.Success, guestView.Logout());
+                Assert.Equal(enumRetCodes.Success, ownerView.Logout());
+            }
+            finally
+            {
+                local.Dispose();
+            }
         }
 
         [Fact]

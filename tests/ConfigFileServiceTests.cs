@@ -14,11 +14,11 @@ namespace Tests
     public class ConfigFileServiceTests
     {
         // The shipped settings, next to the solution.
-        public static string ShippedSettings(string _FileName)
+        public static string ShippedSettings(string _FileName, string _Part = "")
         {
             string dir = AppDomain.CurrentDomain.BaseDirectory;
             while (!File.Exists(Path.Combine(dir, "CameraSystem.sln"))) dir = Path.GetDirectoryName(dir);
-            return Path.Combine(dir, "Settings", _FileName);
+            return Path.Combine(dir, _Part, "Settings", _FileName);
         }
 
         [Fact]

@@ -179,31 +179,6 @@ namespace Tests
         }
 
         [Fact]
-        public void B2_EventsOfACallRightAfterConnectArrive()
-        {
-            for (int run = 0; run < 5; run++)
-            {
-                LocalComputer client = new LocalComputer(false);
-                try
-                {
-                    Engine engine = new Engine();
-                    Assert.True(client.EngineFindMessage(enumWcfConnectionType.NetTcp, EngineEndToEndHost.EngineAddress, 11000, 11001, ref engine));
-                    enumRetCodes rc = enumRetCodes.Failure;
-                    Raised<EventArgsEngineConnectionCountChanged>(h => engine.OnConnectionCountChangedHandler += (s, e) => h(e), e => e.ConnectionCount == 1,
-                        () => Assert.True(engine.Connect(ref rc)));
-                    Raised<EventArgsGpioChange>(h => engine.OnGPIOChangeHandler += (s, e) => h(e), e => e.PreEvent == 100 + run,
-                        () => Assert.Equal(0, engine.GpioChange(100 + run, 2500, 10)));
-                    Raised<EventArgsEngineConnectionCountChanged>(h => engine.OnConnectionCountChangedHandler += (s, e) => h(e), e => e.ConnectionCount == 0,
-                        () => engine.Disconnect());
-                }
-                finally
-                {
-                    client.Dispose();
-                }
-            }
-        }
-
-        [Fact]
         public void C1_CamerasAreListedAndHandedOut()
         {
             Engine engine = Connected();
@@ -534,6 +509,32 @@ namespace Tests
             finally
             {
                 upgrade.Disconnect();
+            }
+        }
+
+        [Fact]
+        public void Y1_EventsOfACallRightAfterConnectArrive()
+        {
+            for (int run = 0; run < 5; run++)
+            {
+                LocalComputer client = new LocalComputer(false);
+                try
+                {
+                    Engine engine = new Engine();
+                    Assert.True(client.EngineFindMessage(enumWcfConnectionType.NetTcp, EngineEndToEndHost.EngineAddress, 11000, 11001, ref engine));
+                    int count = engine.CurrentConnectionCnt;
+                    enumRetCodes rc = enumRetCodes.Failure;
+                    Raised<EventArgsEngineConnectionCountChanged>(h => engine.OnConnectionCountChangedHandler += (s, e) => h(e), e => e.ConnectionCount == count + 1,
+                        () => Assert.True(engine.Connect(ref rc)));
+                    Raised<EventArgsGpioChange>(h => engine.OnGPIOChangeHandler += (s, e) => h(e), e => e.PreEvent == 100 + run,
+                        () => Assert.Equal(0, engine.GpioChange(100 + run, 2500, 10)));
+                    Raised<EventArgsEngineConnectionCountChanged>(h => engine.OnConnectionCountChangedHandler += (s, e) => h(e), e => e.ConnectionCount == count,
+                        () => engine.Disconnect());
+                }
+                finally
+                {
+                    client.Dispose();
+                }
             }
         }
 

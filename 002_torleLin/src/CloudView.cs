@@ -963,7 +963,7 @@ namespace _torleLin
                 {
                     m_InitNotifierId();
                     m_ServiceNotifier = new ConnectServiceNotifier(m_NotifierId, ComputerName, IPAddress, NetTcpPort,
-                                                                    HttpPort, DefaultWcfConnectionType, SendTimeout);
+                                                                    HttpPort, DefaultWcfConnectionType, SrcConn_SendTimeout);
                     if (m_ServiceNotifier.Connect() == WcfConnection.enumWcfConnectionStatus.Connected)
                     {
                         // Here the handler is attached only after a successful Connect, so the
@@ -1006,7 +1006,7 @@ namespace _torleLin
                 Share = new CloudViewShare();
                 Share.v_SrcBase_Diagnostics(new Diagnostics(m_Diag.Enabled, m_Diag.Id, "Share: " + _ShareId.ToString()));
                 _RetCode = (int)Share.i_Initialize(_ShareId, m_UserName, DefaultWcfConnectionType, ComputerName,
-                                                    IPAddress, NetTcpPort, HttpPort, SendTimeout, _Disconnect);
+                                                    IPAddress, NetTcpPort, HttpPort, SrcConn_SendTimeout, _Disconnect);
 
                 if (_RetCode != (int)ReturnCodes.enumRetCodes.Success)
                 {
@@ -1422,6 +1422,9 @@ namespace _torleLin
                 m_NotifierClientEvents.I_EventAdd(NotifierEvents.enumNotifierEventIDs.ID_ClipDelete);
                 m_NotifierClientEvents.I_EventAdd(NotifierEvents.enumNotifierEventIDs.ID_ClipArchiveClipsInitComplete);
                 m_NotifierClientEvents.I_EventAdd(NotifierEvents.enumNotifierEventIDs.ID_ClipArchiveFoldersChanged);
+                // The adds are one-way calls that the service takes in order: its reply to this call
+                // comes once it holds them all, so the clips-init event of the next step is not missed.
+                m_ServiceNotifier.ConnectionStatus();
                 RetVal = true;
             }
             catch (Exception)

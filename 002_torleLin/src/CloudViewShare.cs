@@ -175,6 +175,25 @@ namespace _torleLin
             }
         }
 
+        /// <summary>
+        /// Opens the share's sessions (share service and clip archive) that ShareAdd leaves closed,
+        /// while the cloud view is connected (its shares then hold NotConnected).
+        /// </summary>
+        public override bool Connect(ref enumRetCodes _RetCode)
+        {
+            _RetCode = enumRetCodes.Failure;
+            lock (LockPublicFunction)
+            {
+                if (AccessStatus == enumWcfAccessStatus.Accessible && ConnectionStatus == enumWcfConnectionStatus.NotConnected &&
+                    m_ServiceCloudViewShare.Connect() == enumWcfConnectionStatus.Connected && SrcClip_Connect(ref _RetCode))
+                {
+                    SrcConn_ConnectionStatusUpdate(enumWcfConnectionStatus.Connected);
+                    return true;
+                }
+            }
+            return false;
+        }
+
         internal void i_AccessStatusUpdate(enumWcfAccessStatus _AccessStatus, bool _InitProps)
         {
             if (SrcConn_AccessStatusUpdate(_AccessStatus))

@@ -635,6 +635,7 @@ namespace WcfServiceCloudView
 
                         m_ShareRemoveQueue.Enqueue(CmndReq.ShareId);
                         m_ShareRemoveWO[(int)ThreadShareRemoveEvents.Start].Set();
+                        _RetCode = (int)enumRetCodes.Success;
                     }
                 }
             }

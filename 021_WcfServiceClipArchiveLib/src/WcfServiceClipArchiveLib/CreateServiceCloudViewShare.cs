@@ -89,6 +89,7 @@ namespace WcfServiceClipArchiveLib
                             m_ServiceConnections = m_MaxConnections * 1000;
                             WcfServiceCloudView.CloudViewShareManager.Instance.Path = (string)lConfigFileApp.GetValue(lConfigHandle, "\\CloudView", "SharePath", ref lCtxError);
                             WcfServiceCloudView.CloudViewShareManager.Instance.MailPickupDirectory = (string)lConfigFileApp.GetValue(lConfigHandle, "\\CloudView", "MailPickupDirectory", ref lCtxError);
+                            System.IO.Directory.CreateDirectory(WcfServiceCloudView.CloudViewShareManager.Instance.MailPickupDirectory);
 
                             lConfigFileApp.Close(lConfigHandle);
                         }
