@@ -25,16 +25,21 @@ namespace Tests
 
         public LocalComputerHost()
         {
-            Directory.CreateDirectory(ClipDir);
+            Directory.CreateDirectory(Dir);
             File.WriteAllText(Path.Combine(Dir, "MTCConfig.xml"),
                 File.ReadAllText(ConfigFileServiceTests.ShippedSettings("MTCConfig.xml")).Replace("/tmp/CameraSystem/ClipArchive", ClipDir));
             File.Copy(ConfigFileServiceTests.ShippedSettings("Folders.xml"), Path.Combine(Dir, "Folders.xml"));
-            for (int i = 0; i < Seeds.Length; i++)
-                ClipArchiveHosts.WriteClip(ClipDir, Seeds[i], "seed " + i, 5, 100);
             // Mono's WCF listeners of the five self-hosted services need more pool threads than the hosts ask for.
             ThreadPool.SetMinThreads(64, 64);
             Computer = new LocalComputer(Dir, "MTCConfig.xml", false);
             LocalComputerTests.WaitFor(() => Computer.ClipsInitComplete);
+            // the archive has made its folder; the seeds are imported into it
+            for (int i = 0; i < Seeds.Length; i++)
+            {
+                ClipArchiveHosts.WriteClip(ClipDir, Seeds[i], "seed " + i, 5, 100);
+                Assert.Equal(0, Computer.ClipImport(Seeds[i].ToString(), _calnoTo.Clip.enumClipType.User, 0, "seed " + i, Guid.Empty, "", Guid.Empty));
+            }
+            LocalComputerTests.WaitFor(() => Seeds.All(Computer.GetClipIds().Contains));
         }
 
         public void Dispose()

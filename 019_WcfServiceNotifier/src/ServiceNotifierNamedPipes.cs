@@ -261,7 +261,7 @@ namespace WcfServiceNotifier
                     {
                         try
                         {
-                            m_IServiceNotifierEvents.I_OnEventPosted((int)v.GetField(0), (byte[])v.GetField(1));
+                            MicrosoftWorkAround.MonoWcfWorkaround.Send(() => m_IServiceNotifierEvents.I_OnEventPosted((int)v.GetField(0), (byte[])v.GetField(1)));
                             v.Clear();  // cleanup
                             // Re-arms Start so events that were queued between wakes are not
                             // stranded.
@@ -294,7 +294,7 @@ namespace WcfServiceNotifier
                 {
                     try
                     {
-                        m_IServiceNotifierEvents.I_OnWatchDog();
+                        MicrosoftWorkAround.MonoWcfWorkaround.Send(() => m_IServiceNotifierEvents.I_OnWatchDog());
                     }
                     catch (Exception _e)
                     {

@@ -253,7 +253,7 @@ namespace WcfServiceNotifier
                     {
                         try
                         {
-                            m_IServiceNotifierEvents.I_OnEventPosted((Int32)vPostedEvent.GetField(0), (Byte[])vPostedEvent.GetField(1));
+                            MicrosoftWorkAround.MonoWcfWorkaround.Send(() => m_IServiceNotifierEvents.I_OnEventPosted((Int32)vPostedEvent.GetField(0), (Byte[])vPostedEvent.GetField(1)));
                             vPostedEvent.Clear();
                             // Re-arms Start so the remaining queued events are sent without
                             // waiting for a new post.
@@ -278,7 +278,7 @@ namespace WcfServiceNotifier
                 {
                     try
                     {
-                        m_IServiceNotifierEvents.I_OnWatchDog();
+                        MicrosoftWorkAround.MonoWcfWorkaround.Send(() => m_IServiceNotifierEvents.I_OnWatchDog());
                     }
                     catch (Exception e)
                     {

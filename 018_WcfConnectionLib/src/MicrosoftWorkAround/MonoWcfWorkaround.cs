@@ -91,6 +91,25 @@ namespace MicrosoftWorkAround
             _Proxy.Close();
         }
 
+        private static readonly object s_SendLock = new object();
+
+        /// <summary>
+        /// Mono's net.tcp channels of one endpoint share one binary encoder, so a message sent while
+        /// another session's is encoded can go out with that session's dictionary, and the client drops
+        /// it ("XmlDictionaryString ID n not defined"). On Unix the sends a service makes from threads of
+        /// its own (callbacks) go through here one at a time.
+        /// </summary>
+        public static void Send(Action _Send)
+        {
+            if (!IsUnix)
+            {
+                _Send();
+                return;
+            }
+            lock (s_SendLock)
+                _Send();
+        }
+
         /// <summary>
         /// Mono's net.tcp client waits for the service's answer to its preamble with no timeout, and
         /// Mono's listener now and then loses a connection it has accepted, so Open can block for ever
