@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.NetworkInformation;
 using System.Text;
 using System.Threading;
 using _calnoTo.Camera;
@@ -459,9 +460,13 @@ namespace Tests
             Assert.Contains("Guest", scan.AccessPoints.Select(a => a.SSID));
             WaitFor(() => wifi.AccessPoints.Any(a => a.SSID == "VELVALIX-CAM"));
             Assert.False(wifi.DeleteProfile("no such profile"));
+            Raised<EventArgsConnectStatusChange>(h => wifi.OnConnectStatusHandler += (s, e) => h(e),
+                e => e.WirelessConnectStatus == WirelessConnectStatus.Complete, () => Assert.True(wifi.Connect(PhysicalAddress.Parse("020056AC1003"), true)));
+            Assert.True(wifi.IsConnected);
             EventArgsDisconnectStatusChange disconnected = Raised<EventArgsDisconnectStatusChange>(h => wifi.OnDisconnectStatusHandler += (s, e) => h(e),
                 e => e.WirelessDisconnectStatus == WirelessDisconnectStatus.Complete, () => Assert.True(wifi.Disconnect()));
             Assert.Equal(wifi.Id, disconnected.Id);
+            Assert.False(wifi.IsConnected);
         }
 
         [Fact]

@@ -152,6 +152,7 @@ namespace EngineStandIn
                 if (ap != null)
                 {
                     m_Connected = ap;
+                    ap.IsConnected = true;
                     ap.ProfileName = _Profile.ProfileName;
                     Adapter.OperationalStatus = OperationalStatus.Up;
                 }
