@@ -794,9 +794,6 @@ namespace _torleLin
                         // start the thread rolling
                         m_LiveImagesWO[(int)enumThreadLiveImagesEvents.Start].Set();
                     }
-                    // After a completed call the return value is 0, whatever the service put in
-                    // rc.
-                    rc = 0;
                 }
                 catch (Exception e)
                 {
