@@ -223,6 +223,7 @@ namespace _torleLin
                     // Wraps the raw class-object pointer in a runtime callable wrapper so it can
                     // be used as the factory interface.
                     m_DiagFactory = (DiagCollectionFactory)Marshal.GetObjectForIUnknown(ptr);
+                    Marshal.Release(ptr);
                     if (m_DiagFactory != null)
                     {
                         m_DiagFactory.DiagObjectCreate(
