@@ -89,6 +89,8 @@ namespace _torleLin
          try
          {
             Trace.WriteLine("Discover::Dispose() enter");
+            m_InitTimer.Enabled = false;
+            m_DiscoverTimer.Enabled = false;
             // The socket thread is stopped before diagnostics are released, so its final messages
             // can still reach the collector.
             m_Release();
@@ -364,7 +366,9 @@ namespace _torleLin
             // Force blocking receive on DiscoverSocket to exit
             //
             m_DiscoverSocketSend.Close();
-            m_DiscoverSocketRecv.Close();
+            Socket socketRecv = m_DiscoverSocketRecv;
+            if (socketRecv != null)
+               socketRecv.Close();
 
             m_DiscoverWO[(int)enumDiscoverEvents.Exit].Set();
             // Join runs on the caller's thread, so m_Release must not be called from t_Discover or
@@ -526,11 +530,16 @@ namespace _torleLin
                   // by m_Release ends it.
                   if (e.SocketErrorCode == SocketError.TimedOut)
                      bExitThread = true;
-                  // After any failure the receive socket is closed and set to null, and the thread
-                  // goes back to WaitAny; Start is an AutoResetEvent already consumed, so
-                  // receiving resumes only after a new m_Initialize.
-                  m_DiscoverSocketRecv.Close();
-                  m_DiscoverSocketRecv = null;
+                  // After a timeout the receive socket is closed and set to null; after any other
+                  // socket error Start is signaled again so receiving resumes on the same socket,
+                  // and a socket closed by m_Release then fails in the catch below.
+                  if (bExitThread == true)
+                  {
+                     m_DiscoverSocketRecv.Close();
+                     m_DiscoverSocketRecv = null;
+                  }
+                  else
+                     m_DiscoverWO[(int)enumDiscoverEvents.Start].Set();
                }
                catch (Exception e)
                {
