@@ -857,7 +857,7 @@ namespace _torleLin
                 _Key = Guid.Empty;
                 try
                 {
-                    foreach (Guid CameraId in m_CameraIds)
+                    foreach (Guid CameraId in m_CameraIdsCopy())
                     {
                         if (CameraId == _RequestedCameraId)
                         {
@@ -2020,12 +2020,15 @@ namespace _torleLin
                         {
                             _Msg = String.Format("Engine::m_InitializedTimeGet() Reboot Occurred Initialize Time = {0}", DateTime.FromFileTime(m_InitializedTime).ToString());
                             m_Diag.SendMsg(enumDiagMsgType.Info, _Msg);
-                            foreach(Guid _CameraId in m_CameraIds)
+                            foreach(Guid _CameraId in m_CameraIdsCopy())
                             {
                                 e_RemoveCamera(new EventArgsRemoveCamera(Id, _CameraId));
                             }
-                            m_CamerasRelease();
-                            m_CameraIds.Clear();
+                            lock (m_Cameras)
+                            {
+                                m_CamerasRelease();
+                                m_CameraIds.Clear();
+                            }
                         }
                     }
                     // This runs on every successful read, so camera Ids added on the server while
@@ -2795,9 +2798,9 @@ namespace _torleLin
                     _Msg = "Engine::m_NE_CameraNew() Camera ID = {0}";
                     _Msg = String.Format(_Msg, _Event.CameraId.ToString());
                     m_Diag.SendMsg(enumDiagMsgType.Info, _Msg);
-                    // This locks m_CameraIds, while m_CamerasInit changes the same list under the
-                    // m_Cameras lock. The two paths do not share a lock.
-                    lock (m_CameraIds)
+                    // This locks m_Cameras, the same lock m_CamerasInit holds while it changes
+                    // the list.
+                    lock (m_Cameras)
                     {
                         _Finder =
                             delegate(Guid element)
@@ -3071,6 +3074,14 @@ namespace _torleLin
                 }
             }
         }
+        private List<Guid> m_CameraIdsCopy()
+        {
+            lock (m_Cameras)
+            {
+                return new List<Guid>(m_CameraIds);
+            }
+        }
+
         /// <summary>
         /// Discover loop. Immediate runs a connection attempt at once, and Delay arms a 2000 ms
         /// retry. A timeout counts the same as Immediate. After each attempt the wait goes back to
