@@ -208,7 +208,9 @@ namespace _torleLin
             {
                 if (m_Instance == null) {
                     lock (m_InstanceLock) {
-                        m_Instance = new NetworkManagerLocal();
+                        if (m_Instance == null) {
+                            m_Instance = new NetworkManagerLocal();
+                        }
                     }
                 }
                 return m_Instance;
@@ -266,13 +268,16 @@ namespace _torleLin
                 // The queue and the consumer thread are created before any adapter is subscribed.
                 // Responses that arrive earlier are dropped by the null check in
                 // m_OnDiscoverResponseMsgHandler.
-                m_DiscoveredEnginesQueue = new Queue<EventArgsDiscoverResponseMsg>();
-                m_DiscoveredEnginesCreate();
+                if (m_DiscoveredEnginesThread == null) {
+                    m_DiscoveredEnginesQueue = new Queue<EventArgsDiscoverResponseMsg>();
+                    m_DiscoveredEnginesCreate();
+                }
                 if (m_NetWorkAdapters != null) {
                     lock (m_NetWorkAdapters) {
                         // The foreach cast assumes every entry is a NetworkAdapterLocalEx.
                         // m_NetworkAdaptersUpdate only ever adds that type.
                         foreach (NetworkAdapterLocalEx NetworkAdapter in m_NetWorkAdapters.Values) {
+                            NetworkAdapter.OnDiscoverResponseMsgHandler -= m_OnDiscoverResponseMsgHandler;
                             NetworkAdapter.OnDiscoverResponseMsgHandler += m_OnDiscoverResponseMsgHandler;
                             NetworkAdapter.i_DiscoverEnable(m_DiscoverBroadcast);
                         }
