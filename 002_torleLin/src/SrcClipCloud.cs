@@ -62,12 +62,15 @@ namespace _torleLin
                             Cmnd_Clip_Archive_Req_ClipUpload.ToByteArray(), ref retCode);
                         connectServiceClipArchive.Disconnect();
                     }//if()
+                    else
+                        retCode = (int)enumRetCodes.Failure;
                     // When an exception is thrown earlier, Dispose is skipped and the connection
                     // is left open.
                     connectServiceClipArchive.Dispose();
                 }//try
                 catch (Exception ex)
                 {
+                    retCode = (int)enumRetCodes.Failure;
                     string diagMsg = string.Format("ClipUpload() Exception = {0}", ex.Message);
                     m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, diagMsg);
                 }
@@ -114,6 +117,7 @@ namespace _torleLin
                 }//try
                 catch (Exception e)
                 {
+                    retCode = (int)enumRetCodes.Failure;
                     diagMsg = string.Format("ClipImport() Exception = {0}", e.Message);
                     m_Diag.SendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, diagMsg);
                 }
