@@ -986,7 +986,7 @@ namespace _calnoTo.Images
 
 	/// <summary>
 	/// Member names match enumPixelFormat, so map a format to its size by name. Several sizes share
-	/// the value 8, so converting a size back to a name yields only one of them.
+	/// the value 8 or 32, so converting a size back to a name yields only one of them.
 	/// </summary>
 	public enum enumPixelFormatSize
 	{
@@ -994,8 +994,8 @@ namespace _calnoTo.Images
 		MONO8 = 8,
 		BAYGR8 = 8,
 		RGB8_PACKED = 24,
-		ARGB8 = 8,
-		ABGR8 = 8
+		ARGB8 = 32,
+		ABGR8 = 32
 	}
 
 	#endregion
