@@ -12,12 +12,14 @@ namespace _calnoTo.Camera
         /// changes where stored data is read from.
         /// </summary>
         [FieldOffset(0)]
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 8)]
         public Byte[] MAC;
         /// <summary>
         /// The gap from offset 8 to offset 24 is 16 bytes, reserved for ID. MAC likewise has 8
         /// bytes before ID.
         /// </summary>
         [FieldOffset(8)]
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 16)]
         public Byte[] ID;
         [FieldOffset(24)]
         public UInt32 SN_Camera;
@@ -88,6 +90,7 @@ namespace _calnoTo.Camera
         /// DisplayName has the bytes from 144 up to FixedFrameRate at 196, which is 52 bytes.
         /// </summary>
         [FieldOffset(144)]
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 52)]
         public Byte[] DisplayName;
 
         [FieldOffset(196)]
