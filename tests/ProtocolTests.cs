@@ -139,6 +139,7 @@ namespace Tests
             byte[] gain = new CMND_CAMERA_REQ_GainChange(1).ToByteArray();
             Assert.Throws<ArgumentException>(() => new CMND_CLIP_REQ_CommentChange(gain));
             Assert.Throws<ArgumentException>(() => new Image2020(gain));
+            Assert.Throws<ArgumentException>(() => new CMND_CLIP_ARCHIVE_REQ_ClipUpload(gain));
             // The profile table is taken only when the reply holds exactly id and table.
             var profiles = new CMND_ENGINE_REPLY_WirelessProfilesGet();
             profiles.AddWirelessProfileInfo(new WirelessProfileInfo { ProfileName = "p", SSID = "s" });

@@ -257,8 +257,8 @@ namespace _calnoTo.ClipArchive
 			{
 				Variant v = new Variant();
 				v.FromByteArray(_Data);
-				// The id check and all field reads sit inside the try, so even the wrong message
-				// type is only traced.
+				// The id check and all field reads sit inside the try; any failure, including the
+				// wrong message type, is traced and then rethrown.
 				int iObjectId = (int)v.GetField(0);
 				if (iObjectId == m_ByteArrayId)
 				{
@@ -285,6 +285,7 @@ namespace _calnoTo.ClipArchive
 			{
                 s = string.Format("CMND_CLIP_ARCHIVE_REQ_MakeClip().m_FromByteArray() _EXCEPTION = {0}", ex.Message);
                 System.Diagnostics.Trace.WriteLine(s);
+                throw;
 			}
 		}
 	}
