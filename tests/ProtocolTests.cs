@@ -116,6 +116,8 @@ namespace Tests
             Assert.Equal(8000, back.NetTcpPort);
             Assert.Equal(resp.NetTcpIPAddress, back.NetTcpIPAddress);
             Assert.Equal(NetworkAdapterType.Wired, back.AdapterType);
+            // A sender that left its version unset is read as an old one.
+            Assert.Equal(-1, new DiscoverResponseMsg(new DiscoverResponseMsg(enumDiscoverType.Engine).ToByteArray()).VerMajor);
         }
 
         [Fact]

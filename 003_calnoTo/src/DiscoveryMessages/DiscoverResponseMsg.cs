@@ -235,7 +235,9 @@ namespace _calnoTo.DiscoveryMessages
 
                 // Build is left out, so 1.0.2 with any build counts as new enough. A sender left
                 // at -1 parts is treated as old and the adapter fields keep their defaults.
-                Version vExpectedVersion = new Version(m_VerMajor, m_VerMinor, m_VerRevision);
+                Version vExpectedVersion = (m_VerMajor < 0 || m_VerMinor < 0 || m_VerRevision < 0)
+                    ? new Version(0, 0)
+                    : new Version(m_VerMajor, m_VerMinor, m_VerRevision);
                 Version vMinAdd = new Version(1, 0, 2);
                 if (vExpectedVersion >= vMinAdd)
                 {
