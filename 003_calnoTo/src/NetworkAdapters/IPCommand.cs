@@ -301,6 +301,7 @@ namespace _calnoTo.NetworkAdapters
 				ipconfig_cmd.Start();
 				// assign standard output reference (for getting result)
 				m_Success = ipconfig_cmd.WaitForExit(3000);
+				if( ! m_Success ) { try { ipconfig_cmd.Kill(); } catch( Exception ) { } }
 				// Output is read only after the wait returns. If the 3000 ms wait times out, the
 				// success flag is already false, whatever the output says.
 				m_CommandOutput = ipconfig_cmd.StandardOutput.ReadToEnd();
@@ -446,7 +447,7 @@ namespace _calnoTo.NetworkAdapters
 				if( regKey != null )
 				{
 					// Set the Registry EnableDHCP flag
-					regKey.SetValue( "EnableDHCP", 0 );
+					regKey.SetValue( "EnableDHCP", 1 );
 					  
 					// commit the changes and close the registry entry
 					regKey.Flush();
