@@ -104,6 +104,17 @@ namespace Tests
             Assert.Null(clip.ReadImageByOffset(-3, 1, 2, ref rc));
             Assert.Equal((int)enumRetCodes.DoesNotExistInBuffer, rc);
             clip.Close();
+
+            // An image of the clip's maximum size, here over 700000 bytes, is read back whole.
+            string large = Guid.NewGuid().ToString();
+            ClipLocal largeWriter = new ClipLocal();
+            Assert.Equal(enumRetCodes.Success, largeWriter.Create(new CLIP_Create(large, m_Dir, enumClipFlags.None, 1, 2000000, enumPixelFormat.MONO8, 1000, 1000, 1000000)));
+            MultiBufferImage2020 largeImages = Images(Pixels(9, 1000000));
+            Assert.Equal(0, largeWriter.WriteImages(ref largeImages));
+            largeWriter.Close();
+            clip = OpenClip(large);
+            Assert.Equal(Pixels(9, 1000000), Read(clip.ReadImageById(0, ref rc), rc).Single().Image.Data);
+            clip.Close();
         }
 
         [Fact]

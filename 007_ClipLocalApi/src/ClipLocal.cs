@@ -393,7 +393,7 @@ namespace ClipLocalApi
 					if (m_ClipAccessCtrl.IXML_GetValue(@"\Properties", "New", out vValue) == enumRetCodes.Success)
 					{
 						// New is stored as text, so it must read "True" or "False". Any other
-						// value throws, and the rest of the properties are then skipped.
+						// value throws, the rest of the properties are skipped and Open fails.
 						m_New = Convert.ToBoolean((string)vValue);
 					}
 					else
@@ -414,8 +414,11 @@ namespace ClipLocalApi
 			}
 			catch (System.Exception ex)
 			{
+				enumRet = enumRetCodes.Failure;
 				sDiag = string.Format("ClipLocal[{0}]::Open() Exception = {1}", m_DiagId.ToString(), ex.Message);
 				System.Diagnostics.Trace.WriteLine(sDiag);
+				// A failed Open leaves the clip closed, as callers close only what opened.
+				Close();
 			}
 
 			return enumRet;
@@ -874,10 +877,11 @@ namespace ClipLocalApi
 		/// </summary>
 		private void m_ImageCreate()
 		{
-			// Open allocates this fixed 700000-byte buffer once, and every ReadImage* call reuses
-			// it as the destination. An image larger than this cannot be returned in one piece,
-			// and reads made before a successful Open have no buffer to fill.
-			m_ImageBufferSize = 700000;
+			// Open allocates this buffer once, at least 700000 bytes or the clip's maximum image
+			// size and room for the image record's header if larger, and every ReadImage* call
+			// reuses it as the destination. Reads made before a successful Open have no buffer to
+			// fill.
+			m_ImageBufferSize = (int)Math.Max(700000u, m_MaxImageSize + 4096u);
 			m_ImageBuffer = new byte[m_ImageBufferSize];
 		}
 	}
