@@ -64,6 +64,7 @@ namespace HindsightImageConverterAPI {
                 if ((interpolation != null)) {
                     // The second argument is passed unchanged to each native delete call.
                     interpolationResult = NativeModule.DeleteInterpolation(interpolation, 1u);
+                    this.m_pInterpolation = null;
                 }
                 else {
                     interpolationResult = null;
@@ -73,6 +74,7 @@ namespace HindsightImageConverterAPI {
                 bayer = this.m_pBayer;
                 if ((bayer != null)) {
                     bayerResult = NativeModule.DeleteBayer(bayer, 1u);
+                    this.m_pBayer = null;
                 }
                 else {
                     bayerResult = null;
@@ -82,6 +84,7 @@ namespace HindsightImageConverterAPI {
                 wbal = this.m_pWhiteBalance;
                 if ((wbal != null)) {
                     whiteBalanceResult = NativeModule.DeleteWhiteBalance(wbal, 1u);
+                    this.m_pWhiteBalance = null;
                 }
                 else {
                     whiteBalanceResult = null;
@@ -99,6 +102,7 @@ namespace HindsightImageConverterAPI {
             this.m_DebugPrint("g_Shutdown ENTER", args);
             if ((this.m_pJpegHindsightDecompressor != null)) {
                 NativeModule.HindsightImage_DeletePointer_JPEGHindsightDecompressor(this.m_pJpegHindsightDecompressor);
+                this.m_pJpegHindsightDecompressor = null;
             }
             object[] args1=new object[0];
             this.m_DebugPrint("g_Shutdown LEAVE", args1);
