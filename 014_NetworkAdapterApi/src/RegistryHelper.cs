@@ -1,3 +1,4 @@
+using System;
 using System.Runtime.InteropServices;
 using Microsoft.Win32;
 
@@ -11,9 +12,17 @@ namespace NetworkAdapterApi
         /// RegFlushKey returns a Win32 error code, zero on success, and reports failure through
         /// that value rather than through the last-error state.
         /// </summary>
-        [DllImport("Advapi32.dll", SetLastError = true)]
-        public static extern uint RegFlushKey(
+        public static uint RegFlushKey(
            uint hKey
+        )
+        {
+            // Predefined hive handles are sign-extended to pointer size.
+            return NativeRegFlushKey(new IntPtr(unchecked((int)hKey)));
+        }
+
+        [DllImport("Advapi32.dll", EntryPoint = "RegFlushKey", SetLastError = true)]
+        private static extern uint NativeRegFlushKey(
+           IntPtr hKey
         );
 
 
