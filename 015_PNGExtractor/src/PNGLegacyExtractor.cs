@@ -131,14 +131,16 @@ namespace PNGExtractor
             }
 
             // Wait for the one that's currently in process to complete.
-            if (m_ExtractClipCurr != null)
+            bool bWaitCurr = m_ExtractClipCurr != null;
+
+            Monitor.Exit(m_LockExtractClip);
+
+            if (bWaitCurr)
             {
-                // The lock is still held while waiting, so no queued item can become current
+                // The list is already cleared, so no queued item can become current
                 // during the wait.
                 m_eCancel.WaitOne();
             }
-
-            Monitor.Exit(m_LockExtractClip);
 
             // Every request ever queued is in m_CancelList, including ones already finished, so
             // all of their existing output files are deleted.
