@@ -607,7 +607,8 @@ namespace SharpSlider
                     InvalidateVisual();
                 }
                 // Check to see if we need to fix the current step
-                if (m_dCenter - (m_AccuScanCursor.GetLeft() + m_AccuScanCursor.GetLocator()) != 0 && InvalidStepSize != 0 && m_nAccuStep != 0)
+                if (m_dCenter - (m_AccuScanCursor.GetLeft() + m_AccuScanCursor.GetLocator()) != 0 && InvalidStepSize != 0 && m_nAccuStep != 0 &&
+                    ((InvalidStepSize > 0 && m_nAccuStep >= InvalidStepSize) || (InvalidStepSize < 0 && m_nAccuStep <= InvalidStepSize)))
                 {
                     IsEnabled = false;
                     if (m_nAccuIndex > 0)
