@@ -226,7 +226,8 @@ namespace SharpSlider
             m_EndLimit = EndLimit;
             if (m_bSizeSet == false)
             {                
-                if (m_EndTime <= m_EndLimit)
+                if (m_EndTime <= m_EndLimit &&
+                    ((bool)m_cbxOverrideDefault.IsChecked == false || m_CheckValidBenginEndTimes()))
                 {
                     m_GetAndValidateSize();
                     m_cmdOK.IsEnabled = true;
