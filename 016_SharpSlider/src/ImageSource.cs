@@ -632,6 +632,7 @@ namespace SharpSlider
                     _EndTime = m_BoundaryEndTime;
                     _bWrapped = m_BoundaryWrapped;
                 }
+                RetCode = (int)enumRetCodes.Success;
             }
             catch (Exception e)
             {
