@@ -251,8 +251,11 @@ namespace SharpSlider
             try
             {
                 // The search does not move m_CurrRequestedId; only an RC_OK image found below
-                // does.
-                _RetCode = m_BufferIndexForTimeStamp(_RequestTime, (UInt32)m_CurrRequestedId, ref _CurrIndex);
+                // does. It reads the timestamp list under the lock its writers take.
+                lock(m_ImageIndexLookup)
+                {
+                    _RetCode = m_BufferIndexForTimeStamp(_RequestTime, (UInt32)m_CurrRequestedId, ref _CurrIndex);
+                }
 
                 // If the Available Images found use them
                 if ((int)ReturnCodes.enumRetCodes.Success == _RetCode)
@@ -417,9 +420,9 @@ namespace SharpSlider
             {
                 m_Release = true;
 
-                // m_Clip is used without a null check, so calling this after a failed v_Configure
-                // throws and is only logged by the catch.
-                if ((true == m_Clip.IsAccessible) && (true == m_Clip.IsConnected))
+                // m_Clip can be null after a failed v_Configure, in which case there is nothing to
+                // disconnect.
+                if ((null != m_Clip) && (true == m_Clip.IsAccessible) && (true == m_Clip.IsConnected))
                     m_Clip.Disconnect();
 
                 // Release Frame Locks PRIOR to calling the Parent which actually releases the actual images
@@ -494,10 +497,13 @@ namespace SharpSlider
                             if ((int)ReturnCodes.enumRetCodes.Success == Ret)
                             {
                                 m_BufferImageId = BufferItem.ImageId;
-                                // m_ImageIndexLookup is written here without the lock that the
-                                // request methods take on it.
-                                m_ImageIndexLookup[m_BufferImageId] = BufferItem;
-                                m_ImageTimestampLookup.Add(BufferItem.Image.Timestamp);
+                                // m_ImageIndexLookup and the timestamp list are written here under
+                                // the same lock that the request methods take on them.
+                                lock(m_ImageIndexLookup)
+                                {
+                                    m_ImageIndexLookup[m_BufferImageId] = BufferItem;
+                                    m_ImageTimestampLookup.Add(BufferItem.Image.Timestamp);
+                                }
                             }
                             else
                             {
@@ -571,7 +577,7 @@ namespace SharpSlider
                     }
 
                     // DataRate ASSUMES DataSIze is Bytes which gives us Bytes/Msec
-                    int DataRate = TotalDataSize / TotalDeltaMSec;
+                    int DataRate = TotalDataSize / Math.Max(1, TotalDeltaMSec);
                     Buffer += string.Format("\rDataRate(Bytes/MSec) = {0}, DataSize(Bytes) = {1}, Delta(MSec) = {2}", DataRate, TotalDataSize, TotalDeltaMSec);
 
                     // m_ICA_Table is indexed by image count per request, so ImageCntRequest must
@@ -579,7 +585,7 @@ namespace SharpSlider
                     // until i_BufferReset clears them.
                     m_ICA_Table[m_ICA_ImageCntRequest, m_ICA_Table_DataSize] += TotalDataSize;
                     m_ICA_Table[m_ICA_ImageCntRequest, m_ICA_Table_DeltaMSec] += TotalDeltaMSec;
-                    int FinalDataRate =  m_ICA_Table[m_ICA_ImageCntRequest, m_ICA_Table_DataSize] / m_ICA_Table[m_ICA_ImageCntRequest, m_ICA_Table_DeltaMSec];
+                    int FinalDataRate =  m_ICA_Table[m_ICA_ImageCntRequest, m_ICA_Table_DataSize] / Math.Max(1, m_ICA_Table[m_ICA_ImageCntRequest, m_ICA_Table_DeltaMSec]);
                     m_DiagSetProperty((int)DP_ImageSourceClip.DP_ICA_DATA_RATE, FinalDataRate);
 
                     // After the count is found, windows still update the data rate property but no
