@@ -1027,9 +1027,15 @@ namespace SharpSlider
 
                     foreach (Guid id in m_LiveImagesEvents.Keys)
                     {
-                        if (m_Sources.ContainsKey(id))
+                        ImageSource Found = null;
+                        lock (m_Sources)
                         {
-                            Source = (ImageSourceCamera)m_Sources[id];
+                            m_Sources.TryGetValue(id, out Found);
+                        }
+
+                        if (Found != null)
+                        {
+                            Source = (ImageSourceCamera)Found;
                             int DisplayResult = Source.i_DisplayLiveImage();                        // display live image
 
                             if (DisplayResult == 0)                                                 // if image changed
@@ -1084,9 +1090,13 @@ namespace SharpSlider
 
                         foreach (Guid id in m_BoundariesEvents.Keys)
                         {
-                            if (m_Sources.ContainsKey(id))
+                            lock (m_Sources)
                             {
-                                Source = m_Sources[id];
+                                m_Sources.TryGetValue(id, out Source);
+                            }
+
+                            if (Source != null)
+                            {
                                 Source.i_GetCurrentBoundaryTimes(out BoundaryStart, out BoundaryEnd, out TryAheadEnable);
 
                                 // The result is the intersection of all the cameras' ranges: the
@@ -1098,7 +1108,7 @@ namespace SharpSlider
                                     MaxBoundaryStart = BoundaryStart;
                                 }
 
-                                if (BoundaryEnd < MinBoundaryEnd || MinBoundaryEnd == 0)
+                                if (BoundaryEnd != 0 && (BoundaryEnd < MinBoundaryEnd || MinBoundaryEnd == 0))
                                 {
                                     MinBoundaryEnd = BoundaryEnd;
                                 }
