@@ -116,8 +116,10 @@ namespace SharpSlider {
 
 					// The highlight image is drawn over the normal one at the animated opacity, so
 					// at 0 only the normal image shows and at 1 the highlight fully covers it.
-					dc.PushOpacity(m_dBmpHighlightOpacity);
-					dc.DrawImage(m_bmpHighlightButton, new Rect(GetWidth() / 2.0 - m_bmpHighlightButton.Width / 2.0, GetHeight() / 2.0 - m_bmpHighlightButton.Height / 2.0, m_bmpHighlightButton.Width, m_bmpHighlightButton.Height));
+					if (m_bmpHighlightButton != null) {
+						dc.PushOpacity(m_dBmpHighlightOpacity);
+						dc.DrawImage(m_bmpHighlightButton, new Rect(GetWidth() / 2.0 - m_bmpHighlightButton.Width / 2.0, GetHeight() / 2.0 - m_bmpHighlightButton.Height / 2.0, m_bmpHighlightButton.Width, m_bmpHighlightButton.Height));
+					}
 				}
 				else if (m_geoShapeUp != null) {
 					for (int i = 0; i < m_geoShapeUp.Length; i++)
