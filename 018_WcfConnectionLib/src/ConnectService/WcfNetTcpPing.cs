@@ -47,8 +47,14 @@ namespace WcfConnectionLib.ConnectService
 					HostEntry = Dns.GetHostEntry(HostName);
 					if (HostEntry != null)
 					{
-						HostIPAddress = HostEntry.AddressList[0];
+						HostIPAddress = Array.Find(HostEntry.AddressList, a => a.AddressFamily == AddressFamily.InterNetwork) ?? HostEntry.AddressList[0];
 					}
+				}
+
+				if (HostIPAddress.AddressFamily != AddressFamily.InterNetwork)
+				{
+					TcpClient.Close();
+					TcpClient = new TcpClient(HostIPAddress.AddressFamily);
 				}
 
 				var connection = TcpClient.BeginConnect(HostIPAddress, HostPort, null, null);
