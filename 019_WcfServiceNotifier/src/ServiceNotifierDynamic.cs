@@ -14,6 +14,7 @@ namespace WcfServiceNotifier
     {
         protected Notifier m_Notifier = null;
         protected Guid m_Id = Guid.Empty;
+        private static readonly object s_CreateLock = new object();
 
         private ServiceNotifierDynamic()
         {
@@ -56,16 +57,19 @@ namespace WcfServiceNotifier
             int ret = 1;    // failure
             try
             {
-                m_Notifier = NotifierManager.Instance.i_NotifierGet(_Id);
-                if (m_Notifier == null)
+                lock (s_CreateLock)
                 {
-                    m_Notifier = new Notifier(_Id);
-                    // Diagnostics hang under the manager's DiagId; the _DiagParentId argument is
-                    // not passed on.
-                    m_Notifier.g_Diagnostics(_DiagEnable, NotifierManager.Instance.DiagId, "Notifier Dynamic: " + _Id.ToString());
-                    NotifierManager.Instance.i_NotifierAdd(m_Notifier);
+                    m_Notifier = NotifierManager.Instance.i_NotifierGet(_Id);
+                    if (m_Notifier == null)
+                    {
+                        m_Notifier = new Notifier(_Id);
+                        // Diagnostics hang under the manager's DiagId; the _DiagParentId argument is
+                        // not passed on.
+                        m_Notifier.g_Diagnostics(_DiagEnable, NotifierManager.Instance.DiagId, "Notifier Dynamic: " + _Id.ToString());
+                        NotifierManager.Instance.i_NotifierAdd(m_Notifier);
+                    }
+                    m_Notifier.g_AddRef();
                 }
-                m_Notifier.g_AddRef();
                 ret = 0;
             }
             catch (Exception _e)
@@ -83,14 +87,18 @@ namespace WcfServiceNotifier
             int ret = 1;    // failure
             try
             {
-                if (m_Notifier != null)
+                lock (s_CreateLock)
                 {
-                    if (m_Notifier.g_ReleaseRef() == true)
+                    if (m_Notifier != null)
                     {
-                        NotifierManager.Instance.i_NotifierRelease(m_Notifier.Id);
-                        m_Notifier.Dispose();
+                        if (m_Notifier.g_ReleaseRef() == true)
+                        {
+                            NotifierManager.Instance.i_NotifierRelease(m_Notifier.Id);
+                            m_Notifier.Dispose();
+                        }
+                        m_Notifier = null;
+                        ret = 0;
                     }
-                    ret = 0;
                 }
             }
             catch (Exception _e)
