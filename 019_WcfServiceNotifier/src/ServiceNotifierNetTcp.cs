@@ -320,9 +320,12 @@ namespace WcfServiceNotifier
                         }
                     }
                     // The queued variants are cleared one by one before the queue is emptied.
-                    foreach (Variant v in m_PostedEvents)
-                        v.Clear();
-                    m_PostedEvents.Clear();
+                    lock (m_PostedEvents)
+                    {
+                        foreach (Variant v in m_PostedEvents)
+                            v.Clear();
+                        m_PostedEvents.Clear();
+                    }
                     m_EventIDs.Clear();
 
                     m_bClosed = true;
