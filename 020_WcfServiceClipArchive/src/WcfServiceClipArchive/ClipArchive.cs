@@ -97,6 +97,7 @@ namespace WcfServiceClipArchive
         private Thread m_ClipsInitThread;
         private ManualResetEvent m_ClipsInitComplete;
         private bool m_bClipsInitComplete;
+        private readonly object m_ClipsInitLock = new object();
 
         #endregion ClipsInit Thread
 
@@ -3159,9 +3160,12 @@ namespace WcfServiceClipArchive
             _RetCode = 1;
             try
             {
-                if (!m_bClipsInitComplete)
+                lock (m_ClipsInitLock)
                 {
-                    m_ThreadClipsInitCreate(false);
+                    if (!m_bClipsInitComplete && (m_ClipsInitThread == null || !m_ClipsInitThread.IsAlive))
+                    {
+                        m_ThreadClipsInitCreate(false);
+                    }
                 }
                 _RetCode = 0;
             }
@@ -3201,7 +3205,10 @@ namespace WcfServiceClipArchive
             _RetCode = 1;
             try
             {
-                m_ClipNewAcknowledgeQueue.Enqueue(_CmndReqByteArray);
+                lock (m_ClipNewAcknowledgeQueue)
+                {
+                    m_ClipNewAcknowledgeQueue.Enqueue(_CmndReqByteArray);
+                }
                 m_ClipNewAcknowledgeWO[
                                 (int)enumThreadClipNewAcknowledgeEvents.Start].Set();
 
