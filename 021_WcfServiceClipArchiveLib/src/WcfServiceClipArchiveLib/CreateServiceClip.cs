@@ -332,7 +332,12 @@ public class CreateServiceClip : IDisposable
 	{
 		// Close if open
 		if (m_HostService != null)
-			m_HostService.Close();
+		{
+			if (m_HostService.State == CommunicationState.Faulted)
+				m_HostService.Abort();
+			else
+				m_HostService.Close();
+		}
 	}
 	
 	#endregion
