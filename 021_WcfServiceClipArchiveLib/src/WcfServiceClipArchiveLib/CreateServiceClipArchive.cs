@@ -307,7 +307,14 @@ namespace WcfServiceClipArchiveLib
         {
             if (m_HostService != null)
             {
-                m_HostService.Close();
+                try
+                {
+                    m_HostService.Close();
+                }
+                catch (System.Exception)
+                {
+                    m_HostService.Abort();
+                }
             }
             if (m_ClipArchiveManager != null)
             {
