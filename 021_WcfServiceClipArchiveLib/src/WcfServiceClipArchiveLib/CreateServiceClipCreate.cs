@@ -280,7 +280,16 @@ namespace WcfServiceClipArchiveLib
         protected void m_HostServiceClose()
         {
             if (m_HostService != null)
-                m_HostService.Close();
+            {
+                try
+                {
+                    m_HostService.Close();
+                }
+                catch (Exception)
+                {
+                    m_HostService.Abort();
+                }
+            }
         }
         #endregion
 
