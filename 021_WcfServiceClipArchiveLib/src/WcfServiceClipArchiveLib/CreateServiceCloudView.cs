@@ -360,7 +360,12 @@ public class CreateServiceCloudView
 	{
 		// Close if open
 		if (m_HostService != null)
-			m_HostService.Close();
+		{
+			if (m_HostService.State == CommunicationState.Faulted)
+				m_HostService.Abort();
+			else
+				m_HostService.Close();
+		}
 		if (m_CloudViewManager != null)
 			m_CloudViewManager.Dispose();
 	}
