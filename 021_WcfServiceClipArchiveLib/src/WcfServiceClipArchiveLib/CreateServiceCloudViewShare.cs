@@ -331,7 +331,17 @@ namespace WcfServiceClipArchiveLib
 
         protected void m_HostServiceClose()
         {
-            if (null != m_HostService) m_HostService.Close();
+            if (null != m_HostService)
+            {
+                try
+                {
+                    m_HostService.Close();
+                }
+                catch (Exception)
+                {
+                    m_HostService.Abort();
+                }
+            }
 
             if (null != m_CloudViewShareManager) m_CloudViewShareManager.Dispose();
         }
