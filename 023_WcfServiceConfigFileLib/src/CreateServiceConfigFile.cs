@@ -176,7 +176,16 @@ namespace WcfServiceConfigFileLib
             if (m_HostService != null)
             {
                 // Close IServiceConfigFile
-                m_HostService.Close();
+                try
+                {
+                    m_HostService.Close();
+                }
+                catch (Exception e)
+                {
+                    string msg = string.Format("CreateServiceConfigFile::m_HostServiceClose() Exception = {0}", e.Message);
+                    System.Diagnostics.Trace.WriteLine(msg);
+                    m_HostService.Abort();
+                }
             }
             if (m_ConfigFile != null)
             {
