@@ -342,20 +342,32 @@ namespace WcfServiceNotifierLib
 		{
 			if (m_HostNotifierNetTcp != null)
 			{
-				m_HostNotifierNetTcp.Close();
+				m_CloseHost(m_HostNotifierNetTcp);
 			}
 			if (m_HostNotifierWsHttp != null)
 			{
-				m_HostNotifierWsHttp.Close();
+				m_CloseHost(m_HostNotifierWsHttp);
 			}
 			if (m_HostNotifierNamedPipes != null)
 			{
-				m_HostNotifierNamedPipes.Close();
+				m_CloseHost(m_HostNotifierNamedPipes);
 			}
 			if (m_NotifierManager != null)
 			{
 				m_NotifierManager.Dispose();
 			}
+		}
+
+
+		private static void m_CloseHost(ServiceHost host)
+		{
+			if (host.State == CommunicationState.Faulted)
+			{
+				host.Abort();
+				return;
+			}
+			try { host.Close(); }
+			catch (Exception) { host.Abort(); }
 		}
 
 
