@@ -211,7 +211,10 @@ namespace WcfServiceNotifierLib
 		{
 			if (m_HostService != null)
 			{
-				m_HostService.Close();
+				if (m_HostService.State == CommunicationState.Faulted)
+					m_HostService.Abort();
+				else
+					m_HostService.Close();
 			}
 		}
 
