@@ -453,10 +453,10 @@ namespace WirelessAccess
 
                 lock (m_AccessPoints)
                 {
-                    // This returns the live Values view and not a copy. Enumerating it after the
-                    // lock is released can run at the same time as a refresh that changes the
+                    // This returns a copy of the Values taken under the lock, so enumerating it
+                    // after the lock is released is not affected by a refresh that changes the
                     // dictionary.
-                    _AccessPoints = m_AccessPoints.Values;
+                    _AccessPoints = m_AccessPoints.Values.ToList();
                 }
 
                 return _AccessPoints;
@@ -474,9 +474,9 @@ namespace WirelessAccess
 
                 lock (m_Profiles)
                 {
-                    // This returns the live Values view. A profile reload that clears and refills
-                    // the dictionary can change it while a caller is enumerating.
-                    _Profiles = m_Profiles.Values;
+                    // This returns a copy of the Values taken under the lock. A profile reload that
+                    // clears and refills the dictionary does not change it while a caller is enumerating.
+                    _Profiles = m_Profiles.Values.ToList();
                 }
 
                 return _Profiles;
