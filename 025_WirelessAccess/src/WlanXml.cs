@@ -221,9 +221,9 @@ namespace WirelessAccess
 
         private void m_CreateXmlString()
         {
-            // This only adds nodes and clears nothing. Call it once on an empty document; a second
-            // call adds a second declaration and root, which XmlDocument rejects, and the catch in
-            // CreateXml swallows that.
+            // The document is cleared first, so each call rebuilds the profile from the current
+            // properties.
+            m_XmlDocument.RemoveAll();
             XmlDeclaration declNode = m_XmlDocument.CreateXmlDeclaration("1.0", "US-ASCII", string.Empty);
             m_XmlDocument.InsertAfter(declNode, null);
 
@@ -286,8 +286,8 @@ namespace WirelessAccess
         {
             try
             {
-                // LoadXml replaces the whole document, so a later CreateXml starts from the parsed
-                // tree rather than an empty one.
+                // LoadXml replaces the whole document; a later CreateXml clears it and rebuilds
+                // from the properties.
                 if (m_XmlDocument != null)
                 {
                     // Parse the whole XML string
