@@ -71,14 +71,13 @@ namespace WirelessRouterLib
             bool RetCode = false;
             string ExceptionString = "";
 
-            m_ChangeExceptionString = null;
-
             try
             {
-                // Both of these are null when the profile file failed to open, so in that case
-                // nothing is started and false is returned.
-                if ((m_RouterXmlTree != null) && (m_RouterList != null))
+                // Both of these are null when the profile file failed to open, so in that case,
+                // as while a change is still running, nothing is started and false is returned.
+                if ((m_RouterXmlTree != null) && (m_RouterList != null) && !m_BackgroundWorkerChangeWifiChannel.IsBusy)
                 {
+                    m_ChangeExceptionString = null;
                     // An Address given for the model in Routers.xml stands for the one the caller worked out.
                     string SetAddress = (string)m_RouterXmlTree.GetVariant((@"\RouterTypes\" + RouterModel), "Address");
                     m_RouterAddress = "http://" + ((SetAddress != "") ? SetAddress : RouterAddress);
