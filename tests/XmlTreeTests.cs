@@ -54,6 +54,13 @@ namespace Tests
             Assert.Equal((int)enumRetCodes.Failure, tree.NodeChildCount(@"\Missing\Deeper", ref count));
             Assert.Equal((int)enumRetCodes.Failure, tree.DeleteSubTree(@"\Missing"));
             Assert.Equal((int)enumRetCodes.Failure, new XmlTree().OpenFile("/no/such/dir/settings.xml"));
+            // A file that does not load leaves the tree as it was.
+            string broken = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xml");
+            File.WriteAllText(broken, "<ROOT><Network>");
+            Assert.Equal((int)enumRetCodes.Failure, tree.OpenFile(broken));
+            File.Delete(broken);
+            Assert.Equal((int)enumRetCodes.Success, tree.SetVariant(@"\Network", "Name", new Variant("eng")));
+            Assert.Equal(8000, (int)tree.GetVariant(@"\Network", "NetTcpPort"));
         }
     }
 }

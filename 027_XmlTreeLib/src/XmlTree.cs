@@ -521,13 +521,14 @@ namespace XmlTreeLib
             try
             {
                 sr = new StreamReader(sFilePath);
-                m_XmlDocument = new XmlDocument();
+                XmlDocument doc = new XmlDocument();
                 // With no resolver set, external DTDs and entities are not fetched while loading.
-                m_XmlDocument.XmlResolver = null;
-                m_XmlDocument.Load(sr);
+                doc.XmlResolver = null;
+                doc.Load(sr);
                 // The root is taken as the document's last node. This expects the root element to
                 // come last, after the declaration and any comments.
-                m_Root = (XmlElement)m_XmlDocument.LastChild;
+                m_Root = (XmlElement)doc.LastChild;
+                m_XmlDocument = doc;
                 retCode = enumRetCodes.Success;
             }
             catch (Exception ex)
@@ -613,12 +614,13 @@ namespace XmlTreeLib
             try
             {
                 MemoryStream ms = new MemoryStream(ByteArray,true); // always writable, 
-                m_XmlDocument = new XmlDocument();
-                m_XmlDocument.XmlResolver = null;
+                XmlDocument doc = new XmlDocument();
+                doc.XmlResolver = null;
                 // Load detects a UTF-8 BOM when it is present, so bytes from GetXmlData without a
                 // BOM load as well.
-                m_XmlDocument.Load(ms);
-                m_Root = (XmlElement)m_XmlDocument.LastChild;
+                doc.Load(ms);
+                m_Root = (XmlElement)doc.LastChild;
+                m_XmlDocument = doc;
                 ms.Close();
                 ms.Dispose();
                 retCode = enumRetCodes.Success;
