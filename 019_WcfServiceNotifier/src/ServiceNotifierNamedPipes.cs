@@ -332,11 +332,14 @@ namespace WcfServiceNotifier
                         m_PostEventWO[(UInt16)enumThreadPostEvents.Exit].Set();
                         m_PostEventThread.Join(TimeSpan.FromMilliseconds(3000));
                     }
-                    foreach (Variant v in m_PostedEvents)
+                    lock (m_PostedEvents)
                     {
-                        v.Clear();
+                        foreach (Variant v in m_PostedEvents)
+                        {
+                            v.Clear();
+                        }
+                        m_PostedEvents.Clear();
                     }
-                    m_PostedEvents.Clear();
                     m_EventIDs.Clear();
                     m_bClosed = true;
                 }
