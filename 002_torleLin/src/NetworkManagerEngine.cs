@@ -392,7 +392,9 @@ namespace _torleLin
       // Compared as major.minor.revision. For example 1.0.9 < 1.1.0 takes the legacy path, and
       // 1.1.0 takes the full path.
       Version VerNoPortParameters = new Version(1, 1, 0);
-      Version VerResponse = new Version(_DiscoverResponseMsg.VerMajor, _DiscoverResponseMsg.VerMinor, _DiscoverResponseMsg.VerRevision);
+      Version VerResponse = (_DiscoverResponseMsg.VerMajor < 0 || _DiscoverResponseMsg.VerMinor < 0 || _DiscoverResponseMsg.VerRevision < 0)
+        ? new Version(0, 0)
+        : new Version(_DiscoverResponseMsg.VerMajor, _DiscoverResponseMsg.VerMinor, _DiscoverResponseMsg.VerRevision);
 
       try
       {
