@@ -1293,7 +1293,9 @@ namespace _torleLin
                 NetTcpPort = _DiscoverDeviceResponseMsg.NetTcpPort;
                 HttpPort = _DiscoverDeviceResponseMsg.HttpPort;
                 m_DisplayName = _DiscoverDeviceResponseMsg.DisplayName;
-                m_Version = new Version(_DiscoverDeviceResponseMsg.VerMajor, _DiscoverDeviceResponseMsg.VerMinor, _DiscoverDeviceResponseMsg.VerRevision);
+                m_Version = (_DiscoverDeviceResponseMsg.VerMajor < 0 || _DiscoverDeviceResponseMsg.VerMinor < 0 || _DiscoverDeviceResponseMsg.VerRevision < 0)
+                    ? new Version(0, 0)
+                    : new Version(_DiscoverDeviceResponseMsg.VerMajor, _DiscoverDeviceResponseMsg.VerMinor, _DiscoverDeviceResponseMsg.VerRevision);
                 m_Diag.SetProperty(m_DiagProps[(int)DiagProps.DISPLAY_NAME], m_DisplayName);
                 m_Diag.SetProperty(m_DiagProps[(int)DiagProps.ENGINE_VERSION], m_Version.ToString());
                 _Msg = String.Format("Engine::i_Discover() Engine = {0}", ComputerName);
