@@ -293,11 +293,11 @@ namespace NetworkAdapterApi
       {
          get
          {
-            // The lock covers only the return of the reference. Callers enumerate the live list
-            // without the lock while v_UpdateProfiles may be changing it.
+            // A copy is taken under the lock, so callers enumerate it while v_UpdateProfiles
+            // changes the list.
             lock (m_Profiles)
             {
-               return m_Profiles;
+               return m_Profiles.ToList();
             }
          }
       }
@@ -306,11 +306,11 @@ namespace NetworkAdapterApi
       {
          get
          {
-            // This returns the live dictionary Values view after the lock is released. A scan
-            // update running at the same time can make enumeration throw.
+            // A copy of the Values is taken under the lock, so a scan update running at the same
+            // time does not change it.
             lock (m_WirelessAccessPoints)
             {
-               return m_WirelessAccessPoints.Values;
+               return m_WirelessAccessPoints.Values.ToList();
             }
          }
       }
@@ -843,10 +843,9 @@ namespace NetworkAdapterApi
                }
                m_DiagSendMsg(enumDiagMsgType.Info, sMessage);
             }
-            // m_WirelessAccessPoints.Values is a live view of the dictionary, not a copy. A scan
-            // that finishes before the handler is done enumerating clears and refills it under the
-            // handler, and enumeration can then throw.
-            new Thread(new ParameterizedThreadStart(e_ScanAccessPoints)).Start(new EventArgsScanAccessPoints(m_Id, m_Name, m_WirelessAccessPoints.Values));
+            // The handler gets a copy of the Values, so a later scan that clears and refills the
+            // dictionary does not change it.
+            new Thread(new ParameterizedThreadStart(e_ScanAccessPoints)).Start(new EventArgsScanAccessPoints(m_Id, m_Name, m_WirelessAccessPoints.Values.ToList()));
             Success = true;
          }
          catch (Exception e)
@@ -880,9 +879,8 @@ namespace NetworkAdapterApi
                   }
                   m_DiagSendMsg(enumDiagMsgType.Info, sMessage);
 
-                  // The event gets m_Profiles itself, so the handler shares the live list that the
-                  // next update clears and refills.
-                  new Thread(new ParameterizedThreadStart(e_ProfileChange)).Start(new EventArgsProfilesChanged(m_Id, m_Name, m_Profiles));
+                  // The event gets a copy of m_Profiles, so the next update does not change it.
+                  new Thread(new ParameterizedThreadStart(e_ProfileChange)).Start(new EventArgsProfilesChanged(m_Id, m_Name, m_Profiles.ToList()));
                   Success = true;
                }
             }
