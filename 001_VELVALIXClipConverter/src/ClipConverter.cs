@@ -216,7 +216,7 @@ namespace _VELVALIXClipConverter
         enumConversionQuality _Quality, string _OutputDirectory,
         string _OutputFileName, int _RealTimeFrameRate)
     {
-      if (m_ClipOpen)
+      if (m_ClipOpen && !m_BackgroundWorkerConverter.IsBusy)
       {
         // These are reset on every call so a real-time setting from an earlier conversion does not
         // carry over.
