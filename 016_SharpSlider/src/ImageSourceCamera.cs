@@ -402,7 +402,7 @@ namespace SharpSlider
             {
                 m_Release = true;
 
-                if ((m_Camera.IsAccessible == true) && (m_Camera.IsConnected == true))
+                if ((m_Camera != null) && (m_Camera.IsAccessible == true) && (m_Camera.IsConnected == true))
                     m_Camera.Disconnect();
 
                 base.v_Release();
