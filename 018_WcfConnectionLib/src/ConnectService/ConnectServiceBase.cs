@@ -745,6 +745,7 @@ namespace WcfConnectionLib.ConnectService
                     if (obj_ptr != IntPtr.Zero)
                     {
                         m_DiagFactory = (DiagCollectionFactory)Marshal.GetObjectForIUnknown(obj_ptr);
+                        Marshal.Release(obj_ptr);
                         if (m_DiagFactory != null)
                         {
                             m_DiagFactory.DiagObjectCreate(_DiagParentId, (short)DiagnosticCollection.enumVelviVoDiagSeverityLevel.VIDXDIAG_SEVERITY_LUDICROUS, DiagName, ref m_DiagId, ref m_DiagObject);
