@@ -1213,6 +1213,7 @@ namespace WirelessAccess
                     if (pDiagFactory != System.IntPtr.Zero)
                     {
                         m_DiagFactory = (BraviVik.DiagCollectionFactory)Marshal.GetObjectForIUnknown(pDiagFactory);
+                        Marshal.Release(pDiagFactory);
                         if (m_DiagFactory != null)
                         {
                             // Create new diagnostics
