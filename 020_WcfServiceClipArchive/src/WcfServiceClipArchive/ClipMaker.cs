@@ -126,6 +126,7 @@ namespace WcfServiceClipArchive
                     {
 
                         this.m_DiagFactory = (DiagCollectionFactory)Marshal.GetObjectForIUnknown(_FactoryPtr);
+                        Marshal.Release(_FactoryPtr);
                         if (this.m_DiagFactory != null)
                         {
                             this.m_DiagFactory.DiagObjectCreate(this.m_DiagParentId, 0, DiagName, ref this.m_DiagId, ref this.m_DiagObject);
