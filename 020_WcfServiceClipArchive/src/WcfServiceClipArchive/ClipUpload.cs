@@ -1241,6 +1241,7 @@ namespace WcfServiceClipArchive
                     if (pUnk != IntPtr.Zero)
                     {
                         m_DiagFactory = (DiagCollectionFactory)(System.Runtime.InteropServices.Marshal.GetObjectForIUnknown(pUnk));
+                        System.Runtime.InteropServices.Marshal.Release(pUnk);
 
                         if (m_DiagFactory != null)
                         {
