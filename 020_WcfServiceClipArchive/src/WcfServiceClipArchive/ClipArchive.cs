@@ -3390,6 +3390,7 @@ namespace WcfServiceClipArchive
                     if (temp != IntPtr.Zero)
                     {
                         m_DiagFactory = (DiagCollectionFactory)Marshal.GetObjectForIUnknown(temp);
+                        Marshal.Release(temp);
 
                         if (m_DiagFactory != null)
                         {
