@@ -1176,6 +1176,7 @@ namespace WcfServiceCloudView
                     if (ppv != IntPtr.Zero)
                     {
                         m_DiagFactory = (BraviVik.DiagCollectionFactory)Marshal.GetObjectForIUnknown(ppv);
+                        Marshal.Release(ppv);
                         if (m_DiagFactory != null)
                         {
                             m_DiagFactory.DiagObjectCreate(CloudViewManager.Instance.DiagId, 0, DiagName, ref m_DiagId, ref m_DiagObject);
