@@ -441,6 +441,7 @@ namespace WcfServiceCloudView
                     if (pUnk != IntPtr.Zero)
                     { // OK - Connection exists
                         m_DiagFactory = (DiagCollectionFactory)Marshal.GetObjectForIUnknown(pUnk);
+                        Marshal.Release(pUnk);
                         if (m_DiagFactory != null)
                         {
                             m_DiagFactory.DiagObjectCreate(m_DiagParentId, (short)0, DiagName, ref m_DiagId, ref m_DiagObject);
