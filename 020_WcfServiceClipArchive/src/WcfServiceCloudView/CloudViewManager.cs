@@ -248,6 +248,7 @@ namespace WcfServiceCloudView
                     if (pUnk != IntPtr.Zero)
                     {
                         m_DiagFactory = (DiagCollectionFactory)System.Runtime.InteropServices.Marshal.GetObjectForIUnknown(pUnk);
+                        System.Runtime.InteropServices.Marshal.Release(pUnk);
                         if (m_DiagFactory != null)
                         {
                             m_DiagFactory.DiagObjectCreate((Double)m_DiagParentId,
