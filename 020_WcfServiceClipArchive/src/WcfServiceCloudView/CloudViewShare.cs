@@ -144,6 +144,7 @@ namespace WcfServiceCloudView
                     if (ptr != IntPtr.Zero)
                     {
                         this.m_DiagFactory = System.Runtime.InteropServices.Marshal.GetObjectForIUnknown(ptr) as BraviVik.DiagCollectionFactory;
+                        System.Runtime.InteropServices.Marshal.Release(ptr);
                         if (this.m_DiagFactory != null)
                         {
                             this.m_DiagFactory.DiagObjectCreate(this.m_DiagParentId, (short)0, DiagName, ref this.m_DiagId, ref this.m_DiagObject);
