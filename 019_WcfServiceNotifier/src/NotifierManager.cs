@@ -235,6 +235,7 @@ namespace WcfServiceNotifier
                     if (ptrFactory != IntPtr.Zero)
                     {
                         m_DiagFactory = (DiagCollectionFactory)Marshal.GetObjectForIUnknown(ptrFactory);
+                        Marshal.Release(ptrFactory);
                         if (m_DiagFactory != null)
                         {
                             // Passing m_DiagParentId nests this node under the caller's
