@@ -294,6 +294,7 @@ namespace WcfServiceNotifier
                     if (pUnk != IntPtr.Zero)
                     {
                         m_DiagFactory = Marshal.GetObjectForIUnknown(pUnk) as DiagCollectionFactory;
+                        Marshal.Release(pUnk);
                         if (m_DiagFactory != null)
                         {   // factory exists
                             // Fills m_DiagId and m_DiagObject. The timer starts only if the object
