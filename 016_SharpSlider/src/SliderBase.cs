@@ -1422,6 +1422,7 @@ namespace SharpSlider
                     if (objectOut != IntPtr.Zero)
                     {
                         object unknown = Marshal.GetObjectForIUnknown(objectOut);
+                        Marshal.Release(objectOut);
                         m_DiagFactory = (DiagCollectionFactory)unknown;
                         if (m_DiagFactory != null)
                         {
