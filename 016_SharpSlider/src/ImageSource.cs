@@ -1031,6 +1031,7 @@ namespace SharpSlider
                     if (obj != System.IntPtr.Zero)
                     {
                         m_DiagFactory = (DiagCollectionFactory)System.Runtime.InteropServices.Marshal.GetObjectForIUnknown(obj);
+                        System.Runtime.InteropServices.Marshal.Release(obj);
                         if (m_DiagFactory != null)
                         {
                             m_DiagFactory.DiagObjectCreate(_DiagParentId, 0, DiagName, ref m_DiagId, ref m_DiagObject);
