@@ -1693,6 +1693,7 @@ namespace SharpSlider
                     if (AppServicesFactoryPtr != (IntPtr)0)
                     {
                         m_DiagFactory = (DiagCollectionFactory)Marshal.GetObjectForIUnknown(AppServicesFactoryPtr);
+                        Marshal.Release(AppServicesFactoryPtr);
                         if (null != m_DiagFactory)
                         {
                             m_DiagFactory.DiagObjectCreate(_DiagParentId, (short)0, DiagName, ref m_DiagId, ref m_DiagObject);
