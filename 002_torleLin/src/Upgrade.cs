@@ -888,6 +888,7 @@ namespace _torleLin
                     if (pFactory != IntPtr.Zero)
                     {
                         m_DiagFactory = (DiagCollectionFactory)Marshal.GetObjectForIUnknown(pFactory);
+                        Marshal.Release(pFactory);
                         if (m_DiagFactory != null)
                         {
                             // Passes the reference base as 0. m_DiagId and m_DiagObject are filled
