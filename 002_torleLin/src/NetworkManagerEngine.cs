@@ -1194,6 +1194,7 @@ namespace _torleLin
           if (pUnknowm != (IntPtr)0)
           {
             m_DiagFactory = (BraviVik.DiagCollectionFactory)Marshal.GetObjectForIUnknown(pUnknowm);
+            Marshal.Release(pUnknowm);
             if (m_DiagFactory != null)
             {
               // m_DiagId receives the new node id. Adapters created later pass it to their own
