@@ -583,6 +583,7 @@ namespace _torleLin
                if (ptrUnknown != System.IntPtr.Zero)
                {
                   m_DiagFactory = (DiagCollectionFactory)Marshal.GetObjectForIUnknown(ptrUnknown);
+                  Marshal.Release(ptrUnknown);
                   if (m_DiagFactory != null)
                   {
                      // The object ID is written to m_DiagId and is needed later by
