@@ -647,6 +647,7 @@ namespace _torleLin
                     CoGetClassObject(ref _clsidCollection, 4, IntPtr.Zero, ref _IIDCollection, out pp);
                     if (pp != IntPtr.Zero) {
                         m_DiagFactory = (DiagCollectionFactory)Marshal.GetObjectForIUnknown(pp);
+                        Marshal.Release(pp);
                         if (m_DiagFactory != null) {
                             // m_DiagId receives the id this object registers under. Adapters
                             // created later pass it as their parent id.
