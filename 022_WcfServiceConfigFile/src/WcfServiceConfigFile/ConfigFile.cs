@@ -684,6 +684,7 @@ namespace WcfServiceConfigFile
                     if (factory != System.IntPtr.Zero)
                     {
                         this.m_DiagFactory = (BraviVik.DiagCollectionFactory)System.Runtime.InteropServices.Marshal.GetObjectForIUnknown(factory);
+                        System.Runtime.InteropServices.Marshal.Release(factory);
                         if (this.m_DiagFactory != null)
                         {
                             this.m_DiagFactory.DiagObjectCreate(DiagId, 0, DiagName, ref this.m_DiagId, ref this.m_DiagObject);
