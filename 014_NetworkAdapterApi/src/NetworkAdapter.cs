@@ -1203,6 +1203,7 @@ namespace NetworkAdapterApi
                     if (pClassObject != IntPtr.Zero)
                     {
                         m_DiagFactory = (BraviVik.DiagCollectionFactory)Marshal.GetObjectForIUnknown(pClassObject);
+                        Marshal.Release(pClassObject);
                         if (null != m_DiagFactory)
                         {
                             // A parent id of 0 or another object's id places this adapter in the
