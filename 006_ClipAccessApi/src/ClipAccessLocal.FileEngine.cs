@@ -48,8 +48,8 @@ namespace ClipAccessApi {
 				m_XmlDataSizeInBytes = 0u;
 				m_SizesSet();
 
-				m_hFile = Module1.CreateFile(m_sMMFile, FileMode.Create);
-				m_hMMFile = Module1.CreateFileMapping(m_hFile, m_TotalSizeInBytes);
+				m_hFile = Kernel32.CreateFile(m_sMMFile, FileMode.Create);
+				m_hMMFile = Kernel32.CreateFileMapping(m_hFile, m_TotalSizeInBytes);
 				sClipMasterHdr* pMHdr = m_GetMasterHdr(FILE_MAP_WRITE);
 				pMHdr->Version = CLIP_VERSION;
 				pMHdr->SizeMHdr = m_SizeMHdr;
@@ -64,7 +64,7 @@ namespace ClipAccessApi {
 				pMHdr->MaxImageHeight = m_MaxImageHeight;
 				pMHdr->XmlAreaSizeInBytes = (uint)m_XmlAreaSizeInBytes;
 				pMHdr->XmlDataSizeInBytes = 0u;
-				Module1.UnmapViewOfFile(pMHdr);
+				Kernel32.UnmapViewOfFile(pMHdr);
 
 				m_XmlCreateNewData();
 				retCode = enumRetCodes.Success;
@@ -83,8 +83,8 @@ namespace ClipAccessApi {
 			try {
 				m_FileNamesSet(_ClipOpen.FileName, _ClipOpen.FilePath);
 				m_OpenFlags = (ushort)_ClipOpen.Flags;
-				m_hFile = Module1.CreateFile(m_sMMFile, FileMode.Open);
-				m_hMMFile = Module1.CreateFileMapping(m_hFile, 0uL);
+				m_hFile = Kernel32.CreateFile(m_sMMFile, FileMode.Open);
+				m_hMMFile = Kernel32.CreateFileMapping(m_hFile, 0uL);
 				sClipMasterHdr* pMHdr = m_GetMasterHdr(FILE_MAP_READ);
 				double version = pMHdr->Version;
 				m_ImageCount = pMHdr->ImageCount;
@@ -96,7 +96,7 @@ namespace ClipAccessApi {
 				m_MaxImageSize = pMHdr->MaxImageSize;
 				m_XmlAreaSizeInBytes = pMHdr->XmlAreaSizeInBytes;
 				m_XmlDataSizeInBytes = pMHdr->XmlDataSizeInBytes;
-				Module1.UnmapViewOfFile(pMHdr);
+				Kernel32.UnmapViewOfFile(pMHdr);
 
 				if (version == CLIP_VERSION) {
 					m_SizesSet();
@@ -135,7 +135,7 @@ namespace ClipAccessApi {
 						m_FileCopy(m_BOILocation + m_DataSizeInBytes, xmlData, (uint)xmlData.Length, true);
 						sClipMasterHdr* pMHdr = m_GetMasterHdr(FILE_MAP_WRITE);
 						pMHdr->XmlDataSizeInBytes = m_XmlDataSizeInBytes = (uint)xmlData.Length;
-						Module1.UnmapViewOfFile(pMHdr);
+						Kernel32.UnmapViewOfFile(pMHdr);
 						m_bXmlChangeFlag = 0;
 					} else {
 						m_DebugPrint("IAI_SourceClose() XML data of {0} bytes does not fit the XML area", xmlData.Length);
@@ -429,13 +429,13 @@ namespace ClipAccessApi {
 		private unsafe void m_RC_SrcInit() {
 			try {
 				if (!m_ReformatAbort) {
-					m_hFile = Module1.CreateFile(m_sMMFile, FileMode.Open);
-					m_hMMFile = Module1.CreateFileMapping(m_hFile, 0uL);
+					m_hFile = Kernel32.CreateFile(m_sMMFile, FileMode.Open);
+					m_hMMFile = Kernel32.CreateFileMapping(m_hFile, 0uL);
 					m_ReformatCtrl = new ClipAccessLocal();
 					m_ReformatWO[1].Set();
 				}
 			} catch (Exception ex) {
-				Module1.Beep(500u, 500u);
+				Kernel32.Beep(500u, 500u);
 				m_RC_CompleteError(enumClipStatus.ErrorGeneral, string.Format("m_RC_SrcInit() *** EXCEPTION ***\nException = {0}", ex));
 			}
 		}
@@ -460,7 +460,7 @@ namespace ClipAccessApi {
 				m_RefFlags = *(ushort*)(pMHdr + 32);
 				m_RefImageMaxWidth = *(ushort*)(pMHdr + 34);
 				m_RefImageMaxHeight = *(ushort*)(pMHdr + 36);
-				Module1.UnmapViewOfFile(pMHdr);
+				Kernel32.UnmapViewOfFile(pMHdr);
 				if (((enumHSImageFlags)m_RefFlags & (enumHSImageFlags.FieldInterpolate | enumHSImageFlags.Compressed)) == enumHSImageFlags.FieldInterpolate) {
 					m_RefDataSizeInBytes *= 2uL;
 					m_RefMaxImageSize *= 2u;
@@ -485,7 +485,7 @@ namespace ClipAccessApi {
 						double timestamp = *(double*)pIHdr;
 						ulong location = *(ulong*)(pIHdr + 8);
 						uint size = *(uint*)(pIHdr + 16);
-						Module1.UnmapViewOfFile(pView);
+						Kernel32.UnmapViewOfFile(pView);
 
 						byte[] dataIn = new byte[size];
 						m_FileCopy(m_RefSizeMHdr + (ulong)m_RefImageCount * m_RefSizeIHdr + location, dataIn, size, false);
@@ -519,7 +519,7 @@ namespace ClipAccessApi {
 					}
 				}
 			} catch (Exception ex) {
-				Module1.Beep(500u, 500u);
+				Kernel32.Beep(500u, 500u);
 				m_RC_CompleteError(enumClipStatus.ErrorGeneral, string.Format("m_RC_DestTransfer() *** EXCEPTION ***\nException = {0}", ex));
 			}
 		}
@@ -579,18 +579,18 @@ namespace ClipAccessApi {
 
 		private unsafe void m_FileClose() {
 			if (m_hMMFile != null) {
-				Module1.CloseHandle(m_hMMFile);
+				Kernel32.CloseHandle(m_hMMFile);
 				m_hMMFile = null;
 			}
 			if (m_hFile != null) {
-				Module1.CloseHandle(m_hFile);
+				Kernel32.CloseHandle(m_hFile);
 				m_hFile = null;
 			}
 		}
 
 		private unsafe void m_MasterHdrRelease(sClipMasterHdr* pMHdr) {
 			if (pMHdr != null) {
-				Module1.UnmapViewOfFile(pMHdr);
+				Kernel32.UnmapViewOfFile(pMHdr);
 			}
 		}
 
@@ -609,7 +609,7 @@ namespace ClipAccessApi {
 			long pageOffset;
 			ushort imageOffset;
 			m_GetLocationOffsets((long)_FileOffset, &pageOffset, &imageOffset);
-			_pView = Module1.MapViewOfFile(m_hMMFile, (uint)_DesiredAccess, (uint)((ulong)pageOffset >> 32), (uint)pageOffset, imageOffset + (ulong)_Size);
+			_pView = Kernel32.MapViewOfFile(m_hMMFile, (uint)_DesiredAccess, (uint)((ulong)pageOffset >> 32), (uint)pageOffset, imageOffset + (ulong)_Size);
 			if (_pView == null) {
 				throw new IOException(string.Format("{0}: no view of {1} bytes at {2}", m_sMMFile, _Size, _FileOffset));
 			}
@@ -624,20 +624,20 @@ namespace ClipAccessApi {
 			} else {
 				Marshal.Copy((IntPtr)pLocation, _Data, 0, (int)_Size);
 			}
-			Module1.UnmapViewOfFile(pView);
+			Kernel32.UnmapViewOfFile(pView);
 		}
 
 		private unsafe sClipImageHdr m_ImageHdrRead(uint _ImageIndex) {
 			void* pView;
 			sClipImageHdr ih = *(sClipImageHdr*)m_MapLocation(m_SizeMHdr + (ulong)(_ImageIndex % m_ImageCount) * m_SizeIHdr, m_SizeIHdr, FILE_MAP_READ, out pView);
-			Module1.UnmapViewOfFile(pView);
+			Kernel32.UnmapViewOfFile(pView);
 			return ih;
 		}
 
 		private unsafe void m_ImageHdrWrite(sClipImageHdr _ImageHdr) {
 			void* pView;
 			*(sClipImageHdr*)m_MapLocation(m_SizeMHdr + (ulong)(_ImageHdr.Index % m_ImageCount) * m_SizeIHdr, m_SizeIHdr, FILE_MAP_WRITE, out pView) = _ImageHdr;
-			Module1.UnmapViewOfFile(pView);
+			Kernel32.UnmapViewOfFile(pView);
 		}
 
 		/// <summary>

@@ -126,7 +126,7 @@ namespace ClipAccessApi {
 		private unsafe sClipMasterHdr* m_GetMasterHdr(int DesiredAccess) {
 			// Maps only the first 56 bytes of the file mapping at offset zero. Callers must unmap
 			// the returned view.
-			sClipMasterHdr* pMHdr = (sClipMasterHdr*)Module1.MapViewOfFile(m_hMMFile, (uint)DesiredAccess, 0u, 0u, 56uL);
+			sClipMasterHdr* pMHdr = (sClipMasterHdr*)Kernel32.MapViewOfFile(m_hMMFile, (uint)DesiredAccess, 0u, 0u, 56uL);
 			return pMHdr;
 		}
 		private unsafe int m_GetOffsetImage(sClipMasterHdr* pMHdr, uint CurrentImage, int ImageOffset, uint* OffsetImage) {
@@ -200,7 +200,7 @@ namespace ClipAccessApi {
 				// Throws of non-Exception objects arrive wrapped. The inner object is logged
 				// instead of the wrapper.
 				error = ex is System.Runtime.CompilerServices.RuntimeWrappedException ? ((System.Runtime.CompilerServices.RuntimeWrappedException)ex).WrappedException : ex;
-				Module1.Beep(500u, 500u);
+				Kernel32.Beep(500u, 500u);
 				args = new object[1];
 				args[0] = error;
 				m_DebugPrint("m_RC_Init() *** EXCEPTION ***\nException = {0}", args);
@@ -228,7 +228,7 @@ namespace ClipAccessApi {
 				m_DebugPrint("m_RC_Release() LEAVE", leaveArgs);
 			} catch (System.Exception ex) {
 				error = ex is System.Runtime.CompilerServices.RuntimeWrappedException ? ((System.Runtime.CompilerServices.RuntimeWrappedException)ex).WrappedException : ex;
-				Module1.Beep(500u, 500u);
+				Kernel32.Beep(500u, 500u);
 				args = new object[1];
 				args[0] = error;
 				m_DebugPrint("m_RC_Release() *** EXCEPTION ***\nException = {0}", args);
@@ -268,14 +268,14 @@ namespace ClipAccessApi {
 						}
 						// The header view is unmapped on both the success and the error path once
 						// it was mapped.
-						Module1.UnmapViewOfFile(pMHdr);
+						Kernel32.UnmapViewOfFile(pMHdr);
 					} else {
 						m_RC_CompleteError(_calnoTo.Clip.enumClipStatus.ErrorGeneral, "m_RC_DestInit()");
 					}
 				}
 			} catch (System.Exception ex) {
 				error = ex is System.Runtime.CompilerServices.RuntimeWrappedException ? ((System.Runtime.CompilerServices.RuntimeWrappedException)ex).WrappedException : ex;
-				Module1.Beep(500u, 500u);
+				Kernel32.Beep(500u, 500u);
 				m_RC_CompleteError(_calnoTo.Clip.enumClipStatus.ErrorGeneral, string.Format("m_RC_DestInit() *** EXCEPTION ***\nException = {0}", error));
 			}
 		}
@@ -294,7 +294,7 @@ namespace ClipAccessApi {
 				m_ReformatWO[4].Set();
 			} catch (System.Exception ex) {
 				error = ex is System.Runtime.CompilerServices.RuntimeWrappedException ? ((System.Runtime.CompilerServices.RuntimeWrappedException)ex).WrappedException : ex;
-				Module1.Beep(500u, 500u);
+				Kernel32.Beep(500u, 500u);
 				m_RC_CompleteError(_calnoTo.Clip.enumClipStatus.ErrorGeneral, string.Format("m_RC_Abort() *** EXCEPTION ***\nException = {0}", error));
 			}
 		}
@@ -308,7 +308,7 @@ namespace ClipAccessApi {
 			m_ReformatWO[4].Set();
 		}
 		private unsafe sbyte* m_ReformatGetMasterHdr(int _DesiredAccess, uint _Size) {
-			sbyte* pMHdr = (sbyte*)Module1.MapViewOfFile(m_hMMFile, (uint)_DesiredAccess, 0u, 0u, _Size);
+			sbyte* pMHdr = (sbyte*)Kernel32.MapViewOfFile(m_hMMFile, (uint)_DesiredAccess, 0u, 0u, _Size);
 			return pMHdr;
 		}
 		private void t_ReformatThread() {

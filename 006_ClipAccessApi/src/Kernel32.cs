@@ -9,7 +9,7 @@ using System.Runtime.InteropServices;
 
 namespace ClipAccessApi
 {
-	internal static unsafe class Module1
+	internal static unsafe class Kernel32
 	{
 		private const uint FILE_MAP_READ = 4;
 		private static readonly Dictionary<IntPtr, MemoryMappedViewAccessor> s_Views = new Dictionary<IntPtr, MemoryMappedViewAccessor>();
