@@ -256,7 +256,7 @@ namespace ManagedVariant
 
     /// <summary>
     /// The OLE VARIANT that Variant points at. The value itself lives on the managed heap and the
-    /// variant keeps a GCHandle to it, so Module1 below does the work of oleaut32 in managed code.
+    /// variant keeps a GCHandle to it, so OleAut32 below does the work of oleaut32 in managed code.
     /// </summary>
     [StructLayout(LayoutKind.Sequential)]
     internal struct tagVARIANT
@@ -272,7 +272,7 @@ namespace ManagedVariant
     /// The global functions of the C++/CLI module: operator new and delete, and the VARIANT
     /// functions of oleaut32 over tagVARIANT.
     /// </summary>
-    internal static unsafe class Module1
+    internal static unsafe class OleAut32
     {
         public static void* @new(int size)
         {

@@ -119,8 +119,8 @@ namespace ManagedVariant
             {
                 //These two wrappers in C++/CLI module are in terms
                 // of the native structs
-                Module1.VariantClear(m_pV);
-                Module1.delete(m_pV);
+                OleAut32.VariantClear(m_pV);
+                OleAut32.delete(m_pV);
                 // This is reset so a later Dispose or ReleaseVariant does not free the same memory
                 // again.
                 m_pV = null;
@@ -136,25 +136,25 @@ namespace ManagedVariant
         {
             // The copy gets its own native storage. Changing or disposing one Variant leaves the
             // other's value untouched.
-            m_pV = (tagVARIANT*)Module1.@new(sizeof(tagVARIANT ));
+            m_pV = (tagVARIANT*)OleAut32.@new(sizeof(tagVARIANT ));
 
             if (m_pV != null)
             {
                 // VariantCopy clears its destination first, so the new memory must hold an
                 // initialised empty variant, not raw bytes.
-                Module1.VariantInit(m_pV);
-                Module1.VariantCopy(m_pV, vValue.m_pV );
+                OleAut32.VariantInit(m_pV);
+                OleAut32.VariantCopy(m_pV, vValue.m_pV );
                 m_SetDebuggerTypeString();
             }
         }
 
         public unsafe  Variant()
         {
-            m_pV = (tagVARIANT*)Module1.@new(sizeof(tagVARIANT));
+            m_pV = (tagVARIANT*)OleAut32.@new(sizeof(tagVARIANT));
 
             if (m_pV != null)
             {
-                Module1.VariantInit(m_pV);
+                OleAut32.VariantInit(m_pV);
                 m_SetDebuggerTypeString();
             }
         }
@@ -209,7 +209,7 @@ namespace ManagedVariant
         {
             // VariantClear frees the held value and leaves vt as empty, so IsEmpty is true
             // afterwards. The debugger strings are refreshed to match.
-            Module1.VariantClear(m_pV);
+            OleAut32.VariantClear(m_pV);
             m_SetDebuggerTypeString();
         }
 

@@ -78,12 +78,12 @@ namespace ManagedVariant
 
         unsafe object m_Get()
         {
-            return Module1.GetValue(m_pV);
+            return OleAut32.GetValue(m_pV);
         }
 
         unsafe void m_Set(ushort vt, object value)
         {
-            Module1.SetValue(m_pV, vt, value);
+            OleAut32.SetValue(m_pV, vt, value);
             m_SetDebuggerTypeString();
         }
 
