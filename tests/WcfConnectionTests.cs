@@ -189,6 +189,31 @@ namespace Tests
             }
         }
 
+        [Fact]
+        public void HostNameThatMakesNoAddressFailsOverHttpWithoutEndingTheProgram()
+        {
+            // a name with a space makes no endpoint address: each wrapper reports the failure at
+            // once, and its connection thread goes on (before, it ended the whole program)
+            const string NoAddress = "no such host";
+            foreach (Func<ConnectServiceBase> make in new Func<ConnectServiceBase>[]
+            {
+                () => new ConnectServiceEngine(NoAddress, null, Tcp, Http, WsHttp, 5),
+                () => new ConnectServiceClip(NoAddress, null, Tcp, Http, WsHttp, 5, Guid.NewGuid()),
+                () => new ConnectServiceClipArchive(NoAddress, null, Tcp, Http, WsHttp, 5, false, 0),
+                () => new ConnectServiceCloudView(NoAddress, null, Tcp, Http, WsHttp, 5, false, 0),
+                () => new ConnectServiceCloudViewShare(Guid.NewGuid(), NoAddress, null, Tcp, Http, WsHttp, 5),
+                () => new ConnectServiceNotifier(NoAddress, null, Tcp, Http, WsHttp, 5),
+            })
+            {
+                using (ConnectServiceBase cs = make())
+                {
+                    Stopwatch sw = Stopwatch.StartNew();
+                    Assert.NotEqual(enumWcfConnectionStatus.Connected, cs.Connect());
+                    Assert.True(sw.Elapsed < TimeSpan.FromSeconds(10), sw.Elapsed.ToString());
+                }
+            }
+        }
+
         [Theory]
         [InlineData(enumWcfConnectionType.NetTcp)]
         [InlineData(enumWcfConnectionType.Http)]

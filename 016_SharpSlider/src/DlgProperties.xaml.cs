@@ -54,11 +54,14 @@ namespace SharpSlider
 
         private void cmdOK_Click(object sender, RoutedEventArgs e)
         {
+            long PreClipTime, PostClipTime;
+
             // The field text is in milliseconds and stored in 100ns units, so 250 ms becomes
-            // 2,500,000. Convert.ToInt64 throws on non-numeric or empty text, and the dialog then
-            // stays open.
-            m_PreClipTime = Convert.ToInt64(m_txtPreClipTime.Text) * 10000;
-            m_PostClipTime = Convert.ToInt64(m_txtPostClipTime.Text) * 10000;
+            // 2,500,000. On non-numeric or empty text the dialog stays open.
+            if (!long.TryParse(m_txtPreClipTime.Text, out PreClipTime) || !long.TryParse(m_txtPostClipTime.Text, out PostClipTime))
+                return;
+            m_PreClipTime = PreClipTime * 10000;
+            m_PostClipTime = PostClipTime * 10000;
             Close();
         }
 

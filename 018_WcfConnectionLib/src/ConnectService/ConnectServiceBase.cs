@@ -858,9 +858,7 @@ namespace WcfConnectionLib.ConnectService
             catch (Exception e)
             {
                 sMsg = string.Format("m_DiagSendMsg() catch (Exception) = {0}", e.Message);
-                // A failure here calls this method again; it only stops if the second call does
-                // not throw as well.
-                m_DiagSendMsg(Diagnostics.enumDiagMsgType.Error, sMsg, false);
+                Trace.WriteLine(sMsg);
             }
         }
         #endregion

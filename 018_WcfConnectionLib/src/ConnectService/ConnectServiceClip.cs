@@ -380,6 +380,7 @@ namespace WcfConnectionLib.ConnectService
     protected override enumWcfConnectionStatus v_ConnectHttp( TimeSpan _ConnectionTO )
     {
       enumWcfConnectionStatus rtnVal = enumWcfConnectionStatus.NotConnected;
+      bool LockTaken = false;
       EndpointAddress endpAddr;
       WSHttpBinding   wsbinding;
       string          httpUri;
@@ -414,7 +415,7 @@ namespace WcfConnectionLib.ConnectService
         //
         // Lock(m_ProxyLock) 
         //
-        System.Threading.Monitor.Enter(m_ProxyLock);
+        System.Threading.Monitor.Enter(m_ProxyLock, ref LockTaken);
 
         m_ProxyClip = new ServiceClipClient( MonoWcfWorkaround.Binding(wsbinding), MonoWcfWorkaround.Address(endpAddr));
 
@@ -450,7 +451,7 @@ namespace WcfConnectionLib.ConnectService
         //
         // UnLock(m_ProxyLock) 
         //
-        if( System.Threading.Monitor.IsEntered(m_ProxyLock) )
+        if( LockTaken )
           System.Threading.Monitor.Exit(m_ProxyLock);
       }
 

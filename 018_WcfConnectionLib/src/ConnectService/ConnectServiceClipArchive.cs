@@ -215,6 +215,7 @@ namespace WcfConnectionLib.ConnectService
     protected override enumWcfConnectionStatus v_ConnectHttp( TimeSpan _ConnectionTO )
     {
       enumWcfConnectionStatus rtnVal = enumWcfConnectionStatus.NotConnected;
+      bool LockTaken = false;
       EndpointAddress endpAddr;
       WSHttpBinding   wsbinding;
       string          httpUri;
@@ -249,7 +250,7 @@ namespace WcfConnectionLib.ConnectService
         //
         // Lock(m_ProxyLock) 
         //
-        System.Threading.Monitor.Enter(m_ProxyLock);
+        System.Threading.Monitor.Enter(m_ProxyLock, ref LockTaken);
 
         m_ProxyClipArchive = new ServiceClipArchiveClient( MonoWcfWorkaround.Binding(wsbinding), MonoWcfWorkaround.Address(endpAddr));
 
@@ -285,7 +286,7 @@ namespace WcfConnectionLib.ConnectService
         //
         // UnLock(m_ProxyLock) 
         //
-        if( System.Threading.Monitor.IsEntered(m_ProxyLock) )
+        if( LockTaken )
           System.Threading.Monitor.Exit(m_ProxyLock);
       }
 

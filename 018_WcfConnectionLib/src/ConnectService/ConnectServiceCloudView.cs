@@ -167,6 +167,7 @@ namespace WcfConnectionLib.ConnectService {
         protected override enumWcfConnectionStatus v_ConnectHttp(TimeSpan _ConnectionTO) {
             string logString, strWsHttpServiceAddress;
             enumWcfConnectionStatus retStatus = enumWcfConnectionStatus.NotConnected;
+            bool LockTaken = false;
             try {
                 // Create proxy
                 if (m_IPAddress != null) {
@@ -194,7 +195,7 @@ namespace WcfConnectionLib.ConnectService {
                 };
                 // Explicitly allow reliableSession (eleiminate warning for MS5015)
                 if (wcfBinding.ReliableSession != null) wcfBinding.ReliableSession.Enabled = true;
-                Monitor.Enter(m_ProxyLock);
+                Monitor.Enter(m_ProxyLock, ref LockTaken);
                 m_ProxyCloudView = new ServiceCloudViewClient(MonoWcfWorkaround.Binding(wcfBinding), MonoWcfWorkaround.Address(wcfEndpoint));
                 if (m_ProxyCloudView != null) {
                     m_ProxyBase = m_ProxyCloudView;
@@ -205,13 +206,13 @@ namespace WcfConnectionLib.ConnectService {
                     retStatus = enumWcfConnectionStatus.Connected;
                 }
             } catch (Exception ex) {
-                if (m_ProxyCloudView.State == CommunicationState.Opened) {
+                if (m_ProxyCloudView != null && m_ProxyCloudView.State == CommunicationState.Opened) {
                     m_ProxyCloudView.Close();
                 }
                 logString = string.Format("v_ConnectHttp() catch (Exception) = {0}", ex.Message);
                 m_DiagSendMsg(enumDiagMsgType.Info, logString, true);
             } finally {
-                Monitor.Exit(m_ProxyLock);
+                if (LockTaken) Monitor.Exit(m_ProxyLock);
             }
             return retStatus;
         }

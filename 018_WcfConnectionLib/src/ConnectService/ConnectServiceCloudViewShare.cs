@@ -82,6 +82,7 @@ namespace WcfConnectionLib.ConnectService
         {
             string Msg;
             enumWcfConnectionStatus RetVal = enumWcfConnectionStatus.UnableToConnect;
+            bool LockTaken = false;
             try
             {
                 string Uri;
@@ -106,7 +107,7 @@ namespace WcfConnectionLib.ConnectService
                 netBin.CloseTimeout = TimeSpan.FromSeconds(2.0);
                 netBin.MaxReceivedMessageSize = 700000;
                 netBin.ReaderQuotas.MaxArrayLength = 700000;
-                Monitor.Enter(this.m_ProxyLock);
+                Monitor.Enter(this.m_ProxyLock, ref LockTaken);
                 this.m_ProxyCloudViewShare = new ServiceCloudViewShareClient(MonoWcfWorkaround.Binding(netBin), MonoWcfWorkaround.Address(epa));
                 if (this.m_ProxyCloudViewShare != null)
                 {
@@ -126,7 +127,7 @@ namespace WcfConnectionLib.ConnectService
             }
             catch (Exception Ex)
             {
-                if (this.m_ProxyCloudViewShare.State == CommunicationState.Opened)
+                if (this.m_ProxyCloudViewShare != null && this.m_ProxyCloudViewShare.State == CommunicationState.Opened)
                 {
                     this.m_ProxyCloudViewShare.Close();
                 }
@@ -135,7 +136,7 @@ namespace WcfConnectionLib.ConnectService
             }
             finally
             {
-                Monitor.Exit(this.m_ProxyLock);
+                if (LockTaken) Monitor.Exit(this.m_ProxyLock);
             }
             return RetVal;
         }
@@ -144,6 +145,7 @@ namespace WcfConnectionLib.ConnectService
         {
             string Msg;
             enumWcfConnectionStatus RetVal = enumWcfConnectionStatus.UnableToConnect;
+            bool LockTaken = false;
             try
             {
                 string Uri;
@@ -169,7 +171,7 @@ namespace WcfConnectionLib.ConnectService
                 httpBin.MessageEncoding = WSMessageEncoding.Mtom;
                 httpBin.MaxReceivedMessageSize = 800000;
                 httpBin.ReaderQuotas.MaxArrayLength = 800000;
-                Monitor.Enter(this.m_ProxyLock);
+                Monitor.Enter(this.m_ProxyLock, ref LockTaken);
                 this.m_ProxyCloudViewShare = new ServiceCloudViewShareClient(MonoWcfWorkaround.Binding(httpBin), MonoWcfWorkaround.Address(epa));
                 if (this.m_ProxyCloudViewShare != null)
                 {
@@ -189,7 +191,7 @@ namespace WcfConnectionLib.ConnectService
             }
             catch (Exception Ex)
             {
-                if (this.m_ProxyCloudViewShare.State == CommunicationState.Opened)
+                if (this.m_ProxyCloudViewShare != null && this.m_ProxyCloudViewShare.State == CommunicationState.Opened)
                 {
                     this.m_ProxyCloudViewShare.Close();
                 }
@@ -198,7 +200,7 @@ namespace WcfConnectionLib.ConnectService
             }
             finally
             {
-                Monitor.Exit(this.m_ProxyLock);
+                if (LockTaken) Monitor.Exit(this.m_ProxyLock);
             }
             return RetVal;
         }

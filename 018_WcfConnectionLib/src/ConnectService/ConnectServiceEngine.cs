@@ -226,6 +226,7 @@ namespace WcfConnectionLib.ConnectService
     protected override enumWcfConnectionStatus v_ConnectHttp(TimeSpan _ConnectionTO)
       {
       enumWcfConnectionStatus esRetState = enumWcfConnectionStatus.Unknown;
+      bool LockTaken = false;
       string sUri;
       string Msg;
 
@@ -255,7 +256,7 @@ namespace WcfConnectionLib.ConnectService
         whBinding.MaxReceivedMessageSize = 800000;
         whBinding.ReaderQuotas.MaxArrayLength = 800000;
 
-        Monitor.Enter(m_ProxyLock);
+        Monitor.Enter(m_ProxyLock, ref LockTaken);
 
         m_ProxyEngine = new ServiceEngineClient(MonoWcfWorkaround.Binding(whBinding), MonoWcfWorkaround.Address(eaAddress));
 
@@ -274,14 +275,14 @@ namespace WcfConnectionLib.ConnectService
 
       catch(Exception e)
         {
-        if(m_ProxyEngine.State == CommunicationState.Opened) m_ProxyEngine.Close();
+        if(m_ProxyEngine != null && m_ProxyEngine.State == CommunicationState.Opened) m_ProxyEngine.Close();
         Msg = string.Format("v_ConnectHttp() catch (Exception) = {0}", e.Message);
         m_DiagSendMsg(enumDiagMsgType.Error, Msg);
         }
 
       finally
         {
-        Monitor.Exit(m_ProxyLock);
+        if (LockTaken) Monitor.Exit(m_ProxyLock);
         }
 
       return esRetState;

@@ -551,6 +551,7 @@ namespace WcfConnectionLib.ConnectService
             string sIfErrMsg;
             int iRetCode;
             _calnoTo.WcfConnection.enumWcfConnectionStatus eRetVal = _calnoTo.WcfConnection.enumWcfConnectionStatus.Unknown;
+            bool LockTaken = false;
 
             try
             {
@@ -581,7 +582,7 @@ namespace WcfConnectionLib.ConnectService
                 myBinding.MaxReceivedMessageSize = 800000;
                 myBinding.ReaderQuotas.MaxArrayLength = 800000;
 
-                Monitor.Enter(m_ProxyLock);
+                Monitor.Enter(m_ProxyLock, ref LockTaken);
 
                 m_ProxyNotifierWsHttp = new WcfConnectionLib.ServiceNotifierWsHttp.ServiceNotifierWsHttpClient(MonoWcfWorkaround.Binding(myBinding), MonoWcfWorkaround.Address(myEndpoint));
 
@@ -630,7 +631,7 @@ namespace WcfConnectionLib.ConnectService
             catch (Exception e)
             {
                 // Dump Proxy
-                if (m_ProxyNotifierWsHttp.State == CommunicationState.Opened)
+                if (m_ProxyNotifierWsHttp != null && m_ProxyNotifierWsHttp.State == CommunicationState.Opened)
                 {
                     m_ProxyNotifierWsHttp.Close();
                 }
@@ -640,7 +641,7 @@ namespace WcfConnectionLib.ConnectService
             }
             finally
             {
-                Monitor.Exit(m_ProxyLock);
+                if (LockTaken) Monitor.Exit(m_ProxyLock);
             }
             return eRetVal;
         }
