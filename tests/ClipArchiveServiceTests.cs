@@ -431,6 +431,9 @@ namespace Tests
             Assert.Equal(("seed 5", group, folder), OnDisk(m_Hosts.ClipDir, made.ClipId, c => (c.Comment, c.GroupId, c.FolderId)));
             ClipInfo listed = Listed(made.ClipId);
             Assert.Equal((enumClipStatus.Complete, "seed 5"), (listed.Status, listed.Comment));
+            // The settings allow named pipes too: ServiceClipCreate listens on them (a loopback port stands for the pipe here).
+            using (System.Net.Sockets.TcpClient pipe = new System.Net.Sockets.TcpClient())
+                pipe.Connect(IPAddress.Loopback, MicrosoftWorkAround.MonoWcfWorkaround.NamedPipesPortBase + MicrosoftWorkAround.MonoWcfWorkaround.PortOffset("ServiceClipCreate"));
         }
 
         // A 1 x 1 icon, as the self-extractor's builder needs one.

@@ -256,6 +256,9 @@ namespace Tests
                     new CMND_CLOUD_VIEW_REQ_ShareCreate("holiday", owner, true))).ShareId;
                 Assert.Equal("holiday", m_Hosts.Sql("SELECT Name FROM CloudShares WHERE ShareId=@S AND OwnerId=@O", "Name", ("S", shareId.ToString()), ("O", ownerId)).Single());
                 Assert.True(Directory.Exists(Path.Combine(m_Hosts.ShareDir, shareId.ToString())));
+                // A share of a user whose name holds the guest's is not the guest's.
+                Command(ownerView, enumCloudViewCommands.ShareCreate, new CMND_CLOUD_VIEW_REQ_ShareCreate("other", owner + ",a" + guest, false));
+                Assert.Empty(new CMND_CLOUD_VIEW_REPLY_SharesInit(Command(guestView, enumCloudViewCommands.SharesInit, null)).ShareIDs);
                 Assert.Equal("holiday", new CMND_CLOUD_VIEW_SHARE_REPLY_Name(ShareCommand(shareId, enumCloudViewShareCommands.Name, null)).Name);
 
                 // A clip comes into the share's archive; the owner sees it.
@@ -289,6 +292,12 @@ namespace Tests
                 // The guest unsubscribes: the permission is kept, the clips are gone.
                 ShareCommand(shareId, enumCloudViewShareCommands.UserUnsubscribe, new CMND_CLOUD_VIEW_SHARE_REQ_UserUnsubscribe(guest));
                 Assert.Equal((int)UserPermissions.Unsubscibed, Permission(shareId, guest));
+                Assert.Empty(ShareClips(archiveId, shareId, guest));
+                // and a clip that comes later is not theirs either.
+                ClipArchiveHosts.WriteClip(m_Hosts.Dir, source = Guid.NewGuid(), "later", 3, 100);
+                ArchiveCommand(archiveId, enumClipArchiveCommands.ClipCopy, new CMND_CLIP_ARCHIVE_REQ_ClipCopy(Path.Combine(m_Hosts.Dir, source.ToString()), Guid.Empty, Guid.Empty), out rc);
+                for (int i = 0; i < 100 && ownerClips.Count < 2; i++, Thread.Sleep(100)) ownerClips = ShareClips(archiveId, shareId, owner);
+                Assert.Equal(2, ownerClips.Count);
                 Assert.Empty(ShareClips(archiveId, shareId, guest));
 
                 Assert.Equal(0, guestView.Logout(guestId));

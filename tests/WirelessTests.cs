@@ -76,8 +76,8 @@ namespace Tests
 
         // Joins the Wi-Fi device, as the program starts it with the router pages it serves, to a
         // local adapter, with Routers.xml (the shipped one, changed as given or else for a test
-        // port) in the current directory while the device and the router library read it.
-        WifiAdapter Join(Action<XmlTree> routers = null)
+        // port) in the current directory while the device and the router library (and _InDir) read it.
+        WifiAdapter Join(Action<XmlTree> routers = null, Action _InDir = null)
         {
             string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
             Directory.CreateDirectory(dir);
@@ -92,6 +92,7 @@ namespace Tests
                 Directory.SetCurrentDirectory(dir);
                 m_Device = new WlanClient();
                 Assert.True(adapter.SetWlanAdapter(m_Device.Interfaces.Single()));
+                if (_InDir != null) _InDir();
             }
             finally
             {
@@ -214,6 +215,26 @@ namespace Tests
             Assert.Equal(WirelessChannelChangeStatus.Complete, adapter.Next());
             Assert.Equal(11u, adapter.AccessPoints.Single(ap => ap.SSID == "VELVALIX-CAM").Channel);
             Assert.Equal(11u, adapter.ConnectedAccessPoint.Channel);
+        }
+
+        [Fact]
+        public void ANetworkNameWithSpacesAndFormCharactersReachesTheRouterWhole()
+        {
+            WirelessRouterLib.RouterLib router = null;
+            WifiAdapter adapter = Join(Router(26084), () => router = new WirelessRouterLib.RouterLib());
+            BlockingCollection<int> done = new BlockingCollection<int>();
+            router.OnWifiChannelChanged += e => done.Add(e.RetCode);
+            Assert.True(router.ChangeWifiChannel("NetgearWNDR4500", "", 6, "Cam & Co = 2"));
+            int rc;
+            Assert.True(done.TryTake(out rc, 15000));
+            Assert.Equal(0, rc);
+
+            BlockingCollection<WirelessAccessPointInfo[]> scans = new BlockingCollection<WirelessAccessPointInfo[]>();
+            adapter.OnScanAccessPointsHandler += (s, e) => scans.Add(e.AccessPoints.ToArray());
+            Assert.True(adapter.ScanAccessPoint());
+            WirelessAccessPointInfo[] seen;
+            Assert.True(scans.TryTake(out seen, 15000));
+            Assert.Contains("Cam & Co = 2", seen.Select(ap => ap.SSID));
         }
 
         [Fact]

@@ -598,9 +598,10 @@ namespace _VELVALIXClipConverter
                   }
                   catch (Exception)
                   {
-                    // An existing output file that cannot be deleted ends the conversion. Progress
-                    // is reported as 100, and bFileExists stops the finalize step below from
-                    // running.
+                    // An existing output file that cannot be deleted ends the conversion as failed.
+                    // Progress is reported as 100, and bFileExists stops the finalize step below
+                    // from running.
+                    iRetCode = (int)enumRetCodes.Failure;
                     bFileExists = true;
                     if (IsAsync)
                       m_BackgroundWorkerConverter.ReportProgress(100);

@@ -340,8 +340,8 @@ namespace _torleLin
                     break;
                 case (int)NotifierEvents.enumNotifierEventIDs.ID_ClipPercentComplete:
                     v_SrcClip_NotifierEvent(ref _NotifierEvent);
-                    // The clip lock event is passed to shares still in m_LoginShares, not to
-                    // shares already moved into m_Shares.
+                    m_NotifierSharesEvent(ref _NotifierEvent);
+                    // Shares still in m_LoginShares get it too.
                     m_NotifierLoginSharesEvent(ref _NotifierEvent);
                     break;
                 case (int)NotifierEvents.enumNotifierEventIDs.ID_ClipNewAcknowledge:

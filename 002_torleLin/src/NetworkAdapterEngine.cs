@@ -1592,20 +1592,21 @@ namespace _torleLin
 						// send wait for the next Issue.
 						lock (m_IPCommands)
 						{
+							bool bAccepted = true;
 							foreach (IPCommand E in m_IPCommands)
 							{
 								CMND_ENGINE_REQ_NetworkAdapterIPCmndAdd F = new CMND_ENGINE_REQ_NetworkAdapterIPCmndAdd(m_Id, E);
 								m_SendEngineCommand(F.CommandId, F.ToByteArray(), ref retcode);
+								bAccepted &= (retcode == 0);
 								sMsg = string.Format("t_IPCommands() sending IPCommand = {0}", E.Command.ToString());
 								m_DiagSendMsg(enumDiagMsgType.Info, sMsg, false);
 							}
-							// Every queued command is sent before this issue request. Each
-							// command's retcode is overwritten by the next send and is not
-							// checked. The Success status below is raised whatever the engine
-							// returned.
+							// Every queued command is sent before this issue request. The status
+							// below is Failed when the engine refused any of them or the issue.
 							CMND_ENGINE_REQ_NetworkAdapterIPCmndIssue D = new
 								CMND_ENGINE_REQ_NetworkAdapterIPCmndIssue(m_Id);
 							m_SendEngineCommand(D.CommandId, D.ToByteArray(), ref retcode);
+							bAccepted &= (retcode == 0);
 							//This engine is being disconnect due to Ip Setting changes
 							if (m_ConnectivityParameters.NetworkAdapterId == m_Id)
 							{
@@ -1616,7 +1617,7 @@ namespace _torleLin
 
 							new System.Threading.Thread(new ParameterizedThreadStart(
 								e_IPSettingsChangeStatus)).Start(
-								new EventArgsIPSettingsChangeStatus(m_Id, m_Name, NetworkAdapterIPSettingsChangeStatus.Complete));
+								new EventArgsIPSettingsChangeStatus(m_Id, m_Name, bAccepted ? NetworkAdapterIPSettingsChangeStatus.Complete : NetworkAdapterIPSettingsChangeStatus.Failed));
 
 							// Clearing comes last, so a batch stays queued if an exception leaves
 							// the loop early.

@@ -42,13 +42,3 @@ CREATE TABLE IF NOT EXISTS CloudUserClips (
 CREATE TABLE IF NOT EXISTS ClipViewerUsers (
     Email           text NOT NULL
 );
-
--- T-SQL joins strings with +: "'%' + @UserName + '%'" (CloudView.m_DB_SharesGet) runs as written.
-DO $$
-BEGIN
-    IF NOT EXISTS (SELECT 1 FROM pg_operator
-                   WHERE oprname = '+' AND oprleft = 'text'::regtype AND oprright = 'text'::regtype) THEN
-        CREATE OPERATOR + (LEFTARG = text, RIGHTARG = text, FUNCTION = textcat);
-    END IF;
-END
-$$;

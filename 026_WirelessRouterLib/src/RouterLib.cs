@@ -244,10 +244,10 @@ namespace WirelessRouterLib
                             string uriString = (string)m_RouterXmlTree.GetVariant((@"\RouterTypes\" + m_RouterModel + @"\FormPost"), "Uri");
                             string uriPostString = (string)m_RouterXmlTree.GetVariant((@"\RouterTypes\" + m_RouterModel + @"\FormPost"), "UriPostString");
 
-                            // The placeholders are replaced as literal text, and the SSID is
-                            // inserted without URL encoding.
+                            // The placeholders are replaced as literal text; the SSID is URL
+                            // encoded, as a form field.
                             uriPostString = uriPostString.Replace("*2.4CHANNEL*", m_NewChannel.ToString());
-                            uriPostString = uriPostString.Replace("*2.4NAME*", m_NewSSID);
+                            uriPostString = uriPostString.Replace("*2.4NAME*", Uri.EscapeDataString(m_NewSSID));
 
                             if (NeedsSessionId && uriString.Contains("*SESSIONID*"))
                                 uriString = uriString.Replace("*SESSIONID*", SessionId);

@@ -717,7 +717,11 @@ namespace WcfServiceClipArchive
                     this.m_DiagSetProperty(ClipMaker.enumDiagProps.DP_IMAGE_CNT_FOUND, this.m_ICA_ImageCntFound.ToString());
                     this.m_DiagSetProperty(ClipMaker.enumDiagProps.DP_IMAGE_CNT_REQUEST, this.m_ICA_ImageCntRequest);
                     this.m_DefaultImageGet();
-                    this.m_MakeClipWO[(int)enumThreadMakeClipEvents.DestInit].Set();
+                    // A default image that could not be read has queued the error completion.
+                    if (this.m_DestStatus != _calnoTo.Clip.enumClipStatus.ErrorGeneral)
+                    {
+                        this.m_MakeClipWO[(int)enumThreadMakeClipEvents.DestInit].Set();
+                    }
                 }
                 else
                 {
@@ -730,7 +734,7 @@ namespace WcfServiceClipArchive
             catch (Exception e)
             {
                 _DiagString = string.Format("m_SrcInit() Exception = {0}", e.Message);
-                this.m_DiagSendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, _DiagString);
+                this.m_DestCompleteError(_calnoTo.Clip.enumClipStatus.ErrorGeneral, _DiagString);
 
             }
 
@@ -1003,7 +1007,7 @@ namespace WcfServiceClipArchive
             catch (Exception e)
             {
                 _DiagString = string.Format("m_DestInit() Exception = {0}", e.Message);
-                this.m_DiagSendMsg(_calnoTo.Diagnostics.enumDiagMsgType.Error, _DiagString);
+                this.m_DestCompleteError(_calnoTo.Clip.enumClipStatus.ErrorGeneral, _DiagString);
 
             }
 

@@ -793,8 +793,9 @@ namespace WcfServiceClipArchive
                             // next. >= also ends the loop if a batch overshoots the count.
                             if (m_DestCurrImageCnt >= m_SrcDataImageCnt)
                             {
-                                // We're complete
-                                m_DestStatus = Clip.enumClipStatus.Complete;
+                                // The images are done; the clip is still being built until
+                                // its properties are written, so a failure there completes it.
+                                m_DestStatus = Clip.enumClipStatus.Creating;
                                 m_DestCurrPercentComplete = 100;
                                 m_ClipUploadWO[(int)enumThreadClipUploadEvents.DestXml].Set();
                             }   // if (m_DestCurrImageCnt >= m_SrcDataImageCnt)
@@ -1001,10 +1002,9 @@ namespace WcfServiceClipArchive
                         {
                             // Iterated count does NOT have a faster rate.
                             m_ICA_ImageCntFound = true;
-															// Falls back to the best size measured. If that is 0
-															// (no faster size yet), later reads in
-															// m_DestTransfer request zero images.
-															m_ICA_ImageCntRequest = m_ICA_ImageCntPass;
+															// Falls back to the best size measured, and to one image
+															// when no size was faster yet (a pass size of 0).
+															m_ICA_ImageCntRequest = Math.Max(m_ICA_ImageCntPass, 1);
                             _Diag += string.Format("\rDataRate[Request](Bytes/MSec) = {0} (LESS) DataRate[Pass](Bytes/MSec) = {1}\rImageCntFound = {2}\rRequestCnt = {3}", _Iter_Bytes_PerMSec,
                                                 _Pass_Bytes_PerMSec2, m_ICA_ImageCntFound, m_ICA_ImageCntRequest);
                         }   // else

@@ -523,6 +523,9 @@ namespace WcfServiceCloudView
                     {
                         MsgOutput = string.Format("CloudView() m_CMND_ClipArchiveInit() RetCode = {0} ", ((enumRetCodes)_RetCode).ToString());
                         m_DiagSendMsg(enumDiagMsgType.Error, MsgOutput);
+                        // The next call builds the archive again.
+                        m_ClipArchive.Dispose();
+                        m_ClipArchive = null;
                     }
                 }
                 else
@@ -832,6 +835,9 @@ namespace WcfServiceCloudView
             CloudViewShare Share = null;
             try
             {
+                // One view at a time: a removal releases the share in the other users' views,
+                // taking their m_Shares locks while it holds its own.
+                lock (CloudViewShareManager.Instance)
                 lock (m_Shares)
                 {
                     if (m_Shares.ContainsKey(_ShareId) == true)
@@ -1027,7 +1033,7 @@ namespace WcfServiceCloudView
                 using (SqlConnection connection = new SqlConnection(m_DBConnection))
                 {
                     connection.Open();
-                    string selectCommandString = "SELECT * FROM CloudShareUsers WHERE UserName LIKE '%' + @UserName + '%'";
+                    string selectCommandString = "SELECT * FROM CloudShareUsers WHERE UserName=@UserName";
                     using (SqlCommand command = new SqlCommand(selectCommandString, connection))
                     {
                         command.Parameters.AddWithValue("@UserName", m_UserName);

@@ -84,6 +84,7 @@ namespace WcfServiceCloudView
 
             try
             {
+                if (m_ClipArchiveShare != null) m_ClipArchiveShare.OnClipNewHandler -= m_OnClipArchiveShare_ClipNewHandler;
                 m_DiagRelease();
             }
             catch (Exception ex)
@@ -113,7 +114,9 @@ namespace WcfServiceCloudView
             {
                 DiagMsg = string.Format("m_OnClipArchiveShare_ClipNewHandler() ClipId = {0}", _Event.ClipId);
                 m_DiagSendMsg(enumDiagMsgType.Info, DiagMsg);
-                m_DB_InsertCloudUserClip(m_ShareId, m_UserName, _Event.ClipId);
+                // A user who declined or unsubscribed has no clips of the share.
+                if (m_Permission != UserPermissions.Declined && m_Permission != UserPermissions.Unsubscibed)
+                    m_DB_InsertCloudUserClip(m_ShareId, m_UserName, _Event.ClipId);
             }
             catch (Exception ex)
             {
@@ -187,9 +190,9 @@ namespace WcfServiceCloudView
             {
                 m_Permission = UserPermissions.Declined;
                 m_DiagSetProperty((int)enumDiagProps.DP_PERMISSIONS, m_Permission.ToString());
-                m_DB_PermissionUpdate(m_Permission);
-                m_DB_DeleteCloudUserClips(m_ShareId, m_UserName);
-                retCode = enumRetCodes.Success;
+                retCode = m_DB_PermissionUpdate(m_Permission);
+                if (retCode == enumRetCodes.Success)
+                    retCode = m_DB_DeleteCloudUserClips(m_ShareId, m_UserName);
             }
             catch (Exception ex)
             {
@@ -209,9 +212,9 @@ namespace WcfServiceCloudView
             {
                 m_Permission = UserPermissions.Unsubscibed;
                 m_DiagSetProperty((int)enumDiagProps.DP_PERMISSIONS, m_Permission.ToString());
-                m_DB_PermissionUpdate(m_Permission);
-                m_DB_DeleteCloudUserClips(m_ShareId, m_UserName);
-                retCode = enumRetCodes.Success;
+                retCode = m_DB_PermissionUpdate(m_Permission);
+                if (retCode == enumRetCodes.Success)
+                    retCode = m_DB_DeleteCloudUserClips(m_ShareId, m_UserName);
             }
             catch (Exception ex)
             {
@@ -229,9 +232,9 @@ namespace WcfServiceCloudView
 
             try
             {
-                m_DB_Delete();
-                m_DB_DeleteCloudUserClips(m_ShareId, m_UserName);
-                retCode = enumRetCodes.Success;
+                retCode = m_DB_Delete();
+                if (retCode == enumRetCodes.Success)
+                    retCode = m_DB_DeleteCloudUserClips(m_ShareId, m_UserName);
             }
             catch (Exception ex)
             {
@@ -249,11 +252,12 @@ namespace WcfServiceCloudView
 
             try
             {
+                bool inserted = true;
                 foreach (Guid clipId in m_ClipArchiveShare.ClipIDs)
                 {
-                    m_DB_InsertCloudUserClip(this.ShareId, this.UserName, clipId);
+                    inserted &= (m_DB_InsertCloudUserClip(this.ShareId, this.UserName, clipId) == enumRetCodes.Success);
                 }
-                retCode = enumRetCodes.Success;
+                retCode = inserted ? enumRetCodes.Success : enumRetCodes.Failure;
             }
             catch (Exception ex)
             {

@@ -254,7 +254,22 @@ namespace WcfServiceClipArchiveLib
                                                       MicrosoftWorkAround.MonoWcfWorkaround.Binding(wsHttpBinding),
                                                       MicrosoftWorkAround.MonoWcfWorkaround.Address(strHttpUri));
                     }
+                    // add names pipe endpoint
+                    if (m_AllowNamedPipes)
+                    {
+                        System.ServiceModel.NetNamedPipeBinding pipeBinding = new System.ServiceModel.NetNamedPipeBinding();
+                        pipeBinding.Security.Mode = System.ServiceModel.NetNamedPipeSecurityMode.None;
+                        pipeBinding.SendTimeout = TimeSpan.FromSeconds((double)m_WcfTimeout);
+                        pipeBinding.ReceiveTimeout = TimeSpan.FromSeconds((double)m_WcfTimeout);
+                        pipeBinding.MaxReceivedMessageSize = (long)700000;
+                        pipeBinding.ReaderQuotas.MaxArrayLength = (int)700000;
 
+                        string strPipeUri = "net.pipe://localhost/ServiceClipCreate";
+
+                        m_HostService.AddServiceEndpoint(typeof(WcfServiceClip.IServiceClipCreate),
+                                                      MicrosoftWorkAround.MonoWcfWorkaround.Binding(pipeBinding),
+                                                      MicrosoftWorkAround.MonoWcfWorkaround.Address(strPipeUri));
+                    }
 
                     // set throttling
                     System.ServiceModel.Description.ServiceThrottlingBehavior throttle = new System.ServiceModel.Description.ServiceThrottlingBehavior();
