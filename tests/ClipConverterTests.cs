@@ -150,13 +150,23 @@ namespace Tests
         public void AConversionClosesTheClipSoASecondOneFails()
         {
             string clipName = WriteClip(2, 320, 240, enumPixelFormat.MONO8, new byte[] { 200 }, new byte[] { 100 });
+            HashSet<Thread> threads = new HashSet<Thread>();
             using (ClipConverter converter = Converter(clipName))
             {
+                // The status events of each conversion come from a thread that Dispose ends.
+                converter.OnConversionStatusEvent += (s, e) => { lock (threads) threads.Add(Thread.CurrentThread); };
                 Assert.Equal((int)enumRetCodes.Success, converter.BeginConversion(enumConversionPlaybackRate.Fps25, enumConversionQuality.Low, m_Dir, "first"));
                 Assert.Equal((int)enumRetCodes.Failure, converter.BeginConversion(enumConversionPlaybackRate.Fps25, enumConversionQuality.Low, m_Dir, "second"));
+                // Opened again, it converts again.
+                Assert.Equal((int)enumRetCodes.Success, converter.OpenLocalClip(clipName, m_Dir));
+                Assert.Equal((int)enumRetCodes.Success, converter.BeginConversion(enumConversionPlaybackRate.Fps25, enumConversionQuality.Low, m_Dir, "third"));
             }
             Assert.True(File.Exists(Path.Combine(m_Dir, "first.mp4")));
             Assert.False(File.Exists(Path.Combine(m_Dir, "second.mp4")));
+            Assert.True(File.Exists(Path.Combine(m_Dir, "third.mp4")));
+            Thread[] ended;
+            lock (threads) ended = threads.ToArray();
+            Assert.All(ended, t => Assert.True(t.Join(5000)));
         }
 
         [Fact]

@@ -272,8 +272,10 @@ namespace _VELVALIXClipConverter
       if (m_ClipOpen)
       {
         // The synchronous path blocks the calling thread, so status and progress are delivered
-        // from a separate thread. That thread ends only when Dispose signals Exit.
-        m_CreateEventThread();
+        // from a separate thread, made by the first call and used by the later ones. That thread
+        // ends only when Dispose signals Exit.
+        if (m_ConvertClipThread == null)
+          m_CreateEventThread();
 
         m_VideoBitRate = (int)_Quality;
         m_VideoFPS = (int)_PlaybackRate;
